@@ -1,0 +1,12 @@
+namespace cysafen
+{
+    public enum LowStockRowPosition
+    {
+        /// <summary>
+        /// No is 0, so an unset position reads No.
+        /// </summary>
+        No,
+        Top,
+        Bottom
+    }
+}

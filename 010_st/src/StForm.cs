@@ -1,0 +1,5 @@
+using st;
+using cysafen;
+using System.Windows.Forms;
+namespace st {
+}

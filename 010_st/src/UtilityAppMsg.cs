@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Forms;
+using cysafen;
+
+namespace st
+{
+	public class UtilityAppMsg
+	{
+
+		public const int WM_APP = 0x8000;
+		public const int IS_ST_APP_UTILITY_RESULT = 111;
+		public const int IS_ST_APP_RESULT_YES = 112; // yes means the message was heard
+		public const int IS_ST_APP_RESULT_NO = 113;  // no means you'll not be hearing any future messages
+		public const int IS_ST_APP_RESULT_CANCEL = 114;
+
+        /// <summary>
+        /// Message ids sit above WM_APP, which is the range kept for private application messages.
+        /// </summary>
+        public const int WM_ST_APP_IS_UTILITY = WM_APP + 1200;
+		public const int WM_ST_APP_VERIFYHANDLE = WM_APP + 1201; // called when we want to make sure that the handle is still valid (T/S error etc.)
+		public const int WM_ST_APP_REFRESH = WM_APP + 1202; // any view message 
+
+		public const int WM_ST_APP_GETVIEW = WM_APP + 1300; // sent out with an id
+		public const int WM_ST_APP_SETVIEW = WM_APP + 1301; // wparam=>id  LOWORD wparam=>data
+		public const int WM_ST_APP_INTERESTED = WM_APP + 1400; // called to determine whether any other message has been heard...
+		// so a program that has been cranky can tell if it should re-read...
+
+		// flags interests so as not to intefere with shutdown requests etc.
+		public const int WM_ST_INTEREST_TLOG 	= 0x0001;	// the tasklog
+		public const int WM_ST_INTEREST_PTSK	= 0x0002;	// project tasks
+		public const int WM_ST_INTEREST_PROJ	= 0x0004;	// projects
+		public const int WM_ST_INTEREST_USER 	= 0x0008;	// users
+		public const int WM_ST_INTEREST_RATE	= 0x0010;	// daily rates table updated
+
+        [DllImport("User32.dll")]    //window messages
+        public static extern int SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
+        [DllImport("User32.dll")]    //window messages
+        public static extern int PostMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
+
+		// will boradcast the default message as a message window message
+		public static void Broadcast(int wParamInterestBits, int Msg, IntPtr wParam = default, IntPtr lParam = default)
+		{
+			Process ThisProcess = Process.GetCurrentProcess();
+
+			IEnumerable<Process> ApplicationProcesses =
+						from p in Process.GetProcesses()
+						where p.MainWindowHandle != IntPtr.Zero && p.Id != ThisProcess.Id
+						select p;
+
+			foreach (Process p in ApplicationProcesses)
+			{
+				// is it a utility process (i.e. cares about being informed of messages)
+				if (SendMessage(p.MainWindowHandle, WM_ST_APP_IS_UTILITY, new IntPtr(0), new IntPtr(0)) == IS_ST_APP_UTILITY_RESULT)
+				{
+					// if user interests overlap 
+					if (wParamInterestBits <= 0 || SendMessage(p.MainWindowHandle, WM_ST_APP_INTERESTED, new IntPtr(wParamInterestBits), new IntPtr(0)) == IS_ST_APP_RESULT_YES)
+					{
+						// PostMessage returns without waiting for the target to handle the
+						// message.
+						PostMessage(p.MainWindowHandle, Msg, wParam, lParam);
+					}
+				}
+			}
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+using System.Web;
+
+namespace FenmeNex_Web.Models
+{
+    public class ModelRibbonMenu
+    {
+    }
+}
