@@ -542,23 +542,11 @@ namespace cysafen
             public string Name = "";
         }
 
-        private class ProviderHit
-        {
-            public AiProviderEntity Entity;
-            public IAiDataProvider Owner;
-        }
-
         private class ProviderFilter
         {
             public AiProviderField F;
             public string Op;
             public object Value;
-        }
-
-        private class ProviderOpHit
-        {
-            public AiProviderOperation Op;
-            public IAiDataProvider Owner;
         }
     }
 }

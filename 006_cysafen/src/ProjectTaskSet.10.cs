@@ -7,7 +7,6 @@ namespace cysafen
 {
 	public partial class ProjectTaskSet : BaseDataSet
 	{
-		private ProjectSet ProjectSet = null;
 
 		public void DuplicateProjectTasks(string sOldProjectId, string sNewProjectId, string sOldSubprojectId,
 										  string sNewSubProjectId, ArrayList OriginalTaskIds, ArrayList NewTaskIds)

@@ -12,8 +12,6 @@ namespace cysafen
 {
     public partial class ProjectTaskSet : BaseDataSet
     {
-        private ProjectSet ProjectSet;
-        private UserSet UserSet;
 
 
         //---------------------------------------------------

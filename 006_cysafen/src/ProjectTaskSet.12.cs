@@ -10,14 +10,6 @@ namespace cysafen
     public partial class ProjectTaskSet : BaseDataSet
     {
         
-        /// <summary>
-        /// Category names shared by the property attributes and GetBrowsableAttributes.
-        /// </summary>
-        const string CATG_NAMEANDDESC = "Name and Description";
-        const string CATG_TASKSTATUS = "Task Status";
-
-        ProjectSet ProjectSet = null;
-        UserSet UserSet = null;
 
         #region Virtual Method Overrides
 

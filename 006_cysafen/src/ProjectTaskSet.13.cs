@@ -8,7 +8,6 @@ namespace cysafen
 {
 	public partial class ProjectTaskSet : BaseDataSet
 	{
-		private UserSet UserSet;
 
 		public override Object GetPropertyObjectValue(BaseDisplayOptions DisplayOptions, String sDbColumn)
 		{

@@ -9,8 +9,6 @@ namespace cysafen
 {
     public partial class ProjectTaskSet : BaseDataSet
     {
-        private ProjectSet ProjectSet;
-        private UserSet UserSet;
 
         public ArrayList ContributingTasks = new ArrayList();
         private string sModifiedByUserId = "";

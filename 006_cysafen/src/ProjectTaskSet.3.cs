@@ -14,12 +14,7 @@ namespace cysafen
 	public partial class ProjectTaskSet : BaseDataSet
 	{
 		#region Member Variables
-		private ProjectSet ProjectSet = null;
-		private UserSet UserSet = null;
 		
-		// Used to determine if an email needs to be sent out.
-		double dActualHoursAfterLastUpdate = 0;
-		int nPercentCompleteAfterLastUpdate = 0;
 		#endregion
 		#region Initialization
 		protected override BaseDataSet CreateInstance()

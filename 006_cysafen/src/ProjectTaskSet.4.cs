@@ -8,8 +8,6 @@ namespace cysafen
 {
 public partial class ProjectTaskSet : BaseDataSet
 {
-    private ProjectSet ProjectSet;
-    private UserSet UserSet;
 
     /// <summary>
     /// This function finds the next available time slot for the task by finding the first gap in the schedule long enough to accommodate it.
@@ -523,17 +521,6 @@ public partial class ProjectTaskSet : BaseDataSet
                 return Project.GetObjectColorAsString();
         }
         return sColor;
-    }
-
-    /// <summary>
-    /// This doubles single quotes and is meant only for values placed inside '...' literals. Null
-    /// becomes an empty string.
-    /// </summary>
-    private static string EscapeSqlValue(string sValue)
-    {
-        if (sValue == null)
-            return "";
-        return sValue.Replace("'", "''");
     }
 
     public void RemoveProjectTaskFromTimeLogs(string sProjectTaskId)

@@ -10,19 +10,6 @@ namespace cysafen
     //====================================================
     public partial class ProjectTaskSet : BaseDataSet
     {
-        ProjectSet ProjectSet;
-        UserSet UserSet;
-
-        bool bExceededWarningPerc;
-        bool bExceededErrorPerc;
-        /// <summary>
-        /// Baseline captured before each write of actual work. The e-mail checks compare it with
-        /// the "after" values.
-        /// </summary>
-        double dActualHoursBeforeLastUpdate;
-        int nPercentCompleteBeforeLastUpdate;
-        double dActualHoursAfterLastUpdate;
-        int nPercentCompleteAfterLastUpdate;
 
         //--------------------------
         public void UpdateCostValuesByIds(System.Collections.ArrayList ProjectTaskIds)

@@ -13,7 +13,6 @@ namespace cysafen
 {
     public partial class ProjectTaskSet : BaseDataSet
     {
-        private ProjectSet ProjectSet;
 
         public override void UIActionPrepareForEdit(BaseDisplayOptions DisplayOptions, bool bNewRecord, out string sDisplayUIMsg)
         {

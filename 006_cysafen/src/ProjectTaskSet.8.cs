@@ -13,7 +13,6 @@ namespace cysafen
 {
     public partial class ProjectTaskSet : BaseDataSet
     {
-        ProjectSet ProjectSet;
 
         public bool CheckAllTasksHaveUsersForSkills(bool bFirstSkillOnly, out string sError)
         {

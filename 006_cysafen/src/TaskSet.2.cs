@@ -15,13 +15,6 @@ namespace cysafen
 
         #region OleDb
 
-        private static string EscapeSqlValue(string sValue)
-        {
-            // Doubling single quotes lets the value sit inside a '...' literal. Null is returned
-            // unchanged.
-            return (sValue == null) ? sValue : sValue.Replace("'", "''");
-        }
-
         private static bool IsColumnName(string sColumn)
         {
             if (string.IsNullOrEmpty(sColumn))

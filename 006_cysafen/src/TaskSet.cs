@@ -11,7 +11,7 @@ namespace cysafen
 	/// bind by position. Saving or deleting a record also recalculates the linked project and
 	/// project task.
 	/// </summary>
-	public class TaskSet : BaseDataSet
+	public partial class TaskSet : BaseDataSet
 	{
 		public override string HistoryNotesColumn { get { return "Desc"; } }
         /// <summary>

@@ -11,7 +11,7 @@ namespace cysafen
 	/// The values displayed in the user defaults screen, for example, are based on the
 	/// values from this class.
 	/// </summary>
-	public class UserSet : cysafen.BaseDataSet
+	public partial class UserSet : cysafen.BaseDataSet
 	{
 		// User Rights -- Available to an employee whose access level is set for a client, project, or project task.
 		public static int UR_NONE = 0;
