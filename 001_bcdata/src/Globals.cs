@@ -5,7 +5,7 @@ using Microsoft.Win32;
 
 namespace bcdata
 {
-   public class Globals
+   internal class Globals
 	{
 
 		/// <summary>
@@ -207,6 +207,14 @@ namespace bcdata
 				sString += List[i];
 			}
 			return sString;
+		}
+
+		// Appends an item to a list shown one item a line.
+		public static string AddToCrLfSepList (string sList, string sItem) 
+		{
+			if (!string.IsNullOrEmpty(sList))
+				sList += "\r\n";
+			return sList + sItem;
 		}
 
 		public static ArrayList StringToArray (string sValues, char nSep) 

@@ -368,9 +368,9 @@ namespace bcdata
 			// Only actions 1 (check out) and 2 (check in) do anything; any other value falls
 			// through to the status display with no change.
 			if(nAction == 1)
-				ProcessToolControlSet.CheckOut(sUserId, sToolControlId, ref sErr);
+				ProcessToolControlSet.CheckOut(sUserId, sToolControlId, out sErr);
 			else if(nAction == 2)
-				ProcessToolControlSet.CheckIn(sUserId, sToolControlId, ref sErr);
+				ProcessToolControlSet.CheckIn(sUserId, sToolControlId, out sErr);
 
 			if(!String.IsNullOrEmpty(sErr))
 				{
@@ -729,7 +729,7 @@ namespace bcdata
 
 			string sErr = "";
 			TaskSet TS2 = new TaskSet(GlobalVars);
-			TS2.StopAllTimersByValues(sUserId, sProjectId, "", ref sErr);
+			TS2.StopAllTimersByValues(sUserId, sProjectId, "", out sErr);
 			SaveTimelogUserPromptInput(sTimeLogId);
 
 			StatusLabel_Text = "Timer ended for: " + Project.GetName();

@@ -1028,7 +1028,7 @@ namespace bcdata
                 string sMissingScanName = "";
                 // The script is not run when a required scan is missing; the status shows the name
                 // of that scan.
-                if (!scriptSet.CheckRequiredScans(BuildScansDictionary(), ref sMissingScanName))
+                if (!scriptSet.CheckRequiredScans(BuildScansDictionary(), out sMissingScanName))
                 {
                     StatusLabel_Text = "Script: " + scriptSet.GetValue("Name") + ": " + sMissingScanName;
                     StatusLabel_ForeColor = Color.Red;

@@ -89,9 +89,9 @@ namespace bcdata
                 // The command word does not choose the action. The tool's current state does, so
                 // CHECKIN on a tool that is checked in checks it out.
                 if (!bToolIsCheckedOut)
-                    new ToolControlSet(GlobalVars).CheckOut(sUserId, sToolId, ref sError);
+                    new ToolControlSet(GlobalVars).CheckOut(sUserId, sToolId, out sError);
                 else if (bToolIsCheckedOut)
-                    new ToolControlSet(GlobalVars).CheckIn(sUserId, sToolId, ref sError);
+                    new ToolControlSet(GlobalVars).CheckIn(sUserId, sToolId, out sError);
 
                 string sToolStatus = new ToolControlSet(GlobalVars).GetStatus(sToolId);
 

@@ -259,7 +259,7 @@ namespace bcdata
         StatusLabel_Text = "Stop timers for: " + FilterText;
 
         string sFilterAppClientText = "";
-        new TaskSet(GlobalVars).StopAllTimersByValues("", sCriteriaProj, sCriteriaTask, ref sFilterAppClientText);
+        new TaskSet(GlobalVars).StopAllTimersByValues("", sCriteriaProj, sCriteriaTask, out sFilterAppClientText);
         return true;
       }
       return false;
@@ -277,8 +277,8 @@ namespace bcdata
       Dictionary<string, string> Scans = BuildScansDictionary();
       BarcodeRuleSet BarcodeRuleSet = new BarcodeRuleSet(GlobalVars);
       bool bOK = BarcodeRuleSet.QueryMatchesAndPerformActions(
-          ref sText, TaskSet, Scans, nScanSequence, ref FunctionCalls, ref RuleNames, ref bMatchedBarcodeRule, ref bContinueScanning,
-          ref bTimerStarted, ref bTimerStopped, ref NewPropertyValues, ref sRuleResult);
+          ref sText, TaskSet, Scans, nScanSequence, out FunctionCalls, out RuleNames, out bMatchedBarcodeRule, out bContinueScanning,
+          out bTimerStarted, out bTimerStopped, ref NewPropertyValues, out sRuleResult);
 
       if (bMatchedBarcodeRule)
       {

@@ -63,7 +63,7 @@ namespace bcdata
 
 					// Only the task id is passed; project, subproject and category are left empty
 					// for the task timer.
-					bTimerStarted = new TaskSet(GlobalVars).StartTimerByValues(sUserId, "", "", "", sTaskId, ref sTimelogId, (long)TaskLogType.Task);
+					bTimerStarted = new TaskSet(GlobalVars).StartTimerByValues(sUserId, "", "", "", sTaskId, ref sTimelogId, (int)TaskLogType.Task);
 
 					if (bTimerStarted)
 					{
@@ -110,7 +110,7 @@ namespace bcdata
 						new TaskSet(GlobalVars).StopTimerByUser(sUserId, false, false, ref sTimelogId);
 
 					bTimerStarted = new TaskSet(GlobalVars).StartTimerByValues(sUserId, sProjectId, sSubprojectId, sCategoryId, "", 
-						ref sTimelogId, (long)TaskLogType.Task);
+						ref sTimelogId, (int)TaskLogType.Task);
 
 					if (bTimerStarted)
 					{
@@ -745,7 +745,7 @@ namespace bcdata
 			// A script that leaves the result untouched passes.
 			bool bResult = true;
 
-			ScriptSet.RunAsBoolResult(sName, sField, ref bResult, ref sError, RecordSet);
+			ScriptSet.RunAsBoolResult(sName, sField, out bResult, out sError, RecordSet);
 			
 			return bResult;
 		}

@@ -147,11 +147,11 @@ namespace bcdata
         // Check if task is currently timing, called when the user presses the timer button
         bool CheckStopTimer()//work is complete, stop the timer.
         {
-            string sMsg;
+            string sMsg = "";
             // The return value is whether a timer was running before this call. When it was, the
             // stop writes that timelog's id into sTimelogId.
-            bool bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, out sMsg, false);//don't show window, cli
-            if (bTimerRunning) (new TaskSet(GlobalVars)).StopTimerByUser(sUserId, false, false, out sTimelogId);
+            bool bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, ref sMsg, false);//don't show window, cli
+            if (bTimerRunning) (new TaskSet(GlobalVars)).StopTimerByUser(sUserId, false, false, ref sTimelogId);
             return bTimerRunning;
         }
 
@@ -469,7 +469,7 @@ namespace bcdata
             if (string.IsNullOrEmpty(sUserId)) return;
             string sMsg = "";
             TaskSet TaskSet = new TaskSet(GlobalVars);
-            bool bTimerRunning = TaskSet.QueryTimingTask(sUserId, out sMsg);
+            bool bTimerRunning = TaskSet.QueryTimingTask(sUserId, ref sMsg);
             // When no timer is running, the current ids are left exactly as they were, not
             // cleared.
             if (bTimerRunning == false) return;
@@ -542,7 +542,7 @@ namespace bcdata
 
             // Timer start/stop first, so when user taps a tag it returns to current project confirmation.
 
-            bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, out sTimerStatus, true);
+            bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, ref sTimerStatus, true);
             if (bTimerRunning) //true, show the user's info in the label like a sign-in sheet
             {
                 TapToStartItemList.Add(new TapToStartItem(cysafen.Images.TIMER_STOP_ENABLED, "Timer", sTimerStatus,
@@ -645,10 +645,10 @@ namespace bcdata
             bool bIsWidgetRecord = false;
             bool bHasStandardQueries = false;
             Type RecordType = BaseDataSet.GetRecordInfoFromContentType(sItemObjectType,
-                                                                ref bIsTimelogRecord,
-                                                                ref bIsWorkcellRecord,
-                                                                ref bIsWidgetRecord,
-                                                                ref bHasStandardQueries);
+                                                                out bIsTimelogRecord,
+                                                                out bIsWorkcellRecord,
+                                                                out bIsWidgetRecord,
+                                                                out bHasStandardQueries);
             // The content type is tried first, then the table name, so either one is enough to
             // identify a record type.
             if (RecordType == null) RecordType = new BaseDataSet(GlobalVars).GetRecordInfoFromTable(sItemDbTable);
@@ -681,7 +681,7 @@ namespace bcdata
         public List<TreeListItem> GetTapToStartTimerChoices(string sItemValueId)
         {
             // Refresh timer running state from database
-            bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, out sTimerStatus, false);
+            bTimerRunning = (new TaskSet(GlobalVars)).IsTimerRunning(sUserId, ref sTimerStatus, false);
 
             // Timer item clicked - show start/stop choices
             if (sItemValueId == TAPTOSTART_START_TIMER) // not running, show start options
@@ -722,10 +722,10 @@ namespace bcdata
             bool bIsWidgetRecord = false;
             bool bHasStandardQueries = false;
             Type RecordType = BaseDataSet.GetRecordInfoFromContentType(ContentType,
-                                                                ref bIsTimelogRecord,
-                                                                ref bIsWorkcellRecord,
-                                                                ref bIsWidgetRecord,
-                                                                ref bHasStandardQueries);
+                                                                out bIsTimelogRecord,
+                                                                out bIsWorkcellRecord,
+                                                                out bIsWidgetRecord,
+                                                                out bHasStandardQueries);
             if (RecordType == null) RecordType = new BaseDataSet(GlobalVars).GetRecordInfoFromTable(TableName);
 
             // Most cases the scannable tags have records.
@@ -756,10 +756,10 @@ namespace bcdata
             bool bIsWidgetRecord = false;
             bool bHasStandardQueries = false;
             Type RecordType = BaseDataSet.GetRecordInfoFromContentType(ContentType,
-                                                                ref bIsTimelogRecord,
-                                                                ref bIsWorkcellRecord,
-                                                                ref bIsWidgetRecord,
-                                                                ref bHasStandardQueries);
+                                                                out bIsTimelogRecord,
+                                                                out bIsWorkcellRecord,
+                                                                out bIsWidgetRecord,
+                                                                out bHasStandardQueries);
             if (RecordType == null) RecordType = new BaseDataSet(GlobalVars).GetRecordInfoFromTable(TableName);
 
             // Most cases the scannable tags are record sets.

@@ -443,7 +443,7 @@ namespace bcdata
 						String sTimelogIds = "";
 						// After the user's current timer is stopped, every remaining timer for
 						// that user is stopped too.
-						new TaskSet(GlobalVars).StopAllTimersByValues(sUserId, "", "", ref sTimelogIds);
+						new TaskSet(GlobalVars).StopAllTimersByValues(sUserId, "", "", out sTimelogIds);
 						CollectDiagnosticsText("Stop Timer, StopAllTimersByValues end", false);
 						
 						String sSplitMsg = "";

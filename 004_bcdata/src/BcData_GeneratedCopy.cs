@@ -769,7 +769,7 @@ namespace bcdata
 
             string sError = "";
 
-            if (!projectTaskSet.CheckCanLogTimeScript(ref sError))
+            if (!projectTaskSet.CheckCanLogTimeScript(out sError))
             {
                 this.StatusLabel_Text = sError;
                 // Turns literal backslash-r-backslash-n text from the script message into real
@@ -900,7 +900,7 @@ namespace bcdata
                 string sError = "";
                 // The job's log-time script can refuse the job even when it is active and open for
                 // time.
-                if (!projectSet.CheckCanLogTimeScript(ref sError, null))
+                if (!projectSet.CheckCanLogTimeScript(out sError, null))
                 {
                     this.StatusLabel_Text = sError;
                     this.InputTextBox_Text = "";
