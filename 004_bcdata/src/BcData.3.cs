@@ -228,7 +228,7 @@ namespace bcdata
                         InventorySet inventorySet = new InventorySet(GlobalVars);
                         // Each template expense takes exactly one unit off the template's linked
                         // stock item. The BomID read above does not change stock here.
-                        inventorySet.AdjustQtyInStock(sTemplateInventoryId, -1.0, (int)InventorySet.IdType.IdType_Id);
+                        inventorySet.AdjustQtyInStock(sTemplateInventoryId, -1.0, 2);      // 2 = Job (the action, as in 001's copy)
                     }
                     return true;
                 }

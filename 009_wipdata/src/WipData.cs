@@ -2403,7 +2403,7 @@ namespace wipdata
 
             ColumnSet colSet = new ColumnSet(GlobalVars);
 
-            List<GridColumn> lColumns = colSet.QueryGridColumnListByViewType(ColumnSet.VIEW_TYPE.VIEW_TYPE_TIMELOGS);
+            List<GridColumn> lColumns = colSet.QueryGridColumnListByViewType(ColumnSet.VIEW_TYPE.TIMELOG);
 
             foreach (GridColumn lColumn in lColumns)
             {
@@ -2633,7 +2633,7 @@ namespace wipdata
         /// <param name="TotalType"></param>
         /// <param name="HAlign"></param>
         public virtual GridColumn AddGridColumn(ref List<GridColumn> GridColumns, string sDbColumn, string sHeader,
-            string sDbSql = "", GridColumn.GRID_TOTAL TotalType = GridColumn.GRID_TOTAL.Never, int HAlign = 0)
+            string sDbSql = "", GridColumn.GRID_TOTAL TotalType = GridColumn.GRID_TOTAL.GT_NONE, int HAlign = 0)
         {
             GridColumn GridColumn = new GridColumn(this.GlobalVars);
 
@@ -2750,7 +2750,7 @@ namespace wipdata
         /// <param name="AppContext"></param>
         /// <returns></returns>
         public virtual List<MenuCmdItem> GetColumnHeaderMenuCmdItems(WipGridDisplayOptions DisplayOptions, string sDbColumn,
-            int idxColumn, cysafen.AppContext AppContext)
+            int idxColumn, cysafen.AppContext AppContext = null)
         {
             var MenuCmds = new List<MenuCmdItem>();
 

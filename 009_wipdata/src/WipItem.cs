@@ -1246,7 +1246,7 @@ namespace wipdata
 		/// related project, project task and user follow, each only when that record is found for
 		/// the stored id.
 		/// </summary>
-		public List<MenuCmdItem> GetSingleRecordMenuCmdItems(WipItem SelectedWipItem, AppContext AppContext)
+		public List<MenuCmdItem> GetSingleRecordMenuCmdItems(WipItem SelectedWipItem, cysafen.AppContext AppContext)
 		{
 			List<MenuCmdItem> cmditems = new List<MenuCmdItem>();
 
@@ -1280,7 +1280,7 @@ namespace wipdata
 			return cmditems;
 		}
 
-		public static List<MenuCmdItem> GetNonRecordMenuCmdItems(AppContext AppContext)
+		public static List<MenuCmdItem> GetNonRecordMenuCmdItems(cysafen.AppContext AppContext)
 		{
 			//NOTE: Development: Right now there are no right click menu options programmed for this record
 			List<MenuCmdItem> cmditems = new List<MenuCmdItem>();

@@ -297,7 +297,7 @@ namespace wipdata
 			{
 				// The final true argument is passed in both the DateTime and parsed-string paths,
 				// so both produce the same format.
-				return Globals.BuildSQLQueryDateString(this.WipItem.WipData.GlobalVars, (System.DateTime)ovalue, true);
+				return cysafen.Globals.BuildSQLQueryDateString(this.WipItem.WipData.GlobalVars, (System.DateTime)ovalue, true);
 			}
 
 			string ovalueString = ovalue.ToString();
@@ -309,7 +309,7 @@ namespace wipdata
 			}
 
 			System.DateTime ovalueDateTime = Globals.StringToDateTime(ovalueString);
-			return Globals.BuildSQLQueryDateString(this.WipItem.WipData.GlobalVars, ovalueDateTime, true);
+			return cysafen.Globals.BuildSQLQueryDateString(this.WipItem.WipData.GlobalVars, ovalueDateTime, true);
 		}
 
 		// get the sql friendly date and time string value. Normally used in the binding by data sources
@@ -325,7 +325,7 @@ namespace wipdata
 			if (ovalue is System.DateTime)
 			{
 				// Same handling as GetSqlDateOnlyStringValue, but the time part is kept.
-				return Globals.BuildSQLQueryDateTimeString(this.WipItem.WipData.GlobalVars, (System.DateTime)ovalue, true);
+				return cysafen.Globals.BuildSQLQueryDateTimeString(this.WipItem.WipData.GlobalVars, (System.DateTime)ovalue, true);
 			}
 
 			string ovalueString = ovalue.ToString();
@@ -335,7 +335,7 @@ namespace wipdata
 			}
 
 			System.DateTime ovalueDateTime = Globals.StringToDateTime(ovalueString);
-			return Globals.BuildSQLQueryDateTimeString(this.WipItem.WipData.GlobalVars, ovalueDateTime, true);
+			return cysafen.Globals.BuildSQLQueryDateTimeString(this.WipItem.WipData.GlobalVars, ovalueDateTime, true);
 		}
 
 

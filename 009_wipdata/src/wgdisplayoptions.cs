@@ -349,7 +349,7 @@ namespace wipdata
             // Only the display type has a fixed list of choices; every other property gets an
             // empty collection, whatever the All and None flags say.
             if (sProperty == PROP_WIPGROUP)
-                return new WIPGROUPConverter().GetStandardValues();
+                return new WIPGROUPConverter().GetStandardValues(null);
 
             return new TypeConverter.StandardValuesCollection(alComboBoxItems);
         }
