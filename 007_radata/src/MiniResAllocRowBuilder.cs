@@ -20,7 +20,7 @@ namespace radata
 
 		public static bool IsEnabled(RecordsetGridDisplayOptions DisplayOptions)
 		{
-			return DisplayOptions != null && DisplayOptions.MiniResAllocPosition != RecordsetGridDisplayOptions.POSITION.NONE;
+			return DisplayOptions != null && DisplayOptions.MiniResAllocPosition != 0; // MiniResAllocPositionConverter: 0 No, 1 Top, 2 Bottom
 		}
 
 		private static bool IsSpecificUserSelected(RecordsetGridDisplayOptions DisplayOptions, GlobalVars GlobalVars)
@@ -80,7 +80,7 @@ namespace radata
 				return;
 			if (!IsEnabled(DisplayOptions))
 				return;
-			bool bTopmost = DisplayOptions.MiniResAllocPosition == RecordsetGridDisplayOptions.POSITION.TOPMOST;
+			bool bTopmost = DisplayOptions.MiniResAllocPosition == 1; // Top
 			// Only the row at the configured edge is checked, so a repeat call on the same table
 			// sees its own earlier row there and adds nothing.
 			DataRow adoringRow = GridDataTable.Rows[bTopmost ? 0 : GridDataTable.Rows.Count - 1];
@@ -208,7 +208,7 @@ namespace radata
 					}
 				}
 
-				return Globals.ToJson(barTokens);
+				return cysafen.Globals.ToJson(barTokens);
 			}
 			catch (Exception) {
 				return "[]";

@@ -837,12 +837,12 @@ namespace radata
 			WhatIfTask.SetAssignmentByIds (String.Join (",", D.NewAssigneeIds));
 
 			List<string> AllUserIds = null;
-			WhatIfTask.GetAllAssignedUserIds (ref AllUserIds);
+			WhatIfTask.GetAllAssignedUserIds (out AllUserIds);
 			// A task left with no assignees at all is kept, just as an unassigned task from the
 			// database would be.
 			if (AllUserIds.Count > 0) {
 				List<string> ActualUserIds = null;
-				WhatIfTask.GetAssignedUsersAsActualUsers (ref ActualUserIds);
+				WhatIfTask.GetAssignedUsersAsActualUsers (out ActualUserIds);
 				if (ActualUserIds.Any (a => SelectedUserIds.IndexOf (a) >= 0) == false)
 					return false;
 			}
@@ -1287,7 +1287,7 @@ namespace radata
 			string sAssigned = TaskRow.Table.Columns.Contains ("UserIDs") ? TaskRow ["UserIDs"].ToString () : "";
 			if (sAssigned.Length == 0 && TaskRow.Table.Columns.Contains ("OwnerID"))
 				sAssigned = TaskRow ["OwnerID"].ToString ();
-			foreach (string sId in Globals.StringToList (sAssigned, ','))
+			foreach (string sId in cysafen.Globals.StringToList (sAssigned, ','))
 				if (SelectedUserIds.IndexOf (sId) >= 0 && Users.IndexOf (sId) < 0)
 					Users.Add (sId);
 			if (Users.Count == 0)
@@ -1518,7 +1518,7 @@ namespace radata
 				ArrayList UserAssignPercs = new ArrayList ();
 				ProjectTaskSet ThisTask = new ProjectTaskSet (GlobalVars);
 				ThisTask.QueryById (sTaskId);
-				ThisTask.GetAssignPercUserIds (ref UserGuids, ref UserAssignPercs);
+				ThisTask.GetAssignPercUserIds (out UserGuids, out UserAssignPercs);
 				bool bFound = false;
 				double dPercentagedDurationHrs = 0;
 				for (int nUser = 0, nNumUsers = UserGuids.Count; nUser < nNumUsers; nUser++) {
@@ -1854,13 +1854,13 @@ namespace radata
 			// lots of stuff just to get underlying users
 			UserSet GlobalUserSet = (new BaseDataSet (GlobalVars)).GetGlobalUserSet (false);
 			List<string> AssignedUserIds = new List<string> ();
-			ProjectTaskSet.GetAllAssignedUserIds (ref AssignedUserIds);
+			ProjectTaskSet.GetAllAssignedUserIds (out AssignedUserIds);
 			int iNumAssignedUsers = AssignedUserIds.Count;
 			if (iNumAssignedUsers == 0) {
 				// no users on the task, so use the project's assignments
 				string sProjectGuid = ProjectTaskSet.GetValue ("ProjectID");
 				OrgObjectSet WhoSet = new OrgObjectSet (GlobalVars);
-				WhoSet.QueryObjectAssignments (sProjectGuid, ref AssignedUserIds);
+				WhoSet.QueryObjectAssignments (sProjectGuid, out AssignedUserIds);
 				iNumAssignedUsers = AssignedUserIds.Count;
 			}
 			iNumAssignedUsers = Math.Max (iNumAssignedUsers, 1);
@@ -3664,7 +3664,7 @@ namespace radata
 				Load.StartDateEditable = !TaskSet.GetPropertyReadOnly ("StartDate_Property");
 				List<string> UserIds = null;
 				ArrayList Percs = null;
-				TaskSet.GetAssignPercUserIds (ref UserIds, ref Percs);
+				TaskSet.GetAssignPercUserIds (out UserIds, out Percs);
 				if (UserIds.Count > 0) {
 					for (int nShare = 0; nShare < UserIds.Count; nShare++) {
 						RaShare Share = new RaShare ();
@@ -3674,7 +3674,7 @@ namespace radata
 					}
 				} else {
 					List<string> Assigned = null;
-					TaskSet.GetAllAssignedUserIds (ref Assigned);
+					TaskSet.GetAllAssignedUserIds (out Assigned);
 					Assigned = Assigned.Where (x => !String.IsNullOrEmpty (x)).Distinct (StringComparer.OrdinalIgnoreCase).ToList ();
 					foreach (string sUser in Assigned) {
 						RaShare Share = new RaShare ();

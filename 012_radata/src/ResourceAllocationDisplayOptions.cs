@@ -54,7 +54,7 @@ namespace radata
         public override void ProcessNewPropertyObjectValue(string property, Object value)
         {
             string strValue = value as string;
-            int nIntValue = Globals.StringToLong(value);
+            int nIntValue = cysafen.Globals.StringToLong(value);
 
             // A drop-down choice arrives as a TreeListItem, and its IntValue replaces whatever the
             // string conversion produced.
@@ -142,7 +142,7 @@ namespace radata
             // Empty input returns before the base call, so existing values stay as they are.
             base.BuildPropertiesFromJsonString(PropertiesJsonString);
 
-            Dictionary<string, object> dicJSON = Globals.ParseJSON(PropertiesJsonString);
+            Dictionary<string, object> dicJSON = cysafen.Globals.ParseJSON(PropertiesJsonString);
 
             foreach (string sName in dicJSON.Keys)
             {
@@ -205,21 +205,21 @@ namespace radata
             if (lstPD == null) lstPD = new List<ContentPropertyDescriptor>();
 
             // View type  -> ViewType
-            lstPD.Add(new ContentPropertyDescriptor(this, PROP_VIEWTYPE,
+            lstPD.Add(new ContentPropertyDescriptor(this, PROP_VIEWTYPE, new Attribute[] {
                 (new CategorySorterAttribute("Display", 1, 15)),
                 (new DescriptionAttribute("Chart or grid type")),
                 (new BrowsableAttribute(true)),
                 (new PropertyOrderAttribute(1)),
-                (new TypeConverterAttribute(typeof(VIEWTYPEConverter)))
+                (new TypeConverterAttribute(typeof(VIEWTYPEConverter))) }
             ));
 
             // Time period  -> TimePeriod
-            lstPD.Add(new ContentPropertyDescriptor(this, PROP_TIMEPERIOD,
+            lstPD.Add(new ContentPropertyDescriptor(this, PROP_TIMEPERIOD, new Attribute[] {
                 (new CategorySorterAttribute("Display", 1, 15)),
                 (new DescriptionAttribute("Bars or columns for each time period")),
                 (new BrowsableAttribute(true)),
                 (new PropertyOrderAttribute(2)),
-                (new TypeConverterAttribute(typeof(TIMEPERIODConverter)))
+                (new TypeConverterAttribute(typeof(TIMEPERIODConverter))) }
             ));
 
             return lstPD;
@@ -236,10 +236,10 @@ namespace radata
             switch (sProperty)
             {
                 case PROP_VIEWTYPE:
-                    return new VIEWTYPEConverter().GetStandardValues();
+                    return new VIEWTYPEConverter().GetStandardValues(null);
 
                 case PROP_TIMEPERIOD:
-                    return new TIMEPERIODConverter().GetStandardValues();
+                    return new TIMEPERIODConverter().GetStandardValues(null);
             }
 
             return new TypeConverter.StandardValuesCollection(lstStringChoices);
