@@ -228,7 +228,7 @@ namespace bcdata
                         InventorySet inventorySet = new InventorySet(GlobalVars);
                         // Each template expense takes exactly one unit off the template's linked
                         // stock item. The BomID read above does not change stock here.
-                        inventorySet.AdjustQtyInStock(sTemplateInventoryId, -1.0, (int)InventorySet.IdType.IdType_Id);
+                        inventorySet.AdjustQtyInStock(sTemplateInventoryId, -1.0, 2);      // 2 = Job (the action, as in 001's copy)
                     }
                     return true;
                 }
@@ -1028,7 +1028,7 @@ namespace bcdata
                 string sMissingScanName = "";
                 // The script is not run when a required scan is missing; the status shows the name
                 // of that scan.
-                if (!scriptSet.CheckRequiredScans(BuildScansDictionary(), ref sMissingScanName))
+                if (!scriptSet.CheckRequiredScans(BuildScansDictionary(), out sMissingScanName))
                 {
                     StatusLabel_Text = "Script: " + scriptSet.GetValue("Name") + ": " + sMissingScanName;
                     StatusLabel_ForeColor = Color.Red;
