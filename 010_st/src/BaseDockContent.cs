@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 using cysafen;
 using Globals = cysafen.Globals;
 using rptdata;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 
 namespace st
 {

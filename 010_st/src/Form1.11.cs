@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using cysafen;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 
 namespace st
 {

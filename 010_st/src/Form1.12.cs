@@ -9,7 +9,7 @@ using cysafen;
 using System.Net.Sockets;
 using System.Speech.Synthesis;
 using System.Threading;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
 using Google.Apis.Sheets.v4;

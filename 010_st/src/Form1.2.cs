@@ -4,7 +4,7 @@ using Google.Apis.Services;
 using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
 using Google.Apis.Util.Store;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -161,7 +161,7 @@ namespace st
             try
             {
                 //Init the Dock Panel Theme - it doesn't have a control
-                dockPanel.Theme = new ST.WinFormsUI.Docking.VS2015BlueTheme();
+                dockPanel.Theme = new WeifenLuo.WinFormsUI.Docking.VS2015BlueTheme();
                 dockPanel.DefaultFloatWindowSize = new System.Drawing.Size(900, 700);
 
                 //0, Load the user credentials

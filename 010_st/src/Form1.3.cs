@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using System.Xml.Linq;
 using System.Speech.Synthesis;
 using cysafen;

@@ -9,7 +9,7 @@ using rptdata;
 using radata;
 using bcdata;
 using wipdata;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 
 namespace st
 {

@@ -6,7 +6,7 @@ using System.Security.Policy;
 using System.Windows.Forms;
 using System.Windows.Forms.Extras.Classes;
 using System.Xml.Linq;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using rptdata;
 using st;
 using cysafen;

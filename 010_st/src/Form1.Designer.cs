@@ -34,7 +34,7 @@ namespace st
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
 			this.SaveButton = new System.Windows.Forms.Button();
 			this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-			this.dockPanel = new ST.WinFormsUI.Docking.DockPanel();
+			this.dockPanel = new WeifenLuo.WinFormsUI.Docking.DockPanel();
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
 			this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
 			this.toolStripStatusLabelEmpty = new System.Windows.Forms.ToolStripStatusLabel();
@@ -259,15 +259,15 @@ namespace st
 								| System.Windows.Forms.AnchorStyles.Left)
 								| System.Windows.Forms.AnchorStyles.Right)));
 			this.dockPanel.BackColor = System.Drawing.Color.White;
-			this.dockPanel.DocumentStyle = ST.WinFormsUI.Docking.DocumentStyle.DockingWindow;
+			this.dockPanel.DocumentStyle = WeifenLuo.WinFormsUI.Docking.DocumentStyle.DockingWindow;
 			this.dockPanel.Location = new System.Drawing.Point( 0, 156);
 			this.dockPanel.Name = "dockPanel";
 			this.dockPanel.Size = new System.Drawing.Size( 1669, 713);
 			this.dockPanel.TabIndex = 3;
 			this.dockPanel.ActiveDocumentChanged += new System.EventHandler(this.dockPanel_ActiveDocumentChanged);
 			this.dockPanel.ActivePaneChanged += new System.EventHandler(this.dockPanel_ActivePaneChanged);
-			this.dockPanel.ContentAdded += new System.EventHandler<ST.WinFormsUI.Docking.DockContentEventArgs>(dockPanel_ContentAdded);
-            this.dockPanel.ContentRemoved += new System.EventHandler<ST.WinFormsUI.Docking.DockContentEventArgs>(DockPanel_ContentRemoved);
+			this.dockPanel.ContentAdded += new System.EventHandler<WeifenLuo.WinFormsUI.Docking.DockContentEventArgs>(dockPanel_ContentAdded);
+            this.dockPanel.ContentRemoved += new System.EventHandler<WeifenLuo.WinFormsUI.Docking.DockContentEventArgs>(DockPanel_ContentRemoved);
             // 
             // statusStrip1
             // 

@@ -14,8 +14,8 @@ using Google.Apis.Drive.v3;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
 using System.Speech.Synthesis;
-using ST.WinFormsUI.Docking;
-using ST.WinFormsUI.Docking.ThemeVS2015;
+using WeifenLuo.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.ThemeVS2015;
 using System.Reflection;
 using Google.Apis.Sheets.v4;
 
@@ -52,9 +52,9 @@ namespace st
         const int MAX_CLOSED_DOCUMENT_TABS = 20;
 
         private static PropertyInfo s_TabsProperty = typeof(DockPane).GetProperty("Tabs", BindingFlags.NonPublic | BindingFlags.Instance);
-        private static PropertyInfo s_TabCollectionCountProperty = typeof(DockPane).GetNestedType("TabCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Count");
-        private static PropertyInfo s_TabCollectionItemProperty = typeof(DockPane).GetNestedType("TabCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Item");
-        private static PropertyInfo s_TabRectangleProperty = typeof(DockPane).GetNestedType("Tab", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Rectangle");
+        private static PropertyInfo s_TabCollectionCountProperty = typeof(DockPaneStripBase).GetNestedType("TabCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Count");
+        private static PropertyInfo s_TabCollectionItemProperty = typeof(DockPaneStripBase).GetNestedType("TabCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Item");
+        private static PropertyInfo s_TabRectangleProperty = typeof(DockPaneStripBase).GetNestedType("Tab", BindingFlags.NonPublic | BindingFlags.Instance).GetProperty("Rectangle");
 
         private DottedLineHighlighter DottedLineHighlighter;
         private Control GlowAroundCtrl;

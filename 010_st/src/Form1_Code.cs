@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using System.Windows.Forms.Ribbon;
+using static System.Windows.Forms.Ribbon;
 using cal = ical.net;
 using System.Net.Sockets;
 using cysafen;
@@ -16,7 +16,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms.Design;
 using System.Data.Common;
 using System.Net.Mail;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using System.Xml.Linq;
 
 

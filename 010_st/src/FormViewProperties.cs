@@ -10,7 +10,7 @@ namespace st
     public class FormViewProperties : BaseDockContent
     {
         // The active/parent document
-        private ST.WinFormsUI.Docking.DockContent DockContent;
+        private WeifenLuo.WinFormsUI.Docking.DockContent DockContent;
 
         // The object of the current PropertyGrid - class derived from BaseDataSet
         private object DisplayObject;

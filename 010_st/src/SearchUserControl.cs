@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Drawing.Text;
 using System.Windows.Forms.VisualStyles;
-using ST.WinFormsUI.Docking;
+using WeifenLuo.WinFormsUI.Docking;
 using cysafen;
 using st;
 
