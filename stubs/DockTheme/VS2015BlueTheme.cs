@@ -1,6 +1,8 @@
 // Stand-in for the DockPanelSuite VS2015 theme package: VS2015BlueTheme, the theme st sets on its
 // DockPanel before any pane shows. It takes DockPanelSuite's own default factories and adds a pane
-// strip that draws each pane's tabs (VS2015DockPaneStrip), so views can be told apart and switched.
+// strip that draws each pane's tabs (VS2015DockPaneStrip) and a tool window caption (VS2015DockPaneCaption),
+// so views can be told apart, switched and closed, and
+// keeps the auto-hide strip behind the docked windows (VS2015AutoHideStripFactory).
 using System;
 using System.Reflection;
 using WeifenLuo.WinFormsUI.ThemeVS2015;
@@ -21,6 +23,8 @@ namespace WeifenLuo.WinFormsUI.Docking
 					p.SetValue(Extender, factory, null);
 			}
 			Extender.DockPaneStripFactory = new VS2015DockPaneStripFactory();
+			Extender.DockPaneCaptionFactory = new VS2015DockPaneCaptionFactory();
+			Extender.AutoHideStripFactory = new VS2015AutoHideStripFactory(Extender.AutoHideStripFactory);
 		}
 	}
 }
