@@ -277,7 +277,7 @@ namespace cysafen
 		/// A change can count as neither. It cannot count as both while LoadTolerance is not
 		/// negative. Periods starting before FirstWeek are ignored.
 		/// </summary>
-		public static (int, int) CountLoadEffects(List<AiLoadChange> Changes, DateTime? FirstWeek = null)
+		public static (int Relieved, int Created) CountLoadEffects(List<AiLoadChange> Changes, DateTime? FirstWeek = null)
 		{
 			int relieved = 0;
 			int overloaded = 0;
