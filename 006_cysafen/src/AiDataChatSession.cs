@@ -87,7 +87,7 @@ namespace cysafen
             }
 
             // A KindNone request still sets EntryPoint above but builds no scope.
-            if (ScopeRequest != null && ScopeRequest.Kind != AiScopeRequest.KindNone)
+            if (ScopeRequest != null && ScopeRequest.Kind != AiToolScope.KindNone)
             {
                 string sError2;
                 AiToolScope Scope = AiToolSet.BuildScope(Ctx, ScopeRequest, out sError2);
@@ -329,7 +329,7 @@ namespace cysafen
             // The only state this writes is Ctx.MainWindowDrift. It is cleared when there is no
             // candidate or the candidate matches, and otherwise set to the candidate's
             // description. This runs without StateLock.
-            if (R == null || R.Kind == AiScopeRequest.KindNone)
+            if (R == null || R.Kind == AiToolScope.KindNone)
             {
                 Ctx.MainWindowDrift = "";
                 return null;

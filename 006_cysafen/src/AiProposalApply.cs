@@ -665,7 +665,7 @@ namespace cysafen
             {
                 if (!Preflight(ctx, P, false, out sError))
                     return false;
-                if (P.State != AiProposalState.Pending)
+                if (P.State != AiProposalState.Proposed)
                 {
                     sError = StateText(P);
                     return false;
@@ -689,7 +689,7 @@ namespace cysafen
             {
                 if (!Preflight(ctx, P, true, out sError))
                     return false;
-                if (P.State != AiProposalState.Pending)
+                if (P.State != AiProposalState.Proposed)
                 {
                     sError = StateText(P);
                     return false;

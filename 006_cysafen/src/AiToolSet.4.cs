@@ -39,7 +39,7 @@ namespace cysafen
   // Translate a data cell into the language of the result: a person's name becomes
   // the run's fixed alias (User 1, User 2) when the "do not show user names" option
   // is on.
-  private static object Out(AiToolContext ctx, AiField f, object v, bool bTruncate)
+  private static object Out(AiToolContext ctx, AiField f, object v, bool bTruncate = true)
   {
    string s;
    // This check runs before the null check, so a null or DBNull person value is also passed

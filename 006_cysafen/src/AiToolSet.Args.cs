@@ -176,6 +176,15 @@ namespace cysafen
         // the order their ? appear.
         internal static string BuildWhere(AiToolContext ctx, AiEntity E, List<object> Filters, List<object> P)
         {
+            List<string> Conds = BuildConditions(ctx, E, Filters, P);
+            string sScope = E.RowScope != null ? E.RowScope(ctx.gv, ctx, P) : "";
+            if (!string.IsNullOrEmpty(sScope)) Conds.Add(sScope);
+            return Conds.Count == 0 ? "" : "WHERE " + string.Join(" AND ", Conds);
+        }
+
+        // One condition per filter, its values added to P in order; no row scope.
+        static List<string> BuildConditions(AiToolContext ctx, AiEntity E, List<object> Filters, List<object> P)
+        {
             var Conds = new List<string>();
             for (int i = 0; i < (Filters ?? new List<object>()).Count; i++)
             {
@@ -226,9 +235,7 @@ namespace cysafen
                 Conds.Add(F.Expression + " " + (sOp == "!=" ? "<>" : sOp) + " ?");
                 P.Add(cv);
             }
-            string sScope = E.RowScope != null ? E.RowScope(ctx.gv, ctx, P) : "";
-            if (!string.IsNullOrEmpty(sScope)) Conds.Add(sScope);
-            return Conds.Count == 0 ? "" : "WHERE " + string.Join(" AND ", Conds);
+            return Conds;
         }
 
         // The visible subset of given ids of one entity, queried in batches of 500.
