@@ -172,10 +172,10 @@ namespace cysafen
                 new BaseDataSet(gv).GetUserSet(sUserId2, true);
                 int nAuthType = Login.GetAuthTypeThroughParents(sUserId2, out string ldapSetting);
                 // An auth type of 0 is treated as a local password account.
-                if (nAuthType == 0) nAuthType = (int)AuthenticateMethod.FenmeNex;
+                if (nAuthType == 0) nAuthType = (int)AuthType.AUTH_INTERNAL_ACCOUNT;
                 string sLogin = Login.GetName();
 
-                if (nAuthType == (int)AuthenticateMethod.ActiveDirectory)
+                if (nAuthType == (int)AuthType.AUTH_LDAP_ACCOUNT)
                 {
                     if (string.IsNullOrEmpty(ldapSetting)) return FailCounted(gv, sKey, sAccountKey, sIpKey, "Active Directory user without an LDAP setting", out sError);
                     if (!Globals.AuthenticateActiveDirectory(ldapSetting, sLogin, sPassword, out string AdError))
