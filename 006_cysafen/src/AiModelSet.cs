@@ -2830,7 +2830,7 @@ namespace cysafen
                 if (!string.IsNullOrEmpty(sTaskGuid))
                     taskSet.QueryById(sTaskGuid);
                 else if (taskEl.TryGetProperty("name", out JsonElement taskNameEl) && taskNameEl.ValueKind == JsonValueKind.String)
-                    taskSet.QueryByName(taskNameEl.GetString() ?? "", ParseSummary.sProjectId);
+                    taskSet.QueryByName(taskNameEl.GetString() ?? "", ParseSummary.sProjectId, "");
 
                 bool bDeleted = taskEl.TryGetProperty("deleted", out JsonElement deletedEl) && deletedEl.ValueKind == JsonValueKind.True;
 
