@@ -68,6 +68,11 @@ namespace Tests
                 Assert.Equal(3600, R[3]);
                 Assert.Equal("Design", R[4]);
             }
+            // money keeps fractions in computed columns whatever the first row holds
+            Exec("INSERT INTO Tasks (GUID, Rate) VALUES ('g0', 10)");
+            var Computed = new DataTable();
+            new OleDbDataAdapter("SELECT Rate * 1 AS r FROM Tasks ORDER BY GUID", Cn).Fill(Computed);
+            Assert.Equal(12.5, Convert.ToDouble(Computed.Rows[1]["r"]));
             var Schema = Cn.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, "dbo", "Tasks", null });
             Assert.Equal(9, Schema.Rows.Count);
             Assert.Equal("ProjectID", Schema.Rows[8]["COLUMN_NAME"]);

@@ -8,7 +8,7 @@
 //  and CONVERT(type, x[, style]); '+' next to a string operand -> '||'; N'..' literals;
 //  DATEADD/DATEDIFF/DATEPART(part, ...) with the part passed as text to the registered functions;
 //  YEAR/MONTH/DAY/GETDATE registered; column types in CREATE TABLE / ALTER TABLE ADD
-//  (nvarchar(max) -> nvarchar, varbinary(max) -> varbinary, text columns COLLATE NOCASE, which
+//  (nvarchar(max) -> nvarchar, varbinary(max) -> varbinary, money -> money REAL, text columns COLLATE NOCASE, which
 //  compares case-insensitively as SQL Server's default collation does); table-qualified columns
 //  in INSERT column lists and UPDATE ... SET targets; each '?' becomes @p1, @p2, ...
 using System.Collections.Concurrent;
@@ -402,12 +402,15 @@ namespace System.Data.OleDb
 			}
 		}
 
-		// [Col] type[(n|max)] ... : (max) goes, and text types compare without case.
+		// [Col] type[(n|max)] ... : (max) goes, money/decimal get REAL affinity ("money REAL"), and
+		// text types compare without case.
 		private static List<Node> ColumnDef(List<Node> D)
 		{
 			if (D.Count < 2) return D;
 			string sType = Upper(D[1]);
 			if (D.Count > 2 && D[2].IsGroup && D[2].Kids.Count == 1 && Upper(D[2].Kids[0]) == "MAX") D.RemoveAt(2);
+			// exact numbers keep REAL storage, so whole and fractional values sum alike
+			if (sType.Contains("MONEY") || sType == "DECIMAL" || sType == "NUMERIC" || sType == "CURRENCY") D.Insert(2, new Node { T = new Tok(K.Word, "REAL") });
 			bool bCollate = D.Exists(N => Upper(N) == "COLLATE");
 			if (IsCharType(sType) && !bCollate)
 			{
