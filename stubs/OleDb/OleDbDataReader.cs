@@ -44,12 +44,17 @@ namespace System.Data.OleDb
 			if (Types == null) Types = new Type[Inner.FieldCount];
 			if (Types[i] == null)
 			{
-				Type T = TypeOfDeclared(Inner.GetDataTypeName(i));
-				if (T == null)
+				Type T;
+				try
 				{
-					T = Inner.GetFieldType(i);
-					if (T == typeof(long)) T = typeof(int);
+					T = TypeOfDeclared(Inner.GetDataTypeName(i));
+					if (T == null)
+					{
+						T = Inner.GetFieldType(i);
+						if (T == typeof(long)) T = typeof(int);
+					}
 				}
+				catch (Exception) { T = typeof(object); }
 				Types[i] = T;
 			}
 			return Types[i];

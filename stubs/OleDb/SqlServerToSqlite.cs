@@ -7,7 +7,7 @@
 //  LEFT/RIGHT/SUBSTRING -> SUBSTR; CHARINDEX -> INSTR; CAST(x AS date|datetime|numeric(p,s)|...)
 //  and CONVERT(type, x[, style]); '+' next to a string operand -> '||'; N'..' literals;
 //  DATEADD/DATEDIFF/DATEPART(part, ...) with the part passed as text to the registered functions;
-//  YEAR/MONTH/DAY/GETDATE registered; column types in CREATE TABLE / ALTER TABLE ADD
+//  YEAR/MONTH/DAY/GETDATE registered; Access #date# literals -> 'yyyy-MM-dd HH:mm:ss'; column types in CREATE TABLE / ALTER TABLE ADD
 //  (nvarchar(max) -> nvarchar, varbinary(max) -> varbinary, money -> money REAL, text columns COLLATE NOCASE, which
 //  compares case-insensitively as SQL Server's default collation does); table-qualified columns
 //  in INSERT column lists and UPDATE ... SET targets; each '?' becomes @p1, @p2, ...
@@ -67,6 +67,18 @@ namespace System.Data.OleDb
 				if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; continue; }
 				if (c == '/' && i + 1 < n && s[i + 1] == '*') { int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? n : e + 2; continue; }
 				if ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\'') { i++; c = '\''; }
+				if (c == '#' && i + 1 < n && char.IsDigit(s[i + 1]))
+				{
+					// Access date literal #03/05/2024# or #2024-03-05 10:00:00#
+					int e = s.IndexOf('#', i + 1);
+					DateTime d;
+					if (e > 0 && e - i < 32 && DateTime.TryParse(s.Substring(i + 1, e - i - 1), CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+					{
+						L.Add(new Tok(K.Str, "'" + OleDbParameter.FormatDate(d) + "'"));
+						i = e + 1;
+						continue;
+					}
+				}
 				if (c == '\'' || c == '[' || c == '"')
 				{
 					char cEnd = c == '[' ? ']' : c;
@@ -77,7 +89,10 @@ namespace System.Data.OleDb
 						j++;
 					}
 					if (j >= n) throw new FormatException("Unclosed quotation mark in " + s);
-					L.Add(new Tok(c == '\'' ? K.Str : K.Ident, s.Substring(i, j - i + 1)));
+					string sTok = s.Substring(i, j - i + 1);
+					// '2024-03-05T10:00:00' compares as the stored '2024-03-05 10:00:00'
+					if (c == '\'' && sTok.Length >= 18 && sTok[11] == 'T' && char.IsDigit(sTok[1]) && sTok[5] == '-' && sTok[8] == '-' && char.IsDigit(sTok[12])) sTok = sTok.Substring(0, 11) + " " + sTok.Substring(12);
+					L.Add(new Tok(c == '\'' ? K.Str : K.Ident, sTok));
 					i = j + 1;
 					continue;
 				}
