@@ -1,7 +1,8 @@
 // Stand-in for System.Data.OleDb.OleDbParameter and OleDbParameterCollection (System.Data.dll).
 // Parameters bind by position to the '?' markers, as with OLE DB; the names are ignored.
 // ToSqliteValue turns the value into what the SQLite file stores: dates as
-// "yyyy-MM-dd HH:mm:ss[.fff]" text, booleans as 1/0, decimals as doubles.
+// "yyyy-MM-dd HH:mm:ss[.fff]" text, booleans as 1/0, decimals as doubles; a text value longer
+// than a set Size is cut to Size characters, as OLE DB sends it.
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -141,7 +142,8 @@ namespace System.Data.OleDb
 						return Convert.ToDouble(v, CultureInfo.InvariantCulture);
 					case OleDbType.VarWChar: case OleDbType.WChar: case OleDbType.VarChar: case OleDbType.Char:
 					case OleDbType.LongVarWChar: case OleDbType.LongVarChar: case OleDbType.BSTR:
-						if (s != null) return s;
+						// as OLE DB, Size caps the characters sent (0 sends all)
+						if (s != null) return Size > 0 && s.Length > Size ? s.Substring(0, Size) : s;
 						if (v is byte[]) return v;
 						return Convert.ToString(v, CultureInfo.InvariantCulture);
 				}
