@@ -73,7 +73,7 @@ namespace System.Data.OleDb
 			}
 			try
 			{
-				var R = Cmd.ExecuteReader((behavior & CommandBehavior.CloseConnection) != 0 ? CommandBehavior.Default : CommandBehavior.Default);
+				var R = Cmd.ExecuteReader();
 				return new OleDbDataReader(R, Cmd, (behavior & CommandBehavior.CloseConnection) != 0 ? Connection : null);
 			}
 			catch (SqliteException E) { Cmd.Dispose(); throw Wrap(E); }
