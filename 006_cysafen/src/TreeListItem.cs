@@ -133,6 +133,9 @@ namespace cysafen
             Image = null;
             IndentLevel = 0;
         }
+        public TreeListItem(String sText, string sValue, Image Img) : this(sText, sValue, Img, 0)
+        {
+        }
         public TreeListItem(String sText, string sValue, Image Img, int IndLevel)
         {
             Text = sText;
