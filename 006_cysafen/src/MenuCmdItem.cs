@@ -563,6 +563,7 @@ namespace cysafen
         /// looked up for a non-empty imagename; otherwise it stays null, and the same holds in
         /// every constructor below.
         /// </summary>
+        [System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // calls with null for prompt/action name come here
         public MenuCmdItem(string text, string imagename = "", BaseDataSet Sender = null, BaseDataSet Target = null, Prompt prompt = null, AppContext context = null)
         {
             Text = text;

@@ -36,7 +36,7 @@ namespace cysafen
                 if (string.IsNullOrEmpty(sName))
                     continue;
 
-                Items.Add(new TreeListItem(sName, sId, Images.GetImageStatic((long)Images.RECORD_PORTFOLIO_ENABLED), 0));
+                Items.Add(new TreeListItem(sName, sId, Images.GetImageStatic(Images.RECORD_PORTFOLIO_ENABLED), 0));
             }
         }
 
@@ -52,7 +52,7 @@ namespace cysafen
                 if (string.IsNullOrEmpty(sName))
                     continue;
 
-                Items.Add(new TreeListItem(sName, sId, Images.GetImageStatic((long)Images.RECORD_ASSYLINE_ENABLED), 0));
+                Items.Add(new TreeListItem(sName, sId, Images.GetImageStatic(Images.RECORD_ASSYLINE_ENABLED), 0));
             }
         }
 
@@ -828,11 +828,11 @@ namespace cysafen
 
             return new System.ComponentModel.TypeConverter.StandardValuesCollection(
                 new ArrayList {
-                    new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0),
-                    new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0),
-                    new TreeListItem("By project rates", "By project rates", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0),
-                    new TreeListItem("By role rates", "By role rates", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0),
-                    new TreeListItem(BILLING_BYOPTY, BILLING_BYOPTY, Images.GetImageStatic((long)Images.BILLING_ENABLED), 0)
+                    new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0),
+                    new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0),
+                    new TreeListItem("By project rates", "By project rates", Images.GetImageStatic(Images.BILLING_ENABLED), 0),
+                    new TreeListItem("By role rates", "By role rates", Images.GetImageStatic(Images.BILLING_ENABLED), 0),
+                    new TreeListItem(BILLING_BYOPTY, BILLING_BYOPTY, Images.GetImageStatic(Images.BILLING_ENABLED), 0)
                 });
         }
 
@@ -847,33 +847,33 @@ namespace cysafen
             {
                 case 0:
                 case 3:
-                    choices.Add(new TreeListItem(SALARY_BYUNRD, SALARY_BYUNRD, Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem(SALARY_BYUNRD, SALARY_BYUNRD, Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 case 1:
-                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem(SALARY_BYUDEF, SALARY_BYUDEF, Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem(SALARY_BYUDEF, SALARY_BYUDEF, Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 case 2:
                 case 4:
-                    choices.Add(new TreeListItem(SALARY_BYUNRD, SALARY_BYUNRD, Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem("By project rates", "By project rates", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem(SALARY_BYUNRD, SALARY_BYUNRD, Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By project rates", "By project rates", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 case 5:
-                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 case 6:
                 case 7:
-                    choices.Add(new TreeListItem("By role rates", "By role rates", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem("By user rates", "By user rates", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By role rates", "By role rates", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By user rates", "By user rates", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 case 8:
-                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem(SALARY_BYUDEF, SALARY_BYUDEF, Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem(SALARY_BYUDEF, SALARY_BYUDEF, Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
                 default:
-                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
-                    choices.Add(new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic((long)Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By user rates (Override by project)", "By user rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
+                    choices.Add(new TreeListItem("By category rates (Override by project)", "By category rates (Override by project)", Images.GetImageStatic(Images.BILLING_ENABLED), 0));
                     break;
             }
             

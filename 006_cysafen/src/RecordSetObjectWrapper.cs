@@ -155,7 +155,7 @@ public class RecordsetPropertyDescriptor : PropertyDescriptor
       sDbColumn=DbColumn;
    }
 
-   public RecordsetPropertyDescriptor (BaseDataSet Record, string name, string DbColumn, Attribute[] attrs) : base(name, attrs)
+   public RecordsetPropertyDescriptor (BaseDataSet Record, string name, string DbColumn, params Attribute[] attrs) : base(name, attrs)
    {
       Recordset = Record;
       sProperty = name;

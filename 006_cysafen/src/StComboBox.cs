@@ -103,7 +103,7 @@ namespace cysafen
         /// Pads the name with totalCategories - categoryPos tabs. Position 1 of 15 gets 14 tabs,
         /// and position 15 gets none. Keep categoryPos within totalCategories.
         /// </summary>
-        public CategorySorterAttribute(string category, ushort categoryPos, ushort totalCategories = 15) :
+        public CategorySorterAttribute(string category, int categoryPos, int totalCategories = 15) :
             base(category.PadLeft(category.Length + (totalCategories - categoryPos), NonPrintableChar)) { }
 
         public static string FindCategorySorterName(List<RecordsetPropertyDescriptor> Properties, string sFindCategory)

@@ -37,7 +37,7 @@ namespace st
              // Show the wait cursor
             Cursor.Current = Cursors.WaitCursor;
             // Show the grid
-            FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.CUSTOMCOLUMNS.ToString());
+            FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.CUSTOMCOLUMNSGRID.ToString());
             if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
             {
                 oFormRecordsetDockContent.Show();
@@ -797,7 +797,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormTextboxDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.APPROVETIME.ToString());
+			FormRecordsetDockContent oFormTextboxDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.APPROVETIMESHEETS.ToString());
 			// A grid that was found but has no DockPanel has been closed, so a new one is added
 			// instead of calling Show on it.
 			if (oFormTextboxDockContent != null && oFormTextboxDockContent.DockPanel != null)
@@ -824,7 +824,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormTextboxDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.LOCKDATERANGES.ToString());
+			FormRecordsetDockContent oFormTextboxDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString());
 			if (oFormTextboxDockContent != null && oFormTextboxDockContent.DockPanel != null)
 			{
 				oFormTextboxDockContent.Show();
@@ -847,7 +847,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.MILESTONES.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.MILESTONEGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -869,7 +869,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILACCOUNTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILACCOUNTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -889,7 +889,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILOUTBOX.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILOUTBOXGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -909,7 +909,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILSENT.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EMAILSENTGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -929,7 +929,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.REQUIREDSCANS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODEREQGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -949,7 +949,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODEMACROS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODEMACROSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -969,7 +969,7 @@ namespace st
             // Show the wait cursor
             Cursor.Current = Cursors.WaitCursor;
             // Show the grid
-            FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODERULES.ToString());
+            FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODERULESGRID.ToString());
             if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
             {
                 oFormRecordsetDockContent.Show();
@@ -990,7 +990,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.CUSTOMREPORTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.CUSTOMREPORTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -1018,7 +1018,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDREPORTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDULEDREPORTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -1039,7 +1039,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDIMPORTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDULEDIMPORTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -1060,7 +1060,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDEXPORTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDULEDEXPORTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();
@@ -1082,7 +1082,7 @@ namespace st
 			// Show the wait cursor
 			Cursor.Current = Cursors.WaitCursor;
 			// Show the grid
-			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDSCRIPTS.ToString());
+			FormRecordsetDockContent oFormRecordsetDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCHEDULEDSCRIPTSGRID.ToString());
 			if (oFormRecordsetDockContent != null && oFormRecordsetDockContent.DockPanel != null)
 			{
 				oFormRecordsetDockContent.Show();

@@ -763,7 +763,7 @@ namespace st
         /// </summary>
         private bool HasSavableDockLayoutTabs()
         {
-            string sWip = cysafen.BaseDataSet.CONTENTTYPE.Timesheet.ToString();
+            string sWip = cysafen.BaseDataSet.CONTENTTYPE.TIMESHEET.ToString();
 
             foreach (BaseDockContent DockContent in GetDocumentTabsInVisualOrder())
             {
@@ -872,7 +872,7 @@ namespace st
             if (string.IsNullOrEmpty(sType))
                 return null;
 
-            bool bRa = string.Equals(sType, BaseDataSet.CONTENTTYPE.ResourceAllocation.ToString(), StringComparison.OrdinalIgnoreCase);
+            bool bRa = string.Equals(sType, BaseDataSet.CONTENTTYPE.RAVIEW.ToString(), StringComparison.OrdinalIgnoreCase);
             bool bWip = string.Equals(sType, "Work In Progress", StringComparison.OrdinalIgnoreCase);
 
             string sMethod = null;

@@ -683,7 +683,7 @@ namespace st
                 return;
 
             //Refresh the licenses view if it's showing
-            BaseDockContent LicensesContent = FindDockContentByDescription(cysafen.BaseDataSet.CONTENTTYPE.LICENSES.ToString());
+            BaseDockContent LicensesContent = FindDockContentByDescription(cysafen.BaseDataSet.CONTENTTYPE.LICENSESGRID.ToString());
             if (LicensesContent != null && LicensesContent == ActiveDockContent)
                 ActiveDockContent.RebuildOnTimer(false, 100);
 

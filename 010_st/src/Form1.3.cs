@@ -599,7 +599,7 @@ namespace st
         {
             FormHomeAllViews FormHomeAllViews = new FormHomeAllViews(this);
             FormHomeAllViews.DisplayOptions = new BaseDisplayOptions(Program.GlobalVars);
-            FormHomeAllViews.sContentDescription = BaseDataSet.CONTENTTYPE.HOME_ALL_VIEWS.ToString();
+            FormHomeAllViews.sContentDescription = BaseDataSet.CONTENTTYPE.HOMEALLVIEWS.ToString();
             FormHomeAllViews.Text = "Home (All Views)";
             FormHomeAllViews.TabText = "Home (All Views)";
             FormHomeAllViews.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -614,7 +614,7 @@ namespace st
             // The description comes from the content type name. FindDockContentByDescription
             // matches on this string, so renaming an enum member changes which saved views are
             // found.
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTTASK).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJTASKGRID).ToString();
             FormRecordsetGridView.Text = "Project Tasks";
             FormRecordsetGridView.TabText = "Project Tasks";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -638,7 +638,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOG_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGGRID).ToString();
             FormRecordsetGridView.Text = "Time Logs";
             FormRecordsetGridView.TabText = "Time Logs";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -649,7 +649,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new ProjectTaskSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTTASK_CALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJTASKCALENDAR).ToString();
             FormRecordsetCalendarView.Text = "Project Task Calendar";
             FormRecordsetCalendarView.TabText = "Project Task Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -660,7 +660,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOG_CALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGCALENDAR).ToString();
             FormRecordsetCalendarView.Text = "Time Log Calendar";
             FormRecordsetCalendarView.TabText = "Time Log Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -671,7 +671,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOG_CHART).ToString();
+            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGCHART).ToString();
             FormRecordsetChartView.Text = "Time Log Chart";
             FormRecordsetChartView.TabText = "Time Log Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -682,7 +682,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSE_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSEGRID).ToString();
             FormRecordsetGridView.Text = "Expenses";
             FormRecordsetGridView.TabText = "Expenses";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -693,7 +693,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSE_CALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSECALENDAR).ToString();
             FormRecordsetCalendarView.Text = "Expenses Calendar";
             FormRecordsetCalendarView.TabText = "Expenses Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -704,7 +704,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSE_CHART).ToString();
+            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSECHART).ToString();
             FormRecordsetChartView.Text = "Expense Chart";
             FormRecordsetChartView.TabText = "Expense Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -715,7 +715,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTemplateSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETEMPLATE_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETEMPLATEGRID).ToString();
             FormRecordsetGridView.Text = "Expense Templates";
             FormRecordsetGridView.TabText = "Expense Templates";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -726,7 +726,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseAccountSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSEACCOUNT_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSEACCNTGRID).ToString();
             FormRecordsetGridView.Text = "Expense Accounts";
             FormRecordsetGridView.TabText = "Expense Accounts";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -737,7 +737,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTypeSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETYPE_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETYPEGRID).ToString();
             FormRecordsetGridView.Text = "Expense Types";
             FormRecordsetGridView.TabText = "Expense Types";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -748,7 +748,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTripSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETRIP_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETRIPGRID).ToString();
             FormRecordsetGridView.Text = "Expense Trips";
             FormRecordsetGridView.TabText = "Expense Trips";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -759,7 +759,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new UserSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.USER_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.USERSGRID).ToString();
             FormRecordsetGridView.Text = "Users";
             FormRecordsetGridView.TabText = "Users";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -770,7 +770,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ProjectSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECT_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTSGRID).ToString();
             FormRecordsetGridView.Text = "Projects";
             FormRecordsetGridView.TabText = "Projects";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -781,7 +781,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new ProjectSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTREVENUE_CHART).ToString();
+            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTREVENUECHART).ToString();
             FormRecordsetChartView.Text = "Project Revenue";
             FormRecordsetChartView.TabText = "Project Revenue";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -792,7 +792,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new SubprojectSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.SUBPROJECT_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.SUBPROJECTSGRID).ToString();
             FormRecordsetGridView.Text = "Subprojects";
             FormRecordsetGridView.TabText = "Subprojects";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -803,7 +803,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ClientSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CLIENT_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CLIENTSGRID).ToString();
             FormRecordsetGridView.Text = "Clients";
             FormRecordsetGridView.TabText = "Clients";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -814,7 +814,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new CategorySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CATEGORY_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CATEGORIESGRID).ToString();
             FormRecordsetGridView.Text = "Categories";
             FormRecordsetGridView.TabText = "Categories";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -825,7 +825,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new DockLayoutsSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.DOCKLAYOUTS_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.DOCKLAYOUTSGRID).ToString();
             FormRecordsetGridView.Text = "Layouts";
             FormRecordsetGridView.TabText = "Layouts";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -836,7 +836,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new FileLibrarySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.FILELIBRARY_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.FILELIBGRID).ToString();
             FormRecordsetGridView.Text = "File Library";
             FormRecordsetGridView.TabText = "File Library";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -847,7 +847,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new InventorySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.INVENTORY_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.INVENTORYGRID).ToString();
             FormRecordsetGridView.Text = "Inventory";
             FormRecordsetGridView.TabText = "Inventory";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -858,7 +858,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFF_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFGRID).ToString();
             FormRecordsetGridView.Text = "Time Off";
             FormRecordsetGridView.TabText = "Time Off";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -869,7 +869,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFF_CALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFCALENDAR).ToString();
             FormRecordsetCalendarView.Text = "Time Off Calendar";
             FormRecordsetCalendarView.TabText = "Time Off Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -880,7 +880,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFF_CHART).ToString();
+            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFCHART).ToString();
             FormRecordsetChartView.Text = "Time Off Chart";
             FormRecordsetChartView.TabText = "Time Off Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -891,7 +891,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffReasonSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFREASON_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFREASONGRID).ToString();
             FormRecordsetGridView.Text = "Time Off Reasons";
             FormRecordsetGridView.TabText = "Time Off Reasons";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -902,7 +902,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffPolicySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFPOLICY_GRID).ToString();
+            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFPOLICYGRID).ToString();
             FormRecordsetGridView.Text = "Time Off Policies";
             FormRecordsetGridView.TabText = "Time Off Policies";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;

@@ -475,9 +475,9 @@ namespace st
 
             // Home (All Views) is kept as a single instance: if one is already open, the rebuilt
             // copy is disposed and the existing one is activated.
-            if (bdc.sContentDescription == BaseDataSet.CONTENTTYPE.HOME_ALL_VIEWS.ToString())
+            if (bdc.sContentDescription == BaseDataSet.CONTENTTYPE.HOMEALLVIEWS.ToString())
             {
-                BaseDockContent ChildAllViews = FindDockContentByDescription(BaseDataSet.CONTENTTYPE.HOME_ALL_VIEWS.ToString());
+                BaseDockContent ChildAllViews = FindDockContentByDescription(BaseDataSet.CONTENTTYPE.HOMEALLVIEWS.ToString());
                 if (ChildAllViews != null)
                 {
                     bdc.Dispose();
@@ -560,7 +560,7 @@ namespace st
             if (bdc == null)
                 return;
 
-            if (bdc.sContentDescription != BaseDataSet.CONTENTTYPE.HOME_ALL_VIEWS.ToString())
+            if (bdc.sContentDescription != BaseDataSet.CONTENTTYPE.HOMEALLVIEWS.ToString())
                 return;
 
             // Keeps Home (All Views) as the first tab of its pane whenever it is added.

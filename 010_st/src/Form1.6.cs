@@ -480,7 +480,7 @@ namespace st
             Cursor.Current = Cursors.WaitCursor;
 
             // The dashboard is found through the base type, so no recordset cast is needed here.
-            BaseDockContent oDockContent = FindDockContentByDescription(CONTENTTYPE.MY_DASHBOARD.ToString());
+            BaseDockContent oDockContent = FindDockContentByDescription(CONTENTTYPE.HOME.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -497,7 +497,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            BaseDockContent oDockContent = FindDockContentByDescription(CONTENTTYPE.COMPANY_DASHBOARD.ToString());
+            BaseDockContent oDockContent = FindDockContentByDescription(CONTENTTYPE.HOMEALLVIEWS.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -535,7 +535,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TASK_LIST.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PROJTASKGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -552,7 +552,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TASK_CALENDAR.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PROJTASKCALENDAR.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -569,7 +569,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIME_LOG.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMELOGGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -586,7 +586,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIME_CALENDAR.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMELOGCALENDAR.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -603,7 +603,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIME_CHART.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMELOGCHART.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -620,7 +620,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSE_LIST.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSEGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -637,7 +637,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSE_CALENDAR.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSECALENDAR.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -654,7 +654,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSE_CHART.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSECHART.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -671,7 +671,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSE_TEMPLATES.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EXPENSETEMPLATEGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -688,7 +688,7 @@ namespace st
             // reachable when CheckSufficientLicenses fails.
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.USERS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.USERSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -708,7 +708,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PROJECTS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PROJECTSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -729,7 +729,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.SUBPROJECTS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.SUBPROJECTSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -747,7 +747,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.CLIENTS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.CLIENTSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -765,7 +765,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.CATEGORIES.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.CATEGORIESGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -783,7 +783,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.DOCK_LAYOUT_VIEW.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.DOCKLAYOUTSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -801,7 +801,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.FILE_LIBRARY.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.FILELIBGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -819,7 +819,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFF_LIST.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFFGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -836,7 +836,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFF_CALENDAR.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFFCALENDAR.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -853,7 +853,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFF_CHART.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFFCHART.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -870,7 +870,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFF_TYPES.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFFREASONGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -887,7 +887,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFF_POLICIES.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.TIMEOFFPOLICYGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -904,7 +904,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.OVERTIME_LIST.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.OVERTIMEGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -922,7 +922,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PAY_PERIODS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.PAYPERIODSGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -940,7 +940,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.ROUNDING_RULES.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.ROUNDINGGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -958,7 +958,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.WORK_WEEK_ARRANGEMENTS.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.EMPLSCHEDULESGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();
@@ -1003,7 +1003,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.INVENTORY_LIST.ToString());
+            FormRecordsetDockContent oDockContent = (FormRecordsetDockContent)FindDockContentByDescription(CONTENTTYPE.INVENTORYGRID.ToString());
 
             if (oDockContent != null && oDockContent.DockPanel != null)
                 oDockContent.Show();

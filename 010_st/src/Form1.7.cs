@@ -35,7 +35,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormBarcodeScanView barcodeScanView = (FormBarcodeScanView)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.Barcode.ToString()));
+			FormBarcodeScanView barcodeScanView = (FormBarcodeScanView)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODESCAN.ToString()));
 			// A view found by description but with no DockPanel is no longer docked. It is added
 			// again rather than shown.
 			if (barcodeScanView != null && barcodeScanView.DockPanel != null)
@@ -64,7 +64,7 @@ namespace st
 
 			// The view is looked up again because ShowBarcodeView may have just created it, so an
 			// earlier reference could be null.
-			FormBarcodeScanView barcodeScanView = (FormBarcodeScanView)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.Barcode.ToString()));
+			FormBarcodeScanView barcodeScanView = (FormBarcodeScanView)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BARCODESCAN.ToString()));
 			if (barcodeScanView != null)
 			{
 				barcodeScanView.ShowTapToStartPanel();
@@ -109,7 +109,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormReportView reportView = FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ReportFile.ToString()) as FormReportView;
+			FormReportView reportView = FindDockContentByDescription(BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString()) as FormReportView;
 			if (reportView != null && reportView.DockPanel != null)
 			{
 				reportView.Show();
@@ -193,7 +193,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.InvoicesGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.INVOICEGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -216,7 +216,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ToolControlGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.TOOLCONTROLGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -239,7 +239,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ExpenseTypes.ToString()));
+            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EXPENSETYPEGRID.ToString()));
             if (gridCtrl != null && gridCtrl.DockPanel != null)
             {
                 gridCtrl.Show();
@@ -264,7 +264,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ExpenseTrips.ToString()));
+            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EXPENSETRIPGRID.ToString()));
             if (gridCtrl != null && gridCtrl.DockPanel != null)
             {
                 gridCtrl.Show();
@@ -289,7 +289,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ExpenseAccounts.ToString()));
+            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.EXPENSEACCNTGRID.ToString()));
             if (gridCtrl != null && gridCtrl.DockPanel != null)
             {
                 gridCtrl.Show();
@@ -314,7 +314,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BillingRatesGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.BILLINGRATESGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -333,7 +333,7 @@ namespace st
             // This view is opened without the license check the other views run first.
             Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.UserLicensesGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.LICENSESGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -356,7 +356,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent chartView = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ProjectRevenueChart.ToString()));
+			FormRecordsetDockContent chartView = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.PROJECTREVENUECHART.ToString()));
 			if (chartView != null && chartView.DockPanel != null)
 			{
 				chartView.Show();
@@ -379,7 +379,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.HolidaysGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.HOLIDAYSGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -402,7 +402,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ScriptsGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.SCRIPTGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -434,7 +434,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.AiGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.AIGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -457,7 +457,7 @@ namespace st
 
             Cursor.Current = Cursors.WaitCursor;
 
-            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.RoleGrid.ToString()));
+            FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ROLEGRID.ToString()));
             if (gridCtrl != null && gridCtrl.DockPanel != null)
             {
                 gridCtrl.Show();
@@ -693,7 +693,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ProjectControl.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.PROJECTCONTROLGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();
@@ -716,7 +716,7 @@ namespace st
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.AttachmentsGrid.ToString()));
+			FormRecordsetDockContent gridCtrl = (FormRecordsetDockContent)(FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ATTACHMENTSGRID.ToString()));
 			if (gridCtrl != null && gridCtrl.DockPanel != null)
 			{
 				gridCtrl.Show();

@@ -894,7 +894,7 @@ namespace st
             if (Importer.ImportFromFile(sOpenPathname, SelectedProject.GetGUID(), ref sError))
             {
                 ShowProjectTaskGridView();
-                FormRecordsetDockContent ProjectTasksDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ProjectTasks.ToString());
+                FormRecordsetDockContent ProjectTasksDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.PROJTASKGRID.ToString());
                 if (ProjectTasksDockContent != null)
                 {
                     ProjectTasksDockContent.FilterItem( SelectedProject.GetName() , "Projects", SelectedProject.GetGUID());
@@ -1045,7 +1045,7 @@ namespace st
             Cursor.Current = Cursors.WaitCursor;
             // When the view is not open, CheckSetNewActiveDockContent gets the null lookup result,
             // not the view just added.
-            FormRecordsetDockContent ImportProjectTasksDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.Portfolios.ToString());
+            FormRecordsetDockContent ImportProjectTasksDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.PORTFOLIOGRID.ToString());
             if (ImportProjectTasksDockContent != null && ImportProjectTasksDockContent.DockPanel != null)
             {
                 ImportProjectTasksDockContent.Show();
@@ -1067,7 +1067,7 @@ namespace st
         {
             if (!CheckSufficientLicenses ()) return;
             Cursor.Current = Cursors.WaitCursor;
-            FormRecordsetDockContent AssemblyLinesDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.AssemblyLines.ToString());
+            FormRecordsetDockContent AssemblyLinesDockContent = (FormRecordsetDockContent)FindDockContentByDescription(BaseDataSet.CONTENTTYPE.ASSYLINEGRID.ToString());
             if (AssemblyLinesDockContent != null && AssemblyLinesDockContent.DockPanel != null)
             {
                 AssemblyLinesDockContent.Show();

@@ -37,7 +37,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTINVOICES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.INVOICEGRID.ToString();
             f.Text = "Invoices";
             f.TabText = "Invoices";
             // Grid documents can sit in the document area or float, but cannot be docked to a
@@ -53,7 +53,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTCOLUMNS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.CUSTOMCOLUMNSGRID.ToString();
             f.Text = "Custom fields";
             f.TabText = "Custom fields";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -67,7 +67,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTTOOLCONTROL.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.TOOLCONTROLGRID.ToString();
             f.Text = "Tool Control";
             f.TabText = "Tool Control";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -81,7 +81,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTBILLINGRATES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.BILLINGRATESGRID.ToString();
             f.Text = "Billing Rates";
             f.TabText = "Billing Rates";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -95,7 +95,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTLICENSES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.LICENSESGRID.ToString();
             f.Text = "User Licenses";
             f.TabText = "User Licenses";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -109,7 +109,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTMEETINGS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.HOLIDAYSGRID.ToString();
             f.Text = "Holidays";
             f.TabText = "Holidays";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -123,7 +123,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCHEDULES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.EMPLSCHEDULESGRID.ToString();
             f.Text = "Employee schedules";
             f.TabText = "Employee schedules";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -137,7 +137,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCRIPTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.SCRIPTGRID.ToString();
             f.Text = "Scripts";
             f.TabText = "Scripts";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -151,7 +151,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTAI.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.AIGRID.ToString();
             f.Text = "AI Providers";
             f.TabText = "AI Providers";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -165,7 +165,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTROLES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.ROLEGRID.ToString();
             f.Text = "Roles";
             f.TabText = "Roles";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -179,7 +179,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTPROEJCTCONTROL.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.PROJECTCONTROLGRID.ToString();
             f.Text = "Project Control";
             f.TabText = "Project Control";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -193,7 +193,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTATTACHMENTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.ATTACHMENTSGRID.ToString();
             f.Text = "Attachments";
             f.TabText = "Attachments";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -241,7 +241,7 @@ namespace st
 
             string sViewName = RaData.GetViewName(nViewType);
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTRESOURCEALLOCATION.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.RAVIEW.ToString();
             f.Text = sViewName;
             f.TabText = sViewName;
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -256,7 +256,7 @@ namespace st
             f.DisplayOptions = new BaseDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCANBARCODES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.BARCODESCAN.ToString();
             f.Text = "Scan Barcodes";
             f.TabText = "Scan Barcodes";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -274,7 +274,7 @@ namespace st
             f.DisplayOptions = r;
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTCUSTOMREPORTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString();
             f.Text = "Report";
             f.TabText = "Report";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -288,7 +288,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSAVEDREPORTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.CUSTOMREPORTSGRID.ToString();
             f.Text = "Custom Reports";
             f.TabText = "Custom Reports";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -302,7 +302,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCHEDULEDREPORTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.SCHEDULEDREPORTSGRID.ToString();
             f.Text = "Scheduled Reports";
             f.TabText = "Scheduled Reports";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -316,7 +316,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCHEDULEDIMPORTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.SCHEDULEDIMPORTSGRID.ToString();
             f.Text = "Scheduled Imports";
             f.TabText = "Scheduled Imports";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -330,7 +330,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCHEDULEDEXPORTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.SCHEDULEDEXPORTSGRID.ToString();
             f.Text = "Scheduled Exports";
             f.TabText = "Scheduled Exports";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -344,7 +344,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTSCHEDULEDSCRIPTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.SCHEDULEDSCRIPTSGRID.ToString();
             f.Text = "Scheduled Scripts";
             f.TabText = "Scheduled Scripts";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -358,7 +358,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTREQUIREDSCANS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.BARCODEREQGRID.ToString();
             f.Text = "Required Scans";
             f.TabText = "Required Scans";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -372,7 +372,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTBARCODEMACROS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.BARCODEMACROSGRID.ToString();
             f.Text = "Barcode Macros";
             f.TabText = "Barcode Macros";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -386,7 +386,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTBARCODERULES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.BARCODERULESGRID.ToString();
             f.Text = "Barcode Rules";
             f.TabText = "Barcode Rules";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -400,7 +400,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTEMAILACCOUNTS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.EMAILACCOUNTSGRID.ToString();
             f.Text = "Email Accounts";
             f.TabText = "Email Accounts";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -414,7 +414,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTEMAILOUTBOX.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.EMAILOUTBOXGRID.ToString();
             f.Text = "Outbox";
             f.TabText = "Outbox";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -428,7 +428,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTEMAILSENT.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.EMAILSENTGRID.ToString();
             f.Text = "Sent Items";
             f.TabText = "Sent Items";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -442,7 +442,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTOVERTIME.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.OVERTIMEGRID.ToString();
             f.Text = "Overtime rules";
             f.TabText = "Overtime rules";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -456,7 +456,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTPAYPERIODS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.PAYPERIODSGRID.ToString();
             f.Text = "Pay periods";
             f.TabText = "Pay periods";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -470,7 +470,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTASSEMBLYLINE.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.ASSYLINEGRID.ToString();
             f.Text = "Assembly lines";
             f.TabText = "Assembly lines";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -484,7 +484,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTROUNDING.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.ROUNDINGGRID.ToString();
             f.Text = "Rounding";
             f.TabText = "Rounding";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -498,7 +498,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTPORTFOLIO.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.PORTFOLIOGRID.ToString();
             f.Text = "Project portfolios";
             f.TabText = "Project portfolios";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -512,7 +512,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTAPPROVETIMESHEETS.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.APPROVETIMESHEETS.ToString();
             f.Text = "Approve timesheets";
             f.TabText = "Approve timesheets";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -526,7 +526,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTLOCKDATES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString();
             f.Text = "Lock Dates";
             f.TabText = "Lock Dates";
             f.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -540,7 +540,7 @@ namespace st
             f.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
 
-            f.sContentDescription = BaseDataSet.CONTENTTYPE.CONTENTMILESTONES.ToString();
+            f.sContentDescription = BaseDataSet.CONTENTTYPE.MILESTONEGRID.ToString();
             f.Text = "Billing milestones";
             f.TabText = "Billing milestones";
             f.DockAreas = DockAreas.Document | DockAreas.Float;

@@ -227,7 +227,7 @@ namespace st
 			}
 
 			// Invoice charts always show currency totals, whatever the saved options say.
-			if (sContentDescription == BaseDataSet.CONTENTTYPE.Invoices.ToString())
+			if (sContentDescription == BaseDataSet.CONTENTTYPE.INVOICEGRID.ToString())
 			{
 				((RecordsetChartDisplayOptions)DisplayOptions).bColumnsUseNominalValue = false;
 				((RecordsetChartDisplayOptions)DisplayOptions).bColumnsInHours = false;
@@ -677,7 +677,7 @@ namespace st
 				// A fresh GUID makes each grid's content description unique, so every double-click
 				// opens its own dock window.
 				string sGuid = System.Guid.NewGuid().ToString().ToUpper();
-				string sContentDescription = BaseDataSet.CONTENTTYPE.Grid.ToString() + "-" + sGuid;
+				string sContentDescription = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString() + "-" + sGuid;
 				RecordsetGridDisplayOptions Options = new RecordsetGridDisplayOptions(Program.GlobalVars);
 
                 // The new set has the same runtime type and table as the charted recordset, so the

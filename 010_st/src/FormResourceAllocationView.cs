@@ -386,7 +386,7 @@ namespace st
                 // A fresh GUID in the key makes every double-click open a new tab rather than
                 // reuse an existing one.
                 string sNewTabGuid = System.Guid.NewGuid().ToString().ToUpper();
-                string sDockContentKeyName = BaseDataSet.CONTENTTYPE.RECORDSET_VIEW.ToString() + "-" + sNewTabGuid;
+                string sDockContentKeyName = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString() + "-" + sNewTabGuid;
 
                 RecordsetGridDisplayOptions pDo = new RecordsetGridDisplayOptions(Program.GlobalVars);
 

@@ -15,13 +15,13 @@ namespace st
         {
             // Matches by content description text, the same key FindDockContentByDescription
             // searches on below.
-            if (owner.sContentDescription == BaseDataSet.CONTENTTYPE.TimeLog.ToString())
+            if (owner.sContentDescription == BaseDataSet.CONTENTTYPE.TIMELOGGRID.ToString())
             {
                 applyFilter(owner);
                 return;
             }
             owner.Form1.ShowTimelogGridView();
-            FormRecordsetDockContent targetPage = owner.Form1.FindDockContentByDescription(BaseDataSet.CONTENTTYPE.TimeLog.ToString()) as FormRecordsetDockContent;
+            FormRecordsetDockContent targetPage = owner.Form1.FindDockContentByDescription(BaseDataSet.CONTENTTYPE.TIMELOGGRID.ToString()) as FormRecordsetDockContent;
             // The view may fail to produce a matching panel, so applyFilter must accept null.
             applyFilter(targetPage);
         }

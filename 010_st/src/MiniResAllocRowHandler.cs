@@ -268,7 +268,7 @@ namespace st
             string randomGuid = Guid.NewGuid().ToString().ToUpper();
             // Prefixing the content type to a fresh GUID gives each opened dock a unique key, so
             // repeated double-clicks open separate tabs.
-            string randomGuidWithContentType = BaseDataSet.CONTENTTYPE.PROJECT_TASKS.ToString() + "-" + randomGuid;
+            string randomGuidWithContentType = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString() + "-" + randomGuid;
 
             RecordsetGridDisplayOptions myOpts = new RecordsetGridDisplayOptions(st.Program.GlobalVars);
             ProjectTaskSet myProjectTaskSet = new ProjectTaskSet(st.Program.GlobalVars);

@@ -1502,15 +1502,15 @@ namespace st
             info.Recordset = new TaskSet(Program.GlobalVars);
             info.DisplayOptionsOptions = GridDisplayOptions;
             info.sTitle = "Time logs";
-            info.ContentType = BaseDataSet.CONTENTTYPE.GRID;
-            info.sContentDescription = BaseDataSet.CONTENTTYPE.OBJECTS.ToString() + "-" + sGuidTab;
+            info.ContentType = BaseDataSet.CONTENTTYPE.GRIDWINDOW;
+            info.sContentDescription = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString() + "-" + sGuidTab;
 
             MenuCmdItem.NewWindowInfo = info;
             MenuCmdItem.TargetRecordset = this.ExportRecordset;
             MenuCmdItem.SenderRecordset = this.ExportRecordset;
 
             // Creates a grid recordset grid, at this special recordset filter
-            string sKey = BaseDataSet.CONTENTTYPE.OBJECTS.ToString() + "-" + sGuidTab;
+            string sKey = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString() + "-" + sGuidTab;
             Form1.MainForm.AddNewGridViewToDock(this.ExportRecordset, GridDisplayOptions, "QuickBooks Export", sKey);
 
             return MenuCmdItem;

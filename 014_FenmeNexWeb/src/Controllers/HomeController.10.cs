@@ -282,7 +282,7 @@ namespace FenmeNex_Web.Controllers
                 if (!bCanAccess)
                     return Json(new { success = true, displaymessage = true, icon = "User Rights", body = sReason, content = "" }, JsonRequestBehavior.AllowGet);
 
-                if (ContentType == BaseDataSet.CONTENTTYPE.ContentType_TimesheetLock.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                     Recordset = new TimesheetLockDatesSet(oGlobalVars);
 
                 string sRecordId = Recordset.CreateRecord();

@@ -356,7 +356,7 @@ namespace FenmeNex_Web.Controllers
                 }
 
                 // = = = = = = = Reports = = = = = =
-                if ((ContentType == BaseDataSet.CONTENTTYPE.Report.ToString()) || (ContentType.ToLower()==(typeof(rptdata.RptObject)).ToString().ToLower()))
+                if ((ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString()) || (ContentType.ToLower()==(typeof(rptdata.RptObject)).ToString().ToLower()))
                 {
                     // This is an individual report:
                     if (String.IsNullOrEmpty(ValueString))

@@ -250,7 +250,7 @@ namespace FenmeNex_Web.Controllers
 
 				string Message = "";
 
-				if (ContentType == CONTENTTYPE.APPOBJECT.ToString() || ContentType.ToLower() == "rptdata.rptobject")
+				if (ContentType == CONTENTTYPE.REPORTVIEW.ToString() || ContentType.ToLower() == "rptdata.rptobject")
 				{
 					string sNewValue = "";
 
@@ -298,7 +298,7 @@ namespace FenmeNex_Web.Controllers
 
 				string Message = "";
 
-				if (ContentType == CONTENTTYPE.APPOBJECT.ToString() || ContentType.ToLower() == "rptdata.rptobject")
+				if (ContentType == CONTENTTYPE.REPORTVIEW.ToString() || ContentType.ToLower() == "rptdata.rptobject")
 				{
 					string sNewValue = "";
 
@@ -795,7 +795,7 @@ namespace FenmeNex_Web.Controllers
 
 				var Model = new ModelRecordsetGrid();
 				Model.TheHomeController = this;
-				Model.ContentType = CONTENTTYPE.TASKS.ToString();
+				Model.ContentType = CONTENTTYPE.TIMELOGGRID.ToString();
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;
@@ -833,7 +833,7 @@ namespace FenmeNex_Web.Controllers
 
 				var Model = new ModelRecordsetGrid();
 				Model.TheHomeController = this;
-				Model.ContentType = CONTENTTYPE.TASKS.ToString();
+				Model.ContentType = CONTENTTYPE.TIMELOGGRID.ToString();
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;

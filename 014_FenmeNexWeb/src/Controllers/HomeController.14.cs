@@ -447,7 +447,7 @@ namespace FenmeNex_Web.Controllers
 
                 int iCount = 0;
                 string sError = "";
-                cysafen.BaseDataSet.CONTENTTYPE DataContentType = cysafen.BaseDataSet.CONTENTTYPE.Customer;
+                cysafen.BaseDataSet.CONTENTTYPE DataContentType = cysafen.BaseDataSet.CONTENTTYPE.CLIENTSGRID;
                 string sDbTable = "";
                 string sRecordId = "";
                 string sCustomWhere = "";

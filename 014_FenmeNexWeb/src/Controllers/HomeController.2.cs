@@ -24,7 +24,7 @@ namespace FenmeNex_Web.Controllers
             GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
             BaseDisplayOptions oDisplayOptions = null;
 
-            if (ContentType == BaseDataSet.CONTENTTYPE.TIMESHEETS.ToString())
+            if (ContentType == BaseDataSet.CONTENTTYPE.TIMESHEET.ToString())
                 oDisplayOptions = new TimesheetGridDisplayOptions(oGlobalVars);
             else if (ContentType.StartsWith("WIP_"))
                 oDisplayOptions = new WipGridDisplayOptions(oGlobalVars);
@@ -144,18 +144,18 @@ namespace FenmeNex_Web.Controllers
                 // Save for rebuilds
                 SessionData.SaveLastContentRebuild(ContentType);
 
-                if (ContentType == BaseDataSet.CONTENTTYPE.HOME_ALL_VIEWS.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.HOMEALLVIEWS.ToString())
                     return GetHomeAllViewsPartialView();
-                if (ContentType == BaseDataSet.CONTENTTYPE.SCAN_REPORT.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString())
                     return GetReportPartialView(ValueString, FilterJsonString, SettingsJsonString);
-                if (ContentType == BaseDataSet.CONTENTTYPE.SCAN_BARCODES.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.BARCODESCAN.ToString())
                     return GetScanBarcodesPartialView(ValueString, FilterJsonString, SettingsJsonString);
-                if (ContentType == BaseDataSet.CONTENTTYPE.SCAN_AI_ASSISTANT.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.AICHAT.ToString())
                     return GetScanAiChatPartialView(null, ValueString, FilterJsonString, SettingsJsonString);
-                if (ContentType == BaseDataSet.CONTENTTYPE.SCAN_QUICKBOOKS.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.QUICKBOOKS.ToString())
                     return GetScanQuickBooksPartialView(ValueString, FilterJsonString, SettingsJsonString);
 
-                if (ContentType == BaseDataSet.CONTENTTYPE.QUERY_BY_AJAX.ToString())
+                if (ContentType == BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString())
                     return GetRecordsetGridPartialViewBySpecifcRecords(ValueString, LayoutString, FilterJsonString, SettingsJsonString);
                 if (ContentType.StartsWith("WIP_"))
                     return GetWipPartialView(ContentType, ValueString, LayoutString, FilterJsonString, SettingsJsonString);
@@ -321,7 +321,7 @@ namespace FenmeNex_Web.Controllers
 
                 ModelRecordsetGrid oModelRecordsetGrid = new ModelRecordsetGrid();
                 oModelRecordsetGrid.Recordset = oBaseDataSet;
-                oModelRecordsetGrid.ContentType = BaseDataSet.CONTENTTYPE.QUERY_BY_AJAX.ToString();
+                oModelRecordsetGrid.ContentType = BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString();
                 oModelRecordsetGrid.sNumRecords = nNumRecords.ToString();
                 oModelRecordsetGrid.LayoutString = LayoutString;
                 oModelRecordsetGrid.FilterJsonString = FilterJsonString;

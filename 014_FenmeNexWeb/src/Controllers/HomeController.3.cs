@@ -120,7 +120,7 @@ namespace FenmeNex_Web.Controllers
 				GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
 
 				string sError = "";
-				if (ContentType == BaseDataSet.CONTENTTYPE.ReportObject.ToString() 
+				if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() 
 					|| ContentType.ToLower() == "rptdata.rptobject")
 				{
 					if (String.IsNullOrEmpty(TableName))
@@ -151,7 +151,7 @@ namespace FenmeNex_Web.Controllers
 				GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
 
 				string sError = "";
-				if (ContentType == BaseDataSet.CONTENTTYPE.ReportObject.ToString() 
+				if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() 
 					|| ContentType.ToLower() == "rptdata.rptobject")
 				{
 					if (String.IsNullOrEmpty(TableName))
@@ -187,7 +187,7 @@ namespace FenmeNex_Web.Controllers
 				GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
 
 				string sError = "";
-				if (ContentType == BaseDataSet.CONTENTTYPE.ReportObject.ToString()
+				if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString()
 					|| ContentType.ToLower() == "rptdata.rptobject")
 				{
 					string displayOptionsId = "";
@@ -706,7 +706,7 @@ namespace FenmeNex_Web.Controllers
 
 				TreeListItem.ParseValueKey(ref FilterValue, ref FilterType);
 
-				if (ContentType == BaseDataSet.CONTENTTYPE.Home.ToString())
+				if (ContentType == BaseDataSet.CONTENTTYPE.HOME.ToString())
 				{
 					return Json(new { success = true, status = false, retryError = "This content cannot be filtered. Select an icon from Home (All Views).", error = "" }, JsonRequestBehavior.AllowGet);
 				}
@@ -736,7 +736,7 @@ namespace FenmeNex_Web.Controllers
 				CheckReestablishDatabaseConnectionAndSession();
 				GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
 
-				if (ContentType == BaseDataSet.CONTENTTYPE.Home.ToString())
+				if (ContentType == BaseDataSet.CONTENTTYPE.HOME.ToString())
 				{
 					return Json(new { success = true, status = false, retryError = "This content cannot be filtered. Select an icon from Home (All Views).", error = "" }, JsonRequestBehavior.AllowGet);
 				}
@@ -774,7 +774,7 @@ namespace FenmeNex_Web.Controllers
 			{
 				CheckReestablishDatabaseConnectionAndSession();
 
-				if (ContentType == BaseDataSet.CONTENTTYPE.Home.ToString())
+				if (ContentType == BaseDataSet.CONTENTTYPE.HOME.ToString())
 				{
 					return Json(new { success = true, status = false, retryError = "This content has no settings. Select an icon from Home (All Views).", error = "" }, 
 						JsonRequestBehavior.AllowGet);

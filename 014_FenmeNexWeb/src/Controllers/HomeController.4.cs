@@ -397,7 +397,7 @@ namespace FenmeNex_Web.Controllers
                 GlobalVars stGlobals = SessionData.GetStGlobalVarsFromSession();
 
                 Boolean bResult = false;
-                if (ContentType == BaseDataSet.CONTENTTYPE.ReportEditor.ToString() || ContentType.ToLower() == "rptdata.RptObject".ToLower())
+                if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() || ContentType.ToLower() == "rptdata.RptObject".ToLower())
                 {
                     if (string.IsNullOrEmpty(ValueString)) ValueString = GetDefaultReportPathname();
 

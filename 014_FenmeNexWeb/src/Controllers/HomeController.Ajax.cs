@@ -123,7 +123,7 @@ namespace FenmeNex_Web.Controllers
                 string sDbTable = Request.Form[ "dbtable" ];
                 string sRecordId = Request.Form[ "recordid" ];
 
-                if( sType == cysafen.BaseDataSet.CONTENTTYPE.RPTOBJECT.ToString() || 
+                if( sType == cysafen.BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() || 
                     sType == typeof( RptObject ).ToString() ||
                     sType == typeof( DisplayObject ).ToString() ||
                     sType.ToLower() == "rptdata.rptobject" )
@@ -165,7 +165,7 @@ namespace FenmeNex_Web.Controllers
 
                 GlobalVars oGlobalVars = cysafen.SessionData.GetStGlobalVarsFromSession();
 
-                if( ContentType == cysafen.BaseDataSet.CONTENTTYPE.RPTOBJECT.ToString() ||
+                if( ContentType == cysafen.BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() ||
                     ContentType == typeof( RptObject ).ToString() ||
                     ContentType == typeof( DisplayObject ).ToString() ||
                     ContentType.ToLower() == "rptdata.rptobject" )

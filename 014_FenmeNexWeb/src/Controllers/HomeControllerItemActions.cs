@@ -30,7 +30,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (Recordset != null)
                 {
-                    if (ContentType == BaseDataSet.CONTENTTYPE.TimesheetLockDates.ToString())
+                    if (ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                     {
                         Recordset = new BaseDataSet(GlblVars).GetTimesheetLockDatesSet(RecordId);
                     }
@@ -77,7 +77,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (Recordset != null)
                 {
-                    if (ContentType == BaseDataSet.CONTENTTYPE.TimesheetLockDates.ToString())
+                    if (ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                     {
                         Recordset = new BaseDataSet(GlblVars).GetTimesheetLockDatesSet(RecordId);
                     }
@@ -94,7 +94,7 @@ namespace FenmeNex_Web.Controllers
                 }
                 else
                 { 
-                    if (ContentType == BaseDataSet.CONTENTTYPE.ReportDefinition.ToString() || ContentType.ToLower() == "rptdata.rptobject" || ContentType.ToLower() == typeof(RptStyle).ToString().ToLower())
+                    if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() || ContentType.ToLower() == "rptdata.rptobject" || ContentType.ToLower() == typeof(RptStyle).ToString().ToLower())
                     {
                         ModelReport M = new ModelReport();
                         TableName = Uri.UnescapeDataString(TableName);
@@ -165,7 +165,7 @@ namespace FenmeNex_Web.Controllers
                     var Recordset = OT as BaseDataSet;
                     if (Recordset != null)
                     {
-                        var bEmbeddedTimesheetCell = ContentType == BaseDataSet.CONTENTTYPE.TimesheetLines.ToString() && (new BaseDataSet(GlblVars)).IsTimePeriodColumn(DbColumn);
+                        var bEmbeddedTimesheetCell = ContentType == BaseDataSet.CONTENTTYPE.TIMESHEET.ToString() && (new BaseDataSet(GlblVars)).IsTimePeriodColumn(DbColumn);
                         var RecordsetID = new BaseDataSet(GlblVars).GetRecordSetFromIdOnly(RecordId);
                         string sPrompts = "";
                         List<Prompt> Prompts = null;
@@ -401,7 +401,7 @@ namespace FenmeNex_Web.Controllers
                     if (Recordset.HasRecord())
                     {
                         // timesheet lock days edit grid
-                        if (ContentType == BaseDataSet.CONTENTTYPE.TimesheetLockDates.ToString())
+                        if (ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                         {
                             // need the timesheet lock row
                             Recordset = new BaseDataSet(GlblVars).GetTimesheetLockDatesSet(RecordId);
@@ -437,7 +437,7 @@ namespace FenmeNex_Web.Controllers
                 else
                 {
                     // grid context menu on timesheet lines
-                    if (ContentType == BaseDataSet.CONTENTTYPE.TimesheetLines.ToString())
+                    if (ContentType == BaseDataSet.CONTENTTYPE.TIMESHEET.ToString())
                     {
                         var Items = new List<MenuCmdItem>();
                         CheckInsertTimesheetContextMenuItems(DisplayOptions, Items);
@@ -445,7 +445,7 @@ namespace FenmeNex_Web.Controllers
 
                         return Json(new { Success = true, ContextMenu = sJsonContextMenu, ErrMsg = "" }, JsonRequestBehavior.AllowGet);
                     }
-                    if (ContentType == BaseDataSet.CONTENTTYPE.ReportDefinition.ToString() || ContentType.ToLower() == "rptdata.rptobject")
+                    if (ContentType == BaseDataSet.CONTENTTYPE.REPORTVIEW.ToString() || ContentType.ToLower() == "rptdata.rptobject")
                     {
                         var M = new ModelReport();
                         var Items = M.GetMenuItems(TableName, RecordId);
@@ -455,10 +455,10 @@ namespace FenmeNex_Web.Controllers
                             return Json(new { Success = true, ContextMenu = sJsonContextMenu, ErrMsg = "" }, JsonRequestBehavior.AllowGet);
                         }
                     }
-                    else if (ContentType == BaseDataSet.CONTENTTYPE.ClientProjects.ToString() ||
-                        ContentType == BaseDataSet.CONTENTTYPE.ProjectTasks.ToString() ||
-                        ContentType == BaseDataSet.CONTENTTYPE.Resources.ToString() ||
-                        ContentType == BaseDataSet.CONTENTTYPE.Timesheets.ToString())
+                    else if (ContentType == BaseDataSet.CONTENTTYPE.PROJECTSGRID.ToString() ||
+                        ContentType == BaseDataSet.CONTENTTYPE.PROJTASKGRID.ToString() ||
+                        ContentType == BaseDataSet.CONTENTTYPE.USERSGRID.ToString() ||
+                        ContentType == BaseDataSet.CONTENTTYPE.APPROVETIMESHEETS.ToString())
                     {
                         var Items = new List<MenuCmdItem>();
                         CheckInsertGoTimePeriodsContextMenuItems(DisplayOptions, Items);
@@ -466,7 +466,7 @@ namespace FenmeNex_Web.Controllers
 
                         return Json(new { Success = true, ContextMenu = sJsonContextMenu, ErrMsg = "" }, JsonRequestBehavior.AllowGet);
                     }
-                    else if (ContentType.StartsWith("RA_") || ContentType == BaseDataSet.CONTENTTYPE.ResourceAllocations.ToString())
+                    else if (ContentType.StartsWith("RA_") || ContentType == BaseDataSet.CONTENTTYPE.RAVIEW.ToString())
                     {
                         var AppContext = new cysafen.AppContext();
                         var Items = (new ProjectTaskSet(GlblVars)).GetResourceAllocationMenuCmdItems(AppContext);

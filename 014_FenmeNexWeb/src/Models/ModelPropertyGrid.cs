@@ -155,7 +155,7 @@ namespace FenmeNex_Web.Models
 
                 // Fill-in - Needed for another case of timesheetlocks that don't fill-in being recognized as a basedataset.
                 if (Recordset != null && 
-                    ContentType == BaseDataSet.CONTENTTYPE.CONTENT_TIMESHEETLOCKS_MODAL.ToString())
+                    ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                 {
                     Recordset = new BaseDataSet(Glb).GetTimesheetLockDatesSet(SelectedRecordId);
                 }

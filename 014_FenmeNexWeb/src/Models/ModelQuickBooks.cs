@@ -1354,7 +1354,7 @@ namespace FenmeNex_Web.Models
         {
             nRecords = 0;
             sResults = "";
-            nContentType = BaseDataSet.CONTENTTYPE.Unknown;
+            nContentType = BaseDataSet.CONTENTTYPE.HOMEALLVIEWS;
             sDbTable = "";
             sWhereString = "";
             sDisplayName = "";

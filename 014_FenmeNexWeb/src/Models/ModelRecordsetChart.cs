@@ -140,7 +140,7 @@ namespace FenmeNex_Web.Models
             DisplayOptions.BuildFilterFromJsonString(FilterJsonString);
             DisplayOptions.BuildPropertiesFromJsonString(SettingsJsonString);
 
-            if (ContentType == BaseDataSet.CONTENTTYPE.ExpensesChart.ToString())
+            if (ContentType == BaseDataSet.CONTENTTYPE.EXPENSECHART.ToString())
             {
                 ((RecordsetChartDisplayOptions)DisplayOptions).bColumnsUseNominalValue = false;
                 ((RecordsetChartDisplayOptions)DisplayOptions).bColumnsInHours = false;

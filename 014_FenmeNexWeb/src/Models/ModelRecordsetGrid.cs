@@ -677,7 +677,7 @@ namespace FenmeNex_Web.Models
             DisplayOptions.BuildPropertiesFromJsonString(this.SettingsJsonString);
 
             // Tag for last viewed records
-            if (ContentType == BaseDataSet.CONTENTTYPE.LastUsedRecords.ToString())
+            if (ContentType == BaseDataSet.CONTENTTYPE.SPECIFICRECORDSGRID.ToString())
             {
                 DisplayOptions.SetSpecialPurposeFilter("Specific records (" + sNumRecords + ")");
             }
