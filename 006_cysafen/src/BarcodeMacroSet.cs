@@ -145,7 +145,7 @@ namespace cysafen
             if (!HasRecord())
                 return MenuCmdItems;
             MenuCmdItem TopMenuCmdItem = new MenuCmdItem("Barcode macro: " + GetName(),
-                itemimage: Images.RECORD_BARCODEMACRO_ENABLED);
+                imagename: Images.RECORD_BARCODEMACRO_ENABLED);
             TopMenuCmdItem.Items.Add(new MenuCmdItem("Properties", Images.PROPERTIES_ENABLED, SelectedRecordset, this));
             TopMenuCmdItem.Items.Add(new MenuCmdItem("New macro", Images.ADD, this, typeof(BarcodeMacroSet)));
             TopMenuCmdItem.Items.Add(new MenuCmdItem("Delete", Images.DELETE, SelectedRecordset, this, Prompt.SimpleYesNoConfirmation(

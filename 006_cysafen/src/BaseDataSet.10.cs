@@ -846,7 +846,7 @@ namespace cysafen
 
                 // Sort projects by client when grouping is enabled - otherwise keep natural order from results
                 int  nParentLevel = 0;
-                if (DisplayOptions.GroupBy == (int)ProjectTaskSet.BASIC_GROUP_BY.BG_CLIENT)
+                if (DisplayOptions.GroupBy == (int)GroupByMode.ClientProjectSubproject)
                 {
                     Dictionary<string, List<DataRow>> ProjectRowsByClient = new Dictionary<string, List<DataRow>>(StringComparer.OrdinalIgnoreCase);
                     List<string> ClientOrder = new List<string>();

@@ -617,7 +617,7 @@ namespace cysafen
         /// own. Instead it becomes an &lt;optgroup&gt; labelled with its indented text, and the
         /// method recurses for its children. Each call scans the whole collection.
         /// </summary>
-        static public string GetHtmlSelectOptionsByParent(StandardValuesCollection Choices, TreeListItem ParentTreeListItem, string sCurrentValue)
+        static public string GetHtmlSelectOptionsByParent(StandardValuesCollection Choices, TreeListItem ParentTreeListItem = null, string sCurrentValue = "")
             {
             string sHTML = "";
 

@@ -90,7 +90,7 @@ namespace cysafen
 
             foreach (DataColumn dataColumn in Table.Columns)
             {
-                GridColumn gridColumn = this.GetDataTableGridColumn(dataColumn);
+                GridColumn gridColumn = GetDataTableGridColumn(dataColumn);
 
                 if (gridColumn != null)
                 {
@@ -153,7 +153,7 @@ namespace cysafen
 
                 foreach (DataColumn dataColumn in Table.Columns)
                 {
-                    GridColumn gridColumn = this.GetDataTableGridColumn(dataColumn);
+                    GridColumn gridColumn = GetDataTableGridColumn(dataColumn);
                     if (gridColumn != null)
                         this.TotalGroupValue(Table, dataColumn, GroupRow, Row, gridColumn);
                 }
@@ -385,7 +385,7 @@ namespace cysafen
             foreach (DataColumn dataColumn in Table.Columns)
             {
                 string sDbColumn = dataColumn.ColumnName;
-                GridColumn gridColumn = this.GetDataTableGridColumn(dataColumn);
+                GridColumn gridColumn = GetDataTableGridColumn(dataColumn);
                 if (gridColumn != null)
                     sDbColumn = gridColumn.sDbColumn;
 
@@ -410,7 +410,7 @@ namespace cysafen
             foreach (DataColumn dataColumn in Table.Columns)
             {
                 string sDbColumn = dataColumn.ColumnName;
-                GridColumn gridColumn = this.GetDataTableGridColumn(dataColumn);
+                GridColumn gridColumn = GetDataTableGridColumn(dataColumn);
                 if (gridColumn != null)
                     sDbColumn = gridColumn.sDbColumn;
 
@@ -442,7 +442,7 @@ namespace cysafen
             foreach (DataColumn dataColumn in Table.Columns)
             {
                 string sDbColumn = dataColumn.ColumnName;
-                GridColumn gridColumn = this.GetDataTableGridColumn(dataColumn);
+                GridColumn gridColumn = GetDataTableGridColumn(dataColumn);
                 if (gridColumn != null)
                     sDbColumn = gridColumn.sDbColumn;
 
@@ -653,7 +653,7 @@ namespace cysafen
 
             // Distinct uses each value's own equality, so the list holds raw cell values rather
             // than strings, and all DBNull cells collapse into one entry.
-            return DataTable.AsEnumerable()
+            return DataTable.Rows.Cast<DataRow>()
                 .Select(r => r[sDbColumn])
                 .Distinct()
                 .ToList();

@@ -862,7 +862,7 @@ namespace cysafen
             for (int nCol = 0; nCol < Table.Columns.Count; nCol++)
             {
                 GridColumn GridColumn = GetDataTableGridColumn(Table.Columns[nCol]);
-                if (GridColumn != null && GridColumn.ColmType != GridColumnType.GRID_COL_TYPE_DEFAULT)
+                if (GridColumn != null && GridColumn.ColmType != GridColumn.ColumnType.NotSet)
                 {
                     OverridenColumnTypes.Add((nCol, GridColumn.GetDataColumnSystemType()));
                 }

@@ -370,7 +370,7 @@ namespace cysafen
             if (!HasRecord())
                 return MenuCmdItems;
             MenuCmdItem TopMenuCmdItem = new MenuCmdItem("Inventory Location: " + GetName(),
-                itemimage: Images.RECORD_INVENTORY_ENABLED);
+                imagename: Images.RECORD_INVENTORY_ENABLED);
             TopMenuCmdItem.Items.Add(new MenuCmdItem("Properties", Images.PROPERTIES_ENABLED, SelectedRecordset, this));
             TopMenuCmdItem.Items.Add(new MenuCmdItem("New invetory location", Images.ADD, this, typeof(InventoryLocationSet)));
             TopMenuCmdItem.Items.Add(new MenuCmdItem("Rename", null, SelectedRecordset, this, Prompt.PromptForValue(

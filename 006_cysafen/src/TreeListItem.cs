@@ -133,7 +133,7 @@ namespace cysafen
             Image = null;
             IndentLevel = 0;
         }
-        public TreeListItem(String sText, string sValue, Image Img) : this(sText, sValue, Img, 0)
+        public TreeListItem(String sText, object SetValue, Image Img) : this(sText, SetValue, Img, 0)
         {
         }
         public TreeListItem(String sText, string sValue, Image Img, int IndLevel)
