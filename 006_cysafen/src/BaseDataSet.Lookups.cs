@@ -314,7 +314,9 @@ namespace cysafen
             if (dt == null || !dt.Columns.Contains("Folder"))
                 return Items;
 
-            SortedSet<string> Folders = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
+            // Sorted by path segment, so each folder's subfolders follow it directly ("A", "A:B", "A B").
+            SortedSet<string> Folders = new SortedSet<string>(Comparer<string>.Create((x, y) =>
+                string.Compare(x.Replace(':', '\u0001'), y.Replace(':', '\u0001'), StringComparison.OrdinalIgnoreCase)));
             foreach (DataRow Row in dt.Rows)
             {
                 string sFolder = Row["Folder"].ToString();
