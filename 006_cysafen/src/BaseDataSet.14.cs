@@ -222,7 +222,7 @@ namespace cysafen
         /// Adds at most one stop-all-timers item, scoped to a user or a project, behind a yes/no
         /// confirmation.
         /// </summary>
-        public void AddStopRunningTimersMenu(MenuCmdItem Menu, string sUserId, string sProjectId)
+        public void AddStopRunningTimersMenu(MenuCmdItem Menu, string sUserId, string sProjectId = "")
         {
             string sOperateOnId = "";
             string sUserName = "";

@@ -677,7 +677,7 @@ namespace cysafen
 			}
 		}
 
-		public DateTime ConvertDateWithUserTimeZone(DateTime ConvertDateTime, bool bToLocalTimeZone)
+		public DateTime ConvertDateWithUserTimeZone(DateTime ConvertDateTime, bool bToLocalTimeZone = false)
 		{
 			// personal dataset conversions may happen when user cannot reset their timezone
 			if (this.GlobalVars == null) return ConvertDateTime;

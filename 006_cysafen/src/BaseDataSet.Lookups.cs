@@ -341,6 +341,38 @@ namespace cysafen
             return Items;
         }
 
+        // Turns a flat, indented choice list (each item after its parent, one indent deeper) into
+        // its top-level items, each holding its children in ChildItems.
+        public static List<TreeListItem> BuildHierarchyFromFlatList(List<TreeListItem> FlatList)
+        {
+            List<TreeListItem> Roots = new List<TreeListItem>();
+            if (FlatList == null)
+                return Roots;
+
+            List<TreeListItem> OpenParents = new List<TreeListItem>();
+            foreach (TreeListItem Item in FlatList)
+            {
+                if (Item == null)
+                    continue;
+                while (OpenParents.Count > 0 && OpenParents[OpenParents.Count - 1].IndentLevel >= Item.IndentLevel)
+                    OpenParents.RemoveAt(OpenParents.Count - 1);
+
+                if (OpenParents.Count == 0)
+                    Roots.Add(Item);
+                else
+                {
+                    TreeListItem Parent = OpenParents[OpenParents.Count - 1];
+                    if (Parent.ChildItems == null)
+                        Parent.ChildItems = new List<TreeListItem>();
+                    if (!Parent.ChildItems.Contains(Item))
+                        Parent.ChildItems.Add(Item);
+                    Item.Parent = Parent;
+                }
+                OpenParents.Add(Item);
+            }
+            return Roots;
+        }
+
         private DataTable GetFolderSourceTable()
         {
             if (Tables == null || Tables.Count == 0)

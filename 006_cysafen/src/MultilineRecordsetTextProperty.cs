@@ -11,6 +11,12 @@ namespace cysafen
 
         public string sDbColumn = "";
 
+        // Display sizes named by comment level; level zero (0) lets the editor size itself.
+        public static class CommentLevel
+        {
+            public const int LEVEL_ZERO = 0;
+        }
+
         public MultilineRecordsetTextProperty(BaseDataSet Set, string sDbCol, int width = 0, int height = 0)
         {
             RecordSet = Set;

@@ -149,6 +149,14 @@ public class RecordsetPropertyDescriptor : PropertyDescriptor
    public string        sDbColumn = "";
    public bool          bAutoSave=true;
 
+   // The category count CategorySorterAttribute pads to, by kind of property list. Both use the
+   // full 15 places, so their categories sort together and "Values" (15 of 15) comes last.
+   public enum CategoryTypeEnum
+   {
+      RELATIONSHIP = 15,
+      VALUES = 15
+   }
+
    public RecordsetPropertyDescriptor (BaseDataSet Record, string DbColumn, MemberDescriptor descr) : base(descr)
    {
       Recordset = Record;
