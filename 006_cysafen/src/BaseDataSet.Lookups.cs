@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 
 namespace cysafen
 {
@@ -213,43 +212,11 @@ namespace cysafen
             return null;
         }
 
-        // Creates an object from its type name ("cysafen.ProjectSet", "rptdata.RptReport" ...),
-        // handing GlobalVars to a constructor that takes it. A type outside the loaded assemblies
-        // is looked for in the assembly named by the first part of its name. Null when the type
-        // is not found or can't be made.
+        // Creates an object from its type name, handing GlobalVars to a constructor that takes
+        // them (the BaseDataSet form of Globals.CreateObjectFromTypeWithGlobalVars).
         public static object CreateObjectFromTypeWithGlobalVars(string sType, GlobalVars GlobalVars)
         {
-            if (string.IsNullOrEmpty(sType)) { return null; }
-
-            Type type = Type.GetType(sType);
-            if (type == null)
-            {
-                foreach (Assembly LoadedAssembly in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    type = LoadedAssembly.GetType(sType);
-                    if (type != null)
-                        break;
-                }
-            }
-            if (type == null && sType.IndexOf('.') > 0)
-            {
-                try
-                {
-                    Assembly NamedAssembly = Assembly.Load(sType.Split(new char[] { ',', '.' })[0]);
-                    type = NamedAssembly.GetType(sType);
-                }
-                catch (Exception ex) { string msg = ex.Message; }
-            }
-            if (type == null || type.IsAbstract) { return null; }
-
-            try
-            {
-                if (type.GetConstructor(new Type[] { typeof(GlobalVars) }) != null)
-                    return Activator.CreateInstance(type, new object[] { GlobalVars });
-                return Activator.CreateInstance(type);
-            }
-            catch (MissingMethodException ex) { string msg = ex.Message; }
-            return null;
+            return Globals.CreateObjectFromTypeWithGlobalVars(sType, GlobalVars);
         }
 
         #endregion
