@@ -724,13 +724,6 @@ namespace cysafen
 			}
 		}
 
-		// Access has no nvarchar(max); its long text type is MEMO. Other column types pass as given.
-		public void CheckMsAccessDatabaseColumnName(ref string sType)
-		{
-			if (!this.GlobalVars.bMsAccess || string.IsNullOrEmpty(sType)) return;
-			sType = System.Text.RegularExpressions.Regex.Replace(sType, @"n?varchar\s*\(\s*max\s*\)", "MEMO", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-		}
-
 		public void CheckAddHistoryForThisUser()
 		{
 			if (this.GlobalVars == null) return;
