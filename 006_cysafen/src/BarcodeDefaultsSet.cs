@@ -133,13 +133,13 @@ public class BarcodeDefaultsSet : BaseDataSet
 			    // Rebuilds the shared user set with an empty record each time the list opens,
 			    // replacing the one on GlobalVars for every other reader. The list always offers
 			    // None and never All, whatever the caller's flags are.
-			    this.GlobalVars.GlobalUserSet = GetGlobalUserSet(addEmptyRecord: true);
+			    this.GlobalVars.GlobalUserSet = GetGlobalUserSet(true);
                 return GlobalVars.GlobalUserSet.GetPropertyComboBoxListChoices("", false, true);
 
 	        case "Project_Property":
 			    // Same rebuild-and-replace as the user list, so the shared project set changes
 			    // too.
-			    this.GlobalVars.GlobalProjectSet = GetGlobalProjectSet(addEmptyRecord: true);
+			    this.GlobalVars.GlobalProjectSet = GetGlobalProjectSet(true);
                 return GlobalVars.GlobalProjectSet.GetPropertyComboBoxListChoices("", false, true);
 
 	        case "Category_Property":

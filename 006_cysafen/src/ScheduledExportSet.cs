@@ -1879,9 +1879,9 @@ public class ScheduledExportSet : BaseDataSet
 			// These menu texts must match the case labels in PerformMenuItem exactly, since
 			// commands are dispatched by text.
 			cmi.Items.Add(new MenuCmdItem("Properties", Images.PROPERTIES_ENABLED, SelectedRecordset, this));
-			cmi.Items.Add(new MenuCmdItem("New scheduled export", Images.ADD, this, typeof(ScheduledExportSet), AppContext: null));
-			cmi.Items.Add(new MenuCmdItem("Rename", null, SelectedRecordset, this, Prompt: Prompt.PromptForValue("Rename scheduled export", "Enter a new name to proceed.", GetName(), false)));
-			cmi.Items.Add(new MenuCmdItem("Delete", Images.DELETE, SelectedRecordset, this, Prompt: Prompt.YesNoWithDoubleVerification("Delete scheduled export", "Are you sure you want to delete the scheduled export?" + "\r\n" + "    " + GetName() + "\r\n\r\n" + "This cannot be undone." + "\r\n\r\n" + "Do you wish to proceed?", Prompt.sDoubleVerifyYES)));
+			cmi.Items.Add(new MenuCmdItem("New scheduled export", Images.ADD, this, typeof(ScheduledExportSet), context: null));
+			cmi.Items.Add(new MenuCmdItem("Rename", null, SelectedRecordset, this, prompt: Prompt.PromptForValue("Rename scheduled export", "Enter a new name to proceed.", GetName(), false)));
+			cmi.Items.Add(new MenuCmdItem("Delete", Images.DELETE, SelectedRecordset, this, prompt: Prompt.YesNoWithDoubleVerification("Delete scheduled export", "Are you sure you want to delete the scheduled export?" + "\r\n" + "    " + GetName() + "\r\n\r\n" + "This cannot be undone." + "\r\n\r\n" + "Do you wish to proceed?", Prompt.sDoubleVerifyYES)));
 			cmi.Items.Add(new MenuCmdItem("Duplicate", null, SelectedRecordset, this, Prompt.PromptForValue("Duplicate scheduled export", "Are you sure you want to duplicate this scheduled export?" + "\r\n" + "Enter a new name to proceed.", GetName() + " - Copy", false)));
 
 			cmi.Items.Add(new MenuCmdItem("-"));
@@ -1914,7 +1914,7 @@ public class ScheduledExportSet : BaseDataSet
 		{
 			return new List<MenuCmdItem>()
 			{
-				new MenuCmdItem("New scheduled export", Images.ADD, this, typeof(ScheduledExportSet), AppContext : null),
+				new MenuCmdItem("New scheduled export", Images.ADD, this, typeof(ScheduledExportSet), context: null),
 			};
 		}
 		public override void PerformMenuItem(string sMenuText, MenuCmdItem MenuCmdItem, AppContext AppContext, out string sNewRecordId, out MenuCmdItem PostProcessMenuCmdItem)
