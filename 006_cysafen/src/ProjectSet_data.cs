@@ -296,7 +296,7 @@ namespace cysafen
             List<string> extraClauses = new List<string>();
             extraClauses.Add("LEFT OUTER JOIN Clients ON (Projects.ClientID = Clients.GUID)");
             extraClauses.Add("LEFT OUTER JOIN ProjectTypes ON (Projects.ProjectTypeID = ProjectTypes.GUID)");
-            string sFrom = BaseDataSet.BuildFromClause("Projects", extraClauses);
+            string sFrom = base.BuildFromClause("Projects", extraClauses);
 
             string sql2b = "SELECT Projects.GUID, Projects.[Name], Projects.Active, Projects.Color "
                 + sFrom
@@ -386,7 +386,7 @@ namespace cysafen
             List<string> extraClauses = new List<string>();
             extraClauses.Add("LEFT OUTER JOIN Clients ON (Projects.ClientID = Clients.GUID)");
             extraClauses.Add("LEFT OUTER JOIN ProjectTypes ON (Projects.ProjectTypeID = ProjectTypes.GUID)");
-            string sFrom = BaseDataSet.BuildFromClause("Projects", extraClauses);
+            string sFrom = base.BuildFromClause("Projects", extraClauses);
 
             // WHERE is added only if some id clause was produced.
             if (!String.IsNullOrEmpty(sql))
