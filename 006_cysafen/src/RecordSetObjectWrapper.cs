@@ -149,13 +149,21 @@ public class RecordsetPropertyDescriptor : PropertyDescriptor
    public string        sDbColumn = "";
    public bool          bAutoSave=true;
 
+   // The category count CategorySorterAttribute pads to, by kind of property list. Both use the
+   // full 15 places, so their categories sort together and "Values" (15 of 15) comes last.
+   public enum CategoryTypeEnum
+   {
+      RELATIONSHIP = 15,
+      VALUES = 15
+   }
+
    public RecordsetPropertyDescriptor (BaseDataSet Record, string DbColumn, MemberDescriptor descr) : base(descr)
    {
       Recordset = Record;
       sDbColumn=DbColumn;
    }
 
-   public RecordsetPropertyDescriptor (BaseDataSet Record, string name, string DbColumn, Attribute[] attrs) : base(name, attrs)
+   public RecordsetPropertyDescriptor (BaseDataSet Record, string name, string DbColumn, params Attribute[] attrs) : base(name, attrs)
    {
       Recordset = Record;
       sProperty = name;
