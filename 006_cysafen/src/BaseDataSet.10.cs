@@ -19,10 +19,7 @@ using System.Linq;
 using System.Security;
 using System.Security.Cryptography;
 
-using Tracschedtrac;
 
-using Things_Common;
-using Things_Common_Directory_Service;  // stdAccountRequest
 
 
 namespace cysafen

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static STSystem.BaseClasses;
-using static STSystem.Globals;
+using static cysafen.Globals;
 
 namespace cysafen
 {

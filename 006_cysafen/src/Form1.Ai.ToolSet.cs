@@ -1,4 +1,3 @@
-using SeltevanDataUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -6,8 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json;
-using static PSMTabPage;
-using static SeltevanDataUtils.Globals;
+using static cysafen.Globals;
 
 namespace cysafen
 {

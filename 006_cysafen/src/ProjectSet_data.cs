@@ -11,9 +11,6 @@ using System.DirectoryServices;
 using System.IO.Compression;
 
 
-using wtmodalEditor;
-using wtsharedlib;
-using wtcommonlib;
 
 namespace cysafen
 {
