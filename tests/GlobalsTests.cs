@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using cysafen;
+using Xunit;
+
+public class GlobalsTests
+	{
+	[Fact]
+	public void JsonParsesNestedValuesAndRoundTrips()
+		{
+		var d = Globals.ParseJSON("{\"Tabs\":[{\"Name\":\"Home\"},2],\"SelectedTabIndex\":\"1\",\"Pi\":3.5,\"On\":true,\"None\":null}");
+		var Tabs = Assert.IsType<List<object>>(d["Tabs"]);
+		Assert.Equal("Home", Assert.IsType<Dictionary<string, object>>(Tabs[0])["Name"]);
+		Assert.Equal(2L, Tabs[1]);
+		Assert.Equal("1", d["SelectedTabIndex"]);
+		Assert.Equal(3.5, d["Pi"]);
+		Assert.Equal(true, d["On"]);
+		Assert.Null(d["None"]);
+		// Not JSON, or not an object: an empty dictionary, never null
+		Assert.Empty(Globals.ParseJSON("not json"));
+		Assert.Empty(Globals.ParseJSON(null));
+
+		var Back = Globals.ParseJSON(Globals.ToJson(new Dictionary<string, object> { { "Name", "Task \"A\"" }, { "Percent", 40 } }));
+		Assert.Equal("Task \"A\"", Back["Name"]);
+		Assert.Equal(40, Globals.StringToLong(Back["Percent"]));
+		}
+
+	[Fact]
+	public void FieldsSplitOnSeparatorsOutsideQuotesAndJoinBack()
+		{
+		Assert.Equal(new[] { "a", "b, c", "say \"hi\"", "" }, Globals.SplitFields("a,\"b, c\",\"say \"\"hi\"\"\",", ','));
+		Assert.Equal(new[] { "x,y", "z" }, Globals.SplitFields("x,y\tz", '\t'));
+		Assert.Empty(Globals.SplitFields("", ','));
+		string[] Row = { "plain", "with, comma", "q\"uote" };
+		Assert.Equal(Row, Globals.SplitFields(Globals.ArrayToCsv(Row), ','));
+		}
+
+	[Fact]
+	public void StringToListSplitsAndKeepsEmptyItems()
+		{
+		Assert.Equal(new List<string> { "a", "", "b" }, Globals.StringToList("a,,b"));
+		Assert.Equal(new List<string> { "a b", "c" }, Globals.StringToList("a b;c", ';'));
+		Assert.Empty(Globals.StringToList(null));
+		}
+	}
