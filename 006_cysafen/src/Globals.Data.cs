@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
+using System.Windows.Forms;
 
 namespace cysafen
 	{
@@ -64,6 +65,82 @@ namespace cysafen
 			if(type.GetConstructor(new Type[] { typeof(GlobalVars) }) != null)
 				return Activator.CreateInstance(type, GlobalVars);
 			return Activator.CreateInstance(type);
+		 }
+
+		// from 010_st
+		public static int FindAndSelectByValue(ComboBox ComboBox, string sValue)
+		 {
+			if (string.IsNullOrEmpty(sValue))
+				return -1;
+
+			int n = ComboBox.Items.Count;
+			// first try and find by sValue
+			for (int i = 0; i < n; i++)
+			{
+				TreeListItem Item = (TreeListItem)ComboBox.Items[i];
+				if (Item != null && string.Compare(sValue, (string)Item.Value, true)== 0)
+				{
+					ComboBox.SelectedIndex = i;
+					return i;
+				}
+			}
+
+			return -1;
+		}
+		public static int FindAndSelectByValue(ComboBox ComboBox, int nValue)
+		 {
+			// first try and find by nValue
+			int n = ComboBox.Items.Count;
+			for(int i = 0; i < n; i++)
+			 {
+				TreeListItem Item = (TreeListItem)ComboBox.Items[i];
+				if(Item != null && nValue == (int)Item.Value)
+				 {
+					ComboBox.SelectedIndex = i;
+					return i;
+				 }
+			 }
+
+			return -1;
+		}
+		// Active users, each under its parent, indented by level (the traversal of 002_bc's
+		// FillUserDropDown); the items are TreeListItems so FindAndSelectByValue finds them.
+		public static void FillUserDropDown(UserSet UserSet, System.Windows.Forms.ComboBox DropDown)
+		 {
+			DropDown.Items.Clear();
+			if (UserSet.Tables["Users"] == null)
+				return;
+			AddUsersByParent(UserSet, DropDown, "", 0);
+		 }
+		static void AddUsersByParent(UserSet UserSet, System.Windows.Forms.ComboBox DropDown, string sFindParentId, int nLevel)
+		 {
+			foreach (System.Data.DataRow row in UserSet.Tables["Users"].Rows)
+			 {
+				string sActive = row["Active"].ToString().ToLower();
+				string sParent = row["ParentUID"].ToString();
+				if ((sActive == "1" || sActive == "true") && String.Compare(sParent, sFindParentId, true) == 0)
+				 {
+					DropDown.Items.Add(new TreeListItem(new string(' ', nLevel * 2) + row["User"].ToString(), row["GUID"].ToString()));
+					AddUsersByParent(UserSet, DropDown, row["GUID"].ToString(), nLevel + 1);
+				 }
+			 }
+		 }
+
+		// "start - end" as DateRange.ToString writes it; false (and a null range) when either
+		// date is not valid.
+		public static bool ParseDateRange(string sDateRange, out DateRange DateRange)
+		 {
+			DateRange = null;
+			string[] Parts = (sDateRange ?? "").Split(new string[] { " - " }, StringSplitOptions.None);
+			if (Parts.Length != 2 || !IsValidDate(Parts[0].Trim()) || !IsValidDate(Parts[1].Trim()))
+				return false;
+			DateRange = new DateRange(Parts[0].Trim(), Parts[1].Trim());
+			return true;
+		 }
+		public static bool IsValidDateRange(string sDateRange)
+		 {
+			DateRange DateRange;
+			return ParseDateRange(sDateRange, out DateRange);
 		 }
 		}
 	}
