@@ -41,4 +41,21 @@ public class GlobalsTests
 		Assert.Equal(new List<string> { "a b", "c" }, Globals.StringToList("a b;c", ';'));
 		Assert.Empty(Globals.StringToList(null));
 		}
+	[Fact]
+	public void StoredSecretsDecryptToWhatWasEncrypted()
+		{
+		// Passwords (WkgpBitmask): EncryptText's output is read back by DecryptText, either key
+		foreach (int nKey in new[] { 0, 1 })
+			{
+			string sStored = Globals.EncryptText(nKey, "Pa$$ w0rd!"), sPlain = "";
+			Assert.NotEqual("Pa$$ w0rd!", sStored.Substring(0, sStored.Length - 1));
+			Assert.Equal(nKey, Globals.DecryptText(ref sStored, ref sPlain));
+			Assert.Equal("Pa$$ w0rd!", sPlain);
+			}
+		// Integration keys: the pass phrase must match; an empty one means the default one
+		string sCipher = Globals.Encrypt("token-123", "key A");
+		Assert.Equal("token-123", Globals.Decrypt(sCipher, "key A"));
+		Assert.Equal("", Globals.Decrypt(sCipher, "key B"));
+		Assert.Equal("realm", Globals.Decrypt(Globals.Encrypt("realm", "<encryption-key>"), ""));
+		}
 	}
