@@ -142,5 +142,15 @@ namespace cysafen
 			DateRange DateRange;
 			return ParseDateRange(sDateRange, out DateRange);
 		 }
+
+		// The program's grids keep numbers as text: a column is numeric when its GridColumn has
+		// a numeric value type or the hours (F2) or currency (C) format.
+		public static bool IsStColumnNumeric(System.Data.DataColumn Column)
+		 {
+			GridColumn GC = Column == null ? null : BaseDataSet.GetDataTableGridColumn(Column);
+			if (GC == null)
+				return false;
+			return IsNumericType(GC.ValueType) || GC.sColmFmt == "F2" || GC.sColmFmt == "C";
+		 }
 		}
 	}
