@@ -2141,7 +2141,23 @@ namespace rptdata
             GRID,
             REPORTPROP,
             FILTER,
-            SUBREPORT
+            SUBREPORT,
+            ObjectHeader = SECTIONHDR,
+            ObjectFooter = SECTIONFTR,
+            ObjectSectionLabel = SECTIONDETAILTOP
+        }
+        /// <summary>Alignment codes kept in nHorzAlign and nVertAlign (0 near, 1 center, 2 far).</summary>
+        public enum HORZ_ALIGN
+        {
+            ALIGN_HORZ_LEFT = 0,
+            ALIGN_HORZ_CENTER = 1,
+            ALIGN_HORZ_RIGHT = 2
+        }
+        public enum VERT_ALIGN
+        {
+            ALIGN_VERT_TOP = 0,
+            ALIGN_VERT_MIDDLE = 1,
+            ALIGN_VERT_BOTTOM = 2
         }
     }
 }

@@ -8,8 +8,7 @@ using System.ComponentModel;
 
 using cysafen;
 
-using System.Web.UI.WebControls;
-using System.Web.UI.DataVisualization.Charting;
+using System.Windows.Forms.DataVisualization.Charting;
 
 namespace rptdata
 {
@@ -701,6 +700,20 @@ namespace rptdata
         }
 
 
+        /// <summary>The chart drawn as an image, for exports (null when it cannot be built).</summary>
+        public Image BuildChartImage()
+        {
+            string sResultsSql, sChartBuildError, sError;
+            Chart chart = BuildChart(out sResultsSql, out sChartBuildError, out sError);
+            if (chart == null)
+                return null;
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+            {
+                chart.SaveImage(ms, ChartImageFormat.Png);
+                return new Bitmap(new System.IO.MemoryStream(ms.ToArray()));
+            }
+        }
+
         private Chart BuildChart(out string sResultsSql, out string sChartBuildError, out string sError)
         {
             sResultsSql = "";
@@ -774,8 +787,8 @@ namespace rptdata
 
                 // The chart is 1500 by 1000 pixels, a 3:2 ratio. The img keeps this ratio by
                 // fixing the height and setting the width to auto.
-                chart.Width = (Unit)(50 * 30);
-                chart.Height = (Unit)(50 * 20);
+                chart.Width = 50 * 30;
+                chart.Height = 50 * 20;
 
                 var distinctSeries = BaseDataSet.GetUniqueValueListFromTable(sSeriesColumnName, dataTable);
 

@@ -103,12 +103,12 @@ namespace rptdata
 
                 string sGuid = "";
                 string sGroupBy = "";
-                bds.GetGroupByColumnSql(sSeriesColumn, ref sGroupBy, ref sGuid, (int)nSeriesEach);
+                bds.GetGroupByColumnSql(sSeriesColumn, out sGroupBy, out sGuid, (int)nSeriesEach);
                 sSqlOut += "\r\n    " + sGroupBy + " AS [" + sSeriesColumn + "],";
 
                 string sGuid2 = "";
                 string sGroupBy2 = "";
-                bds.GetGroupByColumnSql(sGroupColumn, ref sGroupBy2, ref sGuid2, (int)nGroupEach);
+                bds.GetGroupByColumnSql(sGroupColumn, out sGroupBy2, out sGuid2, (int)nGroupEach);
                 sSqlOut += "\r\n    " + cysafen.BaseDataSet.AddParenthesesToTableAndColumn(sGroupBy2) + " AS [" + sGroupColumn + "]";
 
                 string sFromClause = new cysafen.BaseDataSet(Report.GlobalVars).BuildFromClause(sTable, RptJoin.ToList(Joins));

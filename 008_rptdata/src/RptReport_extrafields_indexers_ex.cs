@@ -3,17 +3,11 @@ namespace rptdata
     using cysafen;
     using System;
     using System.Web;
-    using System.Web.UI.DataVisualization.Charting;
     using System.Globalization;
     using System.Data.OleDb;
     using System.IO.Compression;
     using System.Runtime.Serialization;
 
-    using MsgBx = StandardSettings.MsgBx;
-    using SFsp = StandardSettings.SFsp;
-    using ERR = StandardSettings.Error;
-    using SSci = StandardSettings.CultureInfo;
-    using SSpn = StandardSettings.PublicNames;
     using SD = System.Drawing;
     using SG = System.Globalization;
     using SIOf = System.IO;

@@ -62,7 +62,7 @@ namespace rptdata
                 sGroupSql = "";
                 // The detail SQL built by the subreport is recorded under its pathname; the group
                 // SQL is not used here.
-                SubReport.BuildDisplay( Report.ReportDisplayOptions, out sDetailSql, out sGroupSql );
+                SubReport.BuildDisplay( Report.ReportDisplayOptions, ref sDetailSql, ref sGroupSql );
                 Report.AddSubprojectSql( sPathname, sDetailSql );
             }
 
@@ -220,8 +220,8 @@ namespace rptdata
                 // AddToReport.
                 SubReport.sSQLConnect = Report.sSQLConnect;
                 SubReport.AddToReport = Report;
-                string sError2;
-                if ( !SubReport.LoadFromFileOrRecord( sPathname, out sError2 ) )
+                string sError2 = "";
+                if ( !SubReport.LoadFromFileOrRecord( sPathname, ref sError2 ) )
                 {
                     sError += "Subreport load: " + sError2;
                     return false;

@@ -300,8 +300,8 @@ namespace rptdata
                         string sGroupByKey = "";
                         Dummy.GetGroupByColumnSql(
                             sSelectColumnKey,
-                            ref sSelectColumn,
-                            ref sGroupByKey,
+                            out sSelectColumn,
+                            out sGroupByKey,
                             (int)GetGroupByEach(sSelectColumnKey));
 
                         sSelect += sSelectColumn + " AS [" + sGroupByKey + "]";
@@ -313,8 +313,8 @@ namespace rptdata
                         string sSumKey = "";
                         BaseDataSet.GetSumColumnSql(
                             sSelectColumnKey,
-                            ref sSelectColumn,
-                            ref sSumKey);
+                            out sSelectColumn,
+                            out sSumKey);
 
                         sSelect += sSelectColumn + " AS [" + sSumKey + "]";
                         SelectClauseColumns.Add(sSelectColumn);
