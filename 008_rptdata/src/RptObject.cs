@@ -575,11 +575,12 @@ namespace rptdata
 
             Bitmap bitMap = new Bitmap(1, 1);
             System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitMap);
-            // Inch units make MeasureString return inches, the same unit as the position and size
-            // fields.
-            graph.PageUnit = System.Drawing.GraphicsUnit.Inch;
+            // Measured in pixels and turned into inches, the unit of the position and size fields
+            // (Mono's MeasureString does not honour an inch page unit).
+            graph.PageUnit = System.Drawing.GraphicsUnit.Pixel;
 
-            SizeF sizeText = graph.MeasureString(sText, font, size, stringFormat);
+            SizeF sizeText = graph.MeasureString(sText, font, new SizeF(size.Width * graph.DpiX, size.Height * graph.DpiY), stringFormat);
+            sizeText = new SizeF(sizeText.Width / graph.DpiX, sizeText.Height / graph.DpiY);
 
             // Grown height is never less than the designed height. It only grows.
             double dHeight = Math.Max(dHeightInches, sizeText.Height);
