@@ -8,7 +8,8 @@ using System.ComponentModel;
 
 using cysafen;
 
-using System.Windows.Forms.DataVisualization.Charting;
+using System.Web.UI.WebControls;
+using System.Web.UI.DataVisualization.Charting;
 
 namespace rptdata
 {
@@ -700,8 +701,72 @@ namespace rptdata
         }
 
 
+        /// <summary>
+        /// The chart as the program's own SimpleChart, for the report view to draw: the same
+        /// query, one series a distinct series value, X from the group column (or the series
+        /// column), Y the summed values.
+        /// </summary>
+        public SimpleChart BuildSimpleChart(ReportDisplayOptions DisplayOptions, out string sSql, out string sError, out string sBuildError)
+        {
+            sSql = "";
+            sError = "";
+            sBuildError = "";
+            try
+            {
+                bool bSuccessfulChartQuery = Query(DisplayOptions, out sBuildError);
+                if (RptRecordset != null)
+                    sSql = RptRecordset.sSql;
+                if (bSuccessfulChartQuery == false)
+                    return null;
+
+                DataTable dataTable = this.RptRecordset.Recordset.Tables[0];
+                string sSeriesColumnName = BaseDataSet.GetActualDataTableColumn(sSeriesColumn, dataTable);
+                string sGroupColumnName = BaseDataSet.GetActualDataTableColumn(sGroupColumn, dataTable);
+                string sValueColumnName = BaseDataSet.GetActualDataTableColumn(sValueColumn, dataTable);
+                if (String.IsNullOrEmpty(sGroupColumnName) == true)
+                    sGroupColumnName = sSeriesColumnName;
+
+                // SimpleChartType keeps SeriesChartType's numbers; bars are drawn as columns.
+                int nType = (int)GetWindowsChartType();
+                if (nType >= (int)WindowsSeriesChartType.Bar && nType <= (int)WindowsSeriesChartType.StackedBar100)
+                    nType += (int)WindowsSeriesChartType.Column - (int)WindowsSeriesChartType.Bar;
+                SimpleChart Chart = new SimpleChart();
+                Chart.ChartType = Enum.IsDefined(typeof(SimpleChartType), nType) ? (SimpleChartType)nType : SimpleChartType.Column;
+                Chart.AddSeriesFromTable(dataTable, sSeriesColumnName, sGroupColumnName, sValueColumnName);
+                Chart.Title = sTitle ?? "";
+                Chart.SubTitle = sSubTitle ?? "";
+                Chart.XAxisTitle = sXAxisTitle ?? "";
+                Chart.YAxisTitle = sYAxisTitle ?? "";
+                Chart.ShowLegend = bLegend && dataTable.Rows.Count > 0;
+                Chart.ShowValues = bValues;
+                Chart.Enable3D = b3D;
+                Chart.ValueFormat = sValueFormat;
+                Chart.AxisValueFormat = sValueFormat;
+                switch ((RptReport.FOREACH)nGroupEach)
+                {
+                    case RptReport.FOREACH.DAY: Chart.DateUnit = SimpleChartDateUnit.Day; break;
+                    case RptReport.FOREACH.WEEK: Chart.DateUnit = SimpleChartDateUnit.Week; break;
+                    case RptReport.FOREACH.MONTH: Chart.DateUnit = SimpleChartDateUnit.Month; break;
+                    case RptReport.FOREACH.QUARTER: Chart.DateUnit = SimpleChartDateUnit.Quarter; break;
+                    case RptReport.FOREACH.YEAR: Chart.DateUnit = SimpleChartDateUnit.Year; break;
+                }
+                if (this.Style != null)
+                {
+                    Chart.FontName = this.Style.sFontName;
+                    Chart.FontSize = (float)this.Style.dFontSize;
+                }
+                this.UIChartObject = Chart;
+                return Chart;
+            }
+            catch (Exception e)
+            {
+                sError = e.Message + "\r\n\r\n" + e.StackTrace;
+            }
+            return null;
+        }
+
         /// <summary>The chart drawn as an image, for exports (null when it cannot be built).</summary>
-        public Image BuildChartImage()
+        public System.Drawing.Image BuildChartImage()
         {
             string sResultsSql, sChartBuildError, sError;
             Chart chart = BuildChart(out sResultsSql, out sChartBuildError, out sError);
@@ -787,8 +852,8 @@ namespace rptdata
 
                 // The chart is 1500 by 1000 pixels, a 3:2 ratio. The img keeps this ratio by
                 // fixing the height and setting the width to auto.
-                chart.Width = 50 * 30;
-                chart.Height = 50 * 20;
+                chart.Width = (Unit)(50 * 30);
+                chart.Height = (Unit)(50 * 20);
 
                 var distinctSeries = BaseDataSet.GetUniqueValueListFromTable(sSeriesColumnName, dataTable);
 
