@@ -141,6 +141,21 @@ namespace Tests
         }
 
         [Fact]
+        public void FieldDroppedOnTheDesignLandsInTheSectionUnderThePoint()
+        {
+            RptReport Report = NewTimeByEmployeeReport(null);
+            // Design rows: each section's 0.08 inch label, then its 0.25 inch band; the detail
+            // band starts at 2 * 0.33 + 0.08 = 0.74 inch.
+            string sNewId = "", sError = "";
+
+            Assert.True(Report.InsertNewReportObject("rptdata.RptField", "TimeLogs.Desc", "2.0", "0.84", ref sNewId, ref sError), sError);
+
+            RptObject Added = Report.Sections[2].Items.Single(o => o.sGuid == sNewId);
+            Assert.Equal("TimeLogs.Desc", ((RptField)Added).sFullColumn);
+            Assert.Equal(0.10, Added.dYPosInches, 6);
+        }
+
+        [Fact]
         public void MissingReportFileFailsWithMessage()
         {
             RptReport Report = new RptReport(null);
