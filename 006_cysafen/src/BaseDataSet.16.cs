@@ -187,6 +187,7 @@ namespace cysafen
             DOCKLAYOUTSGRID = 67,
             FILELIBGRID = 68,
             APICONNECTIONSGRID = 69,
+            IMAGE_JPG = 70,  // content type of an uploaded report image
             //***** WARNING: Don't forget to update GetRecordInfoFromContentType if and when this enumeration changes
             }
 
