@@ -1253,7 +1253,7 @@ namespace cysafen
         {
             if (GlobalVars != null && GlobalVars.UserLogin != null)
             {
-                GlobalUserSet gus = GetGlobalUserSet(false);
+                UserSet gus = GetGlobalUserSet(false);
                 // Runs before any column is written, so a user without the admin right changes
                 // nothing.
                 if (!gus.LoggedInUserHasAdminObjectsRight())

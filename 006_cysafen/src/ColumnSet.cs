@@ -292,7 +292,7 @@ namespace cysafen
 					{
 						gcItem.TotalType = GridColumn.GRID_TOTAL.GT_SUM;
 						gcItem.ValueType = typeof(System.Decimal);
-						gcItem.HAlign = StringAlignment.Far;
+						gcItem.HAlign = (int)StringAlignment.Far;
 						if(nFieldType == FMT_TYPE.CURRENCY)
 							gcItem.sColmFmt = "C";
 					}
@@ -300,13 +300,13 @@ namespace cysafen
 					{
 						gcItem.TotalType = GridColumn.GRID_TOTAL.GT_SUM;
                         gcItem.ValueType = typeof(System.Int32);
-						gcItem.HAlign = StringAlignment.Far;
+						gcItem.HAlign = (int)StringAlignment.Far;
 					}
 					if (nFieldType == FMT_TYPE.DATE_TIME)
 					{
 						gcItem.TotalType = GridColumn.GRID_TOTAL.GT_MIN;
 						gcItem.ValueType = typeof(System.DateTime);
-						gcItem.HAlign = StringAlignment.Far;
+						gcItem.HAlign = (int)StringAlignment.Far;
 					}
 					if (nFieldType == FMT_TYPE.USER)
 					{

@@ -627,7 +627,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Name and Description", 1, 15),
 			new DescriptionAttribute("Job name"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(1),
+			new PropertyOrderAttribute(1),
 		}));
 	DescList.Add(new RecordsetPropertyDescriptor(this, "Message", "Message_Property",
 		new Attribute[]
@@ -635,7 +635,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Name and Description", 1, 15),
 			new DescriptionAttribute("Optional number assigned to this job"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(2),
+			new PropertyOrderAttribute(2),
 		}));
 	DescList.Add(new RecordsetPropertyDescriptor(this, "Description", "ProjectControl.Description",
 		new Attribute[] 
@@ -643,7 +643,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Name and Description", 1, 15),
 			new DescriptionAttribute("Notes about this project"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(3),
+			new PropertyOrderAttribute(3),
 		}));
 	DescList.Add(new RecordsetPropertyDescriptor(this, "Action", "Action_Property",
 		new Attribute[] 
@@ -651,7 +651,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Name and Description", 1, 15),
 			new DescriptionAttribute("Action to take for the assigned project"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(4),
+			new PropertyOrderAttribute(4),
 		}));
 	DescList.Add(new RecordsetPropertyDescriptor(this, "Project", "Project_Property",
 		new Attribute[]
@@ -659,7 +659,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Conditions", 2, 5),
 			new DescriptionAttribute("Job this to control"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(1),
+			new PropertyOrderAttribute(1),
 		}));
 	DescList.Add(new RecordsetPropertyDescriptor(this, "Category", "Category_Property",
 		new Attribute[]
@@ -667,7 +667,7 @@ public override List<RecordsetPropertyDescriptor> GetPropertyDescriptors()
 			new CategorySorterAttribute("Conditions", 2, 5),
 			new DescriptionAttribute("Type of work performed"),
 			new BrowsableAttribute(true),
-			new PropertyOrder(2),
+			new PropertyOrderAttribute(2),
 		}));
 	return DescList;
 }

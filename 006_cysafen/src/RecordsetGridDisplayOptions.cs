@@ -13,6 +13,8 @@ namespace cysafen
     /// </summary>
     public class RecordsetGridDisplayOptions : RecordsetDisplayOptions
     {
+        // GroupBy values (GroupByMode): 0 by project, 1 by client.
+        public static class ReportGroupByChoice { public const int ByProject = 0, ByClient = 1; }
         /// <summary>
         /// Grouping is on by default. Every other flag starts false and every position starts at 0,
         /// and those are the values used when a saved setting is absent.
@@ -451,7 +453,7 @@ namespace cysafen
             }
             Columns.BuildDisplayColumnsFromCsvLayoutString(
                 GlobalVars: GlobalVars,
-                CsvLayoutString: LayoutString,
+                LayoutString: LayoutString,
                 SourceRecordset: SourceRecordset);
         }
         public string GetDbColumnCsvLayoutString()
@@ -470,9 +472,9 @@ namespace cysafen
             // Bool settings carry ColumnValueTypeAttribute(typeof(bool)) and YesNoConverter. The
             // drop-down settings carry only their own converter.
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_GROUPRECS,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_GROUPRECS,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Grouping", 1, 15),
                             new DescriptionAttribute("Display records in a hierarchy"),
                             new BrowsableAttribute(true),
@@ -483,9 +485,9 @@ namespace cysafen
             // PropertyOrder values run 1 to 14 across all categories. Group by is 6 even though it
             // sits in Grouping, and a new entry needs a free number to keep a fixed place.
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_GROUPBY,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_GROUPBY,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Grouping", 1, 15),
                             new DescriptionAttribute("Group by Project, or by Client then Project"),
                             new BrowsableAttribute(true),
@@ -493,9 +495,9 @@ namespace cysafen
                             new TypeConverterAttribute(typeof(GroupByModeConverter))}));
 
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_TOTALSTOP,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_TOTALSTOP,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Totals", 2, 15),
                             new DescriptionAttribute("Show record totals at top"),
                             new BrowsableAttribute(true),
@@ -504,9 +506,9 @@ namespace cysafen
                             new TypeConverterAttribute(typeof(YesNoConverter)) }));
 
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_TOTALSBOT,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_TOTALSBOT,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Totals", 2, 15),
                             new DescriptionAttribute("Show record totals at bottom"),
                             new BrowsableAttribute(true),
@@ -515,9 +517,9 @@ namespace cysafen
                             new TypeConverterAttribute(typeof(YesNoConverter)) }));
 
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_ALTROWCLRS,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_ALTROWCLRS,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Rows", 4, 15),
                             new DescriptionAttribute("Alternate row colors for readability"),
                             new BrowsableAttribute(true),
@@ -525,9 +527,9 @@ namespace cysafen
                             new ColumnValueTypeAttribute(typeof(bool)),
                             new TypeConverterAttribute(typeof(YesNoConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_FITCOLS100,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_FITCOLS100,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Columns", 5, 15),
                             new DescriptionAttribute("Auto-resize all columns to fit 100% of window space"),
                             new BrowsableAttribute(true),
@@ -538,72 +540,72 @@ namespace cysafen
             // ReturnPropertyObjectValue and GetPropertyComboBoxListChoices. Otherwise the shown
             // text and the choice list disagree.
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_MINIMAP,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_MINIMAP,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a compressed full-project overview row for panning"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(7),
                             new TypeConverterAttribute(typeof(GanttMiniMapPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_MINIWIP,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_MINIWIP,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a compact shop-floor WIP summary row for the current date filter"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(8),
                             new TypeConverterAttribute(typeof(MiniWipPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_CLOCKEDINOUT,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_CLOCKEDINOUT,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a row of who's clocked in (or not) right now"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(9),
                             new TypeConverterAttribute(typeof(ClockedInOutPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_MINIRESALLOC,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_MINIRESALLOC,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a compact team-capacity bar strip for the currently filtered project(s)"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(10),
                             new TypeConverterAttribute(typeof(MiniResAllocPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_NEXTDEADLINE,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_NEXTDEADLINE,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a countdown strip of tasks due in the next 48 hours"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(11),
                             new TypeConverterAttribute(typeof(NextDeadlinePositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_LOWSTOCK,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_LOWSTOCK,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a strip of active inventory items at or below their reorder level"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(12),
                             new TypeConverterAttribute(typeof(LowStockPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_MILESTONERUNWAY,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_MILESTONERUNWAY,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a runway timeline of upcoming project task milestones"),
                             new BrowsableAttribute(true),
                             new PropertyOrderAttribute(13),
                             new TypeConverterAttribute(typeof(MilestoneRunwayPositionConverter)) }));
             Properties.Add(new ContentPropertyDescriptor(
-                    target: this,
-                    propertyname: PROP_MINIAPAGING,
-                    attributes: new Attribute[] {
+                    content: this,
+                    name: PROP_MINIAPAGING,
+                    attrs: new Attribute[] {
                             new CategorySorterAttribute("Special rows", 7, 15),
                             new DescriptionAttribute("Show a strip aging the outstanding invoice balances by how late they are"),
                             new BrowsableAttribute(true),

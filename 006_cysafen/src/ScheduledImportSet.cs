@@ -18,6 +18,10 @@ namespace cysafen
 {
 	public class ScheduledImportSet : BaseDataSet
 	{
+		// Stored Frequency, DayType and DataType numbers (see the DbValueTranslation lists below).
+		public enum iRecurrenceTypes { None = 0, Weekly = 1, Monthly = 2, Yearly = 3, StartOfPayPeriod = 4 }
+		public enum iDayTypes { NthDayOfWeek = 0, DayOfMonth = 1 }
+		public enum iImportTypes { ProjectTasks = 1, Projects, TimeLogs, Inventory, Expenses, Users, Clients, MSProjectMPP }
 		public DateTime LastTestDate = new DateTime();
 		public string LastTestResults = "";
 		public ScheduledImportSet(GlobalVars gv) : base(gv)
