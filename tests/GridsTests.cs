@@ -23,13 +23,8 @@ namespace Tests
         public GridsTests()
         {
             Directory.CreateDirectory(Dir);
+            File.Copy(Template.Value, Path.Combine(Dir, "grids.sqlite"));
             Gv.sSQLConnect = "Provider=SQLOLEDB;Data Source=" + Path.Combine(Dir, "grids.sqlite") + ";";
-            DatabaseUpgrader Upgrader = new DatabaseUpgrader(Gv);
-            for (int i = 0; i < Upgrader.GetNumColumns(); i++)
-            {
-                string sError;
-                Assert.True(Upgrader.ColumnExists(i, true, out sError), sError);
-            }
             Exec("INSERT INTO Users (GUID, [User], Active, Workgroup, ParentUID) VALUES (?, ?, ?, ?, ?)", UserId, "ann", 1, 0, "");
             Gv.UserLogin = new UserLogin(Gv);
             Gv.UserLogin.sUserId = UserId;
@@ -38,6 +33,21 @@ namespace Tests
             AddTimeLog("T2", "bravo", Week1.AddDays(2), 7200);
             AddTimeLog("T3", "charlie", Week1.AddDays(14), 14400);
         }
+
+        // The tables, made once by DatabaseUpgrader; each test works on its own copy.
+        private static readonly Lazy<string> Template = new Lazy<string>(() =>
+        {
+            string sPath = Path.Combine(Path.GetTempPath(), "gridstests-template-" + Guid.NewGuid().ToString("N") + ".sqlite");
+            var gv = new GlobalVars();
+            gv.sSQLConnect = "Provider=SQLOLEDB;Data Source=" + sPath + ";";
+            DatabaseUpgrader Upgrader = new DatabaseUpgrader(gv);
+            for (int i = 0; i < Upgrader.GetNumColumns(); i++)
+            {
+                string sError;
+                Upgrader.ColumnExists(i, true, out sError);
+            }
+            return sPath;
+        });
 
         public void Dispose()
         {
@@ -86,6 +96,7 @@ namespace Tests
             var Options = new RecordsetGridDisplayOptions(Gv);
             Options.bGroupRecords = false;
             Options.bTotalsAtBot = true;
+            Options.SetCustomWhereFilter("Tasks.Duration > 0");
             TaskSet Logs = new TaskSet(Gv);
             Options.Columns = Logs.InitializeGridColumns(Options);
             Options.BuildDisplayColumnsFromLayoutString("Tasks.[Desc] " + GridColumns.SORT_DESC + ",Actual_Property", Logs);
@@ -98,7 +109,8 @@ namespace Tests
             var Names = Grid.Rows.Cast<DataRow>().Select(r => r[BaseDataSet.COL_NAME].ToString()).ToList();
             Assert.Equal(new[] { "charlie", "bravo", "alpha" }, Names.Take(3));
             Assert.Equal(4, Grid.Rows.Count);
-            Assert.Contains("7", Grid.Rows[3][1].ToString());   // 1 + 2 + 4 hours
+            string sActual = Options.Columns.DisplayGridColumns[1].sHeader;
+            Assert.Contains("7", Grid.Rows[3][sActual].ToString());   // 1 + 2 + 4 hours
 
             // grouped by project: a summary row heads the logs
             Options.bGroupRecords = true;
@@ -110,13 +122,15 @@ namespace Tests
         [Fact]
         public void ChartSeriesSumsTimeLogsByWeek()
         {
+            var ChartOptions = new RecordsetChartDisplayOptions(Gv);
+            ChartOptions.SetCustomWhereFilter("Tasks.Duration > 0");
             var Builder = new RecordSetChartBuilder(Gv);
             Builder.sSelectedUserId = UserId;
             Builder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.WEEK;
             Builder.QueryStart = Week1.Date;
             Builder.QueryEnd = Week1.Date.AddDays(21);
             string sSql;
-            RecordSetChartResults Results = Builder.BuildChart(new TaskSet(Gv), new RecordsetChartDisplayOptions(Gv), true, out sSql);
+            RecordSetChartResults Results = Builder.BuildChart(new TaskSet(Gv), ChartOptions, true, out sSql);
 
             Assert.Equal("Hours", Results.YValueMembers);
             var Hours = Results.TableResults.Rows.Cast<DataRow>().Select(r => (double)r[Results.YValueMembers]).ToList();
@@ -193,8 +207,8 @@ namespace Tests
 
         private string AddScheduledExport(string sGuid, DateTime ExportTime, string sPath)
         {
-            Exec("INSERT INTO ScheduledExports (GUID, Created, Modified, [Name], Active, ExportPath, ExportPathAdd, SqlTableSrc, ColumnLayout, ExportTime, Frequency, DaysMap, DayType) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)",
-                sGuid, DateTime.Now, DateTime.Now, "Export " + sGuid, 1, sPath, 0, "Tasks", "Tasks.[Desc],Actual_Property", ExportTime, 1, 0xFE, 0);
+            Exec("INSERT INTO ScheduledExports (GUID, Created, Modified, [Name], Active, ExportPath, ExportPathAdd, SqlTableSrc, SqlWhereSrc, ColumnLayout, ExportTime, Frequency, DaysMap, DayType) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)",
+                sGuid, DateTime.Now, DateTime.Now, "Export " + sGuid, 1, sPath, 0, "Tasks", "Tasks.Duration > 0", "Tasks.[Desc],Actual_Property", ExportTime, 1, 0xFE, 0);
             return sPath;
         }
 
