@@ -14,7 +14,7 @@ namespace cysafen
     /// </summary>
     public static class SimpleTextFileParser
     {
-        public enum FileKind { Unknown, PlainText, Code, Log, Markdown, Json, Xml, Csv }
+        public enum TextFileKind { None, PlainText, Code, Log, Markdown, Json, Xml, Csv }
 
         public const int MAX_TEXT_FILE_BYTES = 16 * 1024 * 1024;
         public const int MAX_PREVIEW_BYTES = 512 * 1024;
@@ -47,34 +47,34 @@ namespace cysafen
             GRID_MAX_COLUMN_POINTS = 220;
         const int GRID_SIZING_RECORDS = 60; //first rows only, never a scan of the whole preview
 
-        private static readonly Dictionary<string, FileKind> Extensions = new Dictionary<string, FileKind>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, TextFileKind> Extensions = new Dictionary<string, TextFileKind>(StringComparer.OrdinalIgnoreCase)
         {
-            { "txt", FileKind.PlainText }, { "ini", FileKind.Code },
-            { "cfg", FileKind.Code }, { "conf", FileKind.Code }, { "yaml", FileKind.Code }, { "yml", FileKind.Code },
-            { "sql", FileKind.Code }, { "bat", FileKind.Code }, { "cmd", FileKind.Code },
-            { "log", FileKind.Log },
-            { "md", FileKind.Markdown }, { "markdown", FileKind.Markdown },
-            { "json", FileKind.Json },
-            { "xml", FileKind.Xml }, { "xsd", FileKind.Xml }, { "xsl", FileKind.Xml }, { "xslt", FileKind.Xml }, { "config", FileKind.Xml },
-            { "csv", FileKind.Csv }, { "tsv", FileKind.Csv }
+            { "txt", TextFileKind.PlainText }, { "ini", TextFileKind.Code },
+            { "cfg", TextFileKind.Code }, { "conf", TextFileKind.Code }, { "yaml", TextFileKind.Code }, { "yml", TextFileKind.Code },
+            { "sql", TextFileKind.Code }, { "bat", TextFileKind.Code }, { "cmd", TextFileKind.Code },
+            { "log", TextFileKind.Log },
+            { "md", TextFileKind.Markdown }, { "markdown", TextFileKind.Markdown },
+            { "json", TextFileKind.Json },
+            { "xml", TextFileKind.Xml }, { "xsd", TextFileKind.Xml }, { "xsl", TextFileKind.Xml }, { "xslt", TextFileKind.Xml }, { "config", TextFileKind.Xml },
+            { "csv", TextFileKind.Csv }, { "tsv", TextFileKind.Csv }
         };
 
         private static readonly Color InkColor = Color.FromArgb(48, 50, 54);
 
-        public static FileKind KindFromFileName(string sFileName)
+        public static TextFileKind KindFromFileName(string sFileName)
         {
-            if (String.IsNullOrEmpty(sFileName)) return FileKind.Unknown;
+            if (String.IsNullOrEmpty(sFileName)) return TextFileKind.None;
             int nSlash = Math.Max(sFileName.LastIndexOf('\\'), sFileName.LastIndexOf('/'));
             int nDot = sFileName.LastIndexOf('.');
             // A dot before the last path separator belongs to a directory, and a trailing dot
-            // leaves no extension; both give Unknown. A name that is only ".txt" still counts as
+            // leaves no extension; both give None. A name that is only ".txt" still counts as
             // plain text.
-            if (nDot <= nSlash || nDot == sFileName.Length - 1) return FileKind.Unknown;
-            FileKind kind;
+            if (nDot <= nSlash || nDot == sFileName.Length - 1) return TextFileKind.None;
+            TextFileKind kind;
             // The lookup ignores case and the spaces around the extension, so "NOTES.TXT "
             // matches.
             if (Extensions.TryGetValue(sFileName.Substring(nDot + 1).Trim(), out kind)) return kind;
-            return FileKind.Unknown;
+            return TextFileKind.None;
         }
 
         /// <summary>True when the bytes look like text: decodable, no NUL characters, and few other control characters.</summary>
@@ -116,10 +116,10 @@ namespace cysafen
             sError = "";
             try
             {
-                FileKind kind = KindFromFileName(sFileName);
+                TextFileKind kind = KindFromFileName(sFileName);
                 // The kind is checked first, so an unsupported name is reported even when no data
                 // is supplied.
-                if (kind == FileKind.Unknown) { sError = "The file name is not a supported text or data file type."; return null; }
+                if (kind == TextFileKind.None) { sError = "The file name is not a supported text or data file type."; return null; }
                 if (Bytes == null || Bytes.Length == 0) { sError = "No text file data was supplied."; return null; }
 
                 // Both sizes are clamped to 1..4096 pixels, so zero or negative requests still
@@ -130,7 +130,7 @@ namespace cysafen
                 string sText = Decode(Bytes, nCount, Bytes.Length > nCount); //a cut at a MAX_PREVIEW_BYTES boundary may bisect a multi byte character at the end of the decoded text
                 if (!LooksLikeTextString(sText)) { sError = "The supplied data is not a text file."; return null; }
 
-                if (kind == FileKind.Csv)
+                if (kind == TextFileKind.Csv)
                 {
                     // A .tsv name forces a tab. Any other CSV kind file has its delimiter guessed
                     // from the text.
@@ -148,8 +148,8 @@ namespace cysafen
 
                 // Only minified JSON or XML is reindented. The reindenters stop after
                 // MAX_PREVIEW_LINES lines, so a large one-line file is not expanded in full.
-                if (kind == FileKind.Json && ShouldReindent(sText)) sText = PrettyJson(sText, MAX_PREVIEW_LINES);
-                else if (kind == FileKind.Xml && ShouldReindent(sText)) sText = PrettyXml(sText, MAX_PREVIEW_LINES);
+                if (kind == TextFileKind.Json && ShouldReindent(sText)) sText = PrettyJson(sText, MAX_PREVIEW_LINES);
+                else if (kind == TextFileKind.Xml && ShouldReindent(sText)) sText = PrettyXml(sText, MAX_PREVIEW_LINES);
 
                 List<string> lines = SplitLines(sText, MAX_PREVIEW_LINES);
                 if (!lines.Exists(delegate(string line) { return line.Trim().Length > 0; }))
@@ -812,11 +812,11 @@ namespace cysafen
         }
 
         /// <summary>Lays the source lines out on one page and aspect fits the page into the size.</summary>
-        static Image RenderPage(List<string> Lines, FileKind Kind, int nMaxWidth, int nMaxHeight)
+        static Image RenderPage(List<string> Lines, TextFileKind Kind, int nMaxWidth, int nMaxHeight)
         {
             using (FontKit kit = new FontKit())
             {
-                List<PageLine> onPage = Kind == FileKind.Markdown ? new MarkdownLayout(kit).Build(Lines) : BuildMonoPage(kit, Lines, Kind);
+                List<PageLine> onPage = Kind == TextFileKind.Markdown ? new MarkdownLayout(kit).Build(Lines) : BuildMonoPage(kit, Lines, Kind);
 
                 // The scale fits the whole 612 by 792 point page into the box, so the image keeps
                 // page proportions. For 300 by 300 the scale is 300 / 792 ≈ 0.379 and the image is
@@ -921,7 +921,7 @@ namespace cysafen
             return fWidth;
         }
 
-        static List<PageLine> BuildMonoPage(FontKit Kit, List<string> Lines, FileKind Kind)
+        static List<PageLine> BuildMonoPage(FontKit Kit, List<string> Lines, TextFileKind Kind)
         {
             List<PageLine> onPage = new List<PageLine>();
             double dColumnWidth = Kit.MonoAdvance * MONO_POINTS / FontKit.REFERENCE_EM;
@@ -936,7 +936,7 @@ namespace cysafen
             foreach (string sLine in Lines)
             {
                 //only plain text is wrapped; other kinds are cut at the right edge
-                List<string> rows = Kind == FileKind.PlainText ? WrapMono(sLine, nColumns) : new List<string> { sLine };
+                List<string> rows = Kind == TextFileKind.PlainText ? WrapMono(sLine, nColumns) : new List<string> { sLine };
                 foreach (string sRow in rows)
                 {
                     // Rows are 9 × 1.22 = 10.98 points. From y 36 to the 756 bottom limit at most
@@ -945,8 +945,8 @@ namespace cysafen
                     PageLine line = new PageLine { X = PAGE_MARGIN, Y = y, Height = dLine, Size = MONO_POINTS, Mono = true };
                     // The tokenizer sees the whole row before AddColoredRuns cuts it, so the XML
                     // state also covers text past the right edge.
-                    if (Kind == FileKind.Json) AddColoredRuns(line, sRow, TokenizeJson(sRow), nColumns);
-                    else if (Kind == FileKind.Xml) AddColoredRuns(line, sRow, TokenizeXml(sRow, xmlState), nColumns);
+                    if (Kind == TextFileKind.Json) AddColoredRuns(line, sRow, TokenizeJson(sRow), nColumns);
+                    else if (Kind == TextFileKind.Xml) AddColoredRuns(line, sRow, TokenizeXml(sRow, xmlState), nColumns);
                     else if (sRow.Length > 0) line.Runs.Add(new PageRun { Text = sRow.Length > nColumns ? sRow.Substring(0, nColumns) : sRow });
                     onPage.Add(line);
                     y += dLine;
