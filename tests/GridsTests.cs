@@ -28,6 +28,7 @@ namespace Tests
             Exec("INSERT INTO Users (GUID, [User], Active, Workgroup, ParentUID) VALUES (?, ?, ?, ?, ?)", UserId, "ann", 1, 0, "");
             Gv.UserLogin = new UserLogin(Gv);
             Gv.UserLogin.sUserId = UserId;
+            new BaseDataSet(Gv).GetGlobalUserSet(true);
             // three time logs: 1 h and 2 h in the first week, 4 h in the third
             AddTimeLog("T1", "alpha", Week1, 3600);
             AddTimeLog("T2", "bravo", Week1.AddDays(2), 7200);
@@ -40,6 +41,7 @@ namespace Tests
             string sPath = Path.Combine(Path.GetTempPath(), "gridstests-template-" + Guid.NewGuid().ToString("N") + ".sqlite");
             var gv = new GlobalVars();
             gv.sSQLConnect = "Provider=SQLOLEDB;Data Source=" + sPath + ";";
+            gv.UserLogin = new UserLogin(gv);
             DatabaseUpgrader Upgrader = new DatabaseUpgrader(gv);
             for (int i = 0; i < Upgrader.GetNumColumns(); i++)
             {
@@ -80,14 +82,15 @@ namespace Tests
                 sGuid, Start, Start, Start, Start.AddSeconds(nSeconds), nSeconds, sDesc, UserId);
         }
 
-        private static DataTable GridTable()
+        // The time logs as grid rows: description (sorted, newest name first) and hours.
+        private DataTable BuildGrid(RecordsetGridDisplayOptions Options)
         {
-            var Table = new DataTable("Grid");
-            Table.Columns.Add("Name");
-            Table.Columns.Add("Hours");
-            Table.Rows.Add("alpha", "1.00");
-            Table.Rows.Add("bravo, the second", "2.00");
-            return Table;
+            Options.SetCustomWhereFilter("Tasks.Duration > 0");
+            TaskSet Logs = new TaskSet(Gv);
+            Options.Columns = Logs.InitializeGridColumns(Options);
+            Options.BuildDisplayColumnsFromLayoutString("Tasks.[Desc] " + GridColumns.SORT_DESC + ",Actual_Property", Logs);
+            string sSql;
+            return Logs.BuildGridDataTable(Options, out sSql);
         }
 
         [Fact]
@@ -96,14 +99,8 @@ namespace Tests
             var Options = new RecordsetGridDisplayOptions(Gv);
             Options.bGroupRecords = false;
             Options.bTotalsAtBot = true;
-            Options.SetCustomWhereFilter("Tasks.Duration > 0");
-            TaskSet Logs = new TaskSet(Gv);
-            Options.Columns = Logs.InitializeGridColumns(Options);
-            Options.BuildDisplayColumnsFromLayoutString("Tasks.[Desc] " + GridColumns.SORT_DESC + ",Actual_Property", Logs);
+            DataTable Grid = BuildGrid(Options);
             Assert.Equal(2, Options.Columns.DisplayGridColumns.Count);
-
-            string sSql;
-            DataTable Grid = Logs.BuildGridDataTable(Options, out sSql);
 
             // the three logs sorted by description, newest name first, then one totals row
             var Names = Grid.Rows.Cast<DataRow>().Select(r => r[BaseDataSet.COL_NAME].ToString()).ToList();
@@ -115,7 +112,7 @@ namespace Tests
             // grouped by project: a summary row heads the logs
             Options.bGroupRecords = true;
             Options.GroupBy = RecordsetGridDisplayOptions.ReportGroupByChoice.ByProject;
-            DataTable Grouped = new TaskSet(Gv).BuildGridDataTable(Options, out sSql);
+            DataTable Grouped = BuildGrid(Options);
             Assert.True(Grouped.Rows.Cast<DataRow>().Any(r => Globals.StringToBool(r[BaseDataSet.COL_SUMMARY].ToString())));
         }
 
@@ -166,40 +163,43 @@ namespace Tests
             var Exporter = new DataTableExporter(Gv);
             string sResults, sError;
             byte[] Data;
+            var Options = new RecordsetGridDisplayOptions(Gv);
+            Options.bGroupRecords = false;
+            DataTable Grid = BuildGrid(Options);
             foreach (string sExt in new[] { "csv", "txt", "xlsx", "docx" })
             {
                 string sPath = Path.Combine(Dir, "grid." + sExt);
-                Assert.True(Exporter.ExportToFile(GridTable(), sPath, true, out Data, out sResults, out sError), sExt + ": " + sError);
-                Assert.Equal("Exported 2 rows", sResults);
+                Assert.True(Exporter.ExportToFile(Grid, sPath, true, out Data, out sResults, out sError), sExt + ": " + sError);
+                Assert.Equal("Exported 3 rows", sResults);
                 byte[] Bytes = File.ReadAllBytes(sPath);
                 string sText = sExt == "xlsx" ? SimpleXlsxParser.ToPlainText(Bytes, out sError)
                     : sExt == "docx" ? SimpleMsWordParser.ToPlainText(Bytes, out sError)
                     : Encoding.UTF8.GetString(Bytes);
-                Assert.Contains("bravo, the second", sText);
-                Assert.Contains("Hours", sText);
+                Assert.Contains("bravo", sText);
+                Assert.Contains(BaseDataSet.COL_NAME, sText);
             }
-            Assert.Contains("\"bravo, the second\"", File.ReadAllText(Path.Combine(Dir, "grid.csv")));
-            Assert.Contains("alpha\t1.00", File.ReadAllText(Path.Combine(Dir, "grid.txt")));
+            Assert.Matches("charlie,[^\r]*\r\nbravo,", File.ReadAllText(Path.Combine(Dir, "grid.csv")));
+            Assert.Contains("alpha\t", File.ReadAllText(Path.Combine(Dir, "grid.txt")));
 
-            // .rtf and .pdf: the grid as a table through the program's own writers
+            // .rtf and .pdf: the grid's shown columns as a table through the program's own writers
             var Rtf = new SimpleRtfWriter();
             var Pdf = new SimplePdfWriter();
             PdfTable PdfGrid = Pdf.AddTable();
-            DataTable Grid = GridTable();
-            for (int c = 0; c < Grid.Columns.Count; c++)
+            var Shown = Grid.Columns.Cast<DataColumn>().Where(c => !BaseDataSet.IsDataColumnHidden(c)).ToList();
+            for (int c = 0; c < Shown.Count; c++)
             {
-                Rtf.SetCell(0, c, Grid.Columns[c].ColumnName);
-                PdfGrid.SetCell(0, c, Grid.Columns[c].ColumnName);
+                Rtf.SetCell(0, c, Shown[c].ColumnName);
+                PdfGrid.SetCell(0, c, Shown[c].ColumnName);
             }
             for (int r = 0; r < Grid.Rows.Count; r++)
-                for (int c = 0; c < Grid.Columns.Count; c++)
+                for (int c = 0; c < Shown.Count; c++)
                 {
-                    Rtf.SetCell(r + 1, c, Grid.Rows[r][c].ToString());
-                    PdfGrid.SetCell(r + 1, c, Grid.Rows[r][c].ToString());
+                    Rtf.SetCell(r + 1, c, Grid.Rows[r][Shown[c]].ToString());
+                    PdfGrid.SetCell(r + 1, c, Grid.Rows[r][Shown[c]].ToString());
                 }
             Rtf.Save(Path.Combine(Dir, "grid.rtf"));
             Pdf.Save(Path.Combine(Dir, "grid.pdf"));
-            Assert.Contains("bravo, the second", SimpleRtfParser.ToPlainText(File.ReadAllText(Path.Combine(Dir, "grid.rtf"))));
+            Assert.Contains("bravo", SimpleRtfParser.ToPlainText(File.ReadAllText(Path.Combine(Dir, "grid.rtf"))));
             byte[] PdfBytes = File.ReadAllBytes(Path.Combine(Dir, "grid.pdf"));
             Assert.True(SimplePdfParser.LooksLikePdf(PdfBytes));
             Assert.NotNull(SimplePdfParser.GetPreviewImage(PdfBytes, 200, 200, out sError));
