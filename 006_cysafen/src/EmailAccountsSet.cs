@@ -556,7 +556,7 @@ namespace cysafen
             RecordMenuCmdItem.Items.Add( new MenuCmdItem( "Properties", Images.PROPERTIES_ENABLED,
                     SelectedRecordset, (BaseDataSet)this ) );
             RecordMenuCmdItem.Items.Add( new MenuCmdItem( "Send test email", Images.ADD,
-                    SelectedRecordset, (BaseDataSet)this, Prompt.PromptForValue( "Send Test Email", "Email Address" ) ) );
+                    SelectedRecordset, (BaseDataSet)this, Prompt.PromptForValue( "Send Test Email", "Email Address", "" ) ) );
             RecordMenuCmdItem.Items.Add( new MenuCmdItem( "Delete", Images.DELETE,
                 SelectedRecordset, (BaseDataSet)this, Prompt.YesNoWithDoubleVerification( "Delete Account",
                 String.Format( "Are you sure you want to delete the email account?\r\n    {0}\r\n\r\nThis cannot be undone.\r\n\r\nDo you wish to proceed?", this.GetName() ),

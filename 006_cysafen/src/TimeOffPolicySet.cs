@@ -13,6 +13,9 @@ namespace cysafen
 {
     public class TimeOffPolicySet : BaseDataSet
     {
+        private const string NODE_DATE_RANGE = Filter.DATES;
+        private const string NODE_CREATED = Filter.CREATED;
+
         public TimeOffPolicySet(GlobalVars gv) : base(gv)
         {
             sDbTable = "TimeOffPolicies";
@@ -1602,10 +1605,10 @@ namespace cysafen
             DisplayOptions.sAutoFilter = "";
 
             // if removing filters, just leave it blank
-            string sRemoveFilters = DisplayOptions.GetFilterValue(DataSetFilter.NODE_REMOVE_FILTER);
+            string sRemoveFilters = DisplayOptions.GetFilterValue(Filter.REMOVEFILTER);
             if (!string.IsNullOrEmpty(sRemoveFilters))
             {
-                if (string.Compare(sRemoveFilters, DataSetFilter.NODE_UNFILTERED, true) == 0)
+                if (string.Compare(sRemoveFilters, Filter.UNFILTERED, true) == 0)
                 {
                     return ""; // no filters - completely unfiltered
                 }

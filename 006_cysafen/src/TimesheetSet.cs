@@ -1923,7 +1923,7 @@ namespace cysafen
             if (!HasRecord())
                 return MenuItems;
 
-            UserSet CurrentUser = GlobalVars.UserLogin;
+            UserLogin CurrentUser = GlobalVars.UserLogin;
             bool bAdmin = (CurrentUser != null && CurrentUser.bAdmin);
 
             MenuCmdItem MenuCmdTimesheets = new MenuCmdItem("Timesheet approvals: " + GetStartDateAsString(), Images.TIMESHEET);

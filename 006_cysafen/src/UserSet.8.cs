@@ -234,7 +234,7 @@ public partial class UserSet : BaseDataSet
             new BrowsableAttribute(true),
             new PropertyOrderAttribute(2),
             new ReadOnlyAttribute(true),
-            new ColumnHorzAlignAttribute(StringAlignment.Far)));
+            new ColumnHorzAlignAttribute((int)StringAlignment.Far)));
 
 
         // Four stop/restart pairs take orders 10 to 17, stop before restart, so each pair stays
