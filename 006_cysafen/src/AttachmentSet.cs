@@ -207,7 +207,7 @@ public class AttachmentSet : BaseDataSet
 				Math.Max(1, nMaxHeight),
 				out sPreviewText);
 		}
-		if (imagePreview == null && SimpleTextFileParser.KindFromFileName(sFileName) != SimpleTextFileParser.FileKind.Unknown)
+		if (imagePreview == null && SimpleTextFileParser.KindFromFileName(sFileName) != SimpleTextFileParser.TextFileKind.None)
 		{
 			string sUnusedPreviewText;
 			imagePreview = SimpleTextFileParser.GetPreviewImage(
@@ -425,7 +425,7 @@ public class AttachmentSet : BaseDataSet
 			{
 				// sObject contains the rendered spreadsheet preview.
 			}
-			else if (SimpleTextFileParser.KindFromFileName(sName) != SimpleTextFileParser.FileKind.Unknown
+			else if (SimpleTextFileParser.KindFromFileName(sName) != SimpleTextFileParser.TextFileKind.None
 				&& TryGetTextFilePreviewObjectHtml(BinaryData, sName, nMaxHeight, out sObject))
 			{
 				// sObject contains the rendered text file preview.

@@ -157,8 +157,8 @@ public class BarcodeDefaultsSet : BaseDataSet
                         BarcodeDefaults.sProjectId,
                         "",
                         "",
-                        bAddAllOption: true,
-                        bAddNoneOption: true);
+                        bAddNoneOption: true,
+                        bShowCompletedTasks: true);
                 }
                 // With no project set, control reaches the sNoItems fallback below.
                 break;

@@ -908,6 +908,13 @@ namespace cysafen
             int nActType = GetValueAsInt("ActType");
             return nActType;
         }
+        // The stored ActType values (see GetActTypeDbValueTranslation).
+        public enum ACCOUNT_TYPE
+        {
+            EXPENSE_BANK = 1,
+            EXPENSE_ACCOUNT = 2
+        }
+
         public Dictionary<string, string> GetActTypeDbValueTranslation()
         {
             // Display text maps to the stored ActType value. GetImageName and the defaults in

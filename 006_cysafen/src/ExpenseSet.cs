@@ -2647,12 +2647,12 @@ namespace cysafen
                     {
                         GlobalVars.GlobalExpenseAccountSet = GetGlobalExpenseAccountSet(true);
                         // One account table serves both lists, split by account type.
-                        return GlobalVars.GlobalExpenseAccountSet.GetPropertyComboBoxListChoicesByType("", false, true, ExpenseAccountSet.EA_TYPE.EA_BANK);
+                        return GlobalVars.GlobalExpenseAccountSet.GetPropertyComboBoxListChoicesByType("", false, true, (int)ExpenseAccountSet.ACCOUNT_TYPE.EXPENSE_BANK);
                     }
                 case "Acct_Property":
                     {
                         GlobalVars.GlobalExpenseAccountSet = GetGlobalExpenseAccountSet(true);
-                        return GlobalVars.GlobalExpenseAccountSet.GetPropertyComboBoxListChoicesByType("", false, true, ExpenseAccountSet.EA_TYPE.EA_EXPENSE);
+                        return GlobalVars.GlobalExpenseAccountSet.GetPropertyComboBoxListChoicesByType("", false, true, (int)ExpenseAccountSet.ACCOUNT_TYPE.EXPENSE_ACCOUNT);
                     }
                 case "Type_Property":
                     {

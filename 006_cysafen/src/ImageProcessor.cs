@@ -256,7 +256,7 @@ namespace cysafen
                         rtfPreview = GetXlsxFilePreviewImage(sPathname);
                     }
 
-                    if (rtfPreview == null && SimpleTextFileParser.KindFromFileName(sPathname) != TextFileKind.Unknown)
+                    if (rtfPreview == null && SimpleTextFileParser.KindFromFileName(sPathname) != SimpleTextFileParser.TextFileKind.None)
                     {
                         rtfPreview = GetTextFilePreviewImage(sPathname);
                     }
