@@ -52,5 +52,53 @@ namespace Tests
                 Assert.Equal("Username or password is incorrect", sError);
             }
         }
+
+        // A new user "ann" made by the first login of an empty database; returns its id.
+        private static string FirstLogin(TestDatabase Db)
+        {
+            UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+            Db.Gv.UserLogin = Login;
+            return Login.sUserId;
+        }
+
+        [Fact]
+        public void TimeLogStartedAndStoppedIsTotalledAndLockedWeekRefusesEdit()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TaskSet Timelogs = new TaskSet(Db.Gv);
+                string sTimelogId = "";
+                Assert.True(Timelogs.StartTimerByValues(sUserId, "", "", "", "", ref sTimelogId, 0), "start");
+                // the timer has run for an hour and a half
+                TaskSet Running = new TaskSet(Db.Gv);
+                Running.QueryById(sTimelogId);
+                DateTime Started = DateTime.Now.AddMinutes(-90);
+                Running.SetValue("StartTime", Started.ToString());
+                Running.Update();
+                string sStoppedId = "";
+                Timelogs.StopTimerByUser(sUserId, false, false, ref sStoppedId);
+                Assert.Equal(sTimelogId, sStoppedId);
+
+                DateTime WeekStart = Started.Date.AddDays(-(int)Started.DayOfWeek);
+                double dHours = new TaskSet(Db.Gv).QueryTotalByDbColumn("Tasks.Duration", WeekStart, WeekStart.AddDays(7), sUserId, "", "", "", "", "", "");
+                Assert.InRange(dHours, 1.49, 1.51);
+
+                // lock that week: an edit of the time log inside it is refused with the lock message
+                TimesheetLockDatesSet Locks = new TimesheetLockDatesSet(Db.Gv);
+                Locks.CreateRecord();
+                Locks.SetLockStartDate(WeekStart);
+                Locks.SetLockEndDate(WeekStart.AddDays(7));
+                Locks.Update();
+                Assert.True(Locks.IsInLockedDateRange(Db.Gv.UserLogin, Started, Started, "", sUserId, out bool bCanSet, out Prompt LockPrompt));
+                Assert.Contains("locked", LockPrompt.sPrompt);
+                Assert.False(Locks.IsInLockedDateRange(Db.Gv.UserLogin, WeekStart.AddDays(7), WeekStart.AddDays(7), "", sUserId, out bCanSet, out LockPrompt));
+                TaskSet Edit = new TaskSet(Db.Gv);
+                Edit.QueryById(sTimelogId);
+                Edit.CanSaveRecord(null, out string sError);
+                Assert.Contains("The date range is locked", sError);
+            }
+        }
     }
 }
