@@ -100,5 +100,46 @@ namespace Tests
                 Assert.Contains("The date range is locked", sError);
             }
         }
+
+        // A finished time log of the user: nHours from 8:00 on the day.
+        private static void AddTimelog(TestDatabase Db, string sUserId, DateTime Day, double dHours)
+        {
+            TaskSet Timelog = new TaskSet(Db.Gv);
+            Timelog.CreateRecord();
+            Timelog.SetValue("UserID", sUserId);
+            Timelog.SetValue("StartTime", Day.AddHours(8).ToString());
+            Timelog.SetValue("EndTime", Day.AddHours(8 + dHours).ToString());
+            Timelog.SetValue("Duration", ((long)(dHours * 3600)).ToString());
+            Timelog.Update();
+        }
+
+        [Fact]
+        public void OvertimeIsComputedForAWeekOverTheLimit()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                // a new rule is "weekly hours exceed a specified limit" of 40; its hours are overtime
+                OvertimeSet Rule = new OvertimeSet(Db.Gv);
+                Rule.CreateRecord();
+                Rule.SetValue("Name", "Weekly OT");
+                Rule.SetResultType("1");
+                Rule.Update();
+
+                DateTime Monday = new DateTime(2024, 3, 4);
+                for (int nDay = 0; nDay < 5; nDay++)
+                    AddTimelog(Db, sUserId, Monday.AddDays(nDay), 9);
+
+                OvertimeWeekCacheEntry Week = new OvertimeSet(Db.Gv).GetUserWeekOvertime(sUserId, Monday);
+                double dTotal = 0, dOvertime = 0;
+                foreach (OvertimeTimelogHours Hours in Week.TimelogHours.Values)
+                {
+                    dTotal += Hours.dTotalHrs;
+                    dOvertime += Hours.dOTHrs;
+                }
+                Assert.Equal(45, dTotal, 3);
+                Assert.Equal(5, dOvertime, 3);
+            }
+        }
     }
 }
