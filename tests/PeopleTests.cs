@@ -141,5 +141,51 @@ namespace Tests
                 Assert.Equal(5, dOvertime, 3);
             }
         }
+
+        [Fact]
+        public void TimeOffAccruesOnThePolicyAndAnApprovedRequestIsTakenFromIt()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
+                string sReasonId = Reason.CreateRecord();
+                Reason.SetValue("Name", "Vacation");
+                Reason.Update();
+
+                // 2 hours each week, last accrued two weeks ago with 10 hours available
+                TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.CreateRecord();
+                Policy.SetValue("UserID", sUserId);
+                Policy.SetValue("ReasonID", sReasonId);
+                Policy.SetEarnPeriod("2");
+                Policy.SetEarnHours(2);
+                Policy.SetAvailableHoursNoUpdate(10);
+                Policy.SetLastUpdate(DateTime.Today.AddDays(-14).AddHours(8));
+                Policy.Update();
+
+                Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
+                Assert.True(Policy.AccrueHours());
+                Assert.Equal(14, Policy.GetAvailableHours(), 3);
+                // a second run on the same day changes nothing
+                Assert.False(Policy.AccrueHours());
+
+                // an 8-hour request (new requests are submitted), then approved
+                TimeOffSet Request = new TimeOffSet(Db.Gv);
+                Request.CreateRecord();
+                Request.SetValue("UserID", sUserId);
+                Request.SetValue("ReasonID", sReasonId);
+                Request.Update();
+                Assert.False(Request.IsApproved());
+                Request.SetStatusUpdate("3");
+                Request.Update();
+                Assert.True(Request.IsApproved());
+
+                Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
+                Assert.Equal(6, Policy.GetAvailableHours(), 3);
+            }
+        }
     }
 }
