@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using cysafen;
 using Xunit;
 
@@ -25,6 +29,73 @@ namespace Tests
         public void Dispose()
         {
             try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+
+    // A tiny SMTP server on 127.0.0.1 (a free port under 10000, as the account's port must be):
+    // it answers one session and keeps the message text it was given. It offers no STARTTLS.
+    internal sealed class LocalSmtpServer : IDisposable
+    {
+        public readonly int Port;
+        public readonly List<string> Messages = new List<string>();
+        public readonly List<string> Commands = new List<string>();
+        private readonly TcpListener Listener;
+        private readonly Thread Worker;
+
+        public LocalSmtpServer()
+        {
+            Random Rnd = new Random();
+            for (int nTry = 0; ; nTry++)
+            {
+                try
+                {
+                    Port = Rnd.Next(2000, 9999);
+                    Listener = new TcpListener(IPAddress.Loopback, Port);
+                    Listener.Start();
+                    break;
+                }
+                catch (SocketException) when (nTry < 50) { }
+            }
+            Worker = new Thread(Serve) { IsBackground = true };
+            Worker.Start();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                using (TcpClient Client = Listener.AcceptTcpClient())
+                using (StreamReader In = new StreamReader(Client.GetStream()))
+                using (StreamWriter Out = new StreamWriter(Client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+                {
+                    Out.WriteLine("220 localhost ESMTP");
+                    string sLine;
+                    while ((sLine = In.ReadLine()) != null)
+                    {
+                        lock (Commands) Commands.Add(sLine);
+                        string sVerb = sLine.Split(' ')[0].ToUpperInvariant();
+                        if (sVerb == "EHLO") { Out.WriteLine("250-localhost"); Out.WriteLine("250 8BITMIME"); }
+                        else if (sVerb == "DATA")
+                        {
+                            Out.WriteLine("354 end with .");
+                            var Text = new System.Text.StringBuilder();
+                            while ((sLine = In.ReadLine()) != null && sLine != ".") Text.AppendLine(sLine);
+                            lock (Messages) Messages.Add(Text.ToString());
+                            Out.WriteLine("250 queued");
+                        }
+                        else if (sVerb == "QUIT") { Out.WriteLine("221 bye"); break; }
+                        else if (sVerb == "STARTTLS") Out.WriteLine("454 TLS not available");
+                        else Out.WriteLine("250 OK");
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public void Dispose()
+        {
+            Listener.Stop();
         }
     }
 
@@ -185,6 +256,39 @@ namespace Tests
                 Policy = new TimeOffPolicySet(Db.Gv);
                 Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
                 Assert.Equal(6, Policy.GetAvailableHours(), 3);
+            }
+        }
+
+        [Fact]
+        public void OutboxSendsOnlyOverASecureConnection()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            using (LocalSmtpServer Server = new LocalSmtpServer())
+            {
+                string sUserId = FirstLogin(Db);
+                EmailAccountsSet Account = new EmailAccountsSet(Db.Gv);
+                Account.GetEmailAccount();
+                Account.SetSmtp("127.0.0.1");
+                Account.SetSmtpPort(Server.Port.ToString());
+                Account.SetAuthPop("0");
+                Account.Update();
+
+                EmailOutboxSet Outbox = new EmailOutboxSet(Db.Gv);
+                Assert.True(Outbox.AddToOutbox(sUserId, sUserId, "office@example.com", "ann@example.com", "Timesheet reminder", "Please submit.", "", "Timesheet", out string sError), sError);
+                string sEmailId = Outbox.QueryRecentOutboxItem();
+                Assert.NotEqual("", sEmailId);
+
+                // The account always asks for TLS; a server without it gets no message, and the
+                // notification stays queued with the attempt and its error recorded.
+                Assert.False(Outbox.CheckSendEmail(sEmailId, out string sStatus, out sError));
+                Assert.NotEqual("", sError);
+                lock (Server.Commands) Assert.Contains(Server.Commands, c => c.StartsWith("EHLO"));
+                Assert.Empty(Server.Messages);
+                EmailOutboxSet Queued = new EmailOutboxSet(Db.Gv);
+                Queued.QueryById(sEmailId);
+                Assert.Equal("0", Queued.GetValue("EmailSuccess"));
+                Assert.Equal("1", Queued.GetValue("SendAttempts"));
+                Assert.Equal(sError, Queued.GetValue("EmailResult"));
             }
         }
     }
