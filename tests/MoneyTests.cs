@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using cysafen;
+using Xunit;
+
+namespace Tests
+{
+    public class MoneyTests
+    {
+        private static GlobalVars LoggedIn(TestDatabase Db)
+        {
+            UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+            Db.Gv.UserLogin = Login;
+            return Db.Gv;
+        }
+
+        private static string AddItem(GlobalVars Gv, string sName, double dInStock, double dReorderAt, bool bActive = true)
+        {
+            InventorySet Item = new InventorySet(Gv);
+            string sId = Item.CreateRecord();
+            Item.SetValue("Name", sName);
+            Item.SetValue("QtyInStock", dInStock.ToString());
+            Item.SetValue("QtyWhenToReorder", dReorderAt.ToString());
+            Item.SetValue("Active", bActive ? "1" : "0");
+            Item.Update();
+            return sId;
+        }
+
+        private static void AddBomLine(GlobalVars Gv, string sParentId, string sChildId, double dQty, int nOrder)
+        {
+            InventoryBomItemSet Line = new InventoryBomItemSet(Gv);
+            Line.CreateRecord();
+            Line.SetValue("InventoryID", sParentId);
+            Line.SetValue("InvItemID", sChildId);
+            Line.SetValue("Qty", dQty.ToString());
+            Line.SetValue("Order", nOrder.ToString());
+            Line.Update();
+        }
+
+        [Fact]
+        public void BillOfMaterialsExplodesIntoPartsAndQuantities()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                string sBike = AddItem(Gv, "Bike", 0, 0);
+                string sWheel = AddItem(Gv, "Wheel", 0, 0);
+                string sSpoke = AddItem(Gv, "Spoke", 100, 0);
+                string sRim = AddItem(Gv, "Rim", 10, 0);
+                string sFrame = AddItem(Gv, "Frame", 1, 0);
+                AddBomLine(Gv, sBike, sWheel, 2, 1);
+                AddBomLine(Gv, sBike, sFrame, 1, 2);
+                AddBomLine(Gv, sWheel, sSpoke, 32, 1);
+                AddBomLine(Gv, sWheel, sRim, 1, 2);
+
+                InventoryBomExplosion Bom = new InventoryBomExplosion(Gv);
+                InventoryBomNode Root = Bom.Explode(sBike);
+                Assert.True(Root.IsBom);
+                Assert.Equal(new[] { "Wheel", "Frame" }, Root.Children.ConvertAll(c => c.Name));
+                Assert.Equal(64, Root.Children[0].Children[0].QtyExtended, 6);
+
+                // three bikes: parts only, quantities multiplied down the tree, short where stock is low
+                var Parts = Bom.Flatten(Root, 3).ConvertAll(p => p.Name + " " + p.QtyNeeded + " " + p.Shortfall);
+                Assert.Equal(new[] { "Spoke 192 92", "Rim 6 0", "Frame 3 2" }, Parts);
+            }
+        }
+
+        [Fact]
+        public void LowStockListsActiveItemsAtOrBelowTheirReorderLevelMostStarvedFirst()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                AddItem(Gv, "Washers", 8, 10);
+                AddItem(Gv, "Bolts", 0, 10);
+                AddItem(Gv, "Nuts", 4, 10);
+                AddItem(Gv, "Gears", 50, 10);
+                AddItem(Gv, "Unwatched", 0, 0);
+                AddItem(Gv, "Archived", 0, 10, false);
+
+                string sJson = new BaseDataSet(Gv).BuildLowStockJson(new RecordsetGridDisplayOptions(Gv));
+                int nBolts = sJson.IndexOf("\"Bolts\""), nNuts = sJson.IndexOf("\"Nuts\""), nWashers = sJson.IndexOf("\"Washers\"");
+                Assert.True(nBolts >= 0 && nBolts < nNuts && nNuts < nWashers, sJson);
+                Assert.DoesNotContain("Gears", sJson);
+                Assert.DoesNotContain("Unwatched", sJson);
+                Assert.DoesNotContain("Archived", sJson);
+                Assert.Equal(LowStockItem.LEVEL_OUT, LowStockItem.Classify(0, 10, out int nPercent));
+                Assert.Contains("\"Level\":\"low\"", sJson);
+                Assert.Contains("\"Level\":\"near\"", sJson);
+            }
+        }
+
+        [Fact]
+        public void Code39AndQrCodeImagesAreDrawn()
+        {
+            using (Bitmap Bars = new Bitmap(new MemoryStream(Code39Generator.Encode("AB-12", 2, 3, 10, 80, false))))
+            {
+                // *AB-12*: 7 symbols of 3 wide and 6 narrow elements, narrow gaps between them,
+                // 10 narrow modules of quiet zone each side
+                Assert.Equal((7 * (3 * 3 + 6) + 6 + 20) * 2, Bars.Width);
+                Assert.Equal(Color.White.ToArgb(), Bars.GetPixel(0, 40).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), Bars.GetPixel(20, 40).ToArgb());
+            }
+            Assert.Throws<ArgumentException>(() => Code39Generator.Encode("a*b"));
+
+            using (Bitmap Qr = new Bitmap(new MemoryStream(QrCodeGenerator.Encode("https://example.com/item/42", QrErrorCorrectionLevel.M, 8, 4))))
+            {
+                // version 3 (29 modules) plus 4 quiet modules each side, 8 pixels a module
+                Assert.Equal((29 + 8) * 8, Qr.Width);
+                Assert.Equal(Qr.Width, Qr.Height);
+                Assert.Equal(Color.White.ToArgb(), Qr.GetPixel(31, 31).ToArgb());
+                // the top-left finder pattern starts right after the quiet zone
+                Assert.Equal(Color.Black.ToArgb(), Qr.GetPixel(32, 32).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void AttachmentIsStoredAndReadBack()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                byte[] Data = { 0, 1, 2, 250, 255, 10, 13 };
+                string sId = new AttachmentSet(Gv).CreateNewAttachmentRecord("notes.bin", Data, "Clients", "C1");
+                byte[] Back = new AttachmentSet(Gv).GetAttachmentFileBytes(sId, out string sFileName);
+                Assert.Equal(Data, Back);
+                Assert.Equal("notes.bin", sFileName);
+                Assert.Null(new AttachmentSet(Gv).GetAttachmentFileBytes("no-such-id", out sFileName));
+            }
+        }
+    }
+}
