@@ -131,5 +131,88 @@ namespace Tests
                 Assert.Null(new AttachmentSet(Gv).GetAttachmentFileBytes("no-such-id", out sFileName));
             }
         }
+
+        [Fact]
+        public void InvoiceTotalsAClientsBillableTimeAtTheBillingRateAndItsExpenses()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                string sUserId = Gv.UserLogin.sUserId;
+                ClientSet Client = new ClientSet(Gv);
+                string sClientId = Client.CreateRecord();
+                Client.SetName("Acme");
+                Client.Update();
+                ProjectSet Project = new ProjectSet(Gv);
+                string sProjectId = Project.CreateRecord();
+                Project.SetName("Website");
+                Project.SetValue("BillingType", "1"); // the employee's rate on this project
+                Project.Update();
+                BillingRateSet Rate = new BillingRateSet(Gv);
+                Rate.CreateRecord();
+                Rate.SetValue("ProjectID", sProjectId);
+                Rate.SetValue("UserID", sUserId);
+                Rate.SetValue("ClientRate", "100");
+                Rate.SetValue("SalaryRate", "40");
+                Rate.Update();
+
+                DateTime Day = new DateTime(2024, 5, 6);
+                foreach (bool bBillable in new[] { true, false })
+                {
+                    TaskSet Timelog = new TaskSet(Gv);
+                    Timelog.CreateRecord();
+                    Timelog.SetValue("UserID", sUserId);
+                    Timelog.SetValue("ProjectID", sProjectId);
+                    Timelog.SetValue("ClientID", sClientId);
+                    Timelog.SetValue("StartTime", Day.AddHours(9).ToString());
+                    Timelog.SetValue("EndTime", Day.AddHours(10.5).ToString());
+                    Timelog.SetValue("Duration", "5400");
+                    Timelog.SetValue("Billable", bBillable ? "1" : "0");
+                    Timelog.UpdateCostValues();
+                    Timelog.Update();
+                }
+                ExpenseSet Expense = new ExpenseSet(Gv);
+                Expense.CreateRecord();
+                Expense.SetValue("UserUID", sUserId);
+                Expense.SetValue("ClientUID", sClientId);
+                Expense.SetValue("StartDate", Day.ToShortDateString());
+                Expense.SetValue("Amount", "42.5");
+                Expense.Update();
+
+                // 1.5 billable hours at 100, the non-billable 1.5 hours at nothing, plus 42.50
+                InvoiceSet Invoice = new InvoiceSet(Gv);
+                Invoice.CreateRecord();
+                Invoice.SetClientIdUpdate(sClientId);
+                Invoice.SetStartDateUpdate(Day.AddDays(-1));
+                Invoice.SetEndDateUpdate(Day.AddDays(1));
+                Assert.Equal(192.5, Invoice.GetSubtotal(), 2);
+                Assert.Equal(3, Invoice.QueryTotalInvoiceHours(), 3);
+            }
+        }
+
+        [Fact]
+        public void ExpenseIsCreatedFromATemplate()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                ExpenseTemplateSet Template = new ExpenseTemplateSet(Gv);
+                string sTemplateId = Template.CreateRecord();
+                Template.SetName("Parking");
+                Template.SetValue("Payee", "City garage");
+                Template.SetValue("Amount", "12.75");
+                Template.SetValue("Billable", "1");
+                Template.Update();
+
+                ExpenseSet Made = Template.CreateNewExpenseRecordFromTemplate(null);
+                ExpenseSet Expense = new ExpenseSet(Gv);
+                Assert.Equal(1, Expense.QueryById(Made.GetValue("GUID")));
+                Assert.Equal(sTemplateId, Expense.GetValue("TemplateID"));
+                Assert.Equal(Gv.UserLogin.sUserId, Expense.GetValue("UserUID"));
+                Assert.Equal("City garage", Expense.GetValue("Payee"));
+                Assert.Equal(12.75, Expense.GetValueAsDouble("Amount"), 2);
+                Assert.Equal(DateTime.Today, Globals.StringToDateTime(Expense.GetValue("StartDate")).Date);
+            }
+        }
     }
 }
