@@ -156,15 +156,16 @@ namespace Tests
                 double dHours = new TaskSet(Db.Gv).QueryTotalByDbColumn("Tasks.Duration", WeekStart, WeekStart.AddDays(7), sUserId, "", "", "", "", "", "");
                 Assert.InRange(dHours, 1.49, 1.51);
 
-                // lock that week: an edit of the time log inside it is refused with the lock message
+                // lock seven days from the day before the time log: an edit of it is refused
+                DateTime LockStart = Started.Date.AddDays(-1);
                 TimesheetLockDatesSet Locks = new TimesheetLockDatesSet(Db.Gv);
                 Locks.CreateRecord();
-                Locks.SetLockStartDate(WeekStart);
-                Locks.SetLockEndDate(WeekStart.AddDays(7));
+                Locks.SetLockStartDate(LockStart);
+                Locks.SetLockEndDate(LockStart.AddDays(7));
                 Locks.Update();
                 Assert.True(Locks.IsInLockedDateRange(Db.Gv.UserLogin, Started, Started, "", sUserId, out bool bCanSet, out Prompt LockPrompt));
                 Assert.Contains("locked", LockPrompt.sPrompt);
-                Assert.False(Locks.IsInLockedDateRange(Db.Gv.UserLogin, WeekStart.AddDays(7), WeekStart.AddDays(7), "", sUserId, out bCanSet, out LockPrompt));
+                Assert.False(Locks.IsInLockedDateRange(Db.Gv.UserLogin, LockStart.AddDays(7), LockStart.AddDays(7), "", sUserId, out bCanSet, out LockPrompt));
                 TaskSet Edit = new TaskSet(Db.Gv);
                 Edit.QueryById(sTimelogId);
                 Edit.CanSaveRecord(null, out string sError);
