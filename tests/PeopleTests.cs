@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using cysafen;
+using Xunit;
+
+namespace Tests
+{
+    // A database for one test: an SQLite file in a temp folder through the OleDb stand-in, its
+    // tables made by the program's DatabaseUpgrader.
+    internal sealed class TestDatabase : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "fenmenex-" + Guid.NewGuid().ToString("N"));
+        public readonly GlobalVars Gv = new GlobalVars();
+
+        public TestDatabase()
+        {
+            Directory.CreateDirectory(Dir);
+            Gv.sSQLConnect = "Data Source=" + Path.Combine(Dir, "FenmeNex.sqlite");
+            Gv.UserLogin = new UserLogin(Gv);
+            DatabaseUpgrader Upgrader = new DatabaseUpgrader(Gv);
+            for (int i = 0; i < Upgrader.GetNumColumns(); i++)
+                Upgrader.ColumnExists(i, true, out string sError);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+
+    // A tiny SMTP server on 127.0.0.1 (a free port under 10000, as the account's port must be):
+    // it answers one session and keeps the message text it was given. It offers no STARTTLS.
+    internal sealed class LocalSmtpServer : IDisposable
+    {
+        public readonly int Port;
+        public readonly List<string> Messages = new List<string>();
+        public readonly List<string> Commands = new List<string>();
+        private readonly TcpListener Listener;
+        private readonly Thread Worker;
+
+        public LocalSmtpServer()
+        {
+            Random Rnd = new Random();
+            for (int nTry = 0; ; nTry++)
+            {
+                try
+                {
+                    Port = Rnd.Next(2000, 9999);
+                    Listener = new TcpListener(IPAddress.Loopback, Port);
+                    Listener.Start();
+                    break;
+                }
+                catch (SocketException) when (nTry < 50) { }
+            }
+            Worker = new Thread(Serve) { IsBackground = true };
+            Worker.Start();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                using (TcpClient Client = Listener.AcceptTcpClient())
+                using (StreamReader In = new StreamReader(Client.GetStream()))
+                using (StreamWriter Out = new StreamWriter(Client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+                {
+                    Out.WriteLine("220 localhost ESMTP");
+                    string sLine;
+                    while ((sLine = In.ReadLine()) != null)
+                    {
+                        lock (Commands) Commands.Add(sLine);
+                        string sVerb = sLine.Split(' ')[0].ToUpperInvariant();
+                        if (sVerb == "EHLO") { Out.WriteLine("250-localhost"); Out.WriteLine("250 8BITMIME"); }
+                        else if (sVerb == "DATA")
+                        {
+                            Out.WriteLine("354 end with .");
+                            var Text = new System.Text.StringBuilder();
+                            while ((sLine = In.ReadLine()) != null && sLine != ".") Text.AppendLine(sLine);
+                            lock (Messages) Messages.Add(Text.ToString());
+                            Out.WriteLine("250 queued");
+                        }
+                        else if (sVerb == "QUIT") { Out.WriteLine("221 bye"); break; }
+                        else if (sVerb == "STARTTLS") Out.WriteLine("454 TLS not available");
+                        else Out.WriteLine("250 OK");
+                    }
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public void Dispose()
+        {
+            Listener.Stop();
+        }
+    }
+
+    public class PeopleTests
+    {
+        [Fact]
+        public void UserLogsInWithStoredPasswordAndWrongPasswordIsRefused()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                // The first login of an empty database creates that user (and its workgroup).
+                UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+                Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+                UserSet Ann = new UserSet(Db.Gv);
+                Ann.QueryByName("ann");
+                Ann.SetPassword("s3cret");
+                Ann.Update();
+
+                Login = new UserLogin(Db.Gv) { sUsername = "ann", sPassword = "s3cret" };
+                Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out sError), sError);
+                Assert.Equal(Ann.GetValue("GUID"), Login.sUserId);
+
+                Login = new UserLogin(Db.Gv) { sUsername = "ann", sPassword = "wrong" };
+                Assert.False(new UserSet(Db.Gv).CheckUserLogin(ref Login, out sError));
+                Assert.Equal("Username or password is incorrect", sError);
+            }
+        }
+
+        // A new user "ann" made by the first login of an empty database; returns its id.
+        private static string FirstLogin(TestDatabase Db)
+        {
+            UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+            Db.Gv.UserLogin = Login;
+            return Login.sUserId;
+        }
+
+        [Fact]
+        public void TimeLogStartedAndStoppedIsTotalledAndLockedWeekRefusesEdit()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TaskSet Timelogs = new TaskSet(Db.Gv);
+                string sTimelogId = "";
+                Assert.True(Timelogs.StartTimerByValues(sUserId, "", "", "", "", ref sTimelogId, 0), "start");
+                // the timer has run for an hour and a half
+                TaskSet Running = new TaskSet(Db.Gv);
+                Running.QueryById(sTimelogId);
+                DateTime Started = DateTime.Now.AddMinutes(-90);
+                Running.SetValue("StartTime", Started.ToString());
+                Running.Update();
+                string sStoppedId = "";
+                Timelogs.StopTimerByUser(sUserId, false, false, ref sStoppedId);
+                Assert.Equal(sTimelogId, sStoppedId);
+
+                DateTime WeekStart = Started.Date.AddDays(-(int)Started.DayOfWeek);
+                double dHours = new TaskSet(Db.Gv).QueryTotalByDbColumn("Tasks.Duration", WeekStart, WeekStart.AddDays(7), sUserId, "", "", "", "", "", "");
+                Assert.InRange(dHours, 1.49, 1.51);
+
+                // lock seven days from the day before the time log: an edit of it is refused
+                DateTime LockStart = Started.Date.AddDays(-1);
+                TimesheetLockDatesSet Locks = new TimesheetLockDatesSet(Db.Gv);
+                Locks.CreateRecord();
+                Locks.SetLockStartDate(LockStart);
+                Locks.SetLockEndDate(LockStart.AddDays(7));
+                Locks.Update();
+                Assert.True(Locks.IsInLockedDateRange(Db.Gv.UserLogin, Started, Started, "", sUserId, out bool bCanSet, out Prompt LockPrompt));
+                Assert.Contains("locked", LockPrompt.sPrompt);
+                Assert.False(Locks.IsInLockedDateRange(Db.Gv.UserLogin, LockStart.AddDays(7), LockStart.AddDays(7), "", sUserId, out bCanSet, out LockPrompt));
+                TaskSet Edit = new TaskSet(Db.Gv);
+                Edit.QueryById(sTimelogId);
+                Edit.CanSaveRecord(null, out string sError);
+                Assert.Contains("The date range is locked", sError);
+            }
+        }
+
+        // A finished time log of the user: nHours from 8:00 on the day.
+        private static void AddTimelog(TestDatabase Db, string sUserId, DateTime Day, double dHours)
+        {
+            TaskSet Timelog = new TaskSet(Db.Gv);
+            Timelog.CreateRecord();
+            Timelog.SetValue("UserID", sUserId);
+            Timelog.SetValue("StartTime", Day.AddHours(8).ToString());
+            Timelog.SetValue("EndTime", Day.AddHours(8 + dHours).ToString());
+            Timelog.SetValue("Duration", ((long)(dHours * 3600)).ToString());
+            Timelog.Update();
+        }
+
+        [Fact]
+        public void OvertimeIsComputedForAWeekOverTheLimit()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                // a new rule is "weekly hours exceed a specified limit" of 40; its hours are overtime
+                OvertimeSet Rule = new OvertimeSet(Db.Gv);
+                Rule.CreateRecord();
+                Rule.SetValue("Name", "Weekly OT");
+                Rule.SetResultType("1");
+                Rule.Update();
+
+                DateTime Monday = new DateTime(2024, 3, 4);
+                for (int nDay = 0; nDay < 5; nDay++)
+                    AddTimelog(Db, sUserId, Monday.AddDays(nDay), 9);
+
+                OvertimeWeekCacheEntry Week = new OvertimeSet(Db.Gv).GetUserWeekOvertime(sUserId, Monday);
+                double dTotal = 0, dOvertime = 0;
+                foreach (OvertimeTimelogHours Hours in Week.TimelogHours.Values)
+                {
+                    dTotal += Hours.dTotalHrs;
+                    dOvertime += Hours.dOTHrs;
+                }
+                Assert.Equal(45, dTotal, 3);
+                Assert.Equal(5, dOvertime, 3);
+            }
+        }
+
+        [Fact]
+        public void TimeOffAccruesOnThePolicyAndAnApprovedRequestIsTakenFromIt()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
+                string sReasonId = Reason.CreateRecord();
+                Reason.SetValue("Name", "Vacation");
+                Reason.Update();
+
+                // 2 hours each week, last accrued two weeks ago with 10 hours available
+                TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.CreateRecord();
+                Policy.SetValue("UserID", sUserId);
+                Policy.SetValue("ReasonID", sReasonId);
+                Policy.SetEarnPeriod("2");
+                Policy.SetEarnHours(2);
+                Policy.SetAvailableHoursNoUpdate(10);
+                Policy.SetLastUpdate(DateTime.Today.AddDays(-14).AddHours(8));
+                Policy.Update();
+
+                Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
+                Assert.True(Policy.AccrueHours());
+                Assert.Equal(14, Policy.GetAvailableHours(), 3);
+                // a second run on the same day changes nothing
+                Assert.False(Policy.AccrueHours());
+
+                // an 8-hour request (new requests are submitted), then approved
+                TimeOffSet Request = new TimeOffSet(Db.Gv);
+                Request.CreateRecord();
+                Request.SetValue("UserID", sUserId);
+                Request.SetValue("ReasonID", sReasonId);
+                Request.Update();
+                Assert.False(Request.IsApproved());
+                Request.SetStatusUpdate("3");
+                Request.Update();
+                Assert.True(Request.IsApproved());
+
+                Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
+                Assert.Equal(6, Policy.GetAvailableHours(), 3);
+            }
+        }
+
+        [Fact]
+        public void OutboxSendsOnlyOverASecureConnection()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            using (LocalSmtpServer Server = new LocalSmtpServer())
+            {
+                string sUserId = FirstLogin(Db);
+                EmailAccountsSet Account = new EmailAccountsSet(Db.Gv);
+                Account.GetEmailAccount();
+                Account.SetSmtp("127.0.0.1");
+                Account.SetSmtpPort(Server.Port.ToString());
+                Account.SetAuthPop("0");
+                Account.Update();
+
+                EmailOutboxSet Outbox = new EmailOutboxSet(Db.Gv);
+                Assert.True(Outbox.AddToOutbox(sUserId, sUserId, "office@example.com", "ann@example.com", "Timesheet reminder", "Please submit.", "", "Timesheet", out string sError), sError);
+                string sEmailId = Outbox.QueryRecentOutboxItem();
+                Assert.NotEqual("", sEmailId);
+
+                // The account always asks for TLS; a server without it gets no message, and the
+                // notification stays queued with the attempt and its error recorded.
+                Assert.False(Outbox.CheckSendEmail(sEmailId, out string sStatus, out sError));
+                Assert.NotEqual("", sError);
+                lock (Server.Commands) Assert.Contains(Server.Commands, c => c.StartsWith("EHLO"));
+                Assert.Empty(Server.Messages);
+                EmailOutboxSet Queued = new EmailOutboxSet(Db.Gv);
+                Queued.QueryById(sEmailId);
+                Assert.Equal("0", Queued.GetValue("EmailSuccess"));
+                Assert.Equal("1", Queued.GetValue("SendAttempts"));
+                Assert.Equal(sError, Queued.GetValue("EmailResult"));
+            }
+        }
+    }
+}
