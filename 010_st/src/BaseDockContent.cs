@@ -8,7 +8,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Xml;
-using System.Speech.Synthesis;
 using System.IO.Ports;
 using System.Threading;
 using System.Security.Cryptography;

@@ -11,7 +11,6 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Services;
 using st;
 using cysafen;
-using gui;
 using wipdata;
 using bcdata;
 using rptdata;

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using st;
 using cysafen;
 using System.Net.Sockets;
-using System.Speech.Synthesis;
 using System.Threading;
 using WeifenLuo.WinFormsUI.Docking;
 using Google.Apis.Auth.OAuth2;

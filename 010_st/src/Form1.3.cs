@@ -6,9 +6,7 @@ using System.IO;
 using System.Diagnostics;
 using WeifenLuo.WinFormsUI.Docking;
 using System.Xml.Linq;
-using System.Speech.Synthesis;
 using cysafen;
-using st.Properties;
 using System.Threading.Tasks;
 
 namespace st

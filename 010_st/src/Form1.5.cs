@@ -212,18 +212,6 @@ namespace st
       return false;
     }
 
-    #region Windows Form Designer generated code
-    /// <summary>
-    /// Clean up any resources being used.
-    /// </summary>
-    protected override void Dispose( bool disposing )
-    {
-      if( disposing && components != null )
-        components.Dispose();
-      base.Dispose( disposing );
-    }
-
-    #endregion
 
     private void GlowingRectangleTimer_Tick(object sender, EventArgs e)
     {

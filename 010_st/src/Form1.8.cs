@@ -11,8 +11,6 @@ using rptdata;
 using st;
 using cysafen;
 using wipdata;
-using System.Speech.Synthesis;
-using st.random;
 using System.Windows.Forms.Classes.Collections;
 
 namespace st

@@ -11,10 +11,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using System.Speech.Synthesis;
 
 
-using System.Speech.Recognition;
 
 #endregion
 

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
-using ST;
 using System.Threading;
-using ST.UniversalJsonSyncLib;
 using System.Media;
 using System.Collections.Generic;
 using Console = System.Console;
@@ -13,7 +11,6 @@ using Google.Apis.Services;
 using Google.Apis.Drive.v3;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
-using System.Speech.Synthesis;
 using WeifenLuo.WinFormsUI.Docking;
 using WeifenLuo.WinFormsUI.ThemeVS2015;
 using System.Reflection;
@@ -61,7 +58,6 @@ namespace st
         public int nHighlighterShown;
         public int nTotalHighlighterShown;
 
-        private IContainer components;
         private Button SaveButton;
         private ToolTip toolTip1;
         private DockPanel dockPanel;

@@ -10,7 +10,6 @@ using cal;
 
 using cysafen;
 
-using bc = cysafen.BaseClasses;
 
 namespace st
 {

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Speech.Synthesis;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;

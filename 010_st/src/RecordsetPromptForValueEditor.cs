@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using cysafen;
 
-using st.Properties;
 
 namespace st
 {

@@ -1,4 +1,3 @@
-using st.Edit_Recordsets;
 using cysafen;
 using System;
 using System.ComponentModel;
