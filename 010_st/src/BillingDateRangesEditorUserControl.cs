@@ -161,7 +161,7 @@ namespace st
                     if (PromptForDateRange(new DateRange(), out DateRangeNew))
                     {
                         String sMsg = "";
-                        if (new BillingRateSet(Program.GlobalVars).AddNewDateRange(DateRangeNew, ref sMsg))
+                        if (new BillingRateSet(Program.GlobalVars).AddNewDateRange(DateRangeNew, out sMsg))
                         {
                             QueryDateRanges();
                             Rebuild();
@@ -181,7 +181,7 @@ namespace st
                         if (!Globals.PromptDoubleVerifyDelete("Delete Date Range", "Delete client and salaray rates for the entire date range?", "YES")) return;
 
                         DateRange DateRange = null;
-                        if (!cysafen.Globals.ParseDateRange(sName, ref DateRange))
+                        if (!cysafen.Globals.ParseDateRange(sName, out DateRange))
                         {
                             AutoClosingMessageBox.Show("Date range format not valid: " + sName, null, 3000, MessageBoxButtons.OK, DialogResult.None);
                             // Early returns in this handler skip SelectRow, so the current
@@ -190,7 +190,7 @@ namespace st
                         }
 
                         String sMsg = "";
-                        if (new BillingRateSet(Program.GlobalVars).DeleteDateRange(DateRange, ref sMsg))
+                        if (new BillingRateSet(Program.GlobalVars).DeleteDateRange(DateRange, out sMsg))
                         {
                             QueryDateRanges();
                             Rebuild();
@@ -233,7 +233,7 @@ namespace st
             if (PromptForDateRange(DateRangeOld, out DateRangeNew))
             {
                 String sMsg = "";
-                if (new BillingRateSet(Program.GlobalVars).UpdateDateRange(DateRangeOld, DateRangeNew, ref sMsg))
+                if (new BillingRateSet(Program.GlobalVars).UpdateDateRange(DateRangeOld, DateRangeNew, out sMsg))
                 {
                     QueryDateRanges();
                     Rebuild();

@@ -615,7 +615,7 @@ namespace st
 			// Authorization type 2 is Active Directory, whose password can only be changed in
 			// Windows. The type is looked up through parent records, so it may be inherited rather
 			// than set on the user.
-			if (oUserSet.GetAuthTypeThroughParents(sUserId, ref sAuthInfo) == 2)
+			if (oUserSet.GetAuthTypeThroughParents(sUserId, out sAuthInfo) == 2)
 			{
 				MessageBox.Show("It looks like your account is set up for Active Directory.\r\n\r\nYou must change your password on Windows instead.");
 				return;

@@ -51,8 +51,8 @@ namespace st
             string sFilteredUserName = "";
             opts.GetFilteredUser(Program.GlobalVars.UserLogin, 
                                      false, 
-                                     ref sFilteredUser, 
-                                     ref sFilteredUserName);
+                                     out sFilteredUser, 
+                                     out sFilteredUserName);
 
             // Only a filter naming someone other than the logged-in user triggers the extra
             // checks. The comparison ignores case, so the same id in different case counts as
@@ -150,7 +150,7 @@ namespace st
             TimesheetSet.GetStatus(EffectiveStartDate,
                                                 sFilteredUser,
                                                 false,
-                                                ref sTimesheetStatus,
+                                                out sTimesheetStatus,
                                                 ref bEmployeeHasSubmittedTSForApproval,
                                                 ref nApprovedHours,
                                                 ref nBillableHours,
@@ -188,7 +188,7 @@ namespace st
             string sErr = "";
             // The email check is passed the logged-in user's login, not the filtered user. It runs
             // even when bOK is false.
-            bool bSent = new EmailNotifications(Program.GlobalVars).CheckSendTimesheetHasBeenSubmittedEmail(Program.GlobalVars.UserLogin, EffectiveStartDate, EffectiveEndDate, ref sErr);
+            bool bSent = new EmailNotifications(Program.GlobalVars).CheckSendTimesheetHasBeenSubmittedEmail(Program.GlobalVars.UserLogin, EffectiveStartDate, EffectiveEndDate, out sErr);
 
             if (bOK)
                 StToaster.ShowSuccess("",  $"Timesheet for '{sFilteredUserName}' was submitted for approval!");

@@ -455,7 +455,7 @@ namespace st
 
             string sError = "";
             string sStatus = "";
-            Outbox.CheckSendEmail(sGuid, ref sStatus, ref sError);
+            Outbox.CheckSendEmail(sGuid, out sStatus, out sError);
         }
 
         public void RunTaskDailyEmailNotifications()
@@ -464,14 +464,14 @@ namespace st
             // The same error string is passed to every check and never read, so failures are
             // ignored and each check still runs.
             string sError = "";
-            Notifications.CheckSendUnsubmittedTimesheetEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendListOfUnsubmittedTimesheetsEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendTimesheetWeeklyHoursEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendUpcomingTaskEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendTasksDueWithinDateRangeEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendUpcomingProjectMilestonesEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendProjectHoursExceededEmails(Program.GlobalVars.UserLogin, ref sError);
-            Notifications.CheckSendProjectCostExceededEmails(Program.GlobalVars.UserLogin, ref sError);
+            Notifications.CheckSendUnsubmittedTimesheetEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendListOfUnsubmittedTimesheetsEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendTimesheetWeeklyHoursEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendUpcomingTaskEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendTasksDueWithinDateRangeEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendUpcomingProjectMilestonesEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendProjectHoursExceededEmails(Program.GlobalVars.UserLogin, out sError);
+            Notifications.CheckSendProjectCostExceededEmails(Program.GlobalVars.UserLogin, out sError);
         }
 
         public void RunTaskScheduledExports()
@@ -502,7 +502,7 @@ namespace st
                         }
                         else
                         {
-                            Export.RunExport(ref sResult, ref sPathname, ref sError);
+                            Export.RunExport(out sResult, out sPathname, out sError);
                         }
                         // Yields the rest of the time slice between exports. This runs on the UI
                         // thread, so the loop still blocks the UI until every due export finishes.
@@ -544,7 +544,7 @@ namespace st
                         }
                         else
                         {
-                            Import.RunImport(ref sResult, ref sPathname, ref sError);
+                            Import.RunImport(out sResult, out sPathname, out sError);
                         }
                         System.Threading.Thread.Sleep(0);
                     }
@@ -562,7 +562,7 @@ namespace st
             {
                 string sResult = "";
                 string sError = "";
-                new cysafen.ScheduledScriptSet(Program.GlobalVars).RunScheduledScripts(ref sResult, ref sError);
+                new cysafen.ScheduledScriptSet(Program.GlobalVars).RunScheduledScripts(out sResult, out sError);
             }
             catch (Exception)
             {
@@ -576,7 +576,7 @@ namespace st
             {
                 string sResult = "";
                 string sError = "";
-                new cysafen.ScheduledReportSet(Program.GlobalVars).RunScheduledReports(ref sResult, ref sError);
+                new cysafen.ScheduledReportSet(Program.GlobalVars).RunScheduledReports(out sResult, out sError);
             }
             catch (Exception)
             {
@@ -587,7 +587,7 @@ namespace st
         public void RunTaskTimeOffAccruals()
         {
             string sError = "";
-            new cysafen.TimeOffPolicySet(Program.GlobalVars).RunInThreadTimeOffAccruals(ref sError);
+            new cysafen.TimeOffPolicySet(Program.GlobalVars).RunInThreadTimeOffAccruals(out sError);
         }
 
         public void RunTaskKillTimers()
@@ -596,7 +596,7 @@ namespace st
             List<string> UserGuids = new List<string>();
             // The ribbon timer button is refreshed only when some user's timer was actually
             // stopped.
-            if (new cysafen.UserSet(Program.GlobalVars).CheckKillUserTimers(ref sError, ref UserGuids))
+            if (new cysafen.UserSet(Program.GlobalVars).CheckKillUserTimers(out sError, out UserGuids))
                 UpdateTimerStatusRibbonButtonOnTimer();
         }
 
@@ -606,7 +606,7 @@ namespace st
             List<string> UserGuids = new List<string>();
             // The ribbon timer button is refreshed only when some user's timer was actually
             // restarted.
-            if (new cysafen.UserSet(Program.GlobalVars).CheckRestartUserTimers(ref sError, ref UserGuids))
+            if (new cysafen.UserSet(Program.GlobalVars).CheckRestartUserTimers(out sError, out UserGuids))
                 UpdateTimerStatusRibbonButtonOnTimer();
         }
 

@@ -167,7 +167,7 @@ namespace st
 
             // The login is passed by ref, so the check can update the global login fields as well
             // as return the result.
-            return US.CheckUserLogin(ref Program.GlobalVars.UserLogin, ref sDataFilePath);
+            return US.CheckUserLogin(ref Program.GlobalVars.UserLogin, out sDataFilePath);
         }
         public void SaveUserLoginToReg()
         {
@@ -205,7 +205,7 @@ namespace st
 
                     UserSet US = new UserSet(Program.GlobalVars);
                     string sDataFilePath = "";
-                    bool bResults = US.CheckUserLogin(ref Program.GlobalVars.UserLogin, ref sDataFilePath);
+                    bool bResults = US.CheckUserLogin(ref Program.GlobalVars.UserLogin, out sDataFilePath);
 
                     // Credentials that fail the check are cleared so that IsUserLoginValid fails
                     // and a prompt follows.

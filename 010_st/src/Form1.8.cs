@@ -422,7 +422,7 @@ namespace st
             MenuCmdItem sInstruction = null;
             cysafen.AppContext app_context = new cysafen.AppContext();  // this passes data back and forth between rebuilds
             app_context.SelectedRecordsets = GetSelectedRecordsets();
-            menuCmdItem.TargetRecordset.PerformMenuItem(sMenuCmd, menuCmdItem, app_context, ref sValidErrMsg, ref sInstruction);
+            menuCmdItem.TargetRecordset.PerformMenuItem(sMenuCmd, menuCmdItem, app_context, out sValidErrMsg, out sInstruction);
             Globals.ShowMenuCmdToast(menuCmdItem);
             // A non-empty sValidErrMsg is treated as the new record's id. It is used to reselect
             // that record after the rebuild, and it is the only path that returns true.

@@ -309,7 +309,7 @@ namespace st
             Context.SelectedRecordsets = GetSelectedRecordsets();
             // The target recordset receives every selected recordset through the context, so
             // multi-selection commands act on all of them.
-            MenuCmdItem.TargetRecordset.PerformMenuItem(MenuCmdItem.Text, MenuCmdItem, Context, ref sError, ref AdditionalMenuCmdItem);
+            MenuCmdItem.TargetRecordset.PerformMenuItem(MenuCmdItem.Text, MenuCmdItem, Context, out sError, out AdditionalMenuCmdItem);
             Globals.ShowMenuCmdToast(MenuCmdItem);
             if (!String.IsNullOrEmpty(sError))
             {
@@ -357,7 +357,7 @@ namespace st
             string sTaskId = "";
             // The new timer is seeded from the user's recent timelog and the current selection;
             // sTaskId stays empty when nothing could be started.
-            Task.StartTimerFromRecentTimelog(Program.GlobalVars.UserLogin.sUserId, SelectedRecordSet, ref sTaskId);
+            Task.StartTimerFromRecentTimelog(Program.GlobalVars.UserLogin.sUserId, SelectedRecordSet, out sTaskId);
             // The timelog is read back by id to confirm the timer exists; a null result means it
             // was not started and a warning is shown.
             TaskSet RunningTask = Recordset.GetTimelogSet(sTaskId, false);
@@ -736,7 +736,7 @@ namespace st
             ImportRecordset Importer = new ImportRecordset(Program.GlobalVars);
             // Success can still carry a message in sError, shown as a note, so an empty sError
             // does not signal success by itself.
-            if (Importer.ImportWithRelated(sRecordsetType, sOpenPathname, Base64EncodedFileContents, ref iNumUpdated, ref iNumRelated, ref sError))
+            if (Importer.ImportWithRelated(sRecordsetType, sOpenPathname, Base64EncodedFileContents, out iNumUpdated, out iNumRelated, out sError))
             {
                 string sMessage = "Success!\r\n\r\n" + iNumUpdated.ToString() + " records updated";
                 if (iNumRelated > 0)
@@ -958,7 +958,7 @@ namespace st
 
 
                 var Importer2 = new ImportRecordset(Program.GlobalVars);
-                Importer2.ImportRecords(Dlg.RecordsetType, dataRows, ',', ref iSuccessCount, ref iNumInserted, ref sError);
+                Importer2.ImportRecords(Dlg.RecordsetType, dataRows, ',', out iSuccessCount, out iNumInserted, out sError);
 
                 Cursor.Current = Cursors.Default;
                 // Success here is judged only by an empty sError; the updated count is

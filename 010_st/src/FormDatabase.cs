@@ -76,7 +76,7 @@ namespace st
             // If the credential file can't be read, the method returns early. The file name,
             // database name, type and picture then keep their previous values, and only the result
             // text and colour change.
-            if (!DatabaseConnection.LoadFileDsnConnectionValues(ref sError))
+            if (!DatabaseConnection.LoadFileDsnConnectionValues(out sError))
             {
                 Program.CheckDisplayTroubleshootingMsg("Failed reading from File DSN\r\n\r\n" + DatabaseConnection.sFileDsnPathname);
                 ConnectionTextBox.Text = sError;
@@ -88,7 +88,7 @@ namespace st
             DatabaseConnection.GlobalVars = Program.GlobalVars;
             // The outcome is read from bConnectionSuccess, not from a return value. sError is
             // shown whether or not the test succeeded.
-            DatabaseConnection.CheckConnection(ref sError);
+            DatabaseConnection.CheckConnection(out sError);
             Program.GlobalVars.sSQLConnect = DatabaseConnection.sSQLConnect;
             // The result is not used here. The upgrade dialog is only shown by the public
             // CheckMustUpdateDatabaseVersion below.

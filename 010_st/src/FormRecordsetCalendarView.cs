@@ -72,7 +72,7 @@ namespace st
 				if (DisplayOptions == null)
 					DisplayOptions = new RecordsetDisplayOptions(Program.GlobalVars);
 
-				CalendarDataTable = Recordset.BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, ref sResultsSql);
+				CalendarDataTable = Recordset.BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, out sResultsSql);
 			}
 			catch (System.Exception ex)
 			{
@@ -204,7 +204,7 @@ namespace st
 					string sMeetingsSql = "";
 					// Meetings are queried here on the UI thread with the same display options,
 					// unlike records, which are loaded by the background worker.
-					System.Data.DataTable MeetingsDataTable = ((BaseDataSet)new MeetingSet(Program.GlobalVars)).BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, ref sMeetingsSql);
+					System.Data.DataTable MeetingsDataTable = ((BaseDataSet)new MeetingSet(Program.GlobalVars)).BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, out sMeetingsSql);
 					if (MeetingsDataTable != null)
 					{
 						foreach (System.Data.DataRow Row in MeetingsDataTable.Rows)

@@ -90,7 +90,7 @@ namespace st
 			{
 				RecordsetChartDisplayOptions Options = DisplayOptions as RecordsetChartDisplayOptions;
 				SetupChartData();
-				RecordSetChartBuilder.BuildChart(Recordset, Options, true, ref sResultsSql);
+				RecordSetChartBuilder.BuildChart(Recordset, Options, true, out sResultsSql);
 
 				// The table is replaced whole. Tooltips and bar tags read this field, so they
 				// always follow the latest build.

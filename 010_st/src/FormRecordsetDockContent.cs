@@ -644,7 +644,7 @@ namespace st
 
                     if (!string.IsNullOrEmpty(s))
                     {
-                        Recordset.Paste(BaseDataSet.PASTE_FMT_RECORDSETCSV, s, ref SelectedGuids, ref PostProcessMenuCmdItem);
+                        Recordset.Paste(BaseDataSet.PASTE_FMT_RECORDSETCSV, s, out SelectedGuids, out PostProcessMenuCmdItem);
                     }
 
                     if (SelectedGuids != null && SelectedGuids.Count > 0)
@@ -1003,7 +1003,7 @@ namespace st
             if (MenuCmdItem.NewWindowInfo != null)
             {
                 string err = "";
-                bool bAccess = (new BaseDataSet(Program.GlobalVars)).UIActionAccessToRecordsetProperties(MenuCmdItem.NewWindowInfo.Recordset, ref err);
+                bool bAccess = (new BaseDataSet(Program.GlobalVars)).UIActionAccessToRecordsetProperties(MenuCmdItem.NewWindowInfo.Recordset, out err);
 
                 if (bAccess)
                 {
@@ -1039,7 +1039,7 @@ namespace st
             if (MenuCmdItem.TargetRecordset != null)
             {
                 string err = "";
-                bool bAccess = (new BaseDataSet(Program.GlobalVars)).UIActionAccessToRecordsetProperties(MenuCmdItem.TargetRecordset, ref err);
+                bool bAccess = (new BaseDataSet(Program.GlobalVars)).UIActionAccessToRecordsetProperties(MenuCmdItem.TargetRecordset, out err);
 
                 if (!bAccess)
                 {
@@ -1080,7 +1080,7 @@ namespace st
 
                 MenuCmdItem.TargetRecordset.PerformOperationsDisplayOptions = this.DisplayOptions;
 
-                MenuCmdItem.TargetRecordset.PerformMenuItem(MenuCmdItem.Text, MenuCmdItem, AppContext, ref sNewRecordId, ref PostProcessMenuCmdItem);
+                MenuCmdItem.TargetRecordset.PerformMenuItem(MenuCmdItem.Text, MenuCmdItem, AppContext, out sNewRecordId, out PostProcessMenuCmdItem);
 
                 // If running the command changed its prompt text, the new prompt is shown as a
                 // follow-up.

@@ -223,7 +223,7 @@ namespace st
                     RecordsetGridDisplayOptions.Columns.bSortAscending = Globals.StringToBool(sAscending);
                 }
 
-                GridDataTable = Recordset.BuildGridDataTable(RecordsetGridDisplayOptions, ref sResultsSql);
+                GridDataTable = Recordset.BuildGridDataTable(RecordsetGridDisplayOptions, out sResultsSql);
 
                 // The mini resource-allocation content type needs its extra row inserted into the
                 // table before the discovery check below counts rows.

@@ -178,7 +178,7 @@ namespace st
             InputTextBox.Text = "";
 
             string sMessage = "";
-            if (Prompt != null && !Prompt.CheckRules(sValue, NameLabelText, ref sMessage))
+            if (Prompt != null && !Prompt.CheckRules(sValue, NameLabelText, out sMessage))
             {   
                 MessageBox.Show(sMessage);
                 return;
@@ -263,7 +263,7 @@ namespace st
             InputTextBox.Text = "";
 
             string sMessage = "";
-            if (Prompt != null && !Prompt.CheckRules(sText, NameLabelText, ref sMessage))
+            if (Prompt != null && !Prompt.CheckRules(sText, NameLabelText, out sMessage))
             {
                 MessageBox.Show(sMessage, Prompt.sTitle);
                 return;

@@ -262,7 +262,7 @@ namespace st
 
             string err = "";
             BaseDataSet bds = new BaseDataSet(Program.GlobalVars);
-            if (bds.UIActionAccessToRecordsetProperties(EditTask, ref err) == false)
+            if (bds.UIActionAccessToRecordsetProperties(EditTask, out err) == false)
             {
                 AutoClosingMessageBox.Show(err, "User Rights", 3000, MessageBoxButtons.OK, DialogResult.None);
                 return;

@@ -145,7 +145,7 @@ namespace st
                 // after the timer delay rather than the cached copy.
                 dataset.GetGUID();
                 dataset.Reload();
-                dataset.UIActionPrepareForEdit(dapperOptions, false, ref sHelpPrompt);
+                dataset.UIActionPrepareForEdit(dapperOptions, false, out sHelpPrompt);
                 string sErrors = "";
                 // When access is refused, the header still shows the item's icon and name, but the
                 // grid is hidden and the error text takes its place.

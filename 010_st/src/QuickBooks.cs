@@ -32,7 +32,7 @@ namespace st
                 if (ts != null)
                 {
                     string sResult = "";
-                    string sData = ts.BuildQuickBooksIifData(sCompanyName, sCompanyNum, true, ref sResult);
+                    string sData = ts.BuildQuickBooksIifData(sCompanyName, sCompanyNum, true, out sResult);
 
                     // Any existing file at this path is overwritten, and write errors are not
                     // caught here.
@@ -60,7 +60,7 @@ namespace st
                     string sResult = "";
                     // Unlike time logs, expenses need no company name or number, so no dialog is
                     // shown.
-                    string sData = es.BuildQuickBooksIifData(true, ref sResult);
+                    string sData = es.BuildQuickBooksIifData(true, out sResult);
 
                     File.WriteAllText(sPathname, sData);
                     System.Windows.Forms.MessageBox.Show("Success!\r\n\r\nOpen QuickBooks and choose File, Utilities, Import, IIF Files to import this data.\r\n\r\nFile location:\r\n" + sPathname, "QuickBooks Export");

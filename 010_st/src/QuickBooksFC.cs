@@ -527,7 +527,7 @@ namespace st
                 int nHours = 0;
                 int nMinutes = 0;
                 int nSeconds = 0;
-                TLS.GetActualWorkAsHoursMinutesSeconds(ref nHours, ref nMinutes, ref nSeconds);
+                TLS.GetActualWorkAsHoursMinutesSeconds(out nHours, out nMinutes, out nSeconds);
 
                 // These fixed names stand in for blank values, so the add-if-missing steps below
                 // create or match an employee, customer and service item under those names.

@@ -84,7 +84,7 @@ namespace st
             UserSet.ConvertResourceNamesToUserIds(sAssignedUserPercentAsString, ref sResourceNames, ref sUserIds);
             List<string> ParsedUserHours_Names = new List<string>();
             List<double> ParsedUserHours_Hours = new List<double>();
-            cysafen.Globals.ParseCommaBracketString(sAssignedUserHoursAsString, ref ParsedUserHours_Names, ref ParsedUserHours_Hours);
+            cysafen.Globals.ParseCommaBracketString(sAssignedUserHoursAsString, out ParsedUserHours_Names, out ParsedUserHours_Hours);
 
             listView1.Items.Clear();
             listView1.View = View.Details;
