@@ -532,7 +532,7 @@ namespace st
         private static readonly Dictionary<string, DateTime> StartHereEstablishedCache = new Dictionary<string, DateTime>();
         private static bool bStartHereReopenedThisSession = false;
 
-        private HomeIconLists.LAYOUTMODE CurrentLayoutMode = HomeIconLists.LAYOUTMODE.Cards;
+        private HomeIconLists.LAYOUTMODE CurrentLayoutMode = HomeIconLists.LAYOUTMODE.CARDS;
 
         // Start Here card (Cards view only) and its progressive-disclosure state.
         private HomeStartHereModel StartHere;
@@ -949,15 +949,15 @@ namespace st
         {
             CurrentLayoutMode = eLayout;
 
-            ContentTableLayoutPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.AddressManager;
-            CardsFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.Cards;
-            ListFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.List;
-            PlanetaryFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.Planetary;
+            ContentTableLayoutPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.GRID;
+            CardsFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.CARDS;
+            ListFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.LIST;
+            PlanetaryFlowPanel.Visible = eLayout == HomeIconLists.LAYOUTMODE.PLANETARY;
 
-            GridToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.AddressManager;
-            CardsToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.Cards;
-            ListToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.List;
-            PlanetaryToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.Planetary;
+            GridToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.GRID;
+            CardsToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.CARDS;
+            ListToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.LIST;
+            PlanetaryToolStripButton.Checked = eLayout == HomeIconLists.LAYOUTMODE.PLANETARY;
 
             GetActiveLayoutPanel().Focus();
 
@@ -970,9 +970,9 @@ namespace st
         {
             switch (CurrentLayoutMode)
             {
-                case HomeIconLists.LAYOUTMODE.Cards: return CardsFlowPanel;
-                case HomeIconLists.LAYOUTMODE.List: return ListFlowPanel;
-                case HomeIconLists.LAYOUTMODE.Planetary: return PlanetaryFlowPanel;
+                case HomeIconLists.LAYOUTMODE.CARDS: return CardsFlowPanel;
+                case HomeIconLists.LAYOUTMODE.LIST: return ListFlowPanel;
+                case HomeIconLists.LAYOUTMODE.PLANETARY: return PlanetaryFlowPanel;
                 default: return ContentTableLayoutPanel;
             }
         }
@@ -980,13 +980,13 @@ namespace st
         private void LayoutToolStripButton_Click(object sender, EventArgs e)
         {
             if (sender == CardsToolStripButton)
-                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.Cards);
+                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.CARDS);
             else if (sender == ListToolStripButton)
-                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.List);
+                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.LIST);
             else if (sender == PlanetaryToolStripButton)
-                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.Planetary);
+                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.PLANETARY);
             else
-                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.AddressManager);
+                SetHomeAllViewsLayout(HomeIconLists.LAYOUTMODE.GRID);
         }
 
         private void LoadHomeAllViewsLayoutFromReg()
@@ -995,7 +995,7 @@ namespace st
 
             // If the saved value is missing or is not a layout name, the view falls back to Cards.
             if (Enum.TryParse(Globals.GetRegKey("FenmeNex\\Home", "Home all views layout"), out eLayout) == false)
-                eLayout = HomeIconLists.LAYOUTMODE.Cards;
+                eLayout = HomeIconLists.LAYOUTMODE.CARDS;
 
             SetHomeAllViewsLayout(eLayout);
         }
