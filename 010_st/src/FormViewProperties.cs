@@ -149,7 +149,7 @@ namespace st
                 string sErrors = "";
                 // When access is refused, the header still shows the item's icon and name, but the
                 // grid is hidden and the error text takes its place.
-                if (dataset.UIActionAccessToRecordsetProperties(ref sErrors)==false)
+                if (dataset.UIActionAccessToRecordsetProperties(dataset, out sErrors)==false)
                 {
                     UpdateObjectDisplayControls();
                     ErrorLabel.Visible = true;
@@ -247,7 +247,7 @@ namespace st
                     // BaseDataSet, the GUID is empty.
                     frmrs.sSelectGuidAfterRebuild = sNewGuid;
                     // The rebuild is delayed 100 ms and does not switch to the data task tab.
-                    frmrs.RebuildOnTimer(bActivateDataTaskTabBeforeTimer: false, nDelayMilliseconds: 100);
+                    frmrs.RebuildOnTimer(nInterval: 100);
                 }
 
             }
@@ -495,7 +495,7 @@ namespace st
             if (Form1.ActiveDockContent is FormRecordsetDockContent frcdc
                && BaseDataSet != null)
             {
-                frcdc.ShowContextMenu(this.ObjectImageButton, this.ObjectImageButton.PointToClient(Cursor.Position), BaseDataSet);
+                frcdc.ShowContextMenu(this.ObjectImageButton, this.ObjectImageButton.PointToClient(Cursor.Position), BaseDataSet, new cysafen.AppContext());
             }
         }
 
