@@ -1172,7 +1172,7 @@ namespace st
 																oProjectTaskSet.GetCategoryId(),
                                                                 oProjectTaskSet.GetGUID(), 
 																ref sNewTimelogRecordId, 
-																TimerType.Timer);
+																0); // EntryType 0: a timer
             // The new timelog is read back by the id the start call filled in. An empty or unknown
             // id shows the warning instead of the success message.
             TaskSet oTimelogSet = new BaseDataSet(Program.GlobalVars).GetTimelogSet(sNewTimelogRecordId, false);

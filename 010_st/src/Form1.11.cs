@@ -174,15 +174,15 @@ namespace st
             // admin submits on someone else's behalf.
             bool bOK = new TimesheetSet(Program.GlobalVars).SubmitTimesheet(
                                             EffectiveStartDate, 0, sFilteredUser, sFilteredUser, sManagerId, "",
-                                            insertEmailAlert: true, UpdateComment: true,
-                                            nApprovedHours: 0, nBillableHours: 0, bLock, $"Submitted by {sWhoAmI}");
+                                            true, true,
+                                            0, 0, bLock, $"Submitted by {sWhoAmI}");
 
             // For a pay period, the stored dates are rewritten to cover the whole period. This
             // runs whether or not the submit succeeded.
             if (PayPeriod != null)
             {
                 TimesheetSet ts = new TimesheetSet(Program.GlobalVars);
-                ts.ReplaceDates(sFilteredUser, EffectiveStartDate, dtOldStart: default, dtNewStart: EffectiveStartDate, dtNewEnd:EffectiveEndDate);
+                ts.ReplaceDates(sFilteredUser, EffectiveStartDate, default, EffectiveStartDate, EffectiveEndDate);
             }
 
             string sErr = "";
@@ -609,8 +609,8 @@ namespace st
                 Program.GlobalVars,
                 CachedModel.GetGUID(),
                 out sErr,
-                reuseSessionId: null,
-                Scope: Scope);
+                sSelectedProjectId: null,
+                ScopeRequest: Scope);
 
             if (Session == null)
             {

@@ -792,7 +792,7 @@ namespace st
                 sHourFmt = "hh.mm";
 
             HoursFmtRibbonComboBox.DropDownItems.Clear();
-            List<TreeListItem> choices = BaseDataSet.GetHoursDisplayChoices();
+            List<TreeListItem> choices = new List<TreeListItem>(System.Linq.Enumerable.Cast<TreeListItem>(BaseDataSet.GetHoursDisplayChoices()));
             foreach (TreeListItem choice in choices)
             {
                 RibbonLabel rl = new RibbonLabel();
