@@ -904,14 +904,14 @@ namespace st
                 if (!CheckSufficientLicenses())
                     return null;
 
-                DockContent = AddResourceAllocationViewToDock(radata.RaData.VIEWTYPE.GridView);
+                DockContent = AddResourceAllocationViewToDock(radata.RaData.VIEWTYPE.TASKGRID);
             }
             else if (bWip)
             {
                 if (!CheckSufficientLicenses())
                     return null;
 
-                DockContent = AddWipGridViewToDock(wipdata.WipData.WIP_GROUP.Project);
+                DockContent = AddWipGridViewToDock(wipdata.WipData.WIP_GROUP.WIP_GROUP_PROJ);
             }
             else
             {

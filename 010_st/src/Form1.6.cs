@@ -970,27 +970,27 @@ namespace st
         /// </summary>
         public void ShowWipJobGridView()
         {
-            ShowWipGridView(WIP_GROUP.JOBS);
+            ShowWipGridView(WIP_GROUP.WIP_GROUP_PROJ);
         }
 
         public void ShowWipEmployeeGridView()
         {
-            ShowWipGridView(WIP_GROUP.EMPLOYEES);
+            ShowWipGridView(WIP_GROUP.WIP_GROUP_EMPL);
         }
 
         public void ShowWipEmployeesOnJobsGridView()
         {
-            ShowWipGridView(WIP_GROUP.EMPLOYEES_ON_JOBS);
+            ShowWipGridView(WIP_GROUP.WIP_GROUP_EMPR);
         }
 
         public void ShowWipAssyLineGridView()
         {
-            ShowWipGridView(WIP_GROUP.ASSY_LINES);
+            ShowWipGridView(WIP_GROUP.WIP_GROUP_ASSY);
         }
 
         public void ShowWipTopJobsGridView()
         {
-            ShowWipGridView(WIP_GROUP.TOP_JOBS);
+            ShowWipGridView(WIP_GROUP.WIP_GROUP_TOPJ);
         }
 
         public void ShowInventoryGridView()
@@ -1041,37 +1041,37 @@ namespace st
         /// </summary>
         public void ShowResourceAllocationBarView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.BARS);
+            ShowResourceAllocationView(RaData.VIEWTYPE.RESALLOCBAR);
         }
 
         public void ShowEmployeeAvailabilityBarView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.BAR_EMPLOYEE);
+            ShowResourceAllocationView(RaData.VIEWTYPE.AVAILBAR);
         }
 
         public void ShowResourceRequirementsBarView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.BAR_REQUIREMENTS);
+            ShowResourceAllocationView(RaData.VIEWTYPE.RESREQBAR);
         }
 
         public void ShowResourceAllocationTaskGridView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.TASK_GRID);
+            ShowResourceAllocationView(RaData.VIEWTYPE.TASKGRID);
         }
 
         public void ShowResourceAllocationUserGridView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.USER_GRID);
+            ShowResourceAllocationView(RaData.VIEWTYPE.USERGRID);
         }
 
         public void ShowResourceAllocationRequirementsGridView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.REQUIREMENTS_GRID);
+            ShowResourceAllocationView(RaData.VIEWTYPE.RESREQGRID);
         }
 
         public void ShowResourceAllocationAlertsGridView()
         {
-            ShowResourceAllocationView(RaData.VIEWTYPE.ALERTS_GRID);
+            ShowResourceAllocationView(RaData.VIEWTYPE.ALERTSGRID);
         }
     }
 }
