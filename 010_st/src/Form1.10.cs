@@ -11,7 +11,6 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Services;
 using st;
 using cysafen;
-using gui;
 using wipdata;
 using bcdata;
 using rptdata;
@@ -616,7 +615,7 @@ namespace st
 			// Authorization type 2 is Active Directory, whose password can only be changed in
 			// Windows. The type is looked up through parent records, so it may be inherited rather
 			// than set on the user.
-			if (oUserSet.GetAuthTypeThroughParents(sUserId, ref sAuthInfo) == 2)
+			if (oUserSet.GetAuthTypeThroughParents(sUserId, out sAuthInfo) == 2)
 			{
 				MessageBox.Show("It looks like your account is set up for Active Directory.\r\n\r\nYou must change your password on Windows instead.");
 				return;
@@ -1173,7 +1172,7 @@ namespace st
 																oProjectTaskSet.GetCategoryId(),
                                                                 oProjectTaskSet.GetGUID(), 
 																ref sNewTimelogRecordId, 
-																TimerType.Timer);
+																0); // EntryType 0: a timer
             // The new timelog is read back by the id the start call filled in. An empty or unknown
             // id shows the warning instead of the success message.
             TaskSet oTimelogSet = new BaseDataSet(Program.GlobalVars).GetTimelogSet(sNewTimelogRecordId, false);

@@ -51,8 +51,8 @@ namespace st
             string sFilteredUserName = "";
             opts.GetFilteredUser(Program.GlobalVars.UserLogin, 
                                      false, 
-                                     ref sFilteredUser, 
-                                     ref sFilteredUserName);
+                                     out sFilteredUser, 
+                                     out sFilteredUserName);
 
             // Only a filter naming someone other than the logged-in user triggers the extra
             // checks. The comparison ignores case, so the same id in different case counts as
@@ -150,7 +150,7 @@ namespace st
             TimesheetSet.GetStatus(EffectiveStartDate,
                                                 sFilteredUser,
                                                 false,
-                                                ref sTimesheetStatus,
+                                                out sTimesheetStatus,
                                                 ref bEmployeeHasSubmittedTSForApproval,
                                                 ref nApprovedHours,
                                                 ref nBillableHours,
@@ -174,21 +174,21 @@ namespace st
             // admin submits on someone else's behalf.
             bool bOK = new TimesheetSet(Program.GlobalVars).SubmitTimesheet(
                                             EffectiveStartDate, 0, sFilteredUser, sFilteredUser, sManagerId, "",
-                                            insertEmailAlert: true, UpdateComment: true,
-                                            nApprovedHours: 0, nBillableHours: 0, bLock, $"Submitted by {sWhoAmI}");
+                                            true, true,
+                                            0, 0, bLock, $"Submitted by {sWhoAmI}");
 
             // For a pay period, the stored dates are rewritten to cover the whole period. This
             // runs whether or not the submit succeeded.
             if (PayPeriod != null)
             {
                 TimesheetSet ts = new TimesheetSet(Program.GlobalVars);
-                ts.ReplaceDates(sFilteredUser, EffectiveStartDate, dtOldStart: default, dtNewStart: EffectiveStartDate, dtNewEnd:EffectiveEndDate);
+                ts.ReplaceDates(sFilteredUser, EffectiveStartDate, default, EffectiveStartDate, EffectiveEndDate);
             }
 
             string sErr = "";
             // The email check is passed the logged-in user's login, not the filtered user. It runs
             // even when bOK is false.
-            bool bSent = new EmailNotifications(Program.GlobalVars).CheckSendTimesheetHasBeenSubmittedEmail(Program.GlobalVars.UserLogin, EffectiveStartDate, EffectiveEndDate, ref sErr);
+            bool bSent = new EmailNotifications(Program.GlobalVars).CheckSendTimesheetHasBeenSubmittedEmail(Program.GlobalVars.UserLogin, EffectiveStartDate, EffectiveEndDate, out sErr);
 
             if (bOK)
                 StToaster.ShowSuccess("",  $"Timesheet for '{sFilteredUserName}' was submitted for approval!");
@@ -609,8 +609,8 @@ namespace st
                 Program.GlobalVars,
                 CachedModel.GetGUID(),
                 out sErr,
-                reuseSessionId: null,
-                Scope: Scope);
+                sSelectedProjectId: null,
+                ScopeRequest: Scope);
 
             if (Session == null)
             {
@@ -904,14 +904,14 @@ namespace st
                 if (!CheckSufficientLicenses())
                     return null;
 
-                DockContent = AddResourceAllocationViewToDock(radata.RaData.VIEWTYPE.GridView);
+                DockContent = AddResourceAllocationViewToDock(radata.RaData.VIEWTYPE.TASKGRID);
             }
             else if (bWip)
             {
                 if (!CheckSufficientLicenses())
                     return null;
 
-                DockContent = AddWipGridViewToDock(wipdata.WipData.WIP_GROUP.Project);
+                DockContent = AddWipGridViewToDock(wipdata.WipData.WIP_GROUP.WIP_GROUP_PROJ);
             }
             else
             {
