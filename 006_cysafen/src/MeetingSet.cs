@@ -574,7 +574,7 @@ namespace cysafen
 
         public string GetMonthAsString()
         {
-            TreeListBoxChoices ComboBoxChoices = Globals.GetMonthChoices();
+            TypeConverter.StandardValuesCollection ComboBoxChoices = Globals.GetMonthChoices();
             return GetItemChoiceAsText(ComboBoxChoices, "OnMonth", "Unknown");
         }
 

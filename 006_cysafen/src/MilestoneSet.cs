@@ -746,7 +746,7 @@ namespace cysafen
 
         public override void InsertSummaryRows(RecordsetGridDisplayOptions Options)
         {
-            if (Options.GroupBy == cysafen.RecordsetGridDisplayOptions.ReportGroupByChoice.ByClient)
+            if (Options.GroupBy == (int)GroupByMode.ClientProjectSubproject)
                 RebuildRecordHierarchyByClientProjectSubproject("ProjectID", "SubsystemID");
             else
                 RebuildRecordHierarchyByProject("ProjectID", "SubsystemID");

@@ -704,7 +704,7 @@ namespace cysafen
                     {
                         List<string> OrgList = new List<string>();
                         OrgObjectSet Objs = new OrgObjectSet(GlobalVars);
-                        _ = Objs.QueryObjectAssignments(sProjId, out OrgList);
+                        Objs.QueryObjectAssignments(sProjId, out OrgList);
                         int nOrgIdxCount = OrgList.Count;
                         // A project with no org assignments is listed. Otherwise the user must
                         // match an assigned ID or be its ancestor.

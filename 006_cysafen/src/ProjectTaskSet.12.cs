@@ -823,35 +823,35 @@ namespace cysafen
                 sWhereClause += "ProjectTasks.Completed = 0";
             }
             else
-                ProjectTaskSet.AddCompletionWhereClause(sComp, ref sWhereClause);
+                AddCompletionWhereClause(sComp, ref sWhereClause);
 
             // get where clause for assigned user
-            ProjectTaskSet.AddAssignedUserWhereClause(DisplayOptions, ref sWhereClause);
+            AddAssignedUserWhereClause(DisplayOptions, ref sWhereClause);
 
             // get where clause for selected favorite projects
             BaseDataSet.AddIdsToWhereClause(DisplayOptions.GetFilterValue("Favorites-Projects"),
                             "ProjectTasks.ProjectID", "Projects", ref sWhereClause);
 
             // get where clause for project
-            ProjectTaskSet.AddProjectWhereClause(DisplayOptions.GetFilterValue("Projects"),
+            AddProjectWhereClause(DisplayOptions.GetFilterValue("Projects"),
                             "ProjectTasks.ProjectID", ref sWhereClause);
-            ProjectTaskSet.AddSubprojectWhereClause(DisplayOptions.GetFilterValue("Subprojects"),
+            AddSubprojectWhereClause(DisplayOptions.GetFilterValue("Subprojects"),
                             "ProjectTasks.SubsystemID", ref sWhereClause);
-            ProjectTaskSet.AddCategoryWhereClause(DisplayOptions.GetFilterValue("Categories"),
+            AddCategoryWhereClause(DisplayOptions.GetFilterValue("Categories"),
                             "ProjectTasks.CategoryID", ref sWhereClause);
-            ProjectTaskSet.AddClientWhereClause(DisplayOptions.GetFilterValue("Clients"),
+            AddClientWhereClause(DisplayOptions.GetFilterValue("Clients"),
                             "ProjectTasks.ClientID", ref sWhereClause);
-            ProjectTaskSet.AddBillingWhereClause(DisplayOptions.GetFilterValue("Billing"),
+            AddBillingWhereClause(DisplayOptions.GetFilterValue("Billing"),
                             "ProjectTasks.Billable", ref sWhereClause);
-            ProjectTaskSet.AddPortfolioWhereClause(DisplayOptions.GetFilterValue("Portfolios"),
+            AddPortfolioWhereClause(DisplayOptions.GetFilterValue("Portfolios"),
                             "Projects.ProjectTypeID", ref sWhereClause);
 
             // handle `project managers
-            ProjectTaskSet.AddProjMgrWhereClause(DisplayOptions.GetFilterValue("Project managers"),
+            AddProjMgrWhereClause(DisplayOptions.GetFilterValue("Project managers"),
                 "Projects.ManagerID", ref sWhereClause);
 
             // handle `assembly lines
-            ProjectTaskSet.AddAssyLineWhereClause(DisplayOptions.GetFilterValue("Assembly lines"),
+            AddAssyLineWhereClause(DisplayOptions.GetFilterValue("Assembly lines"),
                 "Projects.AssemblyLineIDs", ref sWhereClause);
 
             // add any date range criteria

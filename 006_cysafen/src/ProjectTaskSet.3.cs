@@ -107,7 +107,7 @@ namespace cysafen
 		public int QueryByName(
 			string sName,
 			string sProjectId,
-			string sSubprojectId)
+			string sSubprojectId = "")
 		{
 			var sWhereClause = "";
 			sWhereClause += "Name LIKE '" + sName.Replace("'", "''") + "'";

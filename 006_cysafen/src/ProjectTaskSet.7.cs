@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using static cysafen.TaskLinkSet;
 
 namespace cysafen
 {
@@ -796,7 +797,7 @@ namespace cysafen
 				string sValue = dPerc.ToString("F2");
 				sValue = Globals.TrimTrailingZeros(sValue);
 
-				string sUserGuid = MyUserSet.FindUserGuidByName(sUserName);
+				string sUserGuid = MyUserSet.FindUserGuidByName(sUserName, true);
 				if (!string.IsNullOrEmpty(sUserGuid))
 				{
 					if (!string.IsNullOrEmpty(sUserIds))
@@ -1007,7 +1008,7 @@ namespace cysafen
 					for (int iHour = 0; iHour < Usernames.Count; ++iHour)
 					{
 						string sUserName = Usernames[iHour];
-						string sUserGuid = MyUserSet.FindUserGuidByName(sUserName);
+						string sUserGuid = MyUserSet.FindUserGuidByName(sUserName, true);
 						if (!string.IsNullOrEmpty(sUserGuid))
 						{
 							double dCurrHours = Math.Max(Hours[iHour] - dAddHoursPerUser, 0);
@@ -1032,7 +1033,7 @@ namespace cysafen
 					for (int iHour = 0; iHour < Usernames.Count; ++iHour)
 					{
 						string sUserName = Usernames[iHour];
-						string sUserGuid = MyUserSet.FindUserGuidByName(sUserName);
+						string sUserGuid = MyUserSet.FindUserGuidByName(sUserName, true);
 						if (!string.IsNullOrEmpty(sUserGuid))
 						{
 							double dCurrHours = Hours[iHour] + dAddHoursPerUser;
@@ -1096,7 +1097,7 @@ namespace cysafen
 				for (int i = (Usernames.Count - 1); i >= 0; --i)
 				{
 					string sUserName = Usernames[i];
-					string sUserGuid = MyUserSet.FindUserGuidByName(sUserName);
+					string sUserGuid = MyUserSet.FindUserGuidByName(sUserName, true);
 					if (string.IsNullOrEmpty(sUserGuid) || sUserGuid == sSetAssignUserId)
 						continue;
 					double dCurrUserHours = Hours[i];
@@ -1157,7 +1158,7 @@ namespace cysafen
 				for (int i = (Usernames.Count - 1); i >= 0; --i)
 				{
 					string sUserName = Usernames[i];
-					string sUserGuid = MyUserSet.FindUserGuidByName(sUserName);
+					string sUserGuid = MyUserSet.FindUserGuidByName(sUserName, true);
 					if (string.IsNullOrEmpty(sUserGuid) || sUserGuid == sSetAssignUserId)
 						continue;
 					Hours[i] += dAdd;

@@ -1071,7 +1071,7 @@ namespace cysafen
 
             // Now add the new offset to all tasks
             ProjectTaskSet ProjectTaskSet = new ProjectTaskSet(this.GlobalVars);
-            ProjectTaskSet.QueryByValues("", GetProjectId(), GetGUID());
+            ProjectTaskSet.QueryByValues("", GetProjectId(), GetGUID(), DateTime.MinValue, DateTime.MinValue, false, false);
             ProjectTaskSet.AddOffsetToAllStartDates(TimeSpanOffset, OriginalStart);
 
             // Update myself

@@ -834,7 +834,7 @@ namespace cysafen
             string sTaskId = tasks.GetValue("ProjectTaskID");
 
             // Before returning back wait to verify actualwork time is updated it could be still running thread in background
-            projecttasks.CheckUpdateActualWorkFromTimeLogsWithRetries(sTaskId);
+            projecttasks.CheckUpdateActualWorkFromTimeLogsWithRetries(sTaskId, 10);
             // Log Task Completed
             if ((bTaskCompleted || bTaskCompleted100) && (sTaskId != null) && (sTaskId.Length > 0))
             {
