@@ -1347,7 +1347,7 @@ namespace cysafen
                     // with zero units counts as one item, so the cost per item always stays
                     // defined.
                     Int32 nQuantity = (Int32)Globals.StringToDouble(sUnits);
-                    Double dCost = Assignment.Cost;
+                    Double dCost = (Double)Assignment.Cost;
                     if (dCost > 0.0 && nQuantity == 0)
                         nQuantity = 1;
                     double dCostEach = 0.0;
