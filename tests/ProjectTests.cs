@@ -117,8 +117,8 @@ namespace Tests
             Assert.True(Cpm.IsCritical(Design.GetGUID()));
             Assert.True(Cpm.IsCritical(Build.GetGUID()));
             Assert.False(Cpm.IsCritical(Test.GetGUID()));
-            // Test (4 h) can slip by the chain's 24 h less its own 4 h: 20 h = 2.5 eight-hour days.
-            Assert.True(Cpm.GetFloat(Test.GetGUID()) > 0);
+            // Test (4 h) can slip by the chain's 24 h less its own 4 h: 20 h, in calendar days.
+            Assert.Equal(20.0 / 24, Cpm.GetFloat(Test.GetGUID()), 3);
         }
 
         [Fact]
@@ -150,8 +150,8 @@ namespace Tests
             Assert.Contains("Build", sHtml);
             Assert.Contains("Test", sHtml);
             // One link line, in the critical colour since both of its tasks are critical.
-            Assert.Single(System.Text.RegularExpressions.Regex.Matches(sHtml, "<path d="));
-            Assert.Contains("url(#arrow-crit)", sHtml);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(sHtml, "marker-end=\"url\\(#arrow-"));
+            Assert.Contains("marker-end=\"url(#arrow-crit)\"", sHtml);
         }
 
         [Fact]
