@@ -5,7 +5,8 @@ using System.Drawing;
 using System.Data;
 using Microsoft.Win32;
 
-using AddMethods;
+using st;
+using Globals = cysafen.Globals;
 using cysafen;
 using wipdata;
 

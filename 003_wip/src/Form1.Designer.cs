@@ -1,3 +1,5 @@
+using st;
+
 namespace wip {
 	partial class Form1 {
 		private System.ComponentModel.IContainer components = null;

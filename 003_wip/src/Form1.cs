@@ -10,6 +10,9 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using wip.Properties;
+using cysafen;
+using st;
+using Globals = cysafen.Globals;
 
 namespace wip {
 	public partial class Form1 : Form {
@@ -387,24 +390,24 @@ namespace wip {
 		/// </summary>
 		private void SetWipDataGroup() {
 			string sType = GetSelectedType();
-			if (string.Compare(sType, wipdata.WipData.WIP_GROUP.PersonOnStat.ToString(), true) == 0) {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.PersonOnStat;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.PersonOnStat;
-			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.PersonOnProj.ToString(), true) == 0) {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.PersonOnProj;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.PersonOnProj;
-			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.Top_Jobs.ToString(), true) == 0) {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.Top_Jobs;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.Top_Jobs;
-			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.Machine.ToString(), true) == 0) {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.Machine;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.Machine;
-			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.UpcomingJob.ToString(), true) == 0) {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.UpcomingJob;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.UpcomingJob;
+			if (string.Compare(sType, wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPL.ToString(), true) == 0) {
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPL;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPL;
+			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPR.ToString(), true) == 0) {
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPR;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPR;
+			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ.ToString(), true) == 0) {
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ;
+			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.WIP_GROUP_ASSY.ToString(), true) == 0) {
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_ASSY;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_ASSY;
+			} else if (string.Compare(sType, wipdata.WipData.WIP_GROUP.WIP_GROUP_SOON.ToString(), true) == 0) {
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_SOON;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_SOON;
 			} else {
-				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.Proj_Stat;
-				WipData.nGroup = wipdata.WipData.WIP_GROUP.Proj_Stat;
+				DisplayOptions.nWipGroup = (int)wipdata.WipData.WIP_GROUP.WIP_GROUP_PROJ;
+				WipData.nGroup = wipdata.WipData.WIP_GROUP.WIP_GROUP_PROJ;
 			}
 		}
 		#endregion
@@ -490,11 +493,11 @@ namespace wip {
 				WipData.nGroup = (wipdata.WipData.WIP_GROUP)DisplayOptions.nWipGroup;
 				this.SetupWipData();
 				string sUserMessage = "";
-				GridDataTable = WipData.BuildGridDataTable(DisplayOptions, ref sUserMessage);
+				GridDataTable = WipData.BuildGridDataTable(DisplayOptions, out sUserMessage);
 				dgva = WipData.DataGridViewAttributes;
 				// Top_Jobs shows the dashboard panel at 100% and hides the grid. Every other group
 				// shows the grid at 100%.
-				if (WipData.nGroup != wipdata.WipData.WIP_GROUP.Top_Jobs) {
+				if (WipData.nGroup != wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ) {
 					ContentTableLayoutPanel.RowStyles[ContentTableLayoutPanel_Grid_Row] = new RowStyle(SizeType.Percent, 100);
 					ContentTableLayoutPanel.RowStyles[ContentTableLayoutPanel_Dash_Row] = new RowStyle(SizeType.Percent, 0);
 					// Setting the DataSource to null first forces the grid to regenerate its
@@ -520,7 +523,7 @@ namespace wip {
 					// widths are matched to the newly generated columns.
 					LoadColumnWidthsFromReg();
 				} else {
-					if (WipData.nGroup == wipdata.WipData.WIP_GROUP.Top_Jobs) {
+					if (WipData.nGroup == wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ) {
 						ContentTableLayoutPanel.RowStyles[ContentTableLayoutPanel_Grid_Row] = new RowStyle(SizeType.Percent, 0);
 						ContentTableLayoutPanel.RowStyles[ContentTableLayoutPanel_Dash_Row] = new RowStyle(SizeType.Percent, 100);
 						DataGridView1.Visible = false;
@@ -699,12 +702,12 @@ namespace wip {
 
 		private void FillTypeComboBox() {
 			this.WipTypeComboBox.Items.Clear();
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Work In Progress", wipdata.WipData.WIP_GROUP.Proj_Stat.ToString(), wip.Properties.Resources.project, 0));
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Employee Status", wipdata.WipData.WIP_GROUP.PersonOnStat.ToString(), wip.Properties.Resources.group, 0));
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Employees on Jobs", wipdata.WipData.WIP_GROUP.PersonOnProj.ToString(), wip.Properties.Resources.group, 0));
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Top Jobs", wipdata.WipData.WIP_GROUP.Top_Jobs.ToString(), wip.Properties.Resources.project, 0));
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Assembly Lines", wipdata.WipData.WIP_GROUP.Machine.ToString(), wip.Properties.Resources.assyline, 0));
-			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Upcoming jobs", wipdata.WipData.WIP_GROUP.UpcomingJob.ToString(), wip.Properties.Resources.project, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Work In Progress", wipdata.WipData.WIP_GROUP.WIP_GROUP_PROJ.ToString(), wip.Properties.Resources.project, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Employee Status", wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPL.ToString(), wip.Properties.Resources.group, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Employees on Jobs", wipdata.WipData.WIP_GROUP.WIP_GROUP_EMPR.ToString(), wip.Properties.Resources.group, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Top Jobs", wipdata.WipData.WIP_GROUP.WIP_GROUP_TOPJ.ToString(), wip.Properties.Resources.project, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Assembly Lines", wipdata.WipData.WIP_GROUP.WIP_GROUP_ASSY.ToString(), wip.Properties.Resources.assyline, 0));
+			this.WipTypeComboBox.Items.Add(new ComboBoxItem("Upcoming jobs", wipdata.WipData.WIP_GROUP.WIP_GROUP_SOON.ToString(), wip.Properties.Resources.project, 0));
 
 			string sSavedType = Globals.GetRegKey("FenmeNex\\WIP-Standalone\\" + sAppInstance, "Type");
 			// Index 0 ("Work In Progress") is selected first, so an unknown or missing saved type
@@ -743,7 +746,7 @@ namespace wip {
 			this.ProjectFilterComboBox.Items.Clear();
 			cysafen.BaseDataSet BaseDataSet = new cysafen.BaseDataSet(Program.GlobalVars);
 			cysafen.ProjectSet ProjectSet = (cysafen.ProjectSet)BaseDataSet.GetGlobalProjectSet(true);
-			System.ComponentModel.TypeConverter.StandardValuesCollection sList = ProjectSet.GetPropertyComboBoxListChoices("", true);
+			System.ComponentModel.TypeConverter.StandardValuesCollection sList = ProjectSet.GetPropertyComboBoxListChoices("", true, false);
 			this.ProjectFilterComboBox.DataSource = new System.Collections.ArrayList(sList);
 			string sProjectId = Globals.GetRegKey("FenmeNex\\WIP-Standalone\\" + sAppInstance, "ProjectId");
 			if (!string.IsNullOrEmpty(sProjectId) &&
@@ -759,7 +762,7 @@ namespace wip {
 		/// </summary>
 		private void FillDateRangeComboBox() {
 			this.DateRangeComboBox.Items.Clear();
-			if (string.Compare(GetSelectedType(), wipdata.WipData.WIP_GROUP.UpcomingJob.ToString(), true) == 0) {
+			if (string.Compare(GetSelectedType(), wipdata.WipData.WIP_GROUP.WIP_GROUP_SOON.ToString(), true) == 0) {
 				this.DateRangeComboBox.Items.Add(new ComboBoxItem("Today", "Today", new Bitmap(wip.Properties.Resources.calendar), 0));
 				this.DateRangeComboBox.Items.Add(new ComboBoxItem("Next 3 days", "Next 3 days", new Bitmap(wip.Properties.Resources.calendar), 0));
 				this.DateRangeComboBox.Items.Add(new ComboBoxItem("Next 7 days", "Next 7 days", new Bitmap(wip.Properties.Resources.calendar), 0));
@@ -1802,7 +1805,7 @@ namespace wip {
 		}
 
 		private void DataGridView1_CellPainting(object sender, DataGridViewCellPaintingEventArgs e) {
-			this.DataGridViewHandler.DataGridView_CellPainting(sender, e);
+			this.DataGridViewHandler.DataGridView_CellPainting(sender, e, "FenmeNex\\WIP-Standalone\\" + sAppInstance + "\\Collapse Expand");
 		}
 
 		private void DataGridView1_RowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e) {

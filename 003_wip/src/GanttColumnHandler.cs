@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
 using cysafen;
+using st;
+using GanttScale = st.GanttScale;
 
 namespace wip
 {
@@ -161,9 +163,9 @@ namespace wip
                 dFinish = DateTime.Now;
 
             TimeSpan ts = dFinish - dStart;
-            int nDuration = ProjectTaskSet.GetDuration();
+            double nDuration = ProjectTaskSet.GetDuration();
             int nPercComplete = ProjectTaskSet.GetPercentComplete();
-            int nCompleted = ProjectTaskSet.GetCompleted();
+            bool nCompleted = ProjectTaskSet.GetCompleted();
 
             // Calculate the x start/stop pos for the timebar...
             int LeftPos = GanttDateToXPos(dStart, CellBounds);

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using cysafen;
+using st;
+using Globals = cysafen.Globals;
 using Microsoft.Win32;
 
 namespace wip
@@ -27,6 +29,8 @@ namespace wip
             // UserLogin must exist before FillUserLogin runs, because that method returns without
             // doing anything while it is null.
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
+            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars.
+            st.Program.GlobalVars = GlobalVars;
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -76,6 +80,8 @@ namespace wip
                 // dialog, Main returns and the main form never opens.
                 DatabaseForm d = new DatabaseForm();
                 d.ShowDialog();
+                // The dialog saved its choice to the registry: read it back.
+                LoadAndCheckConnection();
 
                 if (!CanConnectToSt())
                     return;
@@ -144,11 +150,11 @@ namespace wip
             string sErrorMsg = "";
 
             // True if DSN lookup has values
-            if (!DatabaseConnection.LoadFileDsnConnectionValues(ref sErrorMsg))
+            if (!DatabaseConnection.LoadFileDsnConnectionValues(out sErrorMsg))
                 return false;
 
             // Test opening connection
-            DatabaseConnection.CheckConnection(ref sErrorMsg);
+            DatabaseConnection.CheckConnection(out sErrorMsg);
             return DatabaseConnection.bConnectionSuccess;
         }
 
@@ -161,7 +167,7 @@ namespace wip
         {
             string sErrorMsg = "";
 
-            DatabaseConnection.CheckConnection(ref sErrorMsg);
+            DatabaseConnection.CheckConnection(out sErrorMsg);
             return DatabaseConnection.bConnectionSuccess;
         }
 

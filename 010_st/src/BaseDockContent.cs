@@ -14,6 +14,7 @@ using System.Threading;
 using System.Security.Cryptography;
 
 using cysafen;
+using ra;
 using Globals = cysafen.Globals;
 using rptdata;
 using WeifenLuo.WinFormsUI.Docking;

@@ -1,4 +1,5 @@
 using cysafen;
+using wip;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

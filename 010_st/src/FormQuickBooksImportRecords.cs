@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using cysafen;
+using ra;
 
 namespace st {
   public partial class FormQuickBooksImportRecords : Form {

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Windows.Forms;
 using st;
 using cysafen;
+using wip;
 
 namespace st
 {

@@ -37,6 +37,12 @@ namespace st
 		public const int WM_ST_INTEREST_USER 	= 0x0008;	// users
 		public const int WM_ST_INTEREST_RATE	= 0x0010;	// daily rates table updated
 
+		// interest bits of a broadcast: a task changed, which concerns project tasks and projects
+		public static class APP_MSG
+		{
+			public const int MSG_TASK_CHANGED = WM_ST_INTEREST_PTSK | WM_ST_INTEREST_PROJ;
+		}
+
         [DllImport("User32.dll")]    //window messages
         public static extern int SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
         [DllImport("User32.dll")]    //window messages
