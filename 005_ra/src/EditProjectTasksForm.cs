@@ -25,7 +25,7 @@ namespace ra
         private List<TaskContribution> RowTasks = new List<TaskContribution>();
 
         private System.ComponentModel.IContainer components;
-        private ra.DoubleBufferDataGridView DataGridView1;
+        private st.DoubleBufferDataGridView DataGridView1;
 
         public EditProjectTasksForm()
         {
@@ -152,7 +152,7 @@ namespace ra
 
         private void InitializeComponent()
         {
-            this.DataGridView1 = new ra.DoubleBufferDataGridView();
+            this.DataGridView1 = new st.DoubleBufferDataGridView();
             ((System.ComponentModel.ISupportInitialize)(this.DataGridView1)).BeginInit();
             this.SuspendLayout();
             // 

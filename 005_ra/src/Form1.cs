@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using cysafen;
+using st;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -299,9 +300,9 @@ namespace ra
             // resource alerts list.
             switch (eView)
             {
-                case radata.RaData.VIEWTYPE.BAR_CHART_TEAM:
-                case radata.RaData.VIEWTYPE.BAR_CHART_AVAIL:
-                case radata.RaData.VIEWTYPE.BAR_CHART_RESOURCE_REQUIREMENTS:
+                case radata.RaData.VIEWTYPE.RESALLOCBAR:
+                case radata.RaData.VIEWTYPE.AVAILBAR:
+                case radata.RaData.VIEWTYPE.RESREQBAR:
                     {
                         RebuildChart();
                         break;
@@ -331,7 +332,7 @@ namespace ra
                 UserSet UserSet = new UserSet(Program.GlobalVars);
                 radata.RaData.sSQLConnect = Program.DatabaseConnection.sSQLConnect;
                 
-                RaData.nShowUsers = radata.RaData.SHOWUSERS.BY_ID;
+                RaData.nShowUsers = radata.RaData.SHOWUSERS.USERLIST;
                 RaData.sSelectedUserId = sUserId;
                 RaData.SelectedProjectIds = ProjectIds;
                 RaData.QueryStart = StartDate;
@@ -782,15 +783,15 @@ namespace ra
             ArrayList itemlist = new ArrayList();
             // -1 is accepted as a flat list alongside BY_FLAT_LIST. A value that matches no branch
             // leaves the combo empty.
-            if ((int)nShowProjs == -1 || nShowProjs == radata.RaData.SHOWPROJECTS.BY_FLAT_LIST)
+            if ((int)nShowProjs == -1 || nShowProjs == radata.RaData.SHOWPROJECTS.PROJLIST)
             {
                 ProjSet.FillDropDownArrayList(ref itemlist, true);
             }
-            if (nShowProjs == radata.RaData.SHOWPROJECTS.BY_PORTFOLIO)
+            if (nShowProjs == radata.RaData.SHOWPROJECTS.PORTLIST)
             {
                 ProjSet.FillDropDownArrayListByPortfolio(ref itemlist, true);
             }
-            if (nShowProjs == radata.RaData.SHOWPROJECTS.BY_ASSEMBLYLINE)
+            if (nShowProjs == radata.RaData.SHOWPROJECTS.ASSYLIST)
             {
                 ProjSet.FillDropDownArrayListByAssemblyLine(ref itemlist, true);
             }
@@ -888,12 +889,12 @@ namespace ra
         private void FillTimePeriodsComboBox()
         {
             TimePeriodComboBox.Items.Clear();
-            TimePeriodComboBox.Items.Add(new TreeListItem("Default", radata.RaData.TIMEPERIOD.DEFAULT, new Bitmap(Properties.Resources.calendar), 0));
-            TimePeriodComboBox.Items.Add(new TreeListItem("Days", radata.RaData.TIMEPERIOD.DAYS, new Bitmap(Properties.Resources.calendar), 0));
-            TimePeriodComboBox.Items.Add(new TreeListItem("Weeks", radata.RaData.TIMEPERIOD.WEEKS, new Bitmap(Properties.Resources.calendar), 0));
-            TimePeriodComboBox.Items.Add(new TreeListItem("Months", radata.RaData.TIMEPERIOD.MONTHS, new Bitmap(Properties.Resources.calendar), 0));
-            TimePeriodComboBox.Items.Add(new TreeListItem("Quarters", radata.RaData.TIMEPERIOD.QUARTERS, new Bitmap(Properties.Resources.calendar), 0));
-            TimePeriodComboBox.Items.Add(new TreeListItem("Years", radata.RaData.TIMEPERIOD.YEARS, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Default", radata.RaData.TIMEPERIOD.NONE, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Days", radata.RaData.TIMEPERIOD.DAY, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Weeks", radata.RaData.TIMEPERIOD.WEEK, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Months", radata.RaData.TIMEPERIOD.MONTH, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Quarters", radata.RaData.TIMEPERIOD.QUARTER, new Bitmap(Properties.Resources.calendar), 0));
+            TimePeriodComboBox.Items.Add(new TreeListItem("Years", radata.RaData.TIMEPERIOD.YEAR, new Bitmap(Properties.Resources.calendar), 0));
 
             // Days is preselected, and the registry value replaces it only when
             // FindAndSelectByValue finds a match.
@@ -906,13 +907,13 @@ namespace ra
         private void FillViewComboBox()
         {
             ViewComboBox.Items.Clear();
-            ViewComboBox.Items.Add(new TreeListItem("Bar chart", radata.RaData.VIEWTYPE.BAR_CHART_TEAM, new Bitmap(Properties.Resources.chart), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Task grid (task hierarchy)", radata.RaData.VIEWTYPE.GRID_VIEW_TASKS, new Bitmap(Properties.Resources.grid), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Task grid (resource hierarchy)", radata.RaData.VIEWTYPE.GRID_VIEW_RESOURCES, new Bitmap(Properties.Resources.grid), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Availability bar chart", radata.RaData.VIEWTYPE.BAR_CHART_AVAIL, new Bitmap(Properties.Resources.chart), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Resource requirements bar chart", radata.RaData.VIEWTYPE.BAR_CHART_RESOURCE_REQUIREMENTS, new Bitmap(Properties.Resources.chart), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Resource requirements grid", radata.RaData.VIEWTYPE.GRID_RESOURCE_REQUIREMENTS, new Bitmap(Properties.Resources.grid), 0));
-            ViewComboBox.Items.Add(new TreeListItem("Resource alerts", radata.RaData.VIEWTYPE.RESOURCE_ALLOCATION_LIST, new Bitmap(Properties.Resources.warning), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Bar chart", radata.RaData.VIEWTYPE.RESALLOCBAR, new Bitmap(Properties.Resources.chart), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Task grid (task hierarchy)", radata.RaData.VIEWTYPE.TASKGRID, new Bitmap(Properties.Resources.grid), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Task grid (resource hierarchy)", radata.RaData.VIEWTYPE.USERGRID, new Bitmap(Properties.Resources.grid), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Availability bar chart", radata.RaData.VIEWTYPE.AVAILBAR, new Bitmap(Properties.Resources.chart), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Resource requirements bar chart", radata.RaData.VIEWTYPE.RESREQBAR, new Bitmap(Properties.Resources.chart), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Resource requirements grid", radata.RaData.VIEWTYPE.RESREQGRID, new Bitmap(Properties.Resources.grid), 0));
+            ViewComboBox.Items.Add(new TreeListItem("Resource alerts", radata.RaData.VIEWTYPE.ALERTSGRID, new Bitmap(Properties.Resources.warning), 0));
 
             int nView = Globals.StringToLong(Globals.GetRegKey("Resource Allocation" + sAppInstanceKey, "View"));
             // Only positive stored view values are looked up; anything else shows the first view,
@@ -1034,7 +1035,7 @@ namespace ra
                 radata.RaData RaData = new radata.RaData(Program.GlobalVars);
                 radata.RaData.sSQLConnect = Program.DatabaseConnection.sSQLConnect;
 
-                RaData.nShowUsers = radata.RaData.SHOWUSERS.BY_ID;
+                RaData.nShowUsers = radata.RaData.SHOWUSERS.USERLIST;
                 RaData.sSelectedUserId = sLastSavedUserId;
                 // An empty project list is passed here, unlike GetSelectedProjects. That method
                 // adds a placeholder id when a portfolio or assembly line has no projects.
@@ -1042,8 +1043,8 @@ namespace ra
                 RaData.QueryStart = Start;
                 RaData.QueryEnd = End;
                 // 21 days is the split: a 14-day pass is saved by days and a 60-day pass by weeks.
-                RaData.nTimePeriod = (nLastSavedDays <= 21) ? radata.RaData.TIMEPERIOD.DAYS : radata.RaData.TIMEPERIOD.WEEKS;
-                RaData.nViewType = radata.RaData.VIEWTYPE.BAR_CHART_TEAM;
+                RaData.nTimePeriod = (nLastSavedDays <= 21) ? radata.RaData.TIMEPERIOD.DAY : radata.RaData.TIMEPERIOD.WEEK;
+                RaData.nViewType = radata.RaData.VIEWTYPE.RESALLOCBAR;
                 RaData.Query();
                 // The checkboxes are read when the query finishes, so clearing one while a save
                 // runs stops that write.
@@ -1149,22 +1150,22 @@ namespace ra
         private radata.RaData.TIMEPERIOD GetSelectedTimePeriod()
         {
             if (TimePeriodComboBox.SelectedIndex < 0)
-                return radata.RaData.TIMEPERIOD.WEEKS;
+                return radata.RaData.TIMEPERIOD.WEEK;
 
             TreeListItem item = (TimePeriodComboBox.Items[TimePeriodComboBox.SelectedIndex] as TreeListItem);
             if (item == null)
-                return radata.RaData.TIMEPERIOD.WEEKS;
+                return radata.RaData.TIMEPERIOD.WEEK;
 
             return (radata.RaData.TIMEPERIOD)item.Value;
         }
         private radata.RaData.VIEWTYPE GetSelectedView()
         {
             if (ViewComboBox.SelectedIndex < 0)
-                return radata.RaData.VIEWTYPE.BAR_CHART_TEAM;
+                return radata.RaData.VIEWTYPE.RESALLOCBAR;
 
             TreeListItem item = (ViewComboBox.Items[ViewComboBox.SelectedIndex] as TreeListItem);
             if (item == null)
-                return radata.RaData.VIEWTYPE.BAR_CHART_TEAM;
+                return radata.RaData.VIEWTYPE.RESALLOCBAR;
 
             return (radata.RaData.VIEWTYPE)item.Value;
         }
@@ -1177,16 +1178,16 @@ namespace ra
 
             switch (eView)
             {
-                case radata.RaData.VIEWTYPE.BAR_CHART_TEAM:
-                case radata.RaData.VIEWTYPE.BAR_CHART_AVAIL:
-                case radata.RaData.VIEWTYPE.BAR_CHART_RESOURCE_REQUIREMENTS:
+                case radata.RaData.VIEWTYPE.RESALLOCBAR:
+                case radata.RaData.VIEWTYPE.AVAILBAR:
+                case radata.RaData.VIEWTYPE.RESREQBAR:
                     {
                         bShowChart = true;
                         break;
                     }
-                case radata.RaData.VIEWTYPE.GRID_VIEW_TASKS:
-                case radata.RaData.VIEWTYPE.GRID_VIEW_RESOURCES:
-                case radata.RaData.VIEWTYPE.GRID_RESOURCE_REQUIREMENTS:
+                case radata.RaData.VIEWTYPE.TASKGRID:
+                case radata.RaData.VIEWTYPE.USERGRID:
+                case radata.RaData.VIEWTYPE.RESREQGRID:
                     {
                         bShowGrid = true;
                         break;
@@ -1361,7 +1362,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.DAYS);
+                        (int)radata.RaData.TIMEPERIOD.DAY);
             }
 
             // next week
@@ -1381,7 +1382,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.DAYS);
+                        (int)radata.RaData.TIMEPERIOD.DAY);
             }
 
             // next 14 days
@@ -1394,7 +1395,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.DAYS);
+                        (int)radata.RaData.TIMEPERIOD.DAY);
             }
 
             // 30 days
@@ -1407,7 +1408,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.WEEKS);
+                        (int)radata.RaData.TIMEPERIOD.WEEK);
             }
 
             if (sDateRange == "Next 60 days")
@@ -1419,7 +1420,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.WEEKS);
+                        (int)radata.RaData.TIMEPERIOD.WEEK);
             }
 
             if (sDateRange == "Next 90 days")
@@ -1431,7 +1432,7 @@ namespace ra
                 EndDateTimePicker.Enabled = false;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.WEEKS);
+                        (int)radata.RaData.TIMEPERIOD.WEEK);
             }
 
             // custom dates
@@ -1441,7 +1442,7 @@ namespace ra
                 EndDateTimePicker.Enabled = true;
                 if (bChooseTimePeriod)
                     Globals.FindAndSelectByValue(TimePeriodComboBox,
-                        (int)radata.RaData.TIMEPERIOD.WEEKS);
+                        (int)radata.RaData.TIMEPERIOD.WEEK);
             }
 
             bSettingControls = bLocalSetting;
@@ -1507,7 +1508,7 @@ namespace ra
             SetupSettingsBtnLabel();
             Rebuild();
 
-            if(eView == radata.RaData.VIEWTYPE.RESOURCE_ALLOCATION_LIST)
+            if(eView == radata.RaData.VIEWTYPE.ALERTSGRID)
             {
                 // The prompt appears when no allocation records from the last 90 days are found,
                 // because that view reads saved results.
@@ -1627,7 +1628,7 @@ namespace ra
         }
         private void FolderListButton_Click(object sender, EventArgs e)
         {
-            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.BY_FOLDER).ToString());
+            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.FOLDIST).ToString());
             Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "ProjectId", "");
             bSettingControls = true;
             FillProjectComboBox();
@@ -1636,7 +1637,7 @@ namespace ra
         }
         private void PortfolioListButton_Click(object sender, EventArgs e)
         {
-            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.BY_PORTFOLIO).ToString());
+            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.PORTLIST).ToString());
             Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "ProjectId", "");
             bSettingControls = true;
             FillProjectComboBox();
@@ -1645,7 +1646,7 @@ namespace ra
         }
         private void AssyLineListButton_Click(object sender, EventArgs e)
         {
-            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.BY_ASSEMBLYLINE).ToString());
+            Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "Show project list", ((int)radata.RaData.SHOWPROJECTS.ASSYLIST).ToString());
             Globals.SetRegKey("Resource Allocation" + sAppInstanceKey, "ProjectId", "");
             bSettingControls = true;
             FillProjectComboBox();

@@ -1,3 +1,4 @@
+using st;
 using System.Windows.Forms;
 
 namespace ra
@@ -82,20 +83,20 @@ namespace ra
             this.SavePanel = new System.Windows.Forms.Panel();
             this.SaveFileCheckBox = new System.Windows.Forms.CheckBox();
             this.SaveDbCheckBox = new System.Windows.Forms.CheckBox();
-            this.DateRangeComboBox = new ra.ImageComboBox();
+            this.DateRangeComboBox = new st.ImageComboBox();
             this.VersionAndCopyrightLabel = new System.Windows.Forms.Label();
-            this.ViewComboBox = new ra.ImageComboBox();
+            this.ViewComboBox = new st.ImageComboBox();
             this.label6 = new System.Windows.Forms.Label();
-            this.TimePeriodComboBox = new ra.ImageComboBox();
+            this.TimePeriodComboBox = new st.ImageComboBox();
             this.label5 = new System.Windows.Forms.Label();
             this.EndDateTimePicker = new System.Windows.Forms.DateTimePicker();
             this.StartDateTimePicker = new System.Windows.Forms.DateTimePicker();
             this.label3 = new System.Windows.Forms.Label();
-            this.ProjectComboBox = new ra.ImageComboBox();
+            this.ProjectComboBox = new st.ImageComboBox();
             this.label2 = new System.Windows.Forms.Label();
-            this.UserComboBox = new ra.ImageComboBox();
+            this.UserComboBox = new st.ImageComboBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.DataGridView1 = new ra.DoubleBufferDataGridView();
+            this.DataGridView1 = new st.DoubleBufferDataGridView();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.DatabaseLabel = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.Chart1)).BeginInit();

@@ -6,7 +6,7 @@ namespace st
     /// DoubleBuffered is protected on Control, so it can only be switched on from a subclass like
     /// this one.
     /// </summary>
-    class DoubleBufferDataGridView : DataGridView
+    public class DoubleBufferDataGridView : DataGridView
     {
         public DoubleBufferDataGridView()
             : base()
