@@ -29,8 +29,8 @@ namespace wip
             // UserLogin must exist before FillUserLogin runs, because that method returns without
             // doing anything while it is null.
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
-            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars.
-            st.Program.GlobalVars = GlobalVars;
+            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars: point it at ours.
+            st.DatabaseForm.UseGlobalVars(GlobalVars);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using cysafen;
 using st;
+using Globals = cysafen.Globals;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -536,7 +537,7 @@ namespace ra
                 Color RowColor = Color.LightGray;
                 // Row shades are keyed by the row index as a string, such as "3". Cell shades use
                 // "row,col", such as "3,5".
-                if (((Hashtable)RaData.ShadedRows).ContainsKey(nRow.ToString()))
+                if (RaData.ShadedRows.ContainsKey(nRow.ToString()))
                 {
                     bShadeRow = true;
                     RowColor = Color.FromArgb((int)RaData.ShadedRows[nRow.ToString()]);
@@ -546,7 +547,7 @@ namespace ra
                     string sKey = nRow.ToString() + "," + nColm.ToString();
 
                     // individual cell shading
-                    if(((Hashtable)RaData.ShadedCells).ContainsKey(sKey))
+                    if(RaData.ShadedCells.ContainsKey(sKey))
                     {
                         DataGridView1.Rows[nRow].Cells[nColm].Style.BackColor = Color.FromArgb((int)RaData.ShadedCells[sKey]);
                     }

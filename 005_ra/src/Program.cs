@@ -18,8 +18,8 @@ namespace ra
         static void Main(string[] args)
         {
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
-            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars.
-            st.Program.GlobalVars = GlobalVars;
+            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars: point it at ours.
+            st.DatabaseForm.UseGlobalVars(GlobalVars);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
