@@ -48,6 +48,12 @@ namespace st
         [DllImport("User32.dll")]    //window messages
         public static extern int PostMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
 
+		// callers passing plain numbers as wParam and lParam (FormLinkConflict, GanttColumnHandler)
+		public static void Broadcast(int wParamInterestBits, int Msg, int wParam, int lParam)
+		{
+			Broadcast(wParamInterestBits, Msg, new IntPtr(wParam), new IntPtr(lParam));
+		}
+
 		// will boradcast the default message as a message window message
 		public static void Broadcast(int wParamInterestBits, int Msg, IntPtr wParam = default, IntPtr lParam = default)
 		{
