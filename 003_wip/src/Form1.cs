@@ -1205,8 +1205,9 @@ namespace wip {
 		}
 
 		private void DatabaseButton_Click(object sender, EventArgs e) {
-			DatabaseForm DatabaseForm = new DatabaseForm();
+			DatabaseForm DatabaseForm = new DatabaseForm() { DatabaseConnection = Program.DatabaseConnection };
 			DatabaseForm.ShowDialog();
+			Program.GlobalVars.sSQLConnect = Program.DatabaseConnection.sSQLConnect;
 			SetupControls();
 			Rebuild();
 			RestartRefreshFromControls();

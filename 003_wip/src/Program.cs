@@ -29,8 +29,6 @@ namespace wip
             // UserLogin must exist before FillUserLogin runs, because that method returns without
             // doing anything while it is null.
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
-            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars: point it at ours.
-            st.DatabaseForm.UseGlobalVars(GlobalVars);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -78,10 +76,8 @@ namespace wip
             {
                 // Last chance to fix the settings by hand. If the connection still fails after the
                 // dialog, Main returns and the main form never opens.
-                DatabaseForm d = new DatabaseForm();
+                DatabaseForm d = new DatabaseForm() { DatabaseConnection = DatabaseConnection };
                 d.ShowDialog();
-                // The dialog saved its choice to the registry: read it back.
-                LoadAndCheckConnection();
 
                 if (!CanConnectToSt())
                     return;

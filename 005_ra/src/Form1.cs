@@ -1562,8 +1562,9 @@ namespace ra
         }
         private void DatabaseButton_Click(object sender, EventArgs e)
         {
-            DatabaseForm Form = new DatabaseForm();
+            DatabaseForm Form = new DatabaseForm() { DatabaseConnection = Program.DatabaseConnection };
             Form.ShowDialog();
+            Program.GlobalVars.sSQLConnect = Program.DatabaseConnection.sSQLConnect;
 
             SetupWeekStart();
             // After a database change the week start and all controls are reloaded, because users,

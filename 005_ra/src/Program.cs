@@ -18,8 +18,6 @@ namespace ra
         static void Main(string[] args)
         {
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
-            // st's database dialog (DatabaseForm, built once in st.exe) works on st's Program.GlobalVars: point it at ours.
-            st.DatabaseForm.UseGlobalVars(GlobalVars);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -32,9 +30,10 @@ namespace ra
             if (!LoadAndCheckConnection())
             {
                 // Last chance to fix the settings by hand; without a connection the program ends.
-                new st.DatabaseForm().ShowDialog();
+                // It works on our DatabaseConnection and keeps its test result there.
+                new st.DatabaseForm() { DatabaseConnection = DatabaseConnection }.ShowDialog();
 
-                if (!LoadAndCheckConnection())
+                if (!DatabaseConnection.bConnectionSuccess)
                     return;
             }
 
