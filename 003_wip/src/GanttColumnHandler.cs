@@ -303,6 +303,7 @@ namespace wip
         }
 
         // Draw a jagged line from predecessor to successor...
+        // (Queries use the predecessor's GlobalVars: this class is built once in st.exe and also runs in wip.exe.)
         public void DrawLinkLines(Graphics g, ProjectTaskSet PredecessorProjectTaskSet, Rectangle rPredecessorTimebar)
         {
             Rectangle rGanttColumn = DataGridView.GetColumnDisplayRectangle(GanttScale.GanttColumnIndex, true);
@@ -311,7 +312,7 @@ namespace wip
             foreach (string SuccessorId in SuccessorIds)
             {
                 // by setting a brand new DataSet here we attain a performance improvement because we don't need/use the 'Table' result data we returned
-                ProjectTaskSet SuccessorProjectTaskSet = new BaseDataSet(Program.GlobalVars).GetProjectTaskSet(SuccessorId, false);
+                ProjectTaskSet SuccessorProjectTaskSet = new BaseDataSet(PredecessorProjectTaskSet.GlobalVars).GetProjectTaskSet(SuccessorId, false);
                 if (SuccessorProjectTaskSet != null)
                 {
                     // Get the ganttcell rectangle for the successor...
@@ -334,7 +335,7 @@ namespace wip
                     string SuccLinkType = PredecessorProjectTaskSet.GetSuccessorLinkType(SuccessorProjectTaskSet);
                     string LinkType = "FS";
                     double dLag = 0.0;
-                    new ProjectTaskSet(Program.GlobalVars).ParseLinkType(SuccLinkType, ref LinkType, ref dLag);
+                    new ProjectTaskSet(PredecessorProjectTaskSet.GlobalVars).ParseLinkType(SuccLinkType, ref LinkType, ref dLag);
                     // SS and SF start the line at the left of the predecessor. SF and FF end it at
                     // the right of the successor, and the arrow then points left. FS is the
                     // default.
