@@ -10,7 +10,7 @@ using GanttScale = st.GanttScale;
 
 namespace wip
 {
-    public class GanttColumnHandler
+    public partial class GanttColumnHandler
     {
         public DataGridView DataGridView;
         public GanttScale GanttScale = new GanttScale();
