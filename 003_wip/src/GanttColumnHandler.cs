@@ -5,10 +5,12 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
 using cysafen;
+using st;
+using GanttScale = st.GanttScale;
 
 namespace wip
 {
-    public class GanttColumnHandler
+    public partial class GanttColumnHandler
     {
         public DataGridView DataGridView;
         public GanttScale GanttScale = new GanttScale();
@@ -161,9 +163,9 @@ namespace wip
                 dFinish = DateTime.Now;
 
             TimeSpan ts = dFinish - dStart;
-            int nDuration = ProjectTaskSet.GetDuration();
+            double nDuration = ProjectTaskSet.GetDuration();
             int nPercComplete = ProjectTaskSet.GetPercentComplete();
-            int nCompleted = ProjectTaskSet.GetCompleted();
+            bool nCompleted = ProjectTaskSet.GetCompleted();
 
             // Calculate the x start/stop pos for the timebar...
             int LeftPos = GanttDateToXPos(dStart, CellBounds);
@@ -301,6 +303,7 @@ namespace wip
         }
 
         // Draw a jagged line from predecessor to successor...
+        // (Queries use the predecessor's GlobalVars: this class is built once in st.exe and also runs in wip.exe.)
         public void DrawLinkLines(Graphics g, ProjectTaskSet PredecessorProjectTaskSet, Rectangle rPredecessorTimebar)
         {
             Rectangle rGanttColumn = DataGridView.GetColumnDisplayRectangle(GanttScale.GanttColumnIndex, true);
@@ -309,7 +312,7 @@ namespace wip
             foreach (string SuccessorId in SuccessorIds)
             {
                 // by setting a brand new DataSet here we attain a performance improvement because we don't need/use the 'Table' result data we returned
-                ProjectTaskSet SuccessorProjectTaskSet = new BaseDataSet(Program.GlobalVars).GetProjectTaskSet(SuccessorId, false);
+                ProjectTaskSet SuccessorProjectTaskSet = new BaseDataSet(PredecessorProjectTaskSet.GlobalVars).GetProjectTaskSet(SuccessorId, false);
                 if (SuccessorProjectTaskSet != null)
                 {
                     // Get the ganttcell rectangle for the successor...
@@ -332,7 +335,7 @@ namespace wip
                     string SuccLinkType = PredecessorProjectTaskSet.GetSuccessorLinkType(SuccessorProjectTaskSet);
                     string LinkType = "FS";
                     double dLag = 0.0;
-                    new ProjectTaskSet(Program.GlobalVars).ParseLinkType(SuccLinkType, ref LinkType, ref dLag);
+                    new ProjectTaskSet(PredecessorProjectTaskSet.GlobalVars).ParseLinkType(SuccLinkType, ref LinkType, ref dLag);
                     // SS and SF start the line at the left of the predecessor. SF and FF end it at
                     // the right of the successor, and the arrow then points left. FS is the
                     // default.

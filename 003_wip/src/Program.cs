@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using cysafen;
+using st;
+using Globals = cysafen.Globals;
 using Microsoft.Win32;
 
 namespace wip
@@ -74,7 +76,7 @@ namespace wip
             {
                 // Last chance to fix the settings by hand. If the connection still fails after the
                 // dialog, Main returns and the main form never opens.
-                DatabaseForm d = new DatabaseForm();
+                DatabaseForm d = new DatabaseForm() { DatabaseConnection = DatabaseConnection };
                 d.ShowDialog();
 
                 if (!CanConnectToSt())
@@ -144,11 +146,11 @@ namespace wip
             string sErrorMsg = "";
 
             // True if DSN lookup has values
-            if (!DatabaseConnection.LoadFileDsnConnectionValues(ref sErrorMsg))
+            if (!DatabaseConnection.LoadFileDsnConnectionValues(out sErrorMsg))
                 return false;
 
             // Test opening connection
-            DatabaseConnection.CheckConnection(ref sErrorMsg);
+            DatabaseConnection.CheckConnection(out sErrorMsg);
             return DatabaseConnection.bConnectionSuccess;
         }
 
@@ -161,7 +163,7 @@ namespace wip
         {
             string sErrorMsg = "";
 
-            DatabaseConnection.CheckConnection(ref sErrorMsg);
+            DatabaseConnection.CheckConnection(out sErrorMsg);
             return DatabaseConnection.bConnectionSuccess;
         }
 
