@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using bcdata;
 using cysafen;
+using st;
 using Color = System.Drawing.Color;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
@@ -455,7 +456,7 @@ public class Form1 : Form {
 
 	private void ShowBcDataMessageBoxAlerts() {
 		foreach (MessageAlert MA in this.BcData.MessageBoxAlerts) {
-			MessageBox.Show(MA.sMessage, MA.sTitle, MA.MbButtons, MA.MbIcon);
+			MessageBox.Show(MA.sMessage, MA.sTitle, (MessageBoxButtons)MA.MbButtons, MA.MbIcon);
 		}
 		this.BcData.MessageBoxAlerts.Clear();
 	}

@@ -1,7 +1,7 @@
 namespace bc {
     partial class FormFilePreview {
         private System.ComponentModel.IContainer components = null;
-        private bc.FilePreviewUserControl filePreviewUserControl1;
+        private st.FilePreviewUserControl filePreviewUserControl1;
         /// <summary>
         /// CloseButton is both AcceptButton and CancelButton, so Enter and Esc both close the
         /// dialog with DialogResult.Cancel.
@@ -28,7 +28,7 @@ namespace bc {
         /// the contents of this method with the code editor.
         /// </summary>
         private void InitializeComponent() {
-            this.filePreviewUserControl1 = new bc.FilePreviewUserControl();
+            this.filePreviewUserControl1 = new st.FilePreviewUserControl();
             this.CloseButton = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
@@ -41,8 +41,8 @@ namespace bc {
             this.filePreviewUserControl1.Name = "filePreviewUserControl1";
             this.filePreviewUserControl1.Size = new System.Drawing.Size(776, 184);
             this.filePreviewUserControl1.TabIndex = 0;
-            this.filePreviewUserControl1.FileClick += new System.EventHandler<bc.FilePreviewMouseEventArgs>(this.filePreviewUserControl1_FileClick);
-            this.filePreviewUserControl1.FileDoubleClick += new System.EventHandler<bc.FilePreviewMouseEventArgs>(this.filePreviewUserControl1_FileDoubleClick);
+            this.filePreviewUserControl1.FileClick += new System.EventHandler<st.FilePreviewMouseEventArgs>(this.filePreviewUserControl1_FileClick);
+            this.filePreviewUserControl1.FileDoubleClick += new System.EventHandler<st.FilePreviewMouseEventArgs>(this.filePreviewUserControl1_FileDoubleClick);
             // 
             // CloseButton
             // 

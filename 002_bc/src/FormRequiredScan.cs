@@ -149,7 +149,7 @@ namespace bc
             string sActivityName = "";
             if (this.Prompt != null)
             {
-                if (!this.Prompt.CheckRules(sValue, this.NameLabelText, ref sActivityName))
+                if (!this.Prompt.CheckRules(sValue, this.NameLabelText, out sActivityName))
                 {
                     MessageBox.Show(sActivityName);
                     return;
@@ -217,7 +217,7 @@ namespace bc
             string sActivityName = "";
             if (this.Prompt != null)
             {
-                if (!this.Prompt.CheckRules(sText, this.NameLabelText, ref sActivityName))
+                if (!this.Prompt.CheckRules(sText, this.NameLabelText, out sActivityName))
                 {
                     MessageBox.Show(sActivityName, this.Prompt.sTitle);
                     return;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Media;
 using System.Windows.Forms;
 using bcdata;
+using bc;
 using radata;
 using cysafen;
 using rptdata;
