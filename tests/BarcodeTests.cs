@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using bcdata;
+using cysafen;
+using Xunit;
+
+namespace Tests
+{
+    // The barcode station's scan rules (bcdata.BcData) as bc.exe runs them: each scan goes through
+    // ProcessScanBegin, then (with the prompts answered) ProcessScanEnd, on a SQLite database in a
+    // temp folder whose tables DatabaseUpgrader creates. "ann" is the first login (the admin).
+    public class BarcodeTests : IDisposable
+    {
+        private readonly string Dir = Path.Combine(Path.GetTempPath(), "fnx-bc-" + Guid.NewGuid().ToString("N"));
+        private readonly GlobalVars gv = new GlobalVars { sHistorySource = "Bc" };
+        private readonly string sUserId;
+
+        public BarcodeTests()
+        {
+            Directory.CreateDirectory(Dir);
+            gv.sSQLConnect = "Data Source=" + Path.Combine(Dir, "FenmeNex.sqlite");
+            gv.UserLogin = new UserLogin(gv);
+            DatabaseUpgrader Upgrader = new DatabaseUpgrader(gv);
+            for (int i = 0; i < Upgrader.GetNumColumns(); i++)
+                Upgrader.ColumnExists(i, true, out string sError);
+
+            UserLogin Login = new UserLogin(gv) { sUsername = "ann" };
+            Assert.True(new UserSet(gv).CheckUserLogin(ref Login, out string sLoginError), sLoginError);
+            gv.UserLogin = Login;
+            sUserId = Login.sUserId;
+            UserSet Ann = new UserSet(gv);
+            Ann.QueryById(sUserId);
+            Ann.SetValue("Active", "1");
+            Ann.SetValue("Login", "1");
+            Ann.Update();
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+
+        // One scan as bc.exe's Form1.ProcessScan runs it when no prompt is cancelled.
+        private static void Scan(BcData Bc, string sText)
+        {
+            Bc.ProcessScanBegin(sText);
+            Bc.ProcessScanEnd(sText);
+        }
+
+        // Project "Shed" with tasks "Design" and "Build", open for time logging.
+        private string CreateProject()
+        {
+            ProjectCreator Creator = new ProjectCreator(gv);
+            Creator.CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW;
+            Creator.sNewProjectName = "Shed";
+            Creator.sProjectTaskNames = "Design\r\nBuild";
+            Assert.True(Creator.CanCreateRecords(out string sError), sError);
+            string sProjectId = Creator.CreateAllRecords();
+            ProjectSet Project = new BaseDataSet(gv).GetProjectSet(sProjectId, true);
+            Project.SetValue("Active", "1");
+            Project.SetValue("CanLogTime", "1");
+            Project.Update();
+            return sProjectId;
+        }
+
+        [Fact]
+        public void BadgeProjectTaskStartsATimerAndStopEndsItsTimeLog()
+        {
+            string sProjectId = CreateProject();
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Assert.Equal(sUserId, Bc.sUserId);
+            Scan(Bc, "Shed");
+            Assert.Equal(sProjectId, Bc.sProjectId);
+            Scan(Bc, "Design");
+            Assert.True(Bc.bTimerStarted, Bc.StatusLabel_Text);
+            string sTimelogId = Bc.sTimelogId;
+
+            TaskSet Running = new TaskSet(gv);
+            Assert.Equal(1, Running.QueryById(sTimelogId));
+            Assert.Equal(sProjectId, Running.GetValue("ProjectID"), ignoreCase: true);
+            Assert.Equal(Bc.sTaskId, Running.GetValue("ProjectTaskID"), ignoreCase: true);
+            Assert.True(string.IsNullOrEmpty(Running.GetValue("EndTime")));
+
+            Scan(Bc, "stop");
+            Assert.True(Bc.bTimerStopped, Bc.StatusLabel_Text);
+            TaskSet Stopped = new TaskSet(gv);
+            Stopped.QueryById(sTimelogId);
+            Assert.False(string.IsNullOrEmpty(Stopped.GetValue("EndTime")));
+            string sStatus = "";
+            Assert.False(new TaskSet(gv).QueryTimingTask(sUserId, ref sStatus));
+        }
+
+        [Fact]
+        public void InventoryItemScanTakesOneOutOfStock()
+        {
+            InventorySet Item = new InventorySet(gv);
+            Item.CreateRecord();
+            Item.SetValue("Name", "Widget");
+            Item.SetValue("QtyInStock", "10");
+            Item.Update();
+            string sItemId = Item.GetGUID();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "Widget");
+
+            Assert.Equal("Widget subtracted from inventory", Bc.StatusLabel_Text);
+            InventorySet Read = new InventorySet(gv);
+            Read.QueryById(sItemId);
+            Assert.Equal(9, cysafen.Globals.StringToDouble(Read.GetValue("QtyInStock")));
+        }
+
+        [Fact]
+        public void ToolScanChecksOutThenChecksIn()
+        {
+            ToolControlSet Tool = new ToolControlSet(gv);
+            Tool.CreateRecord();
+            Tool.SetValue("Name", "Hammer");
+            Tool.Update();
+            string sToolId = Tool.GetGUID();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "checkout Hammer");
+            Assert.True(new ToolControlSet(gv).IsCheckedOut(sToolId), Bc.StatusLabel_Text);
+            Scan(Bc, "checkin Hammer");
+            Assert.False(new ToolControlSet(gv).IsCheckedOut(sToolId), Bc.StatusLabel_Text);
+        }
+
+        [Fact]
+        public void ToolScanBeforeTheBadgeAsksForTheEmployeeFirst()
+        {
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "checkout Hammer");
+            Assert.Equal("Please scan username first", Bc.StatusLabel_Text);
+            Assert.False(Bc.bUnrecognizedScan);
+        }
+
+        [Fact]
+        public void UnknownCodeIsReportedAsUnrecognized()
+        {
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "XQ-4711");
+            Assert.True(Bc.bUnrecognizedScan);
+            Assert.Equal("XQ-4711", Bc.sUnrecognizedScan);
+            Assert.False(Bc.bTimerStarted);
+        }
+
+        [Fact]
+        public void RequiredScanIsPromptedBeforeTheTimerStartsAndLandsInTheTimeLog()
+        {
+            string sProjectId = CreateProject();
+            BarcodeReqSet Req = new BarcodeReqSet(gv);
+            Req.CreateRecord();
+            Req.SetValue("Name", "Serial number");
+            Req.SetValue("Prompt", "Scan the serial number");
+            Req.SetValue("FieldName", "Text 1");
+            Req.SetValue("ProjectID", sProjectId);
+            Req.SetValue("ScanWhen", ((int)BarcodeReqScanWhenType.Before).ToString());
+            Req.Update();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "Shed");
+            Bc.ProcessScanBegin("Design");
+            Assert.Single(Bc.Prompts);
+            Prompt Serial = (Prompt)Bc.Prompts[0];
+            Assert.Equal("Serial number", Serial.sTitle);
+            // bc.exe's FormRequiredScan takes the answer
+            Serial.sValue = "SN-42";
+            Serial.bValueEntered = true;
+            Bc.ProcessScanEnd("Design");
+
+            Assert.True(Bc.bTimerStarted, Bc.StatusLabel_Text);
+            TaskSet Timelog = new TaskSet(gv);
+            Timelog.QueryById(Bc.sTimelogId);
+            Assert.Equal("SN-42", Timelog.GetValue("UserText1"));
+        }
+    }
+}
