@@ -283,7 +283,7 @@ namespace bc
                 // CreateSubKey opens the key or creates it if missing, so the first write needs no
                 // setup.
                 RegistryKey rks = rk.CreateSubKey(sKeyName);
-                rks.SetValue(sValueName, sValue);
+                rks.SetValue(sValueName.ToUpper(), sValue);	// read back upper-cased by GetRegKey (Mono's registry tells case apart)
                 return true;
             }
             catch (Exception e)
