@@ -33,6 +33,8 @@ namespace Tests
             Ann.SetValue("Active", "1");
             Ann.SetValue("Login", "1");
             Ann.Update();
+            // the shared user list is read again with ann in it
+            gv.GlobalUserSet = null;
         }
 
         public void Dispose()
