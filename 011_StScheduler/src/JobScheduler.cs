@@ -113,7 +113,7 @@ namespace StScheduler
 				UserSet UserSet = new UserSet(GlobalVars);
 				// On success this fills GlobalVars.UserLogin in place. The admin and superuser
 				// flags are then forced on for the scheduler's session.
-				if (UserSet.QuerySupportLoginAdminUser(ref GlobalVars.UserLogin, ref sErrorUserNotFound))
+				if (UserSet.QuerySupportLoginAdminUser(ref GlobalVars.UserLogin, out sErrorUserNotFound))
 				{
 					GlobalVars.UserLogin.bAdmin     = true;
 					GlobalVars.UserLogin.bSuperuser = true;
@@ -148,7 +148,7 @@ namespace StScheduler
 
 				string sError = "";
 				string sWarning = "";
-				EmailOutboxSet.CheckSendEmail(sOutboxId, ref sWarning, ref sError);
+				EmailOutboxSet.CheckSendEmail(sOutboxId, out sWarning, out sError);
 
 				if (!string.IsNullOrEmpty(sWarning))
 					WriteLogFileLine("Email outbox: " + sWarning);
@@ -181,39 +181,39 @@ namespace StScheduler
 				// Each check gets a fresh sError and logs it separately, so a failure in one check
 				// still lets the later ones run. An exception, though, skips all of the remaining
 				// checks.
-				EmailNotifications.CheckSendUnsubmittedTimesheetEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendUnsubmittedTimesheetEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendUnsubmittedTimesheetEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendListOfUnsubmittedTimesheetsEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendListOfUnsubmittedTimesheetsEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendListOfUnsubmittedTimesheetsEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendTimesheetWeeklyHoursEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendTimesheetWeeklyHoursEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendTimesheetWeeklyHoursEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendTimesheetDailyHoursEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendTimesheetDailyHoursEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendTimesheetDailyHoursEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendUpcomingTaskEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendUpcomingTaskEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendUpcomingTaskEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendTasksDueWithinDateRangeEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendTasksDueWithinDateRangeEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendTasksDueWithinDateRangeEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendUpcomingProjectMilestonesEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendUpcomingProjectMilestonesEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendUpcomingProjectMilestonesEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendProjectHoursExceededEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendProjectHoursExceededEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendProjectHoursExceededEmails error: ", sError);
 
 				sError = "";
-				EmailNotifications.CheckSendProjectCostExceededEmails(GlobalVars.UserLogin, ref sError);
+				EmailNotifications.CheckSendProjectCostExceededEmails(GlobalVars.UserLogin, out sError);
 				CheckWriteLogFileLine("CheckSendProjectCostExceededEmails error: ", sError);
 			}
 			catch (Exception ex)
@@ -239,7 +239,7 @@ namespace StScheduler
 
 				sError   = "";
 				sWarning = "";
-				ScheduledReportSet.RunScheduledReports(ref sWarning, ref sError);
+				ScheduledReportSet.RunScheduledReports(out sWarning, out sError);
 
 				if (!string.IsNullOrEmpty(sWarning))
 					WriteLogFileLine("Scheduled reports: " + sWarning);
@@ -297,7 +297,7 @@ namespace StScheduler
 							else
 							{
 								// Run export
-								ScheduledExportSet.RunExport(ref sWarning, ref sError, ref sColumnDataTypeError);
+								ScheduledExportSet.RunExport(out sWarning, out sError, out sColumnDataTypeError);
 							}
 
 							if (!string.IsNullOrEmpty(sWarning))
@@ -360,7 +360,7 @@ namespace StScheduler
 							else
 							{
 								// Run import
-								ScheduledImportSet.RunImport(ref sWarning, ref sError, ref sColumnDataTypeError);
+								ScheduledImportSet.RunImport(out sWarning, out sError, out sColumnDataTypeError);
 							}
 
 							if (!string.IsNullOrEmpty(sWarning))
@@ -398,7 +398,7 @@ namespace StScheduler
 
 				sError   = "";
 				sWarning = "";
-				ScheduledScriptSet.RunScheduledScripts(ref sWarning, ref sError);
+				ScheduledScriptSet.RunScheduledScripts(out sWarning, out sError);
 
 				if (!string.IsNullOrEmpty(sWarning))
 					WriteLogFileLine("Scheduled scripts: " + sWarning);
@@ -427,7 +427,7 @@ namespace StScheduler
 				TimeOffPolicySet TimeOffPolicySet = new TimeOffPolicySet(GlobalVars);
 
 				sError = "";
-				TimeOffPolicySet.RunInThreadTimeOffAccruals(ref sError);
+				TimeOffPolicySet.RunInThreadTimeOffAccruals(out sError);
 
 				if (!string.IsNullOrEmpty(sError))
 					WriteLogFileLine("Time Off accrual updates: " + sError);
@@ -456,7 +456,7 @@ namespace StScheduler
 				UserSet UserSet = new UserSet(GlobalVars);
 				// listMessages is filled by the call but is never written to the log. Only sError
 				// is logged.
-				UserSet.CheckKillUserTimers(ref sError, ref listMessages);
+				UserSet.CheckKillUserTimers(out sError, out listMessages);
 
 				if (!string.IsNullOrEmpty(sError))
 					WriteLogFileLine("Kill timers: " + sError);
@@ -483,7 +483,7 @@ namespace StScheduler
 				List<string> listMessages = new List<string>();
 
 				UserSet UserSet = new UserSet(GlobalVars);
-				UserSet.CheckRestartUserTimers(ref sError, ref listMessages);
+				UserSet.CheckRestartUserTimers(out sError, out listMessages);
 
 				if (!string.IsNullOrEmpty(sError))
 					WriteLogFileLine("Restart timers: " + sError);

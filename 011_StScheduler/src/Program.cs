@@ -69,7 +69,7 @@ namespace StScheduler
             // The catalogue is only checked when its DSN file exists. Otherwise
             // bStCustomersDatabase stays false and the on-premise path is tried.
             if ((!string.IsNullOrEmpty(sCustomerDbFileDsnPathname)) && File.Exists(sCustomerDbFileDsnPathname))
-                bStCustomersDatabase = StCustomerDatabase.CheckConnection(ref sStCustomersDatabaseConnectionResults);
+                bStCustomersDatabase = StCustomerDatabase.CheckConnection(out sStCustomersDatabaseConnectionResults);
 
             if (bStCustomersDatabase)
             {
@@ -131,11 +131,11 @@ namespace StScheduler
             // A file DSN that is found takes precedence, and the registry settings are only read
             // when none is found. If the DSN is found but its connection check fails, the method
             // returns false without trying the registry.
-            if (SingleDatabaseConnection.SearchForFileDsn(ref sFileDsnPathname))
+            if (SingleDatabaseConnection.SearchForFileDsn(out sFileDsnPathname))
             {
                 SingleDatabaseConnection.sFileDsnPathname = sFileDsnPathname;
-                SingleDatabaseConnection.LoadFileDsnConnectionValues(ref sSingleDatabaseConnectionResults);
-                if (SingleDatabaseConnection.CheckConnection(ref sSingleDatabaseConnectionResults))
+                SingleDatabaseConnection.LoadFileDsnConnectionValues(out sSingleDatabaseConnectionResults);
+                if (SingleDatabaseConnection.CheckConnection(out sSingleDatabaseConnectionResults))
                 {
                     SaveDatabaseConnectionToGlobalVars(SingleDatabaseConnection);
                     // The version check only runs after the connection has been confirmed and its
@@ -155,7 +155,7 @@ namespace StScheduler
                 // is not checked.
                 bool bHasDsnPathname = !string.IsNullOrEmpty(SingleDatabaseConnection.sFileDsnPathname);
 
-                if ((bHasDsnPathname) && SingleDatabaseConnection.CheckConnection(ref sSingleDatabaseConnectionResults))
+                if ((bHasDsnPathname) && SingleDatabaseConnection.CheckConnection(out sSingleDatabaseConnectionResults))
                 {
                     SaveDatabaseConnectionToGlobalVars(SingleDatabaseConnection);
                     SingleDatabaseConnection.CheckMustUpdateDatabaseVersion();
@@ -258,7 +258,7 @@ namespace StScheduler
             string sErr = "";
             // A database that fails the check is skipped with a console message. The remaining
             // databases still get their workers.
-            if (!DatabaseConnectionThisThread.CheckBaseDataSetConnection(ref sErr))
+            if (!DatabaseConnectionThisThread.CheckBaseDataSetConnection(out sErr))
             {
                 Console.WriteLine("Database connection failed: '" + sDatabase + "'");
                 Console.WriteLine("Database connection results: " + sErr);
