@@ -42,7 +42,7 @@ namespace StScheduler
 			}
 
 			string sReportGuid = null;
-			DataTable dt = Export.BuildExportDataTable(ref sReportGuid, ref sError);
+			DataTable dt = Export.BuildExportDataTable(out sReportGuid, out sError);
 			if (dt == null)
 			{
 				PersistResult(Export, "", sError);
@@ -275,7 +275,7 @@ namespace StScheduler
 				DataRow row = DataTable.Rows[i];
 
 				// row background color resolved by the exporter
-				bool bHasBkColor = exporter.GetRowBkColor(DataTable, row, ref bkColor);
+				bool bHasBkColor = exporter.GetRowBkColor(DataTable, row, out bkColor);
 
 				// foreground color from the row's text color column via Globals.StringToColor,
 				// ignoring the white sentinel
@@ -584,7 +584,7 @@ namespace StScheduler
 			ImportRecordset ir = new ImportRecordset(GlobalVars);
 			// Lines are split on ',', which is why DataTableToLines replaces commas inside values
 			// with spaces.
-			ir.ImportRecords(sImportType, lines, ',', ref nImported, ref nNew, ref sError);
+			ir.ImportRecords(sImportType, lines, ',', out nImported, out nNew, out sError);
 
 			// The updated count is derived as imported minus new, e.g. 10 imported with 3 new
 			// reports 7 updated.
@@ -603,7 +603,7 @@ namespace StScheduler
 			//CHECK EMAIL
 			string sTo = "";
 			string sSubj = "";
-			Import.CheckSendImportResultsEmail(Import.GetImportName(), sResults, ref sTo, ref sSubj);
+			Import.CheckSendImportResultsEmail(Import.GetImportName(), sResults, out sTo, out sSubj);
 
 			// PersistResult and the result email have already run by this point, so they happen
 			// whether or not the import reported an error.
