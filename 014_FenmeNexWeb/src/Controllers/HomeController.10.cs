@@ -30,7 +30,7 @@ namespace FenmeNex_Web.Controllers
                 if (bPredecessorSection)
                 {
                     string sReason = "";
-                    bool bAcceptable = oNewProjectTaskSet.CanAddSuccessor(ProjectTaskId, ref sReason);
+                    bool bAcceptable = oNewProjectTaskSet.CanAddSuccessor(ProjectTaskId, out sReason);
                     if (!bAcceptable)
                         return Json(new { success = true, displaymessage = true, icon = "Link Tasks", body = "Oops, the tasks cannot be linked!\r\n\r\n" + sReason, content = "" }, JsonRequestBehavior.AllowGet);
 
@@ -39,7 +39,7 @@ namespace FenmeNex_Web.Controllers
                 else
                 {
                     string sReason = "";
-                    bool bAcceptable = oProjectTaskSet.CanAddSuccessor(AddProjectTaskId, ref sReason);
+                    bool bAcceptable = oProjectTaskSet.CanAddSuccessor(AddProjectTaskId, out sReason);
                     if (!bAcceptable)
                         return Json(new { success = true, displaymessage = true, icon = "Link Tasks", body = "Oops, the tasks cannot be linked!\r\n\r\n" + sReason, content = "" }, JsonRequestBehavior.AllowGet);
 
@@ -167,8 +167,8 @@ namespace FenmeNex_Web.Controllers
             {
                 CheckReestablishDatabaseConnectionAndSession();
                 GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
-                Version oVersion = new Version(oGlobalVars);
-                string sMessage = oGlobalVars.sAppName + "®\r\n\r\nVersion: " + Version.sVer + "\r\nBuild date: " + Version.BuildDateAsText + "\r\n\r\n" +
+                cysafen.Version oVersion = new cysafen.Version(oGlobalVars);
+                string sMessage = oGlobalVars.sAppName + "®\r\n\r\nVersion: " + cysafen.Version.sVer + "\r\nBuild date: " + cysafen.Version.BuildDateAsText + "\r\n\r\n" +
                     oVersion.Copyright + ", " + oVersion.AllRightsReserved + ", " + oVersion.Trademarked + "\r\n\r\n\r\n" +
                     "MS Project® is copyright Microsoft Corporation\r\nMS Excel® is copyright Microsoft Corporation\r\nMS Word® is copyright Microsoft Corporation\r\n" +
                     "MS SQL® is copyright Microsoft Corporation\r\nMS Access® is copyright Microsoft Corporation\r\nQuickBooks® is copyright Intuit Inc.\r\n\r\n\r\n" +
@@ -278,7 +278,7 @@ namespace FenmeNex_Web.Controllers
                     return Json(new { success = false, result = "CreateNewDatabaseRecord failed for: " + ObjectTable }, JsonRequestBehavior.AllowGet);
 
                 string sReason = "";
-                bool bCanAccess = new BaseDataSet(oGlobalVars).UIActionAccessToRecordsetProperties(Recordset, ref sReason);
+                bool bCanAccess = new BaseDataSet(oGlobalVars).UIActionAccessToRecordsetProperties(Recordset, out sReason);
                 if (!bCanAccess)
                     return Json(new { success = true, displaymessage = true, icon = "User Rights", body = sReason, content = "" }, JsonRequestBehavior.AllowGet);
 
@@ -448,7 +448,7 @@ namespace FenmeNex_Web.Controllers
                 if (oRunningTimerChecker.QueryTimingTask(oGlobalVars.UserLogin.sUserId, ref sRunningTimerId))
                 {
                     string sReason = "";
-                    oRunningTimerChecker.StopAllTimersByValues(oGlobalVars.UserLogin.sUserId, "", "", ref sReason);
+                    oRunningTimerChecker.StopAllTimersByValues(oGlobalVars.UserLogin.sUserId, "", "", out sReason);
                     string sMsg = "Your timer was stopped.\r\n\r\n    " + sReason;
                     return Json(new { success = true, result = "", alreadyrunning = true, body = sMsg, contenttype = "cysafen.BaseDataSet", tablename = "Tasks", recordid = sRunningTimerId }, JsonRequestBehavior.AllowGet);
                 }
@@ -511,7 +511,7 @@ namespace FenmeNex_Web.Controllers
                     return Json(new { success = false, result = "The old password does not match." }, JsonRequestBehavior.AllowGet);
 
                 string sReason = "";
-                if (!UserSet.IsStrongPassword(sUserName, NewPassword, ref sReason))
+                if (!UserSet.IsStrongPassword(sUserName, NewPassword, out sReason))
                     return Json(new { success = false, result = sReason }, JsonRequestBehavior.AllowGet);
 
                 oUserSet.SetPassword(NewPassword);

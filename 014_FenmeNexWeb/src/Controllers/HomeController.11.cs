@@ -196,7 +196,7 @@ namespace FenmeNex_Web.Controllers
                 {
                     string sTableId = sKey;
                     ImportRecordset importer = new ImportRecordset(GlobalVars);
-                    bSuccess = importer.ImportRecords(sTableId, sFilename, byteDataBuffer, ref nImported, ref nNew, ref sError);
+                    bSuccess = importer.ImportRecords(sTableId, sFilename, byteDataBuffer, out nImported, out nNew, out sError);
                     if (bSuccess)
                     {
                         string sMsg = "Success!\r\n\r\n" + nImported.ToString() + " records imported (" + nNew.ToString() + " new, " + (nImported-nNew).ToString() + " updated)";
@@ -217,7 +217,7 @@ namespace FenmeNex_Web.Controllers
 
                     cysafen.MsProject mp = new cysafen.MsProject(GlobalVars);
 
-                    bSuccess = mp.ImportFromMspToSt(byteDataBuffer, ProjectSelected, ref nImported, ref sError);
+                    bSuccess = mp.ImportFromMspToSt(byteDataBuffer, ProjectSelected, out nImported, out sError);
                     if (bSuccess)
                     {
 

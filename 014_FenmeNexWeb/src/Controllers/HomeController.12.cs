@@ -13,6 +13,7 @@ using System.IO;   // Path.Combine
 using System.Net.Http;
 
 using Infragistics.Web.Mvc;
+using GridColumn = cysafen.GridColumn;
 
 using Intuit.Ipp.Core;   // ServiceContext
 using Intuit.Ipp.Data;
@@ -73,7 +74,7 @@ namespace FenmeNex_Web.Controllers
 
             int nTotal = 0, nInserted = 0;
             bool ok = ImportRs.ImportRecords(sRecordType, CsvLines, ',',
-                                             ref nTotal, ref nInserted, ref sImportError);
+                                             out nTotal, out nInserted, out sImportError);
             if (ok)
                 sImportResults = "Success!\r\n\r\n" + nTotal.ToString() + " records imported (" +
                                  nInserted.ToString() + " new, " + (nTotal - nInserted).ToString() + " updated)";
@@ -326,7 +327,7 @@ namespace FenmeNex_Web.Controllers
                 DbConnection.sFileDsnPathname = sCustomerDsnPathname;
                 DbConnection.sSQLConnectDatabase = CustomerId;
                 DbConnection.CheckCreateSqlFileDsn();
-                if (!File.Exists(sCustomerDsnPathname))
+                if (!System.IO.File.Exists(sCustomerDsnPathname))
                     return Json(new { success = false, CustomerId = CustomerId, message = "Customer File DSN could not be created: " + sCustomerDsnPathname }, JsonRequestBehavior.AllowGet);
 
                 string sStatus;
@@ -365,7 +366,7 @@ namespace FenmeNex_Web.Controllers
                 return "";
 
             string sCustomerDsnPathname = Path.Combine(sCustomerFolder, "FenmeNex SQL.dsn");
-            if (!File.Exists(sCustomerDsnPathname))
+            if (!System.IO.File.Exists(sCustomerDsnPathname))
                 return "";
 
             DatabaseConnection DbConnection = new DatabaseConnection();

@@ -709,7 +709,7 @@ namespace FenmeNex_Web.Controllers
         {
             Redirect(url);
         }
-        public string ReplaceDirectoriesWithCodebase(string sError)
+        public static string ReplaceDirectoriesWithCodebase(string sError)
         {
             if (string.IsNullOrEmpty(sError))
             {
@@ -736,7 +736,7 @@ namespace FenmeNex_Web.Controllers
 
             sValue = regex.Replace(sValue, ""); // Replace matches with an empty string to remove them
 
-            sValue = AntiXssEncoder.HtmlFormUrlEncode(sValue);
+            sValue = HttpUtility.UrlEncode(sValue); // Mono has no AntiXssEncoder: form-url-encoding as HtmlFormUrlEncode
 
             return sValue;
         }

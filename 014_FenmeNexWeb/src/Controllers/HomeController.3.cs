@@ -363,7 +363,7 @@ namespace FenmeNex_Web.Controllers
 					}
 
 					string sReason = "";
-					bool loginValid = (new UserSet(GlobalVars)).CheckUserLogin(ref GlobalVars.UserLogin, ref sReason);
+					bool loginValid = (new UserSet(GlobalVars)).CheckUserLogin(ref GlobalVars.UserLogin, out sReason);
 					if (loginValid)
 					{
 						UserSet User = DataSet.GetUserSet(GlobalVars.UserLogin.sUserId);

@@ -156,7 +156,7 @@ namespace FenmeNex_Web.Controllers
                         MenuCmdItem retrieveMenuCmdItem = null;
                         cysafen.AppContext appContext = new cysafen.AppContext();
                         appContext.SelectedRecordsets = GetSelectedRecordsets(SelectedDbTableCsvIds, SelectedDbRecordCsvIds);
-                        TargetRecordset.PerformMenuItem(JSMenuCmd.text, mci, appContext, ref sReportMessage, ref retrieveMenuCmdItem);
+                        TargetRecordset.PerformMenuItem(JSMenuCmd.text, mci, appContext, out sReportMessage, out retrieveMenuCmdItem);
 
                         string sUpdatedPromptJsonString = "";
                         if (mci.Prompt != null && mci.Prompt != OriginalPrompt)
@@ -218,7 +218,7 @@ namespace FenmeNex_Web.Controllers
                     if (ContentRecordset != null)
                     {
                         string sUIAccessMessage= "";
-                        bool bUIAccess = (new BaseDataSet(stGlobals).UIActionAccessToRecordsetProperties(ContentRecordset, ref sUIAccessMessage));
+                        bool bUIAccess = (new BaseDataSet(stGlobals).UIActionAccessToRecordsetProperties(ContentRecordset, out sUIAccessMessage));
                         if(!bUIAccess)
                         {
                             return Json(new { success = true, bShowPromptDialogBox = true, sPromptText = "User Rights", sPromptEditText = sUIAccessMessage, sPromptCharacters = ""}, JsonRequestBehavior.AllowGet);
@@ -376,7 +376,7 @@ namespace FenmeNex_Web.Controllers
                     Boolean bCanSave;
                     string s = "";
                     BaseDisplayOptions displayOptions = CreateDisplayOptionsFromContentType(ContentType, "", "");
-                    bCanSave = contentRecordset.CanSaveRecord(displayOptions, ref s);
+                    bCanSave = contentRecordset.CanSaveRecord(displayOptions, out s);
                     return Json(new { success = true, CanSaveContentRecord = bCanSave, message = s, resultMessage = "" }, JsonRequestBehavior.AllowGet);
                 }
 
@@ -466,7 +466,7 @@ namespace FenmeNex_Web.Controllers
                         if (ContentRecordset != null)
                         {
                             bool bRecognized = false;
-                            BaseDataSet.CONTENTTYPE ct = BaseDataSet.GetContentTypeFromRecordset(ContentRecordset, ref bRecognized);
+                            BaseDataSet.CONTENTTYPE ct = BaseDataSet.GetContentTypeFromRecordset(ContentRecordset, out bRecognized);
                             if (bRecognized) return Json(new { success = true, ContentType = ct, message = "" }, JsonRequestBehavior.AllowGet);
                         }
                     }

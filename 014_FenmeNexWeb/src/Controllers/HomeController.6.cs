@@ -50,9 +50,9 @@ namespace FenmeNex_Web.Controllers
             AiChatModel.sAiChatSessionId = AiChatSessionId;
 
             // send to AI - preserve HttpContext for thread safety
-            HttpContext context = HttpContext.Current;
+            System.Web.HttpContext context = System.Web.HttpContext.Current;
             var (bSendSuccess, sSendErrorFromTask) = System.Threading.Tasks.Task.Run(() => { 
-                HttpContext.Current = context; 
+                System.Web.HttpContext.Current = context; 
                 return AiChatModel.ProcessAiChatSendAsync(AiModelSetId, AiChatText, bClearMessagesAndBuildFromStart, bAddChatTextToLog); 
             }).GetAwaiter().GetResult();
             sSendError = sSendErrorFromTask;

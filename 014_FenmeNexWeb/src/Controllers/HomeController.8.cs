@@ -10,8 +10,6 @@ namespace FenmeNex_Web.Controllers
 {
     public partial class HomeController : Controller
     {
-        // BcData object
-        public bcdata.BcData BcData;
 
         /// <summary>
         /// Looks up the project by name or code and, if the session user has a running timer on one
@@ -103,7 +101,7 @@ namespace FenmeNex_Web.Controllers
 
                 // The Scan rules are now in the Prompt sValue object, so check them
                 string sBarcodeRuleValue = "";
-                if (!Prompt.CheckRules(Prompt.sValue, Prompt.sTitle, ref sBarcodeRuleValue))
+                if (!Prompt.CheckRules(Prompt.sValue, Prompt.sTitle, out sBarcodeRuleValue))
                 {
                     return Json(new { Success = true, BarcodeFailedCaption = Prompt.sTitle, BarcodeFailedValue = sBarcodeRuleValue }, JsonRequestBehavior.AllowGet);
                 }
@@ -548,7 +546,7 @@ namespace FenmeNex_Web.Controllers
                 // Query for the created projects, empty if nothing could be created
                 string sQueryProjects = "";
                 string sProjectCreatorError = "";
-                bool bCanCreate = ProjectCreator.CanCreateRecords(ref sProjectCreatorError);
+                bool bCanCreate = ProjectCreator.CanCreateRecords(out sProjectCreatorError);
                 if (bCanCreate)
                 {
                     sQueryProjects = ProjectCreator.CreateAllRecords();

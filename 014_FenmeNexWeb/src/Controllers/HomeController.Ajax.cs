@@ -270,7 +270,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Inventory record cannot be loaded for ID: " + AddToInventoryBomId }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                bool bRet = oInventorySet.AddInventoryItemToBom( ToAddInventoryName, ToAddInventoryId, AddToInventoryBomId, ref sErrorMessage );
+                bool bRet = oInventorySet.AddInventoryItemToBom( ToAddInventoryName, ToAddInventoryId, AddToInventoryBomId, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage }, JsonRequestBehavior.AllowGet );
@@ -296,7 +296,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Inventory record cannot be loaded for ID: " + RemoveFromInventoryBomId }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                bool bRet = oInventorySet.RemoveInventoryItemFromBom( ToRemoveInventoryName, ToRemoveInventoryId, RemoveFromInventoryBomId, ref sErrorMessage );
+                bool bRet = oInventorySet.RemoveInventoryItemFromBom( ToRemoveInventoryName, ToRemoveInventoryId, RemoveFromInventoryBomId, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage }, JsonRequestBehavior.AllowGet );
@@ -323,7 +323,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Inventory record cannot be loaded for ID: " + MoveWithinInventoryBomId }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                bool bRet = oInventorySet.MoveInventoryBomItem( ToMoveInventoryName, ToMoveInventoryId, MoveWithinInventoryBomId, bMoveUp, ref sErrorMessage );
+                bool bRet = oInventorySet.MoveInventoryBomItem( ToMoveInventoryName, ToMoveInventoryId, MoveWithinInventoryBomId, bMoveUp, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage }, JsonRequestBehavior.AllowGet );
@@ -349,7 +349,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Inventory record cannot be loaded for ID: " + ChangeInventoryBomId }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                bool bRet = oInventorySet.ChangeInventoryBomItemQty( ToChangeInventoryName, ToChangeInventoryId, ChangeInventoryBomId, NewValue, ref sErrorMessage );
+                bool bRet = oInventorySet.ChangeInventoryBomItemQty( ToChangeInventoryName, ToChangeInventoryId, ChangeInventoryBomId, NewValue, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage }, JsonRequestBehavior.AllowGet );
@@ -608,7 +608,7 @@ namespace FenmeNex_Web.Controllers
                 Globals.ParseDateRange( DateRange, out DateRange oNewDateRange );
                 string sErrorMessage = "";
                 var billingRateset = new BillingRateSet( oGlobalVars );
-                var bRet = billingRateset.AddNewDateRange( oNewDateRange, ref sErrorMessage );
+                var bRet = billingRateset.AddNewDateRange( oNewDateRange, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage + ": " + DateRange }, JsonRequestBehavior.AllowGet );
@@ -641,7 +641,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Date range does not exist: " + DateRange }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                var bRet = new BillingRateSet( oGlobalVars ).DeleteDateRange( oDeleteDateRange, ref sErrorMessage );
+                var bRet = new BillingRateSet( oGlobalVars ).DeleteDateRange( oDeleteDateRange, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage + ": " + DateRange }, JsonRequestBehavior.AllowGet );
@@ -676,7 +676,7 @@ namespace FenmeNex_Web.Controllers
                     return Json( new { result = false, message = "Date range does not exist: " + oUpdateDateRange.ToString() }, JsonRequestBehavior.AllowGet );
                 }
                 string sErrorMessage = "";
-                var bRet = new BillingRateSet( oGlobalVars ).UpdateDateRange( oUpdateDateRange, oNewDateRange, ref sErrorMessage );
+                var bRet = new BillingRateSet( oGlobalVars ).UpdateDateRange( oUpdateDateRange, oNewDateRange, out sErrorMessage );
                 if( bRet == false )
                 {
                     return Json( new { result = false, message = sErrorMessage + ": " + OldValue }, JsonRequestBehavior.AllowGet );

@@ -196,7 +196,7 @@ namespace FenmeNex_Web.Controllers
                         bSuccess = StCustomersDatabase.CheckCustomerDatabaseFromServerDatabase(sCustomerId, out DatabaseConnection, out sConnectionError);
                         if (bSuccess)
                         {
-                            DatabaseConnection.CheckConnection(ref sConnectionError);
+                            DatabaseConnection.CheckConnection(out sConnectionError);
 
                             DatabaseConnection.CheckMustUpdateDatabaseVersion();
                             DatabaseConnection.GlobalVars = stGlobalVars;
@@ -234,7 +234,7 @@ namespace FenmeNex_Web.Controllers
                         bool bSuccess = DatabaseConnection.LoadFileDsnConnectionValues(out sConnectResults);
                         if (bSuccess)
                         {
-                            bSuccess = DatabaseConnection.CheckConnection(ref sConnectResults);
+                            bSuccess = DatabaseConnection.CheckConnection(out sConnectResults);
                             if (bSuccess)
                             {
                                 CopyDatabaseConnectionToGlobalVars(DatabaseConnection);
@@ -270,7 +270,7 @@ namespace FenmeNex_Web.Controllers
                         if (bHasFileDsnPathname)
                         {
                             string sConnectionResults = "";
-                            bool bSuccess = DatabaseConnection.CheckConnection(ref sConnectionResults);
+                            bool bSuccess = DatabaseConnection.CheckConnection(out sConnectionResults);
                             if (bSuccess)
                             {
                                 CopyDatabaseConnectionToGlobalVars(DatabaseConnection);
@@ -615,7 +615,7 @@ namespace FenmeNex_Web.Controllers
             }
 
             sResults = "";
-            bool bConnected = DatabaseConnection.CheckConnection(ref sResults);
+            bool bConnected = DatabaseConnection.CheckConnection(out sResults);
 
             CopyDatabaseConnectionToGlobalVars(DatabaseConnection);
 

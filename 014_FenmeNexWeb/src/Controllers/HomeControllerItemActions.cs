@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using System.Web.SessionState;
 
 using cysafen;
-using StUtility;
 using bcdata;
 using rptdata;
 using wipdata;
@@ -193,11 +192,11 @@ namespace FenmeNex_Web.Controllers
                         bool bValueCanBeSet = true;
                         if (RecordsetID != null && !bEmbeddedTimesheetCell)
                         {
-                            bValueCanBeSet = RecordsetID.UIActionCanSetPropertyValue(DisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, ref bValueChanged, ref Prompts);
+                            bValueCanBeSet = RecordsetID.UIActionCanSetPropertyValue(DisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, out bValueChanged, out Prompts);
                         }
                         else
                         {
-                            bValueCanBeSet = Recordset.UIActionCanSetPropertyValue(DisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, ref bValueChanged, ref Prompts);
+                            bValueCanBeSet = Recordset.UIActionCanSetPropertyValue(DisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, out bValueChanged, out Prompts);
                         }
 
                         // bypass prompts
@@ -218,7 +217,7 @@ namespace FenmeNex_Web.Controllers
                         string sNewColumnValue = "";
                         if (bValueCanBeSet && Prompts==null)
                         {
-                            Recordset.UIActionSetGridValue(DisplayOptions as RecordsetGridDisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, ref sNewColumnValue);
+                            Recordset.UIActionSetGridValue(DisplayOptions as RecordsetGridDisplayOptions, RecordsetID, DbColumn, OldValue, NewValue, out sNewColumnValue);
                             bValueSet = true;
                         }
 
@@ -415,7 +414,7 @@ namespace FenmeNex_Web.Controllers
                         if (!String.IsNullOrEmpty(SelectedCellTable) && !String.IsNullOrEmpty(SelectedCellColumnId))
                         {
                             // replace recordset with embedded recordset 
-                            new BaseDataSet(GlblVars).QueryEmbeddedColumnRecord(DisplayOptions, Recordset, SelectedCellTable, SelectedCellColumnId, ref Recordset);
+                            new BaseDataSet(GlblVars).QueryEmbeddedColumnRecord(DisplayOptions, Recordset, SelectedCellTable, SelectedCellColumnId, out Recordset);
                         }
 
                         var AppContext = new cysafen.AppContext();

@@ -155,7 +155,7 @@ namespace FenmeNex_Web.Filters
                     return false;
                 }
                 //
-                customerConnection.CheckConnection(ref sCustomerError);
+                customerConnection.CheckConnection(out sCustomerError);
                 // Success is read from bConnectionSuccess, not from the return value of
                 // CheckConnection.
                 if (!customerConnection.bConnectionSuccess)
@@ -185,7 +185,7 @@ namespace FenmeNex_Web.Filters
             // Errors from loading the DSN values feed into CheckConnection through the same sErr,
             // and its result decides success.
             fileDsnConnection.LoadFileDsnConnectionValues(out sErr);
-            fileDsnConnection.CheckConnection(ref sErr);
+            fileDsnConnection.CheckConnection(out sErr);
             if (!fileDsnConnection.bConnectionSuccess)
             {
                 sError = string.IsNullOrEmpty(sErr) ? "File DSN connection failed" : sErr;

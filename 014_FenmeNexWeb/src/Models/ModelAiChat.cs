@@ -490,7 +490,7 @@ namespace FenmeNex_Web.Models
 
       AiChatReplyParseSummary summary = new AiChatReplyParseSummary();
       //Apply/save to database. This handles details of the reply... updating all relavent records and rebuilding sHtmlFormatted and sHtmlNarrative text.
-      bool bSuccessful = AiModelSet.ApplyAiReplyToProject(lastReply.RawText, true, ref summary, ref sError);
+      bool bSuccessful = AiModelSet.ApplyAiReplyToProject(lastReply.RawText, true, out summary, out sError);
       // Set from the apply summary whether or not the apply succeeded.
       bNewProjectCreated = !summary.bProjectExists;
 
@@ -623,7 +623,7 @@ namespace FenmeNex_Web.Models
 
       AiChatReplyParseSummary summary = new AiChatReplyParseSummary();
       //Apply/save to database. This handles details of the reply... updating all relavent records and rebuilding sHtmlFormatted and sHtmlNarrative text.
-      bool bSuccessful = AiModelSet.ApplyAiReplyToRecordIds(lastReply.RawText, true, ref summary, ref sError);
+      bool bSuccessful = AiModelSet.ApplyAiReplyToRecordIds(lastReply.RawText, true, out summary, out sError);
 
       //Add an app message to chat log and to history. The project was already updated, but the JSON isn't included in exiting chat log history by default on subsequent chats.
       string? sBuildError = "";

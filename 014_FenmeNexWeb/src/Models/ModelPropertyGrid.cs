@@ -178,7 +178,7 @@ namespace FenmeNex_Web.Models
                         // Check for embedded column
                         if (!String.IsNullOrEmpty(sSelectedCellTable) && !String.IsNullOrEmpty(sSelectedCellColumnId))
                         {
-                            new BaseDataSet(Glb).QueryEmbeddedColumnRecord(Options, Recordset, sSelectedCellTable, sSelectedCellColumnId, ref Recordset);
+                            new BaseDataSet(Glb).QueryEmbeddedColumnRecord(Options, Recordset, sSelectedCellTable, sSelectedCellColumnId, out Recordset);
                         }
 
                         sTableName = Recordset.sDbTable;
@@ -193,7 +193,7 @@ namespace FenmeNex_Web.Models
                         {
                             // Check ui access rights
                             string sErrMsg = "";
-                            bool bUIAccessAllowed = new BaseDataSet(Glb).UIActionAccessToRecordsetProperties(Recordset, ref sErrMsg);
+                            bool bUIAccessAllowed = new BaseDataSet(Glb).UIActionAccessToRecordsetProperties(Recordset, out sErrMsg);
 
 							if (bUIAccessAllowed) BuildTreeGridModelForRecordset(); 
                             else TreeGridModel.Caption = sErrMsg;

@@ -367,7 +367,7 @@ namespace FenmeNex_Web.Models
 
                 GlobalVars Globals = SessionData.GetStGlobalVarsFromSession();
 
-                bool bOkay = QuickBooksSet.LoadOAuthCredentials(Globals, ref sRealmId, ref sAccessToken, ref sRefreshToken);
+                bool bOkay = QuickBooksSet.LoadOAuthCredentials(Globals, out sRealmId, out sAccessToken, out sRefreshToken);
                 if (bOkay == false)
                     return false;
 
@@ -1408,7 +1408,7 @@ namespace FenmeNex_Web.Models
 
                 #region Content types and names
 
-                nContentType = BaseDataSet.GetContentTypeFromRecordset(Recordset, ref bSimple);
+                nContentType = BaseDataSet.GetContentTypeFromRecordset(Recordset, out bSimple);
                 sDisplayName = Recordset.sDisplayNamePlural;
                 sDbTable = Recordset.sDbTable;
                 sWhereString = sTempWhereClause;

@@ -49,7 +49,7 @@ namespace FenmeNex_Web.Models
                 }
                 if (bShowDetail || (!bShowDetail && !bShowGroups))
                 {
-                    CalendarDataTable = Recordset.BuildCalendarDataTable(DisplayOptions, ref sResultsSql);
+                    CalendarDataTable = Recordset.BuildCalendarDataTable(DisplayOptions, out sResultsSql);
                     BuildCalendarItems(Recordset, CalendarDataTable);
                 }
                 if (bShowGroups)
@@ -59,13 +59,13 @@ namespace FenmeNex_Web.Models
                         // show summary containers for projects
                         string sResultsSql2 = "";
                         ProjectSet cProjectSet = new ProjectSet(cGlobalVars);
-                        DataTable ProjectCalendarDataTable = cProjectSet.BuildCalendarDataTable(DisplayOptions, ref sResultsSql2);
+                        DataTable ProjectCalendarDataTable = cProjectSet.BuildCalendarDataTable(DisplayOptions, out sResultsSql2);
                         BuildCalendarItems(cProjectSet, ProjectCalendarDataTable);
                     }
                 }
                 // show holidays
                 MeetingSet cMeetingSet = new MeetingSet(cGlobalVars);
-                HolidayDataTable = cMeetingSet.BuildCalendarDataTable(DisplayOptions, ref sHolidaysSql);
+                HolidayDataTable = cMeetingSet.BuildCalendarDataTable(DisplayOptions, out sHolidaysSql);
                 BuildHolidayItems();
 
                 //convert C# List to JSON array.

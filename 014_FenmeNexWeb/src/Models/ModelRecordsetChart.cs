@@ -151,7 +151,7 @@ namespace FenmeNex_Web.Models
         }
         public virtual void Query()
         {
-            RecordSetChartBuilder.BuildChart(Recordset, DisplayOptions as RecordsetChartDisplayOptions, true, ref sResultsSql);
+            RecordSetChartBuilder.BuildChart(Recordset, DisplayOptions as RecordsetChartDisplayOptions, true, out sResultsSql);
             ChartDataTable = RecordSetChartBuilder.RecordSetChartResults.TableResults;
             sChartLabel = RecordSetChartBuilder.RecordSetChartResults.YValueMembers;
         }

@@ -715,33 +715,33 @@ namespace FenmeNex_Web.Models
 
             if (ExportFileExt == "xlsx")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsExcel(GlobalVars, GridDataTable, ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsExcel(GlobalVars, GridDataTable, out ExportData, out sExportResults, out sExportError);
             }
 
             // This is a separate if, not an else-if, so for "xlsx" the chain below is still
             // evaluated but matches nothing.
             if (ExportFileExt == "docx")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsWord(GlobalVars, GridDataTable, ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsWord(GlobalVars, GridDataTable, out ExportData, out sExportResults, out sExportError);
             }
 
             else if (ExportFileExt == "csv")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportToValueSeparatedText(GridDataTable, ",", ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportToValueSeparatedText(GridDataTable, ",", out ExportData, out sExportResults, out sExportError);
             }
             else if (ExportFileExt == "txt")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportToValueSeparatedText(GridDataTable, "\t", ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportToValueSeparatedText(GridDataTable, "\t", out ExportData, out sExportResults, out sExportError);
             }
             else if (ExportFileExt == "html")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportToHtml(GridDataTable, ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportToHtml(GridDataTable, out ExportData, out sExportResults, out sExportError);
             }
 
 
             else if (ExportFileExt == "xml" && ExportType.ToLower().Contains("project"))
             {
-                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsProject(GlobalVars, GridDataTable, ref ExportData, ref sExportResults, ref sExportError);
+                bResult = new DataTableExporter(GlobalVars).ExportWithSimpleMsProject(GlobalVars, GridDataTable, out ExportData, out sExportResults, out sExportError);
             }
             else if (ExportFileExt == "mpp")
             {
@@ -780,7 +780,7 @@ namespace FenmeNex_Web.Models
  
                 bResult = new QuickBooks(GlobalVars).Export(this.Recordset, 
                     sClientCompanyName, sClientApiTag, 
-                    ref ExportData, ref sExportResults, ref sExportError);
+                    out ExportData, out sExportResults, out sExportError);
             }
 
             return bResult;
@@ -854,7 +854,7 @@ namespace FenmeNex_Web.Models
 
             string sFilteredUserId = GlobalVars.UserLogin.sUserId;
             string sFilteredUsername = "";
-            TimesheetGridDisplayOptions.GetFilteredUser(GlobalVars.UserLogin, false, ref sFilteredUserId, ref sFilteredUsername);
+            TimesheetGridDisplayOptions.GetFilteredUser(GlobalVars.UserLogin, false, out sFilteredUserId, out sFilteredUsername);
 
             UserSet FilteredUserSet = BaseDataSet.GetUserSet(sFilteredUserId, true);
             if (FilteredUserSet == null)
@@ -928,7 +928,7 @@ namespace FenmeNex_Web.Models
 
             string sFilteredUserId = GlobalVars.UserLogin.sUserId;
             string sFilteredUsername = "";
-            TimesheetGridDisplayOptions.GetFilteredUser(GlobalVars.UserLogin, false, ref sFilteredUserId, ref sFilteredUsername);
+            TimesheetGridDisplayOptions.GetFilteredUser(GlobalVars.UserLogin, false, out sFilteredUserId, out sFilteredUsername);
 
             BaseDataSet BaseDataSet = new BaseDataSet(GlobalVars);
             UserSet GlobalUserSet = BaseDataSet.GetGlobalUserSet(false);
@@ -954,7 +954,7 @@ namespace FenmeNex_Web.Models
             TimesheetSet TimesheetSet = new TimesheetSet(GlobalVars);
             TimesheetSet.GetStatus(
                           this.TimesheetStartDate, sFilteredUserId, false,
-                          ref sActualApproverUserId, ref bActuallyIsSubmittedForApproval,
+                          out sActualApproverUserId, ref bActuallyIsSubmittedForApproval,
                           ref iNumApprovedHours, ref iNumNotApprovedHours, ref bIsTimesheetLocked,
                           ref sTimesheetRecordLevel, ref sIdxInWholeTimesheet,
                           ref sSubmittedDateByClient, ref sDateApproved,
@@ -999,7 +999,7 @@ namespace FenmeNex_Web.Models
             // The email is attempted even when the submit failed.
             bool bIsEmailSent = EmailNotifications.CheckSendTimesheetHasBeenSubmittedEmail(GlobalVars.UserLogin,
                                    this.TimesheetStartDate, this.TimesheetEndDate,
-                                   ref sEmailError);
+                                   out sEmailError);
 
             if (bSuccess)
             {

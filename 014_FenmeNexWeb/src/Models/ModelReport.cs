@@ -301,7 +301,7 @@ namespace FenmeNex_Web.Models
                     return false; 
                 }
 
-                bool bRet = ReportDisplayObject.UploadImage(FileContents, sFilename, ref sError);
+                bool bRet = ReportDisplayObject.UploadImage(FileContents, sFilename, out sError);
                 return bRet;
             }
             catch (Exception ex)
@@ -324,7 +324,7 @@ namespace FenmeNex_Web.Models
                     return false;
                 }
 
-                bool bRet = ReportDisplayObject.DeleteImage(ref sError);
+                bool bRet = ReportDisplayObject.DeleteImage(out sError);
                 return bRet;
             }
             catch (Exception ex)
@@ -536,7 +536,7 @@ namespace FenmeNex_Web.Models
             sPromptMessage = "";
 
             string sUserInstalledReportsPath = "";
-            bool bIsStockReport = st.Globals.IsReportPathnameStockLocation(sPathname, ref sUserInstalledReportsPath);
+            bool bIsStockReport = st.Globals.IsReportPathnameStockLocation(sPathname, out sUserInstalledReportsPath);
             if (bIsStockReport)
             {
                 sPromptMessage = "Hey, it looks like you might be editing a stock report.\r\n\r\nA copy has been saved to your database. You can edit this new copy instead.\r\n\r\nSee \"Custom Reports\" in the Reports ribbon to access it again.";
@@ -720,7 +720,7 @@ namespace FenmeNex_Web.Models
                 }
                 else
                 {
-                    bDeleted = this.RptReport.DeleteReport(ref sError);
+                    bDeleted = this.RptReport.DeleteReport(out sError);
                     if (bDeleted == false) { return false; }
 
                     return true;
@@ -775,7 +775,7 @@ namespace FenmeNex_Web.Models
                 rpt.DisplayObject ReportDisplayObject = this.GetRptDisplayObject(MenuCmdItem.TargetReportPath, MenuCmdItem.TargetReportObjectId);
                 if (ReportDisplayObject == null) { return false; }
 
-                this.RptReport.PerformMenuItem(MenuCmdItem, ref sNewObjectId, ref PostProcessMenuCmdItem, ref sError);
+                this.RptReport.PerformMenuItem(MenuCmdItem, out sNewObjectId, out PostProcessMenuCmdItem, out sError);
                 return true;
             }
             catch (Exception ex)
@@ -809,7 +809,7 @@ namespace FenmeNex_Web.Models
 
                 // save to db - reportset, page, display objects - generates new guids //
                 string sNewGuid = "";
-                bool bRet2 = this.RptReport.SaveToNewRecordset(ref sNewGuid, sName, ref sError);
+                bool bRet2 = this.RptReport.SaveToNewRecordset(out sNewGuid, sName, out sError);
                 if (bRet2 == false) 
                 {
                     return false; 
@@ -871,7 +871,7 @@ namespace FenmeNex_Web.Models
                 }
 
                 // generate report to temp file //
-                bRet = this.RptReport.Export(sTempPath, ref sExportError);
+                bRet = this.RptReport.Export(sTempPath, out sExportError);
                 if (!bRet)
                 {
                     return false;

@@ -7,6 +7,7 @@ using System.Web;
 using radata;
 using cysafen;
 using Infragistics.Web.Mvc;
+using GridColumn = Infragistics.Web.Mvc.GridColumn;
 
 
 namespace FenmeNex_Web.Models

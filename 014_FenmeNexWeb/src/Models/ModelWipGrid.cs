@@ -6,6 +6,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Infragistics.Web.Mvc;
+using GridColumn = Infragistics.Web.Mvc.GridColumn;
 
 using Newtonsoft.Json;
 
@@ -78,7 +79,7 @@ namespace FenmeNex_Web.Models
 
 
                 // Build the DataTable
-                GridDataTable = WipData.BuildGridDataTable(DisplayOptions, ref sResultsSql);
+                GridDataTable = WipData.BuildGridDataTable(DisplayOptions, out sResultsSql);
                 FilterStatus.FillStatus(DisplayOptions);
 
 

@@ -2,6 +2,7 @@ using cysafen;
 using System;
 
 using Infragistics.Web.Mvc;
+using GridColumn = Infragistics.Web.Mvc.GridColumn;
 using System.Data;
 using System.Web;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Infragistics.Web.Mvc;
+using GridColumn = Infragistics.Web.Mvc.GridColumn;
 
 using cysafen;
 

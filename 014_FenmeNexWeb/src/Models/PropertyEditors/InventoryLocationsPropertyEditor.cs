@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 
 using Infragistics.Web.Mvc;
+using GridColumn = Infragistics.Web.Mvc.GridColumn;
 using System.Data;
 using System.Web;
 
