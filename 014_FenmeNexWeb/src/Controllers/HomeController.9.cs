@@ -1,3 +1,4 @@
+using SessionData = cysafen.SessionData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

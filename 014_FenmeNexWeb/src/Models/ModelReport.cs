@@ -1,3 +1,4 @@
+using SessionData = cysafen.SessionData;
 using Intuit.Ipp.QueryFilter;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using SessionData = cysafen.SessionData;
 using System.Web;
 
 namespace FenmeNex_Web.Models

@@ -1,0 +1,1 @@
+<%@ Application Inherits="FenmeNex_Web.MvcApplication" Language="C#" %>
