@@ -80,7 +80,7 @@ namespace Infragistics.Web.Mvc
 			sb.Append("<tbody>");
 			if (m.BoundTable != null) Rows(sb, m, tree, cols, m.BoundTable, null, 0);
 			sb.Append("</tbody></table></div>");
-			sb.Append("<script>(window.igStandIn||function(){})('").Append(HttpUtility.JavaScriptStringEncode(m.ID)).Append("');</script>");
+			sb.Append("<script>").Append(GridScript.Source).Append("\nwindow.igStandIn('").Append(HttpUtility.JavaScriptStringEncode(m.ID)).Append("');</script>");
 			return sb.ToString();
 		}
 
