@@ -10,7 +10,7 @@ namespace Infragistics.Web.Mvc
 {
 	public enum SelectionMode { Row, Cell }
 	public enum GridEditMode { None, Row, Cell, Dialog }
-	[Flags] public enum GridStartEditTriggers { None = 0, Click = 1, DblClick = 2, F2 = 4, Enter = 8 }
+	[Flags] public enum GridStartEditTriggers { None = 0, Click = 1, DblClick = 2, DoubleClick = 2, F2 = 4, Enter = 8 }
 
 	/// <summary>A column: Key is the data field, HeaderText the caption; Template is a jQuery template (${Key} fields).</summary>
 	public class GridColumn
@@ -19,9 +19,11 @@ namespace Infragistics.Web.Mvc
 		public string Key { get; set; }
 		public string DataType { get; set; }
 		public string Width { get; set; }
-		public bool Hidden { get; set; }
+		public bool? Hidden { get; set; }
 		public string Template { get; set; }
 		public string FormatterFunction { get; set; }
+		/// <summary>Display format of dates and numbers (.NET format string; the grid's dd/mm/yyyy form is read as dd/MM/yyyy).</summary>
+		public string Format { get; set; }
 		public string ColumnCssClass { get; set; }
 		public string HeaderCssClass { get; set; }
 		public GridColumn() { }

@@ -42,6 +42,7 @@ namespace Infragistics.Web.Mvc
 			if (!string.IsNullOrEmpty(c.Template))
 				return Field.Replace(c.Template, m => HttpUtility.HtmlEncode(Text(Value(row, m.Groups[1].Value.Trim()))));
 			object v = Value(row, c.Key);
+			if (v is IFormattable f && !string.IsNullOrEmpty(c.Format) && !(v is string)) return f.ToString(c.Format.Replace("mm/", "MM/"), null);
 			return v is DataTable ? "" : Text(v);
 		}
 
@@ -67,7 +68,7 @@ namespace Infragistics.Web.Mvc
 			}
 			sb.Append(" data-events=\"").Append(Attr(Events(m))).Append("\">");
 			if (!string.IsNullOrEmpty(m.Caption)) sb.Append("<caption>").Append(m.Caption).Append("</caption>");
-			var cols = m.Columns.FindAll(c => !c.Hidden);
+			var cols = m.Columns.FindAll(c => c.Hidden != true);
 			if (m.ShowHeader)
 			{
 				sb.Append("<thead><tr>");

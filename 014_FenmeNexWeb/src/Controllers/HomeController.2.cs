@@ -19,7 +19,7 @@ namespace FenmeNex_Web.Controllers
                 return;
         }
 
-        public static BaseDisplayOptions CreateDisplayOptionsFromContentType(string ContentType, string FilterJsonString, string SettingsJsonString)
+        public static BaseDisplayOptions CreateDisplayOptionsFromContentType(string ContentType, string FilterJsonString, string SettingsJsonString = "")
         {
             GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
             BaseDisplayOptions oDisplayOptions = null;
@@ -432,7 +432,7 @@ namespace FenmeNex_Web.Controllers
                 if (oBaseDataSet != null)
                 {
                     // Get the sub-items
-                    List<TreeListItem> oTreeListItems = oBaseDataSet.BuildTreeListSubitems(true, false);
+                    List<TreeListItem> oTreeListItems = oBaseDataSet.BuildTreeListSubitems(true, false, (int)Globals.StringToLong(SessionData.GetStringValueFromSession("FilterTreeShowActive")));
                     if (oTreeListItems != null && oTreeListItems.Count > 0)
                     {
                         // Convert to a JSON structure for display in tree control

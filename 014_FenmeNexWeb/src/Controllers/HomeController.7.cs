@@ -1,3 +1,4 @@
+using SessionData = cysafen.SessionData;
 using Newtonsoft.Json;
 using FenmeNex_Web.Models;
 using System.Data.SqlClient;

@@ -435,11 +435,11 @@ namespace FenmeNex_Web.Models
             string Template = "";
             string sInlineStyle = "";
 
-            if (StGridColumn.HAlign == (int)HorzAlign.Center)
+            if (StGridColumn.HAlign == (int)PreferenceStyles.GRALIGN.ALIGN_CENTER)
             {
                 sInlineStyle = "text-align:center;";
             }
-            else if (StGridColumn.HAlign == (int)HorzAlign.Right)
+            else if (StGridColumn.HAlign == (int)PreferenceStyles.GRALIGN.ALIGN_RIGHT)
             {
                 sInlineStyle = "text-align:right;";
             }
