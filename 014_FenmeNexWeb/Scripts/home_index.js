@@ -36,7 +36,8 @@ function Login() {
             document.getElementById('homelink').style.display = '';
             document.getElementById('logoutlink').style.display = '';
             Status(r.Username);
-            return LoadHome();
+            return LoadInto('app', 'AjaxSelectAppSizePartialView', { ApplicationWindowWidth: window.innerWidth, ApplicationWindowHeight: window.innerHeight,
+                FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(LoadHome);
         });
     }).catch(function (e) { err.textContent = 'Login failed: ' + e; });
 }
