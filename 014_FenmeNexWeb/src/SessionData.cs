@@ -19,7 +19,7 @@ namespace cysafen
 	{
 		static readonly Dictionary<string, object> NoRequestStore = new Dictionary<string, object>();
 
-		static HttpSessionState Session => HttpContext.Current?.Session;
+		static HttpSessionState Session => FenmeNex_Web.RequestSynchronizationContext.CurrentHttpContext?.Session;
 
 		static object Get(string sKey)
 		{
