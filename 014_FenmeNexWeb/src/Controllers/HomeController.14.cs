@@ -1,3 +1,4 @@
+using SessionData = cysafen.SessionData;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -709,7 +710,7 @@ namespace FenmeNex_Web.Controllers
         {
             Redirect(url);
         }
-        public string ReplaceDirectoriesWithCodebase(string sError)
+        public static string ReplaceDirectoriesWithCodebase(string sError)
         {
             if (string.IsNullOrEmpty(sError))
             {
@@ -736,7 +737,7 @@ namespace FenmeNex_Web.Controllers
 
             sValue = regex.Replace(sValue, ""); // Replace matches with an empty string to remove them
 
-            sValue = AntiXssEncoder.HtmlFormUrlEncode(sValue);
+            sValue = HttpUtility.UrlEncode(sValue); // Mono has no AntiXssEncoder: form-url-encoding as HtmlFormUrlEncode
 
             return sValue;
         }
