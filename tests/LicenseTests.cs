@@ -6,7 +6,7 @@ namespace Tests
 {
     public class LicenseTests
     {
-        // No database: the Licenses table cannot be read, so no code is stored.
+        // No database: no code is stored.
         private static GlobalVars NewGlobalVars()
         {
             GlobalVars gv = new GlobalVars();
@@ -17,7 +17,9 @@ namespace Tests
         [Fact]
         public void ActiveUserWithoutLicenseIsRefused()
         {
-            GlobalVars gv = NewGlobalVars();
+            using (TestDatabase Db = new TestDatabase())
+            {
+            GlobalVars gv = Db.Gv;
             UserSet Users = new UserSet(gv);
             DataTable Table = new DataTable("Users");
             foreach (string sColumn in new[] { "User", "GUID", "ParentUID" })
@@ -31,6 +33,7 @@ namespace Tests
             string sInfo = "";
             Assert.False(new LicenseSet(gv).CheckSufficientLicenses(ref sInfo));
             Assert.Contains("Active users: 1", sInfo);
+            }
         }
 
         [Fact]

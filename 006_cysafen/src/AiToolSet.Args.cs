@@ -320,9 +320,9 @@ namespace cysafen
             return d.Date.AddDays(-(((int)d.DayOfWeek - (int)First + 7) % 7));
         }
 
-        internal static DateTime CurrentWeekStart(AiToolContext ctx, DateTime AsOf)
+        public static DateTime CurrentWeekStart(AiToolContext ctx, DateTime? AsOf)
         {
-            return WeekStartOf(ctx, AsOf);
+            return WeekStartOf(ctx, AsOf ?? DateTime.Now);
         }
 
         // ------------------------------------------------------------------ views
