@@ -244,8 +244,7 @@ namespace bcdata
 
 			try
 			{
-				// Values are read under the upper-cased name, but SetRegKey writes the name as
-				// given. A non-string value makes the cast fail and returns null.
+				// Values are read under the upper-cased name, as SetRegKey writes them. A non-string value makes the cast fail and returns null.
 				return ((string)RK.GetValue(sValueName.ToUpper()));
 			}
 			catch(System.Exception)
@@ -272,7 +271,7 @@ namespace bcdata
 				// CreateSubKey opens the key if it already exists, so this also overwrites
 				// existing values.
 				RegistryKey RK = HKLM.CreateSubKey(sKeyName);
-				RK.SetValue(sValueName, sValue);
+				RK.SetValue(sValueName.ToUpper(), sValue);	// read back upper-cased by GetRegKey
 				return true;
 			}
 			catch(System.Exception)
