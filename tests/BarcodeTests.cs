@@ -94,6 +94,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TaskChooserListsTheScannedProjectsTasksAsAClickableTree()
+        {
+            CreateProject();
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "Shed");
+            string sHtml = Bc.GetTapToStartItemsAsMiniHtmlTreeView(typeof(ProjectTaskSet).ToString(), "", "", "", "", "", "OnPick", "", out string sError);
+            Assert.True(string.IsNullOrEmpty(sError), sError);
+            Assert.StartsWith("<ul", sHtml);
+            Assert.Contains(">Design</span>", sHtml);
+            Assert.Contains(">Build</span>", sHtml);
+            Assert.Contains("onclick=\"OnPick(", sHtml);
+        }
+
+        [Fact]
         public void InventoryItemScanTakesOneOutOfStock()
         {
             InventorySet Item = new InventorySet(gv);
@@ -107,7 +122,8 @@ namespace Tests
             Scan(Bc, "ann");
             Scan(Bc, "Widget");
 
-            Assert.Equal("Widget subtracted from inventory", Bc.StatusLabel_Text);
+            // a new item makes an expense by default (CreateNewExpense)
+            Assert.Equal("Widget subtracted from inventory, Expense added", Bc.StatusLabel_Text);
             InventorySet Read = new InventorySet(gv);
             Read.QueryById(sItemId);
             Assert.Equal(9, cysafen.Globals.StringToDouble(Read.GetValue("QtyInStock")));
