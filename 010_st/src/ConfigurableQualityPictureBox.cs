@@ -3,33 +3,30 @@ using System.Windows.Forms;
 
 namespace st
 {
-    /// <summary>
-    /// A PictureBox whose image and background image are drawn with the chosen compositing,
-    /// interpolation and smoothing settings.
-    /// </summary>
-    public class ConfigurableQualityPictureBox : PictureBox
-    {
-        public CompositingQuality CompositingQuality { get; set; } = CompositingQuality.Default;
-        public InterpolationMode InterpolationMode { get; set; } = InterpolationMode.Default;
-        public SmoothingMode SmoothingMode { get; set; } = SmoothingMode.Default;
+	/// <summary>
+	/// A PictureBox that draws its image with the chosen interpolation, smoothing and compositing
+	/// quality (so scaled icons stay smooth).
+	/// </summary>
+	public class ConfigurableQualityPictureBox : PictureBox
+	{
+		public InterpolationMode InterpolationMode { get; set; } = InterpolationMode.Default;
+		public SmoothingMode SmoothingMode { get; set; } = SmoothingMode.Default;
+		public CompositingQuality CompositingQuality { get; set; } = CompositingQuality.Default;
 
-        void ApplyQuality(System.Drawing.Graphics g)
-        {
-            g.CompositingQuality = CompositingQuality;
-            g.InterpolationMode = InterpolationMode;
-            g.SmoothingMode = SmoothingMode;
-        }
+		protected override void OnPaint(PaintEventArgs pe)
+		{
+			pe.Graphics.InterpolationMode = InterpolationMode;
+			pe.Graphics.SmoothingMode = SmoothingMode;
+			pe.Graphics.CompositingQuality = CompositingQuality;
+			base.OnPaint(pe);
+		}
 
-        protected override void OnPaintBackground(PaintEventArgs pevent)
-        {
-            ApplyQuality(pevent.Graphics);
-            base.OnPaintBackground(pevent);
-        }
-
-        protected override void OnPaint(PaintEventArgs pe)
-        {
-            ApplyQuality(pe.Graphics);
-            base.OnPaint(pe);
-        }
-    }
+		protected override void OnPaintBackground(PaintEventArgs pevent)
+		{
+			pevent.Graphics.InterpolationMode = InterpolationMode;
+			pevent.Graphics.SmoothingMode = SmoothingMode;
+			pevent.Graphics.CompositingQuality = CompositingQuality;
+			base.OnPaintBackground(pevent);
+		}
+	}
 }

@@ -275,7 +275,7 @@ namespace st
         }
         void ShowBcDataMessageBoxAlerts()
         {
-            foreach (var mbAlert in BcData.MessageBoxAlerts)
+            foreach (MessageAlert mbAlert in BcData.MessageBoxAlerts)
             {
                 MessageBox.Show(mbAlert.sMessage, mbAlert.sTitle,
                     mbAlert.MbButtons, mbAlert.MbIcon);
@@ -285,7 +285,7 @@ namespace st
 
         void BcDataShellExecute()
         {
-            foreach (var sPath in BcData.ShellExecutePaths)
+            foreach (string sPath in BcData.ShellExecutePaths)
             {
                 try
                 {
@@ -314,7 +314,7 @@ namespace st
         }
         void BcDataPlaySounds()
         {
-            foreach (var sPath in BcData.PlaySoundPaths)
+            foreach (string sPath in BcData.PlaySoundPaths)
             {
                 try
                 {
@@ -408,7 +408,7 @@ namespace st
 
                 // An inventory answer must match exactly one item by name or SKU. No match or
                 // several matches ends the scan with an error.
-                if (prompt.nInfoType == (int)Prompt.InfoTypes.Inventory)
+                if (prompt.nInfoType == (int)BarcodeReqIfType.Consumes)
                 {
                     string sInventoryNameOrCode = frmPrompt.sValue;
                     InventorySet rstInventory = new InventorySet(Program.GlobalVars);

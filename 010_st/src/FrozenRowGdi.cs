@@ -48,9 +48,9 @@ namespace st
 
         /// <summary>Single-line, horizontally centered text, ellipsis-truncated when too wide, drawn in
         /// <paramref name="color"/> at the given alpha.</summary>
-        public static void DrawEllipsisText(Graphics g, FontFamily fontFamily, string text, Rectangle rect, Color color, int alpha, bool bold, float size)
+        public static void DrawEllipsisText(Graphics g, FontFamily fontFamily, string text, Rectangle rect, Color color, int alpha, bool boldIfFat, float floorPx)
         {
-            using (Font font = new Font(fontFamily, size, bold ? FontStyle.Bold : FontStyle.Regular))
+            using (Font font = new Font(fontFamily, floorPx, boldIfFat ? FontStyle.Bold : FontStyle.Regular))
             using (SolidBrush brush = new SolidBrush(Color.FromArgb(alpha, color)))
             using (StringFormat sf = new StringFormat
             {

@@ -300,15 +300,15 @@ namespace st
             // The upper bound of Next is exclusive, so each channel is 0 to 254. The darken
             // factors then run up and back down symmetrically.
             Color TintColor = Color.FromArgb(R.Next(0, 255), R.Next(0, 255), R.Next(0, 255));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .2f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .8f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, 1.5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, 2f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, 1.5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .8f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, Globals.Darken(TintColor, .2f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 2f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
+            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
         }
         /// <summary>
         /// Only records the request and repaints. The glow timer is started from OnPaint, once a
