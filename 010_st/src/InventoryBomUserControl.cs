@@ -367,7 +367,7 @@ namespace st
             string message = "";
 
             // If the inventory item already has circular BOM references...
-            if (new cysafen.BaseDataSet(Program.GlobalVars).GetInventorySet(sInventoryId, false).QueryHasCircularBomItems(ref addedRecords, ref message))
+            if (new cysafen.BaseDataSet(Program.GlobalVars).GetInventorySet(sInventoryId, false).QueryHasCircularBomItems(ref addedRecords, out message))
             {
                 MessageBox.Show(message);
             }
@@ -405,7 +405,7 @@ namespace st
                     // If we have a circular reference...
                     addedRecords.Clear();
                     message = "";
-                    if (new cysafen.BaseDataSet(Program.GlobalVars).GetInventorySet(sInventoryId, false).QueryHasCircularBomItems(ref addedRecords, ref message))
+                    if (new cysafen.BaseDataSet(Program.GlobalVars).GetInventorySet(sInventoryId, false).QueryHasCircularBomItems(ref addedRecords, out message))
                     {
                         if (addedRecords.IndexOf(sId) >= 0)
                             set2.DeleteRecord();

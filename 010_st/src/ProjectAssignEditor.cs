@@ -25,7 +25,7 @@ namespace st
             FolderProperty FolderProp = value as FolderProperty;
             if (FolderProp != null)
             {
-                Recordset Recordset = FolderProp.Recordset;
+                BaseDataSet Recordset = FolderProp.Recordset;
             }
 
             ProjectSelectionUserControl userControl = new ProjectSelectionUserControl();

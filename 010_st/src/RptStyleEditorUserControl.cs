@@ -208,7 +208,7 @@ namespace st
                         
                         if (RenameStyle(RptStyle))
                         {
-                            RptStylesProperty.Report.AddNewStyle(RptStyle);
+                            RptStylesProperty.Report.Styles.Add(RptStyle);
                             // RenameStyle already rebuilt before the style was added. This second
                             // Rebuild is what shows the new row.
                             Rebuild();
@@ -383,7 +383,8 @@ namespace st
             rptdata.RptStyle RptStyle = RptStylesProperty.Report.GetStyleById(RptStylesProperty.sSelectedStyleId);
             if (RptStyle != null)
             {
-                RptStylesProperty.Report.DeleteStyle(RptStyle);
+                string sNewObjectId = "", sError = "";
+                RptStylesProperty.Report.DeleteReportObject("", "", "", RptStyle.sGuid, "", ref sNewObjectId, ref sError);
                 Rebuild();
             }
         }

@@ -504,7 +504,7 @@ namespace st
                 return;
             }
 
-            ProjectTaskSet.AddAssignedUserPercent(sAddUserId);
+            ProjectTaskSet.AddAssignedUserPercent(sAddUserId, 0);
 
             sSelectGuidAfterRebuild = sAddUserId;
 
