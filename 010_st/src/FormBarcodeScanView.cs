@@ -278,7 +278,7 @@ namespace st
             foreach (MessageAlert mbAlert in BcData.MessageBoxAlerts)
             {
                 MessageBox.Show(mbAlert.sMessage, mbAlert.sTitle,
-                    mbAlert.MbButtons, mbAlert.MbIcon);
+                    (MessageBoxButtons)mbAlert.MbButtons, mbAlert.MbIcon);
             }
             BcData.MessageBoxAlerts.Clear();
         }
