@@ -38,7 +38,7 @@ namespace st
 
 
             List<TreeListItem> ListOfTreeRootChoices = ProjectSet.BuildArrayListByFolder(null);
-            Globals.AddToTreeView(treeView1, treeView1.Nodes, ListOfTreeRootChoices);
+            Globals.AddToTreeView(treeView1, treeView1.Nodes, ListOfTreeRootChoices, null);
 
             CheckUsernames();
 

@@ -100,7 +100,7 @@ namespace st
             // documents folder.
             if (String.IsNullOrEmpty(dir))
             {
-                dir = Globals.GetUserDocumentsStDirectory(false);
+                dir = cysafen.Globals.GetUserDocumentsStDirectory(false);
             }
 
             var pathname = SaveAndEditDocumentProperty.sPathname;
