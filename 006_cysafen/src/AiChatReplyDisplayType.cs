@@ -11,6 +11,8 @@ namespace cysafen
         /// <summary>Detailed AI summary.</summary>
         DetailedSummary = 1,
         /// <summary>Raw text / data dump.</summary>
-        RawText = 2
+        RawText = 2,
+        /// <summary>The reply as shown in the chat window.</summary>
+        AiPublicReply = 3
     }
 }
