@@ -24,6 +24,8 @@ namespace st
         {
             // UserLogin must exist before the database dialog and the main form read it.
             GlobalVars.UserLogin = new UserLogin(GlobalVars);
+            // The resource-load tools of the AI data chat (radata).
+            AiToolSet.RegisterProvider(new radata.RaDataProvider());
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
