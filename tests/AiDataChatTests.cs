@@ -1,0 +1,72 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using cysafen;
+using LlmServer;
+using Xunit;
+
+namespace Tests
+{
+    // The AI data chat against a small database: the seeded Ollama provider pointed at the LLM
+    // stand-in (stubs/LlmServer) started in-process on a free port.
+    public class AiDataChatTests : IDisposable
+    {
+        readonly TestDatabase Db = new TestDatabase();
+        readonly ChatServer Llm;
+
+        public AiDataChatTests()
+        {
+            TcpListener L = new TcpListener(IPAddress.Loopback, 0);
+            L.Start();
+            int nPort = ((IPEndPoint)L.LocalEndpoint).Port;
+            L.Stop();
+            Llm = ChatServer.Start(nPort);
+            // "ann", the first login, is the administrator the tools read as.
+            UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+            Db.Gv.UserLogin = Login;
+        }
+
+        public void Dispose() { Llm.Dispose(); Db.Dispose(); }
+
+        // The defaults as "Add Default AI Providers and Models" adds them, the Ollama provider's
+        // base URL set to the stand-in; returns the id of its model llama3.3.
+        string SeedModel()
+        {
+            AiProviderSet.EnsureDefaultProvidersAndModels(Db.Gv);
+            AiProviderSet P = new AiProviderSet(Db.Gv);
+            P.QueryByProviderType(AiProviderSet.AiProviderType.Ollama);
+            P.SetValue("BaseUrl", Llm.BaseUrl);
+            P.Update();
+            return new AiModelSet(Db.Gv).QueryByModelName("llama3.3");
+        }
+
+        static string NewProject(GlobalVars gv, string sName)
+        {
+            ProjectCreator C = new ProjectCreator(gv);
+            C.CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW;
+            C.sNewProjectName = sName;
+            C.sProjectTaskNames = "Design\r\nBuild";
+            return C.CreateAllRecords();
+        }
+
+        [Fact]
+        public void AQuestionRunsTheSchemaAndQueryToolsOnTheDatabase()
+        {
+            NewProject(Db.Gv, "Alpha");
+            NewProject(Db.Gv, "Beta");
+            NewProject(Db.Gv, "Gamma");
+            string sError;
+            AiDataChatSession S = AiDataChatSession.Create(Db.Gv, SeedModel(), out sError);
+            Assert.True(S != null, sError);
+            CancellationToken Token;
+            Assert.Equal("", S.BeginTurn("How many projects are there?", out Token));
+            AiTurnOutcome Out = S.RunTurnAsync("How many projects are there?", Token, null).Result;
+            Assert.Equal(AiTurnOutcome.StateDone, Out.State);
+            Assert.Contains(S.Model.GetToolCallLog(), c => c.Name == "get_schema");
+            Assert.Contains(S.Model.GetToolCallLog(), c => c.Name == "query" && !c.bError);
+            Assert.Contains("3", Out.Reply);
+        }
+    }
+}
