@@ -68,5 +68,35 @@ namespace Tests
             Assert.Contains(S.Model.GetToolCallLog(), c => c.Name == "query" && !c.bError);
             Assert.Contains("3", Out.Reply);
         }
+
+        [Fact]
+        public void AProposalToMoveTasksIsAppliedAndUndone()
+        {
+            string sProjectId = NewProject(Db.Gv, "Alpha");
+            ProjectTaskSet Design = new ProjectTaskSet(Db.Gv);
+            Assert.Equal(1, Design.QueryByName("Design", sProjectId));
+            Design.SetStartDateNoUpdate(new DateTime(2026, 3, 2, 8, 0, 0));
+            Design.Update();
+            string sTaskId = Design.GetGUID();
+
+            AiToolContext Ctx = new AiToolContext(Db.Gv);
+            Ctx.NoteChangeRequest("Move the Design task one week later");
+            AiToolSet.Run("propose_changes", "{\"operations\":[{\"op\":\"set_property\",\"scope\":{\"ids\":[\"" + sTaskId
+                + "\"]},\"property\":\"StartDate\",\"mode\":\"adjust\",\"value\":{\"add_days\":7}}]}", Ctx);
+            AiProposal P = Ctx.PendingProposalLogs[Ctx.PendingProposalLogs.Count - 1];
+
+            string sError;
+            Assert.True(AiProposalApply.Apply(Ctx, P, "ann", out sError), sError);
+            Assert.Equal(new DateTime(2026, 3, 9), StartOf(sTaskId).Date);
+            Assert.True(AiProposalApply.Undo(Ctx, P, "ann", out sError), sError);
+            Assert.Equal(new DateTime(2026, 3, 2), StartOf(sTaskId).Date);
+        }
+
+        DateTime StartOf(string sTaskId)
+        {
+            ProjectTaskSet T = new ProjectTaskSet(Db.Gv);
+            Assert.Equal(1, T.QueryById(sTaskId));
+            return T.GetValueAsDateTime("StartDate");
+        }
     }
 }
