@@ -92,6 +92,47 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 3, 2), StartOf(sTaskId).Date);
         }
 
+        [Fact]
+        public void AnMcpClientWithAKeyListsAndCallsTheTools()
+        {
+            NewProject(Db.Gv, "Alpha");
+            NewProject(Db.Gv, "Beta");
+            string sKey, sError, sRefusal;
+            Assert.True(McpApiKeysSet.IssueKey(Db.Gv, Db.Gv.UserLogin, Db.Gv.UserLogin.sUserId, "test", "", null, out sKey, out sError), sError);
+            McpPersona Persona;
+            Assert.True(McpAuth.Resolve(Db.Gv, sKey, out Persona, out sRefusal), sRefusal);
+            Assert.False(McpAuth.Resolve(Db.Gv, sKey.Substring(0, sKey.Length - 1) + (sKey.EndsWith("a") ? "b" : "a"), out _, out sRefusal));
+
+            int nStatus;
+            string sInit = McpServer.Handle(Persona, "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"initialize\",\"params\":{\"protocolVersion\":\"2025-06-18\",\"capabilities\":{},\"clientInfo\":{\"name\":\"test\",\"version\":\"1\"}}}", out nStatus);
+            Assert.Equal(200, nStatus);
+            Assert.Contains("\"protocolVersion\":\"2025-06-18\"", sInit);
+            string sList = McpServer.Handle(Persona, "{\"jsonrpc\":\"2.0\",\"id\":2,\"method\":\"tools/list\"}", out nStatus);
+            Assert.Contains("\"query\"", sList);
+            string sCall = McpServer.Handle(Persona, "{\"jsonrpc\":\"2.0\",\"id\":3,\"method\":\"tools/call\",\"params\":{\"name\":\"query\",\"arguments\":{\"entity\":\"Projects\",\"metric\":\"count\"}}}", out nStatus);
+            Assert.Equal(200, nStatus);
+            Assert.DoesNotContain("\"isError\":true", sCall);
+            Assert.Contains("{\\\"value\\\":2}", sCall);
+        }
+
+        [Fact]
+        public void AnODataQueryFiltersOrdersAndTakesTheTopProjects()
+        {
+            NewProject(Db.Gv, "Alpha");
+            NewProject(Db.Gv, "Beta");
+            NewProject(Db.Gv, "Gamma");
+            var Qs = new System.Collections.Specialized.NameValueCollection { { "$filter", "ProjectName ne 'Beta'" }, { "$orderby", "ProjectName desc" }, { "$top", "1" }, { "$count", "true" } };
+            ODataQueryOptions O = ModelOData.ParseQueryOptions(Qs);
+            Assert.False(O.HasParseError, O.ParseErrorMessage);
+            System.Data.DataTable All = ModelOData.ApplyOrderBy(ModelOData.ApplyFilter(ODataQueries.ExecuteQuery(ODataQueries.SqlProjects(), Db.Gv.sSQLConnect), O.Filter), O.OrderBy);
+            System.Data.DataTable Page = All.Clone();
+            for (int i = O.Skip; i < All.Rows.Count && i < O.Skip + O.Top; i++) Page.ImportRow(All.Rows[i]);
+            string sJson = ModelOData.ToODataJson(Page, "Projects", O.Count, All.Rows.Count, "http://localhost/odata/$metadata#Projects", null, null);
+            Assert.Contains("\"@odata.count\":2", sJson);
+            Assert.Contains("\"ProjectName\":\"Gamma\"", sJson);
+            Assert.DoesNotContain("Alpha", sJson);
+        }
+
         DateTime StartOf(string sTaskId)
         {
             ProjectTaskSet T = new ProjectTaskSet(Db.Gv);
