@@ -133,6 +133,23 @@ namespace Tests
             Assert.DoesNotContain("Alpha", sJson);
         }
 
+        [Fact]
+        public void AWebhookPayloadCarriesAChangedProject()
+        {
+            string sProjectId = NewProject(Db.Gv, "Alpha");
+            ProjectSet Project = new BaseDataSet(Db.Gv).GetProjectSet(sProjectId, true);
+            Project.SetValue("Name", "Alpha \"2\"");
+            Project.SetStartDateNoUpdate(new DateTime(2026, 3, 2, 8, 0, 0));
+            Project.Update();
+            Project = new BaseDataSet(Db.Gv).GetProjectSet(sProjectId, true);
+            string sJson = WebhookPayload.FromProject(Project, WebhookSubscriptionSet.EVENT_PROJECT_UPDATED);
+            System.Collections.Generic.Dictionary<string, object> P = AiJson.DeserializeObject(sJson);
+            Assert.Equal("project.updated", P["event"]);
+            Assert.Equal(sProjectId, P["ProjectID"]);
+            Assert.Equal("Alpha \"2\"", P["ProjectName"]);
+            Assert.StartsWith("2026-03-02", P["StartDate"].ToString());
+        }
+
         DateTime StartOf(string sTaskId)
         {
             ProjectTaskSet T = new ProjectTaskSet(Db.Gv);

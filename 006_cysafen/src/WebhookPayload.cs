@@ -111,6 +111,13 @@ namespace cysafen
         /// Turns a value into a JSON string literal. Null becomes the bare literal null, while an
         /// empty string becomes "". Receivers see these two cases differently.
         /// </summary>
+        // A column joined from another table (client, type, manager): null where the set was
+        // read from its own table only, as ProjectSet reads a project.
+        private static string Joined(BaseDataSet s, string sColumn)
+        {
+            return s.HasColumn(sColumn) ? s.GetValue(sColumn) : null;
+        }
+
         private static string Js(string s)
         {
             if (s == null) return "null";
@@ -273,15 +280,15 @@ namespace cysafen
             sb.Append(",\"ClientID\":");
             sb.Append(Js(s.GetValue("ClientID")));
             sb.Append(",\"ClientName\":");
-            sb.Append(Js(s.GetValue("ClientName")));
+            sb.Append(Js(Joined(s, "ClientName")));
             sb.Append(",\"ProjectProjectTypeName\":");
-            sb.Append(Js(s.GetValue("ProjectProjectTypeName")));
+            sb.Append(Js(Joined(s, "ProjectProjectTypeName")));
             sb.Append(",\"ManagerUserName\":");
-            sb.Append(Js(s.GetValue("ManagerUserName")));
+            sb.Append(Js(Joined(s, "ManagerUserName")));
             sb.Append(",\"ManagerFullName\":");
-            sb.Append(Js(s.GetValue("ManagerFullName")));
+            sb.Append(Js(Joined(s, "ManagerFullName")));
             sb.Append(",\"ProjectAssemblyLineName\":");
-            sb.Append(Js(s.GetValue("ProjectAssemblyLineName")));
+            sb.Append(Js(Joined(s, "ProjectAssemblyLineName")));
             sb.Append("}");
             return sb.ToString();
         }
