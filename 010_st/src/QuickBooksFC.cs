@@ -129,8 +129,7 @@ namespace st
                     // The CLSID selects the session manager COM class; if it is not registered,
                     // CreateInstance throws, and the caller matches that message text to show the
                     // class-not-registered dialog.
-                    Type QBSessionManagerType = Type.GetTypeFromCLSID(new Guid("51271FB0-43CE-46C0-97E0-F1205E99C594"));
-		            SessionManager = (QBSessionManager)Activator.CreateInstance(QBSessionManagerType);
+		            SessionManager = new QBSessionManager();
                 }
                 catch(Exception e)
                 {
@@ -227,7 +226,7 @@ namespace st
                 TryEndQbSession();
 
                 // Create session manager and msgset
-                SessionManager = (Interop.QBFC16.QBSessionManager)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("51271FB0-43CE-46C0-97E0-F1205E99C594")));
+                SessionManager = new Interop.QBFC16.QBSessionManager();
                 SessionManager.OpenConnection2("", "FenmeNex", ENConnectionType.ctLocalQBDLaunchUI);
                 bQbConnectionOpen = true;
                 SessionManager.BeginSession("", ENOpenMode.omDontCare);
