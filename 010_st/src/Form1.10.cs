@@ -14,7 +14,6 @@ using cysafen;
 using wipdata;
 using bcdata;
 using rptdata;
-using cal;
 
 namespace st
 {

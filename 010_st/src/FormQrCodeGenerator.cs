@@ -286,7 +286,7 @@ namespace st
                 dlg.Filter = "Word Files (*.docx)|*.docx";
                 dlg.DefaultExt = "docx";
                 dlg.FileName = filename;
-                dlg.InitialDirectory = Globals.GetUserDocumentsExportDirectory();
+                dlg.InitialDirectory = cysafen.Globals.GetUserDocumentsExportDirectory();
 
                 if (dlg.ShowDialog(this) != DialogResult.OK)
                 {
