@@ -5,7 +5,7 @@ using System.IO;
 
 namespace st
 {
-    public class QuickBooks
+    public class QuickBooksIIF
     {
         public void ExportTimelogsToIif(DataGridView DataGridView, DataTable GridDataTable, string sPathname)
         {
@@ -17,7 +17,7 @@ namespace st
             {
                 // A cancelled dialog ends the export before anything is written, so no file is
                 // created.
-                if (!QuickBooks.GetCompanyNameAndNumber(out sCompanyName, out sCompanyNum))
+                if (!QuickBooksIIF.GetCompanyNameAndNumber(out sCompanyName, out sCompanyNum))
                 {
                     return;
                 }
