@@ -126,8 +126,8 @@ namespace st
                 // A QuickBooks error occurs if not running when establishing a new session, so force QuickBooks to launch.
                 try
                 {
-                    // The CLSID selects the session manager COM class; if it is not registered,
-                    // CreateInstance throws, and the caller matches that message text to show the
+                    // The interop creates the session manager COM class by its CLSID; if it is not registered,
+                    // this throws, and the caller matches that message text to show the
                     // class-not-registered dialog.
 		            SessionManager = new QBSessionManager();
                 }
