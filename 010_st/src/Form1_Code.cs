@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using static System.Windows.Forms.Ribbon;
-using cal = ical.net;
+using cal;
 using System.Net.Sockets;
 using cysafen;
 using wipdata;
