@@ -1003,7 +1003,7 @@ namespace st
                             // DisplayOptions is created from the stored type name. If that type
                             // cannot be created, any existing options object is kept and filled
                             // from the saved element instead.
-                            object DisplayOptionsObject = Globals.CreateObjectFromTypeWithGlobalVars(sElementValue, Program.GlobalVars);
+                            object DisplayOptionsObject = cysafen.Globals.CreateObjectFromTypeWithGlobalVars(sElementValue, Program.GlobalVars);
                             if (DisplayOptionsObject != null && DisplayOptionsObject is BaseDisplayOptions)
                             {
                                 this.DisplayOptions = (BaseDisplayOptions)DisplayOptionsObject;

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using cal;
 
 using cysafen;
+using AppContext = cysafen.AppContext;
 
 
 namespace st

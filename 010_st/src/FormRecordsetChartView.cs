@@ -9,6 +9,7 @@ using global::cysafen;
 using global::radata;
 using global::rptdata;
 using System.Drawing;
+using TimePeriod = cysafen.TimePeriod;
 
 namespace st
 {
@@ -304,13 +305,13 @@ namespace st
 			// gives daily bars, 60 days weekly, 366 days monthly, and 400 days yearly. The limits
 			// are inclusive, so exactly 32 days is still daily.
 			if (ts.TotalDays <= 32)
-				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Daily;
+				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.DAY;
 			else if (ts.TotalDays <= 64)
-				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Weekly;
+				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.WEEK;
 			else if (ts.TotalDays <= (365 + 1))
-				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Monthly;
+				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.MONTH;
 			else
-				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Yearly;
+				RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.YEAR;
 		}
 
 		//------------------------------------------------------------------------

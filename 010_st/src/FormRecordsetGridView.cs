@@ -980,7 +980,7 @@ namespace st
                     DateTime EndDate = new DateTime();
                     if (Recordset.ParseTimePeriodDates(oGridColumn.sDbColumn, out StartDate, out EndDate))
                     {
-                        if (Globals.SameDay(StartDate, DateTime.Now))
+                        if (cysafen.Globals.SameDay(StartDate, DateTime.Now))
                         {
                             return oDgvColumn.Index;
                         }
@@ -1384,7 +1384,7 @@ namespace st
                 string sNewName = NewEditValue as string;
 
                 string sDbFullColumn = Recordset.GetUnbracketedFullNameColumn();
-                string sColumnCheck = Globals.StripBrackets(GridColumn.sDbColumn);
+                string sColumnCheck = cysafen.Globals.StripBrackets(GridColumn.sDbColumn);
                 if (string.Compare(sDbFullColumn, sColumnCheck, true) == 0 ||
                     GridColumn.sDbColumn == BaseDataSet.COL_NAME ||
                     GridColumn.sDbColumn == "[" + BaseDataSet.COL_NAME + "]")

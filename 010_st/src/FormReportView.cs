@@ -571,9 +571,7 @@ namespace st
 				}
 				switch(DisplayObject.Type)
 				{
-					case DisplayObject.DISPLAYTYPE.LABEL:
-					case DisplayObject.DISPLAYTYPE.TEXTBOX:
-					case DisplayObject.DISPLAYTYPE.TEXTBOXNOLABEL:
+					case DisplayObject.DISPLAYTYPE.TEXT:
 						// extra vertical space for label
 						rObjectInches = new RectangleF(rObjectInches.X, rObjectInches.Y, rObjectInches.Width, (float)(rObjectInches.Height * 2));
 						g.DrawString(DisplayObject.sText, oFont, ForeBrush, rObjectInches, oStringFormat);
@@ -593,7 +591,7 @@ namespace st
 						}
 						g.DrawLine(ForePen, ptPos, ptSize);
 						break;
-					case DisplayObject.DISPLAYTYPE.BOX:
+					case DisplayObject.DISPLAYTYPE.RECT:
 						if(DisplayObject.dRoundRadiusInches == 0)
 						{
 							g.FillRectangle(DisplayObject.bSelected ? SelectedFillBrush : BackBrush,
@@ -628,7 +626,7 @@ namespace st
 					case DisplayObject.DISPLAYTYPE.IMAGE:
 						DrawRptImage(g, DisplayObject, rObjectInches, ForePen, ForeBrush, BackBrush, SelectedFillBrush);
 						break;
-					case DisplayObject.DISPLAYTYPE.TABLEHEADER:
+					case DisplayObject.DISPLAYTYPE.SECTIONHDR:
 						RectangleF rHeader = new RectangleF(ptPos.X,
 							ptPos.Y,
 							(float)DisplayObject.dWidthInches,
@@ -642,7 +640,7 @@ namespace st
 						g.FillRectangle(Brushes.LightGray, rLabel);
 						g.DrawString(DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
 						break;
-					case DisplayObject.DISPLAYTYPE.TABLEFOOTER:
+					case DisplayObject.DISPLAYTYPE.SECTIONFTR:
 						RectangleF rFooter = new RectangleF(ptPos.X, ptPos.Y, (float)DisplayObject.dWidthInches, (float)DisplayObject.dHeightInches);
 						g.FillRectangle(DisplayObject.bSelected ? SelectedFillBrush : ForeBrush, rFooter);
 						rLabel = new RectangleF((float)(PrintableAreaInches.Right - 2), (float)(rFooter.Top - 0.1f),
@@ -650,8 +648,8 @@ namespace st
 						g.FillRectangle(Brushes.LightGray, rLabel);
 						g.DrawString(DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
 						break;
-					case DisplayObject.DISPLAYTYPE.GROUPBREAKHEADER:
-					case DisplayObject.DISPLAYTYPE.GROUPBREAKFOOTER:
+					case DisplayObject.DISPLAYTYPE.SECTIONDETAILTOP:
+					case DisplayObject.DISPLAYTYPE.SECTIONDETAILBOT:
 						RectangleF rGroupBreak = new RectangleF(ptPos.X, ptPos.Y, (float)DisplayObject.dWidthInches, (float)DisplayObject.dHeightInches);
 						// Group-break bands use a darker variant of the foreground colour, to tell
 						// them apart from table bands.
@@ -668,7 +666,7 @@ namespace st
 					case DisplayObject.DISPLAYTYPE.CHART:
 						DrawRptChart(g, DisplayObject, rObjectInches, ForePen, ForeBrush, BackBrush, SelectedFillBrush);
 						break;
-					case DisplayObject.DISPLAYTYPE.DBGRID:
+					case DisplayObject.DISPLAYTYPE.GRID:
 						DrawRptGrid(g, DisplayObject, rObjectInches, ForePen, ForeBrush, BackBrush, SelectedFillBrush);
 						break;
 					default:
@@ -1992,10 +1990,10 @@ namespace st
 				DisplayObject DisplayObject = DisplayObjects[n];
 				// Only section bands (table and group-break headers and footers) are accepted as
 				// drop targets. Their hit area is the band plus the section height it introduces.
-				if((rptdata.DisplayObject.DISPLAYTYPE.TABLEHEADER == DisplayObject.Type) ||
-					(rptdata.DisplayObject.DISPLAYTYPE.TABLEFOOTER == DisplayObject.Type) ||
-					(rptdata.DisplayObject.DISPLAYTYPE.GROUPBREAKHEADER == DisplayObject.Type) ||
-					(rptdata.DisplayObject.DISPLAYTYPE.GROUPBREAKFOOTER == DisplayObject.Type))
+				if((rptdata.DisplayObject.DISPLAYTYPE.SECTIONHDR == DisplayObject.Type) ||
+					(rptdata.DisplayObject.DISPLAYTYPE.SECTIONFTR == DisplayObject.Type) ||
+					(rptdata.DisplayObject.DISPLAYTYPE.SECTIONDETAILTOP == DisplayObject.Type) ||
+					(rptdata.DisplayObject.DISPLAYTYPE.SECTIONDETAILBOT == DisplayObject.Type))
 				{
 					if(DisplayObject.Section != null)
 					{
@@ -2005,7 +2003,7 @@ namespace st
 						int nTopPixels = (int)(rSectionInches.Y * dDpiY * dZoom);
 						int nWidthPixels = (int)(rSectionInches.Width * dDpiX * dZoom);
 						int nHeightPixels = (int)((rSectionInches.Height + DisplayObject.Section.dHeightInches) * dDpiY * dZoom);
-						if(rptdata.DisplayObject.DISPLAYTYPE.TABLEFOOTER == DisplayObject.Type)
+						if(rptdata.DisplayObject.DISPLAYTYPE.SECTIONFTR == DisplayObject.Type)
 						{
 							// A footer band sits below its section, so its hit area starts one
 							// section height higher, covering the rows above it.

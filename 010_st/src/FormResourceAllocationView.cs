@@ -587,23 +587,23 @@ namespace st
             // TIMEPERIOD_AUTO is -1 in order to not overlap the VIEWTYPE enums
             if ((int)RaData.nTimePeriod == -1)
             {
-                RaData.nTimePeriod = radata.RaData.TIMEPERIOD.TIMEPERIOD_MONTH;
+                RaData.nTimePeriod = radata.RaData.TIMEPERIOD.MONTH;
                 TimeSpan ts = RaData.QueryEnd - RaData.QueryStart;
                 if (ts.TotalDays <= 32)
                 {
-                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.TIMEPERIOD_DAY;
+                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.DAY;
                 }
                 else if (ts.TotalDays <= 64)
                 {
-                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.TIMEPERIOD_TWOWEEK;
+                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.WEEK;
                 }
                 else if (ts.TotalDays <= 366)
                 {
-                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.TIMEPERIOD_MONTH;
+                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.MONTH;
                 }
                 else if (ts.TotalDays > 366)
                 {
-                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.TIMEPERIOD_YEAR;
+                    RaData.nTimePeriod = radata.RaData.TIMEPERIOD.YEAR;
                 }
             }
         }

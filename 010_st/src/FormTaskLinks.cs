@@ -22,6 +22,7 @@ using System.Windows.Forms.VisualStyles;
 using System.Security.Cryptography;
 using System.Linq.Expressions;
 using System.Security.Principal;
+using Color = System.Drawing.Color;
 
 namespace st
 {

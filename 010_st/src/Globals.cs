@@ -18,11 +18,19 @@ using Microsoft.Win32;
 using cysafen;
 using System.Security.Principal;
 using System.Windows.Forms.Design;
+using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
+using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 
 namespace st
 	{
 	class Globals
 		{
+		/// <summary>Mixes colour a toward b by t (0 gives a, 1 gives b).</summary>
+		public static Color Blend(Color a, Color b, double t)
+		{
+			t = Math.Max(0.0, Math.Min(1.0, t));
+			return Color.FromArgb((int)(a.A + (b.A - a.A) * t), (int)(a.R + (b.R - a.R) * t), (int)(a.G + (b.G - a.G) * t), (int)(a.B + (b.B - a.B) * t));
+		}
 		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
 		public static extern int GetScrollPos(IntPtr hWnd, int nBar);
 		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -1767,7 +1775,7 @@ namespace st
 				 }
 				else
 				 {
-					DialogResult drClick = MessageBox.Show(Prompt.sPrompt, Prompt.sTitle, Prompt.MbButtons, Prompt.MbIcon);
+					DialogResult drClick = MessageBox.Show(Prompt.sPrompt, Prompt.sTitle, (MessageBoxButtons)Prompt.MbButtons, Prompt.MbIcon);
 					if(Prompt.bCancelOperation)
 						drClick = DialogResult.Cancel;
 					if(drClick == DialogResult.Yes || drClick == DialogResult.OK)
