@@ -177,7 +177,7 @@ namespace st
 
             // Entry forms get only the close and refresh commands. Duplicate, rename and
             // save-layout entries are shown only for other content types.
-            if (this.sContentDescription != BaseDataSet.CONTENTTYPE.ENTRYFORM.ToString())
+            if (this.sContentDescription != "ENTRYFORM" /* no CONTENTTYPE names entry forms */)
             {
                 DocumentTabContextMenuStrip.Items.Add(new ToolStripMenuItem("Duplicate Tab", null, (s, args) =>
                 {

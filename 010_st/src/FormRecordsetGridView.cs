@@ -228,7 +228,7 @@ namespace st
 
                 // The mini resource-allocation content type needs its extra row inserted into the
                 // table before the discovery check below counts rows.
-                if (sContentDescription == BaseDataSet.CONTENTTYPE.MiniResAllocRowHandler.ToString())
+                if (sContentDescription == "MiniResAllocRowHandler" /* no CONTENTTYPE names it */)
                 {
                     radata.MiniResAllocRowBuilder.InsertRow(GridDataTable, RecordsetGridDisplayOptions, Recordset.GlobalVars);
                 }
@@ -2646,7 +2646,7 @@ namespace st
             // IIF export supports only time logs and expenses. Other record types get a warning.
             if (sFilterType.ToLower().Contains("iif"))
             {
-                QuickBooksIIF QuickBooksIIF = new QuickBooksIIF();
+                QuickBooks QuickBooksIIF = new QuickBooks();
 
                 string sWhat = this.Recordset.sDisplayNamePlural;
                 if (string.IsNullOrEmpty(sWhat)) {           sWhat = this.Recordset.sDisplayName; }
