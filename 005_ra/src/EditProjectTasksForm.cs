@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
 using cysafen;
+using st;
 
 namespace ra
 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using cysafen;
+using st;
 
 namespace wip
 {
@@ -36,6 +37,25 @@ namespace wip
 			GanttScale.DrawGridLines(e);
 			e.Graphics.SetClip(e.ClipBounds);
 			e.Handled = true;
+		}
+
+		/// <summary>
+		/// Draws the mini-map row's chrome buttons again after the grid's own painting (which may
+		/// have drawn grid lines over them).
+		/// </summary>
+		public void DrawMiniMapChromeOverlay(Graphics g)
+		{
+			if (DataGridView == null || GanttColumnIndex < 0 || GanttColumnIndex >= DataGridView.ColumnCount)
+				return;
+			int nRow = FindMiniMapRow();
+			if (nRow < 0)
+				return;
+			Rectangle r = GetMiniMapCellBounds(nRow);
+			if (r.Width <= 0 || r.Height <= 0)
+				return;
+			g.SetClip(r);
+			MiniMapChrome.Draw(g, r, false, FrozenRowColors.TEXT, FrozenRowColors.BG, DataGridView.Font.FontFamily);
+			g.ResetClip();
 		}
 
 		void DrawSummaryGanttCell(DateTime dStart, DateTime dFinish, int nPercComplete, DataGridViewCellPaintingEventArgs e)
