@@ -2646,7 +2646,7 @@ namespace st
             // IIF export supports only time logs and expenses. Other record types get a warning.
             if (sFilterType.ToLower().Contains("iif"))
             {
-                QuickBooks QuickBooksIIF = new QuickBooks();
+                QuickBooksIIF QuickBooksIIF = new QuickBooksIIF();
 
                 string sWhat = this.Recordset.sDisplayNamePlural;
                 if (string.IsNullOrEmpty(sWhat)) {           sWhat = this.Recordset.sDisplayName; }

@@ -6,11 +6,24 @@ using cysafen;
 namespace st
 {
 	/// <summary>
-	/// The assistants: the new-project wizard (name and description, dates, then its tasks one a
-	/// line; Finish creates the project and its tasks) and the note shown to an administrator
-	/// after a barcode scan that matched nothing.
+	/// The assistants the program opens. This part holds the new-project wizard (name and
+	/// description, dates, then its tasks one a line; Finish creates the project and its tasks).
 	/// </summary>
-	public class FormAssistant : Form
+	public static partial class FormAssistant
+	{
+		/// <summary>Runs the new-project wizard and rebuilds the active view when it is finished.</summary>
+		public static void ShowProjectAssistant()
+		{
+			using (ProjectAssistantForm Form = new ProjectAssistantForm())
+			{
+				if (Form.ShowDialog() == DialogResult.OK && Form.NewProject != null && Form1.MainForm != null)
+					Form1.MainForm.Rebuild(true);
+			}
+		}
+	}
+
+	/// <summary>The new-project wizard's three pages.</summary>
+	public class ProjectAssistantForm : Form
 	{
 		private readonly Panel[] Pages;
 		private int nPage;
@@ -23,7 +36,7 @@ namespace st
 		private readonly TextBox TasksTextBox = new TextBox();
 		public ProjectSet NewProject;
 
-		public FormAssistant()
+		public ProjectAssistantForm()
 		{
 			Text = "Project Assistant";
 			FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -143,31 +156,6 @@ namespace st
 				Task.SetFinishDateNoUpdate(FinishPicker.Value.Date);
 				Task.Update();
 			}
-		}
-
-		/// <summary>Runs the new-project wizard and rebuilds the active view when it is finished.</summary>
-		public static void ShowProjectAssistant()
-		{
-			using (FormAssistant Form = new FormAssistant())
-			{
-				if (Form.ShowDialog() == DialogResult.OK && Form.NewProject != null && Form1.MainForm != null)
-					Form1.MainForm.Rebuild(true);
-			}
-		}
-
-		/// <summary>
-		/// Tells an administrator that a scan matched no record and what a barcode needs to be
-		/// recognized: a record (user, project, task, inventory item...) whose barcode is this text.
-		/// The scan text is put on the clipboard for pasting into that record.
-		/// </summary>
-		public static void ShowUnrecognizedScanAssistant(string sUnrecognizedScan)
-		{
-			string sMessage = "The last scan matched no record:\r\n\r\n" + sUnrecognizedScan + "\r\n\r\n" +
-				"To have it recognized, enter this text as the barcode of a user, project, task or inventory item.\r\n\r\n" +
-				"Copy the scan to the clipboard?";
-			if (MessageBox.Show(sMessage, "Unrecognized Scan", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes
-				&& !string.IsNullOrEmpty(sUnrecognizedScan))
-				Clipboard.SetText(sUnrecognizedScan);
 		}
 	}
 }
