@@ -25,6 +25,11 @@ namespace st
 	{
 	class Globals
 		{
+		/// <summary>The user's FenmeNex documents folder (cysafen's).</summary>
+		public static string GetUserDocumentsStDirectory(bool bCreate = true)
+		{
+			return cysafen.Globals.GetUserDocumentsStDirectory(bCreate);
+		}
 		/// <summary>Mixes colour a toward b by t (0 gives a, 1 gives b).</summary>
 		public static Color Blend(Color a, Color b, double t)
 		{
@@ -1342,7 +1347,7 @@ namespace st
 
 			return sChecked;
 		 }
-		public static void AddToTreeView(TreeView Tree, TreeNodeCollection Nodes, List<TreeListItem> TreeListItems, TreeListItem Parent)
+		public static void AddToTreeView(TreeView Tree, TreeNodeCollection Nodes, List<TreeListItem> TreeListItems, TreeListItem Parent = null)
 		 {
 			foreach(TreeListItem TreeListItem in TreeListItems)
 			 {

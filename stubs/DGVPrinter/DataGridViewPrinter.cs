@@ -173,3 +173,11 @@ namespace DGVPrinterHelper
 	{
 	}
 }
+
+/// <summary>
+/// The library's arguments of its owner-draw cell event; st.exe names the type in an event
+/// handler delegate and reads none of its members.
+/// </summary>
+public class DGVCellDrawingEventArgs : EventArgs
+{
+}
