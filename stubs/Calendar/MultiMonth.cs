@@ -51,8 +51,13 @@ namespace cal
 		/// <summary>Shows the weeks from the one holding start to the one holding end.</summary>
 		public void SetViewRange(DateTime start, DateTime end)
 		{
+			// an open range (dates at the type's limits) shows from three months back, at most five years
+			if (start.Year < 1900)
+				start = DateTime.Today.AddMonths(-3);
 			if (end < start)
 				end = start;
+			if (end > start.AddYears(5))
+				end = start.AddYears(5);
 			viewStart = start.Date.AddDays(-(int)start.DayOfWeek);
 			weeks = (int)((end.Date - viewStart).TotalDays / 7) + 1;
 			UpdateScrollSize();
