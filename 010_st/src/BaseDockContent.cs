@@ -177,7 +177,7 @@ namespace st
 
             // Entry forms get only the close and refresh commands. Duplicate, rename and
             // save-layout entries are shown only for other content types.
-            if (this.sContentDescription != BaseDataSet.CONTENTTYPE.ENTRYFORM.ToString())
+            if (this.sContentDescription != "ENTRYFORM" /* no CONTENTTYPE names entry forms */)
             {
                 DocumentTabContextMenuStrip.Items.Add(new ToolStripMenuItem("Duplicate Tab", null, (s, args) =>
                 {
@@ -1003,7 +1003,7 @@ namespace st
                             // DisplayOptions is created from the stored type name. If that type
                             // cannot be created, any existing options object is kept and filled
                             // from the saved element instead.
-                            object DisplayOptionsObject = Globals.CreateObjectFromTypeWithGlobalVars(sElementValue, Program.GlobalVars);
+                            object DisplayOptionsObject = cysafen.Globals.CreateObjectFromTypeWithGlobalVars(sElementValue, Program.GlobalVars);
                             if (DisplayOptionsObject != null && DisplayOptionsObject is BaseDisplayOptions)
                             {
                                 this.DisplayOptions = (BaseDisplayOptions)DisplayOptionsObject;

@@ -228,7 +228,7 @@ namespace st
 
                 // The mini resource-allocation content type needs its extra row inserted into the
                 // table before the discovery check below counts rows.
-                if (sContentDescription == BaseDataSet.CONTENTTYPE.MiniResAllocRowHandler.ToString())
+                if (sContentDescription == "MiniResAllocRowHandler" /* no CONTENTTYPE names it */)
                 {
                     radata.MiniResAllocRowBuilder.InsertRow(GridDataTable, RecordsetGridDisplayOptions, Recordset.GlobalVars);
                 }
@@ -980,7 +980,7 @@ namespace st
                     DateTime EndDate = new DateTime();
                     if (Recordset.ParseTimePeriodDates(oGridColumn.sDbColumn, out StartDate, out EndDate))
                     {
-                        if (Globals.SameDay(StartDate, DateTime.Now))
+                        if (cysafen.Globals.SameDay(StartDate, DateTime.Now))
                         {
                             return oDgvColumn.Index;
                         }
@@ -1384,7 +1384,7 @@ namespace st
                 string sNewName = NewEditValue as string;
 
                 string sDbFullColumn = Recordset.GetUnbracketedFullNameColumn();
-                string sColumnCheck = Globals.StripBrackets(GridColumn.sDbColumn);
+                string sColumnCheck = cysafen.Globals.StripBrackets(GridColumn.sDbColumn);
                 if (string.Compare(sDbFullColumn, sColumnCheck, true) == 0 ||
                     GridColumn.sDbColumn == BaseDataSet.COL_NAME ||
                     GridColumn.sDbColumn == "[" + BaseDataSet.COL_NAME + "]")
