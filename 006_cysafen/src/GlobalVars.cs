@@ -257,6 +257,7 @@ namespace cysafen
         // subscription
         public bool bSubscriptionVerifiedAtServer = false;
         public bool bSubscriptionVerifyFailedAtServer = false;
+        public bool adban = false;                     // sent with the login reply; nothing here sets or reads it
         public bool bSubscriptionConnectedToServer = false;
         public int nSubscriptionUserCountVerifiedAtServer = 0;
 

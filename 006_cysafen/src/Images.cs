@@ -18,6 +18,7 @@ namespace cysafen
 			new ConcurrentDictionary<string, string>();
 
 		public static string IMAGEPREFIX = "cysafen.images.";
+		public const int EIGHTPIXELS = 8;
 		public static string RECORD_TIMELOG_ENABLED = "cysafen.images.enabled.time@16px.png";
 		public static string RECORD_TIMELOG_DISABLED = "cysafen.images.disabled.time@16px.png";
 		public static string RECORD_EXPENSE_ENABLED = "cysafen.images.enabled.money-banknote-filled@16px.png";

@@ -13,7 +13,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
-using static rptdata.RptViewerDataSet;
+using Color = System.Drawing.Color;
 using static cysafen.BaseDataSet;
 using static cysafen.TaskLinkSet;
 
@@ -338,7 +338,7 @@ namespace FenmeNex_Web.Controllers
 			{
 				CheckReestablishDatabaseConnectionAndSession();
 
-				List<cysafen.MenuCmdItem> MenuItems = cysafen.BaseDataSet.GetFolderEditorContextMenu(SelectedFolder);
+				List<cysafen.MenuCmdItem> MenuItems = GetFolderEditorContextMenu(SelectedFolder);
 				string JsonMenuString = BuildJsonStringFromMenuItems(MenuItems);
 
 				// Success.

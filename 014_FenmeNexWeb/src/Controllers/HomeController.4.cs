@@ -407,7 +407,7 @@ namespace FenmeNex_Web.Controllers
                     modelReport.SettingsJsonString = SettingsJsonString;
 
                 }
-                if (ContentType == BaseDataSet.CONTENTTYPE.CodeEditor.ToString())
+                if (ContentType == "CodeEditor")
                 {
                     // Code editor content is only loaded, never saved.
                     return Json(new { success = true, message = "This content cannot be saved: " + ContentType }, JsonRequestBehavior.AllowGet);

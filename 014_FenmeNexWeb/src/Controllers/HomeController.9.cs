@@ -277,7 +277,7 @@ namespace FenmeNex_Web.Controllers
 				foreach ( ST.TreeListItem item in TaskList )
 				{
 					string ReferenceTaskId = item.ValueText;
-					ST.MenuCmdItem ListItem = new ST.MenuCmdItem( item, "OnProjectTaskAddLink", new { ProjectTaskId }, new { ReferenceTaskId }, new { bPredecessorSection } );
+					ST.MenuCmdItem ListItem = new ST.MenuCmdItem( item, "OnProjectTaskAddLink", new object[] { new { ProjectTaskId }, new { ReferenceTaskId }, new { bPredecessorSection } } );
 					MenuItems.Add( ListItem );
 				}
 

@@ -592,12 +592,12 @@ namespace FenmeNex_Web.Controllers
                     BaseDataSet Recordset = new BaseDataSet(GlblVars).CreateRecordSetFromTable(TableName);
                     if (Recordset != null)
                     {
-                        Items = Recordset.GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset);
+                        Items = Recordset.GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset, null);
                     }
                     else if (TableName != null && TableName.ToUpper()=="TIMESHEET")
                     {
                         ProjectTaskSet TempRecordset = new ProjectTaskSet(GlblVars);
-                        Items = ((BaseDataSet)TempRecordset).GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset);
+                        Items = ((BaseDataSet)TempRecordset).GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset, null);
                     }
                     else
                     {

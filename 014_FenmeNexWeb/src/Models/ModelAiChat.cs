@@ -101,7 +101,7 @@ namespace FenmeNex_Web.Models
       {
         if (AiChatLog == null)
           return false;
-        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.SHORT_SUMMARY;
+        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.ShortSummary;
       }
     }
     /// <summary>
@@ -113,7 +113,7 @@ namespace FenmeNex_Web.Models
       {
         if (AiChatLog == null)
           return false;
-        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.DETAILED_SUMMARY;
+        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.DetailedSummary;
       }
     }
     /// <summary>
@@ -125,7 +125,7 @@ namespace FenmeNex_Web.Models
       {
         if (AiChatLog == null)
           return false;
-        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.RAW_TEXT;
+        return AiChatLog.AiChatReplyDisplayType == AiChatReplyDisplayType.RawText;
       }
     }
 
@@ -220,7 +220,7 @@ namespace FenmeNex_Web.Models
         }
 
         //Initial message to AI: Initialize and hello message
-        string? resp = await AiModelSet.TryBeginChat(null).ConfigureAwait(false);
+        string? resp = await AiModelSet.TryBeginChatRetired(null).ConfigureAwait(false);
         if (!string.IsNullOrEmpty(resp))
         {
           AiChatReply reply = AiChatReply.Parse(resp);
@@ -279,7 +279,7 @@ namespace FenmeNex_Web.Models
         if (bAddChatTextToLog)
           AiModelSet.AddToChatLog(AiChatText, "You");
 
-        string? sResponse = await AiModelSet.SendChatMessage(AiChatText, bClearMessagesAndBuildFromStart, null).ConfigureAwait(false);
+        string? sResponse = await AiModelSet.SendChatMessageRetired(AiChatText, bClearMessagesAndBuildFromStart, null).ConfigureAwait(false);
         if (!string.IsNullOrEmpty(sResponse))
         {
           AiChatReply reply = AiChatReply.Parse(sResponse);
@@ -357,11 +357,11 @@ namespace FenmeNex_Web.Models
       else
       {
         //New approach: use AiChat.HtmlCode instead of msg.
-        AiChatReplyDisplayType eType = AiModelSet.AiChatLog?.AiChatReplyDisplayType ?? AiChatReplyDisplayType.SHORT_SUMMARY;
+        AiChatReplyDisplayType eType = AiModelSet.AiChatLog?.AiChatReplyDisplayType ?? AiChatReplyDisplayType.ShortSummary;
         foreach (var reply in AiModelSet.AiChatLog.AiChatReplies)
         {
           // 1. Try RawText first if available
-          string textToShow = reply.GetTextByDisplayType(AiChatReplyDisplayType.RAW_TEXT).Trim();
+          string textToShow = reply.GetTextByDisplayType(AiChatReplyDisplayType.RawText).Trim();
           if (string.IsNullOrEmpty(textToShow))
             textToShow = reply.GetTextByDisplayType(eType).Trim();
 
@@ -394,7 +394,7 @@ namespace FenmeNex_Web.Models
       SessionData.SaveAiChatRecordIdsToSession(sAiChatSessionId, "");
 
       //Build JSON from project
-      string? sJson = AiModelSet.BuildJsonFromProjectForAi(NewProjectSet, out string? sBuildError);
+      string? sJson = AiModelSet.BuildJsonFromProjectForAiRetired(NewProjectSet, out string? sBuildError);
 
       string sAnalyzeNewProjectPrompt = "Give me a summary of project.";
       string sChatLogText = sAnalyzeNewProjectPrompt + " " + sSelectedRecordName;
@@ -528,11 +528,11 @@ namespace FenmeNex_Web.Models
       //Add an app message to chat log and to history. The project was already updated, but the JSON isn't included in exiting chat log history by default on subsequent chats.
       string? sBuildError = "";
       // projectSet may still be null here if the summary had no project id.
-      string? sJson = AiModelSet.BuildJsonFromProjectForAi(projectSet, out sBuildError);
+      string? sJson = AiModelSet.BuildJsonFromProjectForAiRetired(projectSet, out sBuildError);
       if (!string.IsNullOrEmpty(sJson))
       {
         string sMsg = "Updated project state:\r\n\r\n" + sJson;
-        AiModelSet.AddUserMessageToHistory(sMsg);
+        AiModelSet.AddUserMessageToHistoryRetired(sMsg);
       }
 
       return bSuccessful;
@@ -553,7 +553,7 @@ namespace FenmeNex_Web.Models
       SessionData.SaveAiChatSelectedRecordIdToSession(sAiChatSessionId, "");
 
       //Build JSON from records
-      string? sJson = AiModelSet.BuildJsonFromRecordIdsForAi(sRecordIds, out string? sBuildError);
+      string? sJson = AiModelSet.BuildJsonFromRecordIdsForAiRetired(sRecordIds, out string? sBuildError);
 
       string sAnalyzeNewProjectPrompt = "Give me a summary of these items.";
       // sSelectedRecordName is not cleared here, so the logged text may end with an earlier
@@ -629,11 +629,11 @@ namespace FenmeNex_Web.Models
       string? sBuildError = "";
       // The JSON is rebuilt from the same ids after the apply so the AI history shows the state
       // after it was saved.
-      string? sJson = AiModelSet.BuildJsonFromRecordIdsForAi(sRecordIds, out sBuildError);
+      string? sJson = AiModelSet.BuildJsonFromRecordIdsForAiRetired(sRecordIds, out sBuildError);
       if (!string.IsNullOrEmpty(sJson))
       {
         string sMsg = "Updated project state:\r\n\r\n" + sJson;
-        AiModelSet.AddUserMessageToHistory(sMsg);
+        AiModelSet.AddUserMessageToHistoryRetired(sMsg);
       }
 
       return bSuccessful;

@@ -229,7 +229,7 @@ namespace FenmeNex_Web.Models
                     ObjectDescriptionLabel = Item.sDisplayDesc;
                     ObjectImageButtonBase64UrlString = Images.GetBase64UrlString(Images.GetImageByPreferredSizeStatic(Images.WIPJOBS, 256));
 
-                    WipData.WIP_GROUP eWipGroup = WipData.WIP_GROUP.collections; // parse the group id
+                    WipData.WIP_GROUP eWipGroup = WipData.WIP_GROUP.WIP_GROUP_PROJ; // parse the group id
                     Enum.TryParse(ContentType, out eWipGroup);
 
                     WipItem TestItem = SessionData.FindWipItemById(SelectedRecordId, eWipGroup);
@@ -1243,8 +1243,8 @@ namespace FenmeNex_Web.Models
         {
             try
             {
-                bool bInvalidView = SelectedDataType == BaseDataSet.CONTENTTYPE.CONTENT_ORG_CHART.ToString() || 
-                    SelectedDataType == BaseDataSet.CONTENTTYPE.CONTENT_HTML_PAGE.ToString();
+                bool bInvalidView = SelectedDataType == "CONTENT_ORG_CHART" || 
+                    SelectedDataType == "CONTENT_HTML_PAGE";
 
                 TreeGridModel = new TreeGridModel();
 

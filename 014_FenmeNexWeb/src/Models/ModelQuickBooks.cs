@@ -31,6 +31,7 @@ using cysafen;
 using System.ComponentModel.Design;
 using System.ComponentModel;
 using System.Data;
+using Globals = cysafen.Globals;
 
 namespace FenmeNex_Web.Models
 {

@@ -221,22 +221,22 @@ namespace FenmeNex_Web.Models
             if (timediff.TotalDays <= 32)
             {
                 // up to a month: use days
-                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Days;
+                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.DAY;
             }
             else if (timediff.TotalDays <= 64)
             {
                 // up to two months: use weeks
-                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Weeks;
+                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.WEEK;
             }
             else if (timediff.TotalDays <= 366)
             {
                 // up to a year: use months
-                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.Months;
+                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.MONTH;
             }
             else
             {
                 // more than a year: use years
-                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.FullYears;
+                RecordSetChartBuilder.nTimePeriod = RecordSetChartBuilder.TIMEPERIOD.YEAR;
             }
             return;
         }

@@ -745,7 +745,9 @@ namespace FenmeNex_Web.Models
             }
             else if (ExportFileExt == "mpp")
             {
-                bResult = new DataTableExporter(GlobalVars).ExportToMpp(GlobalVars, GridDataTable, ref ExportData, ref sExportResults, ref sExportError);
+                string sMppPathname = System.IO.Path.Combine(cysafen.Globals.GetTempDirectory("ST Export Files"), Guid.NewGuid().ToString().ToUpper() + ".mpp");
+                bResult = new MsProject(GlobalVars).ExportDataTable(GridDataTable, sMppPathname, out sExportResults, out sExportError);
+                if (bResult) ExportData = System.IO.File.ReadAllBytes(sMppPathname);
             }
 
 

@@ -130,7 +130,7 @@ namespace FenmeNex_Web.Models
 
             RaData.nViewType = ViewType;
             RaData.nTimePeriod = (RaData.TIMEPERIOD)DisplayOptions2.nTimePeriod;
-            if (RaData.nTimePeriod == RaData.TIMEPERIOD.HIDE_ROW)
+            if (RaData.nTimePeriod == RaData.TIMEPERIOD.NONE)
             {
                 RaData.nTimePeriod = RaData.TIMEPERIOD.MONTH;
                 TimeSpan ts = RaData.QueryEnd - RaData.QueryStart;      // set time period based on chart x-axis length

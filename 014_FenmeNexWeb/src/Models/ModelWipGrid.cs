@@ -417,7 +417,7 @@ namespace FenmeNex_Web.Models
             // Get the global vars
             GlobalVars gv = SessionData.GetStGlobalVarsFromSession();
 
-            ViewType = WipData.WIP_GROUP.Hierarchy;
+            ViewType = WipData.WIP_GROUP.WIP_GROUP_PROJ;
 
             ContentType = ContentType.Replace("RA_", ""); // This is because we use RA_ throughout the editing page
 
@@ -433,7 +433,7 @@ namespace FenmeNex_Web.Models
             }
             else
             {
-                ViewType = WipData.WIP_GROUP.Hierarchy;
+                ViewType = WipData.WIP_GROUP.WIP_GROUP_PROJ;
 
                 Enum.TryParse(ContentType, out ViewType);
             }

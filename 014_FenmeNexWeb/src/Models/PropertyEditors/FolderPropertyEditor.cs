@@ -37,7 +37,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             BaseDataSet baseDataSet = new BaseDataSet(GlobalVars).GetGlobalRecordSet(SelectedTable, true);
             if (baseDataSet != null)
             {
-                TreeListItems = baseDataSet.GetFolderHierarchyList(true, true);
+                TreeListItems = BaseDataSet.BuildHierarchyFromFlatList(baseDataSet.GetFolderList(true, true));
             }
 
             int nTotalItems = TreeListItem.GetTotalItems(TreeListItems);
