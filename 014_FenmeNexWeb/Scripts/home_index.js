@@ -23,6 +23,25 @@ function LoadInto(id, action, args) {
     return Get(action, args).then(function (r) { return r.text(); }).then(function (h) { SetHtml(document.getElementById(id), h); });
 }
 
+// on load: a database older than the program (or a new, empty one) is brought up to date table by table
+// (AjaxNextValidateDatabaseColumn) before anyone logs in
+function CheckDatabase() {
+    var btn = document.getElementById('loginbutton'); btn.disabled = true;
+    function Next(restart) {
+        return GetJson('AjaxNextValidateDatabaseColumn', { RestartValidation: restart }).then(function (r) {
+            if (!r.success) { Status('Database: ' + r.error); return; }
+            Status('Updating the database: ' + r.Percent + '%');
+            return r.Done ? Done() : Next(false);
+        });
+    }
+    function Done() { Status(''); btn.disabled = false; }
+    return GetJson('AjaxGetDatabaseConnectionStatus', {}).then(function (r) {
+        if (!r.connectionSuccess) { Status('No database: ' + (r.retryError || '')); return; }
+        return (!(r.new_dbVersion > 0) || r.new_exeVersion > r.new_dbVersion) ? Next(true) : Done();
+    }).catch(function (e) { Status('Database check failed: ' + e); });
+}
+document.addEventListener('DOMContentLoaded', CheckDatabase);
+
 function Login() {
     var u = document.getElementById('username').value, p = document.getElementById('password').value;
     var err = document.getElementById('loginerror'); err.textContent = '';

@@ -69,7 +69,7 @@ namespace cysafen
 		// ----- GlobalVars, database connection, app size
 		public static GlobalVars GetStGlobalVarsFromSession()
 		{
-			return GetOrCreate("StGlobalVars", () => new GlobalVars() { bWebInterface = true });
+			return GetOrCreate("StGlobalVars", () => { GlobalVars gv = new GlobalVars() { bWebInterface = true }; gv.UserLogin = new UserLogin(gv); return gv; });
 		}
 
 		public static void SaveStGlobalVarsToSession(GlobalVars GlobalVars) { Set("StGlobalVars", GlobalVars); }
