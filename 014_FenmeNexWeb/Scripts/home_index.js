@@ -68,7 +68,13 @@ function LoadHome() {
     CurrentContentType = '';
     document.getElementById('filterpanel').innerHTML = '';
     document.getElementById('propertypanel').innerHTML = '';
-    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: 'HOMEALLVIEWS' });
+    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: 'HOMEALLVIEWS' }).then(function () {
+        // an icon's onclick names the program's Show...() function: each opens the icon's content
+        Array.prototype.forEach.call(document.querySelectorAll('#content [data-stcontent][onclick]'), function (b) {
+            var fn = b.getAttribute('onclick').replace(/\(.*$/, '').trim(), ct = b.getAttribute('data-stcontent');
+            if (fn && typeof window[fn] !== 'function') window[fn] = function () { return LoadContent(ct); };
+        });
+    });
 }
 
 // a home icon (data-stcontent) opens its content
