@@ -24,6 +24,8 @@ namespace Infragistics.Web.Mvc
 		public MvcHtmlString TreeGrid(TreeGridModel model) => new MvcHtmlString(Render(model));
 
 		static readonly Regex Field = new Regex(@"\$\{([^}]+)\}");
+		// a template's {{if value == 'text' }} ... {{else}} ... {{/if}} (not nested), after its ${field}s are filled in
+		static readonly Regex If = new Regex(@"\{\{if\s+(.*?)\s*==\s*'(.*?)'\s*\}\}(.*?)(?:\{\{else\}\}(.*?))?\{\{/if\}\}", RegexOptions.Singleline);
 
 		static string Attr(string s) => HttpUtility.HtmlAttributeEncode(s ?? "");
 
@@ -36,11 +38,12 @@ namespace Infragistics.Web.Mvc
 
 		static string Text(object v) => v == null ? "" : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm") : Convert.ToString(v);
 
-		/// <summary>One cell's inner HTML: the column's template with ${field} encoded, else the value as the grid gives it.</summary>
+		/// <summary>One cell's inner HTML: the column's template with ${field} encoded and {{if}} resolved, else the value as the grid gives it.</summary>
 		static string Cell(GridColumn c, DataRow row)
 		{
 			if (!string.IsNullOrEmpty(c.Template))
-				return Field.Replace(c.Template, m => HttpUtility.HtmlEncode(Text(Value(row, m.Groups[1].Value.Trim()))));
+				return If.Replace(Field.Replace(c.Template, m => HttpUtility.HtmlEncode(Text(Value(row, m.Groups[1].Value.Trim())))),
+					m => m.Groups[1].Value.Trim().Trim('\'') == m.Groups[2].Value ? m.Groups[3].Value : m.Groups[4].Value);
 			object v = Value(row, c.Key);
 			if (v is IFormattable f && !string.IsNullOrEmpty(c.Format) && !(v is string)) return f.ToString(c.Format.Replace("mm/", "MM/"), null);
 			return v is DataTable ? "" : Text(v);
