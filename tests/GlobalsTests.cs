@@ -58,4 +58,15 @@ public class GlobalsTests
 		Assert.Equal("", Globals.Decrypt(sCipher, "key B"));
 		Assert.Equal("realm", Globals.Decrypt(Globals.Encrypt("realm", "<encryption-key>"), ""));
 		}
-	}
+	
+	[Fact]
+	public void SqlDatesAreIsoLiteralsAndHashesForAccess()
+		{
+		GlobalVars gv = new GlobalVars();
+		var When = new System.DateTime(2024, 3, 5, 14, 7, 9);
+		Assert.Equal("'2024-03-05'", Globals.BuildSQLQueryDateString(gv, When));
+		Assert.Equal("'2024-03-05 14:07:09'", Globals.BuildSQLQueryDateTimeString(gv, When, false));
+		gv.bMsAccess = true;
+		Assert.Equal("#2024-03-05#", Globals.BuildSQLQueryDateString(gv, When, true));
+		}
+}

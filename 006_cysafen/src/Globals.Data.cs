@@ -12,19 +12,17 @@ namespace cysafen
 	public static partial class Globals
 		{
 		// SQL Server date literals ('yyyy-MM-dd', 'yyyy-MM-dd HH:mm:ss'); MS Access takes #...#.
-		// bQuotes false leaves the delimiters off, for SQL that has its own.
-		public static string BuildSQLQueryDateString(GlobalVars GlobalVars, DateTime Date, bool bQuotes = true)
+		// bUtc tells whether the caller passes a UTC time ("UTC Date Passed In"); the date is written as given.
+		public static string BuildSQLQueryDateString(GlobalVars GlobalVars, DateTime Date, bool bUtc = true)
 		 {
-			return SqlDateLiteral(GlobalVars, Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), bQuotes);
+			return SqlDateLiteral(GlobalVars, Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 		 }
-		public static string BuildSQLQueryDateTimeString(GlobalVars GlobalVars, DateTime Date, bool bQuotes = true)
+		public static string BuildSQLQueryDateTimeString(GlobalVars GlobalVars, DateTime Date, bool bUtc = true)
 		 {
-			return SqlDateLiteral(GlobalVars, Date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), bQuotes);
+			return SqlDateLiteral(GlobalVars, Date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 		 }
-		static string SqlDateLiteral(GlobalVars GlobalVars, string sDate, bool bQuotes)
+		static string SqlDateLiteral(GlobalVars GlobalVars, string sDate)
 		 {
-			if(!bQuotes)
-				return sDate;
 			string sDelim = (GlobalVars != null && GlobalVars.bMsAccess) ? "#" : "'";
 			return sDelim + sDate + sDelim;
 		 }

@@ -170,7 +170,7 @@ namespace cysafen
             if (StartTime.Year > 1970)
             {
                 string sSQLDateTime = Globals.BuildSQLQueryDateString(GlobalVars, StartTime, true);
-                sClause += "(StartDate = '" + sSQLDateTime + "')";
+                sClause += "(StartDate = " + sSQLDateTime + ")";
             }
             else
             {
