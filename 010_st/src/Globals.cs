@@ -456,7 +456,7 @@ namespace st
 				RegistryKey HKCU = Registry.CurrentUser;
 				sKeyName = REG_BASE + sKeyName;
 				RegistryKey Key = HKCU.CreateSubKey(sKeyName);
-				Key.SetValue(sValueName, sValue);
+				Key.SetValue(sValueName.ToUpper(), sValue);	// read back upper-cased by GetRegKey
 				return true;
 			 }
 			catch(Exception e)
@@ -624,7 +624,7 @@ namespace st
 			{
 				RegistryKey HKCU = Registry.CurrentUser;
 				RegistryKey Key = HKCU.CreateSubKey(sKeyName);
-				Key.SetValue(sValueName, sValue);
+				Key.SetValue(sValueName.ToUpper(), sValue);	// read back upper-cased by GetNonBaseRegKey
 				return true;
 			}
 			catch (Exception e)
