@@ -8,6 +8,7 @@ namespace Tests
 {
     // The System.Data.OleDb stand-in (stubs/OleDb, SQLite underneath) with the SQL forms the
     // project sends.
+    [Collection("FENMENEX_DB_DIR")]
     public class OleDbTests : IDisposable
     {
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "oledbtests-" + Guid.NewGuid().ToString("N"));
@@ -105,6 +106,16 @@ namespace Tests
             Assert.Equal("2024-03-20", Scalar("SELECT CONVERT(char(10), Created, 120) FROM Tasks"));
             Assert.Equal(12, Scalar("SELECT DATEPART(iso_week, Created) FROM Tasks"));
             Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Tasks WHERE Created >= '2024-03-20' AND Created < '2024-03-21'"));
+        }
+
+        [Fact]
+        public void DateOnlyLiteralIsMidnightOfThatDay()
+        {
+            AddTask("g1", "Midnight", new DateTime(2026, 12, 13), 0);
+            AddTask("g2", "Morning", new DateTime(2026, 12, 13, 10, 0, 0), 0);
+            Assert.Equal("g1", Scalar("SELECT GUID FROM Tasks WHERE Tasks.Created <= '2026-12-13'"));
+            Assert.Equal("g1", Scalar("SELECT GUID FROM Tasks WHERE Created BETWEEN '2026-12-01' AND '2026-12-13'"));
+            Assert.Equal(2, Scalar("SELECT COUNT(*) FROM Tasks WHERE CAST(Created AS date) = '2026-12-13'"));
         }
 
         [Fact]

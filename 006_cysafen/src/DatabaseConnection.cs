@@ -184,6 +184,7 @@ namespace cysafen
                             return CheckMsAccessConnection(out sResults);
                         }
                     }
+                    return (true);
                 }
             }
             catch (Exception ex)

@@ -7,7 +7,8 @@
 //  LEFT/RIGHT/SUBSTRING -> SUBSTR; CHARINDEX -> INSTR; CAST(x AS date|datetime|numeric(p,s)|...)
 //  and CONVERT(type, x[, style]); '+' next to a string operand -> '||'; N'..' literals;
 //  DATEADD/DATEDIFF/DATEPART(part, ...) with the part passed as text to the registered functions;
-//  YEAR/MONTH/DAY/GETDATE registered; Access #date# literals -> 'yyyy-MM-dd HH:mm:ss'; column types in CREATE TABLE / ALTER TABLE ADD
+//  YEAR/MONTH/DAY/GETDATE registered; Access #date# literals -> 'yyyy-MM-dd HH:mm:ss'; a date-only
+//  literal compared with a column -> 'yyyy-MM-dd 00:00:00' (the stored form of midnight); column types in CREATE TABLE / ALTER TABLE ADD
 //  (nvarchar(max) -> nvarchar, varbinary(max) -> varbinary, money -> money REAL, text columns COLLATE NOCASE, which
 //  compares case-insensitively as SQL Server's default collation does); table-qualified columns
 //  in INSERT column lists and UPDATE ... SET targets; each '?' becomes @p1, @p2, ...
@@ -224,6 +225,13 @@ namespace System.Data.OleDb
 				i += R.Count - 1;
 			}
 
+			// a column compared with a date-only literal: 'yyyy-MM-dd' -> 'yyyy-MM-dd 00:00:00', as
+			// SQL Server reads it (a DATE(...) operand keeps the short form)
+			for (int i = 0; i < S.Count; i++)
+				if (IsDateOnly(S, i) && ((IsCompare(S, i - 1) && IsName(S, i - 2)) || (IsCompare(S, i + 1) && IsName(S, i + 2) && !(i + 3 < S.Count && S[i + 3].IsGroup))
+					|| (IsWord(S, i - 1, "BETWEEN") && IsName(S, i - 2)) || (IsWord(S, i - 1, "AND") && IsWord(S, i - 3, "BETWEEN") && IsName(S, i - 4))))
+					S[i] = new Node { T = new Tok(K.Str, S[i].T.Text.Insert(11, " 00:00:00")) };
+
 			// SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n
 			for (int i = 0; i < S.Count; i++)
 			{
@@ -250,6 +258,14 @@ namespace System.Data.OleDb
 
 			if (bTop) Statement(S);
 			return S;
+		}
+
+		private static bool IsCompare(List<Node> S, int i) => IsOp(S, i, "=") || IsOp(S, i, "<") || IsOp(S, i, ">") || IsOp(S, i, "<=") || IsOp(S, i, ">=") || IsOp(S, i, "<>") || IsOp(S, i, "!=");
+
+		private static bool IsDateOnly(List<Node> S, int i)
+		{
+			if (i < 0 || i >= S.Count || S[i].IsGroup || S[i].T.Kind != K.Str || S[i].T.Text.Length != 12) return false;
+			return DateTime.TryParseExact(S[i].T.Text.Substring(1, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d);
 		}
 
 		private static readonly HashSet<string> StringFunctions = new HashSet<string> { "LEFT", "RIGHT", "SUBSTRING", "SUBSTR", "LTRIM", "RTRIM", "REPLACE", "UPPER", "LOWER", "CONCAT" };
