@@ -9,7 +9,11 @@ namespace Tests
 {
     // The database as the program opens, creates, fills, empties and replicates it (DatabaseConnection,
     // DatabaseUpgrader, BaseDataSet, the sample data, DatabaseReplicator) over the OleDb stand-in.
-    // The same collection as OleDbTests, since both set FENMENEX_DB_DIR.
+    // Tests that set FENMENEX_DB_DIR (here and in OleDbTests) run alone, after the others, so
+    // no other test's database moves while they run.
+    [CollectionDefinition("FENMENEX_DB_DIR", DisableParallelization = true)]
+    public class DbDirCollection { }
+
     [Collection("FENMENEX_DB_DIR")]
     public class DatabaseTests : IDisposable, IClassFixture<DatabaseTests.AccessDatabase>
     {
