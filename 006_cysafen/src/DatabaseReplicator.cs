@@ -265,7 +265,7 @@ namespace cysafen {
                 // rows modified after it.
                 if (this.RecordsLaterThan.Year > 2000) {
                     if (!string.IsNullOrEmpty(sqlWhere)) { sqlWhere = sqlWhere + " AND "; }
-                    sqlWhere = sqlWhere + "Modified > '" + Globals.BuildSQLQueryDateTimeString(this.GlobalVars, this.RecordsLaterThan, true) + "'"; 
+                    sqlWhere = sqlWhere + "Modified > " + Globals.BuildSQLQueryDateTimeString(this.GlobalVars, this.RecordsLaterThan, true); 
                 }
 
                 if (!string.IsNullOrEmpty(sqlWhere)) { sqlWhere = " WHERE " + sqlWhere; }

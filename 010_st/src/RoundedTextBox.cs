@@ -74,7 +74,13 @@ namespace st
         {
             base.OnResize(e);
 
-            // Set the text box as a region having a round rectangle shape
+            // Set the text box as a region having a round rectangle shape (gdi32 and the edit
+            // control's EM_SETRECT exist on Windows only; elsewhere the same shape comes from a path)
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                this.Region = new Region(Globals.RoundedRect(new Rectangle(0, 0, Width, Height), (Height - 2) / 2));
+                return;
+            }
             this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, Width, Height, Height - 2, Height - 2));
             SetPadding(this, new Padding(6, 0, 6, 0));
         }
