@@ -27,7 +27,7 @@ namespace FenmeNex_Web.Controllers
                 cysafen.ZapierApiKeySet apikeys = new cysafen.ZapierApiKeySet(GlobalVars);
                 string sKey;
                 string sError;
-                if (!apikeys.GenerateNewKey(sUserId, out sKey, out sError))
+                if (!apikeys.GenerateNewKey(sUserId, "Zapier", out sKey, out sError))
                     return this.Json(new { Success = false, Message = sError }, JsonRequestBehavior.AllowGet);
 
                 string sKeyHint = sKey.Length >= 8 ? sKey.Substring(0, 8) : sKey;

@@ -100,7 +100,7 @@ namespace FenmeNex_Web.Controllers
                 string sSaClientEmail, sSaPrivateKey, sSaProjectId;
                 bool bHasSa = GIset.LoadServiceAccount(out sSaClientEmail, out sSaPrivateKey, out sSaProjectId);
                 string sOAuthClientId, sOAuthClientSecret, sOAuthRedirectUri;
-                bool bHasOAuth = GIset.LoadOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri);
+                bool bHasOAuth = GIset.LoadWebOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri);
                 return Json(new { success = true, message = "",
                     nAuthType = GIset.GetAuthType(),
                     sSaClientEmail = sSaClientEmail, sSaProjectId = sSaProjectId,
@@ -136,11 +136,11 @@ namespace FenmeNex_Web.Controllers
                 if (!string.IsNullOrEmpty(sOAuthClientId))
                 {
                     string sExistId, sExistSecret, sExistRedirect;
-                    GIset.LoadOAuthApp(out sExistId, out sExistSecret, out sExistRedirect);
+                    GIset.LoadWebOAuthApp(out sExistId, out sExistSecret, out sExistRedirect);
                     string sSecretToSave = string.IsNullOrEmpty(sOAuthClientSecret) ? sExistSecret : sOAuthClientSecret;
                     // Always use the server-computed redirect URI.
                     string sSuggestedRedirectUri = Url.RouteUrl("GoogleOAuth", null, Request.Url.Scheme);
-                    GIset.SaveOAuthApp(sOAuthClientId, sSecretToSave, sSuggestedRedirectUri);
+                    GIset.SaveWebOAuthApp(sOAuthClientId, sSecretToSave, sSuggestedRedirectUri);
                 }
                 return Json(new { success = true, message = "" }, JsonRequestBehavior.AllowGet);
             }
@@ -155,7 +155,7 @@ namespace FenmeNex_Web.Controllers
                 cysafen.GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
                 cysafen.GoogleIntegrationSet GIset = cysafen.GoogleIntegrationSet.GetOrCreate(GlobalVars);
                 string sOAuthClientId, sOAuthClientSecret, sOAuthRedirectUri;
-                if (!GIset.LoadOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri))
+                if (!GIset.LoadWebOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri))
                     return Json(new { success = false, message = "Google OAuth2 credentials are not configured." }, JsonRequestBehavior.AllowGet);
                 var FlowInit = new GoogleAuthorizationCodeFlow.Initializer
                 {
@@ -193,7 +193,7 @@ namespace FenmeNex_Web.Controllers
                 return Content("OAuth state mismatch. Please try again.");
             cysafen.GoogleIntegrationSet GIset = cysafen.GoogleIntegrationSet.GetOrCreate(GlobalVars);
             string sOAuthClientId, sOAuthClientSecret, sOAuthRedirectUri;
-            GIset.LoadOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri);
+            GIset.LoadWebOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri);
             var FlowInit = new GoogleAuthorizationCodeFlow.Initializer
             {
                 ClientSecrets = new ClientSecrets { ClientId = sOAuthClientId, ClientSecret = sOAuthClientSecret },
