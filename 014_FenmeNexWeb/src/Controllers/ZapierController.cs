@@ -227,7 +227,7 @@ namespace FenmeNex_Web.Controllers
                         {
                             { "id",       dr["GUID"].ToString() },
                             { "username", dr["User"].ToString() },
-                            { "name",     dr["Name"].ToString() }
+                            { "name",     dr["Fullname"].ToString() }
                         });
                     }
                 }
