@@ -15,7 +15,7 @@ namespace Tests
     // (dotnet build 014_FenmeNexWeb/FenmeNex_Web.csproj) and mono-fastcgi-server4 and nginx installed.
     public class WebTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -24,7 +24,7 @@ namespace Tests
             return nPort;
         }
 
-        static string RepoRoot()
+        internal static string RepoRoot()
         {
             string sDir = AppDomain.CurrentDomain.BaseDirectory;
             while (sDir != null && !File.Exists(Path.Combine(sDir, "FenmeNex.slnx")))
