@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using cysafen;
+using radata;
+using Xunit;
+
+namespace Tests
+{
+    // Resource allocation (radata) over a small team: ann (the first login), bob and cy, each with
+    // one task of a project, the tasks spread over two weeks from Monday 1 March 2027.
+    public class RaDataTests : IDisposable
+    {
+        internal static readonly DateTime Monday = new DateTime(2027, 3, 1);
+        readonly TestDatabase Db = new TestDatabase();
+        readonly Dictionary<string, string> UserIds;
+
+        public RaDataTests() { UserIds = Seed(Db.Gv); }
+
+        public void Dispose() { Db.Dispose(); }
+
+        // ann's "Design": 20 h from week 1's Monday, bob's "Build": 30 h from week 1's Wednesday,
+        // cy's "Test": 10 h from week 2's Monday. Returns the users' ids by name.
+        internal static Dictionary<string, string> Seed(GlobalVars gv)
+        {
+            UserLogin Login = new UserLogin(gv) { sUsername = "ann" };
+            Assert.True(new UserSet(gv).CheckUserLogin(ref Login, out string sError), sError);
+            gv.UserLogin = Login;
+            Dictionary<string, string> Ids = new Dictionary<string, string> { { "ann", Login.sUserId } };
+            string sTop = new UserSet(gv).QueryTopLevelGroup();
+            foreach (string sName in new[] { "bob", "cy" })
+            {
+                BaseDataSet User = new UserSet(gv).CreateNewUser(sName, sTop, false);
+                User.SetValue("Active", "1");
+                User.Update();
+                Ids[sName] = User.GetGUID();
+            }
+            gv.GlobalUserSet = null;
+
+            ProjectCreator Creator = new ProjectCreator(gv);
+            Creator.CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW;
+            Creator.sNewProjectName = "Shed";
+            Creator.sProjectTaskNames = "Design\r\nBuild\r\nTest";
+            string sProjectId = Creator.CreateAllRecords();
+            foreach (var T in new[] { Tuple.Create("Design", "ann", 0, 20.0), Tuple.Create("Build", "bob", 2, 30.0), Tuple.Create("Test", "cy", 7, 10.0) })
+            {
+                ProjectTaskSet Task = new ProjectTaskSet(gv);
+                Assert.Equal(1, Task.QueryByName(T.Item1, sProjectId));
+                Task.SetAssignmentByIds(Ids[T.Item2]);
+                Task.SetStartDateNoUpdate(Monday.AddDays(T.Item3).AddHours(8));
+                Task.SetDurationNoUpdate(T.Item4);
+                Task.SetRemainingDurationNoUpdate(T.Item4);
+                Task.Update();
+            }
+            return Ids;
+        }
+
+        [Fact]
+        public void AllocationGridShowsEachUsersHoursPerWeek()
+        {
+            RaData Ra = new RaData(Db.Gv)
+            {
+                nShowUsers = RaData.SHOWUSERS.USERLIST,
+                sSelectedUserId = new UserSet(Db.Gv).QueryTopLevelGroup(),
+                QueryStart = Monday,
+                QueryEnd = Monday.AddDays(14),
+                nTimePeriod = RaData.TIMEPERIOD.WEEK,
+                nViewType = RaData.VIEWTYPE.USERGRID,
+            };
+            DataTable T = Ra.Query();
+            // bob's 30 h from Wednesday fill three 8-hour days of week 1 and 6 h of week 2
+            Func<string, string, string> Cell = (sName, sColumn) => T.Select("Name = '" + sName + "'")[0][sColumn].ToString();
+            string sWeek1 = Monday.ToShortDateString(), sWeek2 = Monday.AddDays(7).ToShortDateString();
+            Assert.Equal("20.00", Cell("Shed/Design", sWeek1));
+            Assert.Equal("24.00", Cell("Shed/Build", sWeek1));
+            Assert.Equal("6.00", Cell("Shed/Build", sWeek2));
+            Assert.Equal("10.00", Cell("Shed/Test", sWeek2));
+            Assert.Equal("44.00", Cell("Total allocated hours", sWeek1));
+            Assert.Equal("16.00", Cell("Total allocated hours", sWeek2));
+        }
+
+        [Fact]
+        public void AiToolsGetResourceLoadAndOpenSlots()
+        {
+            AiToolContext Ctx = new AiToolContext(Db.Gv) { TurnGv = Db.Gv };
+            RaDataProvider Provider = new RaDataProvider();
+            List<AiProviderEntity> Entities = Provider.Entities(Ctx);
+            AiProviderRequest Load = new AiProviderRequest { Entity = Entities.First(e => e.Name == RaDataProvider.EntityLoad) };
+            Load.Params.Add(new AiProviderParam { Field = "User", Op = "=", Value = "bob" });
+            Load.Params.Add(new AiProviderParam { Field = "PeriodStart", Op = ">=", Value = "2027-03-01" });
+            Load.Params.Add(new AiProviderParam { Field = "PeriodStart", Op = "<", Value = "2027-03-15" });
+            DataTable T = Provider.Query(Load, Ctx).Table;
+            Assert.Equal(new[] { 24.0, 6.0 }, T.Rows.Cast<DataRow>().Select(r => (double)r["Allocated"]));
+
+            // 24 h by Friday of week 1: ann (20 h free) and bob (16 h) have too few, cy fits them by Wednesday
+            AiProviderRequest Slots = new AiProviderRequest { Entity = Entities.First(e => e.Name == RaDataProvider.EntitySlots) };
+            Slots.Params.Add(new AiProviderParam { Field = "Hours", Op = "=", Value = 24 });
+            Slots.Params.Add(new AiProviderParam { Field = "User", Op = "in", Value = new[] { "ann", "bob", "cy" } });
+            Slots.Params.Add(new AiProviderParam { Field = "Earliest", Op = "=", Value = "2027-03-01" });
+            Slots.Params.Add(new AiProviderParam { Field = "Deadline", Op = "=", Value = "2027-03-05" });
+            T = Provider.Query(Slots, Ctx).Table;
+            Assert.Equal(Monday.AddDays(2), (DateTime)Assert.Single(T.Rows.Cast<DataRow>())["Finish"]);
+            Assert.Equal(new[] { "cy" }, T.Rows.Cast<DataRow>().Select(r => r["UserName"].ToString()));
+        }
+    }
+}
