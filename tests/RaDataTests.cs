@@ -16,13 +16,13 @@ namespace Tests
         readonly TestDatabase Db = new TestDatabase();
         readonly Dictionary<string, string> UserIds;
 
-        public RaDataTests() { UserIds = Seed(Db.Gv); }
+        public RaDataTests() { UserIds = Seed(Db.Gv, Monday); }
 
         public void Dispose() { Db.Dispose(); }
 
         // ann's "Design": 20 h from week 1's Monday, bob's "Build": 30 h from week 1's Wednesday,
         // cy's "Test": 10 h from week 2's Monday. Returns the users' ids by name.
-        internal static Dictionary<string, string> Seed(GlobalVars gv)
+        internal static Dictionary<string, string> Seed(GlobalVars gv, DateTime Monday)
         {
             UserLogin Login = new UserLogin(gv) { sUsername = "ann" };
             Assert.True(new UserSet(gv).CheckUserLogin(ref Login, out string sError), sError);

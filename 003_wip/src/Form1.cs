@@ -1228,7 +1228,7 @@ namespace wip {
 			if (UserFilterComboBox.SelectedIndex < 0) {
 				return "";
 			}
-			ComboBoxItem Item = (ComboBoxItem)UserFilterComboBox.Items[UserFilterComboBox.SelectedIndex];
+			cysafen.TreeListItem Item = (cysafen.TreeListItem)UserFilterComboBox.Items[UserFilterComboBox.SelectedIndex];
 			if (Item == null) {
 				return "";
 			}
