@@ -389,6 +389,9 @@ namespace ra
             Chart1.Dock = DockStyle.Fill;
             Chart1.Visible = true;
             DataGridView1.Visible = false;
+            // Mono's table layout gives a hidden control its cell too: the hidden one goes to the last row
+            tableLayoutPanel1.SetRow(DataGridView1, 2);
+            tableLayoutPanel1.SetRow(Chart1, 1);
         }
         private void Chart1_GetToolTipText(object sender, ToolTipEventArgs e)
         {
@@ -451,6 +454,8 @@ namespace ra
             DataGridView1.Dock = DockStyle.Fill;
             DataGridView1.Visible = true;
             Chart1.Visible = false;
+            tableLayoutPanel1.SetRow(Chart1, 2);
+            tableLayoutPanel1.SetRow(DataGridView1, 1);
             SetGridColumnWidths();
         }
         private void SetGridColumnAttributes(radata.RaData RaData)
