@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using cysafen;
 using rptdata;
 using Xunit;
 
@@ -162,6 +163,113 @@ namespace Tests
             string sError;
             Assert.False(Report.Load(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "no-such-report.rpx"), out sError));
             Assert.False(string.IsNullOrEmpty(sError));
+        }
+
+        // The stock report beside the test assembly (the build copies 008_rptdata/Reports there).
+        private static readonly string StockReport = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Time logs", "List, by employee.rpx");
+
+        // Users "Ann Lee" (2 h and 3 h) and "Bob Ray" (4 h), each time log in Tasks.
+        private static void SeedTimeLogs(TestDatabase Db)
+        {
+            foreach (var User in new[] { new { Name = "Ann Lee", Hours = new[] { 2.0, 3.0 } }, new { Name = "Bob Ray", Hours = new[] { 4.0 } } })
+            {
+                UserSet Users = new UserSet(Db.Gv);
+                Users.CreateRecord();
+                Users.SetValue("User", User.Name.Split(' ')[0].ToLower());
+                Users.SetValue("Fullname", User.Name);
+                Users.Update();
+                DateTime Day = DateTime.Today.AddDays(-5); // within the stock report's default filter (last 30 days)
+                foreach (double dHours in User.Hours)
+                {
+                    TaskSet Timelog = new TaskSet(Db.Gv);
+                    Timelog.CreateRecord();
+                    Timelog.SetValue("UserID", Users.GetGUID());
+                    Timelog.SetValue("StartTime", Day.AddHours(8).ToString());
+                    Timelog.SetValue("EndTime", Day.AddHours(8 + dHours).ToString());
+                    Timelog.SetValue("Duration", ((long)(dHours * 3600)).ToString());
+                    Timelog.SetValue("Desc", User.Name + " work " + dHours);
+                    Timelog.Update();
+                    Day = Day.AddDays(1);
+                }
+            }
+        }
+
+        [Fact]
+        public void StockReportExportedThroughCysafenListsEachEmployeesLogsAndTotal()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                SeedTimeLogs(Db);
+                string sText = System.IO.Path.Combine(Db.Dir, "report.txt"), sPdf = System.IO.Path.Combine(Db.Dir, "report.pdf");
+                // The test runner shadow-copies each assembly to its own folder: put rptdata.dll beside
+                // cysafen.dll there, as the build puts it beside the programs.
+                string sBeside = System.IO.Path.Combine(Globals.AssemblyDirectory(), "rptdata.dll");
+                if (!System.IO.File.Exists(sBeside))
+                    System.IO.File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rptdata.dll"), sBeside);
+                BaseDataSet Data = new BaseDataSet(Db.Gv);
+
+                Assert.True(Data.ExportRptReport(StockReport, sText, out string sError), sError);
+                Assert.True(Data.ExportRptReport(StockReport, sPdf, out sError), sError);
+
+                string[] Lines = System.IO.File.ReadAllLines(sText);
+                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(System.IO.File.ReadAllBytes(sPdf), 0, 4));
+                // one line a row: employee, logs (date, hours, description), total
+                string Day = DateTime.Today.AddDays(-5).ToString("MM/dd/yyyy"), Next = DateTime.Today.AddDays(-4).ToString("MM/dd/yyyy");
+                Assert.Equal(new[] { "Ann Lee", Day + "\t2.00\tAnn Lee work 2", Next + "\t3.00\tAnn Lee work 3", "Total\t5.00",
+                    "Bob Ray", Day + "\t4.00\tBob Ray work 4", "Total\t4.00" }, Lines.SkipWhile(l => l != "Ann Lee").Take(7));
+            }
+        }
+
+        private static object Call(object Target, string sMethod, params object[] Args)
+        {
+            return Target.GetType().GetMethod(sMethod, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Target, Args);
+        }
+
+        [Fact]
+        public void ReportViewLaysOutTheReportAndADesignToolsFieldDroppedIsSaved()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                SeedTimeLogs(Db);
+                typeof(st.Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
+                st.Form1 MainForm = (st.Form1)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(st.Form1));
+                // saving refills the main window's Reports ribbon panel
+                typeof(st.Form1).GetField("ReportsRibbonPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(MainForm, new System.Windows.Forms.RibbonPanel());
+                string sRpx = System.IO.Path.Combine(Db.Dir, "List, by employee.rpx");
+                System.IO.File.Copy(StockReport, sRpx);
+                using (st.FormReportView View = new st.FormReportView(MainForm))
+                using (st.FormReportDesignTools Tools = new st.FormReportDesignTools(MainForm))
+                {
+                    View.DisplayOptions = new ReportDisplayOptions(Db.Gv) { sRptPathname = sRpx };
+                    View.LoadAndRebuildReport();
+                    List<string> Texts = PageTexts(View.RptReport.DisplayObjectPages);
+                    // group header, detail hours, footer total (dates, descriptions, the line and the page footer left out)
+                    Assert.Equal(new[] { "Ann Lee", "2.00", "3.00", "Total", "5.00", "Bob Ray", "4.00", "Total", "4.00" },
+                        Texts.SkipWhile(t => t != "Ann Lee").Where(t => t != "" && !t.Contains("/") && !t.Contains("work") && !t.StartsWith("Page")));
+
+                    // the Design tab: the tools list the report's fields; Tasks.Billable dropped on the detail band
+                    typeof(st.FormReportView).GetField("bPreviewMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(View, false);
+                    typeof(st.FormReportView).GetField("bDesignMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(View, true);
+                    View.RebuildReportWithoutReload();
+                    Tools.FormReportView = View;
+                    typeof(st.FormReportDesignTools).GetField("RptReport", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Tools, View.RptReport);
+                    Call(Tools, "RefreshTreeBackgroundWorker_DoWork", null, null);
+                    Call(Tools, "RefreshTreeBackgroundWorker_RunWorkerCompleted", null, null);
+                    System.Windows.Forms.TreeView Fields = Tools.Controls.Find("FieldsTreeView", true).OfType<System.Windows.Forms.TreeView>().First();
+                    RptField Billable = Fields.Nodes.Find("Tasks", false).Single().Nodes.Cast<System.Windows.Forms.TreeNode>()
+                        .Select(n => ((TreeListItem)n.Tag).Value).OfType<RptField>().Single(f => f.sFullColumn == "Tasks.Billable");
+                    DisplayObject DetailBand = View.RptReport.DisplayObjectPages[0].Single(d => d.Object == null && d.Section != null && d.Section.IsDetail());
+                    Call(View, "DropObjectOntoSection", Billable, DetailBand, 6.5, 0.0);
+                    View.SaveReport();
+                }
+
+                RptReport Saved = new RptReport(Db.Gv);
+                Assert.True(Saved.Load(sRpx, out string sError), sError);
+                Assert.Contains(Saved.FindSection("Detail").Items, o => (o as RptField)?.sFullColumn == "Tasks.Billable");
+                string sSaved = System.IO.File.ReadAllText(sRpx);
+                Assert.True(Saved.SaveToFile(sRpx, ref sError), sError);
+                Assert.Equal(sSaved, System.IO.File.ReadAllText(sRpx));
+            }
         }
     }
 }
