@@ -169,8 +169,9 @@ namespace Tests
         private static readonly string StockReport = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Time logs", "List, by employee.rpx");
 
         // Users "Ann Lee" (2 h and 3 h) and "Bob Ray" (4 h), each time log in Tasks.
-        private static void SeedTimeLogs(TestDatabase Db)
+        private static Dictionary<string, string> SeedTimeLogs(TestDatabase Db)
         {
+            Dictionary<string, string> UserIds = new Dictionary<string, string>();
             foreach (var User in new[] { new { Name = "Ann Lee", Hours = new[] { 2.0, 3.0 } }, new { Name = "Bob Ray", Hours = new[] { 4.0 } } })
             {
                 UserSet Users = new UserSet(Db.Gv);
@@ -178,6 +179,7 @@ namespace Tests
                 Users.SetValue("User", User.Name.Split(' ')[0].ToLower());
                 Users.SetValue("Fullname", User.Name);
                 Users.Update();
+                UserIds[User.Name] = Users.GetGUID();
                 DateTime Day = DateTime.Today.AddDays(-5); // within the stock report's default filter (last 30 days)
                 foreach (double dHours in User.Hours)
                 {
@@ -192,6 +194,7 @@ namespace Tests
                     Day = Day.AddDays(1);
                 }
             }
+            return UserIds;
         }
 
         [Fact]
@@ -269,6 +272,32 @@ namespace Tests
                 string sSaved = System.IO.File.ReadAllText(sRpx);
                 Assert.True(Saved.SaveToFile(sRpx, ref sError), sError);
                 Assert.Equal(sSaved, System.IO.File.ReadAllText(sRpx));
+            }
+        }
+
+        [Fact]
+        public void UserFilterLimitsTheRowsAndAParameterShowsItsEnteredValue()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sBobId = SeedTimeLogs(Db)["Bob Ray"];
+                RptReport Report = new RptReport(Db.Gv);
+                Assert.True(Report.Load(StockReport, out string sError), sError);
+                RptParam Client = new RptParam(Db.Gv);
+                Client.sName = "Client";
+                Report.AddNewObject(Client, Report.FindSection("Report header"), 0.0, 0.4);
+                ((RptParam)Report.GetParameterObjects().Single()).sValue = "Acme";
+                ReportDisplayOptions Options = new ReportDisplayOptions(Db.Gv);
+                Options.SetFilterValue("Users", sBobId);
+
+                string sSql = "";
+                List<string> Texts = PageTexts(Report.BuildDisplay(Options, ref sSql, ref sError));
+
+                Assert.True(string.IsNullOrEmpty(sError), sError);
+                Assert.Contains("Acme", Texts);
+                Assert.Contains("Bob Ray", Texts);
+                Assert.DoesNotContain("Ann Lee", Texts);
+                Assert.StartsWith("Filtered by: ", Report.sDisplayUserFilter);
             }
         }
     }
