@@ -250,6 +250,18 @@ namespace Tests
                     Assert.Equal(new[] { "Ann Lee", "2.00", "3.00", "Total", "5.00", "Bob Ray", "4.00", "Total", "4.00" },
                         Texts.SkipWhile(t => t != "Ann Lee").Where(t => t != "" && !t.Contains("/") && !t.Contains("work") && !t.StartsWith("Page")));
 
+                    // the preview page draws the detail text (Mono measured it in pixels on an inch page and dropped it)
+                    using (System.Drawing.Bitmap Page = new System.Drawing.Bitmap(850, 1100))
+                    {
+                        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(Page))
+                        {
+                            g.Clear(System.Drawing.Color.White);
+                            Call(View, "DrawDisplayObjectPage", g, 0);
+                        }
+                        // "Ann Lee work 2" at 2.5 x 1.15 inches, 96 dpi
+                        Assert.Contains(Enumerable.Range(240, 80).SelectMany(x => Enumerable.Range(110, 20).Select(y => Page.GetPixel(x, y))), c => c.R < 128);
+                    }
+
                     // the Design tab: the tools list the report's fields; Tasks.Billable dropped on the detail band
                     typeof(st.FormReportView).GetField("bPreviewMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(View, false);
                     typeof(st.FormReportView).GetField("bDesignMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(View, true);

@@ -574,7 +574,7 @@ namespace st
 					case DisplayObject.DISPLAYTYPE.TEXT:
 						// extra vertical space for label
 						rObjectInches = new RectangleF(rObjectInches.X, rObjectInches.Y, rObjectInches.Width, (float)(rObjectInches.Height * 2));
-						g.DrawString(DisplayObject.sText, oFont, ForeBrush, rObjectInches, oStringFormat);
+						DrawStringInPixels(g, DisplayObject.sText, oFont, ForeBrush, rObjectInches, oStringFormat);
 						DrawDesignEdges(g, DisplayObject);
 						break;
 					case DisplayObject.DISPLAYTYPE.LINE:
@@ -638,7 +638,7 @@ namespace st
 						RectangleF rLabel = new RectangleF((float)(PrintableAreaInches.Right - 2), (float)(DisplayObject.dYPosInches + DisplayObject.dHeightInches),
 							3f, 0.1f);
 						g.FillRectangle(Brushes.LightGray, rLabel);
-						g.DrawString(DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
+						DrawStringInPixels(g, DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
 						break;
 					case DisplayObject.DISPLAYTYPE.SECTIONFTR:
 						RectangleF rFooter = new RectangleF(ptPos.X, ptPos.Y, (float)DisplayObject.dWidthInches, (float)DisplayObject.dHeightInches);
@@ -646,7 +646,7 @@ namespace st
 						rLabel = new RectangleF((float)(PrintableAreaInches.Right - 2), (float)(rFooter.Top - 0.1f),
 							3f, 0.1f);
 						g.FillRectangle(Brushes.LightGray, rLabel);
-						g.DrawString(DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
+						DrawStringInPixels(g, DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
 						break;
 					case DisplayObject.DISPLAYTYPE.SECTIONDETAILTOP:
 					case DisplayObject.DISPLAYTYPE.SECTIONDETAILBOT:
@@ -660,7 +660,7 @@ namespace st
 						if(!string.IsNullOrEmpty(DisplayObject.sText))
 						{
 							g.FillRectangle(Brushes.LightGray, rLabel);
-							g.DrawString(DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
+							DrawStringInPixels(g, DisplayObject.sText, oFont, Brushes.Black, rLabel, oStringFormat);
 						}
 						break;
 					case DisplayObject.DISPLAYTYPE.CHART:
@@ -683,6 +683,20 @@ namespace st
 						break;
 				}
 			}
+		}
+
+		// Mono measures text in pixels whatever the page unit, so text laid out in inches does not fit its
+		// rectangle and is not drawn: the inch rectangle is taken to device pixels and drawn there.
+		private static void DrawStringInPixels(Graphics g, string sText, Font oFont, Brush oBrush, RectangleF rInches, StringFormat oFormat)
+		{
+			PointF[] pts = { rInches.Location, new PointF(rInches.Right, rInches.Bottom) };
+			using(System.Drawing.Drawing2D.Matrix m = g.Transform) m.TransformPoints(pts);
+			for(int i = 0; i < pts.Length; i++) pts[i] = new PointF(pts[i].X * g.DpiX * g.PageScale, pts[i].Y * g.DpiY * g.PageScale);
+			System.Drawing.Drawing2D.GraphicsState State = g.Save();
+			g.ResetTransform();
+			g.PageUnit = GraphicsUnit.Pixel;
+			g.DrawString(sText, oFont, oBrush, RectangleF.FromLTRB(pts[0].X, pts[0].Y, pts[1].X, pts[1].Y), oFormat);
+			g.Restore(State);
 		}
 
 		private void DrawDesignEdges(Graphics g, DisplayObject DisplayObject)
