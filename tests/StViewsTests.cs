@@ -22,6 +22,7 @@ namespace Tests
 		{
 			// st.Program is internal: its GlobalVars is set through reflection
 			typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
+			Form1.MainForm = MainForm;	// as Form1's constructor sets it
 		}
 
 		public void Dispose()
