@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using cysafen;
+using MailServer;
 using Xunit;
 
 namespace Tests
@@ -33,69 +30,25 @@ namespace Tests
     }
 
 
-    // A tiny SMTP server on 127.0.0.1 (a free port under 10000, as the account's port must be):
-    // it answers one session and keeps the message text it was given. It offers no STARTTLS.
-    internal sealed class LocalSmtpServer : IDisposable
+    // The mail server stand-in (stubs/Mail) with the "localhost" certificate that its setup-cert.sh
+    // makes and puts in Mono's trust store; it takes mail after STARTTLS and the login ann / s3cret.
+    internal static class LocalMail
     {
-        public readonly int Port;
-        public readonly List<string> Messages = new List<string>();
-        public readonly List<string> Commands = new List<string>();
-        private readonly TcpListener Listener;
-        private readonly Thread Worker;
-
-        public LocalSmtpServer()
+        public static LocalMailServer Start()
         {
-            Random Rnd = new Random();
-            for (int nTry = 0; ; nTry++)
-            {
-                try
-                {
-                    Port = Rnd.Next(2000, 9999);
-                    Listener = new TcpListener(IPAddress.Loopback, Port);
-                    Listener.Start();
-                    break;
-                }
-                catch (SocketException) when (nTry < 50) { }
-            }
-            Worker = new Thread(Serve) { IsBackground = true };
-            Worker.Start();
+            return new LocalMailServer(LocalMailServer.LoadCertificate(), "ann", "s3cret");
         }
 
-        private void Serve()
+        // The database's e-mail account (SMTP authentication, as a new account has) set to that server.
+        public static void PointAccountAt(GlobalVars Gv, string sHost, LocalMailServer Server)
         {
-            try
-            {
-                using (TcpClient Client = Listener.AcceptTcpClient())
-                using (StreamReader In = new StreamReader(Client.GetStream()))
-                using (StreamWriter Out = new StreamWriter(Client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
-                {
-                    Out.WriteLine("220 localhost ESMTP");
-                    string sLine;
-                    while ((sLine = In.ReadLine()) != null)
-                    {
-                        lock (Commands) Commands.Add(sLine);
-                        string sVerb = sLine.Split(' ')[0].ToUpperInvariant();
-                        if (sVerb == "EHLO") { Out.WriteLine("250-localhost"); Out.WriteLine("250 8BITMIME"); }
-                        else if (sVerb == "DATA")
-                        {
-                            Out.WriteLine("354 end with .");
-                            var Text = new System.Text.StringBuilder();
-                            while ((sLine = In.ReadLine()) != null && sLine != ".") Text.AppendLine(sLine);
-                            lock (Messages) Messages.Add(Text.ToString());
-                            Out.WriteLine("250 queued");
-                        }
-                        else if (sVerb == "QUIT") { Out.WriteLine("221 bye"); break; }
-                        else if (sVerb == "STARTTLS") Out.WriteLine("454 TLS not available");
-                        else Out.WriteLine("250 OK");
-                    }
-                }
-            }
-            catch (Exception) { }
-        }
-
-        public void Dispose()
-        {
-            Listener.Stop();
+            EmailAccountsSet Account = new EmailAccountsSet(Gv);
+            Account.GetEmailAccount();
+            Account.SetSmtp(sHost);
+            Account.SetSmtpPort(Server.SmtpPort.ToString());
+            Account.SetUsername("ann");
+            Account.SetPassword(Globals.EncryptText(0, "s3cret"));
+            Account.Update();
         }
     }
 
@@ -261,30 +214,50 @@ namespace Tests
         }
 
         [Fact]
-        public void OutboxSendsOnlyOverASecureConnection()
+        public void OutboxSendsQueuedNotificationToTheLocalServerAndMarksItSent()
         {
             using (TestDatabase Db = new TestDatabase())
-            using (LocalSmtpServer Server = new LocalSmtpServer())
+            using (LocalMailServer Server = LocalMail.Start())
             {
                 string sUserId = FirstLogin(Db);
-                EmailAccountsSet Account = new EmailAccountsSet(Db.Gv);
-                Account.GetEmailAccount();
-                Account.SetSmtp("127.0.0.1");
-                Account.SetSmtpPort(Server.Port.ToString());
-                Account.SetAuthPop("0");
-                Account.Update();
-
+                LocalMail.PointAccountAt(Db.Gv, "localhost", Server);
                 EmailOutboxSet Outbox = new EmailOutboxSet(Db.Gv);
                 Assert.True(Outbox.AddToOutbox(sUserId, sUserId, "office@example.com", "ann@example.com", "Timesheet reminder", "Please submit.", "", "Timesheet", out string sError), sError);
                 string sEmailId = Outbox.QueryRecentOutboxItem();
-                Assert.NotEqual("", sEmailId);
 
-                // The account always asks for TLS; a server without it gets no message, and the
-                // notification stays queued with the attempt and its error recorded.
+                Assert.True(Outbox.CheckSendEmail(sEmailId, out string sStatus, out sError), sError);
+                // the server took it after STARTTLS (a certificate check with no error) and the login
+                StoredMail Mail = Assert.Single(Server.Mailbox);
+                Assert.Equal("ann", Mail.AuthUser);
+                Assert.Equal(new[] { "ann@example.com" }, Mail.To);
+                Assert.Equal("Timesheet reminder", Mail.Header("Subject"));
+                // marked sent: moved to the sent items with its result, gone from the outbox
+                Assert.Equal("", Outbox.QueryRecentOutboxItem());
+                EmailSentSet Sent = new EmailSentSet(Db.Gv);
+                Assert.Equal(1, Sent.QueryAll());
+                Assert.Equal("1", Sent.GetValue("EmailSuccess"));
+                Assert.Equal("Success", Sent.GetValue("EmailResult"));
+                Assert.Equal("Timesheet reminder", Sent.GetValue("EmailSubject"));
+            }
+        }
+
+        [Fact]
+        public void OutboxRefusesAServerWhoseCertificateIsNotForTheAccountsHost()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            using (LocalMailServer Server = LocalMail.Start())
+            {
+                string sUserId = FirstLogin(Db);
+                // the certificate names "localhost", not "127.0.0.1": the TLS check fails
+                LocalMail.PointAccountAt(Db.Gv, "127.0.0.1", Server);
+                EmailOutboxSet Outbox = new EmailOutboxSet(Db.Gv);
+                Assert.True(Outbox.AddToOutbox(sUserId, sUserId, "office@example.com", "ann@example.com", "Timesheet reminder", "Please submit.", "", "Timesheet", out string sError), sError);
+                string sEmailId = Outbox.QueryRecentOutboxItem();
+
+                // nothing is delivered; the notification stays queued with the attempt and its error
                 Assert.False(Outbox.CheckSendEmail(sEmailId, out string sStatus, out sError));
                 Assert.NotEqual("", sError);
-                lock (Server.Commands) Assert.Contains(Server.Commands, c => c.StartsWith("EHLO"));
-                Assert.Empty(Server.Messages);
+                Assert.Empty(Server.Mailbox);
                 EmailOutboxSet Queued = new EmailOutboxSet(Db.Gv);
                 Queued.QueryById(sEmailId);
                 Assert.Equal("0", Queued.GetValue("EmailSuccess"));
