@@ -23,7 +23,6 @@ namespace MailServer
 		public string From;
 		public List<string> To = new List<string>();
 		public string Data;
-		public bool Secure;
 		public string AuthUser;
 		public string sPath;
 
@@ -188,7 +187,7 @@ namespace MailServer
 					L.Out.WriteLine("530 5.7.0 Authentication required");
 				else if (sVerb == "MAIL" && sArg.StartsWith("FROM:", StringComparison.OrdinalIgnoreCase))
 				{
-					Mail = new StoredMail { From = Address(sArg.Substring(5)), Secure = bSecure, AuthUser = sAuthUser ?? (sUser == null ? null : "POP3 " + sUser) };
+					Mail = new StoredMail { From = Address(sArg.Substring(5)), AuthUser = sAuthUser ?? (sUser == null ? null : "POP3 " + sUser) };
 					L.Out.WriteLine("250 OK");
 				}
 				else if (sVerb == "RCPT" && sArg.StartsWith("TO:", StringComparison.OrdinalIgnoreCase))
