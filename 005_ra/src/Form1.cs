@@ -476,6 +476,7 @@ namespace ra
                     DataGridView1.Columns[nColm].HeaderText = "";
                     DataGridView1.Columns[nColm].AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
                     // Splitter columns are a fixed 4 pixels wide and cannot be resized.
+                    DataGridView1.Columns[nColm].MinimumWidth = 4; // Mono throws (.NET clamps) below the default minimum of 5
                     DataGridView1.Columns[nColm].Width = 4;
                     DataGridView1.Columns[nColm].Resizable = DataGridViewTriState.False;
                     DataGridView1.Columns[nColm].HeaderCell.Style.BackColor = Color.Blue;
