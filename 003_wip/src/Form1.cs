@@ -586,7 +586,6 @@ namespace wip {
 				if (WipData.DataGridViewAttributes.SplitterColumns.IndexOf(ii) >= 0) {
 					this.DataGridView1.Columns[ii].HeaderText = "";
 					this.DataGridView1.Columns[ii].AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
-					this.DataGridView1.Columns[ii].MinimumWidth = 4; // Mono throws (.NET clamps) below the default minimum of 5
 					this.DataGridView1.Columns[ii].Width = 4;
 					this.DataGridView1.Columns[ii].Resizable = DataGridViewTriState.False;
 					this.DataGridView1.Columns[ii].HeaderCell.Style.BackColor = Color.Blue;
