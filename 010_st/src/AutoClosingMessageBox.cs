@@ -23,8 +23,6 @@ namespace st
             MaximizeBox = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Padding = new Padding(12);
 
             FlowLayoutPanel ButtonPanel = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
@@ -37,6 +35,9 @@ namespace st
             Label MessageLabel = new Label { Text = sText ?? "", AutoSize = true, MaximumSize = new Size(480, 0), Dock = DockStyle.Top, Padding = new Padding(0, 0, 0, 12) };
             Controls.Add(ButtonPanel);
             Controls.Add(MessageLabel);
+            // Mono's forms do not size themselves to their docked controls (AutoSize left a 1-pixel box): the size is set from theirs
+            Size LabelSize = MessageLabel.GetPreferredSize(new Size(480, 0)), PanelSize = ButtonPanel.GetPreferredSize(Size.Empty);
+            ClientSize = new Size(Math.Max(LabelSize.Width, PanelSize.Width) + Padding.Horizontal, LabelSize.Height + PanelSize.Height + Padding.Vertical);
 
             CloseTimer.Interval = Math.Max(1, nTimeoutMilliseconds);
             CloseTimer.Tick += (s, e) => { CloseTimer.Stop(); bTimedOut = true; Close(); };
