@@ -128,34 +128,31 @@ namespace st
 				ShowPage(nPage + 1);
 				return;
 			}
-			CreateProject();
-			DialogResult = DialogResult.OK;
+			if (CreateProject())
+				DialogResult = DialogResult.OK;
 		}
 
-		/// <summary>Saves the project, then a task a non-empty line, each spanning the project's dates.</summary>
-		void CreateProject()
+		/// <summary>Creates the project and a task a non-empty line through ProjectCreator (each task
+		/// gets its order and a category, as tasks made anywhere else), then sets its description and dates.</summary>
+		bool CreateProject()
 		{
-			NewProject = new ProjectSet(Program.GlobalVars);
-			NewProject.CreateRecord();
-			NewProject.SetValue("Name", NameTextBox.Text.Trim());
+			ProjectCreator Creator = new ProjectCreator(Program.GlobalVars);
+			Creator.CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW;
+			Creator.sNewProjectName = NameTextBox.Text.Trim();
+			Creator.sProjectTaskNames = TasksTextBox.Text;
+			if (!Creator.CanCreateRecords(out string sError))
+			{
+				MessageBox.Show(sError, Text);
+				return false;
+			}
+			NewProject = new BaseDataSet(Program.GlobalVars).GetProjectSet(Creator.CreateAllRecords(), true);
+			if (NewProject == null)
+				return false;
 			NewProject.SetValue("Description", DescriptionTextBox.Text);
 			NewProject.SetStartDateNoUpdate(StartPicker.Value.Date);
 			NewProject.SetFinishDateNoUpdate(FinishPicker.Value.Date);
 			NewProject.Update();
-
-			foreach (string sLine in TasksTextBox.Lines)
-			{
-				string sTask = sLine.Trim();
-				if (sTask.Length == 0)
-					continue;
-				ProjectTaskSet Task = new ProjectTaskSet(Program.GlobalVars);
-				Task.CreateRecord();
-				Task.SetValue("Name", sTask);
-				Task.SetProjectId(NewProject.GetGUID());
-				Task.SetStartDateNoUpdate(StartPicker.Value.Date);
-				Task.SetFinishDateNoUpdate(FinishPicker.Value.Date);
-				Task.Update();
-			}
+			return true;
 		}
 	}
 }

@@ -278,15 +278,17 @@ namespace st
 			if (Root == null) return;
 			if ((Root.Tag as string) == "no-skin") return;
 
+			// Children come first: one that takes its colours from its parent is recorded with
+			// them before the parent is skinned, so a later skin without colours restores them.
+			foreach (Control child in Root.Controls)
+				ApplyToControlTree(child, skin, BodyBack, BodyFore, BaseFont);
+
 			ApplyGenericColors(Root, BodyBack, BodyFore, BaseFont);
 
 			// Grids are excluded from the generic pass, so they get their colours and fonts only
 			// from ApplyToGrid.
 			if (Root is DataGridView grid)
 				ApplyToGrid(grid, skin);
-
-			foreach (Control child in Root.Controls)
-				ApplyToControlTree(child, skin, BodyBack, BodyFore, BaseFont);
 		}
 
 		private static void ApplyGenericColors(Control ctl, Color? BackColor, Color? ForeColor, Font BaseFont)
