@@ -53,6 +53,8 @@ namespace Tests
 
         private BcData Bc => (BcData)typeof(FormBarcodeScanView).GetField("BcData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View);
 
+        private bool ShotTimerActive => (bool)typeof(FormBarcodeScanView).GetField("bShotTimerActive", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View);
+
         // Types the text, lets nSecondsIdle pass since the last keystroke, then runs one input tick.
         private void Type(string sText, double nSecondsIdle = 1)
         {
@@ -81,6 +83,30 @@ namespace Tests
             string sStatus = "";
             Assert.True(new TaskSet(Db.Gv).QueryTimingTask(sUserId, ref sStatus), Bc.StatusLabel_Text);
             Assert.Equal("", ((TextBox)View.Controls.Find("InputTextBox", true)[0]).Text);
+        }
+
+        [Fact]
+        public void TaskWithAUnitTimeStartsTheShotTimerAndStopHidesIt()
+        {
+            ProjectCreator Creator = new ProjectCreator(Db.Gv) { CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW, sNewProjectName = "Shed", sProjectTaskNames = "Build" };
+            ProjectSet Project = new BaseDataSet(Db.Gv).GetProjectSet(Creator.CreateAllRecords(), true);
+            Project.SetValue("Active", "1");
+            Project.SetValue("CanLogTime", "1");
+            Project.Update();
+            ProjectTaskSet Task = new ProjectTaskSet(Db.Gv);
+            Task.QueryByName("Build", Project.GetGUID());
+            // 3 units of 40 s each, 1 built: 80 s left
+            Task.SetValue("UnitDuration", "40");
+            Task.SetValue("Qty", "3");
+            Task.SetValue("QtyBuilt", "1");
+            Task.Update();
+            Type("ann");
+            Type("Shed");
+            Type("Build");
+            Assert.True(ShotTimerActive, Bc.StatusLabel_Text);
+            Assert.Equal(80.0, (double)typeof(FormBarcodeScanView).GetField("dShotTimerRemainingSeconds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View));
+            Type("stop");
+            Assert.False(ShotTimerActive);
         }
 
         [Fact]
