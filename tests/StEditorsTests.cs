@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using bcdata;
+using MailServer;
 using cysafen;
 using st;
 using Xunit;
@@ -445,20 +446,15 @@ namespace Tests
         [Fact]
         public void PromptForValueEditorSendsTheTestEmailToTheAddressEntered()
         {
-            using (LocalSmtpServer Server = new LocalSmtpServer())
+            using (LocalMailServer Server = LocalMail.Start())
             {
+                LocalMail.PointAccountAt(Db.Gv, "localhost", Server);
                 EmailAccountsSet Account = new EmailAccountsSet(Db.Gv);
                 Account.GetEmailAccount();
-                Account.SetSmtp("127.0.0.1");
-                Account.SetSmtpPort(Server.Port.ToString());
-                Account.SetAuthPop("0");
-                Account.Update();
                 using (new PromptAnswers("bob@example.com"))
                     Edit(Account, "SendTestEmail_Property", c => { });
                 Assert.Equal("bob@example.com", Account.GetPropertyObjectValue("TestEmailAddress_Property"));
-                // the account asks for TLS, which this server lacks: the attempt's error is kept
-                Assert.NotEqual("", Account.GetPropertyObjectValue("TestEmailResults_Property"));
-                lock (Server.Commands) Assert.Contains(Server.Commands, c => c.StartsWith("EHLO"));
+                lock (Server.Mailbox) Assert.Contains(Server.Mailbox, m => m.To.Contains("bob@example.com"));
             }
         }
 
