@@ -297,7 +297,7 @@ namespace StScheduler
 							else
 							{
 								// Run export
-								ScheduledExportSet.RunExport(out sWarning, out sError, out sColumnDataTypeError);
+								ScheduledExportSet.RunExport(out sWarning, out sColumnDataTypeError, out sError);
 							}
 
 							if (!string.IsNullOrEmpty(sWarning))
@@ -360,7 +360,7 @@ namespace StScheduler
 							else
 							{
 								// Run import
-								ScheduledImportSet.RunImport(out sWarning, out sError, out sColumnDataTypeError);
+								ScheduledImportSet.RunImport(out sWarning, out sColumnDataTypeError, out sError);
 							}
 
 							if (!string.IsNullOrEmpty(sWarning))
