@@ -14,6 +14,7 @@ function Status(s) { document.getElementById('status').textContent = s || ''; }
 
 // innerHTML runs no scripts: run a partial view's scripts (the grids') after inserting it
 function SetHtml(el, html) {
+    if (!el) return;
     el.innerHTML = html;
     Array.prototype.forEach.call(el.querySelectorAll('script'), function (old) {
         var s = document.createElement('script'); s.text = old.text; old.parentNode.replaceChild(s, old);
@@ -54,6 +55,7 @@ function Login() {
             document.getElementById('app').style.display = '';
             document.getElementById('homelink').style.display = '';
             document.getElementById('logoutlink').style.display = '';
+            document.getElementById('toollinks').style.display = '';
             Status(r.Username);
             return LoadInto('app', 'AjaxSelectAppSizePartialView', { ApplicationWindowWidth: window.innerWidth, ApplicationWindowHeight: window.innerHeight,
                 FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(LoadHome);
@@ -72,7 +74,7 @@ function LoadHome() {
         // an icon's onclick names the program's Show...() function: each opens the icon's content
         Array.prototype.forEach.call(document.querySelectorAll('#content [data-stcontent][onclick]'), function (b) {
             var fn = b.getAttribute('onclick').replace(/\(.*$/, '').trim(), ct = b.getAttribute('data-stcontent');
-            if (fn && typeof window[fn] !== 'function') window[fn] = function () { return LoadContent(ct); };
+            if (fn && typeof window[fn] !== 'function') window[fn] = function () { return OpenIcon(fn, ct); };
         });
     });
 }
@@ -82,6 +84,22 @@ document.addEventListener('click', function (e) {
     var b = e.target.closest ? e.target.closest('[data-stcontent]') : null;
     if (b && !b.getAttribute('onclick')) { e.preventDefault(); LoadContent(b.getAttribute('data-stcontent')); }
 });
+
+// the home icons' tags (cysafen HomeIconLists) and the content type the controller takes for each
+var IconContent = { PROJECTTASKSGRID: 'PROJTASKGRID', TIMELOGSGRID: 'TIMELOGGRID', TIMESHEETGRID: 'TIMESHEET', TIMELOGSCALENDAR: 'TIMELOGCALENDAR',
+    TIMELOGSCHART: 'TIMELOGCHART', EXPENSESGRID: 'EXPENSEGRID', EXPENSESCALENDAR: 'EXPENSECALENDAR', EXPENSESCHART: 'EXPENSECHART',
+    PROJECTREVENUECHARTVIEW: 'PROJECTREVENUECHART', BILLINGRATESGRIDVIEW: 'BILLINGRATESGRID', HOLIDAYSGRIDVIEW: 'HOLIDAYSGRID',
+    SCRIPTSGRIDVIEW: 'SCRIPTGRID', EXPENSETEMPLATEGRIDVIEW: 'EXPENSETEMPLATEGRID', REPORTS: 'REPORTVIEW', SCANBARCODES: 'BARCODESCAN',
+    WIPGRID: 'WIP_GROUP_PROJ', WIPEMPLOYEEGRID: 'WIP_GROUP_EMPL', RACHART: 'RA_RESALLOCBAR', RAEMPLCHART: 'RA_AVAILBAR', QBINTEGRATION: 'QUICKBOOKS' };
+var IconPages = { ShowFenmeNexWebsite: 'About', ShowFenmeNexVideoWebpage: 'About', ShowYouTubeWebpage: 'About', ShowFenmeNexContactWebpage: 'Contact' };
+function OpenIcon(fn, ct) {
+    if (IconPages[fn]) return LoadPanel('content', IconPages[fn], {});
+    if (fn === 'ShowProjectAssistant') return ShowProjectAssistant();
+    if (fn === 'ShowMsProjectIntegration') return ShowImportExport('xml-project');
+    if (ct === 'REPORTS') return ShowReports();
+    return LoadContent(IconContent[ct] || ct);
+}
+function LoadPanel(id, action, args) { document.getElementById('filterpanel').innerHTML = ''; document.getElementById('propertypanel').innerHTML = ''; return LoadInto(id, action, args); }
 
 function LoadContent(ContentType) {
     CurrentContentType = ContentType; CurrentFilter = {};
@@ -119,6 +137,7 @@ function GridEditCellStarted() { }
 function GridRowSelectionChanged(evt, ui) {
     var grid = ui.owner, id = ui.row.id;
     if (!id) return;
+    SelectedRecord = { table: grid.getAttribute('data-dbtable') || '', id: id };
     LoadInto('propertypanel', 'AjaxGetPropertyGridPartialView', {
         PropertyType: grid.getAttribute('data-gridcontenttype') || '', ContentType: CurrentContentType,
         SelectedDataType: grid.getAttribute('data-gridcontenttype') || 'cysafen.BaseDataSet',
@@ -153,6 +172,10 @@ function AjaxSetContentPropertyValueByElement(el, PropertyName, PropertyId, Cont
         if (r.Success && CurrentContentType) LoadGrid();   // the grid reads the change back
     });
 }
+// a grid cell's check box sets its record's property
+function AjaxSetContentPropertyValue(NewValue, PropertyName, PropertyId, ContentType, TableName, RecordId) {
+    return AjaxSetContentPropertyValueByElement({ value: String(NewValue) }, PropertyName, PropertyId, ContentType, TableName, RecordId);
+}
 function SetContentPropertyValueOnEnterKey(el, PropertyName, PropertyId, DataType, TableName, RecordId) {
     var e = window.event;
     if (e && e.key === 'Enter') { e.preventDefault(); AjaxSetContentPropertyValueByElement(el, PropertyName, PropertyId, CurrentContentType, TableName, RecordId); }
@@ -172,4 +195,298 @@ function SaveEditorChecked(b) {
 function UploadEditorImage(inp) {
     var f = inp.files[0]; if (!f) return;
     var rd = new FileReader(); rd.onload = function () { EditorSave(inp, rd.result); }; rd.readAsDataURL(f);
+}
+
+// ---- the other screens (Views/Home/*PartialView, Views/Shared, "Views/Project Assistant")
+function Post(action, args) {
+    var f = new URLSearchParams(); for (var k in args) if (args[k] !== undefined && args[k] !== null) f.append(k, args[k]);
+    return fetch(AppRoot + 'Home/' + action, { method: 'POST', credentials: 'same-origin', body: f }).then(function (r) { return r.json(); });
+}
+function Show(id, s) { var el = document.getElementById(id); if (el) el.textContent = s; }
+function OpenRecord(table, id) {
+    LoadInto('propertypanel', 'AjaxGetPropertyGridPartialView', { PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType,
+        SelectedDataType: 'cysafen.BaseDataSet', SelectedTable: table, SelectedRecordId: id, FilterJsonString: JSON.stringify(CurrentFilter) });
+}
+
+// calendar: the events by day
+function RenderCalendar(el, events) {
+    var days = {};
+    (events || []).forEach(function (e) { var d = String(e.start || '').substr(0, 10); (days[d] = days[d] || []).push(e); });
+    var h = '<table class="calendar"><tr><th>Day</th><th>Items</th></tr>';
+    Object.keys(days).sort().forEach(function (d) {
+        h += '<tr><td>' + d + '</td><td>' + days[d].map(function (e) {
+            var p = String(e.id || '').split('~');
+            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
+                + String(e.title || '').replace(/</g, '&lt;') + ' ' + String(e.start || '').substr(11, 5) + '</a>';
+        }).join('<br>') + '</td></tr>';
+    });
+    el.innerHTML = h + '</table>' + (Object.keys(days).length ? '' : '<div>No items</div>');
+}
+// chart: one bar a label
+function RenderChart(el, chart) {
+    var d = chart && chart.data, ds = d && d.datasets && d.datasets[0];
+    if (!ds || !d.labels || !d.labels.length) { el.innerHTML = '<div>No data</div>'; return; }
+    var max = Math.max.apply(null, ds.data.map(function (v) { return Math.abs(v) || 0; }).concat([1e-9]));
+    el.innerHTML = '<table class="chart">' + d.labels.map(function (l, i) {
+        var c = Array.isArray(ds.backgroundColor) ? ds.backgroundColor[i] : ds.backgroundColor;
+        return '<tr class="chartbar" title="' + String((ds.tooltips || [])[i] || '').replace(/"/g, '&quot;') + '"><td>' + String(l).replace(/</g, '&lt;') + '</td><td><div style="height:14px;background:' + (c || '#4a7') + ';width:' + Math.round(300 * Math.abs(ds.data[i] || 0) / max) + 'px"></div></td><td>' + ds.data[i] + '</td></tr>';
+    }).join('') + '</table>';
+}
+
+// reports: the list of reports, each run into the content
+function ShowReports() {
+    CurrentContentType = 'REPORTVIEW';
+    document.getElementById('propertypanel').innerHTML = '';
+    document.getElementById('filterpanel').innerHTML = '<div id="reportlist">Loading reports...</div>';
+    return GetJson('AjaxGetReportFolders', {}).then(function (r) {
+        var items = []; try { items = JSON.parse(r.content || '[]'); } catch (e) { }
+        var h = '<ul class="reports">';
+        (function walk(list) { (list || []).forEach(function (m) {
+            var v = (m.MenuCmd && m.MenuCmd.OpenReportByPathname) || m.pathname || '', t = String(m.text || '').replace(/</g, '&lt;');
+            if (m.sub && m.sub.length) { h += '<li>' + t + '<ul>'; walk(m.sub); h += '</ul></li>'; }
+            else h += '<li><a href="#" class="reportitem" data-pathname="' + String(v).replace(/"/g, '&quot;') + '" onclick="RunReport(this.dataset.pathname); return false;">' + t + '</a></li>';
+        }); })(Array.isArray(items) ? items : items.Items || []);
+        document.getElementById('filterpanel').innerHTML = h + '</ul>';
+        document.getElementById('content').innerHTML = '<div>Choose a report</div>';
+    });
+}
+function RunReport(pathname) {
+    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: 'REPORTVIEW', ValueString: pathname, FilterJsonString: JSON.stringify(CurrentFilter) });
+}
+
+// barcode scan: begin, then end with what begin gave back (no prompts asked here)
+function ScanBarcode() {
+    var inp = document.getElementById('barcodetext'), text = inp.value; inp.value = '';
+    return GetJson('AjaxProcessBarcodeScanBegin', { BarcodeText: text }).then(function (r) {
+        if (!r.success) throw r.message;
+        return Post('AjaxProcessBarcodeScanEnd', { BcDataJsonString: r.BcDataJsonString });
+    }).then(function (r) {
+        if (!r.success) throw r.message;
+        var bc = JSON.parse(r.BcDataJsonString);
+        Show('barcodestatus', bc.StatusLabel_Text || '');
+    }).catch(function (e) { Show('barcodestatus', 'Scan failed: ' + e); });
+}
+function TimerCmd(action) { return GetJson(action, {}).then(function (r) { Show('barcodestatus', r.Message || r.message || r.Status || JSON.stringify(r)); }); }
+
+// project assistant
+function ShowProjectAssistant() {
+    CurrentContentType = 'PROJECTASSISTANT';
+    return GetJson('AjaxGetProjectCreatorObject', {}).then(function () { return LoadPanel('content', 'AjaxGetAssistantPartialView', { AssistantPanel: 'ProjectAssistant' }); });
+}
+function ProjectAssistantFinish() {
+    var client = document.getElementById('pa_client').value, newclient = document.getElementById('pa_newclient').value;
+    var pc = { ProjectCreator: { CreateProjectMethod: 1, sNewProjectName: document.getElementById('pa_newproject').value,
+        sProjectTaskNames: document.getElementById('pa_tasks').value.replace(/\r?\n/g, '\r\n'), sDuplicateFromProjectId: '', sExistingProjectId: '',
+        CreateClientMethod: newclient ? 1 : 2, sExistingClientId: client, sNewClientName: newclient, bBillable: document.getElementById('pa_billable').checked } };
+    return Post('AjaxProjectAssistantFinish', { ProjectCreatorJsonString: JSON.stringify(pc) }).then(function (r) {
+        Show('pa_status', (r.success || r.Success) ? 'Created' : 'Not created: ' + (r.message || r.Message || r.error || ''));
+        if (r.FilterJsonString) { CurrentContentType = 'PROJECTSGRID'; try { CurrentFilter = JSON.parse(r.FilterJsonString); } catch (e) { } LoadGrid(); }
+    });
+}
+
+// import and export
+function ShowImportExport(key) {
+    document.getElementById('propertypanel').innerHTML = '';
+    document.getElementById('filterpanel').innerHTML = '<div class="importexport"><h3>Import</h3>'
+        + '<select id="importkey"><option value="xml-project">MS Project XML tasks (onto the selected project)</option><option value="cysafen.ProjectSet">Projects (*.csv, *.xlsx)</option>'
+        + '<option value="cysafen.ClientSet">Clients</option><option value="cysafen.ProjectTaskSet">Project tasks</option><option value="cysafen.TaskSet">Time logs</option><option value="cysafen.ExpenseSet">Expenses</option></select>'
+        + '<input type="file" id="importfile" /><button id="importbutton" onclick="ImportFile()">Import</button><div id="importstatus"></div>'
+        + '<h3>Export the content shown</h3><select id="exporttype"><option value="csv">Excel (*.csv)</option><option value="xlsx">Excel (*.xlsx)</option><option value="txt">Text</option><option value="html">HTML</option><option value="xml">MS Project XML</option></select>'
+        + '<button id="exportbutton" onclick="ExportContent()">Export</button><div id="exportstatus"></div></div>';
+    if (key) document.getElementById('importkey').value = key;
+    if (!CurrentContentType || CurrentContentType === 'PROJECTASSISTANT') { CurrentContentType = 'PROJECTSGRID'; CurrentFilter = {}; return LoadGrid(); }
+}
+var SelectedRecord = { table: '', id: '' };
+function ImportFile() {
+    var f = document.getElementById('importfile').files[0], key = document.getElementById('importkey').value;
+    if (!f) { Show('importstatus', 'Choose a file'); return; }
+    var fd = new FormData();
+    var type = key === 'xml-project' ? 'text/xml' : /\.csv$/i.test(f.name) ? 'text/csv' : f.type || 'text/plain';
+    fd.append(key, new Blob([f], { type: type }), f.name);
+    fd.append('SelectedTableId', SelectedRecord.table); fd.append('SelectedRecordId', SelectedRecord.id);
+    return fetch(AppRoot + 'Home/AjaxUploadImportFile', { method: 'POST', credentials: 'same-origin', body: fd }).then(function (r) { return r.json(); })
+        .then(function (r) { Show('importstatus', r.Success ? r.Info : 'Not imported: ' + r.Message + ' ' + (r.Info || '')); if (r.Success) LoadGrid(); });
+}
+function ExportContent() {
+    var ext = document.getElementById('exporttype').value;
+    return GetJson('AjaxExportContent', { ContentType: CurrentContentType, ContentTitle: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter),
+        ExportType: ext === 'xml' ? 'MSPROJECTXML' : ext.toUpperCase(), ExportFileExt: ext }).then(function (r) {
+        if (!r.Success && !r.success) { Show('exportstatus', 'Not exported: ' + (r.Message || r.message)); return; }
+        var a = document.createElement('a'); a.href = 'data:' + (r.ContentType || 'application/octet-stream') + ';base64,' + r.Content; a.download = r.Filename || ('export.' + ext);
+        document.body.appendChild(a); a.click(); a.remove();
+        Show('exportstatus', 'Exported ' + (r.Filename || '') + ' (' + Math.round((r.Content || '').length * 3 / 4) + ' bytes)');
+        window.LastExport = r;
+    });
+}
+
+// AI chat: the user's model, then questions answered through the chat model
+function ShowAiChat() {
+    return GetJson('AjaxAiGetSelectedModelId', { AiChatSessionId: '', SelectedRecordId: '' }).then(function (r) {
+        if (!r.success) { LoadPanel('content', 'AjaxGetPartialViewByContentType', { ContentType: 'AICHAT' }); return; }
+        CurrentContentType = 'AICHAT';
+        return LoadPanel('content', 'AjaxGetPartialViewByContentType', { ContentType: 'AICHAT', ValueString: r.Id });
+    });
+}
+function AiChatShowMessages(sid, mid) {
+    return GetJson('AjaxAiGetChatMessageList', { AiChatSessionId: sid, AiModelSetId: mid }).then(function (r) {
+        document.getElementById('aichatlog').innerHTML = (r.JsonResult || []).map(function (m) {
+            return '<div class="aimsg"><b>' + String(m.participant).replace(/</g, '&lt;') + ':</b> ' + String(m.text).replace(/</g, '&lt;') + '</div>';
+        }).join('');
+    });
+}
+function AiChatSend(form) {
+    var d = form.closest('.aichat'), sid = d.getAttribute('data-sessionid'), mid = d.getAttribute('data-modelsetid'), t = document.getElementById('aichattext');
+    var text = t.value; t.value = ''; Status('Asking...');
+    return Post('AjaxAiProcessChatSend', { AiChatSessionId: sid, AiModelSetId: mid, AiChatText: text, ClearMessagesAndBuildFromStart: 'false' }).then(function (r) {
+        Status(r.success ? '' : 'Not sent: ' + r.errormessage);
+        return AiChatShowMessages(sid, mid);
+    });
+}
+
+// QuickBooks Online
+function QbCmd(action) {
+    return GetJson(action, {}).then(function (r) {
+        if (r.RedirectUrl) { location.href = r.RedirectUrl; return; }
+        Show('qbstatus', (r.Success ? 'Done' : 'Failed') + (r.Error ? ': ' + r.Error : ''));
+    });
+}
+function QbImportCustomers() { return QbLoop('AjaxQueryQbCustomerCount', { ContentType: 'CLIENTSGRID' }, 'AjaxImportNextQBCustomer', 'AjaxEndQbCustomerImport', 'Imported'); }
+function QbExport(ObjectDataType) { return QbLoop('AjaxQueryQbExportRecordCount', { ObjectDataType: ObjectDataType, FirstQuery: 'true' }, 'AjaxExportNextQBRecord', 'AjaxEndQbExportRecords', 'Exported'); }
+// count, then one record a request until done, then the end step
+function QbLoop(countAction, args, nextAction, endAction, verb) {
+    return GetJson(countAction, args).then(function (r) {
+        if (!r.Success) { Show('qbstatus', 'Failed: ' + (r.Error || '')); return; }
+        var n = 0;
+        function Next() { return GetJson(nextAction, {}).then(function (x) {
+            if (!x.Success) { Show('qbstatus', 'Failed: ' + (x.Error || '')); return; }
+            n = Math.min(x.iRecord || n, r.iCount || 0); Show('qbstatus', (x.sStatus || '') + ' ' + n + ' of ' + r.iCount);
+            return x.bDone || !r.iCount ? GetJson(endAction, {}).then(function (e) { Show('qbstatus', verb + ' ' + n + ' of ' + r.iCount + (e.Error ? ': ' + e.Error : '')); }) : Next();
+        }); }
+        return Next();
+    });
+}
+
+// Google Sheets: settings, export of the content shown, import of a sheet
+function ShowGoogleSheets() {
+    return GetJson('AjaxGetGoogleIntegrationSettings', {}).then(function (s) {
+        document.getElementById('filterpanel').innerHTML = '<div class="googlesheets"><h3>Google Sheets</h3>'
+            + '<label>Service account e-mail <input id="gs_email" value="' + (s.sSaClientEmail || '') + '"></label><br><label>Project id <input id="gs_project" value="' + (s.sSaProjectId || '') + '"></label><br>'
+            + '<label>Private key <textarea id="gs_key" rows="2"></textarea></label><br><button id="gs_save" onclick="GoogleSave()">Save settings</button>'
+            + '<br><button id="gs_export" onclick="GoogleExport()">Export the content shown</button>'
+            + '<br><label>Spreadsheet URL <input id="gs_url" size="40"></label><button id="gs_tabs" onclick="GoogleTabs()">Tabs</button><select id="gs_tab"></select>'
+            + '<select id="gs_type"><option value="cysafen.ProjectSet">Projects</option><option value="cysafen.ClientSet">Clients</option><option value="cysafen.ProjectTaskSet">Project tasks</option></select><button id="gs_import" onclick="GoogleImport()">Import</button><div id="gs_status"></div></div>';
+        window.GoogleSettings = s;
+    });
+}
+function GoogleSave() {
+    return GetJson('AjaxSaveGoogleIntegrationSettings', { nAuthType: 1, sSaClientEmail: document.getElementById('gs_email').value, sSaPrivateKey: document.getElementById('gs_key').value,
+        sSaProjectId: document.getElementById('gs_project').value, sOAuthClientId: '', sOAuthClientSecret: '' }).then(function (r) { Show('gs_status', r.success ? 'Saved' : 'Not saved: ' + (r.message || '')); });
+}
+function GoogleExport() {
+    return GetJson('AjaxExportContentToGoogleSheets', { ContentType: CurrentContentType, ContentTitle: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
+        if (r.Success && r.Url) document.getElementById('gs_url').value = r.Url;
+        Show('gs_status', r.Success ? 'Exported: ' + r.Url : 'Not exported: ' + (r.Message || ''));
+    });
+}
+function GoogleTabs() {
+    return GetJson('AjaxGetGoogleSheetTabs', { sSpreadsheetUrl: document.getElementById('gs_url').value }).then(function (r) {
+        document.getElementById('gs_tab').innerHTML = (r.Tabs || []).map(function (t) { return '<option>' + String(t.Title || t.title || t).replace(/</g, '&lt;') + '</option>'; }).join('');
+        Show('gs_status', r.Success ? (r.Tabs || []).length + ' tabs' : 'No tabs: ' + (r.Message || ''));
+    });
+}
+function GoogleImport() {
+    return GetJson('AjaxImportFromGoogleSheets', { sSpreadsheetUrl: document.getElementById('gs_url').value, sSheetName: document.getElementById('gs_tab').value,
+        sRecordType: document.getElementById('gs_type').value }).then(function (r) { Show('gs_status', r.Success ? 'Imported: ' + (r.Info || '') : 'Not imported: ' + (r.Message || '')); if (r.Success) LoadGrid(); });
+}
+
+// Gantt: a task link (the selected task after another), the auto-schedule status
+function AddTaskLink(ProjectTaskId, AddProjectTaskId) {
+    return GetJson('AjaxAddProjectTaskLink', { ProjectTaskId: ProjectTaskId, AddProjectTaskId: AddProjectTaskId, PredecessorSection: 'true' }).then(function (r) {
+        Status(r.success || r.Success ? 'Linked' : 'Not linked: ' + (r.message || r.Message || r.error || ''));
+        return LoadInto('propertypanel', 'AjaxProjectTaskLinkDetailsPartialView', { ProjectTaskId: ProjectTaskId });
+    });
+}
+
+// images the server names (data-image) are fetched once each and filled in
+var ImageCache = {};
+function FillImageFromAttributes(img) {
+    var name = img.getAttribute('data-image'), px = img.getAttribute('data-image-size') || 16;
+    if (!name || img.getAttribute('data-filled')) return;
+    img.setAttribute('data-filled', '1');
+    var key = name + '@' + px;
+    (ImageCache[key] = ImageCache[key] || GetJson('AjaxGetImageBase64Data', { sImageName: name, nPreferredPixels: px })).then(function (r) { if (r.success && r.base64dataurl) img.src = r.base64dataurl; });
+}
+// a grid's tree rows: the rows after this one with a deeper level hide or show
+function OnToggleCollapseExpand(img) {
+    var tr = img.closest('tr'), lvl = function (r) { var s = r.querySelector('[data-level]'); return s ? parseInt(s.getAttribute('data-level'), 10) || 0 : 0; };
+    var l0 = lvl(tr), hide = !tr.classList.contains('collapsed');
+    tr.classList.toggle('collapsed', hide);
+    for (var r = tr.nextElementSibling; r && lvl(r) > l0; r = r.nextElementSibling) r.style.display = hide ? 'none' : '';
+}
+
+// the property grid's custom editors (Views/PropertyEditors) load into their drop-down panel
+// (the server-built HTML names jQuery's $(selector), [0] and .attr(name): these are all it uses)
+if (!window.$) window.$ = function (sel) {
+    var el = typeof sel === 'string' ? document.querySelector(sel) : sel, o = el ? [el] : [];
+    o.attr = function (n) { return el ? el.getAttribute(n) : undefined; };
+    o.is = function (q) { return q === ':checked' ? !!(el && el.checked) : !!(el && el.matches(q)); }; return o;
+};
+function CreatePropertyEditorPanel(target, PropertyType, PropertyId, PropertyValue, SelectedDataType, SelectedTable, SelectedRecordId, DisplayText) {
+    target = target && target[0]; if (!target || !target.id) return;
+    return LoadInto(target.id, 'AjaxGetPropertyEditorPartialView', { PropertyType: PropertyType, PropertyId: PropertyId, PropertyValue: PropertyValue,
+        SelectedDataType: SelectedDataType, SelectedTable: SelectedTable, SelectedRecordId: SelectedRecordId, DisplayText: DisplayText });
+}
+// an editor grid's row button (the one-pixel image the server sends): removes that row's item
+function OnLoadPropertyEditorButton(img) {
+    var b = document.createElement('button'); b.type = 'button'; b.textContent = '\u00d7'; b.title = 'Remove';
+    b.onclick = function () {
+        var d = b.closest('.propertyeditor');
+        GetJson('AjaxPropertyEditorDeleteItem', { ContentType: CurrentContentType, PropertyId: d.getAttribute('data-propertyid'), Value: '', DbTable: d.getAttribute('data-table'),
+            RecordId: d.getAttribute('data-recordid'), DeleteItemId: img.getAttribute('data-rowkey'), ObjectType: '' }).then(function (r) {
+            Status(r.Success ? 'Removed' : 'Not removed: ' + (r.Message || '')); if (r.Success) b.closest('tr').remove();
+        });
+    };
+    img.parentNode.replaceChild(b, img);
+}
+// the tasks of the same project that may come before this one; a click links it (predecessor)
+function LoadTaskLinkChoices(b, ProjectTaskId) {
+    return GetJson('AjaxGetProjectTaskLinkMenuItems', { ProjectTaskId: ProjectTaskId, PredecessorSection: 'true' }).then(function (r) {
+        var items = []; try { items = JSON.parse(r.ItemsText || '[]'); } catch (e) { }
+        b.nextElementSibling.innerHTML = r.Success ? items.map(function (m) {
+            return '<a href="#" class="tasklinkchoice" data-id="' + m.value + '" onclick="AddTaskLink(\'' + ProjectTaskId + '\', this.dataset.id); return false;">' + String(m.text).replace(/</g, '&lt;') + '</a>';
+        }).join('<br>') : (r.Message || '');
+    });
+}
+
+// a new record in the grid shown, opened in the property grid
+function NewRecord(table) {
+    return GetJson('AjaxCreateNewDatabaseRecord', { ContentType: CurrentContentType, ObjectTable: table, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
+        return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); } });
+    });
+}
+// a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
+document.addEventListener('contextmenu', function (e) {
+    var tr = e.target.closest ? e.target.closest('#content tr[data-id]') : null; if (!tr) return;
+    e.preventDefault();
+    var grid = tr.closest('table'), table = grid.getAttribute('data-dbtable') || '', id = tr.getAttribute('data-id');
+    GetJson('AjaxGetObjectContextMenu', { ContentType: CurrentContentType, DataType: 'cysafen.BaseDataSet', TableName: table, RecordId: id, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
+        var items = []; try { items = JSON.parse(r.ContextMenu || '[]'); } catch (x) { }
+        var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
+        menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
+        menu.innerHTML = '';
+        (function add(list, ul) { (list || []).forEach(function (m) {
+            if (m.text === '-') return;
+            var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
+            if (m.sub && m.sub.length) { var sub = document.createElement('div'); sub.style.marginLeft = '12px'; ul.appendChild(sub); add(m.sub, sub); return; }
+            li.onclick = function () { menu.remove(); RunMenuCmd(m.MenuCmd, table, id); };
+        }); })(items, menu);
+    });
+});
+document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });
+function RunMenuCmd(cmd, table, id) {
+    if (cmd && cmd.Prompt) { cmd.Prompt.bValueEntered = true; cmd.Prompt.sValue = cmd.Prompt.sValue || cmd.Prompt.sInitialValue || ''; cmd.Prompt.sDoubleVerifyAnswer = 'YES'; }
+    return fetch(AppRoot + 'Home/AjaxExecuteMenuCmd', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+        body: JSON.stringify({ JSMenuCmd: cmd, SelectedDbTableCsvIds: table, SelectedDbRecordCsvIds: id }) }).then(function (r) { return r.json(); }).then(function (r) {
+        Status(r.success ? (r.message || 'Done') : 'Failed: ' + (r.message || '')); return LoadGrid();
+    });
 }

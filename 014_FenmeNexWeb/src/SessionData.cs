@@ -88,7 +88,8 @@ namespace cysafen
 		public static BarcodeDefaults GetBarcodeDefaultsFromSession() { return GetOrCreate("BarcodeDefaults", () => new BarcodeDefaults(GetStGlobalVarsFromSession())); }
 		public static void SaveBarcodeDefaultsToSession(BarcodeDefaults BarcodeDefaults) { Set("BarcodeDefaults", BarcodeDefaults); }
 
-		public static ProjectCreator GetProjectCreatorFromSession() { return GetOrCreate("ProjectCreator", () => new ProjectCreator(GetStGlobalVarsFromSession())); }
+		// the controller clears GlobalVars before serializing the creator: each read gives the session's back
+		public static ProjectCreator GetProjectCreatorFromSession() { ProjectCreator pc = GetOrCreate("ProjectCreator", () => new ProjectCreator(GetStGlobalVarsFromSession())); pc.GlobalVars = GetStGlobalVarsFromSession(); return pc; }
 		public static void SaveProjectCreatorToSession(ProjectCreator ProjectCreator) { Set("ProjectCreator", ProjectCreator); }
 
 		public static ProgressResults GetAutoScheduleProgressResultsFromSession() { return GetOrCreate("AutoScheduleProgressResults", () => new ProgressResults(GetStGlobalVarsFromSession())); }
@@ -121,15 +122,19 @@ namespace cysafen
 		// ----- AI chat, per chat session id
 		public static void SaveAiChatModelSetIdToSession(string sAiChatSessionId, string sAiModelSetId) { Set("AiChatModelSetId-" + sAiChatSessionId, sAiModelSetId); }
 
-		/// <summary>The chat's model id; AiModelSet is that model when the database still has it, and bExistingChat says so.</summary>
+		/// <summary>The chat's model id and its AiModelSet (which holds the chat: client, messages, log) kept in the session;
+		/// bExistingChat says the session already held this chat. A model the database no longer has gives no chat.</summary>
 		public static void GetAiChatModelSetIdToSession(string sAiChatSessionId, out string sAiModelSetId, out AiModelSet AiModelSet, out bool bExistingChat)
 		{
 			sAiModelSetId = Get("AiChatModelSetId-" + sAiChatSessionId) as string;
-			AiModelSet = null;
-			if (!string.IsNullOrEmpty(sAiModelSetId))
-				AiModelSet = new BaseDataSet(GetStGlobalVarsFromSession()).GetAiModelSet(sAiModelSetId);
-			bExistingChat = AiModelSet != null;
-			if (!bExistingChat) sAiModelSetId = "";
+			AiModelSet = Get("AiChatModelSet-" + sAiChatSessionId) as AiModelSet;
+			bExistingChat = AiModelSet != null && !string.IsNullOrEmpty(sAiModelSetId) && string.Equals(AiModelSet.GetGUID(), sAiModelSetId, StringComparison.OrdinalIgnoreCase);
+			if (!bExistingChat)
+			{
+				AiModelSet = string.IsNullOrEmpty(sAiModelSetId) ? null : new BaseDataSet(GetStGlobalVarsFromSession()).GetAiModelSet(sAiModelSetId);
+				Set("AiChatModelSet-" + sAiChatSessionId, AiModelSet);
+			}
+			if (AiModelSet == null) sAiModelSetId = "";
 		}
 
 		public static void SaveAiChatRecordIdsToSession(string sAiChatSessionId, string sRecordIds) { Set("AiChatRecordIds-" + sAiChatSessionId, sRecordIds); }

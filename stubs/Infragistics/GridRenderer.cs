@@ -36,7 +36,8 @@ namespace Infragistics.Web.Mvc
 			return v == DBNull.Value ? null : v;
 		}
 
-		static string Text(object v) => v == null ? "" : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm") : Convert.ToString(v);
+		// a bool as the grid's JSON data gives it to templates: true / false
+		static string Text(object v) => v == null ? "" : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm") : v is bool b ? (b ? "true" : "false") : Convert.ToString(v);
 
 		/// <summary>One cell's inner HTML: the column's template with ${field} encoded and {{if}} resolved, else the value as the grid gives it.</summary>
 		static string Cell(GridColumn c, DataRow row)
