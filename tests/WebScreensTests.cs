@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using LlmServer;
+using Xunit;
+
+namespace Tests
+{
+    // One web host (014_FenmeNexWeb/host/start.sh over a new database, as WebTests) for the screens' tests, logged in as
+    // the first user; each test makes its own records through the page's actions.
+    public sealed class WebHost : IDisposable
+    {
+        public readonly string Temp = Path.Combine(Path.GetTempPath(), "fenmenex-webscreens-" + Guid.NewGuid().ToString("N"));
+        public readonly string Base;
+        public readonly HttpClient Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) };
+        readonly Process Host;
+
+        public WebHost()
+        {
+            string sSite = Path.Combine(WebTests.RepoRoot(), "014_FenmeNexWeb");
+            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build 014_FenmeNexWeb/FenmeNex_Web.csproj first");
+            Directory.CreateDirectory(Temp);
+            File.WriteAllText(Path.Combine(Temp, "FenmeNex SQL.dsn"), "[ODBC]\nDRIVER=SQL Server\nSERVER=localhost\nDATABASE=WebScreens\nTrusted_Connection=Yes\n");
+            int nPort = WebTests.FreePort(), nFcgiPort = WebTests.FreePort();
+            ProcessStartInfo Psi = new ProcessStartInfo("setsid", "bash \"" + Path.Combine(sSite, "host", "start.sh") + "\"")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            Psi.EnvironmentVariables["HOME"] = Temp;
+            Psi.EnvironmentVariables["FENMENEX_DB_DIR"] = Path.Combine(Temp, "db");
+            Psi.EnvironmentVariables["QBO_STANDIN_DIR"] = Path.Combine(Temp, "qbo");
+            Psi.EnvironmentVariables["RUN"] = Path.Combine(Temp, "run");
+            Psi.EnvironmentVariables["PORT"] = nPort.ToString();
+            Psi.EnvironmentVariables["FCGI_PORT"] = nFcgiPort.ToString();
+            Host = Process.Start(Psi);
+            Base = "http://127.0.0.1:" + nPort + "/";
+
+            string sPage = null;
+            for (DateTime dtEnd = DateTime.Now.AddSeconds(120); sPage == null && DateTime.Now < dtEnd; )
+            {
+                try { sPage = Get(""); } catch (AggregateException) { Thread.Sleep(1000); }
+            }
+            Assert.NotNull(sPage);
+            string sStep = Get("Home/AjaxNextValidateDatabaseColumn?RestartValidation=true");
+            for (int i = 0; i < 500 && !sStep.Contains("\"Done\":true"); i++)
+                sStep = Get("Home/AjaxNextValidateDatabaseColumn?RestartValidation=false");
+            Assert.Contains("\"success\":true", Get("Home/AjaxValidateUser?sUsername=admin&sPassword=&sSaveUserLogin=true&sProgramStartup=true"));
+        }
+
+        public string Get(string sPath) { return Client.GetStringAsync(Base + sPath).Result; }
+
+        public string Post(string sPath, params string[] NameValues)
+        {
+            var Form = new List<KeyValuePair<string, string>>();
+            for (int i = 0; i + 1 < NameValues.Length; i += 2) Form.Add(new KeyValuePair<string, string>(NameValues[i], NameValues[i + 1]));
+            return Client.PostAsync(Base + sPath, new FormUrlEncodedContent(Form)).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        public static string Q(string s) { return Uri.EscapeDataString(s ?? ""); }
+
+        // A project with tasks Design and Build, made by the project assistant; its id.
+        public string NewProject(string sName)
+        {
+            Get("Home/AjaxGetProjectCreatorObject");
+            string sJson = "{\"ProjectCreator\":{\"CreateProjectMethod\":1,\"sNewProjectName\":\"" + sName + "\",\"sProjectTaskNames\":\"Design\\r\\nBuild\","
+                + "\"sDuplicateFromProjectId\":\"\",\"sExistingProjectId\":\"\",\"CreateClientMethod\":2,\"sExistingClientId\":\"\",\"sNewClientName\":\"\",\"bBillable\":false}}";
+            string sResult = Post("Home/AjaxProjectAssistantFinish", "ProjectCreatorJsonString", sJson);
+            string sId = Regex.Match(sResult, "\"ProjectsQuery\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.True(sId != "", sResult);
+            return sId;
+        }
+
+        // The rows (data-id, text) of a content's grid as the page gets it.
+        public Dictionary<string, string> Rows(string sContentType, string sFilterJson)
+        {
+            string sHtml = Get("Home/AjaxGetPartialViewByContentType?ContentType=" + sContentType + "&FilterJsonString=" + Q(sFilterJson));
+            var Rows = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(sHtml, "<tr[^>]*data-id=\"([^\"]+)\"[^>]*>(.*?)</tr>", RegexOptions.Singleline))
+                Rows[m.Groups[1].Value] = Regex.Replace(Regex.Replace(m.Groups[2].Value, "<script.*?</script>", "", RegexOptions.Singleline), "<[^>]+>", " ");
+            return Rows;
+        }
+
+        public string RowId(string sContentType, string sFilterJson, string sText)
+        {
+            foreach (var Row in Rows(sContentType, sFilterJson))
+                if (Regex.IsMatch(Row.Value, "(^|\\s)" + Regex.Escape(sText) + "(\\s|$)")) return Row.Key;
+            return null;
+        }
+
+        public string SetProperty(string sContentType, string sTable, string sRecordId, string sPropertyId, string sValue)
+        {
+            return Get("Home/AjaxSetContentPropertyValue?NewValue=" + Q(sValue) + "&PropertyName=&PropertyId=" + Q(sPropertyId) + "&ContentType=" + sContentType
+                + "&TableName=" + sTable + "&RecordId=" + sRecordId + "&FilterJsonString=%7B%7D");
+        }
+
+        // One barcode scan as the scan screen sends it: begin, then end with what begin gave back.
+        public string Scan(string sText)
+        {
+            string sBegin = Get("Home/AjaxProcessBarcodeScanBegin?BarcodeText=" + Q(sText));
+            string sBcData = Newtonsoft.Json.Linq.JObject.Parse(sBegin)["BcDataJsonString"].ToString();
+            string sEnd = Post("Home/AjaxProcessBarcodeScanEnd", "BcDataJsonString", sBcData);
+            return Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(sEnd)["BcDataJsonString"].ToString())["StatusLabel_Text"].ToString();
+        }
+
+        public void Dispose()
+        {
+            Process.Start("kill", "-TERM -- -" + Host.Id).WaitForExit();
+            Host.WaitForExit(10000);
+            try { Directory.Delete(Temp, true); } catch (IOException) { }
+        }
+    }
+
+    public class WebScreensTests : IClassFixture<WebHost>
+    {
+        readonly WebHost W;
+        public WebScreensTests(WebHost Host) { W = Host; }
+
+        [Fact]
+        public void ProjectsGridFilterTreeChoiceShowsOnlyMatchingProjects()
+        {
+            string sOn = W.NewProject("Orchard"), sOff = W.NewProject("Quarry");
+            Assert.Contains("\"Success\":true", W.SetProperty("PROJECTSGRID", "Projects", sOff, "Active_Property", "False"));
+            // the filter tree offers Active / Inactive; checking one sends {"Active": ["..."]}
+            Assert.Contains("data-key=\"Active\" value=\"Inactive\"", W.Get("Home/AjaxGetFilterTreePartialView?ContentType=PROJECTSGRID"));
+            var Active = W.Rows("PROJECTSGRID", "{\"Active\":[\"Active\"]}");
+            Assert.True(Active.ContainsKey(sOn) && !Active.ContainsKey(sOff));
+            var Inactive = W.Rows("PROJECTSGRID", "{\"Active\":[\"Inactive\"]}");
+            Assert.True(Inactive.ContainsKey(sOff) && !Inactive.ContainsKey(sOn));
+        }
+
+        [Fact]
+        public void BarcodeScanPairStartsThenStopsTheUsersTimer()
+        {
+            W.NewProject("Kiln");
+            W.Scan("admin");
+            W.Scan("Kiln");
+            Assert.StartsWith("Started", W.Scan("Design"));
+            string sStatus = W.Get("Home/AjaxCheckTimerStatusForLoggedInUser");
+            Assert.Contains("A timer is running for admin", sStatus);
+            Assert.Contains("Kiln", sStatus);
+            Assert.Contains("Timer stopped", W.Scan("stop"));
+            Assert.Contains("A timer is not running", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+        }
+
+        [Fact]
+        public void TaskLinkMakesTheOtherTaskAPredecessor()
+        {
+            string sProject = W.NewProject("Bridge");
+            string sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design"), sBuild = W.RowId("PROJTASKGRID", sFilter, "Build");
+            Assert.NotNull(sDesign);
+            Assert.Contains(sDesign, W.Get("Home/AjaxGetProjectTaskLinkMenuItems?PredecessorSection=true&ProjectTaskId=" + sBuild));
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxAddProjectTaskLink?PredecessorSection=true&ProjectTaskId=" + sBuild + "&AddProjectTaskId=" + sDesign));
+            string sDetails = W.Get("Home/AjaxProjectTaskLinkDetailsPartialView?ProjectTaskId=" + sBuild);
+            string sPredecessors = sDetails.Substring(sDetails.IndexOf("Predecessors"), sDetails.IndexOf("Successors") - sDetails.IndexOf("Predecessors"));
+            Assert.Contains("Design", sPredecessors);
+        }
+
+        [Fact]
+        public void ReportRunListsTheTimeLogged()
+        {
+            W.NewProject("Foundry");
+            W.Scan("admin");
+            W.Scan("Foundry");
+            W.Scan("Design");
+            W.Scan("stop");
+            string sFolders = W.Get("Home/AjaxGetReportFolders");
+            string sPathname = Regex.Match(sFolders, "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+List, by employee\\.rpx)").Groups[1].Value;
+            Assert.True(sPathname != "", sFolders.Substring(0, Math.Min(300, sFolders.Length)));
+            string sReport = W.Get("Home/AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + WebHost.Q(sPathname));
+            Assert.Contains("Time logs: list, by employee", sReport);
+            Assert.Contains("admin, Foundry, Design", sReport);
+        }
+
+        [Fact]
+        public void CalendarChartResourceAndWipScreensShowTheProjectsRecords()
+        {
+            string sProject = W.NewProject("Granary");
+            string sFilter = WebHost.Q("{\"Projects\":[\"" + sProject + "\"]}");
+            Func<string, string> Screen = sContent => W.Get("Home/AjaxGetPartialViewByContentType?ContentType=" + sContent + "&FilterJsonString=" + sFilter);
+            string sCalendar = Screen("PROJTASKCALENDAR");
+            Assert.Contains("\"title\":\"Design", sCalendar);
+            Assert.Contains("RenderChart(", Screen("PROJECTREVENUECHART"));
+            Assert.Contains("Granary", Screen("RA_TASKGRID"));
+            Assert.Contains("<table", Screen("WIP_GROUP_PROJ"));
+            Assert.DoesNotContain("Not available", Screen("RA_RESALLOCBAR"));
+        }
+
+        [Fact]
+        public void MsProjectXmlImportAddsTasksToTheSelectedProjectAndGridExportsCsv()
+        {
+            string sProject = W.NewProject("Harbour");
+            string sXml = "<?xml version=\"1.0\"?><Project xmlns=\"http://schemas.microsoft.com/project\"><Tasks>"
+                + "<Task><UID>1</UID><ID>1</ID><Name>Survey</Name><OutlineLevel>1</OutlineLevel><Start>2026-12-14T08:00:00</Start><Finish>2026-12-14T17:00:00</Finish><Duration>PT8H0M0S</Duration></Task>"
+                + "</Tasks></Project>";
+            var Form = new MultipartFormDataContent();
+            var File = new ByteArrayContent(Encoding.UTF8.GetBytes(sXml));
+            File.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/xml");
+            Form.Add(File, "xml-project", "plan.xml");
+            Form.Add(new StringContent("Projects"), "SelectedTableId");
+            Form.Add(new StringContent(sProject), "SelectedRecordId");
+            string sResult = W.Client.PostAsync(W.Base + "Home/AjaxUploadImportFile", Form).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("1 tasks imported", sResult);
+            Assert.NotNull(W.RowId("PROJTASKGRID", "{\"Projects\":[\"" + sProject + "\"]}", "Survey"));
+
+            string sExport = W.Get("Home/AjaxExportContent?ContentType=PROJECTSGRID&ContentTitle=Projects&ExportType=CSV&ExportFileExt=csv&FilterJsonString=%7B%7D");
+            string sCsv = Encoding.UTF8.GetString(Convert.FromBase64String(Newtonsoft.Json.Linq.JObject.Parse(sExport)["Content"].ToString()));
+            Assert.Contains("Harbour", sCsv);
+        }
+
+        [Fact]
+        public void QuickBooksOnlineSignInThenCustomerImportMakesClients()
+        {
+            string sCompany = Path.Combine(W.Temp, "qbo", "1234567890");
+            Directory.CreateDirectory(sCompany);
+            System.IO.File.WriteAllText(Path.Combine(sCompany, "Customer.json"),
+                "[{\"Id\":\"1\",\"DisplayName\":\"Tidewater Mills\",\"FullyQualifiedName\":\"Tidewater Mills\",\"Active\":true,\"MetaData\":{\"CreateTime\":\"2026-12-01T09:00:00\"}}]");
+            // the sign-in's state carries the page's query string: the start page was opened with one
+            W.Get("?from=qbo");
+            string sRedirect = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxConnectToQuickBooksOnline"))["RedirectUrl"].ToString();
+            Assert.Contains("code=", sRedirect);
+            W.Client.GetStringAsync(sRedirect).Wait();
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxQueryQbCustomerCount?ContentType=CLIENTSGRID"));
+            for (int i = 0; i < 5 && !W.Get("Home/AjaxImportNextQBCustomer").Contains("\"bDone\":true"); i++) { }
+            W.Get("Home/AjaxEndQbCustomerImport");
+            Assert.NotNull(W.RowId("CLIENTSGRID", "{}", "Tidewater Mills"));
+        }
+
+        [Fact]
+        public void AiChatQuestionIsAnsweredThroughTheChatModel()
+        {
+            using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
+            {
+                // the default providers and models, from an AI provider's menu
+                string sNew = W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=AIGRID&ObjectTable=AiProviders&FilterJsonString=%7B%7D");
+                string sFirst = Regex.Match(sNew, "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+                string sCmd = "{\"JSMenuCmd\":{\"text\":\"Add Default AI Providers and Models\",\"TargetRecordset\":{\"tablename\":\"AiProviders\",\"recordid\":\"" + sFirst + "\"},"
+                    + "\"Prompt\":{\"bValueEntered\":true}},\"SelectedDbTableCsvIds\":\"AiProviders\",\"SelectedDbRecordCsvIds\":\"" + sFirst + "\"}";
+                Assert.Contains("\"success\":true", W.Client.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+                string sOllama = W.RowId("AIGRID", "{}", "Ollama");
+                Assert.Contains("\"Success\":true", W.SetProperty("AIGRID", "AiProviders", sOllama, "BaseUrl", Llm.BaseUrl));
+
+                // the user's provider and model, as the users' property grid sets them
+                string sUser = W.RowId("USERSGRID", "{}", "admin");
+                W.SetProperty("USERSGRID", "Users", sUser, "AiProvider_Property", sOllama);
+                string sGrid = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=USERSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Users&SelectedRecordId=" + sUser + "&FilterJsonString=%7B%7D");
+                string sModel = Regex.Match(sGrid, "<option value =\"([^\"]+)\"[^>]*>Llama 3\\.3<").Groups[1].Value;
+                W.SetProperty("USERSGRID", "Users", sUser, "AiModel_Property", sModel);
+                Assert.Contains(sModel, W.Get("Home/AjaxAiGetSelectedModelId?AiChatSessionId=&SelectedRecordId="));
+
+                Assert.Contains("Llama 3.3", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel));
+                Assert.Contains("\"success\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "How many projects are there?", "ClearMessagesAndBuildFromStart", "false"));
+                string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
+                Assert.Contains("\"participant\":\"AI\",\"text\":\"You asked:", sMessages);
+            }
+        }
+    }
+}
