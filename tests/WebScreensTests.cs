@@ -149,6 +149,13 @@ namespace Tests
         }
 
         [Fact]
+        public void TimesheetSubmitSendsTheWeekForApproval()
+        {
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxSetupSubmitTimesheet?FilterJsonString=%7B%7D&SettingsJsonString="));
+            Assert.Contains("Your timesheet was submitted for approval!", W.Get("Home/AjaxFinishSubmitTimesheet?FilterJsonString=%7B%7D&SettingsJsonString="));
+        }
+
+        [Fact]
         public void TaskLinkMakesTheOtherTaskAPredecessor()
         {
             string sProject = W.NewProject("Bridge");

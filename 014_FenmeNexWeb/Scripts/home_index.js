@@ -490,3 +490,11 @@ function RunMenuCmd(cmd, table, id) {
         Status(r.success ? (r.message || 'Done') : 'Failed: ' + (r.message || '')); return LoadGrid();
     });
 }
+// the timesheet shown, submitted for approval (its question answered yes)
+function SubmitTimesheet() {
+    var a = { FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: '' };
+    return GetJson('AjaxSetupSubmitTimesheet', a).then(function (r) {
+        if (!r.success) { Status('Not submitted: ' + (r.message || '')); return; }
+        return GetJson('AjaxFinishSubmitTimesheet', a).then(function (f) { Status(f.message || ''); window.LastSubmit = f.message; });
+    });
+}

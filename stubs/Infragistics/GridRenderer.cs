@@ -77,9 +77,10 @@ namespace Infragistics.Web.Mvc
 			{
 				sb.Append("<thead><tr>");
 				if (tree != null) sb.Append("<th style=\"width:").Append(Attr(tree.Indentation)).Append("\"></th>");
+				// a header text is HTML, as the grid shows it (the timesheet's "Mon<br>12/07/2026")
 				foreach (var c in cols)
 					sb.Append("<th data-key=\"").Append(Attr(c.Key)).Append('"').Append(string.IsNullOrEmpty(c.Width) ? "" : " style=\"width:" + Attr(c.Width) + "\"")
-						.Append('>').Append(HttpUtility.HtmlEncode(c.HeaderText ?? c.Key)).Append("</th>");
+						.Append('>').Append(c.HeaderText ?? HttpUtility.HtmlEncode(c.Key)).Append("</th>");
 				sb.Append("</tr></thead>");
 			}
 			sb.Append("<tbody>");

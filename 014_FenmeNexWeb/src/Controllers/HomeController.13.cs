@@ -792,7 +792,7 @@ namespace FenmeNex_Web.Controllers
 
 				var Model = new ModelRecordsetGrid();
 				Model.TheHomeController = this;
-				Model.ContentType = CONTENTTYPE.TIMELOGGRID.ToString();
+				Model.ContentType = CONTENTTYPE.TIMESHEET.ToString();
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;
@@ -830,7 +830,7 @@ namespace FenmeNex_Web.Controllers
 
 				var Model = new ModelRecordsetGrid();
 				Model.TheHomeController = this;
-				Model.ContentType = CONTENTTYPE.TIMELOGGRID.ToString();
+				Model.ContentType = CONTENTTYPE.TIMESHEET.ToString();
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;
