@@ -186,6 +186,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ReportSavedAsCustomReportIsRenamedThenDeleted()
+        {
+            string sStock = Regex.Match(W.Get("Home/AjaxGetReportFolders"), "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+\\.rpx)").Groups[1].Value;
+            string sSaved = W.Get("Home/AjaxSaveReport?SaveAs=true&NewTitle=Crew%20hours&Pathname=" + WebHost.Q(sStock));
+            string sCustom = Regex.Match(sSaved, "\"Pathname\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.True(sCustom != "", sSaved);
+            Assert.Contains("Crew hours", W.Get("Home/AjaxGetReportFolders"));
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxRenameReport?GetPrompt=false&NewTitle=Hours%20by%20crew&Pathname=" + sCustom));
+            string sFolders = W.Get("Home/AjaxGetReportFolders");
+            Assert.Contains("Hours by crew", sFolders);
+            Assert.DoesNotContain("Crew hours", sFolders);
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxGetReportRpxFile?Pathname=" + sCustom));
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxDeleteReport?Pathname=" + sCustom));
+            Assert.DoesNotContain("Hours by crew", W.Get("Home/AjaxGetReportFolders"));
+        }
+
+        [Fact]
         public void CalendarChartResourceAndWipScreensShowTheProjectsRecords()
         {
             string sProject = W.NewProject("Granary");

@@ -498,3 +498,16 @@ function SubmitTimesheet() {
         return GetJson('AjaxFinishSubmitTimesheet', a).then(function (f) { Status(f.message || ''); window.LastSubmit = f.message; });
     });
 }
+// the report shown: saved under a new name, renamed, deleted, or its .rpx file downloaded
+function ReportCmd(b, cmd) {
+    var p = b.closest('.reportview').getAttribute('data-pathname'), name = document.getElementById('reportname').value;
+    var done = function (s, next) { Show('reportstatus', s); window.LastReportCmd = s; return ShowReports().then(function () { if (next) return RunReport(next); }); };
+    if (cmd === 'save') return GetJson('AjaxSaveReport', { Pathname: p, NewTitle: name, SaveAs: 'true' }).then(function (r) { return r.success ? done('Saved: ' + r.Pathname, r.Pathname) : Show('reportstatus', r.Msg); });
+    if (cmd === 'rename') return GetJson('AjaxRenameReport', { Pathname: p, NewTitle: name, GetPrompt: 'false' }).then(function (r) { return r.success ? done('Renamed to ' + name, r.new_pathname || p) : Show('reportstatus', r.error); });
+    if (cmd === 'delete') return GetJson('AjaxDeleteReport', { Pathname: p }).then(function (r) { return r.success ? done('Deleted') : Show('reportstatus', r.error); });
+    return GetJson('AjaxGetReportRpxFile', { Pathname: p }).then(function (r) {
+        if (!r.file_data) { Show('reportstatus', r.error || 'No file'); return; }
+        var a = document.createElement('a'); a.href = 'data:application/octet-stream;base64,' + r.file_data; a.download = String(r.title || 'report.rpx').split(/[\\/]/).pop();
+        document.body.appendChild(a); a.click(); a.remove(); Show('reportstatus', 'Downloaded ' + a.download + ' (' + Math.round(r.file_data.length * 3 / 4) + ' bytes)'); window.LastReportCmd = 'rpx';
+    });
+}
