@@ -266,7 +266,7 @@ function ScanBarcode() {
         Show('barcodestatus', bc.StatusLabel_Text || '');
     }).catch(function (e) { Show('barcodestatus', 'Scan failed: ' + e); });
 }
-function TimerCmd(action) { return GetJson(action, {}).then(function (r) { Show('barcodestatus', r.Message || r.message || r.Status || JSON.stringify(r)); }); }
+function TimerCmd(action, args) { return GetJson(action, args || {}).then(function (r) { Show('barcodestatus', r.body || r.result || r.Message || r.message || ''); }); }
 
 // project assistant
 function ShowProjectAssistant() {

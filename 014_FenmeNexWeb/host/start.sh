@@ -12,6 +12,9 @@ RUN=${RUN:-/tmp/fenmenex-web}
 mkdir -p "$RUN"
 sed -e "s|@RUN@|$RUN|g" -e "s|@PORT@|$PORT|g" -e "s|@FCGI_PORT@|$FCGI_PORT|g" "$here/nginx.conf" > "$RUN/nginx.conf"
 export MONO_IOMAP=all
+# each host its own temp folder: ASP.NET compiles the views there (TMP/<user>-temp-aspnet-0), and two hosts of the
+# same site sharing one would remove each other's compiled files
+export TMPDIR="$RUN/tmp"; mkdir -p "$TMPDIR"
 fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 fcgi=$!
 trap 'kill $fcgi 2>/dev/null' EXIT INT TERM
