@@ -208,6 +208,9 @@ namespace Tests
             string sProject = W.NewProject("Granary");
             string sFilter = WebHost.Q("{\"Projects\":[\"" + sProject + "\"]}");
             Func<string, string> Screen = sContent => W.Get("Home/AjaxGetPartialViewByContentType?ContentType=" + sContent + "&FilterJsonString=" + sFilter);
+            // resource allocation counts the work remaining: 8 hours left on Design
+            string sDesign = W.RowId("PROJTASKGRID", "{\"Projects\":[\"" + sProject + "\"]}", "Design");
+            Assert.Contains("\"Success\":true", W.SetProperty("PROJTASKGRID", "ProjectTasks", sDesign, "Remaining_Property", "8"));
             string sCalendar = Screen("PROJTASKCALENDAR");
             Assert.Contains("\"title\":\"Design", sCalendar);
             Assert.Contains("RenderChart(", Screen("PROJECTREVENUECHART"));
