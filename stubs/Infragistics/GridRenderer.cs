@@ -36,7 +36,8 @@ namespace Infragistics.Web.Mvc
 			return v == DBNull.Value ? null : v;
 		}
 
-		static string Text(object v) => v == null ? "" : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm") : Convert.ToString(v);
+		// a bool as the grid's JSON data gives it to templates: true / false
+		static string Text(object v) => v == null ? "" : v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm") : v is bool b ? (b ? "true" : "false") : Convert.ToString(v);
 
 		/// <summary>One cell's inner HTML: the column's template with ${field} encoded and {{if}} resolved, else the value as the grid gives it.</summary>
 		static string Cell(GridColumn c, DataRow row)
@@ -76,9 +77,10 @@ namespace Infragistics.Web.Mvc
 			{
 				sb.Append("<thead><tr>");
 				if (tree != null) sb.Append("<th style=\"width:").Append(Attr(tree.Indentation)).Append("\"></th>");
+				// a header text is HTML, as the grid shows it (the timesheet's "Mon<br>12/07/2026")
 				foreach (var c in cols)
 					sb.Append("<th data-key=\"").Append(Attr(c.Key)).Append('"').Append(string.IsNullOrEmpty(c.Width) ? "" : " style=\"width:" + Attr(c.Width) + "\"")
-						.Append('>').Append(HttpUtility.HtmlEncode(c.HeaderText ?? c.Key)).Append("</th>");
+						.Append('>').Append(c.HeaderText ?? HttpUtility.HtmlEncode(c.Key)).Append("</th>");
 				sb.Append("</tr></thead>");
 			}
 			sb.Append("<tbody>");
