@@ -1100,7 +1100,8 @@ namespace st
       private TableLayoutPanel ThinkingTableLayoutPanel;
       private Label ThinkingLabel;
 
-      [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "SendMessage")]
+      // Auto: SendMessageW on Windows; under Mono the ANSI name, the one its user32 stand-in has (Unicode found none and threw).
+      [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, EntryPoint = "SendMessage")]
       private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
       /// <summary>
       /// Win32 edit-control message that sets the grey placeholder text of the send box.

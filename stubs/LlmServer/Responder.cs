@@ -2,7 +2,9 @@
 // with tools offered and none run since the last user message it calls one chosen from the
 // user's words (get_schema first, then get_schema for the entity the words name, then query
 // built from that schema and the words); after tool results it answers in text built from
-// them. A model name containing "loop" keeps calling tools until told not to.
+// them. A request to move named tasks' dates ("move the 'Design' task one week later") is
+// proposed with propose_changes after the schema. A model name containing "loop" keeps calling
+// tools until told not to.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -101,6 +103,10 @@ namespace LlmServer
 					string sE = PickEntity(sQuestion, Entities);
 					if (sE != null) return CallTool("get_schema", new JObject { ["entity"] = sE });
 				}
+				// "move the 'Design' task one week later": the change is proposed for the tasks so named.
+				JObject Change = ChangeRequest(sQuestion);
+				if (!bError && Last.Name == "get_schema" && R != null && R["fields"] is JArray && Change != null && Offered.ContainsKey("propose_changes") && !Calls.Any(c => c.Name == "propose_changes"))
+					return CallTool("propose_changes", new JObject { ["operations"] = new JArray(Change) });
 				if (!bError && Last.Name == "get_schema" && R != null && R["fields"] is JArray && Offered.ContainsKey("query") && !Calls.Any(c => c.Name == "query"))
 					return CallTool("query", BuildQuery((string)R["entity"] ?? (string)Last.Args["entity"], (JArray)R["fields"], sQuestion));
 			}
@@ -110,6 +116,27 @@ namespace LlmServer
 				return new Reply { Text = Summarise(Last) };
 			}
 			return new Reply { Text = sQuestion.Length == 0 ? "Hello. What would you like to know?" : "You asked: \"" + Clip(sQuestion, 200) + "\". I have no data tools in this chat, so I can only answer in general terms." };
+		}
+
+		static readonly Regex MoveRx = new Regex(@"\b(?:move|shift|push|delay|postpone|bring)\b.*?\b(\d+|an?|one|two|three|four)\s+(day|week)s?\s+(later|earlier|sooner)", RegexOptions.IgnoreCase);
+
+		// A set_property operation for a request to move named tasks' dates, or null.
+		static JObject ChangeRequest(string sQuestion)
+		{
+			Match m = MoveRx.Match(sQuestion);
+			Match qm = QuotedRx.Match(sQuestion);
+			if (!m.Success || !qm.Success) return null;
+			string sN = m.Groups[1].Value.ToLowerInvariant();
+			int n = sN == "two" ? 2 : sN == "three" ? 3 : sN == "four" ? 4 : int.TryParse(sN, out int k) ? k : 1;
+			n *= m.Groups[2].Value.ToLowerInvariant() == "week" ? 7 : 1;
+			if (m.Groups[3].Value.ToLowerInvariant() != "later") n = -n;
+			string sProperty = Regex.IsMatch(sQuestion, @"\b(finish|due|end)\b", RegexOptions.IgnoreCase) ? "FinishDate" : "StartDate";
+			return new JObject
+			{
+				["op"] = "set_property",
+				["scope"] = new JObject { ["filters"] = new JArray(new JObject { ["field"] = "Name", ["op"] = "=", ["value"] = qm.Groups[1].Value }) },
+				["property"] = sProperty, ["mode"] = "adjust", ["value"] = new JObject { ["add_days"] = n }
+			};
 		}
 
 		public static JObject Usage(string sRequestBody, Reply R)
@@ -287,6 +314,8 @@ namespace LlmServer
 				if (Rows.Count > 10) Sb.Append("\n(and " + (Rows.Count - 10) + " more)");
 				return Sb.ToString();
 			}
+			if (D.Name == "propose_changes")
+				return "I have proposed the change (" + Clip(R.ToString(Formatting.None), 200) + "). Nothing is written yet: check the preview and click Apply.";
 			if (R["matches"] is JArray Matches)
 				return Matches.Count == 0 ? "Nothing is named that." : "Found " + string.Join("; ", Matches.Take(10).Select(m => (string)m["type"] + " " + (string)m["name"]));
 			if (R["entities"] is JArray Ents)

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using cysafen;
+using Microsoft.Win32;
+using st;
+using Xunit;
+
+namespace Tests
+{
+	// st.exe's start: Program.Main's steps on a new database (File DSN, upgrade dialog, the first
+	// user, the main window) up to the licence gate, and the login dialog. The dialogs are answered
+	// by a WinForms timer that ticks inside their modal loops, as a user would click them. The
+	// program's registry tree (Mono keeps it under ~/.mono) is saved first and put back after.
+	[Collection("FENMENEX_DB_DIR")]
+	public class StStartTests : IDisposable
+	{
+		private const string RegTree = @"SOFTWARE\Renvotix\FenmeNex";
+		private readonly string Dir = Path.Combine(Path.GetTempPath(), "ststart-" + Guid.NewGuid().ToString("N"));
+		private readonly string sOldDbDir = Environment.GetEnvironmentVariable("FENMENEX_DB_DIR");
+		private readonly List<KeyValuePair<string, Dictionary<string, object>>> SavedReg = new List<KeyValuePair<string, Dictionary<string, object>>>();
+
+		public StStartTests()
+		{
+			Directory.CreateDirectory(Dir);
+			Environment.SetEnvironmentVariable("FENMENEX_DB_DIR", Path.Combine(Dir, "servers"));
+			SaveReg(RegTree);
+			Registry.CurrentUser.DeleteSubKeyTree(RegTree, false);
+		}
+
+		public void Dispose()
+		{
+			Registry.CurrentUser.DeleteSubKeyTree(RegTree, false);
+			foreach (var K in SavedReg)
+				using (RegistryKey Key = Registry.CurrentUser.CreateSubKey(K.Key))
+					foreach (var V in K.Value) Key.SetValue(V.Key, V.Value);
+			Environment.SetEnvironmentVariable("FENMENEX_DB_DIR", sOldDbDir);
+			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+
+		private void SaveReg(string sPath)
+		{
+			using (RegistryKey Key = Registry.CurrentUser.OpenSubKey(sPath))
+			{
+				if (Key == null) return;
+				SavedReg.Add(new KeyValuePair<string, Dictionary<string, object>>(sPath, Key.GetValueNames().ToDictionary(n => n, n => Key.GetValue(n))));
+				foreach (string sSub in Key.GetSubKeyNames()) SaveReg(sPath + "\\" + sSub);
+			}
+		}
+
+		private static Type ProgramType { get { return typeof(Form1).Assembly.GetType("st.Program"); } }
+
+		// Calls Answer for each form that shows, once; a MessageBox is seen as "caption: text".
+		// Mono does not tick a timer inside its own Tick, so a click that opens a dialog is posted.
+		private sealed class DialogAnswerer : IDisposable
+		{
+			private readonly Timer Tick = new Timer { Interval = 150 };
+			private readonly HashSet<Form> Answered = new HashSet<Form>();
+			public readonly List<string> Seen = new List<string>();
+
+			public DialogAnswerer(Func<Form, bool> Answer)
+			{
+				Tick.Tick += (s, e) =>
+				{
+					foreach (Form F in Application.OpenForms.Cast<Form>().ToList())
+					{
+						if (F.IsDisposed || !F.Visible || Answered.Contains(F)) continue;
+						FieldInfo Msg = F.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+						string sSeen = F.Text + (Msg != null ? ": " + Msg.GetValue(F) : "");
+						if (!Answer(F)) continue;
+						Answered.Add(F);
+						Seen.Add(sSeen);
+					}
+				};
+				Tick.Start();
+			}
+
+			public void Dispose() { Tick.Dispose(); }
+		}
+
+		private static Button ButtonOf(Form F, string sText)
+		{
+			return FindAll(F).OfType<Button>().First(b => b.Text == sText);
+		}
+
+		private static IEnumerable<Control> FindAll(Control C)
+		{
+			foreach (Control Child in C.Controls)
+			{
+				yield return Child;
+				foreach (Control Grand in FindAll(Child)) yield return Grand;
+			}
+		}
+
+		[Fact]
+		public void MainOnANewDatabaseUpgradesItMakesTheFirstUserAndStopsAtTheLicenceGate()
+		{
+			string sDsn = Path.Combine(Dir, "FenmeNex SQL.dsn");
+			File.WriteAllText(sDsn, "[ODBC]\r\nDRIVER=SQL Server\r\nSERVER=localhost\r\nDATABASE=FenmeNex\r\nTrusted_Connection=Yes\r\n");
+			// Where FormDatabase's OK button leaves a chosen File DSN.
+			Globals.SetRegKey(RegTree + @"\Database", "File DSN Credentials", "1");
+			Globals.SetRegKey(RegTree + @"\Database", "File DSN Path", sDsn);
+			ProgramType.GetField("GlobalVars").SetValue(null, new GlobalVars { sHistorySource = "St" });
+
+			bool bPromptClosed = false;
+			List<string> Documents = new List<string>();
+			using (DialogAnswerer Answerer = new DialogAnswerer(F =>
+			{
+				if (F is FormDatabaseUpgrader) { F.BeginInvoke((Action)ButtonOf(F, "Update").PerformClick); return true; }
+				if (F is Form1)
+				{
+					if (!bPromptClosed) return false;
+					Documents.AddRange(FindAll(F).OfType<BaseDockContent>().Select(d => d.TabText));
+					F.Close();
+					return true;
+				}
+				if (!F.Modal) return false;	// the views and panes are forms too
+				if (F.Text == "Add License Code") bPromptClosed = true;
+				F.Close();	// a message box's OK, a dialog's Cancel
+				return true;
+			}))
+			{
+				// Program.Main's steps but CheckMultipleInstances (it names the running exe: a test host has none)
+				GlobalVars Gv = (GlobalVars)ProgramType.GetField("GlobalVars").GetValue(null);
+				Gv.UserLogin = new UserLogin(Gv);
+				FormDatabase DatabaseForm = new FormDatabase();
+				Assert.True(DatabaseForm.LoadAndCheckConnection());
+				DatabaseForm.CheckMustUpdateDatabaseVersion();
+				Gv.sSQLConnect = DatabaseForm.DatabaseConnection.sSQLConnect;
+				Gv.bMsAccess = DatabaseForm.DatabaseConnection.IsMsAccess();
+				Form1 MainForm = new Form1();
+				ProgramType.GetMethod("ResetMainFormCaptionText").Invoke(null, new object[] { MainForm, DatabaseForm });
+				Application.Run(MainForm);
+
+				Assert.True(File.Exists(Path.Combine(Dir, "servers", "localhost", "FenmeNex.sqlite")));
+				Assert.True(new BaseDataSet(Gv).CheckDatabaseTableExists("ProjectTasks", out string sExists));
+				// no user yet: the first one is made from the login name, as administrator
+				Assert.Equal(1, new UserSet(Gv).QueryActiveNonWorkgroupUsers());
+				Assert.True(Gv.UserLogin.bAdmin);
+				Assert.Equal(new[] { "Database Update", "FenmeNex Licenses: You don't seem to have enough licenses.\r\n\r\nLicenses: 0\r\nActive users: 1", "Add License Code", "FenmeNex - FenmeNex" }, Answerer.Seen);
+				Assert.True(Form1.MainForm.bInsufficientLicenses);
+				// the gate opened the user and licence grids instead of the saved or default layout
+				Assert.Equal(new[] { "Users", "User Licenses" }, Documents);
+			}
+		}
+
+		// The login dialog Form1 opens (its login button, or a start that needs a password): a wrong
+		// password is told and the dialog stays open; the right one closes it with the user filled in.
+		[Fact]
+		public void LoginDialogRefusesAWrongPasswordAndTakesTheRightOne()
+		{
+			using (TestDatabase Db = new TestDatabase())
+			{
+				UserLogin First = new UserLogin(Db.Gv) { sUsername = "ann" };
+				Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref First, out string sError), sError);
+				UserSet Ann = new UserSet(Db.Gv);
+				Ann.QueryByName("ann");
+				Ann.SetPassword("s3cret");
+				Ann.Update();
+				ProgramType.GetField("GlobalVars").SetValue(null, Db.Gv);
+
+				List<string> Passwords = new List<string> { "wrong", "s3cret" };
+				using (FormLogin Login = new FormLogin { UserLogin = new UserLogin(Db.Gv) { sUsername = "ann" } })
+				using (DialogAnswerer Answerer = new DialogAnswerer(F =>
+				{
+					if (F is FormLogin)
+					{
+						TextBox[] Boxes = FindAll(F).OfType<TextBox>().ToArray();
+						// once shown, the dialog offers the user name it was given
+						if (Passwords.Count == 0 || Boxes[0].Text != "ann") return false;
+						Boxes[1].Text = Passwords[0];
+						Passwords.RemoveAt(0);
+						F.BeginInvoke((Action)ButtonOf(F, "OK").PerformClick);
+						return false;
+					}
+					F.Close();
+					return true;
+				}))
+				{
+					Assert.Equal(DialogResult.OK, Login.ShowDialog());
+					Assert.Equal(new[] { "FenmeNex Login: Username or password is incorrect" }, Answerer.Seen);
+					Assert.Equal(Ann.GetGUID(), Login.UserLogin.sUserId);
+				}
+			}
+		}
+	}
+}
