@@ -147,6 +147,68 @@ namespace Tests
 			}
 		}
 
+		// The AI data chat window as Form1.StartAiDataChat opens it past the gate, against the LLM
+		// stand-in: a question answered through the tools, then a proposal applied and undone.
+		[Fact]
+		public void AiChatWindowAnswersFromTheDataAndAppliesAndUndoesAProposal()
+		{
+			using (TestDatabase Db = new TestDatabase())
+			using (LlmServer.ChatServer Llm = LlmServer.ChatServer.Start(FreePort()))
+			{
+				UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+				Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+				Db.Gv.UserLogin = Login;
+				ProgramType.GetField("GlobalVars").SetValue(null, Db.Gv);
+				Form1.MainForm = null;
+				AiProviderSet.EnsureDefaultProvidersAndModels(Db.Gv);
+				AiProviderSet Provider = new AiProviderSet(Db.Gv);
+				Provider.QueryByProviderType(AiProviderSet.AiProviderType.Ollama);
+				Provider.SetValue("BaseUrl", Llm.BaseUrl);
+				Provider.Update();
+				ProjectCreator Creator = new ProjectCreator(Db.Gv) { CreateProjectMethod = ProjectCreator.CREATEMETHOD.NEW, sNewProjectName = "Alpha", sProjectTaskNames = "Design\r\nBuild" };
+				ProjectTaskSet Design = new ProjectTaskSet(Db.Gv);
+				Assert.Equal(1, Design.QueryByName("Design", Creator.CreateAllRecords()));
+				Design.SetStartDateNoUpdate(new DateTime(2026, 3, 2, 8, 0, 0));
+				Design.Update();
+
+				AiDataChatSession Session = AiDataChatSession.Create(Db.Gv, new AiModelSet(Db.Gv).QueryByModelName("llama3.3"), out sError,
+					sSelectedProjectId: null, ScopeRequest: new AiScopeRequest { Kind = "None", EntryPoint = "desktop-chat" });
+				Assert.True(Session != null, sError);
+				using (FormAiChat Window = new FormAiChat())
+				{
+					Window.Show();
+					Window.SetDataChat(Session);
+					Func<string, Control> Find = sText => FindAll(Window).FirstOrDefault(c => c.Text.Contains(sText) && c.Visible);
+					Action<string, string> Ask = (sQuestion, sAnswer) =>
+					{
+						FindAll(Window).OfType<TextBox>().First(t => !t.ReadOnly).Text = sQuestion;	// the bubbles are read-only boxes
+						ButtonOf(Window, "Send").PerformClick();
+						for (DateTime Until = DateTime.Now.AddSeconds(20); Find(sAnswer) == null && DateTime.Now < Until; )
+							Application.DoEvents();
+						Assert.NotNull(Find(sAnswer));
+					};
+					Func<DateTime> StartOfDesign = () => { ProjectTaskSet T = new ProjectTaskSet(Db.Gv); T.QueryById(Design.GetGUID()); return T.GetValueAsDateTime("StartDate").Date; };
+
+					Ask("How many projects are there?", "The count of Projects is 1.");
+					Ask("Move the 'Design' task one week later", "Proposed change (Proposed)");
+					ButtonOf(Window, "Apply").PerformClick();
+					Assert.Equal(new DateTime(2026, 3, 9), StartOfDesign());
+					Application.DoEvents();	// the card is rebuilt with its Undo button
+					ButtonOf(Window, "Undo").PerformClick();
+					Assert.Equal(new DateTime(2026, 3, 2), StartOfDesign());
+				}
+			}
+		}
+
+		private static int FreePort()
+		{
+			System.Net.Sockets.TcpListener L = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			L.Start();
+			int nPort = ((System.Net.IPEndPoint)L.LocalEndpoint).Port;
+			L.Stop();
+			return nPort;
+		}
+
 		// The login dialog Form1 opens (its login button, or a start that needs a password): a wrong
 		// password is told and the dialog stays open; the right one closes it with the user filled in.
 		[Fact]
