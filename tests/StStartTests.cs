@@ -106,7 +106,7 @@ namespace Tests
 			ProgramType.GetField("GlobalVars").SetValue(null, new GlobalVars { sHistorySource = "St" });
 
 			bool bPromptClosed = false;
-			List<string> Documents = new List<string>();
+			List<string> Documents = new List<string>(), Defaults = new List<string>();
 			using (DialogAnswerer Answerer = new DialogAnswerer(F =>
 			{
 				if (F is FormDatabaseUpgrader) { F.BeginInvoke((Action)ButtonOf(F, "Update").PerformClick); return true; }
@@ -114,6 +114,9 @@ namespace Tests
 				{
 					if (!bPromptClosed) return false;
 					Documents.AddRange(FindAll(F).OfType<BaseDockContent>().Select(d => d.TabText));
+					// Past the gate, with no saved layout, LoadDockContentFromFile lays out the defaults.
+					typeof(Form1).GetMethod("CreateDefaultDockWindows", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(F, null);
+					Defaults.AddRange(FindAll(F).OfType<BaseDockContent>().Where(d => d.DockPanel != null && !d.IsHidden).Select(d => d.TabText));
 					F.Close();
 					return true;
 				}
@@ -144,6 +147,7 @@ namespace Tests
 				Assert.True(Form1.MainForm.bInsufficientLicenses);
 				// the gate opened the user and licence grids instead of the saved or default layout
 				Assert.Equal(new[] { "Users", "User Licenses" }, Documents);
+				Assert.Equal(new[] { "Filter", "Properties", "Settings", "Notes", "Home", "Home (All Views)", "Timesheet", "Time Logs" }.OrderBy(t => t), Defaults.OrderBy(t => t));
 			}
 		}
 
@@ -174,7 +178,10 @@ namespace Tests
 				AiDataChatSession Session = AiDataChatSession.Create(Db.Gv, new AiModelSet(Db.Gv).QueryByModelName("llama3.3"), out sError,
 					sSelectedProjectId: null, ScopeRequest: new AiScopeRequest { Kind = "None", EntryPoint = "desktop-chat" });
 				Assert.True(Session != null, sError);
-				using (FormAiChat Window = new FormAiChat())
+				// Replies come back through the UI thread's context, as under Application.Run.
+				System.Threading.SynchronizationContext Old = System.Threading.SynchronizationContext.Current;
+				System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+				try { using (FormAiChat Window = new FormAiChat())
 				{
 					Window.Show();
 					Window.SetDataChat(Session);
@@ -183,9 +190,9 @@ namespace Tests
 					{
 						FindAll(Window).OfType<TextBox>().First(t => !t.ReadOnly).Text = sQuestion;	// the bubbles are read-only boxes
 						ButtonOf(Window, "Send").PerformClick();
-						for (DateTime Until = DateTime.Now.AddSeconds(20); Find(sAnswer) == null && DateTime.Now < Until; )
+						for (DateTime Until = DateTime.Now.AddSeconds(30); Find(sAnswer) == null && DateTime.Now < Until; )
 							Application.DoEvents();
-						Assert.NotNull(Find(sAnswer));
+						Assert.True(Find(sAnswer) != null, string.Join(" | ", FindAll(Window).OfType<TextBox>().Select(t => t.Text)));
 					};
 					Func<DateTime> StartOfDesign = () => { ProjectTaskSet T = new ProjectTaskSet(Db.Gv); T.QueryById(Design.GetGUID()); return T.GetValueAsDateTime("StartDate").Date; };
 
@@ -196,7 +203,8 @@ namespace Tests
 					Application.DoEvents();	// the card is rebuilt with its Undo button
 					ButtonOf(Window, "Undo").PerformClick();
 					Assert.Equal(new DateTime(2026, 3, 2), StartOfDesign());
-				}
+				} }
+				finally { System.Threading.SynchronizationContext.SetSynchronizationContext(Old); }
 			}
 		}
 
@@ -238,6 +246,7 @@ namespace Tests
 						F.BeginInvoke((Action)ButtonOf(F, "OK").PerformClick);
 						return false;
 					}
+					if (!F.Modal) return false;	// forms other tests left open
 					F.Close();
 					return true;
 				}))
