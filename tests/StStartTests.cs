@@ -96,7 +96,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MainOnANewDatabaseUpgradesItMakesTheFirstUserAndStopsAtTheLicenceGate()
+		public void StartOnANewDatabaseUpgradesItMakesTheFirstUserAndStopsAtTheLicenceGate()
 		{
 			string sDsn = Path.Combine(Dir, "FenmeNex SQL.dsn");
 			File.WriteAllText(sDsn, "[ODBC]\r\nDRIVER=SQL Server\r\nSERVER=localhost\r\nDATABASE=FenmeNex\r\nTrusted_Connection=Yes\r\n");
@@ -178,9 +178,11 @@ namespace Tests
 				AiDataChatSession Session = AiDataChatSession.Create(Db.Gv, new AiModelSet(Db.Gv).QueryByModelName("llama3.3"), out sError,
 					sSelectedProjectId: null, ScopeRequest: new AiScopeRequest { Kind = "None", EntryPoint = "desktop-chat" });
 				Assert.True(Session != null, sError);
-				// Replies come back through the UI thread's context, as under Application.Run.
+				// Replies come back through the UI thread's context, as under Application.Run (Mono's own
+				// WindowsFormsSynchronizationContext posts to the thread that first made one: another test's).
 				System.Threading.SynchronizationContext Old = System.Threading.SynchronizationContext.Current;
-				System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+				UiContext Ui = new UiContext();
+				System.Threading.SynchronizationContext.SetSynchronizationContext(Ui);
 				try { using (FormAiChat Window = new FormAiChat())
 				{
 					Window.Show();
@@ -191,7 +193,7 @@ namespace Tests
 						FindAll(Window).OfType<TextBox>().First(t => !t.ReadOnly).Text = sQuestion;	// the bubbles are read-only boxes
 						ButtonOf(Window, "Send").PerformClick();
 						for (DateTime Until = DateTime.Now.AddSeconds(30); Find(sAnswer) == null && DateTime.Now < Until; )
-							Application.DoEvents();
+							Ui.Pump();
 						Assert.True(Find(sAnswer) != null, string.Join(" | ", FindAll(Window).OfType<TextBox>().Select(t => t.Text)));
 					};
 					Func<DateTime> StartOfDesign = () => { ProjectTaskSet T = new ProjectTaskSet(Db.Gv); T.QueryById(Design.GetGUID()); return T.GetValueAsDateTime("StartDate").Date; };
@@ -206,6 +208,13 @@ namespace Tests
 				} }
 				finally { System.Threading.SynchronizationContext.SetSynchronizationContext(Old); }
 			}
+		}
+
+		private sealed class UiContext : System.Threading.SynchronizationContext
+		{
+			private readonly System.Collections.Concurrent.ConcurrentQueue<Action> Posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+			public override void Post(System.Threading.SendOrPostCallback d, object state) { Posted.Enqueue(() => d(state)); }
+			public void Pump() { Action a; while (Posted.TryDequeue(out a)) a(); Application.DoEvents(); }
 		}
 
 		private static int FreePort()
