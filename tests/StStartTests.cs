@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using cysafen;
-using Microsoft.Win32;
 using st;
 using Xunit;
 
@@ -14,41 +13,36 @@ namespace Tests
 	// st.exe's start: Program.Main's steps on a new database (File DSN, upgrade dialog, the first
 	// user, the main window) up to the licence gate, and the login dialog. The dialogs are answered
 	// by a WinForms timer that ticks inside their modal loops, as a user would click them. The
-	// program's registry tree (Mono keeps it under ~/.mono) is saved first and put back after.
+	// program's registry values (Mono keeps them under ~/.mono) are saved first and put back after.
 	[Collection("FENMENEX_DB_DIR")]
 	public class StStartTests : IDisposable
 	{
-		private const string RegTree = @"SOFTWARE\Renvotix\FenmeNex";
+		// The registry values the start reads and writes, named as the program names them (Mono
+		// keeps one cache entry per spelling of a key and writes them all back at exit).
+		private static readonly string[][] RegValues = {
+			new[] { @"SOFTWARE\Renvotix\FenmeNex\Database", "File DSN Credentials" },
+			new[] { @"SOFTWARE\Renvotix\FenmeNex\Database", "File DSN Path" },
+			new[] { @"SOFTWARE\Renvotix\FenmeNex\Database", "DataSource" },
+			new[] { "FenmeNex\\Logon\\", "Username" },
+			new[] { "FenmeNex\\Logon\\", "WkgpBitmask" },
+			new[] { "FenmeNex\\Prefs", "Login" } };
 		private readonly string Dir = Path.Combine(Path.GetTempPath(), "ststart-" + Guid.NewGuid().ToString("N"));
 		private readonly string sOldDbDir = Environment.GetEnvironmentVariable("FENMENEX_DB_DIR");
-		private readonly List<KeyValuePair<string, Dictionary<string, object>>> SavedReg = new List<KeyValuePair<string, Dictionary<string, object>>>();
+		private readonly string[] SavedReg = RegValues.Select(v => Globals.GetRegKey(v[0], v[1]) ?? "").ToArray();
 
 		public StStartTests()
 		{
 			Directory.CreateDirectory(Dir);
 			Environment.SetEnvironmentVariable("FENMENEX_DB_DIR", Path.Combine(Dir, "servers"));
-			SaveReg(RegTree);
-			Registry.CurrentUser.DeleteSubKeyTree(RegTree, false);
+			// no saved login and no "login form at start" preference
+			foreach (string[] v in RegValues) Globals.SetRegKey(v[0], v[1], "");
 		}
 
 		public void Dispose()
 		{
-			Registry.CurrentUser.DeleteSubKeyTree(RegTree, false);
-			foreach (var K in SavedReg)
-				using (RegistryKey Key = Registry.CurrentUser.CreateSubKey(K.Key))
-					foreach (var V in K.Value) Key.SetValue(V.Key, V.Value);
+			for (int i = 0; i < RegValues.Length; i++) Globals.SetRegKey(RegValues[i][0], RegValues[i][1], SavedReg[i]);
 			Environment.SetEnvironmentVariable("FENMENEX_DB_DIR", sOldDbDir);
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
-		}
-
-		private void SaveReg(string sPath)
-		{
-			using (RegistryKey Key = Registry.CurrentUser.OpenSubKey(sPath))
-			{
-				if (Key == null) return;
-				SavedReg.Add(new KeyValuePair<string, Dictionary<string, object>>(sPath, Key.GetValueNames().ToDictionary(n => n, n => Key.GetValue(n))));
-				foreach (string sSub in Key.GetSubKeyNames()) SaveReg(sPath + "\\" + sSub);
-			}
 		}
 
 		private static Type ProgramType { get { return typeof(Form1).Assembly.GetType("st.Program"); } }
@@ -101,8 +95,8 @@ namespace Tests
 			string sDsn = Path.Combine(Dir, "FenmeNex SQL.dsn");
 			File.WriteAllText(sDsn, "[ODBC]\r\nDRIVER=SQL Server\r\nSERVER=localhost\r\nDATABASE=FenmeNex\r\nTrusted_Connection=Yes\r\n");
 			// Where FormDatabase's OK button leaves a chosen File DSN.
-			Globals.SetRegKey(RegTree + @"\Database", "File DSN Credentials", "1");
-			Globals.SetRegKey(RegTree + @"\Database", "File DSN Path", sDsn);
+			Globals.SetRegKey(RegValues[0][0], "File DSN Credentials", "1");
+			Globals.SetRegKey(RegValues[1][0], "File DSN Path", sDsn);
 			ProgramType.GetField("GlobalVars").SetValue(null, new GlobalVars { sHistorySource = "St" });
 
 			bool bPromptClosed = false;
