@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using cysafen;
@@ -19,10 +21,14 @@ namespace Tests
     {
         private readonly TestDatabase Db = new TestDatabase();
         private readonly string sQbDirBefore = Environment.GetEnvironmentVariable("FENMENEX_QB_COMPANY_DIR");
+        private readonly string sSheetsDirBefore = Environment.GetEnvironmentVariable("FENMENEX_SHEETS_DIR");
+        private readonly List<string> Messages = new List<string>();
 
         public IntegrationStTests()
         {
             Environment.SetEnvironmentVariable("FENMENEX_QB_COMPANY_DIR", Db.Dir);
+            Environment.SetEnvironmentVariable("FENMENEX_SHEETS_DIR", Path.Combine(Db.Dir, "sheets"));
+            typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
             new XDocument(new XElement("QBCompany",
                 new XElement("Customer", new XAttribute("Name", "Acme"), new XAttribute("IsActive", "true")),
                 new XElement("Customer", new XAttribute("Name", "Old Co"), new XAttribute("IsActive", "false")),
@@ -33,6 +39,7 @@ namespace Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("FENMENEX_QB_COMPANY_DIR", sQbDirBefore);
+            Environment.SetEnvironmentVariable("FENMENEX_SHEETS_DIR", sSheetsDirBefore);
             Db.Dispose();
         }
 
@@ -92,6 +99,124 @@ namespace Tests
             double dVersion;
             Assert.False(new QuickBooksFC().IsQuickBooksAvailable(out sError, out HResult, out dVersion));
             Assert.Equal(-2147220472, HResult);
+        }
+            // Ann, an administrator, logged in (the import buttons are for administrators).
+        private void LogInAdmin()
+        {
+            UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+            UserSet Ann = new UserSet(Db.Gv);
+            Ann.QueryById(Login.sUserId);
+            Ann.SetValue("Admin", "1");
+            Ann.Update();
+            Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out sError), sError);
+            Db.Gv.UserLogin = Login;
+        }
+
+        // The main window, its Form part only (what its dialogs are shown over), as Form1.MainForm.
+        private static Form1 NewMainForm()
+        {
+            Form1 Main = (Form1)FormatterServices.GetUninitializedObject(typeof(Form1));
+            typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(Main, null);
+            Form1.MainForm = Main;
+            return Main;
+        }
+
+        private static void Click(object Target, string sHandler)
+        {
+            Target.GetType().GetMethod(sHandler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Target, new object[] { null, EventArgs.Empty });
+        }
+
+        private static T Find<T>(Form F, string sName) where T : Control
+        {
+            return (T)F.Controls.Find(sName, true).Single();
+        }
+
+        // Runs Act while the dialogs it opens are answered as a user would: Answer gets each shown
+        // form every 100 ms; a message box is noted in Messages and closed with No.
+        private void WithDialogs(Action Act, Action<Form> Answer)
+        {
+            var Timer = new Timer { Interval = 100 };
+            Timer.Tick += (s, e) =>
+            {
+                foreach (Form F in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                {
+                    if (F.GetType().Name == "MessageBoxForm")
+                    {
+                        Messages.Add(F.Text + ": " + F.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F));
+                        F.DialogResult = DialogResult.No;
+                    }
+                    else
+                        Answer(F);
+                }
+            };
+            Timer.Start();
+            try { Act(); }
+            finally { Timer.Dispose(); }
+        }
+
+        [Fact]
+        public void GoogleSheetsExportThenImportFromTheirButtonsRoundTripTheClients()
+        {
+            LogInAdmin();
+            // Ann's Google account is connected: the sign-in stored her tokens
+            GoogleIntegrationSet.GetOrCreate(Db.Gv).SaveDesktopOAuthApp("desktop-client", "desktop-secret");
+            UserSet Ann = new UserSet(Db.Gv);
+            Ann.QueryById(Db.Gv.UserLogin.sUserId);
+            Ann.SaveGoogleTokens("access", "refresh", DateTime.UtcNow.AddHours(1));
+            foreach (string sName in new[] { "Acme", "Beta" })
+            {
+                ClientSet Client = new ClientSet(Db.Gv);
+                Client.CreateRecord();
+                Client.SetValue("Company name", sName);
+                Client.Update();
+            }
+            Form1 Main = NewMainForm();
+            using (FormRecordsetGridView Clients = new FormRecordsetGridView(Main))
+            {
+                Clients.Text = "Clients";
+                Clients.Recordset = new ClientSet(Db.Gv);
+                Clients.DisplayOptions = new RecordsetGridDisplayOptions(Db.Gv) { bGroupRecords = false };
+                typeof(FormRecordsetGridView).GetMethod("RebuildGridTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Clients, null);
+                Main.ActiveDockContent = Clients;
+
+                // Export > Google Sheets: the dialog as the user fills it in
+                WithDialogs(() => Click(Main, "ExportGoogleSheetsRibbonDescriptionMenuItem_Click"), F =>
+                {
+                    Find<TextBox>(F, "SheetNameTextBox").Text = "Our clients";
+                    Find<CheckBox>(F, "RememberSettingsCheckBox").Checked = false;
+                    Find<Button>(F, "ExportButton").PerformClick();
+                });
+            }
+            string sUrl = Messages.Single(m => m.StartsWith("Google Sheets Export: Export complete.")).Split('\n').Last();
+            Assert.StartsWith("https://docs.google.com/spreadsheets/d/", sUrl);
+            using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
+            {
+                Conn.Open();
+                new System.Data.OleDb.OleDbCommand("DELETE FROM Clients", Conn).ExecuteNonQuery();
+            }
+
+            // Import > Google Sheets: paste the address, Load the tabs, import them as clients
+            WithDialogs(() => Click(Main, "ImportGoogleSheetsRibbonDescriptionMenuItem_Click"), F =>
+            {
+                TextBox Url = Find<TextBox>(F, "SheetUrlTextBox");
+                ComboBox Tabs = Find<ComboBox>(F, "SheetTabComboBox");
+                if (Url.Text != sUrl)
+                {
+                    Url.Text = sUrl;
+                    Find<Button>(F, "LoadButton").PerformClick();
+                }
+                else if (Tabs.SelectedItem as string == "Sheet1")
+                {
+                    ComboBox Types = Find<ComboBox>(F, "RecordTypeComboBox");
+                    Types.SelectedIndex = Types.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Clients");
+                    Find<Button>(F, "ImportButton").PerformClick();
+                }
+            });
+            var Read = new DataTable();
+            using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
+                new System.Data.OleDb.OleDbDataAdapter(new System.Data.OleDb.OleDbCommand("SELECT [Company name] FROM Clients ORDER BY [Company name]", Conn)).Fill(Read);
+            Assert.Equal(new[] { "Acme", "Beta" }, Read.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace st
         const string RV_DRIVE_FOLDER = "DriveFolder";
         const string RV_OVERRIDE = "Override";
         const string RV_REMEMBER = "Remember";
-        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
         /// <summary>
         /// Sets the grey placeholder text on an edit control; wParam 1 keeps it visible while the

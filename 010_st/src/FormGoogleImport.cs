@@ -467,9 +467,10 @@ namespace st
         private System.Windows.Forms.Button     CancelImportButton;
 
         /// <summary>
-        /// CharSet.Unicode marshals lParam as a wide string, which EM_SETCUEBANNER expects.
+        /// CharSet.Auto marshals lParam as a wide string on Windows, which EM_SETCUEBANNER expects;
+        /// under Mono it finds the ANSI SendMessage (there is no SendMessageW there).
         /// </summary>
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
         private static extern IntPtr SendMessage(
             IntPtr hWnd, int msg, IntPtr wParam, string lParam);
 

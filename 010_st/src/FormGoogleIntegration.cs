@@ -15,7 +15,7 @@ namespace st
 		/// </summary>
 		private const int FIRST_GROUP_Y = 120;
 
-		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
 
 		/// <summary>
