@@ -133,15 +133,19 @@ namespace Tests
         }
 
         // Runs Act while the dialogs it opens are answered as a user would: Answer gets each shown
-        // form every 100 ms; a message box is noted in Messages and closed with No.
+        // form every 100 ms; a message box is noted in Messages and closed with No. After 30 s
+        // every dialog is cancelled.
         private void WithDialogs(Action Act, Action<Form> Answer)
         {
+            DateTime Deadline = DateTime.Now.AddSeconds(30);
             var Timer = new Timer { Interval = 100 };
             Timer.Tick += (s, e) =>
             {
                 foreach (Form F in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
                 {
-                    if (F.GetType().Name == "MessageBoxForm")
+                    if (DateTime.Now > Deadline)
+                        F.DialogResult = DialogResult.Cancel;
+                    else if (F.GetType().Name == "MessageBoxForm")
                     {
                         Messages.Add(F.Text + ": " + F.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F));
                         F.DialogResult = DialogResult.No;
@@ -199,14 +203,16 @@ namespace Tests
             // Import > Google Sheets: paste the address, Load the tabs, import them as clients
             WithDialogs(() => Click(Main, "ImportGoogleSheetsRibbonDescriptionMenuItem_Click"), F =>
             {
+                Button Load = Find<Button>(F, "LoadButton");
+                if (!Load.Enabled)
+                    return;     // loading the tabs
                 TextBox Url = Find<TextBox>(F, "SheetUrlTextBox");
-                ComboBox Tabs = Find<ComboBox>(F, "SheetTabComboBox");
-                if (Url.Text != sUrl)
+                if (Url.Text != sUrl || !Find<ComboBox>(F, "SheetTabComboBox").Items.Contains("Sheet1"))
                 {
                     Url.Text = sUrl;
-                    Find<Button>(F, "LoadButton").PerformClick();
+                    Load.PerformClick();
                 }
-                else if (Tabs.SelectedItem as string == "Sheet1")
+                else
                 {
                     ComboBox Types = Find<ComboBox>(F, "RecordTypeComboBox");
                     Types.SelectedIndex = Types.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "Clients");
