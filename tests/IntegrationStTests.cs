@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -159,6 +160,17 @@ namespace Tests
             finally { Timer.Dispose(); }
         }
 
+        private void AddClients(params string[] Names)
+        {
+            foreach (string sName in Names)
+            {
+                ClientSet Client = new ClientSet(Db.Gv);
+                Client.CreateRecord();
+                Client.SetValue("Company name", sName);
+                Client.Update();
+            }
+        }
+
         [Fact]
         public void GoogleSheetsExportThenImportFromTheirButtonsRoundTripTheClients()
         {
@@ -168,13 +180,7 @@ namespace Tests
             UserSet Ann = new UserSet(Db.Gv);
             Ann.QueryById(Db.Gv.UserLogin.sUserId);
             Ann.SaveGoogleTokens("access", "refresh", DateTime.UtcNow.AddHours(1));
-            foreach (string sName in new[] { "Acme", "Beta" })
-            {
-                ClientSet Client = new ClientSet(Db.Gv);
-                Client.CreateRecord();
-                Client.SetValue("Company name", sName);
-                Client.Update();
-            }
+            AddClients("Acme", "Beta");
             Form1 Main = NewMainForm();
             using (FormRecordsetGridView Clients = new FormRecordsetGridView(Main))
             {
@@ -223,6 +229,35 @@ namespace Tests
             using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
                 new System.Data.OleDb.OleDbDataAdapter(new System.Data.OleDb.OleDbCommand("SELECT [Company name] FROM Clients ORDER BY [Company name]", Conn)).Fill(Read);
             Assert.Equal(new[] { "Acme", "Beta" }, Read.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+        }
+            [Fact]
+        public void ScheduledExportSetUpInItsEditorRunsWhenDue()
+        {
+            AddClients("Acme");
+            string sPath = Path.Combine(Db.Dir, "clients.csv");
+            // the Scheduled Exports grid's New button: a blank record in the record editor, filled
+            // in there as the user would, then Save
+            ScheduledExportSet Export = new ScheduledExportSet(Db.Gv);
+            Export.CreateRecord();
+            WithDialogs(() => FormRecordSetEditor.CreateAndEditNewRecord(Export, new RecordsetGridDisplayOptions(Db.Gv)), F =>
+            {
+                object Record = F.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                Action<string, object> Set = (sName, Value) => TypeDescriptor.GetProperties(Record)[sName].SetValue(Record, Value);
+                Set("Name", "Clients every day");
+                Set("Active", true);
+                Set("Export path", sPath);
+                Set("Data table", "Clients");
+                Set("Export time", DateTime.Now.ToString());
+                Set("Recurrence", ScheduledExportSet.GetRecurrenceChoices().Cast<TreeListItem>().Single(i => i.ToString() == "Weekly"));
+                foreach (string sDay in new[] { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" })
+                    Set(sDay, true);
+                F.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+            });
+
+            string sStatus, sError;
+            new ScheduledExportSet(Db.Gv).RunScheduledExports(out sStatus, out sError);
+            Assert.True(File.Exists(sPath), sStatus + sError);
+            Assert.Contains("Acme", File.ReadAllText(sPath));
         }
     }
 }
