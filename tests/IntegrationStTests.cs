@@ -259,5 +259,28 @@ namespace Tests
             Assert.True(File.Exists(sPath), sStatus + sError);
             Assert.Contains("Acme", File.ReadAllText(sPath));
         }
+            [Fact]
+        public void EmailSetupEditorSavesTheAccount()
+        {
+            // Email setup opens the Email Accounts grid; its New button opens the record editor
+            EmailAccountsSet Account = new EmailAccountsSet(Db.Gv);
+            Account.CreateRecord();
+            WithDialogs(() => FormRecordSetEditor.CreateAndEditNewRecord(Account, new RecordsetGridDisplayOptions(Db.Gv)), F =>
+            {
+                object Record = F.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                Action<string, object> Set = (sName, Value) => TypeDescriptor.GetProperties(Record)[sName].SetValue(Record, Value);
+                Set("SMTP server", "mail.example.test");
+                Set("Port", "587");
+                Set("Authenticate", EmailAccountsSet.GetAuthTypeChoices().Cast<TreeListItem>().Single(i => i.ToString() == "SMTP Authentication"));
+                Set("Username", "ann");
+                Set("Password", "s3cret");
+                F.Controls.OfType<Button>().Single(b => b.Text == "Save").PerformClick();
+            });
+
+            var Saved = new DataTable();
+            using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
+                new System.Data.OleDb.OleDbDataAdapter(new System.Data.OleDb.OleDbCommand("SELECT Smtp, SmtpPort, AuthPop, Username FROM EmailAccounts", Conn)).Fill(Saved);
+            Assert.Equal("mail.example.test 587 2 ann", string.Join(" ", Saved.Rows.Cast<DataRow>().Single().ItemArray));
+        }
     }
 }
