@@ -133,16 +133,19 @@ namespace Tests
             return (T)F.Controls.Find(sName, true).Single();
         }
 
-        // Runs Act while the dialogs it opens are answered as a user would: Answer gets each shown
-        // form every 100 ms; a message box is noted in Messages and closed with No. After 30 s
+        // Runs Act while the dialogs it opens are answered as a user would: Answer gets the shown
+        // dialog every 100 ms; a message box is noted in Messages and closed with No. After 30 s
         // every dialog is cancelled.
         private void WithDialogs(Action Act, Action<Form> Answer)
         {
             DateTime Deadline = DateTime.Now.AddSeconds(30);
+            bool bAnswering = false;
             var Timer = new Timer { Interval = 100 };
             Timer.Tick += (s, e) =>
             {
-                foreach (Form F in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                // the topmost dialog only: a message box shown from a dialog's button is answered first
+                Form F = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                if (F != null)
                 {
                     if (DateTime.Now > Deadline)
                         F.DialogResult = DialogResult.Cancel;
@@ -151,8 +154,17 @@ namespace Tests
                         Messages.Add(F.Text + ": " + F.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(F));
                         F.DialogResult = DialogResult.No;
                     }
-                    else
-                        Answer(F);
+                    else if (!bAnswering)
+                    {
+                        // answered after this tick (a timer does not tick while its handler runs),
+                        // so a message box the answer opens is met by later ticks
+                        bAnswering = true;
+                        F.BeginInvoke((Action)(() =>
+                        {
+                            try { Answer(F); }
+                            finally { bAnswering = false; }
+                        }));
+                    }
                 }
             };
             Timer.Start();
@@ -281,6 +293,28 @@ namespace Tests
             using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
                 new System.Data.OleDb.OleDbDataAdapter(new System.Data.OleDb.OleDbCommand("SELECT Smtp, SmtpPort, AuthPop, Username FROM EmailAccounts", Conn)).Fill(Saved);
             Assert.Equal("mail.example.test 587 2 ann", string.Join(" ", Saved.Rows.Cast<DataRow>().Single().ItemArray));
+        }
+            [Fact]
+        public void QuickBooksCustomerImportFromItsMenuListsTheCustomersButAddsNoClients()
+        {
+            // QuickBooks > Import Customers (behind the licence gate of the QuickBooks button)
+            Form1 Main = NewMainForm();
+            var MenuItem = new ToolStripMenuItem { Tag = new TreeListItem(Form1.QBD_IMPORT_CUST, Form1.QBD_IMPORT_CUST) };
+            List<string> Listed = null;
+            WithDialogs(() => Main.GetType().GetMethod("ClickQuickBooksContextMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Main, new object[] { MenuItem, EventArgs.Empty }), F =>
+            {
+                if (Listed != null)
+                {
+                    F.Close();
+                    return;
+                }
+                Listed = ((FormQuickBooksImportRecords)F).QuickBooksFC.ImportCustomerNames.ToList();
+                Find<Button>(F, "OKBtn").PerformClick();
+            });
+            Assert.Equal(new[] { "Acme", "Beta" }, Listed);
+            // the program's own answer: importing from QuickBooks Desktop is not supported
+            Assert.Contains(Messages, m => m.StartsWith("QuickBooks Import: Importing from QuickBooks Desktop is not yet supported"));
+            Assert.Equal(0, new ClientSet(Db.Gv).QueryAll());
         }
     }
 }
