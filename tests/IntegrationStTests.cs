@@ -17,7 +17,8 @@ namespace Tests
     // The main program's exports and its QuickBooks Desktop link (st.exe): these need st.exe built,
     // so this file stays in the tests' "not yet built" list, and Tests.csproj gets a reference to
     // 010_st/st.csproj, once st compiles. The QuickBooks company is the QBFC stand-in's company file
-    // in a temporary folder.
+    // in a temporary folder. The jobs run from their buttons (Form1's handlers, or behind the
+    // licence gate the code the button leads to) with their dialogs answered as a user would.
     public class IntegrationStTests : IDisposable
     {
         private readonly TestDatabase Db = new TestDatabase();
@@ -101,7 +102,8 @@ namespace Tests
             Assert.False(new QuickBooksFC().IsQuickBooksAvailable(out sError, out HResult, out dVersion));
             Assert.Equal(-2147220472, HResult);
         }
-            // Ann, an administrator, logged in (the import buttons are for administrators).
+
+        // Ann, an administrator, logged in (the import buttons are for administrators).
         private void LogInAdmin()
         {
             UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
@@ -315,6 +317,41 @@ namespace Tests
             // the program's own answer: importing from QuickBooks Desktop is not supported
             Assert.Contains(Messages, m => m.StartsWith("QuickBooks Import: Importing from QuickBooks Desktop is not yet supported"));
             Assert.Equal(0, new ClientSet(Db.Gv).QueryAll());
+        }
+            [Fact]
+        public void QuickBooksTimeExportFromItsMenuWritesTheBillableLogToTheCompany()
+        {
+            LogInAdmin();
+            // one billable, not yet billed hour of Ann's yesterday
+            using (var Conn = new System.Data.OleDb.OleDbConnection(Db.Gv.sSQLConnect))
+            {
+                Conn.Open();
+                var Cmd = new System.Data.OleDb.OleDbCommand("INSERT INTO Tasks (GUID, Created, Modified, StartTime, EndTime, Duration, [Desc], UserID, Billable, Billed) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?)", Conn);
+                DateTime Start = DateTime.Today.AddDays(-1).AddHours(9);
+                foreach (object Value in new object[] { "T1", Start, Start, Start, Start.AddHours(1), 3600, "Survey", Db.Gv.UserLogin.sUserId, 1, 0 })
+                    Cmd.Parameters.Add(new System.Data.OleDb.OleDbParameter("p" + Cmd.Parameters.Count, Value));
+                Cmd.ExecuteNonQuery();
+            }
+            // Ann is an employee in the company (QuickBooks employees are made in QuickBooks)
+            XDocument Company = XDocument.Load(Path.Combine(Db.Dir, "company.xml"));
+            Company.Root.Add(new XElement("Employee", new XAttribute("Name", "ann")));
+            Company.Save(Path.Combine(Db.Dir, "company.xml"));
+            // QuickBooks > Export Time (behind the licence gate of the QuickBooks button): Export Now
+            Form1 Main = NewMainForm();
+            var MenuItem = new ToolStripMenuItem { Tag = new TreeListItem(Form1.QBD_EXPORT_TIME, Form1.QBD_EXPORT_TIME) };
+            WithDialogs(() => Main.GetType().GetMethod("ClickQuickBooksContextMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Main, new object[] { MenuItem, EventArgs.Empty }), F =>
+            {
+                if (Messages.Count > 0)
+                    F.Close();
+                else
+                    F.Controls.OfType<Button>().Single(b => b.Text == "Export Now").PerformClick();
+            });
+            Assert.Equal(new[] { "QuickBooks Export: Success!" }, Messages);
+            XElement Time = XDocument.Load(Path.Combine(Db.Dir, "company.xml")).Root.Elements("TimeTracking").Single();
+            Assert.Equal("ann", (string)Time.Attribute("Employee"));
+            TaskSet Log = new TaskSet(Db.Gv);
+            Log.QueryById("T1");
+            Assert.True(cysafen.Globals.StringToBool(Log.GetValue("Billed")));
         }
     }
 }
