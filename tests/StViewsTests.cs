@@ -1,11 +1,15 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Drawing;
 using System.Windows.Forms;
 using cysafen;
+using radata;
 using st;
+using wipdata;
 using Xunit;
 
 namespace Tests
@@ -23,11 +27,32 @@ namespace Tests
 			// st.Program is internal: its GlobalVars is set through reflection
 			typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
 			Form1.MainForm = MainForm;	// as Form1's constructor sets it
+			Login();	// the first login makes the company and its admin user
+			// the status bar labels the views' selection events write to, as Form1's designer makes them
+			foreach (string sLabel in new[] { "toolStripStatusLabel1", "toolStripStatusLabelSelectedTotal" })
+				typeof(Form1).GetField(sLabel, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, new ToolStripStatusLabel());
+			// a message box nothing in the test expects (an error report) is closed and fails the test
+			Watchdog.Tick += (s, e) =>
+			{
+				Form Dialog = Answering == 0 ? Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible) : null;
+				if (Dialog == null)
+					return;
+				FieldInfo Message = Dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);	// Mono's message box
+				Unexpected += Dialog.Text + ": " + (Message != null ? Message.GetValue(Dialog) : string.Join(" ", AllControls(Dialog).Select(c => c.Text))) + "\n";
+				Dialog.Close();
+			};
+			Watchdog.Start();
 		}
+
+		private readonly Timer Watchdog = new Timer { Interval = 500 };
+		private static int Answering;
+		private string Unexpected = "";
 
 		public void Dispose()
 		{
+			Watchdog.Dispose();
 			Db.Dispose();
+			Assert.True(Unexpected == "", Unexpected);
 		}
 
 		private string AddProject(string sName)
@@ -37,6 +62,95 @@ namespace Tests
 			Project.SetValue("Name", sName);
 			Project.Update();
 			return Project.GetGUID();
+		}
+
+		// Opens a record grid as Form1's Add*GridViewToDock does (after the licence gate): shown, it
+		// builds itself.
+		private FormRecordsetGridView OpenGrid(BaseDataSet Recordset, RecordsetGridDisplayOptions Options = null)
+		{
+			FormRecordsetGridView View = new FormRecordsetGridView(MainForm);
+			View.Recordset = Recordset;
+			View.DisplayOptions = Options ?? new RecordsetGridDisplayOptions(Db.Gv);
+			return Open(View);
+		}
+
+		private T Open<T>(T View, BaseDataSet.CONTENTTYPE? nType = null) where T : BaseDockContent
+		{
+			View.sContentDescription = nType?.ToString() ?? "Test" + Guid.NewGuid().ToString("N");	// no saved layout
+			View.Size = new System.Drawing.Size(1200, 700);
+			MainForm.ActiveDockContent = View;
+			DateTime Since = DateTime.Now;
+			View.Show();
+			WaitForRebuild(View, Since);
+			return View;
+		}
+
+		// Lets the view's own rebuild (started since then, or by its timer) run to its end on the UI thread.
+		private static void WaitForRebuild(BaseDockContent View, DateTime Since)
+		{
+			for (DateTime Deadline = DateTime.Now.AddSeconds(20); DateTime.Now < Deadline && (View.LastRebuild < Since || View.bRebuilding); System.Threading.Thread.Sleep(10))
+				Application.DoEvents();
+		}
+
+		private static DataGridView Grid(Control View)
+		{
+			return AllControls(View).OfType<DataGridView>().First();
+		}
+
+		// The values of one column in the record rows the grid shows (group rows left out).
+		private static string[] Shown(Control View, string sColumn)
+		{
+			return Grid(View).Rows.Cast<DataGridViewRow>().Select(r => ((DataRowView)r.DataBoundItem).Row)
+				.Where(r => !r.Table.Columns.Contains(BaseDataSet.COL_GROUP) || !Globals.StringToBool(r[BaseDataSet.COL_GROUP]))
+				.Select(r => r[sColumn].ToString()).ToArray();
+		}
+
+		// Clicks the row of a record as a user would (its current cell in a visible column).
+		private static void SelectRow(Control View, string sColumn, string sValue)
+		{
+			DataGridView Grid = StViewsTests.Grid(View);
+			DataGridViewRow Row = Grid.Rows.Cast<DataGridViewRow>().First(r => ((DataRowView)r.DataBoundItem).Row[sColumn].ToString() == sValue);
+			Grid.CurrentCell = Row.Cells.Cast<DataGridViewCell>().First(c => c.Visible);
+			Row.Selected = true;
+		}
+
+		// Answers each modal dialog (message box, prompt, editor) that opens while the test waits on it.
+		private static Timer AnswerDialogs(Action<Form> Answer)
+		{
+			Answering++;
+			Timer Answerer = new Timer { Interval = 200 };
+			Answerer.Disposed += (s, e) => Answering--;
+			Answerer.Tick += (s, e) =>
+			{
+				Form Dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+				if (Dialog != null)
+					Answer(Dialog);
+			};
+			Answerer.Start();
+			return Answerer;
+		}
+
+		private static void Click(Form Dialog, string sButton)
+		{
+			Button Found = AllControls(Dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == sButton);
+			Found.PerformClick();
+		}
+
+		private static System.Collections.Generic.IEnumerable<Control> AllControls(Control Parent)
+		{
+			foreach (Control Child in Parent.Controls)
+			{
+				yield return Child;
+				foreach (Control Inner in AllControls(Child))
+					yield return Inner;
+			}
+		}
+
+		private static void SetProperty(PropertyGrid PropertyGrid, string sName, object Value)
+		{
+			// what the property grid's edit box sets
+			TypeDescriptor.GetProperties(PropertyGrid.SelectedObject).OfType<RecordsetPropertyDescriptor>()
+				.First(p => p.Name == sName).SetValue(PropertyGrid.SelectedObject, Value);
 		}
 
 		private static object Call(object View, string sMethod)
@@ -113,6 +227,320 @@ namespace Tests
 			Stored.GetSuccessorLinkType(Second, ref sLinkType, ref dLagDays);
 			Assert.Equal("SS", sLinkType);
 			Assert.Equal(2.0, dLagDays);
+		}
+
+		[Fact]
+		public void InventoryEditInThePropertyGridIsSaved()
+		{
+			InventorySet Item = new InventorySet(Db.Gv);
+			Item.CreateRecord();
+			Item.SetValue("Name", "Bolt");
+			Item.Update();
+			using (FormRecordsetGridView View = OpenGrid(new InventorySet(Db.Gv)))
+			using (FormViewProperties Properties = new FormViewProperties(MainForm))
+			{
+				SelectRow(View, "Name", "Bolt");
+				Properties.bIsShown = true;
+				Properties.RefreshDockContent(View);
+				Call(Properties, "DisplayObjectContent");	// what its display timer runs
+				PropertyGrid PropertyGrid = Properties.GetPropertyGrid();
+				SetProperty(PropertyGrid, "Name", "Hex bolt");
+				typeof(FormViewProperties).GetMethod("propertyGrid1_PropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(Properties, new object[] { PropertyGrid, null });
+			}
+			InventorySet Stored = new InventorySet(Db.Gv);
+			Stored.QueryById(Item.GetGUID());
+			Assert.Equal("Hex bolt", Stored.GetName());
+		}
+
+		[Fact]
+		public void NewClientSavedInTheEditorIsInsertedIntoTheGrid()
+		{
+			// Form1.OpenRecordsetEditorByType: a new record, edited and saved in FormRecordSetEditor
+			ClientSet Client = new ClientSet(Db.Gv);
+			Client.CreateRecord();
+			DialogResult Result;
+			using (Timer Answerer = AnswerDialogs(Editor =>
+			{
+				SetProperty(Editor.Controls.OfType<PropertyGrid>().First(), "Name", "Acme");
+				Click(Editor, "Save");
+			}))
+				Result = FormRecordSetEditor.CreateAndEditNewRecord(Client, new RecordsetGridDisplayOptions(Db.Gv));
+			Assert.Equal(DialogResult.OK, Result);
+			using (FormRecordsetGridView View = OpenGrid(new ClientSet(Db.Gv)))
+				Assert.Contains("Acme", Shown(View, "Name"));
+		}
+
+		[Fact]
+		public void CategoryDeletedFromTheGridIsGone()
+		{
+			AddCategory("Design");
+			AddCategory("Build");
+			using (FormRecordsetGridView View = OpenGrid(new CategorySet(Db.Gv)))
+			{
+				SelectRow(View, "Name", "Build");
+				DateTime Since = DateTime.Now;
+				using (Timer Answerer = AnswerDialogs(Box => Click(Box, "Yes")))
+					View.ProcessDeleteButtonClick();	// the grid's delete button
+				WaitForRebuild(View, Since);
+				Assert.Equal(new[] { "Design" }, Shown(View, "Name"));
+			}
+		}
+
+		[Fact]
+		public void UsersGridSearchSelectsTheMatchingRows()
+		{
+			foreach (string sName in new[] { "bob", "bella", "carl" })
+			{
+				UserSet User = new UserSet(Db.Gv);
+				User.CreateRecord();
+				User.SetValue("User", sName);
+				User.SetValue("Active", "1");	// as Form1.OpenRecordsetEditorByType sets a new user
+				User.SetParentId(new UserSet(Db.Gv).QueryTopLevelGroup());
+				User.Update();
+			}
+			using (FormRecordsetGridView View = OpenGrid(new UserSet(Db.Gv)))
+			{
+				View.SearchAndSelect("b");
+				string[] Selected = Grid(View).SelectedRows.Cast<DataGridViewRow>().Select(r => ((DataRowView)r.DataBoundItem).Row["Name"].ToString()).ToArray();
+				Assert.Equal(new[] { "bella", "bob" }, Selected.OrderBy(n => n));
+			}
+		}
+
+		[Fact]
+		public void TaskGridFilteredByAProjectFromTheFilterTreeShowsItsTasksOnly()
+		{
+			string sAlphaId = AddProject("Alpha");
+			NewTask("Survey", sAlphaId);
+			NewTask("Pour", AddProject("Beta"));
+			using (FormRecordsetGridView View = OpenGrid(new ProjectTaskSet(Db.Gv)))
+			{
+				Assert.Equal(new[] { "Pour", "Survey" }, Shown(View, "Name").OrderBy(n => n));
+				// the filter tree's project item, as FormViewFilter hands it to FilterItem
+				TreeListItem Projects = View.GetFilterChoices(1).First(i => i.Text == "Alpha");
+				DateTime Since = DateTime.Now;
+				View.DisplayOptions.SetFilterValue("Projects", Projects.Value.ToString());
+				View.Rebuild(true);
+				WaitForRebuild(View, Since);
+				Assert.Equal(new[] { "Survey" }, Shown(View, "Name"));
+			}
+		}
+
+		[Fact]
+		public void CategoryGridSortsByAClickedHeaderAndGroupsByFolder()
+		{
+			foreach (string sName in new[] { "Build", "Design", "Assemble" })
+				AddCategory(sName);
+			using (FormRecordsetGridView View = OpenGrid(new CategorySet(Db.Gv)))
+			{
+				// grouped by default: the folder heads its categories
+				DataRow[] Rows = Grid(View).Rows.Cast<DataGridViewRow>().Select(r => ((DataRowView)r.DataBoundItem).Row).ToArray();
+				Assert.True(Globals.StringToBool(Rows[0][BaseDataSet.COL_GROUP]));
+				Assert.Equal("No folder", Rows[0]["Name"].ToString());
+				// a click on the Name header sorts by it, a second click turns the order round
+				DataGridView Cells = Grid(View);
+				Rectangle Header = Cells.GetCellDisplayRectangle(Cells.Columns["Name"].Index, -1, false);
+				foreach (string[] Expected in new[] { new[] { "Assemble", "Build", "Design" }, new[] { "Design", "Build", "Assemble" } })
+				{
+					Cursor.Position = Cells.PointToScreen(new Point(Header.X + Header.Width / 2, Header.Y + Header.Height / 2));
+					DateTime Since = DateTime.Now;
+					typeof(FormRecordsetGridView).GetMethod("DataGridView1_ColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(View, new object[] { Cells, new DataGridViewCellMouseEventArgs(Cells.Columns["Name"].Index, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)) });
+					WaitForRebuild(View, Since);
+					Assert.Equal(Expected, Shown(View, "Name"));
+				}
+				// grouping off: category rows only
+				((RecordsetGridDisplayOptions)View.DisplayOptions).bGroupRecords = false;
+				View.Rebuild(true);
+				WaitForRebuild(View, DateTime.Now.AddSeconds(-1));
+				Assert.Equal(3, Grid(View).Rows.Count);
+			}
+		}
+
+		[Fact]
+		public void TimesheetShowsTheWeeksHoursAndApprovalSetsTheApprovedFlag()
+		{
+			string sProjectId = AddProject("Alpha");
+			AddTimeLog(sProjectId, DateTime.Now.AddHours(-2));
+			// Form1.AddTimesheetViewToDock: time logs with the timesheet's options, this week's days
+			using (FormRecordsetGridView View = new FormRecordsetGridView(MainForm))
+			{
+				View.Recordset = new TaskSet(Db.Gv);
+				View.DisplayOptions = new TimesheetGridDisplayOptions(Db.Gv);
+				Open(View, BaseDataSet.CONTENTTYPE.TIMESHEET);
+				DataGridViewRow Alpha = Grid(View).Rows.Cast<DataGridViewRow>().First(r => r.Cells["Name"].Value.ToString() == "Alpha");
+				DataGridViewColumn Today = Grid(View).Columns.Cast<DataGridViewColumn>().First(c => c.Name.Replace("TAG-SLASH", "/").Contains(DateTime.Today.ToShortDateString()));
+				Assert.Equal("2.00", Alpha.Cells[Today.Index].Value.ToString());
+			}
+			// Form1.AddApproveTimesheetsGridViewToDock: last week's activity of each user, approved from its menu
+			string sLastWeekId = AddTimeLog(sProjectId, DateTime.Now.AddHours(-2));
+			TaskSet LastWeek = new TaskSet(Db.Gv);
+			LastWeek.QueryById(sLastWeekId);
+			DateTime Start = Globals.LastWeek(DayOfWeek.Monday).AddDays(1).AddHours(9);
+			LastWeek.SetValue("StartTime", Start.ToString());
+			LastWeek.SetValue("EndTime", Start.AddHours(2).ToString());
+			LastWeek.Update();
+			using (FormRecordsetGridView View = OpenGrid(new TimesheetSet(Db.Gv)))
+			{
+				SelectRow(View, "Name", "ann");
+				DateTime Since = DateTime.Now;
+				View.ProcessMenuCmd(View.FindContextMenuCmdItem("Approve this timesheet"));
+				WaitForRebuild(View, Since);
+			}
+			LastWeek.QueryById(sLastWeekId);
+			Assert.Equal("1", LastWeek.GetValue("Approved").ToString());
+		}
+
+		[Fact]
+		public void StartTimerOnASelectedProjectRunsATimeLogForIt()
+		{
+			AddProject("Alpha");
+			using (FormRecordsetGridView View = OpenGrid(new ProjectSet(Db.Gv)))
+			{
+				SelectRow(View, "Name", "Alpha");
+				using (Timer Answerer = AnswerDialogs(Editor => Click(Editor, "Save")))
+					typeof(Form1).GetMethod("StartTimerRibbonButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MainForm, new object[] { null, EventArgs.Empty });
+			}
+			TaskSet Running = new TaskSet(Db.Gv);
+			string sRunningId = "";
+			Assert.True(Running.QueryTimingTask(Db.Gv.UserLogin.sUserId, ref sRunningId));
+			Assert.Equal("Alpha", Running.GetProjectName());
+		}
+
+		[Fact]
+		public void TimeLogChartShowsTheHoursOfEachDay()
+		{
+			AddTimeLog(AddProject("Alpha"), DateTime.Now.AddHours(-3));
+			// Form1.AddTimelogChartViewToDock
+			using (FormRecordsetChartView View = new FormRecordsetChartView(MainForm))
+			{
+				View.Recordset = new TaskSet(Db.Gv);
+				View.DisplayOptions = new RecordsetChartDisplayOptions(Db.Gv);
+				Open(View);
+				SimpleChartSeries Series = View.Controls.Find("Chart1", true).OfType<SimpleChartControl>().First().Series.Single();
+				Assert.Equal(3.0, Series.Points.Sum(p => p.Y), 2);
+			}
+		}
+
+		[Fact]
+		public void WipJobsViewShowsEachJobsHours()
+		{
+			WipDataTests.Seed(Db.Gv);	// Shed: ann's timer for 1.5 h, Barn: bob's 2 h log
+			// Form1.AddWipGridViewToDock
+			using (FormWipGridView View = new FormWipGridView(MainForm))
+			{
+				View.DisplayOptions = new WipGridDisplayOptions(Db.Gv) { nWipGroup = (int)WipData.WIP_GROUP.WIP_GROUP_PROJ };
+				View.WipData.nGroup = WipData.WIP_GROUP.WIP_GROUP_PROJ;
+				View.Show();
+				Application.DoEvents();
+				Assert.Equal(new[] { "Barn=2.00", "Shed=1.50" }, Grid(View).Rows.Cast<DataGridViewRow>()
+					.Select(r => r.Cells["Name"].Value + "=" + r.Cells[WipData.COLM_HOURS].Value).OrderBy(s => s));
+			}
+		}
+
+		[Fact]
+		public void ResourceAllocationGridShowsEachTasksHoursPerDay()
+		{
+			RaDataTests.Seed(Db.Gv, RaDataTests.Monday);
+			// Form1.AddResourceAllocationViewToDock, on the seeded two weeks
+			using (FormResourceAllocationView View = new FormResourceAllocationView(MainForm))
+			{
+				View.DisplayOptions = new ResourceAllocationDisplayOptions(Db.Gv) { nViewType = (int)RaData.VIEWTYPE.USERGRID };
+				View.RaData.nViewType = RaData.VIEWTYPE.USERGRID;
+				View.DisplayOptions.SetFilterValue("Date range", RaDataTests.Monday.ToShortDateString() + " - " + RaDataTests.Monday.AddDays(14).ToShortDateString());
+				Open(View);
+				// bob's 30 h from Wednesday: 8 h a day
+				DataGridViewRow Build = Grid(View).Rows.Cast<DataGridViewRow>().First(r => r.Cells["Name"].Value.ToString() == "Shed/Build");
+				Assert.Equal("8.00", Build.Cells[RaDataTests.Monday.AddDays(2).ToShortDateString()].Value.ToString());
+			}
+		}
+
+		[Fact]
+		public void HomeAndAllViewsOfferViewsThatForm1Opens()
+		{
+			// Form1.AddHomeViewToDock and AddHomeAllViewsToDock
+			using (FormHomeView Home = new FormHomeView(MainForm) { DisplayOptions = new RecordsetDisplayOptions(Db.Gv) })
+			using (FormHomeAllViews AllViews = new FormHomeAllViews(MainForm) { DisplayOptions = new BaseDisplayOptions(Db.Gv) })
+			{
+				MainForm.FormHomeView = Home;
+				foreach (Form View in new Form[] { Home, AllViews })
+				{
+					View.Show();
+					Application.DoEvents();
+					HomeIcon[] Icons = AllControls(View).Select(c => c.Tag).OfType<HomeIcon>().ToArray();
+					Assert.NotEmpty(Icons);
+					// each icon's click calls Form1 by the method name it carries
+					foreach (HomeIcon Icon in Icons.Where(i => !string.IsNullOrEmpty(i.sClickFunction)))
+						Assert.True(typeof(Form1).GetMethod(Icon.sClickFunction, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null, Icon.sClickFunction);
+				}
+				Assert.Contains(AllControls(Home).Select(c => c.Tag).OfType<HomeIcon>(), i => i.sClickFunction == "ShowTimesheetView");
+			}
+		}
+
+		[Fact]
+		public void PrintPreviewOfAGridPagesItsRows()
+		{
+			for (int i = 0; i < 80; i++)
+				AddProject("Project " + i.ToString("00"));
+			MainForm.StPageSettings = new System.Drawing.Printing.PageSettings();	// as Form1 starts them
+			MainForm.StPrinterSettings = new System.Drawing.Printing.PrinterSettings();
+			int nPages = 0;
+			using (FormRecordsetGridView View = OpenGrid(new ProjectSet(Db.Gv)))
+			using (Timer Answerer = AnswerDialogs(Dialog =>
+			{
+				PrintPreviewDialog Preview = Dialog as PrintPreviewDialog;
+				if (Preview == null)
+				{
+					Click(Dialog, AllControls(Dialog).OfType<Button>().Any(b => b.Text.Replace("&", "") == "Print") ? "Print" : "OK");
+					return;
+				}
+				// the pages the preview shows, drawn on a bitmap page (no printer here for Mono's preview controller)
+				System.Drawing.Printing.PrintDocument Document = Preview.Document;
+				using (Bitmap Page = new Bitmap(850, 1100))
+				using (Graphics Canvas = Graphics.FromImage(Page))
+				{
+					typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnBeginPrint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Document, new object[] { new System.Drawing.Printing.PrintEventArgs() });
+					System.Drawing.Printing.PrintPageEventArgs Args;
+					do
+					{
+						Args = new System.Drawing.Printing.PrintPageEventArgs(Canvas, new Rectangle(50, 50, 750, 1000), new Rectangle(0, 0, 850, 1100), Document.DefaultPageSettings);
+						typeof(System.Drawing.Printing.PrintDocument).GetMethod("OnPrintPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Document, new object[] { Args });
+						nPages++;
+					}
+					while (Args.HasMorePages && nPages < 100);
+				}
+				Preview.Close();
+			}))
+				View.PrintPreview();
+			Assert.True(nPages >= 2, nPages + " pages");
+		}
+
+		// A stopped time log of the login on a project, from the given start until now.
+		private string AddTimeLog(string sProjectId, DateTime Start)
+		{
+			string sTimelogId = "";
+			Assert.True(new TaskSet(Db.Gv).StartTimerByValues(Db.Gv.UserLogin.sUserId, sProjectId, "", "", "", ref sTimelogId, 0));
+			TaskSet Timelog = new TaskSet(Db.Gv);
+			Timelog.QueryById(sTimelogId);
+			Timelog.SetValue("StartTime", Start.ToString());
+			Timelog.Update();
+			Timelog.StopTimer();
+			return sTimelogId;
+		}
+
+		private void AddCategory(string sName)
+		{
+			CategorySet Category = new CategorySet(Db.Gv);
+			Category.CreateRecord();
+			Category.SetValue("Name", sName);
+			Category.Update();
+		}
+
+		private void Login()
+		{
+			UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
+			Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sError), sError);
+			Db.Gv.UserLogin = Login;
 		}
 
 		private ProjectTaskSet NewTask(string sName, string sProjectId)

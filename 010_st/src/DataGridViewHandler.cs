@@ -1176,6 +1176,7 @@ namespace st
                 {
                     column.HeaderText = "";
                     column.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
+                    column.MinimumWidth = 4;	// below the default minimum of 5
                     column.Width = 4;
                     column.Resizable = DataGridViewTriState.False;
                     column.HeaderCell.Style.BackColor = Color.SlateGray;

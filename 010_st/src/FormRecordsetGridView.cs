@@ -209,6 +209,12 @@ namespace st
                     DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
                 }
                 RecordsetGridDisplayOptions RecordsetGridDisplayOptions = DisplayOptions as RecordsetGridDisplayOptions;
+                // With no saved columns the build starts from the default columns and their sort,
+                // so they are set up here, before the saved sort below is applied to them.
+                if (RecordsetGridDisplayOptions.Columns == null || RecordsetGridDisplayOptions.Columns.DisplayGridColumns == null || RecordsetGridDisplayOptions.Columns.DisplayGridColumns.Count == 0)
+                {
+                    RecordsetGridDisplayOptions.Columns = Recordset.InitializeGridColumns(RecordsetGridDisplayOptions);
+                }
 
                 //
                 // Reload Grid Sorts from Reg:
