@@ -163,19 +163,8 @@ namespace Tests
 		{
 			AddProject("Alpha");
 			AddProject("Beta");
-			using (FormRecordsetGridView View = new FormRecordsetGridView(MainForm))
-			{
-				View.Recordset = new ProjectSet(Db.Gv);
-				View.DisplayOptions = new RecordsetGridDisplayOptions(Db.Gv);
-				// what the background rebuild runs: the table, then the grid bound to it
-				Call(View, "RebuildGridTable");
-				Call(View, "RebuildDataGridView");
-				DataGridView Grid = View.Controls.Find("DataGridView1", true).OfType<DataGridView>().First();
-				string[] Names = Grid.Rows.Cast<DataGridViewRow>().Select(r => ((DataRowView)r.DataBoundItem).Row)
-					.Where(r => r.Table.Columns.Contains("Name")).Select(r => r["Name"].ToString()).ToArray();
-				Assert.Contains("Alpha", Names);
-				Assert.Contains("Beta", Names);
-			}
+			using (FormRecordsetGridView View = OpenGrid(new ProjectSet(Db.Gv)))
+				Assert.Equal(new[] { "Alpha", "Beta" }, Shown(View, "Name").OrderBy(n => n));
 		}
 
 		[Fact]
