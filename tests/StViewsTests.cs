@@ -28,6 +28,8 @@ namespace Tests
 			typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
 			Form1.MainForm = MainForm;	// as Form1's constructor sets it
 			Login();	// the first login makes the company and its admin user
+			// the views' background rebuilds complete through this thread's message queue, as on st's UI thread
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			// the status bar labels the views' selection events write to, as Form1's designer makes them
 			foreach (string sLabel in new[] { "toolStripStatusLabel1", "toolStripStatusLabelSelectedTotal" })
 				typeof(Form1).GetField(sLabel, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, new ToolStripStatusLabel());
