@@ -28,8 +28,9 @@ namespace Tests
 			typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
 			Form1.MainForm = MainForm;	// as Form1's constructor sets it
 			Login();	// the first login makes the company and its admin user
-			// the views' background rebuilds complete through this thread's message queue, as on st's UI thread
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			// the views' background rebuilds report their end through a plain context (a pool thread), so
+			// no message queue of an earlier test's thread is waited on
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
 			// the status bar labels the views' selection events write to, as Form1's designer makes them
 			foreach (string sLabel in new[] { "toolStripStatusLabel1", "toolStripStatusLabelSelectedTotal" })
 				typeof(Form1).GetField(sLabel, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, new ToolStripStatusLabel());
@@ -87,11 +88,16 @@ namespace Tests
 			return View;
 		}
 
-		// Lets the view's own rebuild (started since then, or by its timer) run to its end on the UI thread.
+		// Lets the view's own rebuild (started since then by the view or its timer, else started here)
+		// run to its end.
 		private static void WaitForRebuild(BaseDockContent View, DateTime Since)
 		{
 			for (DateTime Deadline = DateTime.Now.AddSeconds(20); DateTime.Now < Deadline && (View.LastRebuild < Since || View.bRebuilding); System.Threading.Thread.Sleep(10))
+			{
 				Application.DoEvents();
+				if (View.LastRebuild < Since && !View.bRebuilding && DateTime.Now > Since.AddSeconds(1))
+					View.Rebuild(false);
+			}
 		}
 
 		private static DataGridView Grid(Control View)
