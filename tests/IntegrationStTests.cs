@@ -28,6 +28,7 @@ namespace Tests
 
         public IntegrationStTests()
         {
+            StViewsTests.PostsToThisThread();    // the dialogs' posted work runs on this test's thread
             Environment.SetEnvironmentVariable("FENMENEX_QB_COMPANY_DIR", Db.Dir);
             Environment.SetEnvironmentVariable("FENMENEX_SHEETS_DIR", Path.Combine(Db.Dir, "sheets"));
             typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);

@@ -27,6 +27,7 @@ namespace Tests
 
         public StEditorsTests()
         {
+            StViewsTests.PostsToThisThread();
             GlobalVars gv = Db.Gv;
             UserLogin Login = new UserLogin(gv) { sUsername = "ann" };
             Assert.True(new UserSet(gv).CheckUserLogin(ref Login, out string sLoginError), sLoginError);
@@ -141,6 +142,7 @@ namespace Tests
 
         public StPropertyEditorsTests()
         {
+            StViewsTests.PostsToThisThread();
             UserLogin Login = new UserLogin(Db.Gv) { sUsername = "ann" };
             Assert.True(new UserSet(Db.Gv).CheckUserLogin(ref Login, out string sLoginError), sLoginError);
             Db.Gv.UserLogin = Login;

@@ -172,8 +172,8 @@ namespace Tests
 				AiDataChatSession Session = AiDataChatSession.Create(Db.Gv, new AiModelSet(Db.Gv).QueryByModelName("llama3.3"), out sError,
 					sSelectedProjectId: null, ScopeRequest: new AiScopeRequest { Kind = "None", EntryPoint = "desktop-chat" });
 				Assert.True(Session != null, sError);
-				// Replies come back through the UI thread's context, as under Application.Run (Mono's own
-				// WindowsFormsSynchronizationContext posts to the thread that first made one: another test's).
+				// Replies come back through the UI thread's context, as under Application.Run
+				StViewsTests.PostsToThisThread();
 				System.Threading.SynchronizationContext Old = System.Threading.SynchronizationContext.Current;
 				UiContext Ui = new UiContext();
 				System.Threading.SynchronizationContext.SetSynchronizationContext(Ui);

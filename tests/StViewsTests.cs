@@ -28,9 +28,7 @@ namespace Tests
 			typeof(Form1).Assembly.GetType("st.Program").GetField("GlobalVars").SetValue(null, Db.Gv);
 			Form1.MainForm = MainForm;	// as Form1's constructor sets it
 			Login();	// the first login makes the company and its admin user
-			// the views' background rebuilds report their end through a plain context (a pool thread), so
-			// no message queue of an earlier test's thread is waited on
-			System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
+			PostsToThisThread();	// the views' background rebuilds report their end here
 			// the status bar labels the views' selection events write to, as Form1's designer makes them
 			foreach (string sLabel in new[] { "toolStripStatusLabel1", "toolStripStatusLabelSelectedTotal" })
 				typeof(Form1).GetField(sLabel, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, new ToolStripStatusLabel());
@@ -45,6 +43,15 @@ namespace Tests
 				Dialog.Close();
 			};
 			Watchdog.Start();
+		}
+
+		// Mono's WindowsFormsSynchronizationContext posts through one control made by the first thread
+		// that used it (an earlier test's): a control of this thread, which the tests pump, takes over.
+		internal static void PostsToThisThread()
+		{
+			Control Invoker = new Control();
+			Invoker.CreateControl();
+			typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, Invoker);
 		}
 
 		private readonly Timer Watchdog = new Timer { Interval = 500 };
@@ -471,6 +478,11 @@ namespace Tests
 						Assert.True(typeof(Form1).GetMethod(Icon.sClickFunction, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null, Icon.sClickFunction);
 				}
 				Assert.Contains(AllControls(Home).Select(c => c.Tag).OfType<HomeIcon>(), i => i.sClickFunction == "ShowTimesheetView");
+				// the hover timers (0.5 s, 2 s) the pointer over an icon starts run out while the icons are there
+				Home.Hide();
+				AllViews.Hide();
+				for (DateTime Until = DateTime.Now.AddSeconds(2.2); DateTime.Now < Until; System.Threading.Thread.Sleep(10))
+					Application.DoEvents();
 			}
 		}
 
