@@ -18,31 +18,11 @@ namespace st
 
         public FormChangePassword()
         {
-            Text = "Change Password";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-            TableLayoutPanel Table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
-            Table.Controls.Add(new Label { Text = "Old password", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 0);
-            Table.Controls.Add(OldPasswordTextBox, 1, 0);
-            Table.Controls.Add(new Label { Text = "New password", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 1);
-            Table.Controls.Add(NewPasswordTextBox, 1, 1);
-            Table.Controls.Add(new Label { Text = "Confirm new password", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 2);
-            Table.Controls.Add(ConfirmPasswordTextBox, 1, 2);
-            Button OkButton = new Button { Text = "OK" };
-            Button CancelBtn = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            OkButton.Click += OkButton_Click;
-            FlowLayoutPanel Buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Fill };
-            Buttons.Controls.Add(CancelBtn);
-            Buttons.Controls.Add(OkButton);
-            Table.Controls.Add(Buttons, 1, 3);
-            Controls.Add(Table);
-            AcceptButton = OkButton;
-            CancelButton = CancelBtn;
+            TableLayoutPanel Table = DialogLayout.SetUp(this, "Change Password", FormStartPosition.CenterParent);
+            DialogLayout.AddRow(Table, "Old password", OldPasswordTextBox);
+            DialogLayout.AddRow(Table, "New password", NewPasswordTextBox);
+            DialogLayout.AddRow(Table, "Confirm new password", ConfirmPasswordTextBox);
+            DialogLayout.AddOkCancel(this, Table, OkButton_Click);
         }
 
         private void OkButton_Click(object sender, EventArgs e)

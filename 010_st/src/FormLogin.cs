@@ -18,29 +18,10 @@ namespace st
 
         public FormLogin()
         {
-            Text = "FenmeNex Login";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-            TableLayoutPanel Table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
-            Table.Controls.Add(new Label { Text = "Username", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 0);
-            Table.Controls.Add(UsernameTextBox, 1, 0);
-            Table.Controls.Add(new Label { Text = "Password", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 1);
-            Table.Controls.Add(PasswordTextBox, 1, 1);
-            Button OkButton = new Button { Text = "OK" };
-            Button CancelBtn = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            OkButton.Click += OkButton_Click;
-            FlowLayoutPanel Buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Fill };
-            Buttons.Controls.Add(CancelBtn);
-            Buttons.Controls.Add(OkButton);
-            Table.Controls.Add(Buttons, 1, 2);
-            Controls.Add(Table);
-            AcceptButton = OkButton;
-            CancelButton = CancelBtn;
+            TableLayoutPanel Table = DialogLayout.SetUp(this, "FenmeNex Login", FormStartPosition.CenterScreen);
+            DialogLayout.AddRow(Table, "Username", UsernameTextBox);
+            DialogLayout.AddRow(Table, "Password", PasswordTextBox);
+            DialogLayout.AddOkCancel(this, Table, OkButton_Click);
 
             Shown += (s, e) =>
             {

@@ -19,30 +19,11 @@ namespace st
 
         public FormMsAccessDatabase()
         {
-            Text = "MS Access Database";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-            TableLayoutPanel Table = new TableLayoutPanel { ColumnCount = 3, AutoSize = true, Padding = new Padding(12) };
+            TableLayoutPanel Table = DialogLayout.SetUp(this, "MS Access Database", FormStartPosition.CenterParent, 3);
             Button BrowseButton = new Button { Text = "...", Width = 30 };
             BrowseButton.Click += BrowseButton_Click;
-            Table.Controls.Add(new Label { Text = "Database file", AutoSize = true, Anchor = AnchorStyles.Left }, 0, 0);
-            Table.Controls.Add(PathnameTextBox, 1, 0);
-            Table.Controls.Add(BrowseButton, 2, 0);
-            Button OkButton = new Button { Text = "OK" };
-            Button CancelBtn = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            OkButton.Click += OkButton_Click;
-            FlowLayoutPanel Buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Fill };
-            Buttons.Controls.Add(CancelBtn);
-            Buttons.Controls.Add(OkButton);
-            Table.Controls.Add(Buttons, 1, 1);
-            Controls.Add(Table);
-            AcceptButton = OkButton;
-            CancelButton = CancelBtn;
+            DialogLayout.AddRow(Table, "Database file", PathnameTextBox, BrowseButton);
+            DialogLayout.AddOkCancel(this, Table, OkButton_Click);
 
             Shown += (s, e) =>
             {

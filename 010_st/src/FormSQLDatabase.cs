@@ -23,40 +23,16 @@ namespace st
 
         public FormSQLDatabase()
         {
-            Text = "SQL Server Database";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-            TableLayoutPanel Table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(12) };
-            AddRow(Table, "Server", ServerTextBox);
-            AddRow(Table, "Database", DatabaseTextBox);
-            AddRow(Table, "", WindowsAuthCheckBox);
-            AddRow(Table, "Username", UsernameTextBox);
-            AddRow(Table, "Password", PasswordTextBox);
-            Button OkButton = new Button { Text = "OK" };
-            Button CancelBtn = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-            OkButton.Click += OkButton_Click;
-            FlowLayoutPanel Buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Fill };
-            Buttons.Controls.Add(CancelBtn);
-            Buttons.Controls.Add(OkButton);
-            Table.Controls.Add(Buttons, 1, Table.RowCount);
-            Controls.Add(Table);
-            AcceptButton = OkButton;
-            CancelButton = CancelBtn;
+            TableLayoutPanel Table = DialogLayout.SetUp(this, "SQL Server Database", FormStartPosition.CenterParent);
+            DialogLayout.AddRow(Table, "Server", ServerTextBox);
+            DialogLayout.AddRow(Table, "Database", DatabaseTextBox);
+            DialogLayout.AddRow(Table, "", WindowsAuthCheckBox);
+            DialogLayout.AddRow(Table, "Username", UsernameTextBox);
+            DialogLayout.AddRow(Table, "Password", PasswordTextBox);
+            DialogLayout.AddOkCancel(this, Table, OkButton_Click);
 
             WindowsAuthCheckBox.CheckedChanged += (s, e) => UsernameTextBox.Enabled = PasswordTextBox.Enabled = !WindowsAuthCheckBox.Checked;
             Shown += FormSQLDatabase_Shown;
-        }
-
-        private static void AddRow(TableLayoutPanel Table, string sLabel, Control Ctrl)
-        {
-            Table.Controls.Add(new Label { Text = sLabel, AutoSize = true, Anchor = AnchorStyles.Left }, 0, Table.RowCount);
-            Table.Controls.Add(Ctrl, 1, Table.RowCount);
-            Table.RowCount++;
         }
 
         private void FormSQLDatabase_Shown(object sender, EventArgs e)
