@@ -122,6 +122,20 @@ namespace Tests
         public WebScreensTests(WebHost Host) { W = Host; }
 
         [Fact]
+        public void NewDatabaseLoginMeetsTheLicenceCheckAndAMadeUpCodeIsRefused()
+        {
+            // after login the page asks for the licence check: a new database has no licence code, so it may not proceed
+            var Check = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxCheckUserLicenses?NumChecks=0"));
+            Assert.False((bool)Check["IsMayProceed"]);
+            Assert.StartsWith("You don't seem to have enough licenses.", (string)Check["LicenseCheckMssg"]);
+            // New on User Licenses: the server's prompt, then the code typed in, which the licence server stand-in refuses
+            string sArgs = "ContentType=LICENSESGRID&SelectedDataType=cysafen.LicenseSet&SelectedTableId=Licenses&FilterJsonString=%7B%7D&SettingsJsonString=";
+            Assert.Contains("\"sPromptText\":\"Add License Code\"", W.Get("Home/AjaxCreateNewContentRecord?" + sArgs));
+            Assert.Contains("\"messageTitle\":\"Invalid Code\"", W.Get("Home/AjaxCreateNewContentRecordWithPromptValue?" + sArgs + "&PromptValue=MADE-UP-CODE-1234"));
+            Assert.False((bool)Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxCheckUserLicenses?NumChecks=0"))["IsMayProceed"]);
+        }
+
+        [Fact]
         public void ProjectsGridFilterTreeChoiceShowsOnlyMatchingProjects()
         {
             string sOn = W.NewProject("Orchard"), sOff = W.NewProject("Quarry");

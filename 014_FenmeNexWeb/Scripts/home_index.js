@@ -53,14 +53,27 @@ function Login() {
         return next.then(function () {
             document.getElementById('login').style.display = 'none';
             document.getElementById('app').style.display = '';
-            document.getElementById('homelink').style.display = '';
             document.getElementById('logoutlink').style.display = '';
-            document.getElementById('toollinks').style.display = '';
             Status(r.Username);
             return LoadInto('app', 'AjaxSelectAppSizePartialView', { ApplicationWindowWidth: window.innerWidth, ApplicationWindowHeight: window.innerHeight,
-                FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(LoadHome);
+                FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(CheckLicenses);
         });
     }).catch(function (e) { err.textContent = 'Login failed: ' + e; });
+}
+// the licence check (st's CheckSufficientLicenses): without enough licences only the Users and User Licenses grids open
+function CheckLicenses() {
+    return GetJson('AjaxCheckUserLicenses', { NumChecks: 0 }).then(function (r) {
+        if (r.IsMayProceed) {
+            if (document.getElementById('licensecheck')) document.getElementById('licensecheck').remove();
+            document.getElementById('homelink').style.display = '';
+            document.getElementById('toollinks').style.display = '';
+            return LoadHome();
+        }
+        var d = document.getElementById('licensecheck') || document.getElementById('app').insertBefore(Object.assign(document.createElement('div'), { id: 'licensecheck', className: 'error' }), document.getElementById('app').firstChild);
+        d.innerHTML = '<pre></pre><button type="button" onclick="LoadContent(\'USERSGRID\')">Users</button> <button type="button" onclick="LoadContent(\'LICENSESGRID\')">User Licenses</button>';
+        d.firstChild.textContent = r.Success === false ? r.Message : r.LicenseCheckMssg;
+        return LoadContent('LICENSESGRID');
+    });
 }
 function Logout() {
     GetJson('AjaxLogout', {}).then(function () { location.href = AppRoot; });
@@ -460,8 +473,23 @@ function LoadTaskLinkChoices(b, ProjectTaskId) {
 
 // a new record in the grid shown, opened in the property grid
 function NewRecord(table) {
+    if (CurrentContentType === 'LICENSESGRID') return NewLicenseCode();
     return GetJson('AjaxCreateNewDatabaseRecord', { ContentType: CurrentContentType, ObjectTable: table, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
         return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); } });
+    });
+}
+// New on User Licenses: the server's prompt asks for a license code, its message box says whether it was added
+function NewLicenseCode() {
+    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.LicenseSet', SelectedTableId: 'Licenses', FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: '' };
+    return GetJson('AjaxCreateNewContentRecord', a).then(function (r) {
+        // a user without the rights gets the "User Rights" message in the same prompt: it is only shown
+        if (r.sPromptText !== 'Add License Code') { Status(r.sPromptEditText || r.message || ''); return; }
+        a.PromptValue = prompt(r.sPromptText + ': ' + r.sPromptEditText, '');
+        if (a.PromptValue === null) return;
+        return GetJson('AjaxCreateNewContentRecordWithPromptValue', a).then(function (x) {
+            if (x.showMessageBox) alert(x.messageTitle + '\n\n' + x.messageText); else Status(x.message || '');
+            return x.showErrorInMessageBox ? LoadGrid() : CheckLicenses();
+        });
     });
 }
 // a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
