@@ -66,6 +66,10 @@ namespace Tests
                 string sTime = Api(sKey, "CreateTimeEntry|{\"ProjectId\":\"" + sProjectId + "\",\"StartTime\":\"2026-01-05 09:00:00\",\"Duration\":2,\"Description\":\"Zapier time\"}").Content.ReadAsStringAsync().Result;
                 Assert.Contains("\"projectId\":\"" + sProjectId + "\"", sTime);
                 Assert.Contains("\"description\":\"Zapier time\"", sTime);
+                // Duration is given in hours; the entry, read back, keeps it in seconds
+                Assert.Contains("\"duration\":7200", sTime);
+                string sTimeId = Regex.Match(sTime, "\"id\":\"([^\"]+)\"").Groups[1].Value;
+                Assert.Contains("\"duration\":10800", Api(sKey, "UpdateTimeEntry/" + sTimeId + "|{\"Duration\":3}").Content.ReadAsStringAsync().Result);
                 Assert.Contains("\"name\":\"Zapier project\"", Api(sKey, "GetProjects").Content.ReadAsStringAsync().Result);
 
                 HttpResponseMessage Wrong = Api("st_wrong", "GetProjects");

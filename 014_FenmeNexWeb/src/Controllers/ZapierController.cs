@@ -475,7 +475,7 @@ namespace FenmeNex_Web.Controllers
                 set.SetValue("ProjectTaskID", request.ProjectTaskId ?? "");
                 if (!string.IsNullOrEmpty(request.StartTime)) set.SetValue("StartTime", request.StartTime);
                 if (!string.IsNullOrEmpty(request.EndTime)) set.SetValue("EndTime", request.EndTime);
-                if (request.Duration > 0) set.SetValue("Duration", (long)request.Duration);
+                if (request.Duration > 0) set.SetValue("Duration", (long)request.Duration * 3600);   // hours, kept in seconds
                 set.Update();
 
                 set.QueryById(guid);
@@ -521,7 +521,7 @@ namespace FenmeNex_Web.Controllers
                     if (!string.IsNullOrEmpty(request.UserId)) set.SetValue("UserID", request.UserId);
                     if (!string.IsNullOrEmpty(request.StartTime)) set.SetValue("StartTime", request.StartTime);
                     if (!string.IsNullOrEmpty(request.EndTime)) set.SetValue("EndTime", request.EndTime);
-                    if (request.Duration > 0) set.SetValue("Duration", (long)request.Duration);
+                    if (request.Duration > 0) set.SetValue("Duration", (long)request.Duration * 3600);   // hours, kept in seconds
                     if (!string.IsNullOrEmpty(request.Description)) set.SetValue("Desc", request.Description);
                 }
 
