@@ -396,6 +396,95 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HoursTypedIntoATimesheetDayCellAreStoredAsATimeLog()
+		{
+			AddTimeLog(AddProject("Alpha"), DateTime.Now.AddHours(-2));
+			using (FormRecordsetGridView View = new FormRecordsetGridView(MainForm))
+			{
+				View.Recordset = new TaskSet(Db.Gv);
+				View.DisplayOptions = new TimesheetGridDisplayOptions(Db.Gv);
+				Open(View, BaseDataSet.CONTENTTYPE.TIMESHEET);
+				DataGridView Cells = Grid(View);
+				DataGridViewRow Alpha = Cells.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Name"].Value.ToString() == "Alpha");
+				DataGridViewColumn Day = Cells.Columns.Cast<DataGridViewColumn>().First(c => c.Name.Replace("TAG-SLASH", "/").Contains(DateTime.Today.ToShortDateString()));
+				// a user types 5 over the day's 2.00 hours and leaves the cell
+				Cells.CurrentCell = Alpha.Cells[Day.Index];
+				Cells.BeginEdit(false);
+				Cells.EditingControl.Text = "5";
+				Cells.EndEdit();
+			}
+			double dHours = new TaskSet(Db.Gv).QueryTotalByDbColumn("Tasks.Duration", DateTime.Today, DateTime.Today.AddDays(1), Db.Gv.UserLogin.sUserId, "", "", "", "", "", "");
+			Assert.InRange(dHours, 4.99, 5.01);
+		}
+
+		[Fact]
+		public void GroupByClientPickedInTheSettingsPaneGroupsTheTasksByClient()
+		{
+			ClientSet Client = new ClientSet(Db.Gv);
+			Client.CreateRecord();
+			Client.SetValue("Company name", "Acme");
+			Client.Update();
+			ProjectSet Project = new ProjectSet(Db.Gv);
+			Project.QueryById(AddProject("Alpha"));
+			Project.SetValue("ClientID", Client.GetGUID());
+			Project.Update();
+			NewTask("Survey", Project.GetGUID());
+			using (FormRecordsetGridView View = OpenGrid(new ProjectTaskSet(Db.Gv)))
+			{
+				// the Settings pane's "Group by" drop-down, as its property grid opens it, and Client picked from its list
+				ContentPropertyDescriptor GroupBy = View.GetSettingsPropertyDescriptors().First(d => d.Name == "Group by");
+				BaseDockContent.InitializeTypeEditors();
+				PickFromDropDown Pick = new PickFromDropDown { Descriptor = GroupBy, sPick = "Client" };
+				object Chosen = ((System.Drawing.Design.UITypeEditor)GroupBy.GetEditor(typeof(System.Drawing.Design.UITypeEditor))).EditValue(Pick, Pick, GroupBy.GetValue(null));
+				Assert.Equal(new[] { "Project", "Client" }, Pick.Offered);
+				DateTime Since = DateTime.Now;
+				GroupBy.SetValue(null, Chosen);
+				WaitForRebuild(View, Since);
+				Assert.Equal(1, ((RecordsetGridDisplayOptions)View.DisplayOptions).GroupBy);
+				Assert.Contains("Acme", Grid(View).Rows.Cast<DataGridViewRow>().Select(r => ((DataRowView)r.DataBoundItem).Row)
+					.Where(r => Globals.StringToBool(r[BaseDataSet.COL_GROUP])).Select(r => r["Name"].ToString()));
+			}
+		}
+
+		// The property grid's side of a drop-down editor: the list it shows, and the item a user clicks.
+		private class PickFromDropDown : ITypeDescriptorContext, System.Windows.Forms.Design.IWindowsFormsEditorService
+		{
+			public PropertyDescriptor Descriptor;
+			public string sPick;
+			public string[] Offered;
+			public void DropDownControl(Control List)
+			{
+				Offered = ((ListBox)List).Items.Cast<TreeListItem>().Select(i => i.Text).ToArray();
+				((ListBox)List).SelectedIndex = Array.IndexOf(Offered, sPick);
+			}
+			public void CloseDropDown() { }
+			public DialogResult ShowDialog(Form Dialog) { return DialogResult.None; }
+			public object GetService(Type Service) { return Service == typeof(System.Windows.Forms.Design.IWindowsFormsEditorService) ? this : null; }
+			public IContainer Container { get { return null; } }
+			public object Instance { get { return null; } }
+			public PropertyDescriptor PropertyDescriptor { get { return Descriptor; } }
+			public bool OnComponentChanging() { return true; }
+			public void OnComponentChanged() { }
+		}
+
+		[Fact]
+		public void ExpensesGridShowsEachAmount()
+		{
+			foreach (string sAmount in new[] { "91", "120" })
+			{
+				ExpenseSet Expense = new ExpenseSet(Db.Gv);
+				Expense.CreateRecord();
+				Expense.SetValue("UserUID", Db.Gv.UserLogin.sUserId);
+				Expense.SetValue("StartDate", DateTime.Today.ToShortDateString());
+				Expense.SetValue("Amount", sAmount);
+				Expense.Update();
+			}
+			// Form1.AddExpenseGridViewToDock
+			using (FormRecordsetGridView View = OpenGrid(new ExpenseSet(Db.Gv)))
+				Assert.Equal(new[] { 120.0.ToString("C"), 91.0.ToString("C") }, Shown(View, "Amount").OrderBy(a => a));
+		}
+
+		[Fact]
 		public void StartTimerOnASelectedProjectRunsATimeLogForIt()
 		{
 			AddProject("Alpha");

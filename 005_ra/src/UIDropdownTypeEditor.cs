@@ -9,9 +9,9 @@ using cysafen;
 namespace ra
 {
     /// <summary>
-    /// Property-grid editor that shows the choices of a RecordsetPropertyDescriptor in an
-    /// owner-drawn list. For any other descriptor the list is empty and the value comes back
-    /// unchanged.
+    /// Property-grid editor that shows the choices of a RecordsetPropertyDescriptor or a
+    /// ContentPropertyDescriptor in an owner-drawn list. For any other descriptor the list is
+    /// empty and the value comes back unchanged.
     /// </summary>
     class UIDropdownTypeEditor : UITypeEditor
     {
@@ -47,9 +47,10 @@ namespace ra
 
             // find the list of strings this dropdown will have)
             RecordsetPropertyDescriptor descriptor = context.PropertyDescriptor as RecordsetPropertyDescriptor;
-            if (descriptor != null)
+            ContentPropertyDescriptor content = context.PropertyDescriptor as ContentPropertyDescriptor;
+            if (descriptor != null || content != null)
             {
-                _list = descriptor.GetDropdownListChoices(false, false);
+                _list = descriptor != null ? descriptor.GetDropdownListChoices(false, false) : content.GetDropdownListChoices(false, false);
                 if (_list != null)
                 {
                     foreach (object o in _list) // for each item

@@ -7,6 +7,7 @@ namespace cysafen
     /// A numeric total that remembers which recordsets contributed to it. In string mode, Text
     /// shows the raw string instead of the formatted number.
     /// </summary>
+    [System.ComponentModel.TypeConverter(typeof(RecordSetListValueConverter))]
     public class RecordSetListValue : System.IConvertible
     {
         public double DoubleValue;
@@ -269,5 +270,25 @@ namespace cysafen
         ushort System.IConvertible.ToUInt16(IFormatProvider provider) { return Convert.ToUInt16(DoubleValue); }
         uint System.IConvertible.ToUInt32(IFormatProvider provider) { return Convert.ToUInt32(DoubleValue); }
         ulong System.IConvertible.ToUInt64(IFormatProvider provider) { return Convert.ToUInt64(DoubleValue); }
+    }
+
+    /// <summary>
+    /// Text typed into a grid cell of this type becomes a value marked as entered by the user, as
+    /// FormRecordsetGridView's CellParsing handler builds it: Mono's grid raises no CellParsing
+    /// and parses the text through this converter.
+    /// </summary>
+    public class RecordSetListValueConverter : System.ComponentModel.TypeConverter
+    {
+        public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            if (value is string)
+                return new RecordSetListValue((string)value, false) { bValuesEntered = true };
+            return base.ConvertFrom(context, culture, value);
+        }
     }
 }

@@ -139,6 +139,7 @@ namespace cysafen
 
         public override void ProcessNewPropertyObjectValue(string property, object value)
         {
+            if (value is TreeListItem) value = ((TreeListItem)value).IntValue; // a drop-down setting's chosen item
             switch (property)
             {
                 case PROP_GROUPRECS:
