@@ -108,7 +108,7 @@ function LoadContent(ContentType) {
     return LoadGrid();
 }
 function LoadGrid() {
-    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) });
+    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, LayoutString: GridLayout[CurrentContentType] || '', FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
 // filter tree: the checked items of each group
@@ -126,7 +126,7 @@ function ApplyFavorite(a) {
 }
 
 // grid events (named by the grid model)
-function OnGridRendered() { }
+function OnGridRendered(evt) { DrawGanttBars(evt.target); }
 function GridCellSelectionChanged() { }
 function GridActiveCellChanged() { }
 function GridColumnResized() { }

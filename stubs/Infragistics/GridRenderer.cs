@@ -1,7 +1,7 @@
 // Stand-in for Infragistics.Web.Mvc's HtmlHelper entry (Html.Infragistics().Grid(model) / .TreeGrid(model)):
 // draws the grid a GridModel describes as an HTML table (its visible columns and rows; a TreeGridModel's
 // child rows under their parent, collapsible) with a small script for the features the model names:
-// row/cell selection (raises rowSelectionChanged / cellSelectionChanged / activeCellChanged), cell editing
+// row/cell selection (Ctrl+click adds a row where the model allows several; raises rowSelectionChanged / cellSelectionChanged / activeCellChanged), cell editing
 // (the start triggers; raises editCellStarted / editCellEnded with the new value), and rendered.
 using System;
 using System.Collections.Generic;
@@ -63,7 +63,7 @@ namespace Infragistics.Web.Mvc
 			if (m.HtmlAttributes != null)
 				foreach (var a in m.HtmlAttributes) sb.Append(' ').Append(Attr(a.Key)).Append("=\"").Append(Attr(Convert.ToString(a.Value))).Append('"');
 			sb.Append(" data-primarykey=\"").Append(Attr(m.PrimaryKey)).Append("\" data-autocommit=\"").Append(m.AutoCommit ? "true" : "false").Append('"');
-			if (sel != null) sb.Append(" data-selection=\"").Append(sel.Mode == SelectionMode.Cell ? "cell" : "row").Append('"');
+			if (sel != null) sb.Append(" data-selection=\"").Append(sel.Mode == SelectionMode.Cell ? "cell" : "row").Append('"').Append(sel.MultipleSelection ? " data-multiple=\"true\"" : "");
 			if (upd != null && upd.EditMode != GridEditMode.None)
 			{
 				var ro = new List<string>();

@@ -14,11 +14,12 @@ window.igStandIn = function (id) {
   var ro = (t.getAttribute('data-readonly') || '').split(',');
   var trig = parseInt(t.getAttribute('data-edit') || '0', 10);
   function rowOf(td) { var tr = td.parentNode; return { element: tr, id: tr.getAttribute('data-id'), index: Array.prototype.indexOf.call(tr.parentNode.children, tr) }; }
-  function select(td) {
-    Array.prototype.forEach.call(t.querySelectorAll('tr.ig-selected'), function (r) { r.classList.remove('ig-selected'); });
+  function select(td, add) {
+    if (!add || !t.hasAttribute('data-multiple')) Array.prototype.forEach.call(t.querySelectorAll('tr.ig-selected'), function (r) { r.classList.remove('ig-selected'); });
     td.parentNode.classList.add('ig-selected');
     var row = rowOf(td), cell = { element: td, columnKey: td.getAttribute('data-key'), rowId: row.id };
-    if (t.hasAttribute('data-selection')) { fire('rowSelectionChanged', { row: row, rows: [row] }); fire('cellSelectionChanged', { cell: cell, cells: [cell] }); fire('activeCellChanged', { cell: cell }); }
+    var rows = Array.prototype.map.call(t.querySelectorAll('tr.ig-selected > td:first-child'), rowOf);
+    if (t.hasAttribute('data-selection')) { fire('rowSelectionChanged', { row: row, rows: rows }); fire('cellSelectionChanged', { cell: cell, cells: [cell] }); fire('activeCellChanged', { cell: cell }); }
   }
   function edit(td) {
     var key = td.getAttribute('data-key');
@@ -43,7 +44,7 @@ window.igStandIn = function (id) {
     if (tg) { toggle(tg); return; }
     var td = e.target.closest ? e.target.closest('tbody td') : null; if (!td || td.closest('table') !== t) return;
     if (e.target.classList.contains('ig-editor')) return;
-    select(td); if (trig & 1) edit(td);
+    select(td, e.ctrlKey || e.metaKey); if (trig & 1 && !e.ctrlKey && !e.metaKey) edit(td);
   });
   t.addEventListener('dblclick', function (e) { var td = e.target.closest('tbody td'); if (td && (trig & 2)) edit(td); });
   t.addEventListener('keydown', function (e) { var td = e.target.closest('tbody td'); if (td && !e.target.classList.contains('ig-editor') && ((e.key === 'F2' && (trig & 4)) || (e.key === 'Enter' && (trig & 8)))) edit(td); });

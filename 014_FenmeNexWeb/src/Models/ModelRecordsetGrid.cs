@@ -169,7 +169,8 @@ namespace FenmeNex_Web.Models
                         ColumnSettings = new List<ColumnUpdatingSetting>
                         {
                             new ColumnUpdatingSetting { ColumnKey = "AttachmentsObjectHtml_Property", ReadOnly = true },
-                            new ColumnUpdatingSetting { ColumnKey = "AttachmentsPreview_Property", ReadOnly = true }
+                            new ColumnUpdatingSetting { ColumnKey = "AttachmentsPreview_Property", ReadOnly = true },
+                            new ColumnUpdatingSetting { ColumnKey = "Gantt_Property", ReadOnly = true }
                         }
                     }
                 );

@@ -1,0 +1,189 @@
+// The record screen's grid actions (Views/Home/Index.cshtml loads it after home_index.js): column headers (click sorts,
+// right-click: insert / hide columns, the Gantt scale), the Gantt column's bars, the filter tree's menu and week arrows,
+// the folder editor's menu, Delete of the selected rows, and a reload when another user changed the table.
+var GridLayout = {};   // the columns (LayoutString) of each content type shown, as the header actions give them back
+
+// a menu of the server's items (JSON of JSContextMenuItem) at the mouse; a submenu opens on its title's click
+function ShowMenu(e, items, pick) {
+    var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
+    menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10;max-height:80vh;overflow:auto';
+    menu.innerHTML = '';
+    (function add(list, ul) { (list || []).forEach(function (m) {
+        if (m.text === '-') return;
+        var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
+        if (m.sub && m.sub.length) {
+            var sub = document.createElement('div'); sub.style.cssText = 'margin-left:12px;display:none'; ul.appendChild(sub); add(m.sub, sub);
+            li.onclick = function () { sub.style.display = sub.style.display === 'none' ? '' : 'none'; };
+            return;
+        }
+        li.onclick = function () { menu.remove(); pick(m.MenuCmd); };
+    }); })(items, menu);
+}
+function MenuItems(s) { try { return JSON.parse(s || '[]'); } catch (x) { return []; } }
+
+// ---- column headers
+function HeaderInfo(th) {
+    var grid = th.closest('table'), idx = Array.prototype.indexOf.call(th.parentNode.children, th), key = th.getAttribute('data-key');
+    var cell = grid.querySelector('tbody td[data-key="' + key + '"] [data-dbcolumn]');
+    return { grid: grid, index: idx, key: key, db: cell ? cell.getAttribute('data-dbcolumn') : key };
+}
+function SetLayout(action, args) {
+    return GetJson(action, args).then(function (r) {
+        if (!r.success) { Status(r.message); return; }
+        if (r.LayoutString !== undefined) GridLayout[CurrentContentType] = r.LayoutString;
+        return LoadGrid();
+    });
+}
+// a header's click sorts by its column (again: the other way)
+document.addEventListener('click', function (e) {
+    var th = e.target.closest ? e.target.closest('#content table.ig-grid th[data-key]') : null;
+    if (!th || th.getAttribute('data-key') === 'FILLERCOLUMN' || e.target.closest('button')) return;
+    var h = HeaderInfo(th);
+    SetLayout('AjaxSortGridColumn', { ContentType: CurrentContentType, LayoutString: GridLayout[CurrentContentType] || '', SortGridDbColumn: h.db, SortGridColumnIndex: h.index });
+});
+// a header's right-click: its menu (insert / hide column, default columns, the Gantt column's interval and start)
+document.addEventListener('contextmenu', function (e) {
+    var th = e.target.closest ? e.target.closest('#content table.ig-grid th[data-key]') : null; if (!th) return;
+    e.preventDefault();
+    var h = HeaderInfo(th), sel = window.SelectedRecord || {};
+    GetJson('AjaxGetColumnHeaderContextMenu', { ContentType: h.grid.getAttribute('data-gridcontenttype') || CurrentContentType, TableName: h.grid.getAttribute('data-dbtable') || '',
+        DbColumn: h.key, ColumnIndex: h.index, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: sel.table || '', SelectedRecordId: sel.id || '' }).then(function (r) {
+        if (!r.Success) { Status(r.ErrMsg); return; }
+        ShowMenu(e, MenuItems(r.ContextMenu), function (cmd) { HeaderMenuCmd(cmd, h.grid); });
+    });
+});
+var GanttIntervals = { OnGanttScaleDays: 'DAYS', OnGanttScaleWeeks: 'WEEKS', OnGanttScaleMonths: 'MONTHS', OnGanttScaleQuarters: 'QTRS', OnGanttScaleYears: 'YEARS' };
+var GanttStarts = { OnGanttScrollEarliest: 'EARLIEST', OnGanttScrollToday: 'TODAY', OnGanttScrollLastWeek: 'LASTWEEK', OnGanttScrollThisWeek: 'THISWEEK',
+    OnGanttScrollNextWeek: 'NEXTWEEK', OnGanttScrollLastMonth: 'LASTMONTH', OnGanttScrollThisMonth: 'THISMONTH', OnGanttScrollNextMonth: 'NEXTMONTH' };
+function HeaderMenuCmd(cmd, grid) {
+    var a = cmd.PerformMenuAction, p = cmd.PerformMenuActionParameters || [], ct = CurrentContentType, lay = GridLayout[ct] || '', sel = window.SelectedRecord || {};
+    if (a === 'HideGridColumn') return SetLayout('AjaxHideGridColumn', { ContentType: ct, LayoutString: lay, HideGridDbColumn: p[3], HideGridColumnIndex: p[1] });
+    if (a === 'InsertGridColumn') return SetLayout('AjaxInsertGridColumn', { ContentType: ct, LayoutString: lay, InsertGridDbColumn: p[3], InsertAtColumnIndex: p[1] });
+    if (a === 'DefaultGridColumns') { GridLayout[ct] = ''; return LoadGrid(); }
+    if (GanttIntervals[a]) return GanttCmd('AjaxSetGanttInterval', { GanttInterval: GanttIntervals[a], ContentType: ct });
+    if (GanttStarts[a]) return GanttCmd('AjaxSetGanttStart', { GanttStart: GanttStarts[a], ContentType: ct, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: sel.table || '', SelectedRecordId: sel.id || '' });
+    if (a === 'OnGanttRevertToDefaults') return GanttCmd('AjaxRevertGanttToDefaults', { ContentType: ct });
+    return RunMenuCmd(cmd, grid.getAttribute('data-dbtable') || '', '');
+}
+
+// ---- the Gantt column: each row's bar from its Start / Finish on the session's scale (start date, pixels a day);
+// dragging a bar moves the task's start, dragging its right end changes its finish date
+function GanttCmd(action, args) {
+    return GetJson(action, args).then(function (r) { Status(r.Success ? '' : r.Error); return LoadGrid(); });
+}
+function GanttDate(s) { return new Date(String(s || '').replace(/(T\d\d:\d\d:\d\d).*$/, '$1')); }
+function GanttDateText(d) {
+    function p(n) { return (n < 10 ? '0' : '') + n; }
+    return d.getFullYear() + '-' + p(d.getMonth() + 1) + '-' + p(d.getDate()) + ' ' + p(d.getHours()) + ':' + p(d.getMinutes()) + ':' + p(d.getSeconds());
+}
+function DrawGanttBars(grid) {
+    var cells = grid.querySelectorAll('div.ganttcelldiv'), scale = null;
+    Array.prototype.forEach.call(cells, function (div) {
+        var v, s; try { v = JSON.parse(div.getAttribute('data-gantt-values')); s = JSON.parse(div.getAttribute('data-gantt-scale')); } catch (x) { return; }
+        scale = s;
+        var t0 = GanttDate(s.Start), ppd = s.dPixelsPerDay || 10, start = GanttDate(v.Start), finish = GanttDate(v.Finish);
+        if (isNaN(start) || isNaN(finish)) return;
+        div.style.cssText = 'position:relative;height:18px;overflow:hidden';
+        var bar = document.createElement('div'); bar.className = 'ganttbar';
+        bar.title = String(v.ToolTip || v.Name).replace(/\[CRLF\]/g, '\n');
+        bar.style.cssText = 'position:absolute;top:3px;height:12px;background:' + (v.Summary === 'true' ? '#333' : '#4a7fb5') + ';left:' + ((start - t0) / 864e5 * ppd) + 'px;width:' + Math.max(3, (finish - start) / 864e5 * ppd) + 'px';
+        div.appendChild(bar);
+        if (v.Summary === 'true') return;
+        var end = document.createElement('div'); end.className = 'ganttend';
+        end.style.cssText = 'position:absolute;right:0;top:0;width:5px;height:100%;cursor:ew-resize;background:#123';
+        bar.appendChild(end); bar.style.cursor = 'move';
+        bar.onmousedown = function (e) { GanttDrag(e, bar, v, e.target === end ? 'finish' : 'start', start, finish, ppd); };
+    });
+    // the Gantt header: its start date and the zoom (pixels a day)
+    var th = grid.querySelector('th[data-key="Gantt_Property"]');
+    if (th && scale && !th.querySelector('.ganttzoom'))
+        th.insertAdjacentHTML('beforeend', ' <span class="ganttzoom">' + GanttDateText(GanttDate(scale.Start)).substr(0, 10)
+            + ' <button type="button" onclick="GanttZoom(0.5)">-</button><button type="button" onclick="GanttZoom(2)">+</button></span>');
+}
+function GanttZoom(f) {
+    var div = document.querySelector('#content div.ganttcelldiv'), s = JSON.parse(div.getAttribute('data-gantt-scale'));
+    return GanttCmd('AjaxSetGanttPixelsPerDay', { GanttPixelsPerDay: (s.dPixelsPerDay || 10) * f, ContentType: CurrentContentType });
+}
+function GanttDrag(e, bar, v, what, start, finish, ppd) {
+    e.preventDefault(); e.stopPropagation();
+    var x0 = e.clientX, left = parseFloat(bar.style.left), width = parseFloat(bar.style.width);
+    function move(m) {
+        var dx = m.clientX - x0;
+        if (what === 'finish') bar.style.width = Math.max(3, width + dx) + 'px'; else bar.style.left = (left + dx) + 'px';
+    }
+    function up(m) {
+        document.removeEventListener('mousemove', move); document.removeEventListener('mouseup', up);
+        var days = Math.round((m.clientX - x0) / ppd); if (!days) { bar.style.left = left + 'px'; bar.style.width = width + 'px'; return; }
+        var args = { ContentType: CurrentContentType, RecordId: v.GUID, DbTable: v.DbTable };
+        if (what === 'finish') args.NewFinishDate = GanttDateText(new Date(finish.getTime() + days * 864e5)); else args.NewStartDate = GanttDateText(new Date(start.getTime() + days * 864e5));
+        GetJson(what === 'finish' ? 'AjaxSetGanttRecordFinishDate' : 'AjaxSetGanttRecordStartDate', args).then(function (r) {
+            Status(r.Success ? (what === 'finish' ? 'Finish: ' + args.NewFinishDate : 'Start: ' + args.NewStartDate) : r.Error); return LoadGrid();
+        });
+    }
+    document.addEventListener('mousemove', move); document.addEventListener('mouseup', up);
+}
+
+// ---- the filter tree: right-click shows active / inactive items; the week arrows move the date filter a week
+var ShowActiveValues = { ShowFilterTreeActiveItemsOnly: 0, ShowFilterTreeActiveAndInactiveItems: 1, ShowFilterTreeInactiveItemsOnly: 2 };
+document.addEventListener('contextmenu', function (e) {
+    var tree = e.target.closest ? e.target.closest('#filterpanel .filtertree') : null; if (!tree) return;
+    e.preventDefault();
+    GetJson('AjaxGetFilterTreeContextMenu', {}).then(function (r) {
+        if (!r.result) { Status(r.message); return; }
+        ShowMenu(e, MenuItems(r.HtmlString), function (cmd) {
+            GetJson('AjaxShowFilterActiveItems', { ShowActive: ShowActiveValues[cmd.PerformMenuAction] }).then(ReloadFilterTree);
+        });
+    });
+});
+// the tree again, its boxes checked as the filter shown
+function ReloadFilterTree() {
+    return LoadInto('filterpanel', 'AjaxGetFilterTreePartialView', { ContentType: CurrentContentType }).then(CheckFilterBoxes);
+}
+function CheckFilterBoxes() {
+    Array.prototype.forEach.call(document.querySelectorAll('#filterpanel input.filteritem'), function (c) {
+        c.checked = (CurrentFilter[c.getAttribute('data-key')] || []).indexOf(c.value) >= 0;
+    });
+}
+function FilterWeek(WeekOffset) {
+    return GetJson('AjaxGetFilterJsonStringByWeekOffset', { ContentType: CurrentContentType, CurrentFilterJsonString: JSON.stringify(CurrentFilter), WeekOffset: WeekOffset }).then(function (r) {
+        if (!r.status) { Status(r.retryError || r.error); return; }
+        CurrentFilter = JSON.parse(r.FilterJsonString); CheckFilterBoxes();
+        return LoadGrid();
+    });
+}
+
+// ---- the folder editor: right-click a folder to rename it (its records move with it)
+document.addEventListener('contextmenu', function (e) {
+    var li = e.target.closest ? e.target.closest('.foldereditor li') : null; if (!li) return;
+    e.preventDefault();
+    var box = li.querySelector('input.editoritem'), d = li.closest('.foldereditor');
+    GetJson('AjaxGetFolderEditorContextMenu', { SelectedFolder: box.value }).then(function (r) {
+        if (!r.Success) { Status(r.Message); return; }
+        ShowMenu(e, MenuItems(r.Message), function () {
+            var name = prompt('Rename folder', box.value); if (!name || name === box.value) return;
+            GetJson('AjaxRenameFolder', { DbTable: d.getAttribute('data-table'), OldFolder: box.value, NewFolder: name }).then(function (x) {
+                if (!x.Success) { Status(x.Message); return; }
+                box.value = name; box.nextSibling.textContent = ' ' + name; Status('Folder renamed'); if (CurrentContentType) LoadGrid();
+            });
+        });
+    });
+});
+
+// ---- Delete: the selected rows (Ctrl+click selects several)
+function DeleteSelectedRecords() {
+    var grid = document.querySelector('#content table.ig-grid'); if (!grid) return;
+    var table = grid.getAttribute('data-dbtable') || '', ids = Array.prototype.map.call(grid.querySelectorAll('tr.ig-selected[data-id]'), function (r) { return r.getAttribute('data-id'); });
+    if (!ids.length) { Status('Select the rows to delete first'); return; }
+    if (!confirm('Delete ' + ids.length + (ids.length === 1 ? ' record?' : ' records?'))) return;
+    var done = ids.length === 1
+        ? GetJson('AjaxDeleteContentRecord', { ContentType: CurrentContentType, TableId: table, RecordId: ids[0] }).then(function (r) { return r.success ? 'Deleted' : 'Not deleted: ' + r.message; })
+        : GetJson('AjaxDeleteMultipleContentRecords', { ContentType: CurrentContentType, DbTableIds: ids.map(function () { return table; }).join(','), DbRecordIds: ids.join(',') })
+            .then(function (r) { return r.success ? (r.resultMessage || r.resultFinalMessage) : 'Not deleted: ' + r.message; });
+    return done.then(function (s) { Status(s); document.getElementById('propertypanel').innerHTML = ''; return LoadGrid(); });
+}
+
+// ---- another user's change to the table shown reloads its grid (not while a cell is being edited)
+setInterval(function () {
+    if (!CurrentContentType || !document.querySelector('#content .recordsetgrid') || document.querySelector('#content .ig-editor')) return;
+    GetJson('AjaxIsContentTypeUpdated', { ContentType: CurrentContentType }).then(function (r) { if (r.IsUpdated) LoadGrid(); });
+}, 30000);
