@@ -259,6 +259,88 @@ namespace Tests
             Assert.NotNull(W.RowId("CLIENTSGRID", "{}", "Tidewater Mills"));
         }
 
+        // the grid as the page asks for it after a header action: its columns (LayoutString) and filter
+        string Grid(string sContentType, string sLayout, string sFilterJson)
+        {
+            return W.Get("Home/AjaxGetPartialViewByContentType?ContentType=" + sContentType + "&LayoutString=" + WebHost.Q(sLayout) + "&FilterJsonString=" + WebHost.Q(sFilterJson));
+        }
+        static string Layout(string sJson) { return Newtonsoft.Json.Linq.JObject.Parse(sJson)["LayoutString"].ToString(); }
+
+        [Fact]
+        public void HeaderClickSortsRowsAndHiddenColumnStaysOutUntilInserted()
+        {
+            W.NewProject("Alder"); W.NewProject("Birch");
+            string sAsc = Layout(W.Get("Home/AjaxSortGridColumn?ContentType=PROJECTSGRID&LayoutString=&SortGridDbColumn=Projects.Name&SortGridColumnIndex=0"));
+            string sGrid = Grid("PROJECTSGRID", sAsc, "{}");
+            Assert.True(sGrid.IndexOf(">Alder<") < sGrid.IndexOf(">Birch<"));
+            string sDesc = Layout(W.Get("Home/AjaxSortGridColumn?ContentType=PROJECTSGRID&SortGridDbColumn=Projects.Name&SortGridColumnIndex=0&LayoutString=" + WebHost.Q(sAsc)));
+            sGrid = Grid("PROJECTSGRID", sDesc, "{}");
+            Assert.True(sGrid.IndexOf(">Birch<") < sGrid.IndexOf(">Alder<"));
+
+            string sColumn = Regex.Match(sGrid, "<th data-key=\"([^\"]+)\"[^>]*>[^<]+</th><th data-key=\"FILLERCOLUMN\"").Groups[1].Value;
+            string sHidden = Layout(W.Get("Home/AjaxHideGridColumn?ContentType=PROJECTSGRID&HideGridDbColumn=" + sColumn + "&HideGridColumnIndex=-1&LayoutString=" + WebHost.Q(sDesc)));
+            Assert.DoesNotContain("<th data-key=\"" + sColumn + "\"", Grid("PROJECTSGRID", sHidden, "{}"));
+            string sInserted = Layout(W.Get("Home/AjaxInsertGridColumn?ContentType=PROJECTSGRID&InsertGridDbColumn=" + sColumn + "&InsertAtColumnIndex=1&LayoutString=" + WebHost.Q(sHidden)));
+            Assert.Contains("<th data-key=\"" + sColumn + "\"", Grid("PROJECTSGRID", sInserted, "{}"));
+        }
+
+        [Fact]
+        public void GanttColumnCarriesTaskDatesAndDraggedFinishIsSaved()
+        {
+            string sProject = W.NewProject("Viaduct");
+            string sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design");
+            string sLayout = Layout(W.Get("Home/AjaxInsertGridColumn?ContentType=PROJTASKGRID&LayoutString=&InsertGridDbColumn=Gantt_Property&InsertAtColumnIndex=1"));
+            // the bar's right end dragged to a later day
+            string sFinish = DateTime.Today.AddDays(9).ToString("yyyy-MM-dd") + " 17:00:00";
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetGanttRecordFinishDate?ContentType=PROJTASKGRID&DbTable=ProjectTasks&RecordId=" + sDesign + "&NewFinishDate=" + WebHost.Q(sFinish)));
+            string sValues = System.Net.WebUtility.HtmlDecode(Grid("PROJTASKGRID", sLayout, sFilter));
+            Assert.Contains("\"GUID\":\"" + sDesign + "\"", sValues);
+            Assert.Matches("\"Name\":\"Design\".*?\"Finish\":\"" + Regex.Escape(DateTime.Today.AddDays(9).ToString("MM/dd/yyyy")) + " 17:00:00\"", sValues);
+            // the header menu's interval: the cells' scale follows
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetGanttInterval?ContentType=PROJTASKGRID&GanttInterval=DAYS"));
+            Assert.Contains("\"dPixelsPerDay\":60.0,\"CellScale\":0", Grid("PROJTASKGRID", sLayout, sFilter));
+        }
+
+        [Fact]
+        public void NextWeekArrowShowsNextWeeksTimeLogs()
+        {
+            Func<string> NewLog = () => Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=TIMELOGGRID&ObjectTable=Tasks&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            string sNow = NewLog(), sNext = NewLog();
+            W.SetProperty("TIMELOGGRID", "Tasks", sNow, "Start_Property", DateTime.Today.ToString("yyyy-MM-dd") + " 10:00");
+            W.SetProperty("TIMELOGGRID", "Tasks", sNext, "Start_Property", DateTime.Today.AddDays(7).ToString("yyyy-MM-dd") + " 10:00");
+            string sFilter = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetFilterJsonStringByWeekOffset?ContentType=TIMELOGGRID&CurrentFilterJsonString=%7B%7D&WeekOffset=1000"))["FilterJsonString"].ToString();
+            var Rows = W.Rows("TIMELOGGRID", sFilter);
+            Assert.True(Rows.ContainsKey(sNext) && !Rows.ContainsKey(sNow));
+        }
+
+        [Fact]
+        public void RenamedFolderKeepsItsRecords()
+        {
+            string sOne = W.NewProject("Silo"), sTwo = W.NewProject("Mill");
+            W.SetProperty("PROJECTSGRID", "Projects", sOne, "Folder_Property", "Farm");
+            W.SetProperty("PROJECTSGRID", "Projects", sTwo, "Folder_Property", "Farm:Sheds");
+            Assert.Contains("Rename folder", W.Get("Home/AjaxGetFolderEditorContextMenu?SelectedFolder=Farm"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxRenameFolder?DbTable=Projects&OldFolder=Farm&NewFolder=Ranch"));
+            Func<string, string> Folder = sId => W.Get("Home/AjaxGetContentPropertyValue?ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Folder&RecordId=" + sId);
+            Assert.Contains("\"PropertyValue\":\"Ranch\"", Folder(sOne));
+            Assert.Contains("\"PropertyValue\":\"Ranch:Sheds\"", Folder(sTwo));
+        }
+
+        [Fact]
+        public void DeleteRemovesTheSelectedRows()
+        {
+            var Ids = new List<string>();
+            for (int i = 0; i < 4; i++)
+                Ids.Add(Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=CLIENTSGRID&ObjectTable=Clients&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value);
+            string sThree = string.Join(",", Ids.GetRange(0, 3));
+            Assert.Contains("Deleted 3 records", W.Get("Home/AjaxDeleteMultipleContentRecords?ContentType=CLIENTSGRID&DbTableIds=Clients,Clients,Clients&DbRecordIds=" + sThree));
+            var Rows = W.Rows("CLIENTSGRID", "{}");
+            Assert.True(!Rows.ContainsKey(Ids[0]) && !Rows.ContainsKey(Ids[1]) && !Rows.ContainsKey(Ids[2]) && Rows.ContainsKey(Ids[3]));
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxDeleteContentRecord?ContentType=CLIENTSGRID&TableId=Clients&RecordId=" + Ids[3]));
+            Assert.False(W.Rows("CLIENTSGRID", "{}").ContainsKey(Ids[3]));
+        }
+
         [Fact]
         public void AiChatQuestionIsAnsweredThroughTheChatModel()
         {

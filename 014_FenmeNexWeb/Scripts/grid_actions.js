@@ -156,14 +156,14 @@ function FilterWeek(WeekOffset) {
 document.addEventListener('contextmenu', function (e) {
     var li = e.target.closest ? e.target.closest('.foldereditor li') : null; if (!li) return;
     e.preventDefault();
-    var box = li.querySelector('input.editoritem'), d = li.closest('.foldereditor');
-    GetJson('AjaxGetFolderEditorContextMenu', { SelectedFolder: box.value }).then(function (r) {
+    var box = li.querySelector('input.editoritem'), d = li.closest('.foldereditor'), folder = box.value.replace(/^FOLD:/, '');   // the item's value: FOLD:<folder>
+    GetJson('AjaxGetFolderEditorContextMenu', { SelectedFolder: folder }).then(function (r) {
         if (!r.Success) { Status(r.Message); return; }
         ShowMenu(e, MenuItems(r.Message), function () {
-            var name = prompt('Rename folder', box.value); if (!name || name === box.value) return;
-            GetJson('AjaxRenameFolder', { DbTable: d.getAttribute('data-table'), OldFolder: box.value, NewFolder: name }).then(function (x) {
+            var name = prompt('Rename folder', folder); if (!name || name === folder) return;
+            GetJson('AjaxRenameFolder', { DbTable: d.getAttribute('data-table'), OldFolder: folder, NewFolder: name }).then(function (x) {
                 if (!x.Success) { Status(x.Message); return; }
-                box.value = name; box.nextSibling.textContent = ' ' + name; Status('Folder renamed'); if (CurrentContentType) LoadGrid();
+                box.value = 'FOLD:' + name; box.nextSibling.textContent = ' ' + name.split(':').pop(); Status('Folder renamed'); if (CurrentContentType) LoadGrid();
             });
         });
     });
