@@ -303,6 +303,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TaskLinkTypeIsSetThenUnlinked()
+        {
+            string sProject = W.NewProject("Aqueduct");
+            string sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design"), sBuild = W.RowId("PROJTASKGRID", sFilter, "Build");
+            W.Get("Home/AjaxAddProjectTaskLink?PredecessorSection=true&ProjectTaskId=" + sBuild + "&AddProjectTaskId=" + sDesign);
+            string sLink = "ProjectTaskId=" + sBuild + "&ProjectTaskPredecessorId=" + sDesign + "&ProjectTaskSuccessorId=" + sBuild;
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetProjectTaskLinkType?" + sLink + "&LinkType=SS&LagDays=2"));
+            Assert.Contains("SS+2", W.Get("Home/AjaxProjectTaskLinkDetailsPartialView?ProjectTaskId=" + sBuild));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxProjectTaskUnlinkSuccessor?ProjectTaskPredecessorId=" + sDesign + "&ProjectTaskSuccessorId=" + sBuild));
+            Assert.DoesNotContain("Design", W.Get("Home/AjaxProjectTaskLinkDetailsPartialView?ProjectTaskId=" + sBuild));
+        }
+
+        [Fact]
         public void NextWeekArrowShowsNextWeeksTimeLogs()
         {
             Func<string> NewLog = () => Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=TIMELOGGRID&ObjectTable=Tasks&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
@@ -328,11 +342,11 @@ namespace Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheSelectedRows()
+        public void NewThenDeleteRemovesTheSelectedRows()
         {
             var Ids = new List<string>();
             for (int i = 0; i < 4; i++)
-                Ids.Add(Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=CLIENTSGRID&ObjectTable=Clients&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value);
+                Ids.Add(Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=CLIENTSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=Clients&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value);
             string sThree = string.Join(",", Ids.GetRange(0, 3));
             Assert.Contains("Deleted 3 records", W.Get("Home/AjaxDeleteMultipleContentRecords?ContentType=CLIENTSGRID&DbTableIds=Clients,Clients,Clients&DbRecordIds=" + sThree));
             var Rows = W.Rows("CLIENTSGRID", "{}");

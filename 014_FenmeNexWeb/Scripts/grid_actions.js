@@ -98,7 +98,29 @@ function DrawGanttBars(grid) {
     var th = grid.querySelector('th[data-key="Gantt_Property"]');
     if (th && scale && !th.querySelector('.ganttzoom'))
         th.insertAdjacentHTML('beforeend', ' <span class="ganttzoom">' + GanttDateText(GanttDate(scale.Start)).substr(0, 10)
-            + ' <button type="button" onclick="GanttZoom(0.5)">-</button><button type="button" onclick="GanttZoom(2)">+</button></span>');
+            + ' <button type="button" onclick="GanttZoom(0.5)">-</button><button type="button" onclick="GanttZoom(2)">+</button>'
+            + ' <button type="button" onclick="AutoSchedule()">Auto schedule</button><button type="button" onclick="PrintGantt()">Print</button></span>');
+}
+// all project tasks scheduled from their links (the server works on; its progress is asked for until done)
+function AutoSchedule() {
+    function Next(restart) {
+        return GetJson('AjaxGetAutoScheduleStatus', { Restart: restart, sAutoScheduleProjectTasksId: '' }).then(function (r) {
+            if (!r.Success) { Status(r.Error); return; }
+            Status('Auto schedule: ' + (r.sProgress || '') + ' ' + r.nPercentage + '%');
+            return r.bStarted ? LoadGrid() : new Promise(function (ok) { setTimeout(ok, 1000); }).then(function () { return Next(false); });
+        });
+    }
+    return Next(true);
+}
+// the selected task's project as a printable Gantt chart, in a new window
+function PrintGantt() {
+    var sel = window.SelectedRecord; if (!sel) { Status('Select a task or project first'); return; }
+    var g = document.querySelector('#content tr[data-id="' + sel.id + '"] .ganttcelldiv'), table = g ? JSON.parse(g.getAttribute('data-gantt-values')).DbTable : sel.table;   // a project's row is of Projects
+    var w = window.open('', '_blank');
+    return GetJson('AjaxGetPrintableProjectTaskGanttFromSelectedRecord', { ContentType: CurrentContentType, SelectedRecordId: sel.id, SelectedTableId: table, SelectedDataType: 'cysafen.BaseDataSet' }).then(function (r) {
+        if (!r.success) { w.close(); Status(r.message); return; }
+        w.document.write(r.sPrintableReport); w.document.close(); w.print();
+    });
 }
 function GanttZoom(f) {
     var div = document.querySelector('#content div.ganttcelldiv'), s = JSON.parse(div.getAttribute('data-gantt-scale'));
@@ -187,3 +209,33 @@ setInterval(function () {
     if (!CurrentContentType || !document.querySelector('#content .recordsetgrid') || document.querySelector('#content .ig-editor')) return;
     GetJson('AjaxIsContentTypeUpdated', { ContentType: CurrentContentType }).then(function (r) { if (r.IsUpdated) LoadGrid(); });
 }, 30000);
+
+// ---- task links (the link details' tables name these): unlink, the link's type and lag, the other task, clear all
+function ReloadTaskLinks(d) {
+    return Get('AjaxProjectTaskLinkDetailsPartialView', { ProjectTaskId: d.getAttribute('data-projecttaskid') }).then(function (r) { return r.text(); }).then(function (h) { d.outerHTML = h; });
+}
+function OnAddDeleteProjectTaskLink(IsPredecessor, PredecessorId, SuccessorId) {
+    var d = document.querySelector('.tasklinkdetails');
+    return GetJson('AjaxProjectTaskUnlinkSuccessor', { ProjectTaskPredecessorId: PredecessorId, ProjectTaskSuccessorId: SuccessorId }).then(function (r) {
+        Status(r.Success ? 'Unlinked' : 'Not unlinked: ' + r.Message); return ReloadTaskLinks(d);
+    });
+}
+function OnEditProjectTaskLink(IsPredecessor, PredecessorId, SuccessorId) {
+    var d = document.querySelector('.tasklinkdetails'), p = d.querySelector('.tasklinktypepanel') || d.appendChild(Object.assign(document.createElement('div'), { className: 'tasklinktypepanel' }));
+    return Get('AjaxProjectTaskLinkTypePartialView', { ProjectTaskId: d.getAttribute('data-projecttaskid'), ProjectTaskPredecessorId: PredecessorId, ProjectTaskSuccessorId: SuccessorId })
+        .then(function (r) { return r.text(); }).then(function (h) { p.innerHTML = h; });
+}
+function SaveTaskLinkType(b) {
+    var t = b.closest('.tasklinktype'), d = b.closest('.tasklinkdetails');
+    return GetJson('AjaxSetProjectTaskLinkType', { ProjectTaskId: t.getAttribute('data-projecttaskid'), ProjectTaskPredecessorId: t.getAttribute('data-predecessorid'),
+        ProjectTaskSuccessorId: t.getAttribute('data-successorid'), LinkType: t.querySelector('#linktype').value, LagDays: t.querySelector('#linklag').value }).then(function (r) {
+        Status(r.Success ? 'Link saved' : 'Not saved: ' + r.Message); return ReloadTaskLinks(d);
+    });
+}
+function OnEditProjectTask(IsPredecessor, PredecessorId, SuccessorId) { OpenRecord('ProjectTasks', IsPredecessor === '1' ? PredecessorId : SuccessorId); }
+function ClearTaskLinks(b) {
+    var d = b.closest('.tasklinkdetails'); if (!confirm('Clear all links of this task?')) return;
+    return GetJson('AjaxClearAllProjectTaskLinks', { ProjectTaskId: d.getAttribute('data-projecttaskid') }).then(function (r) {
+        Status(r.Success ? 'Links cleared' : 'Not cleared: ' + r.Message); return ReloadTaskLinks(d);
+    });
+}

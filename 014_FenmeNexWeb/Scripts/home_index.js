@@ -458,9 +458,15 @@ function LoadTaskLinkChoices(b, ProjectTaskId) {
     });
 }
 
-// a new record in the grid shown, opened in the property grid
+// a new record in the grid shown, opened in the property grid; a record that asks for a value first (a licence code) is made with it
 function NewRecord(table) {
-    return GetJson('AjaxCreateNewDatabaseRecord', { ContentType: CurrentContentType, ObjectTable: table, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
+    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: table, FilterJsonString: JSON.stringify(CurrentFilter) };
+    return GetJson('AjaxCreateNewContentRecord', a).then(function (r) {
+        if (r.bShowPromptDialogBox && r.sPromptText === 'User Rights') { Status(r.sPromptEditText); return; }
+        if (r.bShowPromptDialogBox) { a.PromptValue = prompt(r.sPromptText, r.sPromptEditText); if (a.PromptValue === null) return; return GetJson('AjaxCreateNewContentRecordWithPromptValue', a); }
+        return r;
+    }).then(function (r) {
+        if (!r) return; if (r.showMessageBox || r.success === false) Status(r.messageText || r.message || r.result);
         return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); } });
     });
 }
