@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -353,6 +354,51 @@ namespace Tests
             Assert.True(!Rows.ContainsKey(Ids[0]) && !Rows.ContainsKey(Ids[1]) && !Rows.ContainsKey(Ids[2]) && Rows.ContainsKey(Ids[3]));
             Assert.Contains("\"success\":true", W.Get("Home/AjaxDeleteContentRecord?ContentType=CLIENTSGRID&TableId=Clients&RecordId=" + Ids[3]));
             Assert.False(W.Rows("CLIENTSGRID", "{}").ContainsKey(Ids[3]));
+        }
+
+        [Fact]
+        public void ProjectsPlusListsItsSubprojectsAndOneFiltersTheGrid()
+        {
+            string sProject = W.NewProject("Vineyard");
+            Assert.Contains("ShowTreeListSubitems(this)", W.Get("Home/AjaxGetFilterTreePartialView?ContentType=PROJTASKGRID"));
+            // "New subproject" from the project's record menu, its name answered as RunMenuCmd answers a prompt
+            var Menu = Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetObjectContextMenu?ContentType=PROJECTSGRID&DataType=cysafen.BaseDataSet&TableName=Projects&RecordId=" + sProject))["ContextMenu"].ToString());
+            var Cmd = Menu[0]["sub"].First(m => (string)m["text"] == "New subproject")["MenuCmd"];
+            Cmd["Prompt"]["bValueEntered"] = true; Cmd["Prompt"]["sValue"] = "Terraces"; Cmd["Prompt"]["sDoubleVerifyAnswer"] = "YES";
+            string sCmd = new Newtonsoft.Json.Linq.JObject { ["JSMenuCmd"] = Cmd, ["SelectedDbTableCsvIds"] = "Projects", ["SelectedDbRecordCsvIds"] = sProject }.ToString();
+            Assert.Contains("\"success\":true", W.Client.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+
+            string sItems = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetTreeListSubitems?ItemText=Vineyard&ItemValue=" + sProject + "&ItemType=Projects"))["JsonResult"].ToString();
+            var Sub = Newtonsoft.Json.Linq.JArray.Parse(sItems).First(m => (string)m["text"] == "Terraces");
+            string sFilter = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetFilterJsonString?ContentType=PROJTASKGRID&CurrentFilterJsonString=%7B%7D&FilterText=Terraces&FilterValue="
+                + WebHost.Q((string)Sub["valuekey"]) + "&FilterType=Projects"))["FilterJsonString"].ToString();
+            Assert.Contains((string)Sub["value"], sFilter);
+            // the project's tasks are in no subproject: the subproject's grid has none of them
+            Assert.NotNull(W.RowId("PROJTASKGRID", "{\"Projects\":[\"" + sProject + "\"]}", "Design"));
+            Assert.Null(W.RowId("PROJTASKGRID", sFilter, "Design"));
+        }
+
+        [Fact]
+        public void CalendarItemDroppedOnAnotherDayMovesThere()
+        {
+            string sLog = Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=TIMELOGCALENDAR&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=Tasks&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("\"CanSaveContentRecord\":true", W.Get("Home/AjaxCanSaveContentRecord?ContentType=TIMELOGCALENDAR&TableId=Tasks&RecordId=" + sLog));
+            string sDay = DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd");
+            Assert.Contains("\"isrecord\":true", W.Get("Home/AjaxIsDatabaseRecord?ObjectTable=Tasks&ObjectRecordId=" + sLog));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxMoveRecord?ContentType=TIMELOGCALENDAR&DbTable=Tasks&RecordId=" + sLog + "&StartDate=" + WebHost.Q(sDay + " 10:00:00") + "&EndDate=" + WebHost.Q(sDay + " 11:30:00")));
+            Assert.Contains(sLog + "\",\"start\":\"" + sDay + "T10:00:00\",\"end\":\"" + sDay + "T11:30:00\"",
+                W.Get("Home/AjaxGetPartialViewByContentType?ContentType=TIMELOGCALENDAR&FilterJsonString=" + WebHost.Q("{\"Date range\":[\"All dates\"]}")));
+        }
+
+        [Fact]
+        public void TypedNamePopsUpTheNamesStartingWithIt()
+        {
+            W.NewProject("Pasture"); W.NewProject("Paddock"); W.NewProject("Meadow");
+            string sNames = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxQueryStartsWith?DbTableName=Projects&FindPartialName=Pa"))["QueryErrors"].ToString();
+            string sPopup = WebUtility.HtmlDecode(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetCsvItemsInPopupList?CsvItems=" + WebHost.Q(sNames) + "&OnClickFunction=PickStartsWithName&OnDragStartFunction="))["HtmlString"].ToString());
+            Assert.Contains("PickStartsWithName('Pasture')", sPopup);
+            Assert.Contains("PickStartsWithName('Paddock')", sPopup);
+            Assert.DoesNotContain("Meadow", sPopup);
         }
 
         [Fact]

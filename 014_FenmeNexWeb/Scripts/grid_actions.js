@@ -239,3 +239,81 @@ function ClearTaskLinks(b) {
         Status(r.Success ? 'Links cleared' : 'Not cleared: ' + r.Message); return ReloadTaskLinks(d);
     });
 }
+
+// ---- the filter tree: a project's "+" lists its subprojects (loaded on demand); a click filters by that one subproject
+// (the server sets the one value for its key, and its project with it), the checkboxes showing the filter as before
+function ShowTreeListSubitems(a) {
+    var c = a.parentNode.querySelector('input.filteritem'), key = c.getAttribute('data-key');
+    return GetJson('AjaxGetTreeListSubitems', { ItemText: c.parentNode.textContent.trim(), ItemValue: c.value, ItemType: key }).then(function (r) {
+        if (!r.success) { Status(r.Msg); return; }
+        var ul = a.parentNode.querySelector('ul.subitems') || a.parentNode.appendChild(Object.assign(document.createElement('ul'), { className: 'subitems' }));
+        ul.innerHTML = MenuItems(r.JsonResult).map(function (m) {
+            return '<li><a href="#" class="subitem" data-key="' + key + '" data-valuekey="' + String(m.valuekey).replace(/"/g, '&quot;') + '" onclick="FilterBySubitem(this); return false;">'
+                + String(m.text).replace(/</g, '&lt;') + '</a></li>';
+        }).join('') || '<li>No subprojects</li>';
+    });
+}
+function FilterBySubitem(a) {
+    return GetJson('AjaxGetFilterJsonString', { ContentType: CurrentContentType, CurrentFilterJsonString: JSON.stringify(CurrentFilter), FilterText: a.textContent,
+        FilterValue: a.getAttribute('data-valuekey'), FilterType: a.getAttribute('data-key') }).then(function (r) {
+        if (!r.status) { Status(r.retryError || r.error); return; }
+        CurrentFilter = JSON.parse(r.FilterJsonString); CheckFilterBoxes();
+        return LoadGrid();
+    });
+}
+
+// ---- the calendar: an item dragged to another day moves there (its time of day and length kept); the weeks shown list
+// every day, so a day without items takes a drop too
+function CalendarDays(days) {
+    var k = Object.keys(days).sort(); if (!k.length) return days;
+    var d = GanttDate(k[0] + 'T00:00:00'), end = GanttDate(k[k.length - 1] + 'T00:00:00');
+    d.setDate(d.getDate() - d.getDay()); end.setDate(end.getDate() + 6 - end.getDay());
+    for (; d <= end; d.setDate(d.getDate() + 1)) { var s = GanttDateText(d).substr(0, 10); days[s] = days[s] || []; }
+    return days;
+}
+var CalendarDragged = null;
+function CalendarDragStart(e, a) { CalendarDragged = a; e.dataTransfer.setData('text/plain', a.getAttribute('data-id')); }
+function CalendarDrop(e, tr) {
+    e.preventDefault(); var a = CalendarDragged; CalendarDragged = null; if (!a) return;
+    var s = GanttDate(a.getAttribute('data-start')), f = GanttDate(a.getAttribute('data-end')), n = GanttDate(tr.getAttribute('data-day') + 'T00:00:00');
+    n.setHours(s.getHours(), s.getMinutes(), s.getSeconds());
+    var nf = new Date(n.getTime() + Math.max(0, f - s));
+    // the item's id names its table and record (ContentType~Table~GUID); only a database record moves
+    return GetJson('AjaxIsDatabaseRecord', { ObjectTable: a.getAttribute('data-table'), ObjectRecordId: a.getAttribute('data-id') }).then(function (r) {
+        if (!r.success) { Status(r.result); return; }
+        return GetJson('AjaxMoveRecord', { ContentType: CurrentContentType, DbTable: r.tablename, RecordId: r.recordid, StartDate: GanttDateText(n), EndDate: GanttDateText(nf) }).then(function (x) {
+            Status(x.Success ? 'Moved to ' + tr.getAttribute('data-day') : x.Error); return LoadGrid();
+        });
+    });
+}
+
+// ---- a record's Name in the property grid: the names of its table that start with what is typed (AjaxQueryStartsWith)
+// pop up under it, so a clash shows before the name is saved; a click takes that name
+document.addEventListener('input', function (e) {
+    var el = e.target; if (!el.matches || !el.matches('#propertypanel input[id$=".NameId"]')) return;
+    var pop = document.getElementById('startswithpopup'); if (pop) pop.remove();
+    if (!el.value) return;
+    GetJson('AjaxQueryStartsWith', { DbTableName: el.id.replace(/\.NameId$/, ''), FindPartialName: el.value }).then(function (r) {
+        if (!r.Success) { Status(r.Error); return; }
+        if (!r.QueryErrors) return;
+        return GetJson('AjaxGetCsvItemsInPopupList', { CsvItems: r.QueryErrors, OnClickFunction: 'PickStartsWithName', OnDragStartFunction: '' }).then(function (p) {
+            if (!p.result) { Status(p.message); return; }
+            var div = document.getElementById('startswithpopup') || el.parentNode.appendChild(Object.assign(document.createElement('div'), { id: 'startswithpopup' }));
+            div.style.cssText = 'position:absolute;background:#fff;border:1px solid #888;z-index:10;max-height:200px;overflow:auto';
+            div.onmousedown = function (m) { m.preventDefault(); };   // the field keeps its focus (it saves when it loses it)
+            div.innerHTML = p.HtmlString; div.field = el;
+        });
+    });
+});
+document.addEventListener('focusout', function (e) { var div = document.getElementById('startswithpopup'); if (div && div.field === e.target) div.remove(); });
+function PickStartsWithName(name) {
+    var div = document.getElementById('startswithpopup'); if (!div) return;
+    div.field.value = name; div.remove();
+}
+
+// ---- a new record the user's rules don't let stand as it is (a time log with no project where one is required): what it needs
+function CheckCanSaveRecord(table, id) {
+    return GetJson('AjaxCanSaveContentRecord', { ContentType: CurrentContentType, TableId: table, RecordId: id }).then(function (r) {
+        if (!r.success || !r.CanSaveContentRecord) Status('Not complete: ' + r.message);
+    });
+}

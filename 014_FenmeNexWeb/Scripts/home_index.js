@@ -213,10 +213,10 @@ function RenderCalendar(el, events) {
     var days = {};
     (events || []).forEach(function (e) { var d = String(e.start || '').substr(0, 10); (days[d] = days[d] || []).push(e); });
     var h = '<table class="calendar"><tr><th>Day</th><th>Items</th></tr>';
-    Object.keys(days).sort().forEach(function (d) {
-        h += '<tr><td>' + d + '</td><td>' + days[d].map(function (e) {
+    Object.keys(CalendarDays(days)).sort().forEach(function (d) {
+        h += '<tr data-day="' + d + '" ondragover="event.preventDefault()" ondrop="CalendarDrop(event, this)"><td>' + d + '</td><td>' + days[d].map(function (e) {
             var p = String(e.id || '').split('~');
-            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
+            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" data-start="' + e.start + '" data-end="' + e.end + '" draggable="true" ondragstart="CalendarDragStart(event, this)" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
                 + String(e.title || '').replace(/</g, '&lt;') + ' ' + String(e.start || '').substr(11, 5) + '</a>';
         }).join('<br>') + '</td></tr>';
     });
@@ -467,7 +467,7 @@ function NewRecord(table) {
         return r;
     }).then(function (r) {
         if (!r) return; if (r.showMessageBox || r.success === false) Status(r.messageText || r.message || r.result);
-        return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); } });
+        return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); return CheckCanSaveRecord(table, m[1]); } });
     });
 }
 // a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
