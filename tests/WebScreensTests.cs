@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -271,6 +272,147 @@ namespace Tests
             for (int i = 0; i < 5 && !W.Get("Home/AjaxImportNextQBCustomer").Contains("\"bDone\":true"); i++) { }
             W.Get("Home/AjaxEndQbCustomerImport");
             Assert.NotNull(W.RowId("CLIENTSGRID", "{}", "Tidewater Mills"));
+        }
+
+        // the grid as the page asks for it after a header action: its columns (LayoutString) and filter
+        string Grid(string sContentType, string sLayout, string sFilterJson)
+        {
+            return W.Get("Home/AjaxGetPartialViewByContentType?ContentType=" + sContentType + "&LayoutString=" + WebHost.Q(sLayout) + "&FilterJsonString=" + WebHost.Q(sFilterJson));
+        }
+        static string Layout(string sJson) { return Newtonsoft.Json.Linq.JObject.Parse(sJson)["LayoutString"].ToString(); }
+
+        [Fact]
+        public void HeaderClickSortsRowsAndHiddenColumnStaysOutUntilInserted()
+        {
+            W.NewProject("Alder"); W.NewProject("Birch");
+            string sAsc = Layout(W.Get("Home/AjaxSortGridColumn?ContentType=PROJECTSGRID&LayoutString=&SortGridDbColumn=Projects.Name&SortGridColumnIndex=0"));
+            string sGrid = Grid("PROJECTSGRID", sAsc, "{}");
+            Assert.True(sGrid.IndexOf(">Alder<") < sGrid.IndexOf(">Birch<"));
+            string sDesc = Layout(W.Get("Home/AjaxSortGridColumn?ContentType=PROJECTSGRID&SortGridDbColumn=Projects.Name&SortGridColumnIndex=0&LayoutString=" + WebHost.Q(sAsc)));
+            sGrid = Grid("PROJECTSGRID", sDesc, "{}");
+            Assert.True(sGrid.IndexOf(">Birch<") < sGrid.IndexOf(">Alder<"));
+
+            string sColumn = Regex.Match(sGrid, "<th data-key=\"([^\"]+)\"[^>]*>[^<]+</th><th data-key=\"FILLERCOLUMN\"").Groups[1].Value;
+            string sHidden = Layout(W.Get("Home/AjaxHideGridColumn?ContentType=PROJECTSGRID&HideGridDbColumn=" + sColumn + "&HideGridColumnIndex=-1&LayoutString=" + WebHost.Q(sDesc)));
+            Assert.DoesNotContain("<th data-key=\"" + sColumn + "\"", Grid("PROJECTSGRID", sHidden, "{}"));
+            string sInserted = Layout(W.Get("Home/AjaxInsertGridColumn?ContentType=PROJECTSGRID&InsertGridDbColumn=" + sColumn + "&InsertAtColumnIndex=1&LayoutString=" + WebHost.Q(sHidden)));
+            Assert.Contains("<th data-key=\"" + sColumn + "\"", Grid("PROJECTSGRID", sInserted, "{}"));
+        }
+
+        [Fact]
+        public void GanttColumnCarriesTaskDatesAndDraggedFinishIsSaved()
+        {
+            string sProject = W.NewProject("Viaduct");
+            string sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design");
+            string sLayout = Layout(W.Get("Home/AjaxInsertGridColumn?ContentType=PROJTASKGRID&LayoutString=&InsertGridDbColumn=Gantt_Property&InsertAtColumnIndex=1"));
+            // the bar's right end dragged to a later day
+            string sFinish = DateTime.Today.AddDays(9).ToString("yyyy-MM-dd") + " 17:00:00";
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetGanttRecordFinishDate?ContentType=PROJTASKGRID&DbTable=ProjectTasks&RecordId=" + sDesign + "&NewFinishDate=" + WebHost.Q(sFinish)));
+            string sValues = System.Net.WebUtility.HtmlDecode(Grid("PROJTASKGRID", sLayout, sFilter));
+            Assert.Contains("\"GUID\":\"" + sDesign + "\"", sValues);
+            Assert.Matches("\"Name\":\"Design\".*?\"Finish\":\"" + Regex.Escape(DateTime.Today.AddDays(9).ToString("MM/dd/yyyy")) + " 17:00:00\"", sValues);
+            // the header menu's interval: the cells' scale follows
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetGanttInterval?ContentType=PROJTASKGRID&GanttInterval=DAYS"));
+            Assert.Contains("\"dPixelsPerDay\":60.0,\"CellScale\":0", Grid("PROJTASKGRID", sLayout, sFilter));
+        }
+
+        [Fact]
+        public void TaskLinkTypeIsSetThenUnlinked()
+        {
+            string sProject = W.NewProject("Aqueduct");
+            string sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design"), sBuild = W.RowId("PROJTASKGRID", sFilter, "Build");
+            W.Get("Home/AjaxAddProjectTaskLink?PredecessorSection=true&ProjectTaskId=" + sBuild + "&AddProjectTaskId=" + sDesign);
+            string sLink = "ProjectTaskId=" + sBuild + "&ProjectTaskPredecessorId=" + sDesign + "&ProjectTaskSuccessorId=" + sBuild;
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetProjectTaskLinkType?" + sLink + "&LinkType=SS&LagDays=2"));
+            Assert.Contains("SS+2", W.Get("Home/AjaxProjectTaskLinkDetailsPartialView?ProjectTaskId=" + sBuild));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxProjectTaskUnlinkSuccessor?ProjectTaskPredecessorId=" + sDesign + "&ProjectTaskSuccessorId=" + sBuild));
+            Assert.DoesNotContain("Design", W.Get("Home/AjaxProjectTaskLinkDetailsPartialView?ProjectTaskId=" + sBuild));
+        }
+
+        [Fact]
+        public void NextWeekArrowShowsNextWeeksTimeLogs()
+        {
+            Func<string> NewLog = () => Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=TIMELOGGRID&ObjectTable=Tasks&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            string sNow = NewLog(), sNext = NewLog();
+            W.SetProperty("TIMELOGGRID", "Tasks", sNow, "Start_Property", DateTime.Today.ToString("yyyy-MM-dd") + " 10:00");
+            W.SetProperty("TIMELOGGRID", "Tasks", sNext, "Start_Property", DateTime.Today.AddDays(7).ToString("yyyy-MM-dd") + " 10:00");
+            string sFilter = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetFilterJsonStringByWeekOffset?ContentType=TIMELOGGRID&CurrentFilterJsonString=%7B%7D&WeekOffset=1000"))["FilterJsonString"].ToString();
+            var Rows = W.Rows("TIMELOGGRID", sFilter);
+            Assert.True(Rows.ContainsKey(sNext) && !Rows.ContainsKey(sNow));
+        }
+
+        [Fact]
+        public void RenamedFolderKeepsItsRecords()
+        {
+            string sOne = W.NewProject("Silo"), sTwo = W.NewProject("Mill");
+            W.SetProperty("PROJECTSGRID", "Projects", sOne, "Folder_Property", "Farm");
+            W.SetProperty("PROJECTSGRID", "Projects", sTwo, "Folder_Property", "Farm:Sheds");
+            Assert.Contains("Rename folder", W.Get("Home/AjaxGetFolderEditorContextMenu?SelectedFolder=Farm"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxRenameFolder?DbTable=Projects&OldFolder=Farm&NewFolder=Ranch"));
+            Func<string, string> Folder = sId => W.Get("Home/AjaxGetContentPropertyValue?ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Folder&RecordId=" + sId);
+            Assert.Contains("\"PropertyValue\":\"Ranch\"", Folder(sOne));
+            Assert.Contains("\"PropertyValue\":\"Ranch:Sheds\"", Folder(sTwo));
+        }
+
+        [Fact]
+        public void NewThenDeleteRemovesTheSelectedRows()
+        {
+            var Ids = new List<string>();
+            for (int i = 0; i < 4; i++)
+                Ids.Add(Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=CLIENTSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=Clients&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value);
+            string sThree = string.Join(",", Ids.GetRange(0, 3));
+            Assert.Contains("Deleted 3 records", W.Get("Home/AjaxDeleteMultipleContentRecords?ContentType=CLIENTSGRID&DbTableIds=Clients,Clients,Clients&DbRecordIds=" + sThree));
+            var Rows = W.Rows("CLIENTSGRID", "{}");
+            Assert.True(!Rows.ContainsKey(Ids[0]) && !Rows.ContainsKey(Ids[1]) && !Rows.ContainsKey(Ids[2]) && Rows.ContainsKey(Ids[3]));
+            Assert.Contains("\"success\":true", W.Get("Home/AjaxDeleteContentRecord?ContentType=CLIENTSGRID&TableId=Clients&RecordId=" + Ids[3]));
+            Assert.False(W.Rows("CLIENTSGRID", "{}").ContainsKey(Ids[3]));
+        }
+
+        [Fact]
+        public void ProjectsPlusListsItsSubprojectsAndOneFiltersTheGrid()
+        {
+            string sProject = W.NewProject("Vineyard");
+            Assert.Contains("ShowTreeListSubitems(this)", W.Get("Home/AjaxGetFilterTreePartialView?ContentType=PROJTASKGRID"));
+            // "New subproject" from the project's record menu, its name answered as RunMenuCmd answers a prompt
+            var Menu = Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetObjectContextMenu?ContentType=PROJECTSGRID&DataType=cysafen.BaseDataSet&TableName=Projects&RecordId=" + sProject))["ContextMenu"].ToString());
+            var Cmd = Menu[0]["sub"].First(m => (string)m["text"] == "New subproject")["MenuCmd"];
+            Cmd["Prompt"]["bValueEntered"] = true; Cmd["Prompt"]["sValue"] = "Terraces"; Cmd["Prompt"]["sDoubleVerifyAnswer"] = "YES";
+            string sCmd = new Newtonsoft.Json.Linq.JObject { ["JSMenuCmd"] = Cmd, ["SelectedDbTableCsvIds"] = "Projects", ["SelectedDbRecordCsvIds"] = sProject }.ToString();
+            Assert.Contains("\"success\":true", W.Client.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+
+            string sItems = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetTreeListSubitems?ItemText=Vineyard&ItemValue=" + sProject + "&ItemType=Projects"))["JsonResult"].ToString();
+            var Sub = Newtonsoft.Json.Linq.JArray.Parse(sItems).First(m => (string)m["text"] == "Terraces");
+            string sFilter = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetFilterJsonString?ContentType=PROJTASKGRID&CurrentFilterJsonString=%7B%7D&FilterText=Terraces&FilterValue="
+                + WebHost.Q((string)Sub["valuekey"]) + "&FilterType=Projects"))["FilterJsonString"].ToString();
+            Assert.Contains((string)Sub["value"], sFilter);
+            // the project's tasks are in no subproject: the subproject's grid has none of them
+            Assert.NotNull(W.RowId("PROJTASKGRID", "{\"Projects\":[\"" + sProject + "\"]}", "Design"));
+            Assert.Null(W.RowId("PROJTASKGRID", sFilter, "Design"));
+        }
+
+        [Fact]
+        public void CalendarItemDroppedOnAnotherDayMovesThere()
+        {
+            string sLog = Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=TIMELOGCALENDAR&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=Tasks&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("\"CanSaveContentRecord\":true", W.Get("Home/AjaxCanSaveContentRecord?ContentType=TIMELOGCALENDAR&TableId=Tasks&RecordId=" + sLog));
+            string sDay = DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd");
+            Assert.Contains("\"isrecord\":true", W.Get("Home/AjaxIsDatabaseRecord?ObjectTable=Tasks&ObjectRecordId=" + sLog));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxMoveRecord?ContentType=TIMELOGCALENDAR&DbTable=Tasks&RecordId=" + sLog + "&StartDate=" + WebHost.Q(sDay + " 10:00:00") + "&EndDate=" + WebHost.Q(sDay + " 11:30:00")));
+            Assert.Contains(sLog + "\",\"start\":\"" + sDay + "T10:00:00\",\"end\":\"" + sDay + "T11:30:00\"",
+                W.Get("Home/AjaxGetPartialViewByContentType?ContentType=TIMELOGCALENDAR&FilterJsonString=" + WebHost.Q("{\"Date range\":[\"All dates\"]}")));
+        }
+
+        [Fact]
+        public void TypedNamePopsUpTheNamesStartingWithIt()
+        {
+            W.NewProject("Pasture"); W.NewProject("Paddock"); W.NewProject("Meadow");
+            string sNames = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxQueryStartsWith?DbTableName=Projects&FindPartialName=Pa"))["QueryErrors"].ToString();
+            string sPopup = WebUtility.HtmlDecode(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetCsvItemsInPopupList?CsvItems=" + WebHost.Q(sNames) + "&OnClickFunction=PickStartsWithName&OnDragStartFunction="))["HtmlString"].ToString());
+            Assert.Contains("PickStartsWithName('Pasture')", sPopup);
+            Assert.Contains("PickStartsWithName('Paddock')", sPopup);
+            Assert.DoesNotContain("Meadow", sPopup);
         }
 
         [Fact]

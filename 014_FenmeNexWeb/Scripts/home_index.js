@@ -121,7 +121,7 @@ function LoadContent(ContentType) {
     return LoadGrid();
 }
 function LoadGrid() {
-    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) });
+    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, LayoutString: GridLayout[CurrentContentType] || '', FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
 // filter tree: the checked items of each group
@@ -139,7 +139,7 @@ function ApplyFavorite(a) {
 }
 
 // grid events (named by the grid model)
-function OnGridRendered() { }
+function OnGridRendered(evt) { DrawGanttBars(evt.target); }
 function GridCellSelectionChanged() { }
 function GridActiveCellChanged() { }
 function GridColumnResized() { }
@@ -226,10 +226,10 @@ function RenderCalendar(el, events) {
     var days = {};
     (events || []).forEach(function (e) { var d = String(e.start || '').substr(0, 10); (days[d] = days[d] || []).push(e); });
     var h = '<table class="calendar"><tr><th>Day</th><th>Items</th></tr>';
-    Object.keys(days).sort().forEach(function (d) {
-        h += '<tr><td>' + d + '</td><td>' + days[d].map(function (e) {
+    Object.keys(CalendarDays(days)).sort().forEach(function (d) {
+        h += '<tr data-day="' + d + '" ondragover="event.preventDefault()" ondrop="CalendarDrop(event, this)"><td>' + d + '</td><td>' + days[d].map(function (e) {
             var p = String(e.id || '').split('~');
-            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
+            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" data-start="' + e.start + '" data-end="' + e.end + '" draggable="true" ondragstart="CalendarDragStart(event, this)" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
                 + String(e.title || '').replace(/</g, '&lt;') + ' ' + String(e.start || '').substr(11, 5) + '</a>';
         }).join('<br>') + '</td></tr>';
     });
@@ -471,25 +471,17 @@ function LoadTaskLinkChoices(b, ProjectTaskId) {
     });
 }
 
-// a new record in the grid shown, opened in the property grid
+// a new record in the grid shown, opened in the property grid; a record that asks for a value first (a licence code) is made with it
 function NewRecord(table) {
-    if (CurrentContentType === 'LICENSESGRID') return NewLicenseCode();
-    return GetJson('AjaxCreateNewDatabaseRecord', { ContentType: CurrentContentType, ObjectTable: table, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
-        return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); } });
-    });
-}
-// New on User Licenses: the server's prompt asks for a license code, its message box says whether it was added
-function NewLicenseCode() {
-    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.LicenseSet', SelectedTableId: 'Licenses', FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: '' };
+    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: table, FilterJsonString: JSON.stringify(CurrentFilter) };
     return GetJson('AjaxCreateNewContentRecord', a).then(function (r) {
-        // a user without the rights gets the "User Rights" message in the same prompt: it is only shown
-        if (r.sPromptText !== 'Add License Code') { Status(r.sPromptEditText || r.message || ''); return; }
-        a.PromptValue = prompt(r.sPromptText + ': ' + r.sPromptEditText, '');
-        if (a.PromptValue === null) return;
-        return GetJson('AjaxCreateNewContentRecordWithPromptValue', a).then(function (x) {
-            if (x.showMessageBox) alert(x.messageTitle + '\n\n' + x.messageText); else Status(x.message || '');
-            return x.showErrorInMessageBox ? LoadGrid() : CheckLicenses();
-        });
+        if (r.bShowPromptDialogBox && r.sPromptText === 'User Rights') { Status(r.sPromptEditText); return; }
+        if (r.bShowPromptDialogBox) { a.PromptValue = prompt(r.sPromptText, r.sPromptEditText); if (a.PromptValue === null) return; return GetJson('AjaxCreateNewContentRecordWithPromptValue', a); }
+        return r;
+    }).then(function (r) {
+        if (!r) return; if (r.showMessageBox || r.success === false) Status(r.messageText || r.message || r.result);
+        if (CurrentContentType === 'LICENSESGRID' && r.showMessageBox && !r.showErrorInMessageBox) return CheckLicenses();   // a licence code was added
+        return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); return CheckCanSaveRecord(table, m[1]); } });
     });
 }
 // a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
