@@ -58,7 +58,7 @@ function Login() {
             document.getElementById('toollinks').style.display = '';
             Status(r.Username);
             return LoadInto('app', 'AjaxSelectAppSizePartialView', { ApplicationWindowWidth: window.innerWidth, ApplicationWindowHeight: window.innerHeight,
-                FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(LoadHome);
+                FullAppMinWidth: 900, ForceSmallApp: false, ForceFullApp: false }).then(LoadHome).then(LoadImageCache);
         });
     }).catch(function (e) { err.textContent = 'Login failed: ' + e; });
 }
@@ -102,13 +102,13 @@ function OpenIcon(fn, ct) {
 function LoadPanel(id, action, args) { document.getElementById('filterpanel').innerHTML = ''; document.getElementById('propertypanel').innerHTML = ''; return LoadInto(id, action, args); }
 
 function LoadContent(ContentType) {
-    CurrentContentType = ContentType; CurrentFilter = {};
+    CurrentContentType = ContentType; CurrentFilter = {}; CurrentSettings = '';
     document.getElementById('propertypanel').innerHTML = '';
     LoadInto('filterpanel', 'AjaxGetFilterTreePartialView', { ContentType: ContentType });
     return LoadGrid();
 }
 function LoadGrid() {
-    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) });
+    return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: CurrentSettings });
 }
 
 // filter tree: the checked items of each group
@@ -293,7 +293,7 @@ function ShowImportExport(key) {
         + '<input type="file" id="importfile" /><button id="importbutton" onclick="ImportFile()">Import</button><div id="importstatus"></div>'
         + '<h3>Export the content shown</h3><select id="exporttype"><option value="csv">Excel (*.csv)</option><option value="xlsx">Excel (*.xlsx)</option><option value="txt">Text</option><option value="html">HTML</option><option value="xml">MS Project XML</option></select>'
         + '<button id="exportbutton" onclick="ExportContent()">Export</button><div id="exportstatus"></div></div>';
-    if (key) document.getElementById('importkey').value = key;
+    FillImportExportMenus(key);
     if (!CurrentContentType || CurrentContentType === 'PROJECTASSISTANT') { CurrentContentType = 'PROJECTSGRID'; CurrentFilter = {}; return LoadGrid(); }
 }
 var SelectedRecord = { table: '', id: '' };
@@ -421,6 +421,7 @@ function OnToggleCollapseExpand(img) {
     var tr = img.closest('tr'), lvl = function (r) { var s = r.querySelector('[data-level]'); return s ? parseInt(s.getAttribute('data-level'), 10) || 0 : 0; };
     var l0 = lvl(tr), hide = !tr.classList.contains('collapsed');
     tr.classList.toggle('collapsed', hide);
+    if (CollapseExpandImages) img.src = hide ? CollapseExpandImages.expandimage : CollapseExpandImages.collapseimage;
     for (var r = tr.nextElementSibling; r && lvl(r) > l0; r = r.nextElementSibling) r.style.display = hide ? 'none' : '';
 }
 
@@ -438,6 +439,7 @@ function CreatePropertyEditorPanel(target, PropertyType, PropertyId, PropertyVal
 }
 // an editor grid's row button (the one-pixel image the server sends): removes that row's item
 function OnLoadPropertyEditorButton(img) {
+    if (/TAG-FUNCTION:/.test(img.getAttribute('data-rowkey'))) return OnLoadPropertyEditorTagButton(img);
     var b = document.createElement('button'); b.type = 'button'; b.textContent = '\u00d7'; b.title = 'Remove';
     b.onclick = function () {
         var d = b.closest('.propertyeditor');

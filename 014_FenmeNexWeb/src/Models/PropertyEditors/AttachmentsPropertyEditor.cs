@@ -132,8 +132,8 @@ namespace FenmeNex_Web.Models.PropertyEditors
         }
 
         /// <summary>
-        /// With an empty column key the row key placeholder is "${}"; the onload handler turns the
-        /// invisible one-pixel image into the editor button on the client.
+        /// The column key is empty, so the row key is the cell of the data column; the onload handler turns
+        /// the invisible one-pixel image into the editor button on the client.
         /// </summary>
         protected string CreateButtonGridColumnTemplate(GridColumn InfragisticsGridColumn, DataColumn DataColumn)
         {
@@ -142,7 +142,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             HtmlDiv = HtmlDiv + "<div class=\"\" style=\"white-space: nowrap; font-size: calc(8pt + 0.25vw);\">\r\n";
             //
             string sImageUrl = VirtualPathUtility.ToAbsolute("~/Content/images/one-pixel-invisible.png");
-            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + InfragisticsGridColumn.Key + "}\" src=\"" + sImageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\"";
+            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + DataColumn.ColumnName + "}\" src=\"" + sImageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\">";
             HtmlDiv = HtmlDiv + "</div>";
 
             return HtmlDiv;

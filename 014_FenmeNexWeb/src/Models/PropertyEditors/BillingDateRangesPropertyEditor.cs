@@ -139,7 +139,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             HtmlDiv = HtmlDiv + "<div class=\"\" style=\"white-space: nowrap; font-size: calc(8pt + 0.25vw);\">\r\n";
             //
             string imageUrl = VirtualPathUtility.ToAbsolute("~/Content/images/one-pixel-invisible.png");
-            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + InfragisticsGridColumn.Key + "}\" src=\"" + imageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\"";
+            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + DataColumn.ColumnName + "}\" src=\"" + imageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\">";
             HtmlDiv = HtmlDiv + "</div>";
             //
             return HtmlDiv;

@@ -115,6 +115,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
                     GridColumnKey = DataColumn.ColumnName;
                     GridColumnHeaderText = DataColumn.ColumnName;
                     GridColumn InfragisticsGridColumn = new GridColumn(GridColumnKey, GridColumnHeaderText, "", "80%");
+                    InfragisticsGridColumn.Template = CreateInputGridColumnTemplate(DataColumn);
                     InfragisticsGridColumn.DataType = "string";
                     GridModel.Columns.Add(InfragisticsGridColumn);
                 }
@@ -126,6 +127,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
                     // Qty is sent to the grid as a string, so any numeric check happens outside
                     // this model.
                     GridColumn InfragisticsGridColumn = new GridColumn(GridColumnKey, GridColumnHeaderText, "", "10%");
+                    InfragisticsGridColumn.Template = CreateInputGridColumnTemplate(DataColumn);
                     InfragisticsGridColumn.DataType = "string";
                     GridModel.Columns.Add(InfragisticsGridColumn);
                 }
@@ -135,13 +137,19 @@ namespace FenmeNex_Web.Models.PropertyEditors
                     GridColumnKey = "";
                     GridColumnHeaderText = DataColumn.ColumnName;
                     GridColumn InfragisticsGridColumn = new GridColumn(GridColumnKey, GridColumnHeaderText, "", "5%");
-                    // The button column has an empty key, so its template's row key placeholder is
-                    // "${}".
+                    // The button column has an empty key; its template's row key is the Action cell.
                     InfragisticsGridColumn.Template = CreateButtonGridColumnTemplate(InfragisticsGridColumn, DataColumn);
                     InfragisticsGridColumn.DataType = "string";
                     GridModel.Columns.Add(InfragisticsGridColumn);
                 }
             }
+        }
+
+        // A location's row (it has a GUID) edits its value in place (AjaxUpdateInventoryLocation); the add row shows its text
+        protected string CreateInputGridColumnTemplate(DataColumn DataColumn)
+        {
+            return "{{if ${GUID} == '' }}${" + DataColumn.ColumnName + "}{{else}}<input type=\"text\" value=\"${" + DataColumn.ColumnName + "}\" data-guid=\"${GUID}\" data-column=\"" +
+                DataColumn.ColumnName + "\" style=\"width:90%\" onchange=\"OnChangeInventoryLocation(this)\">{{/if}}";
         }
 
         protected string CreateButtonGridColumnTemplate(GridColumn InfragisticsGridColumn, DataColumn DataColumn)
@@ -151,7 +159,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             HtmlDiv = HtmlDiv + "<div class=\"\" style=\"white-space: nowrap; font-size: calc(8pt + 0.25vw);\">\r\n";
             //
             string imageUrl = VirtualPathUtility.ToAbsolute("~/Content/images/one-pixel-invisible.png");
-            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + InfragisticsGridColumn.Key + "}\" src=\"" + imageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\"";
+            HtmlDiv = HtmlDiv + "<img data-rowkey=\"${" + DataColumn.ColumnName + "}\" src=\"" + imageUrl + "\" onload=\"OnLoadPropertyEditorButton(this)\">";
             HtmlDiv = HtmlDiv + "</div>";
             //
             return HtmlDiv;
