@@ -439,7 +439,7 @@ function CreatePropertyEditorPanel(target, PropertyType, PropertyId, PropertyVal
 }
 // an editor grid's row button (the one-pixel image the server sends): removes that row's item
 function OnLoadPropertyEditorButton(img) {
-    if (/TAG-FUNCTION:/.test(img.getAttribute('data-rowkey'))) return OnLoadPropertyEditorTagButton(img);
+    var k = img.getAttribute('data-rowkey'); if (!k || /TAG-FUNCTION:/.test(k)) return OnLoadPropertyEditorTagButton(img);
     var b = document.createElement('button'); b.type = 'button'; b.textContent = '\u00d7'; b.title = 'Remove';
     b.onclick = function () {
         var d = b.closest('.propertyeditor');

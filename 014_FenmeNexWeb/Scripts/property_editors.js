@@ -79,6 +79,7 @@ function OpenRecordsetMultilineModalDialog(RecordId, TableName, PropertyId, Prop
 // ---- editor grid buttons: a cell "TAG-FUNCTION:call(...)~TAG-IMAGE:name" becomes a button running the call (EditorButton: the one clicked)
 var EditorButton = null;
 function OnLoadPropertyEditorTagButton(img) {
+    if (!img.getAttribute('data-rowkey')) return img.remove();   // an empty cell (the add row's)
     var tags = {}; img.getAttribute('data-rowkey').split('~').forEach(function (t) { var i = t.indexOf(':'); tags[t.substr(0, i)] = t.substr(i + 1); });
     var b = document.createElement('button'); b.type = 'button'; b.className = 'editorbutton';
     b.textContent = (tags['TAG-IMAGE'] || '').replace(/^.*\.enabled\.|@.*$/g, '').replace(/^button-/, '');
