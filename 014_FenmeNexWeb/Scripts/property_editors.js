@@ -38,7 +38,7 @@ function SetCookiePropertyValue(el, PropertyName, CookieName, SelectedDataType, 
     if (el.oldvalue !== undefined && el.oldvalue === v && el.type !== 'checkbox') return;
     el.oldvalue = v;
     document.cookie = CookieName + '=' + encodeURIComponent(v) + '; path=/; max-age=31536000';
-    return SendBarcodeDefaults().then(function (r) { Status(r.success ? 'Set' : 'Not set: ' + (r.message || r.error || '')); });
+    return SendBarcodeDefaults().then(function (r) { Status(r.Success ? 'Set' : 'Not set: ' + r.Error); });
 }
 function SetCookiePropertyValueOnEnterKey(el, PropertyName, CookieName, SelectedDataType, TableName, RecordId) {
     var e = window.event;
