@@ -108,6 +108,39 @@ namespace Tests
             return Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(sEnd)["BcDataJsonString"].ToString())["StatusLabel_Text"].ToString();
         }
 
+        // A new record of a table, as the grid's New makes it; its id.
+        public string NewRecord(string sContentType, string sTable)
+        {
+            return Regex.Match(Get("Home/AjaxCreateNewDatabaseRecord?ContentType=" + sContentType + "&ObjectTable=" + sTable + "&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+        }
+
+        // A property editor's panel (Views/PropertyEditors) as the property grid loads it.
+        public string Editor(string sPropertyType, string sPropertyId, string sDataType, string sTable, string sRecordId)
+        {
+            return Get("Home/AjaxGetPropertyEditorPartialView?PropertyType=" + sPropertyType + "&PropertyId=" + Q(sPropertyId) + "&PropertyValue=&SelectedDataType=" + sDataType
+                + "&SelectedTable=" + Q(sTable) + "&SelectedRecordId=" + sRecordId + "&DisplayText=");
+        }
+
+        // A file posted as the editors post one (the file, then the named fields).
+        public string PostFile(string sAction, string sFileName, byte[] Bytes, params string[] NameValues)
+        {
+            var Form = new MultipartFormDataContent();
+            Form.Add(new ByteArrayContent(Bytes), "file", sFileName);
+            for (int i = 0; i + 1 < NameValues.Length; i += 2) Form.Add(new StringContent(NameValues[i + 1]), NameValues[i]);
+            return Client.PostAsync(Base + sAction, Form).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        // A custom report (a copy of a stock one) with a new image object: { report, object }.
+        public string[] NewReportImage()
+        {
+            string sStock = Regex.Match(Get("Home/AjaxGetReportFolders"), "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+\\.rpx)").Groups[1].Value;
+            string sReport = Regex.Match(Get("Home/AjaxSaveReport?SaveAs=true&NewTitle=Images&Pathname=" + Q(sStock)), "\"Pathname\":\"([^\"]+)\"").Groups[1].Value;
+            string sObject = Regex.Match(Get("Home/AjaxInsertNewContentRecordByValue?ContentType=REPORTVIEW&TableName=" + sReport + "&RecordSystemType=rptdata.RptGraphicImage&RecordValue=&XPosInches=1&YPosInches=1&FilterJsonString=%7B%7D"),
+                "\"reportobject_recordid\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.True(sObject != "", sReport);
+            return new[] { sReport, sObject };
+        }
+
         public void Dispose()
         {
             Process.Start("kill", "-TERM -- -" + Host.Id).WaitForExit();
@@ -286,6 +319,127 @@ namespace Tests
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
                 Assert.Contains("\"participant\":\"AI\",\"text\":\"You asked:", sMessages);
             }
+        }
+        // the property grid's client functions (Scripts/property_editors.js): a view setting kept in the page and sent with
+        // the content; the barcode defaults from their cookies, sent to the session
+        [Fact]
+        public void PropertyGridClientSettingsAreKeptAndUsed()
+        {
+            string sSettings = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetSettingsJsonString?ContentType=PROJECTSGRID&CurrentSettingsJsonString="
+                + "&SettingsText=Totals%20at%20top&SettingsValue=1&SettingsType=Totals%20at%20top"))["SettingsJsonString"].ToString();
+            Assert.Contains("TOTALS_TOP_ROW", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=PROJECTSGRID&FilterJsonString=%7B%7D&SettingsJsonString=" + WebHost.Q(sSettings)));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetBarcodeDefaults?sDefaultUserId=&sDefaultProjectId=&sDefaultTaskId=&sDefaultTaskName=&sDefaultCategoryId="
+                + "&sDefaultText1=Bench%204&sDefaultText2=&sDefaultText3=&sDefaultLocation=&sDefaultDevice="));
+            string sDefaults = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=BarcodeDefaults&ContentType=BARCODESCAN&SelectedDataType=BarcodeDefaults&SelectedTable=NOTABLE&SelectedRecordId=SETTINGS&FilterJsonString=%7B%7D");
+            Assert.Matches("id=\"Text1_PropertyId\" type =\"text\" value=\"Bench 4\"[^>]*SetCookiePropertyValue\\(this, 'Text 1', 'ST-BarcodeDefaults-Text1_Property'", sDefaults);
+        }
+
+        [Fact]
+        public void MultilinePropertySavesFromItsDialog()
+        {
+            string sScript = W.NewRecord("SCRIPTGRID", "Scripts");
+            Assert.Contains("OpenRecordsetMultilineModalDialog('" + sScript + "', 'Scripts', 'Script_Property', 'Script')", W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet"
+                + "&ContentType=SCRIPTGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Scripts&SelectedRecordId=" + sScript + "&FilterJsonString=%7B%7D"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetContentPropertyValue?NewValue=" + WebHost.Q("line one\nline two") + "&PropertyName=Script&PropertyId=Script_Property"
+                + "&ContentType=SCRIPTGRID&TableName=Scripts&RecordId=" + sScript + "&FilterJsonString=%7B%7D"));
+            Assert.Contains("\"PropertyValue\":\"line one\\nline two\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=SCRIPTGRID&TableName=Scripts&RecordId=" + sScript + "&DbColumn=Script_Property"));
+        }
+
+        [Fact]
+        public void InventoryBomItemIsAddedChangedMovedAndRemoved()
+        {
+            string sBom = W.NewRecord("INVENTORYGRID", "Inventory"), sBolt = W.NewRecord("INVENTORYGRID", "Inventory"), sNut = W.NewRecord("INVENTORYGRID", "Inventory");
+            Func<string> Editor = () => W.Editor("cysafen.InventoryBomProperty", "Inventory_Bom_Property", "cysafen.InventorySet", "Inventory", sBom);
+            Assert.Contains("OnAddInventoryBomItemByPopupList(this, &quot;Inventory&quot;, &quot;" + sBom + "&quot;)", Editor());
+            Assert.Contains(sBolt, W.Get("Home/AjaxGetRecordItemsContentMenu?ContentType=INVENTORYGRID&TableName=Inventory&RecordId=" + sBom + "&PerformMenuAction=AddInventoryBomItem"));
+            foreach (string sItem in new[] { sBolt, sNut })
+                Assert.Contains("\"result\":true", W.Get("Home/AjaxAddInventoryItemToBom?ToAddInventoryName=&ToAddInventoryId=" + sItem + "&AddToInventoryBomId=" + sBom));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxChangeInventoryBomItemQty?ToChangeInventoryName=&ToChangeInventoryId=" + sBolt + "&ChangeInventoryBomId=" + sBom + "&NewValue=3"));
+            Assert.Contains("data-invitemid=\"" + sBolt + "\"  value=\"3\"", Editor());
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxMoveInventoryBomItem?ToMoveInventoryName=&ToMoveInventoryId=" + sNut + "&MoveWithinInventoryBomId=" + sBom + "&MoveUp=true"));
+            Assert.True(Editor().IndexOf("data-invitemid=\"" + sNut) < Editor().IndexOf("data-invitemid=\"" + sBolt));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxRemoveInventoryItemFromBom?ToRemoveInventoryName=&ToRemoveInventoryId=" + sBolt + "&RemoveFromInventoryBomId=" + sBom));
+            Assert.DoesNotContain(sBolt, Editor());
+            Assert.Contains("The item is not in the list.", W.Get("Home/AjaxRemoveInventoryItemFromBom?ToRemoveInventoryName=Bolt&ToRemoveInventoryId=" + sBolt + "&RemoveFromInventoryBomId=" + sBom));
+        }
+
+        [Fact]
+        public void InventoryLocationIsAddedChangedAndDeleted()
+        {
+            string sItem = W.NewRecord("INVENTORYGRID", "Inventory");
+            Func<string> Editor = () => W.Editor("cysafen.InventoryLocationsProperty", "Locations_Property", "cysafen.InventorySet", "Inventory", sItem);
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxAddInventoryLocation?DbTable=Inventory&RecordId=" + sItem + "&Location=Shelf%20A"));
+            Assert.Contains("The location already exists: Shelf A", W.Get("Home/AjaxAddInventoryLocation?DbTable=Inventory&RecordId=" + sItem + "&Location=Shelf%20A"));
+            string sLocation = Regex.Match(Editor(), "value=\"Shelf A\" data-guid=\"([^\"]+)\" data-column=\"Location\"").Groups[1].Value;
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxUpdateInventoryLocation?RecordId=" + sLocation + "&ColumnKey=Location&OldValue=Shelf%20A&NewValue=Shelf%20B"));
+            Assert.Contains("OnDeleteInventoryLocation(&quot;Inventory&quot;, &quot;" + sItem + "&quot;, &quot;Shelf B&quot;)", Editor());
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteInventoryLocation?DbTable=Inventory&RecordId=" + sItem + "&Location=Shelf%20B"));
+            Assert.DoesNotContain("Shelf B", Editor());
+        }
+
+        [Fact]
+        public void BillingDateRangeIsAddedChangedAndDeleted()
+        {
+            string sRate = W.NewRecord("BILLINGRATESGRID", "BillingRates");
+            Func<string> Editor = () => W.Editor("cysafen.BillingDateRangesProperty", "DateRanges_Property", "cysafen.BillingRateSet", "BillingRates", sRate);
+            Assert.Contains("Date range is not formatted correctly: May", W.Get("Home/AjaxAddBillingDateRange?DbTable=BillingRates&RecordId=" + sRate + "&DateRange=May"));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxAddBillingDateRange?DbTable=BillingRates&RecordId=" + sRate + "&DateRange=" + WebHost.Q("01/01/2027 - 06/30/2027")));
+            Assert.Contains("OnEditBillingDateRange(&quot;BillingRates&quot;, &quot;" + sRate + "&quot;, &quot;01/01/2027 - 06/30/2027&quot;)", Editor());
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxUpdateBillingDateRange?RecordId=" + sRate + "&ColumnKey=Date%20Range&OldValue=" + WebHost.Q("01/01/2027 - 06/30/2027")
+                + "&NewValue=" + WebHost.Q("01/01/2027 - 12/31/2027")));
+            Assert.Contains("01/01/2027 - 12/31/2027", Editor());
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteBillingDateRange?DbTable=BillingRates&RecordId=" + sRate + "&DateRange=" + WebHost.Q("01/01/2027 - 12/31/2027")));
+            Assert.DoesNotContain("01/01/2027", Editor());
+        }
+
+        [Fact]
+        public void FileIsAttachedShownThenDeleted()
+        {
+            string sItem = W.NewRecord("INVENTORYGRID", "Inventory");
+            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
+            Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadAttachmentFile", "empty.png", new byte[0], "dbtable", "Inventory", "recordid", sItem));
+            Assert.Contains("\"Success\":true", W.PostFile("Home/AjaxUploadAttachmentFile", "label.png", Png, "dbtable", "Inventory", "recordid", sItem));
+            Func<string> Editor = () => W.Editor("cysafen.AttachmentsProperty", "Attachments_Property", "cysafen.InventorySet", "Inventory", sItem);
+            string sAttachment = Regex.Match(Editor(), "OnViewRecordsetAttachment\\(&quot;Inventory&quot;, &quot;" + sItem + "&quot;, &quot;([^&]+)&quot;\\)").Groups[1].Value;
+            Assert.Contains("label.png", Editor());
+            string sImage = W.Get("Home/AjaxGetAttachmentImage?Attachment=" + sAttachment);
+            Assert.Contains("\"UrlString\":\"data:image/", sImage);
+            Assert.Contains("\"FileName\":\"label.png\"", sImage);
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxDeleteAttachment?DbTable=Inventory&RecordId=" + sItem + "&Attachment=" + sAttachment));
+            Assert.DoesNotContain("label.png", Editor());
+        }
+
+        [Fact]
+        public void ImageIsUploadedOntoAReportObjectThenDeleted()
+        {
+            string[] Image = W.NewReportImage();
+            string sUpload = "Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + Image[0] + "&RecordId=" + Image[1] + "&DbColumn=Upload";
+            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
+            Assert.Contains("data-datatype=\"rptdata.DisplayObject\"", W.Editor("cysafen.UploadImageProperty", "Upload", "rptdata.DisplayObject", Image[0], Image[1]));
+            Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadImageFile", "empty.png", new byte[0], "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
+            Assert.Contains("\"result\":true", W.PostFile("Home/AjaxUploadImageFile", "logo.png", Png, "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
+            Assert.Contains("\"PropertyValue\":\"logo.png\"", W.Get(sUpload));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteContentImage?ContentType=rptdata.DisplayObject&ValueString=Upload&DbTable=" + Image[0] + "&RecordId=" + Image[1]));
+            Assert.Contains("\"PropertyValue\":\"\"", W.Get(sUpload));
+        }
+
+        // a list editor's Add: a report's editors take the new item (a style, set on the object); others answer with the action's message
+        [Fact]
+        public void ListEditorAddsAnItem()
+        {
+            string[] Image = W.NewReportImage();
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=REPORTVIEW&PropertyId=Style&Value=Big%20red&DbTable=" + Image[0] + "&RecordId=" + Image[1] + "&ObjectType=rptdata.DisplayObject"));
+            Assert.Contains("\"PropertyValue\":\"Big red\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + Image[0] + "&RecordId=" + Image[1] + "&DbColumn=Style"));
+            string sScript = W.NewRecord("SCRIPTGRID", "Scripts");
+            Assert.Contains("class=\"additem\" onclick=\"PropertyEditorAddItem(this)\"", W.Editor("cysafen.CheckListProperty", "RequireScans_Property", "cysafen.ScriptSet", "Scripts", sScript));
+            Assert.Contains("AjaxPropertyEditorAddItem failed!", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=SCRIPTGRID&PropertyId=RequireScans_Property&Value=Badge&DbTable=Scripts&RecordId=" + sScript + "&ObjectType=cysafen.ScriptSet"));
+        }
+
+        [Fact]
+        public void ImportExportMenusListTheActionsItems()
+        {
+            Assert.Contains("\"Text\":\"Clients (*.csv, *.xlsx)\",\"OnClickFunction\":\"OnImportClients()\"", W.Get("Home/AjaxBuildImportMenuItems"));
+            Assert.Contains("\"Text\":\"Excel (*.csv)\",\"OnClickFunction\":\"OnExportExcelCsv()\"", W.Get("Home/AjaxBuildExportMenuItems"));
         }
     }
 }
