@@ -130,12 +130,11 @@ namespace Tests
             return Client.PostAsync(Base + sAction, Form).Result.Content.ReadAsStringAsync().Result;
         }
 
-        // A custom report (a copy of a stock one) with a new image object: { report, object }.
+        // A stock report (as the session keeps it, unsaved) with a new image object: { report, object }.
         public string[] NewReportImage()
         {
-            string sStock = Regex.Match(Get("Home/AjaxGetReportFolders"), "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+\\.rpx)").Groups[1].Value;
-            string sReport = Regex.Match(Get("Home/AjaxSaveReport?SaveAs=true&NewTitle=Images&Pathname=" + Q(sStock)), "\"Pathname\":\"([^\"]+)\"").Groups[1].Value;
-            string sObject = Regex.Match(Get("Home/AjaxInsertNewContentRecordByValue?ContentType=REPORTVIEW&TableName=" + sReport + "&RecordSystemType=rptdata.RptGraphicImage&RecordValue=&XPosInches=1&YPosInches=1&FilterJsonString=%7B%7D"),
+            string sReport = Regex.Match(Get("Home/AjaxGetReportFolders"), "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+\\.rpx)").Groups[1].Value;
+            string sObject = Regex.Match(Get("Home/AjaxInsertNewContentRecordByValue?ContentType=REPORTVIEW&TableName=" + Q(sReport) + "&RecordSystemType=rptdata.RptGraphicImage&RecordValue=&XPosInches=1&YPosInches=1&FilterJsonString=%7B%7D"),
                 "\"reportobject_recordid\":\"([^\"]+)\"").Groups[1].Value;
             Assert.True(sObject != "", sReport);
             return new[] { sReport, sObject };
@@ -413,13 +412,13 @@ namespace Tests
         public void ImageIsUploadedOntoAReportObjectThenDeleted()
         {
             string[] Image = W.NewReportImage();
-            string sUpload = "Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + Image[0] + "&RecordId=" + Image[1] + "&DbColumn=Upload";
+            string sUpload = "Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1] + "&DbColumn=Upload";
             byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
             Assert.Contains("data-datatype=\"rptdata.DisplayObject\"", W.Editor("cysafen.UploadImageProperty", "Upload", "rptdata.DisplayObject", Image[0], Image[1]));
             Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadImageFile", "empty.png", new byte[0], "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
             Assert.Contains("\"result\":true", W.PostFile("Home/AjaxUploadImageFile", "logo.png", Png, "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
             Assert.Contains("\"PropertyValue\":\"logo.png\"", W.Get(sUpload));
-            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteContentImage?ContentType=rptdata.DisplayObject&ValueString=Upload&DbTable=" + Image[0] + "&RecordId=" + Image[1]));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteContentImage?ContentType=rptdata.DisplayObject&ValueString=Upload&DbTable=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1]));
             Assert.Contains("\"PropertyValue\":\"\"", W.Get(sUpload));
         }
 
@@ -428,8 +427,8 @@ namespace Tests
         public void ListEditorAddsAnItem()
         {
             string[] Image = W.NewReportImage();
-            Assert.Contains("\"Success\":true", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=REPORTVIEW&PropertyId=Style&Value=Big%20red&DbTable=" + Image[0] + "&RecordId=" + Image[1] + "&ObjectType=rptdata.DisplayObject"));
-            Assert.Contains("\"PropertyValue\":\"Big red\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + Image[0] + "&RecordId=" + Image[1] + "&DbColumn=Style"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=REPORTVIEW&PropertyId=Style&Value=Big%20red&DbTable=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1] + "&ObjectType=rptdata.DisplayObject"));
+            Assert.Contains("\"PropertyValue\":\"Big red\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1] + "&DbColumn=Style"));
             string sScript = W.NewRecord("SCRIPTGRID", "Scripts");
             Assert.Contains("class=\"additem\" onclick=\"PropertyEditorAddItem(this)\"", W.Editor("cysafen.CheckListProperty", "RequireScans_Property", "cysafen.ScriptSet", "Scripts", sScript));
             Assert.Contains("AjaxPropertyEditorAddItem failed!", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=SCRIPTGRID&PropertyId=RequireScans_Property&Value=Badge&DbTable=Scripts&RecordId=" + sScript + "&ObjectType=cysafen.ScriptSet"));
