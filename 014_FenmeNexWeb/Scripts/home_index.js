@@ -108,6 +108,7 @@ function LoadContent(ContentType) {
     return LoadGrid();
 }
 function LoadGrid() {
+    if (CurrentContentType === 'REPORTVIEW') { var rv = document.querySelector('#content .reportview'); return rv ? RunReport(rv.getAttribute('data-pathname')) : Promise.resolve(); }
     return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
