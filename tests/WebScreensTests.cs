@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -200,6 +201,55 @@ namespace Tests
             Assert.Contains("\"result\":true", W.Get("Home/AjaxGetReportRpxFile?Pathname=" + sCustom));
             Assert.Contains("\"success\":true", W.Get("Home/AjaxDeleteReport?Pathname=" + sCustom));
             Assert.DoesNotContain("Hours by crew", W.Get("Home/AjaxGetReportFolders"));
+        }
+
+        [Fact]
+        public void ReportDesignEditsInsertsMovesAndResizesObjectsAndSaveAsKeepsThem()
+        {
+            // the designer's own session: edits stay in its copy of the report until saved
+            using (var D = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) })
+            {
+                Func<HttpClient, string, string> Get = (C, s) => C.GetStringAsync(W.Base + "Home/" + s).Result;
+                Func<HttpClient, string, string, string> Grid = (C, sReport, sId) => Get(C, "AjaxGetPropertyGridPartialView?PropertyType=rptdata.RptObject&ContentType=REPORTVIEW"
+                    + "&SelectedDataType=rptdata.RptObject&SelectedTable=" + WebHost.Q(sReport) + "&SelectedRecordId=" + sId + "&FilterJsonString=%7B%7D");
+                Func<string, string, string> Prop = (sGrid, sName) => Regex.Match(sGrid, "id=\"" + sName + "Id\" type =\"text\" value=\"([^\"]*)\"").Groups[1].Value;
+                Assert.Contains("\"success\":true", Get(D, "AjaxValidateUser?sUsername=admin&sPassword=&sSaveUserLogin=true&sProgramStartup=true"));
+                string sStock = Regex.Match(Get(D, "AjaxGetReportFolders"), "OpenReportByPathname\\\\\":\\\\\"([^\\\\]+\\.rpx)").Groups[1].Value, P = WebHost.Q(sStock);
+                string sReport = Get(D, "AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + P);
+                Assert.Contains("class=\"reportdesign\"", sReport);
+                string sDate = Regex.Match(sReport, "data-guid=\"([^\"]+)\"[^>]*><span[^>]*>Date</span>").Groups[1].Value;
+                // a click shows the object's properties; its text and width are edited there (the grid's own TableName)
+                string sGrid = Grid(D, sStock, sDate);
+                Assert.Equal("Date", Prop(sGrid, "Text"));
+                string sTable = Regex.Match(sGrid, "AjaxSetContentPropertyValueByElement\\(this, 'Text', 'Text', 'rptdata.RptObject', '([^']+)'").Groups[1].Value;
+                foreach (var Edit in new[] { new[] { "Text", "When" }, new[] { "Width", "1.6" } })
+                    Assert.Contains("\"Success\":true", Get(D, "AjaxSetContentPropertyValue?NewValue=" + Edit[1] + "&PropertyName=" + Edit[0] + "&PropertyId=" + Edit[0]
+                        + "&ContentType=rptdata.RptObject&TableName=" + WebHost.Q(sTable) + "&RecordId=" + sDate + "&FilterJsonString=%7B%7D"));
+                Assert.Contains(">When</span>", Get(D, "AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + P));
+                // its Style editor lists the report's styles (it gets the grid's escaped pathname too)
+                Assert.Contains("'RptStyle'", Get(D, "AjaxGetPropertyEditorPartialView?PropertyType=rptdata.RptStylesProperty&PropertyId=Style&PropertyValue=&SelectedDataType=rptdata.DisplayObject"
+                    + "&SelectedTable=" + WebHost.Q(sTable) + "&SelectedRecordId=" + sDate + "&DisplayText="));
+                // right click: the object's menu; Nudge right runs through AjaxExecuteMenuCmd on the target report object
+                var Menu = Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.Linq.JObject.Parse(Get(D, "AjaxGetObjectContextMenu?ContentType=REPORTVIEW&DataType=rptdata.RptObject&TableName="
+                    + P + "&RecordId=" + sDate + "&FilterJsonString=%7B%7D"))["ContextMenu"].ToString());
+                var Nudge = Menu[0]["sub"].First(m => m["text"].ToString().StartsWith("Nudge right"))["MenuCmd"];
+                string sCmd = "{\"JSMenuCmd\":" + Nudge.ToString() + ",\"SelectedDbTableCsvIds\":\"\",\"SelectedDbRecordCsvIds\":\"\"}";
+                Assert.Contains("\"success\":true", D.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+                // a field from the design tools dropped at 1in, then moved half an inch right and made a quarter inch wider
+                string sTools = Newtonsoft.Json.Linq.JObject.Parse(Get(D, "AjaxGetReportDesignToolsHtml?Pathname=" + P + "&ToolType=Fields&OnClickFunction=OnClickReportDesignTool"
+                    + "&OnDragStartFunction=OnDragStartReportDesignTool"))["html"].ToString();
+                string sField = Regex.Match(sTools, "data-systemtype=\"rptdata.RptField\" data-value=\"([^\"]+)\"").Groups[1].Value;
+                string sNew = Newtonsoft.Json.Linq.JObject.Parse(Get(D, "AjaxInsertNewContentRecordByValue?ContentType=rptdata.RptObject&TableName=" + P + "&RecordSystemType=rptdata.RptField"
+                    + "&RecordValue=" + WebHost.Q(sField) + "&XPosInches=1&YPosInches=1.2&FilterJsonString=%7B%7D"))["reportobject_recordid"].ToString();
+                Assert.Contains("\"success\":true", Get(D, "AjaxMoveRecordPosition?ContentType=rptdata.RptObject&TableName=" + P + "&RecordId=" + sNew + "&AddXPosInches=0.5&AddYPosInches=0&FilterJsonString=%7B%7D"));
+                Assert.Contains("\"success\":true", Get(D, "AjaxResizeRecordPosition?ContentType=rptdata.RptObject&TableName=" + P + "&RecordId=" + sNew
+                    + "&AddXPosInches=0&AddYPosInches=0&AddWidthInches=0.25&AddHeightInches=0&FilterJsonString=%7B%7D"));
+                string sSaved = Regex.Match(Get(D, "AjaxSaveReport?SaveAs=true&NewTitle=Designed&Pathname=" + P), "\"Pathname\":\"([^\"]+)\"").Groups[1].Value;
+                // the saved report, read back from the database in the other session
+                string sDateBack = Grid(W.Client, sSaved, sDate), sNewBack = Grid(W.Client, sSaved, sNew);
+                Assert.Equal(new[] { "When", "1.60", "0.21" }, new[] { Prop(sDateBack, "Text"), Prop(sDateBack, "Width"), Prop(sDateBack, "X Position") });
+                Assert.Equal(new[] { "1.50", "1.25" }, new[] { Prop(sNewBack, "X Position"), Prop(sNewBack, "Width") });
+            }
         }
 
         [Fact]

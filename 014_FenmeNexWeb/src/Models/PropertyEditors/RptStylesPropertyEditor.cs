@@ -48,7 +48,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
 
                 string sErrMsg = "";
                 ModelReport mr = new ModelReport();
-                mr.sPathname = SelectedTable;
+                mr.sPathname = Uri.UnescapeDataString(SelectedTable).Replace("+", " ");   // the property grid sends the pathname escaped
                 bool bReportBuildWorked = mr.Build(out sErrMsg);
                 if ((bReportBuildWorked == true) && (mr.RptReport != null))
                 {
