@@ -329,6 +329,9 @@ namespace st
                     // The grid is made visible only here. The Shown handler hides it until the
                     // first build completes.
                     DataGridView1.Visible = true;
+                    // Mono lays out no hidden control and may keep the size it had then as its
+                    // anchoring: the grid takes the view's right and bottom edges as anchored.
+                    DataGridView1.Size = new Size(ClientSize.Width - DataGridView1.Left, ClientSize.Height - DataGridView1.Top);
                 }
                 catch (Exception Exception){ System.Windows.Forms.MessageBox.Show(Exception.Message + "\r\n\r\n" + Exception.StackTrace); }
 

@@ -1080,10 +1080,16 @@ namespace st
 				e.Graphics.FillRectangle(oBkBrush, e.ClipRectangle);
 
 				// 1e. Save the scroll state.
-				int nScrollV = Globals.GetScrollPos(PrintPreviewControl.Handle, 1); // SB_VERT
-				// The page rectangles are laid out in full-content coordinates. Subtracting the
-				// current scroll positions later turns them into visible client positions.
-				int nScrollH = Globals.GetScrollPos(PrintPreviewControl.Handle, 0); // SB_HORZ
+				int nScrollV = 0, nScrollH = 0;
+				try
+				{
+					nScrollV = Globals.GetScrollPos(PrintPreviewControl.Handle, 1); // SB_VERT
+					// The page rectangles are laid out in full-content coordinates. Subtracting the
+					// current scroll positions later turns them into visible client positions.
+					nScrollH = Globals.GetScrollPos(PrintPreviewControl.Handle, 0); // SB_HORZ
+				}
+				catch(EntryPointNotFoundException)
+				{ }	// Mono's user32 has no GetScrollPos: the pages are drawn unscrolled
 
 				// 1f. Compute some helper values.
 				int nPageGapWidth = PhysicalToPixels(nSep, ptDpi.X);

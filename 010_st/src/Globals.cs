@@ -1434,8 +1434,16 @@ namespace st
         {
 			string sSubKey = Globals.RK_SCROLL + "\\" + sAppInstance + "\\" + sRegName;
 
-			int vScrollPos = Globals.GetScrollPos(Ctrl.Handle, SB_VERT);
-			int hScrollPos = Globals.GetScrollPos(Ctrl.Handle, SB_HORZ);
+			int vScrollPos, hScrollPos;
+			try
+			 {
+				vScrollPos = Globals.GetScrollPos(Ctrl.Handle, SB_VERT);
+				hScrollPos = Globals.GetScrollPos(Ctrl.Handle, SB_HORZ);
+			 }
+			catch(EntryPointNotFoundException)
+			 {
+				return;	// Mono's user32 has no GetScrollPos: there is no position to save
+			 }
 
 			Globals.SetRegKey(sSubKey, "Vertical", vScrollPos);
 			Globals.SetRegKey(sSubKey, "Horizontal", hScrollPos);
