@@ -10,6 +10,7 @@ using cysafen;
 using radata;
 using st;
 using wipdata;
+using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
 
 namespace Tests
@@ -535,6 +536,67 @@ namespace Tests
 			Timelog.Update();
 			Timelog.StopTimer();
 			return sTimelogId;
+		}
+
+		// Form1's dock panel with its theme, shown, and a record grid docked in it as Form1's
+		// Add*GridViewToDock docks one (after the licence gate).
+		private DockPanel NewDockPanel(Form Main)
+		{
+			DockPanel Dock = new DockPanel { Dock = DockStyle.Fill, DocumentStyle = DocumentStyle.DockingWindow, Theme = new VS2015BlueTheme() };
+			Main.Controls.Add(Dock);
+			Main.Show();
+			return Dock;
+		}
+
+		private FormRecordsetGridView DockGrid(DockPanel Dock, BaseDataSet Recordset)
+		{
+			FormRecordsetGridView View = new FormRecordsetGridView(MainForm) { Recordset = Recordset, DisplayOptions = new RecordsetGridDisplayOptions(Db.Gv) };
+			View.sContentDescription = "Test" + Guid.NewGuid().ToString("N");
+			View.Show(Dock, DockState.Document);
+			return View;
+		}
+
+		[Fact]
+		public void GridDockedWhileTheWindowGrowsFillsItsPane()
+		{
+			using (Form Main = new Form { Size = new Size(300, 200) })
+			{
+				DockPanel Dock = NewDockPanel(Main);
+				DateTime Since = DateTime.Now;
+				FormRecordsetGridView Users = DockGrid(Dock, new UserSet(Db.Gv));
+				// the window grows and a second grid docks before the first one's build ends (as at start)
+				Main.Size = new Size(1600, 900);
+				DockGrid(Dock, new CategorySet(Db.Gv));
+				Users.Activate();
+				WaitForRebuild(Users, Since);
+				Application.DoEvents();
+				Assert.Equal(Users.ClientSize.Width, Grid(Users).Right);
+				Assert.Equal(Users.ClientSize.Height, Grid(Users).Bottom);
+			}
+		}
+
+		[Fact]
+		public void TabClickMakesItsViewTheActiveOne()
+		{
+			using (Form Main = new Form { Size = new Size(1600, 900) })
+			{
+				DockPanel Dock = NewDockPanel(Main);
+				// Form1's dock panel and its handler of the panel's active document
+				typeof(Form1).GetField("dockPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, Dock);
+				Dock.ActiveDocumentChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), MainForm, "dockPanel_ActiveDocumentChanged");
+				FormRecordsetGridView Users = DockGrid(Dock, new UserSet(Db.Gv));
+				DockGrid(Dock, new CategorySet(Db.Gv));
+				Application.DoEvents();
+				// a click on the pane strip's first tab, Users
+				DockPaneStripBase Strip = Users.Pane.Controls.OfType<DockPaneStripBase>().Single();
+				MouseEventArgs Click = new MouseEventArgs(MouseButtons.Left, 1, 8, Strip.Height / 2, 0);
+				foreach (string sEvent in new[] { "OnMouseDown", "OnMouseUp" })
+					typeof(Control).GetMethod(sEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Strip, new object[] { Click });
+				Application.DoEvents();
+				Assert.Same(Users, Users.Pane.ActiveContent);
+				Assert.Same(Users, Dock.ActiveDocument);
+				Assert.Same(Users, MainForm.ActiveDockContent);
+			}
 		}
 
 		private void AddCategory(string sName)

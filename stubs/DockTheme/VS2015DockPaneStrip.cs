@@ -1,6 +1,7 @@
 // Stand-in for the DockPanelSuite VS2015 theme package: the strip of tabs of a dock pane. A plain
 // drawing: one tab a content with its text, the active one highlighted. A click selects a tab (the
-// library's DockPaneStripBase does the selecting from HitTest), the x of a document tab closes it.
+// library's DockPaneStripBase does the selecting from HitTest) and activates its content, the x of a
+// document tab closes it.
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -72,6 +73,19 @@ namespace WeifenLuo.WinFormsUI.ThemeVS2015
 
 		private static Rectangle CloseBox(Rectangle tab) =>
 			new Rectangle(tab.Right - CloseSize - 4, tab.Y + (tab.Height - CloseSize) / 2, CloseSize, CloseSize);
+
+		// The library's strip shows a clicked tab's content; its pane activates the content on the
+		// click's WM_MOUSEACTIVATE, which Mono does not send, and under Mono the dock panel works out
+		// its active document again only when its layout resumes.
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			DockPane.DockPanel.SuspendLayout(true);
+			base.OnMouseDown(e);
+			int index = HitTest(e.Location);
+			if (e.Button == MouseButtons.Left && index >= 0 && !(IsDocument && CloseBox(Tabs[index].Rectangle ?? Rectangle.Empty).Contains(e.Location)))
+				Tabs[index].Content.DockHandler.Activate();
+			DockPane.DockPanel.ResumeLayout(true, true);
+		}
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
