@@ -119,6 +119,19 @@ namespace Tests
             Assert.True(Base.CheckDatabaseTableExists("Tasks", out sExists));
         }
 
+        // bc.exe asks the database for 23.05, the highest version any part of the code asks for.
+        [Fact]
+        public void UpgradedDatabasePassesTheHighestVersionCheck()
+        {
+            GlobalVars Gv = new GlobalVars();
+            Gv.UserLogin = new UserLogin(Gv);
+            Connect(Gv, CreateSqlDsn(Gv, "Versions"));
+
+            string sMsg = "";
+            Assert.Equal(23.05, new VersionSet(Gv).GetLatestVersion());
+            Assert.True(new VersionSet(Gv).CheckLatestVersionGreaterThan(23.05, ref sMsg), sMsg);
+        }
+
         [Fact]
         public void RecordsWrittenThroughTheSetsReadBackWithTheirTypes()
         {

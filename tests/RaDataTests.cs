@@ -103,5 +103,23 @@ namespace Tests
             Assert.Equal(Monday.AddDays(2), (DateTime)Assert.Single(T.Rows.Cast<DataRow>())["Finish"]);
             Assert.Equal(new[] { "cy" }, T.Rows.Cast<DataRow>().Select(r => r["UserName"].ToString()));
         }
+
+        // ra's save pass (QueryAndWriteResultsThread): bob's days of week 1 are stored, and a second
+        // pass finds each day's row (ResAllocationSet.QueryByValues) and updates it.
+        [Fact]
+        public void SavedAllocationsAreUpdatedNotDuplicated()
+        {
+            RaData Ra = new RaData(Db.Gv)
+            {
+                nShowUsers = RaData.SHOWUSERS.USERLIST, sSelectedUserId = UserIds["bob"], SelectedProjectIds = new System.Collections.ArrayList(),
+                QueryStart = Monday, QueryEnd = Monday.AddDays(7), nTimePeriod = RaData.TIMEPERIOD.DAY, nViewType = RaData.VIEWTYPE.RESALLOCBAR,
+            };
+            Ra.Query();
+            Ra.WriteQueryResultsToDb();
+            Ra.WriteQueryResultsToDb();
+            ResAllocationSet Saved = new ResAllocationSet(Db.Gv);
+            Assert.Equal(1, Saved.QueryByValues(Monday.AddDays(2), Monday.AddDays(3), UserIds["bob"], "", 0));
+            Assert.Equal(8.0, Convert.ToDouble(Saved.Tables["ResAllocation"].Rows[0]["NominalValue"]));
+        }
     }
 }

@@ -771,7 +771,7 @@ public class ResAllocationSet: BaseDataSet
             sFilter+=" AND ";
          }
          string sPeriodStart=Globals.BuildSQLQueryDateString(GlobalVars, PeriodStart, true);
-         string sSegment="PeriodStart = '" + sPeriodStart + "'";
+         string sSegment="PeriodStart = " + sPeriodStart;
          sFilter+=sSegment;
       }
       if (PeriodEnd.Year > 1970) {
@@ -779,7 +779,7 @@ public class ResAllocationSet: BaseDataSet
             sFilter+=" AND ";
          }
          string sPeriodEnd=Globals.BuildSQLQueryDateString(GlobalVars, PeriodEnd, true);
-         string sSegment="PeriodEnd = '" + sPeriodEnd + "'";
+         string sSegment="PeriodEnd = " + sPeriodEnd;
          sFilter+=sSegment;
       }
       //value type constraint
