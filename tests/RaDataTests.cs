@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using cysafen;
 using radata;
 using Xunit;
@@ -121,5 +123,65 @@ namespace Tests
             Assert.Equal(1, Saved.QueryByValues(Monday.AddDays(2), Monday.AddDays(3), UserIds["bob"], "", 0));
             Assert.Equal(8.0, Convert.ToDouble(Saved.Tables["ResAllocation"].Rows[0]["NominalValue"]));
         }
+    }
+    // ra.exe's chart: a bar double-clicked opens the Project Tasks dialog (EditProjectTasksForm), a task
+    // double-clicked there opens its editor; the Duration edited there shows in the chart when the dialog closes.
+    public class RaChartTests : IDisposable
+    {
+        readonly TestDatabase Db = new TestDatabase();
+
+        public void Dispose() { Db.Dispose(); }
+
+        [Fact]
+        public void TaskEditedFromTheProjectTasksDialogRebuildsTheChart()
+        {
+            // ann's 20 h "Design" from next Monday, within the chart's first month
+            RaDataTests.Seed(Db.Gv, DateTime.Today.AddDays(7 - ((int)DateTime.Today.DayOfWeek + 6) % 7));
+            Type Program = typeof(ra.Form1).Assembly.GetType("ra.Program");
+            Program.GetField("GlobalVars").SetValue(null, Db.Gv);
+            ((DatabaseConnection)Program.GetField("DatabaseConnection").GetValue(null)).sSQLConnect = Db.Gv.sSQLConnect;
+            using (ra.Form1 Ra = new ra.Form1())
+            using (Timer Answerer = new Timer { Interval = 200 })
+            {
+                var Chart = (System.Windows.Forms.DataVisualization.Charting.Chart)typeof(ra.Form1).GetField("Chart1", Flags).GetValue(Ra);
+                Func<double> Hours = () => Chart.DataSource == null ? 0 : ((DataTable)Chart.DataSource).Rows.Cast<DataRow>().Sum(r => Globals.StringToDouble(r[Chart.Series[0].YValueMembers].ToString()));
+                Ra.Show();	// Form1_Shown sets up the controls and starts the first rebuild
+                for (DateTime Until = DateTime.Now.AddSeconds(30); Hours() == 0 && DateTime.Now < Until; ) Application.DoEvents();
+                Assert.Equal(20.0, Hours());
+                Chart.Refresh();
+                System.Drawing.Point Bar = Enumerable.Range(0, Chart.Width * Chart.Height / 9).Select(n => new System.Drawing.Point(n * 3 % Chart.Width, n * 3 / Chart.Width * 3))
+                    .First(p => Chart.HitTest(p.X, p.Y, true).PointIndex >= 0 && Chart.Series[0].Points[Chart.HitTest(p.X, p.Y, true).PointIndex].Tag is System.Collections.ArrayList);
+
+                bool bEdited = false;
+                Answerer.Tick += (s, e) =>
+                {
+                    Form Dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (Dialog is ra.EditProjectTasksForm && !bEdited)
+                    {
+                        bEdited = true;
+                        // run from the dialog's message loop, not inside this tick (a busy timer does not tick again)
+                        Dialog.BeginInvoke((Action)(() => typeof(ra.EditProjectTasksForm).GetMethod("DataGridView1_CellDoubleClick", Flags).Invoke(Dialog, new object[] { null, new DataGridViewCellEventArgs(0, 0) })));
+                    }
+                    else if (Dialog is ra.EditProjectTasksForm)
+                        Dialog.Close();
+                    else if (Dialog is st.FormRecordSetEditor)
+                    {
+                        // what the grid's edit box does with the typed text
+                        PropertyGrid Grid = Dialog.Controls.OfType<PropertyGrid>().First();
+                        GridItem Root = Grid.SelectedGridItem;
+                        while (Root.Parent != null) Root = Root.Parent;
+                        GridItem Duration = Root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(g => g.Label == "Duration");
+                        Duration.GetType().GetMethod("SetValue", new[] { typeof(object), typeof(string).MakeByRefType() }).Invoke(Duration, new object[] { "40", null });
+                        ((Form)Dialog).AcceptButton.PerformClick();
+                    }
+                };
+                Answerer.Start();
+                typeof(ra.Form1).GetMethod("Chart1_MouseDoubleClick", Flags).Invoke(Ra, new object[] { Chart, new MouseEventArgs(MouseButtons.Left, 2, Bar.X, Bar.Y, 0) });
+                Assert.True(bEdited);
+                Assert.Equal(40.0, Hours());
+            }
+        }
+
+        const BindingFlags Flags = BindingFlags.NonPublic | BindingFlags.Instance;
     }
 }

@@ -132,6 +132,8 @@ namespace ra
             if (PTS.QueryById(sGuid) == 1)
             {
                 FormRecordSetEditor f = new FormRecordSetEditor(PTS);
+                // An edited value is saved at once; bChanged tells the caller to rebuild its chart.
+                foreach (Control c in f.Controls) if (c is PropertyGrid) ((PropertyGrid)c).PropertyValueChanged += delegate { bChanged = true; };
                 f.ShowDialog();
 
                 // Rebuilt after the editor closes so edited values appear, whether or not anything
