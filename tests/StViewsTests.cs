@@ -562,4 +562,22 @@ namespace Tests
 			return Task;
 		}
 	}
+	// The stock skins that SkinNames lists ship in the Skins folder beside st.exe (010_st/Skins, copied
+	// by st.csproj), and Skins loads each with its colours, as the VIEW tab's Skins picker does.
+	public class StSkinsTests
+	{
+		[Fact]
+		public void EveryStockSkinShipsAndLoads()
+		{
+			string sDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Skins");
+			foreach (SkinNameEntry Entry in SkinNames.Entries)
+			{
+				string sFile = System.IO.Path.Combine(sDir, Entry.Id + ".css");
+				Assert.True(System.IO.File.Exists(sFile), sFile);
+				Skin Loaded = Skins.LoadSkin(sFile);
+				Assert.Equal(Entry.Id, Loaded.Name);
+				Assert.True(CssValueParser.TryParseColor(Loaded.StyleSheet.GetCustomProperty("--st-bg-body"), out Color Body), Entry.Id);
+			}
+		}
+	}
 }
