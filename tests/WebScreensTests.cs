@@ -260,6 +260,36 @@ namespace Tests
         }
 
         [Fact]
+        public void ChangedPasswordIsNeededAtTheNextLoginAndAUserWithoutTheAiRightIsDenied()
+        {
+            // a user who may log in and change the password, without Access to AI, signed in on a client of its own
+            string sUser = Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=USERSGRID&ObjectTable=Users&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            W.SetProperty("USERSGRID", "Users", sUser, "User_Property", "rowan");
+            W.SetProperty("USERSGRID", "Users", sUser, "Login_Property", "True");
+            W.SetProperty("USERSGRID", "Users", sUser, "Rights_Property", "CSV_VALUE:10,11");
+            var Rowan = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+            Func<string, string> Get = sPath => Rowan.GetStringAsync(W.Base + sPath).Result;
+            Func<string, string> Login = sPassword => Get("Home/AjaxValidateUser?sSaveUserLogin=true&sProgramStartup=true&sUsername=rowan&sPassword=" + WebHost.Q(sPassword));
+            Assert.Contains("\"success\":true", Login(""));
+            Assert.Contains("\"HasRight\":false", Get("Home/AjaxLoggedInUserHasRight?UserRight=UR_AI_ACCESS"));
+            Assert.Contains("The old password does not match", Get("Home/AjaxChangeUserPassword?UserId=" + sUser + "&OldPassword=x&NewPassword=" + WebHost.Q("N3w!pass99")));
+            Assert.Contains("\"success\":true", Get("Home/AjaxChangeUserPassword?UserId=" + sUser + "&OldPassword=&NewPassword=" + WebHost.Q("N3w!pass99")));
+            Assert.Contains("\"success\":false", Login(""));
+            Assert.Contains("\"success\":true", Login("N3w!pass99"));
+            Assert.Contains("Version: ", Get("Home/AjaxGetFenmeNexAboutMessage"));
+        }
+
+        [Fact]
+        public void ZapierKeyIsMadeShownAsPresentThenRevoked()
+        {
+            string sKey = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxGenerateZapierApiKey"))["ApiKey"].ToString();
+            Assert.Contains("\"success\":true", W.Post("Home/AjaxSetZapierTraceLevel", "nTraceLevel", "1"));
+            Assert.Contains("\"hasactivekey\":true,\"keyprefix\":\"" + sKey.Substring(0, 8) + "\",\"tracelevel\":1", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+            Assert.Contains("\"Success\":true", W.Post("Home/AjaxRevokeZapierApiKey"));
+            Assert.Contains("\"hasactivekey\":false", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+        }
+
+        [Fact]
         public void AiChatQuestionIsAnsweredThroughTheChatModel()
         {
             using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
