@@ -18,6 +18,7 @@ namespace Tests
     {
         public readonly string Temp = Path.Combine(Path.GetTempPath(), "fenmenex-webscreens-" + Guid.NewGuid().ToString("N"));
         public readonly string Base;
+        public readonly int GoogleSignInPort = WebTests.FreePort();
         public readonly HttpClient Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) };
         readonly Process Host;
 
@@ -38,6 +39,7 @@ namespace Tests
             Psi.EnvironmentVariables["RUN"] = Path.Combine(Temp, "run");
             Psi.EnvironmentVariables["PORT"] = nPort.ToString();
             Psi.EnvironmentVariables["FCGI_PORT"] = nFcgiPort.ToString();
+            Psi.EnvironmentVariables["FENMENEX_GOOGLE_SIGNIN_URL"] = "http://127.0.0.1:" + GoogleSignInPort + "/";
             Host = Process.Start(Psi);
             Base = "http://127.0.0.1:" + nPort + "/";
 
@@ -287,6 +289,29 @@ namespace Tests
             Assert.Contains("\"hasactivekey\":true,\"keyprefix\":\"" + sKey.Substring(0, 8) + "\",\"tracelevel\":1", W.Get("Home/AjaxGetZapierApiKeyStatus"));
             Assert.Contains("\"Success\":true", W.Post("Home/AjaxRevokeZapierApiKey"));
             Assert.Contains("\"hasactivekey\":false", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+        }
+
+        [Fact]
+        public void GoogleSheetsSignInThroughTheSignInServiceConnectsTheAccountThenSignsOut()
+        {
+            using (Process SignIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(WebTests.RepoRoot(), "bin", "GoogleSignIn.exe") + "\" " + W.GoogleSignInPort) { UseShellExecute = false }))
+            {
+                try
+                {
+                    W.Get("Home/AjaxSaveGoogleIntegrationSettings?nAuthType=2&sSaClientEmail=&sSaPrivateKey=&sSaProjectId=&sOAuthClientId=web-client&sOAuthClientSecret=s3cret");
+                    string sAuthUrl = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxBeginGoogleOAuth"))["sAuthUrl"].ToString();
+                    Assert.StartsWith("http://127.0.0.1:" + W.GoogleSignInPort + "/auth", sAuthUrl);
+                    // the pop-up: the sign-in service approves and sends it back to GoogleOAuthCallback, which keeps the user's tokens
+                    string sPopup = null;
+                    for (int i = 0; i < 30 && sPopup == null; i++)
+                        try { sPopup = W.Client.GetStringAsync(sAuthUrl).Result; } catch (AggregateException) { Thread.Sleep(500); }
+                    Assert.Contains("OnGoogleOAuthComplete(true)", sPopup);
+                    Assert.Contains("\"bConnected\":true", W.Get("Home/AjaxGetGoogleAccountStatus"));
+                    W.Get("Home/AjaxClearGoogleTokens");
+                    Assert.Contains("\"bConnected\":false", W.Get("Home/AjaxGetGoogleAccountStatus"));
+                }
+                finally { SignIn.Kill(); }
+            }
         }
 
         [Fact]

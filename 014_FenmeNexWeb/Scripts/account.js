@@ -69,3 +69,19 @@ function CheckForUpdates() {
     Show('about_updatestatus', 'Checking...');
     return GetJson('AjaxCheckForUpdates', {}).then(function (r) { Show('about_updatestatus', r.success ? r.title.split("\n").slice(0, 2).join("\n") + '\n\n' + r.body : r.result); });
 }
+
+// Google Sheets screen (ShowGoogleSheets): the user's own Google account, signed in through the sign-in app's pop-up
+function GoogleAccountStatus() {
+    return GetJson('AjaxGetGoogleAccountStatus', {}).then(function (r) { Show('gs_account', !r.success ? r.message : r.bConnected ? 'connected' : 'not connected'); });
+}
+function GoogleSignIn() {
+    return GetJson('AjaxBeginGoogleOAuth', {}).then(function (r) {
+        if (!r.success) { Show('gs_status', r.message); return; }
+        window.open(r.sAuthUrl, 'googlesignin', 'width=500,height=600');
+    });
+}
+// GoogleOAuthCallback's page calls this in its opener, then closes
+function OnGoogleOAuthComplete() { return GoogleAccountStatus(); }
+function GoogleSignOut() {
+    return GetJson('AjaxClearGoogleTokens', {}).then(function (r) { Show('gs_status', r.success ? 'Signed out' : r.message); return GoogleAccountStatus(); });
+}

@@ -371,16 +371,19 @@ function ShowGoogleSheets() {
     return GetJson('AjaxGetGoogleIntegrationSettings', {}).then(function (s) {
         document.getElementById('filterpanel').innerHTML = '<div class="googlesheets"><h3>Google Sheets</h3>'
             + '<label>Service account e-mail <input id="gs_email" value="' + (s.sSaClientEmail || '') + '"></label><br><label>Project id <input id="gs_project" value="' + (s.sSaProjectId || '') + '"></label><br>'
-            + '<label>Private key <textarea id="gs_key" rows="2"></textarea></label><br><button id="gs_save" onclick="GoogleSave()">Save settings</button>'
+            + '<label>Private key <textarea id="gs_key" rows="2"></textarea></label><br><label>Sign-in app client id <input id="gs_clientid" value="' + (s.sOAuthClientId || '') + '"></label><br>'
+            + '<label>Client secret <input id="gs_secret" type="password"></label><br><button id="gs_save" onclick="GoogleSave()">Save settings</button>'
+            + '<br>Google account: <span id="gs_account"></span> <button id="gs_signin" onclick="GoogleSignIn()">Sign in</button><button id="gs_signout" onclick="GoogleSignOut()">Sign out</button>'
             + '<br><button id="gs_export" onclick="GoogleExport()">Export the content shown</button>'
             + '<br><label>Spreadsheet URL <input id="gs_url" size="40"></label><button id="gs_tabs" onclick="GoogleTabs()">Tabs</button><select id="gs_tab"></select>'
             + '<select id="gs_type"><option value="cysafen.ProjectSet">Projects</option><option value="cysafen.ClientSet">Clients</option><option value="cysafen.ProjectTaskSet">Project tasks</option></select><button id="gs_import" onclick="GoogleImport()">Import</button><div id="gs_status"></div></div>';
-        window.GoogleSettings = s;
+        window.GoogleSettings = s; GoogleAccountStatus();
     });
 }
 function GoogleSave() {
-    return GetJson('AjaxSaveGoogleIntegrationSettings', { nAuthType: 1, sSaClientEmail: document.getElementById('gs_email').value, sSaPrivateKey: document.getElementById('gs_key').value,
-        sSaProjectId: document.getElementById('gs_project').value, sOAuthClientId: '', sOAuthClientSecret: '' }).then(function (r) { Show('gs_status', r.success ? 'Saved' : 'Not saved: ' + (r.message || '')); });
+    var email = document.getElementById('gs_email').value, id = document.getElementById('gs_clientid').value;
+    return GetJson('AjaxSaveGoogleIntegrationSettings', { nAuthType: (email || !id ? 1 : 0) + (id ? 2 : 0), sSaClientEmail: email, sSaPrivateKey: document.getElementById('gs_key').value,
+        sSaProjectId: document.getElementById('gs_project').value, sOAuthClientId: id, sOAuthClientSecret: document.getElementById('gs_secret').value }).then(function (r) { Show('gs_status', r.success ? 'Saved' : 'Not saved: ' + (r.message || '')); });
 }
 function GoogleExport() {
     return GetJson('AjaxExportContentToGoogleSheets', { ContentType: CurrentContentType, ContentTitle: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
