@@ -315,6 +315,47 @@ namespace Tests
         }
 
         [Fact]
+        public void BarcodeRequiredScanIsCheckedAScanInProgressIsCancelledAndTapToStartStartsATimer()
+        {
+            W.NewProject("Mill");
+            W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
+            // a required scan (numbers only), asked when a timer starts
+            string sReq = Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=BARCODEREQGRID&ObjectTable=BarcodeReq&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "Name", "Batch");
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "AllowLetters_Property", "False");
+            // the scan box's scan with its required scans answered (the page's ScanBarcode/BarcodeAsk)
+            Func<string, string, Newtonsoft.Json.Linq.JObject> Begin = (sText, sAnswer) =>
+            {
+                var Bc = Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxProcessBarcodeScanBegin?BarcodeText=" + sText))["BcDataJsonString"].ToString());
+                foreach (var Prompt in Bc["Prompts"]) Prompt["sValue"] = sAnswer;
+                return Bc;
+            };
+            Func<string, string> Scan = sText => Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxProcessBarcodeScanEnd", "BcDataJsonString",
+                new Newtonsoft.Json.Linq.JObject { ["BcData"] = Begin(sText, "1234") }.ToString()))["BcDataJsonString"].ToString())["StatusLabel_Text"].ToString();
+
+            string sPrompt = Begin("admin", "AB12")["Prompts"][0].ToString();
+            Assert.Contains("\"NotScannable\":true", W.Post("Home/AjaxCheckBarcodeRequiredScanConditions", "PromptJsonString", sPrompt));
+            Assert.Contains("does not allow letters", W.Post("Home/AjaxCheckBarcodeRequiredScanRules", "PromptJsonString", sPrompt));
+            Assert.Contains("\"ScanIsOK\":true", W.Post("Home/AjaxCheckBarcodeRequiredScanRules", "PromptJsonString", sPrompt.Replace("AB12", "1234")));
+            // the scan in progress cancelled: no timer
+            Assert.Contains("Waiting for scan", W.Get("Home/AjaxBarcodeCancel"));
+            Assert.Contains("A timer is not running", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxBarcodeClear"));
+
+            // tap to start: each button lists its choices, a choice is scanned by its name
+            Func<string, string, string> Choices = (sType, sTable) => W.Get("Home/AjaxTapToStartItemChooserHtml?ItemPropertyType=cysafen.TreeListItem&OnClickFunction=OnClickTapToStartChoice&ItemObjectType=" + sType + "&ItemDbTable=" + sTable);
+            Assert.Contains("admin", Choices("cysafen.UserSet", "Users"));
+            Scan("admin");
+            Assert.Contains("Mill", Choices("cysafen.ProjectSet", "Projects"));
+            Scan("Mill");
+            Assert.Contains("Design", Choices("cysafen.ProjectTaskSet", "ProjectTasks"));
+            Assert.Contains("Mill, Design, 1234", Scan("Design"));
+            Assert.Contains("Mill", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+            W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "Active_Property", "False");
+        }
+
+        [Fact]
         public void AiChatQuestionIsAnsweredThroughTheChatModel()
         {
             using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))

@@ -85,3 +85,84 @@ function OnGoogleOAuthComplete() { return GoogleAccountStatus(); }
 function GoogleSignOut() {
     return GetJson('AjaxClearGoogleTokens', {}).then(function (r) { Show('gs_status', r.success ? 'Signed out' : r.message); return GoogleAccountStatus(); });
 }
+
+// Barcode station (Views/Home/BarcodesPartialView.cshtml): the scan's required scans, cancel and clear, tap to start,
+// the screen's menu (right click) and the scan defaults
+var BarcodePending = null;   // the scan whose required scan n is asked: { bc, n }
+// asks the scan's prompts from n on (a prompt whose conditions the task does not meet is skipped), then ends the scan
+function BarcodeAsk(bc, n) {
+    var p = (bc.Prompts || [])[n];
+    BarcodePending = null;
+    if (!p) return Post('AjaxProcessBarcodeScanEnd', { BcDataJsonString: JSON.stringify({ BcData: bc }) }).then(function (r) { Show('barcodeprompt', ''); return r; });
+    if (!p.bCollectValue) { Show('barcodeprompt', p.sTitle + ': ' + p.sPrompt); p.sValue = ''; return BarcodeAsk(bc, n + 1); }
+    return Post('AjaxCheckBarcodeRequiredScanConditions', { PromptJsonString: JSON.stringify(p) }).then(function (r) {
+        if (!r.Success) throw r.Error;
+        if (!r.NotScannable) { p.sValue = ''; return BarcodeAsk(bc, n + 1); }
+        BarcodePending = { bc: bc, n: n };
+        Show('barcodeprompt', p.sTitle + ': ' + p.sPrompt);
+    });
+}
+// a required scan's answer, checked against its rules; a failed rule asks it again
+function BarcodeAnswer(text) {
+    var bc = BarcodePending.bc, n = BarcodePending.n, p = bc.Prompts[n];
+    p.sValue = text;
+    return Post('AjaxCheckBarcodeRequiredScanRules', { PromptJsonString: JSON.stringify(p) }).then(function (r) {
+        if (!r.Success) throw r.Error;
+        if (!r.ScanIsOK) { Show('barcodeprompt', r.BarcodeFailedValue); return; }
+        return BarcodeAsk(bc, n + 1);
+    });
+}
+// Cancel (the scan in progress is cancelled, as a CANCEL scan) and Clear
+function BarcodeCmd(action) {
+    BarcodePending = null; Show('barcodeprompt', '');
+    return GetJson(action, {}).then(function (r) { Show('barcodestatus', r.Success ? JSON.parse(r.BcDataJsonString).StatusLabel_Text : r.Error); });
+}
+// tap to start: a button lists its choices; a choice is scanned by its name
+function OnClickTapToStartItem(e) {
+    var b = e.currentTarget;
+    return GetJson('AjaxTapToStartItemChooserHtml', { ItemObjectType: b.getAttribute('data-object-type'), ItemPropertyType: b.getAttribute('data-property-type'), ItemDbTable: b.getAttribute('data-dbtable'),
+        ItemText: b.getAttribute('data-text'), ItemValue: b.getAttribute('data-value'), ItemValueId: b.getAttribute('data-valueid'), OnClickFunction: 'OnClickTapToStartChoice' }).then(function (r) {
+        document.getElementById('taptostartchoices').innerHTML = r.success ? (r.Html || 'Nothing to choose') : r.Msg;
+    });
+}
+function OnClickTapToStartChoice(value) {
+    var li = document.querySelector('#taptostartchoices li[data-value="' + value + '"]');
+    document.getElementById('barcodetext').value = li.querySelector('span').textContent.trim();
+    document.getElementById('taptostartchoices').innerHTML = '';
+    return ScanBarcode().then(function () {   // the buttons show the new choice; the scan's status and prompt stay
+        var s = document.getElementById('barcodestatus').textContent, q = document.getElementById('barcodeprompt').textContent;
+        return LoadGrid().then(function () { Show('barcodestatus', s); Show('barcodeprompt', q); });
+    });
+}
+// the screen's menu: text size, the barcode grids, defaults, tap to start (kept in the cookie the server reads)
+var BarcodeMenuCmds = { ShowBarcodeRequiredScansGridView: 'BARCODEREQGRID', ShowBarcodeMacrosGridView: 'BARCODEMACROSGRID', ShowBarcodeRulesGridView: 'BARCODERULESGRID' };
+document.addEventListener('contextmenu', function (e) {
+    var d = e.target.closest ? e.target.closest('.barcodescan') : null; if (!d) return;
+    e.preventDefault();
+    GetJson('AjaxGetBarcodeContextMenu', {}).then(function (r) {
+        var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
+        menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
+        menu.innerHTML = '';
+        JSON.parse(r.ContextMenuJsonString || '[]').forEach(function (m) {
+            var cmd = m.MenuCmd && m.MenuCmd.PerformMenuAction; if (m.text === '-' || !cmd) return;
+            var li = menu.appendChild(Object.assign(document.createElement('div'), { className: 'menuitem', textContent: m.text }));
+            li.onclick = function () { menu.remove(); BarcodeMenuCmd(cmd, d); };
+        });
+    });
+});
+function BarcodeMenuCmd(cmd, d) {
+    if (cmd === 'LargerText' || cmd === 'SmallerText') { d.style.fontSize = (parseFloat(getComputedStyle(d).fontSize) * (cmd === 'LargerText' ? 1.25 : 0.8)) + 'px'; return; }
+    if (BarcodeMenuCmds[cmd]) return LoadContent(BarcodeMenuCmds[cmd]);
+    if (cmd === 'ShowTapToStartView') { document.cookie = 'ST-ShowTapToStart=' + (d.querySelector('.taptostart').style.display === 'none') + '; path=/'; return LoadContent('BARCODESCAN'); }
+    if (cmd === 'BarcodeDefaults') {
+        var f = ['sDefaultUserId', 'sDefaultProjectId', 'sDefaultTaskId', 'sDefaultTaskName', 'sDefaultCategoryId', 'sDefaultText1', 'sDefaultText2', 'sDefaultText3', 'sDefaultLocation', 'sDefaultDevice'];
+        document.getElementById('barcodedefaults').innerHTML = '<h4>Barcode Defaults</h4>' + f.map(function (k) { return '<label>' + k.substr(8) + ' <input data-key="' + k + '"></label><br>'; }).join('')
+            + '<button id="bc_defaultssave" onclick="SaveBarcodeDefaults()">Save</button>';
+        return;
+    }
+    Show('barcodestatus', 'Not on this page: ' + cmd);
+}
+function SaveBarcodeDefaults() {
+    var a = {}; Array.prototype.forEach.call(document.querySelectorAll('#barcodedefaults input'), function (i) { a[i.getAttribute('data-key')] = i.value; });
+    return GetJson('AjaxSetBarcodeDefaults', a).then(function (r) { Show('barcodestatus', r.Success ? 'Defaults saved. ' + (r.BcDataJsonString.StatusLabel_Text || '') : r.Error); });
+}

@@ -254,13 +254,14 @@ function RunReport(pathname) {
     return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: 'REPORTVIEW', ValueString: pathname, FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
-// barcode scan: begin, then end with what begin gave back (no prompts asked here)
+// barcode scan: begin, then the required scans it asks for (BarcodeAsk, account.js; each answered in the scan box), then end
 function ScanBarcode() {
     var inp = document.getElementById('barcodetext'), text = inp.value; inp.value = '';
-    return GetJson('AjaxProcessBarcodeScanBegin', { BarcodeText: text }).then(function (r) {
+    return (BarcodePending ? BarcodeAnswer(text) : GetJson('AjaxProcessBarcodeScanBegin', { BarcodeText: text }).then(function (r) {
         if (!r.success) throw r.message;
-        return Post('AjaxProcessBarcodeScanEnd', { BcDataJsonString: r.BcDataJsonString });
-    }).then(function (r) {
+        return BarcodeAsk(JSON.parse(r.BcDataJsonString), 0);
+    })).then(function (r) {
+        if (!r) return;   // a required scan is asked
         if (!r.success) throw r.message;
         var bc = JSON.parse(r.BcDataJsonString);
         Show('barcodestatus', bc.StatusLabel_Text || '');

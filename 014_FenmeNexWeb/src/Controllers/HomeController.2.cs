@@ -378,6 +378,7 @@ namespace FenmeNex_Web.Controllers
 
                 GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
                 BcData = SessionData.GetBcDataFromSession();
+                BcData.GlobalVars = oGlobalVars;
 
                 ModelBarcodeScan oModelBarcodeScan = new ModelBarcodeScan();
                 oModelBarcodeScan.HomeController = this;
@@ -466,6 +467,7 @@ namespace FenmeNex_Web.Controllers
 
                 GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
                 BcData = SessionData.GetBcDataFromSession();
+                BcData.GlobalVars = oGlobalVars;
                 string sErrors = "";
 
                 ModelBarcodeScan oModelBarcodeScan = new ModelBarcodeScan();
