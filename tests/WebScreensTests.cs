@@ -110,6 +110,29 @@ namespace Tests
             return Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(sEnd)["BcDataJsonString"].ToString())["StatusLabel_Text"].ToString();
         }
 
+        // The admin's chat model (Llama 3.3 of the default Ollama provider, pointed at the LLM stand-in at sBaseUrl); its id.
+        public string ChatModel(string sBaseUrl)
+        {
+            // the default providers and models, from an AI provider's menu
+            if (RowId("AIGRID", "{}", "Ollama") == null)
+            {
+                string sFirst = Regex.Match(Get("Home/AjaxCreateNewDatabaseRecord?ContentType=AIGRID&ObjectTable=AiProviders&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+                string sCmd = "{\"JSMenuCmd\":{\"text\":\"Add Default AI Providers and Models\",\"TargetRecordset\":{\"tablename\":\"AiProviders\",\"recordid\":\"" + sFirst + "\"},"
+                    + "\"Prompt\":{\"bValueEntered\":true}},\"SelectedDbTableCsvIds\":\"AiProviders\",\"SelectedDbRecordCsvIds\":\"" + sFirst + "\"}";
+                Assert.Contains("\"success\":true", Client.PostAsync(Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+            }
+            string sOllama = RowId("AIGRID", "{}", "Ollama");
+            Assert.Contains("\"Success\":true", SetProperty("AIGRID", "AiProviders", sOllama, "BaseUrl", sBaseUrl));
+
+            // the user's provider and model, as the users' property grid sets them
+            string sUser = RowId("USERSGRID", "{}", "admin");
+            SetProperty("USERSGRID", "Users", sUser, "AiProvider_Property", sOllama);
+            string sGrid = Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=USERSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Users&SelectedRecordId=" + sUser + "&FilterJsonString=%7B%7D");
+            string sModel = Regex.Match(sGrid, "<option value =\"([^\"]+)\"[^>]*>Llama 3\\.3<").Groups[1].Value;
+            SetProperty("USERSGRID", "Users", sUser, "AiModel_Property", sModel);
+            return sModel;
+        }
+
         public void Dispose()
         {
             Process.Start("kill", "-TERM -- -" + Host.Id).WaitForExit();
@@ -360,27 +383,41 @@ namespace Tests
         {
             using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
             {
-                // the default providers and models, from an AI provider's menu
-                string sNew = W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=AIGRID&ObjectTable=AiProviders&FilterJsonString=%7B%7D");
-                string sFirst = Regex.Match(sNew, "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
-                string sCmd = "{\"JSMenuCmd\":{\"text\":\"Add Default AI Providers and Models\",\"TargetRecordset\":{\"tablename\":\"AiProviders\",\"recordid\":\"" + sFirst + "\"},"
-                    + "\"Prompt\":{\"bValueEntered\":true}},\"SelectedDbTableCsvIds\":\"AiProviders\",\"SelectedDbRecordCsvIds\":\"" + sFirst + "\"}";
-                Assert.Contains("\"success\":true", W.Client.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
-                string sOllama = W.RowId("AIGRID", "{}", "Ollama");
-                Assert.Contains("\"Success\":true", W.SetProperty("AIGRID", "AiProviders", sOllama, "BaseUrl", Llm.BaseUrl));
-
-                // the user's provider and model, as the users' property grid sets them
-                string sUser = W.RowId("USERSGRID", "{}", "admin");
-                W.SetProperty("USERSGRID", "Users", sUser, "AiProvider_Property", sOllama);
-                string sGrid = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=USERSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Users&SelectedRecordId=" + sUser + "&FilterJsonString=%7B%7D");
-                string sModel = Regex.Match(sGrid, "<option value =\"([^\"]+)\"[^>]*>Llama 3\\.3<").Groups[1].Value;
-                W.SetProperty("USERSGRID", "Users", sUser, "AiModel_Property", sModel);
+                string sModel = W.ChatModel(Llm.BaseUrl);
                 Assert.Contains(sModel, W.Get("Home/AjaxAiGetSelectedModelId?AiChatSessionId=&SelectedRecordId="));
 
                 Assert.Contains("Llama 3.3", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel));
                 Assert.Contains("\"success\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "How many projects are there?", "ClearMessagesAndBuildFromStart", "false"));
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
                 Assert.Contains("\"participant\":\"AI\",\"text\":\"You asked:", sMessages);
+            }
+        }
+
+        [Fact]
+        public void AiChatOnTheSelectedProjectAnswersAboutItsRecords()
+        {
+            using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
+            {
+                string sModel = W.ChatModel(Llm.BaseUrl), sProject = W.NewProject("Quay");
+                W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel);
+                // the project selected in its grid, analysed once the user agrees
+                string[] Selected = { "AiChatSessionId", "", "PropertyType", "cysafen.BaseDataSet", "ContentType", "AICHAT", "SelectedDataType", "cysafen.BaseDataSet",
+                    "SelectedTable", "Projects", "SelectedRecordId", sProject, "SelectedAiModelSetId", sModel, "AskFirst", "true" };
+                Assert.Contains("Would you like AI to analyze Quay?", W.Post("Home/AjaxAiSelectPropertiesChange", Selected));
+                Selected[Selected.Length - 1] = "false";
+                Assert.Contains("\"success\":true", W.Post("Home/AjaxAiSelectPropertiesChange", Selected));
+                Assert.Contains("\"hasoneselectedrecord\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "Which tasks does Quay have?", "ClearMessagesAndBuildFromStart", "false"));
+                string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
+                Assert.Contains("\\\"name\\\": \\\"Quay\\\"", sMessages);
+                Assert.Contains("You asked: \\\"Which tasks does Quay have?", sMessages);
+                // the projects a query finds
+                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM Projects WHERE Name = 'Quay'"))["recordids"].ToString();
+                Assert.Equal(sProject, sIds);
+                Assert.Contains("Would you like AI to analyze 1 Project?", W.Post("Home/AjaxAiSelectRecordIdsChange", "AiChatSessionId", "", "ContentType", "AICHAT", "SelectedDataType", "cysafen.ProjectSet",
+                    "RecordIds", sIds, "SelectedAiModelSetId", sModel, "AskFirst", "true"));
+                Assert.Contains("\"success\":true", W.Get("Home/AjaxAiSetChatDisplayType?AiChatSessionId=&AiChatReplyDisplayType=RawText&AiModelSetId=" + sModel));
+                Assert.Contains("Display AI Full Json Response", W.Get("Home/AjaxAiGetChatContextMenu?AiChatSessionId=&AiModelSetId=" + sModel));
+                Assert.Contains("AI chat: Llama 3.3", W.Get("Home/GetAiChatWindowFullPageView?AiChatSessionId=&AiModelSetId=" + sModel));
             }
         }
     }

@@ -139,17 +139,19 @@ var BarcodeMenuCmds = { ShowBarcodeRequiredScansGridView: 'BARCODEREQGRID', Show
 document.addEventListener('contextmenu', function (e) {
     var d = e.target.closest ? e.target.closest('.barcodescan') : null; if (!d) return;
     e.preventDefault();
-    GetJson('AjaxGetBarcodeContextMenu', {}).then(function (r) {
-        var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
-        menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
-        menu.innerHTML = '';
-        JSON.parse(r.ContextMenuJsonString || '[]').forEach(function (m) {
-            var cmd = m.MenuCmd && m.MenuCmd.PerformMenuAction; if (m.text === '-' || !cmd) return;
-            var li = menu.appendChild(Object.assign(document.createElement('div'), { className: 'menuitem', textContent: m.text }));
-            li.onclick = function () { menu.remove(); BarcodeMenuCmd(cmd, d); };
-        });
-    });
+    GetJson('AjaxGetBarcodeContextMenu', {}).then(function (r) { PopupMenu(e, r.ContextMenuJsonString, function (cmd) { BarcodeMenuCmd(cmd, d); }); });
 });
+// a right-click menu at the mouse of the server's menu items (BuildJsonStringFromMenuItems): a click runs fn with the item's action
+function PopupMenu(e, json, fn) {
+    var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
+    menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
+    menu.innerHTML = '';
+    JSON.parse(json || '[]').forEach(function (m) {
+        var cmd = m.MenuCmd && m.MenuCmd.PerformMenuAction; if (m.text === '-' || !cmd) return;
+        var li = menu.appendChild(Object.assign(document.createElement('div'), { className: 'menuitem', textContent: m.text }));
+        li.onclick = function () { menu.remove(); fn(cmd); };
+    });
+}
 function BarcodeMenuCmd(cmd, d) {
     if (cmd === 'LargerText' || cmd === 'SmallerText') { d.style.fontSize = (parseFloat(getComputedStyle(d).fontSize) * (cmd === 'LargerText' ? 1.25 : 0.8)) + 'px'; return; }
     if (BarcodeMenuCmds[cmd]) return LoadContent(BarcodeMenuCmds[cmd]);
@@ -166,3 +168,48 @@ function SaveBarcodeDefaults() {
     var a = {}; Array.prototype.forEach.call(document.querySelectorAll('#barcodedefaults input'), function (i) { a[i.getAttribute('data-key')] = i.value; });
     return GetJson('AjaxSetBarcodeDefaults', a).then(function (r) { Show('barcodestatus', r.Success ? 'Defaults saved. ' + (r.BcDataJsonString.StatusLabel_Text || '') : r.Error); });
 }
+
+// AI chat (Views/Shared/AiChatWindowPartialView.cshtml): the chat on the selected record or on the projects a query finds,
+// the AI's changes applied once the user agrees, the reply's display type (right click), the full-page window
+function AiChatIds(el) { var d = el.closest('.aichat'); return { sid: d.getAttribute('data-sessionid'), mid: d.getAttribute('data-modelsetid') }; }
+// an action that first asks (askfirst: its question answered in a confirm box), then runs with AskFirst false
+function AiChatAsk(action, args) {
+    args.AskFirst = 'true';
+    return Post(action, args).then(function (r) {
+        if (!r.success || !r.askfirst) return r;
+        if (!confirm(r.asktitle + '\n\n' + r.askmessage.replace(/<[^>]+>/g, ''))) return r;
+        args.AskFirst = 'false'; return Post(action, args);
+    }).then(function (r) { Status(r.success ? (r.applyreply || '') : 'AI: ' + r.errormessage); return r; });
+}
+function AiChatAboutSelected(b) {
+    var c = AiChatIds(b);
+    if (!SelectedRecord.id) { Status('Select a record in a grid first'); return; }
+    return AiChatAsk('AjaxAiSelectPropertiesChange', { AiChatSessionId: c.sid, PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet',
+        SelectedTable: SelectedRecord.table, SelectedRecordId: SelectedRecord.id, SelectedAiModelSetId: c.mid }).then(function () { return AiChatShowMessages(c.sid, c.mid); });
+}
+function AiChatAboutRecords(b) {
+    var c = AiChatIds(b);
+    return Post('AjaxAiQueryForRecordIds', { AiChatSessionId: c.sid, SqlScript: document.getElementById('aichatsql').value }).then(function (r) {
+        if (!r.success) { Status('AI: ' + r.errormessage); return; }
+        return AiChatAsk('AjaxAiSelectRecordIdsChange', { AiChatSessionId: c.sid, PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType, SelectedDataType: 'cysafen.ProjectSet',
+            RecordIds: r.recordids, SelectedAiModelSetId: c.mid });
+    }).then(function () { return AiChatShowMessages(c.sid, c.mid); });
+}
+// after a reply (AiChatSend): the AI's changes to the selected project or records
+function AiChatApplyReply(sid, mid, r) {
+    if (!r.success || !(r.hasoneselectedrecord || r.hasrecordids)) return;
+    return AiChatAsk(r.hasrecordids ? 'AjaxAiUpdateRecordIds' : 'AjaxAiUpdateSelectedRecord', { AiChatSessionId: sid, AiModelSetId: mid });
+}
+var AiChatDisplayTypes = { OnAiChatShortSummary: 'ShortSummary', OnAiChatDetailedSummary: 'DetailedSummary', OnAiChatFullResponseSummary: 'RawText' };
+document.addEventListener('contextmenu', function (e) {
+    var d = e.target.closest ? e.target.closest('.aichat') : null; if (!d) return;
+    e.preventDefault();
+    var c = AiChatIds(d);
+    GetJson('AjaxAiGetChatContextMenu', { AiChatSessionId: c.sid, AiModelSetId: c.mid }).then(function (r) {
+        PopupMenu(e, r.JsonResult, function (cmd) {
+            if (!AiChatDisplayTypes[cmd]) return AiChatShowMessages(c.sid, c.mid);
+            return GetJson('AjaxAiSetChatDisplayType', { AiChatSessionId: c.sid, AiModelSetId: c.mid, AiChatReplyDisplayType: AiChatDisplayTypes[cmd] }).then(function () { return AiChatShowMessages(c.sid, c.mid); });
+        });
+    });
+});
+function AiChatFullPage(a) { var c = AiChatIds(a); window.open(Url('GetAiChatWindowFullPageView', { AiChatSessionId: c.sid, AiModelSetId: c.mid }), '_blank'); }

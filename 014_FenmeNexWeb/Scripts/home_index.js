@@ -27,7 +27,8 @@ function LoadInto(id, action, args) {
 // on load: a database older than the program (or a new, empty one) is brought up to date table by table
 // (AjaxNextValidateDatabaseColumn) before anyone logs in
 function CheckDatabase() {
-    var btn = document.getElementById('loginbutton'); btn.disabled = true;
+    var btn = document.getElementById('loginbutton'); if (!btn) return;   // the AI chat's full-page window has no login
+    btn.disabled = true;
     function Next(restart) {
         return GetJson('AjaxNextValidateDatabaseColumn', { RestartValidation: restart }).then(function (r) {
             if (!r.success) { Status('Database: ' + r.error); return; }
@@ -340,7 +341,7 @@ function AiChatSend(form) {
     var text = t.value; t.value = ''; Status('Asking...');
     return Post('AjaxAiProcessChatSend', { AiChatSessionId: sid, AiModelSetId: mid, AiChatText: text, ClearMessagesAndBuildFromStart: 'false' }).then(function (r) {
         Status(r.success ? '' : 'Not sent: ' + r.errormessage);
-        return AiChatShowMessages(sid, mid);
+        return AiChatShowMessages(sid, mid).then(function () { return AiChatApplyReply(sid, mid, r); });
     });
 }
 
