@@ -20,6 +20,7 @@ namespace Tests
     {
         public readonly string Temp = Path.Combine(Path.GetTempPath(), "fenmenex-webscreens-" + Guid.NewGuid().ToString("N"));
         public readonly string Base;
+        public readonly int GoogleSignInPort = WebTests.FreePort();
         public readonly HttpClient Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) };
         readonly Process Host;
 
@@ -40,6 +41,7 @@ namespace Tests
             Psi.EnvironmentVariables["RUN"] = Path.Combine(Temp, "run");
             Psi.EnvironmentVariables["PORT"] = nPort.ToString();
             Psi.EnvironmentVariables["FCGI_PORT"] = nFcgiPort.ToString();
+            Psi.EnvironmentVariables["FENMENEX_GOOGLE_SIGNIN_URL"] = "http://127.0.0.1:" + GoogleSignInPort + "/";
             Host = Process.Start(Psi);
             Base = "http://127.0.0.1:" + nPort + "/";
 
@@ -140,6 +142,29 @@ namespace Tests
                 "\"reportobject_recordid\":\"([^\"]+)\"").Groups[1].Value;
             Assert.True(sObject != "", sReport);
             return new[] { sReport, sObject };
+        }
+
+        // The admin's chat model (Llama 3.3 of the default Ollama provider, pointed at the LLM stand-in at sBaseUrl); its id.
+        public string ChatModel(string sBaseUrl)
+        {
+            // the default providers and models, from an AI provider's menu
+            if (RowId("AIGRID", "{}", "Ollama") == null)
+            {
+                string sFirst = Regex.Match(Get("Home/AjaxCreateNewDatabaseRecord?ContentType=AIGRID&ObjectTable=AiProviders&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+                string sCmd = "{\"JSMenuCmd\":{\"text\":\"Add Default AI Providers and Models\",\"TargetRecordset\":{\"tablename\":\"AiProviders\",\"recordid\":\"" + sFirst + "\"},"
+                    + "\"Prompt\":{\"bValueEntered\":true}},\"SelectedDbTableCsvIds\":\"AiProviders\",\"SelectedDbRecordCsvIds\":\"" + sFirst + "\"}";
+                Assert.Contains("\"success\":true", Client.PostAsync(Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+            }
+            string sOllama = RowId("AIGRID", "{}", "Ollama");
+            Assert.Contains("\"Success\":true", SetProperty("AIGRID", "AiProviders", sOllama, "BaseUrl", sBaseUrl));
+
+            // the user's provider and model, as the users' property grid sets them
+            string sUser = RowId("USERSGRID", "{}", "admin");
+            SetProperty("USERSGRID", "Users", sUser, "AiProvider_Property", sOllama);
+            string sGrid = Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=USERSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Users&SelectedRecordId=" + sUser + "&FilterJsonString=%7B%7D");
+            string sModel = Regex.Match(sGrid, "<option value =\"([^\"]+)\"[^>]*>Llama 3\\.3<").Groups[1].Value;
+            SetProperty("USERSGRID", "Users", sUser, "AiModel_Property", sModel);
+            return sModel;
         }
 
         public void Dispose()
@@ -498,25 +523,105 @@ namespace Tests
         }
 
         [Fact]
+        public void ChangedPasswordIsNeededAtTheNextLoginAndAUserWithoutTheAiRightIsDenied()
+        {
+            // a user who may log in and change the password, without Access to AI, signed in on a client of its own
+            string sUser = Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=USERSGRID&ObjectTable=Users&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            W.SetProperty("USERSGRID", "Users", sUser, "User_Property", "rowan");
+            W.SetProperty("USERSGRID", "Users", sUser, "Login_Property", "True");
+            W.SetProperty("USERSGRID", "Users", sUser, "Rights_Property", "CSV_VALUE:10,11");
+            var Rowan = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+            Func<string, string> Get = sPath => Rowan.GetStringAsync(W.Base + sPath).Result;
+            Func<string, string> Login = sPassword => Get("Home/AjaxValidateUser?sSaveUserLogin=true&sProgramStartup=true&sUsername=rowan&sPassword=" + WebHost.Q(sPassword));
+            Assert.Contains("\"success\":true", Login(""));
+            Assert.Contains("\"HasRight\":false", Get("Home/AjaxLoggedInUserHasRight?UserRight=UR_AI_ACCESS"));
+            Assert.Contains("The old password does not match", Get("Home/AjaxChangeUserPassword?UserId=" + sUser + "&OldPassword=x&NewPassword=" + WebHost.Q("N3w!pass99")));
+            Assert.Contains("\"success\":true", Get("Home/AjaxChangeUserPassword?UserId=" + sUser + "&OldPassword=&NewPassword=" + WebHost.Q("N3w!pass99")));
+            Assert.Contains("\"success\":false", Login(""));
+            Assert.Contains("\"success\":true", Login("N3w!pass99"));
+            Assert.Contains("Version: ", Get("Home/AjaxGetFenmeNexAboutMessage"));
+        }
+
+        [Fact]
+        public void ZapierKeyIsMadeShownAsPresentThenRevoked()
+        {
+            string sKey = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxGenerateZapierApiKey"))["ApiKey"].ToString();
+            Assert.Contains("\"success\":true", W.Post("Home/AjaxSetZapierTraceLevel", "nTraceLevel", "1"));
+            Assert.Contains("\"hasactivekey\":true,\"keyprefix\":\"" + sKey.Substring(0, 8) + "\",\"tracelevel\":1", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+            Assert.Contains("\"Success\":true", W.Post("Home/AjaxRevokeZapierApiKey"));
+            Assert.Contains("\"hasactivekey\":false", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+        }
+
+        [Fact]
+        public void GoogleSheetsSignInThroughTheSignInServiceConnectsTheAccountThenSignsOut()
+        {
+            using (Process SignIn = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(WebTests.RepoRoot(), "bin", "GoogleSignIn.exe") + "\" " + W.GoogleSignInPort) { UseShellExecute = false }))
+            {
+                try
+                {
+                    W.Get("Home/AjaxSaveGoogleIntegrationSettings?nAuthType=2&sSaClientEmail=&sSaPrivateKey=&sSaProjectId=&sOAuthClientId=web-client&sOAuthClientSecret=s3cret");
+                    string sAuthUrl = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxBeginGoogleOAuth"))["sAuthUrl"].ToString();
+                    Assert.StartsWith("http://127.0.0.1:" + W.GoogleSignInPort + "/auth", sAuthUrl);
+                    // the pop-up: the sign-in service approves and sends it back to GoogleOAuthCallback, which keeps the user's tokens
+                    string sPopup = null;
+                    for (int i = 0; i < 30 && sPopup == null; i++)
+                        try { sPopup = W.Client.GetStringAsync(sAuthUrl).Result; } catch (AggregateException) { Thread.Sleep(500); }
+                    Assert.Contains("OnGoogleOAuthComplete(true)", sPopup);
+                    Assert.Contains("\"bConnected\":true", W.Get("Home/AjaxGetGoogleAccountStatus"));
+                    W.Get("Home/AjaxClearGoogleTokens");
+                    Assert.Contains("\"bConnected\":false", W.Get("Home/AjaxGetGoogleAccountStatus"));
+                }
+                finally { SignIn.Kill(); }
+            }
+        }
+
+        [Fact]
+        public void BarcodeRequiredScanIsCheckedAScanInProgressIsCancelledAndTapToStartStartsATimer()
+        {
+            W.NewProject("Mill");
+            W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
+            // a required scan (numbers only), asked when a timer starts
+            string sReq = Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=BARCODEREQGRID&ObjectTable=BarcodeReq&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "Name", "Batch");
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "AllowLetters_Property", "False");
+            // the scan box's scan with its required scans answered (the page's ScanBarcode/BarcodeAsk)
+            Func<string, string, Newtonsoft.Json.Linq.JObject> Begin = (sText, sAnswer) =>
+            {
+                var Bc = Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxProcessBarcodeScanBegin?BarcodeText=" + sText))["BcDataJsonString"].ToString());
+                foreach (var Prompt in Bc["Prompts"]) Prompt["sValue"] = sAnswer;
+                return Bc;
+            };
+            Func<string, string> Scan = sText => Newtonsoft.Json.Linq.JObject.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxProcessBarcodeScanEnd", "BcDataJsonString",
+                new Newtonsoft.Json.Linq.JObject { ["BcData"] = Begin(sText, "1234") }.ToString()))["BcDataJsonString"].ToString())["StatusLabel_Text"].ToString();
+
+            string sPrompt = Begin("admin", "AB12")["Prompts"][0].ToString();
+            Assert.Contains("\"NotScannable\":true", W.Post("Home/AjaxCheckBarcodeRequiredScanConditions", "PromptJsonString", sPrompt));
+            Assert.Contains("does not allow letters", W.Post("Home/AjaxCheckBarcodeRequiredScanRules", "PromptJsonString", sPrompt));
+            Assert.Contains("\"ScanIsOK\":true", W.Post("Home/AjaxCheckBarcodeRequiredScanRules", "PromptJsonString", sPrompt.Replace("AB12", "1234")));
+            // the scan in progress cancelled: no timer
+            Assert.Contains("Waiting for scan", W.Get("Home/AjaxBarcodeCancel"));
+            Assert.Contains("A timer is not running", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxBarcodeClear"));
+
+            // tap to start: each button lists its choices, a choice is scanned by its name
+            Func<string, string, string> Choices = (sType, sTable) => W.Get("Home/AjaxTapToStartItemChooserHtml?ItemPropertyType=cysafen.TreeListItem&OnClickFunction=OnClickTapToStartChoice&ItemObjectType=" + sType + "&ItemDbTable=" + sTable);
+            Assert.Contains("admin", Choices("cysafen.UserSet", "Users"));
+            Scan("admin");
+            Assert.Contains("Mill", Choices("cysafen.ProjectSet", "Projects"));
+            Scan("Mill");
+            Assert.Contains("Design", Choices("cysafen.ProjectTaskSet", "ProjectTasks"));
+            Assert.Contains("Mill, Design, 1234", Scan("Design"));
+            Assert.Contains("Mill", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+            W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
+            W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "Active_Property", "False");
+        }
+
+        [Fact]
         public void AiChatQuestionIsAnsweredThroughTheChatModel()
         {
             using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
             {
-                // the default providers and models, from an AI provider's menu
-                string sNew = W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=AIGRID&ObjectTable=AiProviders&FilterJsonString=%7B%7D");
-                string sFirst = Regex.Match(sNew, "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
-                string sCmd = "{\"JSMenuCmd\":{\"text\":\"Add Default AI Providers and Models\",\"TargetRecordset\":{\"tablename\":\"AiProviders\",\"recordid\":\"" + sFirst + "\"},"
-                    + "\"Prompt\":{\"bValueEntered\":true}},\"SelectedDbTableCsvIds\":\"AiProviders\",\"SelectedDbRecordCsvIds\":\"" + sFirst + "\"}";
-                Assert.Contains("\"success\":true", W.Client.PostAsync(W.Base + "Home/AjaxExecuteMenuCmd", new StringContent(sCmd, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
-                string sOllama = W.RowId("AIGRID", "{}", "Ollama");
-                Assert.Contains("\"Success\":true", W.SetProperty("AIGRID", "AiProviders", sOllama, "BaseUrl", Llm.BaseUrl));
-
-                // the user's provider and model, as the users' property grid sets them
-                string sUser = W.RowId("USERSGRID", "{}", "admin");
-                W.SetProperty("USERSGRID", "Users", sUser, "AiProvider_Property", sOllama);
-                string sGrid = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=USERSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Users&SelectedRecordId=" + sUser + "&FilterJsonString=%7B%7D");
-                string sModel = Regex.Match(sGrid, "<option value =\"([^\"]+)\"[^>]*>Llama 3\\.3<").Groups[1].Value;
-                W.SetProperty("USERSGRID", "Users", sUser, "AiModel_Property", sModel);
+                string sModel = W.ChatModel(Llm.BaseUrl);
                 Assert.Contains(sModel, W.Get("Home/AjaxAiGetSelectedModelId?AiChatSessionId=&SelectedRecordId="));
 
                 Assert.Contains("Llama 3.3", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel));
@@ -645,6 +750,34 @@ namespace Tests
         {
             Assert.Contains("\"Text\":\"Clients (*.csv, *.xlsx)\",\"OnClickFunction\":\"OnImportClients()\"", W.Get("Home/AjaxBuildImportMenuItems"));
             Assert.Contains("\"Text\":\"Excel (*.csv)\",\"OnClickFunction\":\"OnExportExcelCsv()\"", W.Get("Home/AjaxBuildExportMenuItems"));
+        }
+
+        [Fact]
+        public void AiChatOnTheSelectedProjectAnswersAboutItsRecords()
+        {
+            using (ChatServer Llm = ChatServer.Start(WebTests.FreePort()))
+            {
+                string sModel = W.ChatModel(Llm.BaseUrl), sProject = W.NewProject("Quay");
+                W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel);
+                // the project selected in its grid, analysed once the user agrees
+                string[] Selected = { "AiChatSessionId", "", "PropertyType", "cysafen.BaseDataSet", "ContentType", "AICHAT", "SelectedDataType", "cysafen.BaseDataSet",
+                    "SelectedTable", "Projects", "SelectedRecordId", sProject, "SelectedAiModelSetId", sModel, "AskFirst", "true" };
+                Assert.Contains("Would you like AI to analyze Quay?", W.Post("Home/AjaxAiSelectPropertiesChange", Selected));
+                Selected[Selected.Length - 1] = "false";
+                Assert.Contains("\"success\":true", W.Post("Home/AjaxAiSelectPropertiesChange", Selected));
+                Assert.Contains("\"hasoneselectedrecord\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "Which tasks does Quay have?", "ClearMessagesAndBuildFromStart", "false"));
+                string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
+                Assert.Contains("\\\"name\\\": \\\"Quay\\\"", sMessages);
+                Assert.Contains("You asked: \\\"Which tasks does Quay have?", sMessages);
+                // the projects a query finds
+                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM Projects WHERE Name = 'Quay'"))["recordids"].ToString();
+                Assert.Equal(sProject, sIds);
+                Assert.Contains("Would you like AI to analyze 1 Project?", W.Post("Home/AjaxAiSelectRecordIdsChange", "AiChatSessionId", "", "ContentType", "AICHAT", "SelectedDataType", "cysafen.ProjectSet",
+                    "RecordIds", sIds, "SelectedAiModelSetId", sModel, "AskFirst", "true"));
+                Assert.Contains("\"success\":true", W.Get("Home/AjaxAiSetChatDisplayType?AiChatSessionId=&AiChatReplyDisplayType=RawText&AiModelSetId=" + sModel));
+                Assert.Contains("Display AI Full Json Response", W.Get("Home/AjaxAiGetChatContextMenu?AiChatSessionId=&AiModelSetId=" + sModel));
+                Assert.Contains("AI chat: Llama 3.3", W.Get("Home/GetAiChatWindowFullPageView?AiChatSessionId=&AiModelSetId=" + sModel));
+            }
         }
     }
 }

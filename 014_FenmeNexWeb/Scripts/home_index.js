@@ -27,7 +27,8 @@ function LoadInto(id, action, args) {
 // on load: a database older than the program (or a new, empty one) is brought up to date table by table
 // (AjaxNextValidateDatabaseColumn) before anyone logs in
 function CheckDatabase() {
-    var btn = document.getElementById('loginbutton'); btn.disabled = true;
+    var btn = document.getElementById('loginbutton'); if (!btn) return;   // the AI chat's full-page window has no login
+    btn.disabled = true;
     function Next(restart) {
         return GetJson('AjaxNextValidateDatabaseColumn', { RestartValidation: restart }).then(function (r) {
             if (!r.success) { Status('Database: ' + r.error); return; }
@@ -48,6 +49,7 @@ function Login() {
     var err = document.getElementById('loginerror'); err.textContent = '';
     GetJson('AjaxValidateUser', { sUsername: u, sPassword: p, sSaveUserLogin: 'true', sProgramStartup: 'true' }).then(function (r) {
         if (!r.success) { err.textContent = 'Login refused' + (r.error ? ': ' + r.error : r.retryError ? ': ' + r.retryError : ''); return; }
+        LoggedInUserId = r.UserId;
         // a login that is not kept in cookies ends the session; the next one is restored from frameURL
         var next = r.frameURL ? GetJson('AjaxRestoreSessionLogin', { ctoken: r.frameURL }) : Promise.resolve();
         return next.then(function () {
@@ -268,13 +270,14 @@ function RunReport(pathname) {
     return LoadInto('content', 'AjaxGetPartialViewByContentType', { ContentType: 'REPORTVIEW', ValueString: pathname, FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
-// barcode scan: begin, then end with what begin gave back (no prompts asked here)
+// barcode scan: begin, then the required scans it asks for (BarcodeAsk, account.js; each answered in the scan box), then end
 function ScanBarcode() {
     var inp = document.getElementById('barcodetext'), text = inp.value; inp.value = '';
-    return GetJson('AjaxProcessBarcodeScanBegin', { BarcodeText: text }).then(function (r) {
+    return (BarcodePending ? BarcodeAnswer(text) : GetJson('AjaxProcessBarcodeScanBegin', { BarcodeText: text }).then(function (r) {
         if (!r.success) throw r.message;
-        return Post('AjaxProcessBarcodeScanEnd', { BcDataJsonString: r.BcDataJsonString });
-    }).then(function (r) {
+        return BarcodeAsk(JSON.parse(r.BcDataJsonString), 0);
+    })).then(function (r) {
+        if (!r) return;   // a required scan is asked
         if (!r.success) throw r.message;
         var bc = JSON.parse(r.BcDataJsonString);
         Show('barcodestatus', bc.StatusLabel_Text || '');
@@ -353,7 +356,7 @@ function AiChatSend(form) {
     var text = t.value; t.value = ''; Status('Asking...');
     return Post('AjaxAiProcessChatSend', { AiChatSessionId: sid, AiModelSetId: mid, AiChatText: text, ClearMessagesAndBuildFromStart: 'false' }).then(function (r) {
         Status(r.success ? '' : 'Not sent: ' + r.errormessage);
-        return AiChatShowMessages(sid, mid);
+        return AiChatShowMessages(sid, mid).then(function () { return AiChatApplyReply(sid, mid, r); });
     });
 }
 
@@ -385,16 +388,19 @@ function ShowGoogleSheets() {
     return GetJson('AjaxGetGoogleIntegrationSettings', {}).then(function (s) {
         document.getElementById('filterpanel').innerHTML = '<div class="googlesheets"><h3>Google Sheets</h3>'
             + '<label>Service account e-mail <input id="gs_email" value="' + (s.sSaClientEmail || '') + '"></label><br><label>Project id <input id="gs_project" value="' + (s.sSaProjectId || '') + '"></label><br>'
-            + '<label>Private key <textarea id="gs_key" rows="2"></textarea></label><br><button id="gs_save" onclick="GoogleSave()">Save settings</button>'
+            + '<label>Private key <textarea id="gs_key" rows="2"></textarea></label><br><label>Sign-in app client id <input id="gs_clientid" value="' + (s.sOAuthClientId || '') + '"></label><br>'
+            + '<label>Client secret <input id="gs_secret" type="password"></label><br><button id="gs_save" onclick="GoogleSave()">Save settings</button>'
+            + '<br>Google account: <span id="gs_account"></span> <button id="gs_signin" onclick="GoogleSignIn()">Sign in</button><button id="gs_signout" onclick="GoogleSignOut()">Sign out</button>'
             + '<br><button id="gs_export" onclick="GoogleExport()">Export the content shown</button>'
             + '<br><label>Spreadsheet URL <input id="gs_url" size="40"></label><button id="gs_tabs" onclick="GoogleTabs()">Tabs</button><select id="gs_tab"></select>'
             + '<select id="gs_type"><option value="cysafen.ProjectSet">Projects</option><option value="cysafen.ClientSet">Clients</option><option value="cysafen.ProjectTaskSet">Project tasks</option></select><button id="gs_import" onclick="GoogleImport()">Import</button><div id="gs_status"></div></div>';
-        window.GoogleSettings = s;
+        window.GoogleSettings = s; GoogleAccountStatus();
     });
 }
 function GoogleSave() {
-    return GetJson('AjaxSaveGoogleIntegrationSettings', { nAuthType: 1, sSaClientEmail: document.getElementById('gs_email').value, sSaPrivateKey: document.getElementById('gs_key').value,
-        sSaProjectId: document.getElementById('gs_project').value, sOAuthClientId: '', sOAuthClientSecret: '' }).then(function (r) { Show('gs_status', r.success ? 'Saved' : 'Not saved: ' + (r.message || '')); });
+    var email = document.getElementById('gs_email').value, id = document.getElementById('gs_clientid').value;
+    return GetJson('AjaxSaveGoogleIntegrationSettings', { nAuthType: (email || !id ? 1 : 0) + (id ? 2 : 0), sSaClientEmail: email, sSaPrivateKey: document.getElementById('gs_key').value,
+        sSaProjectId: document.getElementById('gs_project').value, sOAuthClientId: id, sOAuthClientSecret: document.getElementById('gs_secret').value }).then(function (r) { Show('gs_status', r.success ? 'Saved' : 'Not saved: ' + (r.message || '')); });
 }
 function GoogleExport() {
     return GetJson('AjaxExportContentToGoogleSheets', { ContentType: CurrentContentType, ContentTitle: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
