@@ -578,7 +578,7 @@ namespace Tests
         [Fact]
         public void BarcodeRequiredScanIsCheckedAScanInProgressIsCancelledAndTapToStartStartsATimer()
         {
-            W.NewProject("Mill");
+            W.NewProject("Forge");
             W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
             // a required scan (numbers only), asked when a timer starts
             string sReq = Regex.Match(W.Get("Home/AjaxCreateNewDatabaseRecord?ContentType=BARCODEREQGRID&ObjectTable=BarcodeReq&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
@@ -607,11 +607,11 @@ namespace Tests
             Func<string, string, string> Choices = (sType, sTable) => W.Get("Home/AjaxTapToStartItemChooserHtml?ItemPropertyType=cysafen.TreeListItem&OnClickFunction=OnClickTapToStartChoice&ItemObjectType=" + sType + "&ItemDbTable=" + sTable);
             Assert.Contains("admin", Choices("cysafen.UserSet", "Users"));
             Scan("admin");
-            Assert.Contains("Mill", Choices("cysafen.ProjectSet", "Projects"));
-            Scan("Mill");
+            Assert.Contains("Forge", Choices("cysafen.ProjectSet", "Projects"));
+            Scan("Forge");
             Assert.Contains("Design", Choices("cysafen.ProjectTaskSet", "ProjectTasks"));
-            Assert.Contains("Mill, Design, 1234", Scan("Design"));
-            Assert.Contains("Mill", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
+            Assert.Contains("Forge, Design, 1234", Scan("Design"));
+            Assert.Contains("Forge", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
             W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
             W.SetProperty("BARCODEREQGRID", "BarcodeReq", sReq, "Active_Property", "False");
         }

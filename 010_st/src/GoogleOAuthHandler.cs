@@ -193,7 +193,7 @@ namespace st {
         /// the stored refresh token is only valid for what was granted.
         /// </summary>
         private GoogleAuthorizationCodeFlow BuildFlow() {
-            var flowInit = new GoogleSignInInitializer {
+            var flowInit = new StScheduler.GoogleSignInInitializer {
                 ClientSecrets = new ClientSecrets {
                     ClientId = _sClientId,
                     ClientSecret = _sClientSecret
@@ -231,7 +231,7 @@ namespace st {
                 if (!googleIntegration.LoadDesktopOAuthApp(out sClientId, out sClientSecret))
                     throw new Exception("Google OAuth2 app credentials are not configured.");
 
-                var flowInit = new GoogleSignInInitializer {
+                var flowInit = new StScheduler.GoogleSignInInitializer {
                     ClientSecrets = new ClientSecrets { ClientId = sClientId, ClientSecret = sClientSecret },
                     Scopes = new[] { SheetsService.Scope.Spreadsheets, DriveService.Scope.DriveFile }
                 };
@@ -283,7 +283,7 @@ namespace st {
                 if (!googleIntegration.LoadDesktopOAuthApp(out sClientId, out sClientSecret))
                     throw new Exception("Google OAuth2 app credentials are not configured.");
 
-                var flowInit = new GoogleSignInInitializer {
+                var flowInit = new StScheduler.GoogleSignInInitializer {
                     ClientSecrets = new ClientSecrets { ClientId = sClientId, ClientSecret = sClientSecret },
                     Scopes = new[] { SheetsService.Scope.Spreadsheets, DriveService.Scope.DriveFile }
                 };

@@ -157,7 +157,7 @@ namespace FenmeNex_Web.Controllers
                 string sOAuthClientId, sOAuthClientSecret, sOAuthRedirectUri;
                 if (!GIset.LoadWebOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri))
                     return Json(new { success = false, message = "Google OAuth2 credentials are not configured." }, JsonRequestBehavior.AllowGet);
-                var FlowInit = new FenmeNex_Web.Models.GoogleSignInInitializer
+                var FlowInit = new StScheduler.GoogleSignInInitializer
                 {
                     ClientSecrets = new ClientSecrets { ClientId = sOAuthClientId, ClientSecret = sOAuthClientSecret },
                     Scopes = new[] { SheetsService.Scope.Spreadsheets, DriveService.Scope.DriveFile }
@@ -194,7 +194,7 @@ namespace FenmeNex_Web.Controllers
             cysafen.GoogleIntegrationSet GIset = cysafen.GoogleIntegrationSet.GetOrCreate(GlobalVars);
             string sOAuthClientId, sOAuthClientSecret, sOAuthRedirectUri;
             GIset.LoadWebOAuthApp(out sOAuthClientId, out sOAuthClientSecret, out sOAuthRedirectUri);
-            var FlowInit = new FenmeNex_Web.Models.GoogleSignInInitializer
+            var FlowInit = new StScheduler.GoogleSignInInitializer
             {
                 ClientSecrets = new ClientSecrets { ClientId = sOAuthClientId, ClientSecret = sOAuthClientSecret },
                 Scopes = new[] { SheetsService.Scope.Spreadsheets, DriveService.Scope.DriveFile }

@@ -2,7 +2,7 @@ using System;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Flows;
 
-namespace st
+namespace StScheduler
 {
     /// <summary>
     /// The Google sign-in flow's settings, with the sign-in service's addresses: Google's own, or,
