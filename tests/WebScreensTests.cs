@@ -241,6 +241,7 @@ namespace Tests
             string sCustom = Regex.Match(sSaved, "\"Pathname\":\"([^\"]+)\"").Groups[1].Value;
             Assert.True(sCustom != "", sSaved);
             Assert.Contains("Crew hours", W.Get("Home/AjaxGetReportFolders"));
+            Assert.DoesNotContain("Crew hours", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + WebHost.Q(sStock)));
             Assert.Contains("\"success\":true", W.Get("Home/AjaxRenameReport?GetPrompt=false&NewTitle=Hours%20by%20crew&Pathname=" + sCustom));
             string sFolders = W.Get("Home/AjaxGetReportFolders");
             Assert.Contains("Hours by crew", sFolders);
@@ -288,6 +289,10 @@ namespace Tests
                 string sField = Regex.Match(sTools, "data-systemtype=\"rptdata.RptField\" data-value=\"([^\"]+)\"").Groups[1].Value;
                 string sNew = Newtonsoft.Json.Linq.JObject.Parse(Get(D, "AjaxInsertNewContentRecordByValue?ContentType=rptdata.RptObject&TableName=" + P + "&RecordSystemType=rptdata.RptField"
                     + "&RecordValue=" + WebHost.Q(sField) + "&XPosInches=1&YPosInches=1.2&FilterJsonString=%7B%7D"))["reportobject_recordid"].ToString();
+                // a special tool (its value holds '<') goes as a JSON body, as the page sends it
+                string sSpecial = Newtonsoft.Json.JsonConvert.SerializeObject(new { ContentType = "rptdata.RptObject", TableName = sStock, RecordSystemType = "rptdata.RptSpecial",
+                    RecordValue = "<SPECIAL_COMPANY>", XPosInches = "3", YPosInches = "0", FilterJsonString = "{}" });
+                Assert.Contains("\"success\":true", D.PostAsync(W.Base + "Home/AjaxInsertNewContentRecordByValue", new StringContent(sSpecial, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
                 Assert.Contains("\"success\":true", Get(D, "AjaxMoveRecordPosition?ContentType=rptdata.RptObject&TableName=" + P + "&RecordId=" + sNew + "&AddXPosInches=0.5&AddYPosInches=0&FilterJsonString=%7B%7D"));
                 Assert.Contains("\"success\":true", Get(D, "AjaxResizeRecordPosition?ContentType=rptdata.RptObject&TableName=" + P + "&RecordId=" + sNew
                     + "&AddXPosInches=0&AddYPosInches=0&AddWidthInches=0.25&AddHeightInches=0&FilterJsonString=%7B%7D"));
@@ -296,6 +301,7 @@ namespace Tests
                 string sDateBack = Grid(W.Client, sSaved, sDate), sNewBack = Grid(W.Client, sSaved, sNew);
                 Assert.Equal(new[] { "When", "1.60", "0.21" }, new[] { Prop(sDateBack, "Text"), Prop(sDateBack, "Width"), Prop(sDateBack, "X Position") });
                 Assert.Equal(new[] { "1.50", "1.25" }, new[] { Prop(sNewBack, "X Position"), Prop(sNewBack, "Width") });
+                Assert.Contains("&lt;SPECIAL_COMPANY&gt;", Get(W.Client, "AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + sSaved));
             }
         }
 

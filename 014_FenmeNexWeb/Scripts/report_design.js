@@ -83,6 +83,9 @@ document.addEventListener('drop', function (e) {
     }
     else if (d.resize) { action = 'AjaxResizeRecordPosition'; a.RecordId = d.guid; a.AddXPosInches = a.AddYPosInches = 0; a.AddWidthInches = dx; a.AddHeightInches = dy; }
     else { action = 'AjaxMoveRecordPosition'; a.RecordId = d.guid; a.AddXPosInches = dx; a.AddYPosInches = dy; }
-    return GetJson(action, a).then(function (r) { Status(r.success ? 'Changed' : 'Not changed: ' + r.error); return LoadGrid(); })
+    // a tool's value may hold '<' (the specials): sent as a JSON body, which request validation does not look at
+    var send = d.tool ? fetch(AppRoot + 'Home/' + action, { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+        body: JSON.stringify(a) }).then(function (r) { return r.json(); }) : GetJson(action, a);
+    return send.then(function (r) { Status(r.success ? 'Changed' : 'Not changed: ' + r.error); return LoadGrid(); })
         .catch(function (x) { Status('Not changed: ' + x); });
 });

@@ -106,6 +106,7 @@ namespace cysafen
 
 		public static void SaveRptReportToSession(RptReport RptReport) { Set("RptReport-" + RptReport.sPathname, RptReport); }
 		public static RptReport GetRptReportFromSession(string sPathname) { return Get("RptReport-" + sPathname) as RptReport; }
+		public static void RemoveRptReportFromSession(string sPathname) { Set("RptReport-" + sPathname, null); }
 
 		// ----- WIP: the last WipData of each group, for the property grid of one of its items
 		public static void SaveWipDataToSession(WipData WipData) { Set("WipData-" + WipData.nGroup, WipData); }

@@ -597,6 +597,7 @@ namespace FenmeNex_Web.Models
                     ReportSet.Update();
 
                     this.SaveRptReportToSession();
+                    SessionData.RemoveRptReportFromSession(sPathname);  // the copy saved is now this session's report: the one saved from loads as it was
 
                     if ((bIsStockReport == false) && (bFilesystem) && (bSaveAs))
                     {
