@@ -3,7 +3,7 @@
 // the request's state; the token endpoint (POST {base}/token) exchanges a code, or a refresh token, for
 // an access token (and a refresh token), as JSON. A request with login_hint=deny is refused
 // (error=access_denied), as when the user declines. st uses it when FENMENEX_GOOGLE_SIGNIN_URL holds
-// its base address (st's GoogleSignInInitializer).
+// its base address (GoogleSignInInitializer).
 // Usage: mono GoogleSignIn.exe [port]   (default 54320); base address http://127.0.0.1:<port>/
 using System;
 using System.Collections.Specialized;
