@@ -745,6 +745,20 @@ namespace Tests
             Assert.Contains("AjaxPropertyEditorAddItem failed!", W.Get("Home/AjaxPropertyEditorAddItem?ContentType=SCRIPTGRID&PropertyId=RequireScans_Property&Value=Badge&DbTable=Scripts&RecordId=" + sScript + "&ObjectType=cysafen.ScriptSet"));
         }
 
+        // a project's "New project task" (a menu command naming another record type): that type's grid, its new record made from the project
+        [Fact]
+        public void NewProjectTaskFromAProjectsMenuIsInItsGrid()
+        {
+            string sProject = W.NewProject("Hayloft");
+            var Menu = Newtonsoft.Json.Linq.JArray.Parse(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetObjectContextMenu?ContentType=PROJECTSGRID&DataType=cysafen.BaseDataSet&TableName=Projects&RecordId=" + sProject))["ContextMenu"].ToString());
+            var Cmd = Menu[0]["sub"].First(m => (string)m["text"] == "New project task")["MenuCmd"];
+            string sType = (string)Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetContentTypeFromObjectType?ObjectType=" + Cmd["CreateNewObjectType"]))["ContentType"];
+            Assert.Equal("PROJTASKGRID", sType);
+            string sTask = Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=" + sType + "&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=" + Cmd["SenderRecordset"]["tablename"]
+                + "&SelectedRecordId=" + Cmd["SenderRecordset"]["recordid"] + "&FilterJsonString=%7B%7D"), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.True(W.Rows(sType, "{\"Projects\":[\"" + sProject + "\"]}").ContainsKey(sTask));
+        }
+
         [Fact]
         public void ImportExportMenusListTheActionsItems()
         {

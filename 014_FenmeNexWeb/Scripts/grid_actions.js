@@ -317,3 +317,16 @@ function CheckCanSaveRecord(table, id) {
         if (!r.success || !r.CanSaveContentRecord) Status('Not complete: ' + r.message);
     });
 }
+
+// ---- a menu's "New <type>" (a project's "New project task", a time log's "New time log"): a record of that type made from
+// the menu's record (its values copied, as st's editor does), shown in its type's grid and opened in the property grid
+function NewRecordOfType(cmd) {
+    var s = cmd.SenderRecordset || {};
+    return GetJson('AjaxGetContentTypeFromObjectType', { ObjectType: cmd.CreateNewObjectType }).then(function (r) {
+        if (!r.success) { Status(r.message); return; }
+        return GetJson('AjaxCreateNewContentRecord', { ContentType: r.ContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: s.tablename || '', SelectedRecordId: s.recordid || '', FilterJsonString: '{}' }).then(function (n) {
+            if (!n.recordid) { Status(n.sPromptEditText || n.body || n.result || n.message); return; }
+            return LoadContent(r.ContentType).then(function () { SelectedRecord = { table: n.tablename, id: n.recordid }; OpenRecord(n.tablename, n.recordid); return CheckCanSaveRecord(n.tablename, n.recordid); });
+        });
+    });
+}

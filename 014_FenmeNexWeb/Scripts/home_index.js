@@ -513,6 +513,7 @@ document.addEventListener('contextmenu', function (e) {
 });
 document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });
 function RunMenuCmd(cmd, table, id) {
+    if (cmd && cmd.CreateNewObjectType) return NewRecordOfType(cmd);   // "New <type>": grid_actions.js
     if (cmd && cmd.Prompt) { cmd.Prompt.bValueEntered = true; cmd.Prompt.sValue = cmd.Prompt.sValue || cmd.Prompt.sInitialValue || ''; cmd.Prompt.sDoubleVerifyAnswer = 'YES'; }
     return fetch(AppRoot + 'Home/AjaxExecuteMenuCmd', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
         body: JSON.stringify({ JSMenuCmd: cmd, SelectedDbTableCsvIds: table, SelectedDbRecordCsvIds: id }) }).then(function (r) { return r.json(); }).then(function (r) {

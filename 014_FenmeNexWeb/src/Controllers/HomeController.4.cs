@@ -467,7 +467,7 @@ namespace FenmeNex_Web.Controllers
                         {
                             bool bRecognized = false;
                             BaseDataSet.CONTENTTYPE ct = BaseDataSet.GetContentTypeFromRecordset(ContentRecordset, out bRecognized);
-                            if (bRecognized) return Json(new { success = true, ContentType = ct, message = "" }, JsonRequestBehavior.AllowGet);
+                            if (bRecognized) return Json(new { success = true, ContentType = ct.ToString(), message = "" }, JsonRequestBehavior.AllowGet);
                         }
                     }
                 }
