@@ -454,8 +454,10 @@ if (!window.$) window.$ = function (sel) {
 };
 function CreatePropertyEditorPanel(target, PropertyType, PropertyId, PropertyValue, SelectedDataType, SelectedTable, SelectedRecordId, DisplayText) {
     target = target && target[0]; if (!target || !target.id) return;
-    return LoadInto(target.id, 'AjaxGetPropertyEditorPartialView', { PropertyType: PropertyType, PropertyId: PropertyId, PropertyValue: PropertyValue,
-        SelectedDataType: SelectedDataType, SelectedTable: SelectedTable, SelectedRecordId: SelectedRecordId, DisplayText: DisplayText });
+    // sent as a JSON body: a value such as "<All users>" in a query is refused by request validation
+    return fetch(AppRoot + 'Home/AjaxGetPropertyEditorPartialView', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
+        body: JSON.stringify({ PropertyType: PropertyType, PropertyId: PropertyId, PropertyValue: PropertyValue, SelectedDataType: SelectedDataType, SelectedTable: SelectedTable,
+            SelectedRecordId: SelectedRecordId, DisplayText: DisplayText }) }).then(function (r) { return r.text(); }).then(function (h) { SetHtml(target, h); });
 }
 // an editor grid's row button (the one-pixel image the server sends): removes that row's item
 function OnLoadPropertyEditorButton(img) {
