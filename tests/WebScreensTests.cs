@@ -30,6 +30,8 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build 014_FenmeNexWeb/FenmeNex_Web.csproj first");
             Directory.CreateDirectory(Temp);
             File.WriteAllText(Path.Combine(Temp, "FenmeNex SQL.dsn"), "[ODBC]\nDRIVER=SQL Server\nSERVER=localhost\nDATABASE=WebScreens\nTrusted_Connection=Yes\n");
+            // the site through a link in Temp: a new customer's folder goes beside the site (Temp/Customers), not into the repo
+            Process.Start("ln", "-s \"" + sSite + "\" \"" + Path.Combine(Temp, "site") + "\"").WaitForExit();
             int nPort = WebTests.FreePort(), nFcgiPort = WebTests.FreePort();
             ProcessStartInfo Psi = new ProcessStartInfo("setsid", "bash \"" + Path.Combine(sSite, "host", "start.sh") + "\"")
             {
@@ -39,6 +41,7 @@ namespace Tests
             Psi.EnvironmentVariables["FENMENEX_DB_DIR"] = Path.Combine(Temp, "db");
             Psi.EnvironmentVariables["QBO_STANDIN_DIR"] = Path.Combine(Temp, "qbo");
             Psi.EnvironmentVariables["RUN"] = Path.Combine(Temp, "run");
+            Psi.EnvironmentVariables["SITE"] = Path.Combine(Temp, "site");
             Psi.EnvironmentVariables["PORT"] = nPort.ToString();
             Psi.EnvironmentVariables["FCGI_PORT"] = nFcgiPort.ToString();
             Psi.EnvironmentVariables["FENMENEX_GOOGLE_SIGNIN_URL"] = "http://127.0.0.1:" + GoogleSignInPort + "/";
@@ -550,6 +553,29 @@ namespace Tests
             Assert.Contains("\"hasactivekey\":true,\"keyprefix\":\"" + sKey.Substring(0, 8) + "\",\"tracelevel\":1", W.Get("Home/AjaxGetZapierApiKeyStatus"));
             Assert.Contains("\"Success\":true", W.Post("Home/AjaxRevokeZapierApiKey"));
             Assert.Contains("\"hasactivekey\":false", W.Get("Home/AjaxGetZapierApiKeyStatus"));
+        }
+
+        [Fact]
+        public void NewCustomerDatabaseIsProvisionedListedAndOpensByItsId()
+        {
+            var New = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxProvisionNewCustomer?CustomerId="));
+            string sId = (string)New["CustomerId"];
+            Assert.True((bool)New["success"], (string)New["message"]);
+            Assert.Contains(sId, New["Customers"].ToObject<string[]>());
+            Assert.True(File.Exists(Path.Combine(W.Temp, "Customers", sId, "FenmeNex SQL.dsn")) && File.Exists(Path.Combine(W.Temp, "db", "localhost", sId + ".sqlite")));
+            Assert.NotEmpty(W.Rows("USERSGRID", "{}"));   // the admin's session stays on its own database
+            // the page opened with ?cid=<id> works on the customer's database, found through the catalogue
+            var Customer = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+            Customer.GetStringAsync(W.Base + "?cid=" + sId).Wait();
+            Assert.Contains("\"connectionSuccess\":true,\"status\":true", Customer.GetStringAsync(W.Base + "Home/AjaxGetDatabaseConnectionStatus").Result);
+        }
+
+        [Fact]
+        public void SaveOfTheContentShownSaysWhereItIsSaved()
+        {
+            // the page's Ctrl+S (st's Save of the active content): a grid's records are saved from the properties panel, a report from its menu
+            Assert.Contains("Use Properties panel to save this content: PROJECTSGRID", W.Get("Home/AjaxSaveAppContent?ContentType=PROJECTSGRID&FilterJsonString=%7B%7D&SettingsJsonString="));
+            Assert.Contains("Use the Options menu to save this content", W.Get("Home/AjaxSaveAppContent?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&SettingsJsonString="));
         }
 
         [Fact]

@@ -54,6 +54,27 @@ function ZapierTraceLevel(n) {
     return Post('AjaxSetZapierTraceLevel', { nTraceLevel: n }).then(function (r) { Show('zk_status', r.success ? 'Trace level ' + n : r.result); });
 }
 
+// New customer (an admin's): a new customer database is provisioned (its id, or a new GUID) and added to the catalogue
+// of customer databases, which is listed; the page opened with ?cid=<id> works on that database
+function ShowNewCustomer() {
+    AccountPanel('<h3>New customer</h3><label>Customer id <input id="nc_id" placeholder="(new GUID)"></label><br><button id="nc_provision" onclick="ProvisionNewCustomer()">Provision</button><div id="nc_status"></div><ul id="nc_list"></ul>');
+}
+function ProvisionNewCustomer() {
+    Show('nc_status', 'Provisioning...');
+    return GetJson('AjaxProvisionNewCustomer', { CustomerId: document.getElementById('nc_id').value }).then(function (r) {
+        Show('nc_status', r.success ? 'Customer ' + r.CustomerId + ' provisioned. Customer databases:' : r.message);
+        var ul = document.getElementById('nc_list'); ul.innerHTML = '';
+        (r.Customers || []).forEach(function (c) { var a = ul.appendChild(document.createElement('li')).appendChild(document.createElement('a')); a.textContent = c; a.href = AppRoot + '?cid=' + encodeURIComponent(c); a.target = '_blank'; });
+    });
+}
+
+// Save (st's Ctrl+S on the content shown): the server answers where such content is saved
+document.addEventListener('keydown', function (e) {
+    if (!(e.ctrlKey && e.key === 's') || !CurrentContentType) return;
+    e.preventDefault();
+    GetJson('AjaxSaveAppContent', { ContentType: CurrentContentType, FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: CurrentSettings }).then(function (r) { Status(r.message); });
+});
+
 // About: the program's message, and the update check
 function ShowAbout() {
     document.getElementById('content').innerHTML = '<div class="about"><pre id="about_text"></pre><button id="about_updates" onclick="CheckForUpdates()">Check for updates</button><pre id="about_updatestatus"></pre></div>';

@@ -316,7 +316,7 @@ namespace FenmeNex_Web.Controllers
 
                 string sCredentialsDsnPathname = Path.Combine(sCodebaseFolder, "SQLCredentials.txt");
                 DatabaseConnection DbConnection = new DatabaseConnection();
-                DbConnection.GlobalVars = GlobalVars;
+                DbConnection.GlobalVars = new GlobalVars(GlobalVars);   // CheckCreateSqlDatabase points its GlobalVars at the server: the session's stay on its database
                 DbConnection.sFileDsnPathname = sCredentialsDsnPathname;
                 string sError;
                 bool bSuccess = DbConnection.LoadFileDsnConnectionValues(out sError);
@@ -335,7 +335,12 @@ namespace FenmeNex_Web.Controllers
                 if (!bSuccess)
                     return Json(new { success = false, CustomerId = CustomerId, message = "Database could not be created: " + sStatus }, JsonRequestBehavior.AllowGet);
 
-                return Json(new { success = true, CustomerId = CustomerId, message = "" }, JsonRequestBehavior.AllowGet);
+                // listed in the catalogue of customer databases (FenmeNex Customers.dsn) that ?cid=, the Zapier API and the scheduler read
+                StCustomersDatabase StCustomersDatabase = new StCustomersDatabase(GlobalVars);
+                if (!StCustomersDatabase.CheckConnection(out sStatus) || !StCustomersDatabase.AddCustomer(CustomerId, CustomerId, out sStatus))
+                    return Json(new { success = false, CustomerId = CustomerId, message = sStatus }, JsonRequestBehavior.AllowGet);
+
+                return Json(new { success = true, CustomerId = CustomerId, Customers = StCustomersDatabase.QueryActiveCustomerDatabases(), message = "" }, JsonRequestBehavior.AllowGet);
             }
             catch (System.Exception ex)
             {

@@ -434,6 +434,7 @@ namespace FenmeNex_Web.Controllers
             {
                 GlobalVars stGlobalVars = new GlobalVars();
                 stGlobalVars.bWebInterface = true;
+                stGlobalVars.UserLogin = new UserLogin(stGlobalVars);   // as the session's own (SessionData): the connection's checks need a login
 
                 stGlobalVars.sCustomerId = sCustomerId;
 
