@@ -9,7 +9,9 @@ function ToggleReportDesign() { ReportDesignMode = !ReportDesignMode; return Sho
 function ShowReportDesignMode() {
     var v = document.querySelector('#content .reportview'), t = document.getElementById('reportdesigntools'); if (!v) return;
     v.querySelector('.reportpreview').style.display = ReportDesignMode ? 'none' : '';
-    v.querySelector('.reportdesign').style.display = t.style.display = ReportDesignMode ? '' : 'none';
+    var des = v.querySelector('.reportdesign'); des.style.display = t.style.display = ReportDesignMode ? '' : 'none';
+    // its objects are placed absolutely: the view is as tall as they reach and an inch more, so a drop below them lands in it
+    des.style.height = ReportDesignMode ? Math.max.apply(null, Array.prototype.map.call(des.querySelectorAll('[data-guid]'), function (o) { return o.getBoundingClientRect().bottom; }).concat([0])) - des.getBoundingClientRect().top + 96 + 'px' : '';
     if (!ReportDesignMode || t.innerHTML) return Promise.resolve();
     var kinds = { Fields: 'Fields', Variables: 'Variables', Specials: 'Specials', Sections: 'Group sections' };
     return Promise.all(Object.keys(kinds).map(function (k) {
