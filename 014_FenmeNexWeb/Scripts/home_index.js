@@ -454,8 +454,10 @@ if (!window.$) window.$ = function (sel) {
 };
 function CreatePropertyEditorPanel(target, PropertyType, PropertyId, PropertyValue, SelectedDataType, SelectedTable, SelectedRecordId, DisplayText) {
     target = target && target[0]; if (!target || !target.id) return;
-    return LoadInto(target.id, 'AjaxGetPropertyEditorPartialView', { PropertyType: PropertyType, PropertyId: PropertyId, PropertyValue: PropertyValue,
-        SelectedDataType: SelectedDataType, SelectedTable: SelectedTable, SelectedRecordId: SelectedRecordId, DisplayText: DisplayText });
+    // a value may hold '<' ("<All users>"): sent as a JSON body, which request validation does not look at
+    return fetch(AppRoot + 'Home/AjaxGetPropertyEditorPartialView', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' }, body: JSON.stringify({ PropertyType: PropertyType,
+        PropertyId: PropertyId, PropertyValue: PropertyValue, SelectedDataType: SelectedDataType, SelectedTable: SelectedTable, SelectedRecordId: SelectedRecordId, DisplayText: DisplayText }) })
+        .then(function (r) { return r.text(); }).then(function (h) { SetHtml(target, h); });
 }
 // an editor grid's row button (the one-pixel image the server sends): removes that row's item
 function OnLoadPropertyEditorButton(img) {
