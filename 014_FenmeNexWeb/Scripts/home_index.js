@@ -20,8 +20,11 @@ function SetHtml(el, html) {
         var s = document.createElement('script'); s.text = old.text; old.parentNode.replaceChild(s, old);
     });
 }
+// only the last load asked for goes in (an earlier one answering later, e.g. the grid clicked before, is dropped)
+var LoadCount = {};
 function LoadInto(id, action, args) {
-    return Get(action, args).then(function (r) { return r.text(); }).then(function (h) { SetHtml(document.getElementById(id), h); });
+    var n = LoadCount[id] = (LoadCount[id] || 0) + 1;
+    return Get(action, args).then(function (r) { return r.text(); }).then(function (h) { if (LoadCount[id] === n) SetHtml(document.getElementById(id), h); });
 }
 
 // on load: a database older than the program (or a new, empty one) is brought up to date table by table
