@@ -68,10 +68,9 @@ function OnDragStartResizeReportObject(e) {
     e.stopPropagation(); e.dataTransfer.setData('text/plain', 'resize');
     ReportDrag = { guid: e.currentTarget.parentNode.getAttribute('data-guid'), x: e.clientX, y: e.clientY, resize: true };
 }
-// the design view's objects are placed absolutely, so a drop anywhere in the content (below them too) is on the report shown
-document.addEventListener('dragover', function (e) { if (ReportDrag && e.target.closest && e.target.closest('#content') && document.querySelector('#content .reportview')) e.preventDefault(); });
+document.addEventListener('dragover', function (e) { if (ReportDrag && e.target.closest && e.target.closest('#content .reportview')) e.preventDefault(); });
 document.addEventListener('drop', function (e) {
-    var v = ReportDrag && e.target.closest && e.target.closest('#content') ? document.querySelector('#content .reportview') : null, d = ReportDrag; ReportDrag = null;
+    var v = ReportDrag && e.target.closest ? e.target.closest('#content .reportview') : null, d = ReportDrag; ReportDrag = null;
     if (!v) return;
     e.preventDefault();
     var a = { ContentType: 'rptdata.RptObject', TableName: v.getAttribute('data-pathname'), FilterJsonString: JSON.stringify(CurrentFilter) }, action;
