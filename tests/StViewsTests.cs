@@ -366,7 +366,7 @@ namespace Tests
 		public void TimesheetShowsTheWeeksHoursAndApprovalSetsTheApprovedFlag()
 		{
 			string sProjectId = AddProject("Alpha");
-			AddTimeLog(sProjectId, DateTime.Now.AddHours(-2));
+			AddTimeLog(sProjectId, 2);
 			// Form1.AddTimesheetViewToDock: time logs with the timesheet's options, this week's days
 			using (FormRecordsetGridView View = new FormRecordsetGridView(MainForm))
 			{
@@ -378,7 +378,7 @@ namespace Tests
 				Assert.Equal("2.00", Alpha.Cells[Today.Index].Value.ToString());
 			}
 			// Form1.AddApproveTimesheetsGridViewToDock: last week's activity of each user, approved from its menu
-			string sLastWeekId = AddTimeLog(sProjectId, DateTime.Now.AddHours(-2));
+			string sLastWeekId = AddTimeLog(sProjectId, 2);
 			TaskSet LastWeek = new TaskSet(Db.Gv);
 			LastWeek.QueryById(sLastWeekId);
 			DateTime Start = Globals.LastWeek(DayOfWeek.Monday).AddDays(1).AddHours(9);
@@ -399,7 +399,7 @@ namespace Tests
 		[Fact]
 		public void HoursTypedIntoATimesheetDayCellAreStoredAsATimeLog()
 		{
-			AddTimeLog(AddProject("Alpha"), DateTime.Now.AddHours(-2));
+			AddTimeLog(AddProject("Alpha"), 2);
 			using (FormRecordsetGridView View = new FormRecordsetGridView(MainForm))
 			{
 				View.Recordset = new TaskSet(Db.Gv);
@@ -504,7 +504,7 @@ namespace Tests
 		[Fact]
 		public void TimeLogChartShowsTheHoursOfEachDay()
 		{
-			AddTimeLog(AddProject("Alpha"), DateTime.Now.AddHours(-3));
+			AddTimeLog(AddProject("Alpha"), 3);
 			// Form1.AddTimelogChartViewToDock
 			using (FormRecordsetChartView View = new FormRecordsetChartView(MainForm))
 			{
@@ -614,16 +614,19 @@ namespace Tests
 			Assert.True(nPages >= 2, nPages + " pages");
 		}
 
-		// A stopped time log of the login on a project, from the given start until now.
-		private string AddTimeLog(string sProjectId, DateTime Start)
+		// A stopped time log of the login on a project, dHours long from midnight (today's whatever the hour now).
+		private string AddTimeLog(string sProjectId, double dHours)
 		{
 			string sTimelogId = "";
 			Assert.True(new TaskSet(Db.Gv).StartTimerByValues(Db.Gv.UserLogin.sUserId, sProjectId, "", "", "", ref sTimelogId, 0));
 			TaskSet Timelog = new TaskSet(Db.Gv);
 			Timelog.QueryById(sTimelogId);
-			Timelog.SetValue("StartTime", Start.ToString());
-			Timelog.Update();
 			Timelog.StopTimer();
+			Timelog.QueryById(sTimelogId);
+			Timelog.SetValue("StartTime", DateTime.Today.ToString());
+			Timelog.SetValue("EndTime", DateTime.Today.AddHours(dHours).ToString());
+			Timelog.SetValue("Duration", (dHours * 3600).ToString());
+			Timelog.Update();
 			return sTimelogId;
 		}
 

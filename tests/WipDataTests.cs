@@ -35,7 +35,14 @@ namespace Tests
             Log.QueryById(sId);
             Log.SetValue("StartTime", DateTime.Now.AddHours(-dHoursAgo).ToString());
             Log.Update();
-            if (bStop) new TaskSet(gv).StopTimerByUser(sUserId, false, false, ref sId);
+            if (!bStop) return;
+            new TaskSet(gv).StopTimerByUser(sUserId, false, false, ref sId);
+            // a stopped log: dHoursAgo long from midnight, so that it is today's whatever the hour now
+            Log.QueryById(sId);
+            Log.SetValue("StartTime", DateTime.Today.ToString());
+            Log.SetValue("EndTime", DateTime.Today.AddHours(dHoursAgo).ToString());
+            Log.SetValue("Duration", (dHoursAgo * 3600).ToString());
+            Log.Update();
         }
 
         internal static void Seed(GlobalVars gv)
