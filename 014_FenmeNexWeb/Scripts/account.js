@@ -158,14 +158,7 @@ document.addEventListener('contextmenu', function (e) {
 });
 // a right-click menu at the mouse of the server's menu items (BuildJsonStringFromMenuItems): a click runs fn with the item's action
 function PopupMenu(e, json, fn) {
-    var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
-    menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
-    menu.innerHTML = '';
-    JSON.parse(json || '[]').forEach(function (m) {
-        var cmd = m.MenuCmd && m.MenuCmd.PerformMenuAction; if (m.text === '-' || !cmd) return;
-        var li = menu.appendChild(Object.assign(document.createElement('div'), { className: 'menuitem', textContent: m.text }));
-        li.onclick = function () { menu.remove(); fn(cmd); };
-    });
+    ShowMenu(e, MenuItems(json).filter(function (m) { return m.MenuCmd && m.MenuCmd.PerformMenuAction; }), function (cmd) { fn(cmd.PerformMenuAction); });
 }
 function BarcodeMenuCmd(cmd, d) {
     if (cmd === 'LargerText' || cmd === 'SmallerText') { d.style.fontSize = (parseFloat(getComputedStyle(d).fontSize) * (cmd === 'LargerText' ? 1.25 : 0.8)) + 'px'; return; }

@@ -3,24 +3,6 @@
 // the folder editor's menu, Delete of the selected rows, and a reload when another user changed the table.
 var GridLayout = {};   // the columns (LayoutString) of each content type shown, as the header actions give them back
 
-// a menu of the server's items (JSON of JSContextMenuItem) at the mouse; a submenu opens on its title's click
-function ShowMenu(e, items, pick) {
-    var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
-    menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10;max-height:80vh;overflow:auto';
-    menu.innerHTML = '';
-    (function add(list, ul) { (list || []).forEach(function (m) {
-        if (m.text === '-') return;
-        var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
-        if (m.sub && m.sub.length) {
-            var sub = document.createElement('div'); sub.style.cssText = 'margin-left:12px;display:none'; ul.appendChild(sub); add(m.sub, sub);
-            li.onclick = function () { sub.style.display = sub.style.display === 'none' ? '' : 'none'; };
-            return;
-        }
-        li.onclick = function () { menu.remove(); pick(m.MenuCmd); };
-    }); })(items, menu);
-}
-function MenuItems(s) { try { return JSON.parse(s || '[]'); } catch (x) { return []; } }
-
 // ---- column headers
 function HeaderInfo(th) {
     var grid = th.closest('table'), idx = Array.prototype.indexOf.call(th.parentNode.children, th), key = th.getAttribute('data-key');

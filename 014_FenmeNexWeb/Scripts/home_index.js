@@ -498,22 +498,31 @@ function NewRecord(table) {
         return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); return CheckCanSaveRecord(table, m[1]); } });
     });
 }
+// a menu of the server's items (JSON of JSContextMenuItem) at the mouse; a submenu's title click hides or shows it
+function ShowMenu(e, items, pick) {
+    var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
+    menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10;max-height:80vh;overflow:auto';
+    menu.innerHTML = '';
+    (function add(list, ul) { (list || []).forEach(function (m) {
+        if (m.text === '-') return;
+        var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
+        if (m.sub && m.sub.length) {
+            var sub = document.createElement('div'); sub.style.marginLeft = '12px'; ul.appendChild(sub); add(m.sub, sub);
+            li.onclick = function () { sub.style.display = sub.style.display === 'none' ? '' : 'none'; };
+            return;
+        }
+        li.onclick = function () { menu.remove(); pick(m.MenuCmd); };
+    }); })(items, menu);
+}
+function MenuItems(s) { try { return JSON.parse(s || '[]'); } catch (x) { return []; } }
+
 // a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
 document.addEventListener('contextmenu', function (e) {
     var tr = e.target.closest ? e.target.closest('#content tr[data-id]') : null; if (!tr) return;
     e.preventDefault();
     var grid = tr.closest('table'), table = grid.getAttribute('data-dbtable') || '', id = tr.getAttribute('data-id');
     GetJson('AjaxGetObjectContextMenu', { ContentType: CurrentContentType, DataType: 'cysafen.BaseDataSet', TableName: table, RecordId: id, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
-        var items = []; try { items = JSON.parse(r.ContextMenu || '[]'); } catch (x) { }
-        var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
-        menu.style.cssText = 'position:fixed;left:' + e.clientX + 'px;top:' + e.clientY + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
-        menu.innerHTML = '';
-        (function add(list, ul) { (list || []).forEach(function (m) {
-            if (m.text === '-') return;
-            var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
-            if (m.sub && m.sub.length) { var sub = document.createElement('div'); sub.style.marginLeft = '12px'; ul.appendChild(sub); add(m.sub, sub); return; }
-            li.onclick = function () { menu.remove(); RunMenuCmd(m.MenuCmd, table, id); };
-        }); })(items, menu);
+        ShowMenu(e, MenuItems(r.ContextMenu), function (cmd) { RunMenuCmd(cmd, table, id); });
     });
 });
 document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });

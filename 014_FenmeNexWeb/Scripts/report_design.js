@@ -46,16 +46,7 @@ function OnRightClickReportObject(el) {
     OnClickReportObject(el);
     return GetJson('AjaxGetObjectContextMenu', { ContentType: 'REPORTVIEW', DataType: 'rptdata.RptObject', TableName: ReportPathname(el), RecordId: el.getAttribute('data-guid'),
         FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
-        var items = []; try { items = JSON.parse(r.ContextMenu || '[]'); } catch (x) { }
-        var menu = document.getElementById('contextmenu') || document.body.appendChild(Object.assign(document.createElement('div'), { id: 'contextmenu', className: 'contextmenu' }));
-        menu.style.cssText = 'position:fixed;left:' + (e ? e.clientX : 0) + 'px;top:' + (e ? e.clientY : 0) + 'px;background:#fff;border:1px solid #888;padding:4px;z-index:10';
-        menu.innerHTML = '';
-        (function add(list, ul) { (list || []).forEach(function (m) {
-            if (m.text === '-') return;
-            var li = document.createElement('div'); li.className = 'menuitem'; li.textContent = m.text; ul.appendChild(li);
-            if (m.sub && m.sub.length) { var sub = document.createElement('div'); sub.style.marginLeft = '12px'; ul.appendChild(sub); add(m.sub, sub); return; }
-            li.onclick = function () { menu.remove(); return m.MenuCmd.text === m.MenuCmd.PropertiesCmdName ? OnDoubleClickReportObject(el) : RunMenuCmd(m.MenuCmd, '', ''); };
-        }); })(items, menu);
+        ShowMenu(e || { clientX: 0, clientY: 0 }, MenuItems(r.ContextMenu), function (cmd) { return cmd.text === cmd.PropertiesCmdName ? OnDoubleClickReportObject(el) : RunMenuCmd(cmd, '', ''); });
     });
 }
 
