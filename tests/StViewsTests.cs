@@ -447,6 +447,24 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void SettingsChangedInAViewAreThereWhenTheViewIsBuiltAgain()
+		{
+			FormRecordsetGridView View = OpenGrid(new ProjectTaskSet(Db.Gv));
+			using (View)
+			{
+				DateTime Since = DateTime.Now;
+				View.GetSettingsPropertyDescriptors().First(d => d.Name == "Totals at bottom").SetValue(null, true);	// as the Settings pane sets it
+				WaitForRebuild(View, Since);
+			}
+			using (FormRecordsetGridView Again = new FormRecordsetGridView(MainForm) { Recordset = new ProjectTaskSet(Db.Gv), DisplayOptions = new RecordsetGridDisplayOptions(Db.Gv), sContentDescription = View.sContentDescription })
+			{
+				Again.Show();
+				WaitForRebuild(Again, DateTime.Now);
+				Assert.True(((RecordsetGridDisplayOptions)Again.DisplayOptions).bTotalsAtBot);
+			}
+		}
+
 		// The property grid's side of a drop-down editor: the list it shows, and the item a user clicks.
 		private class PickFromDropDown : ITypeDescriptorContext, System.Windows.Forms.Design.IWindowsFormsEditorService
 		{

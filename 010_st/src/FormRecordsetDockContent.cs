@@ -291,9 +291,7 @@ namespace st
         #region
 
         /// <summary>
-        /// Reads from "FenmeNex\Display\&lt;instance&gt;", using the content description as
-        /// the value name. SaveDisplayOptionsToReg writes to a different path and value name, so
-        /// these two calls do not address the same registry entry.
+        /// Reads the Properties element SaveDisplayOptionsToReg writes, from the same key and value name.
         /// </summary>
         private void LoadDisplayOptionsFromReg()
         {
@@ -302,7 +300,7 @@ namespace st
                 return;
             }
 
-            string sXml = Globals.GetRegKey("FenmeNex\\Display\\" + this.Form1.sAppInstance, this.sContentDescription);
+            string sXml = Globals.GetRegKey("FenmeNex\\Display\\" + this.sContentDescription + "\\" + "1" + "\\" + this.Form1.sAppInstance, "Display options");
 
             if (string.IsNullOrEmpty(sXml))
             {
@@ -317,7 +315,7 @@ namespace st
 
                 if (this.DisplayOptions != null)
                 {
-                    this.DisplayOptions.BuildFromXElement(xElement);
+                    this.DisplayOptions.BuildPropertiesFromXElement(xElement);
                 }
             }
             catch (Exception Ex)
