@@ -691,6 +691,36 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void ViewShownBecomesTheActiveOneAndClosesAReportsDesignPane()
+		{
+			using (Form Main = new Form { Size = new Size(1600, 900) })
+			using (Timer Answerer = AnswerDialogs(Dialog => Click(Dialog, "OK")))	// the report's preview: no printer here
+			{
+				DockPanel Dock = NewDockPanel(Main);
+				typeof(Form1).GetField("dockPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, Dock);
+				Dock.ActiveDocumentChanged += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), MainForm, "dockPanel_ActiveDocumentChanged");
+				Dock.ContentRemoved += (EventHandler<DockContentEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DockContentEventArgs>), MainForm, "DockPanel_ContentRemoved");
+				// the design pane's glow, as Form1's field initializers make it (no glow in its first seconds)
+				typeof(Form1).GetField("GlowingRectangleTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, new Timer());
+				typeof(Form1).GetField("StartupTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainForm, DateTime.Now);
+				// ShowReportView past the licence gate: the new view is the active one
+				MainForm.AddReportViewToDock("");
+				FormReportView Report = Assert.IsType<FormReportView>(MainForm.ActiveDockContent);
+				Assert.Same(Report, Dock.ActiveDocument);
+				TabControl Tabs = AllControls(Report).OfType<TabControl>().First();
+				Tabs.SelectedTab = Tabs.TabPages.Cast<TabPage>().Single(t => t.Text == "Design");
+				Application.DoEvents();
+				Assert.NotNull(MainForm.FormReportDesignTools);
+				// ShowClientsGridView past the gate: no exception, Clients active, the design pane closed
+				typeof(Form1).GetMethod("AddClientsGridViewToDock", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(MainForm, null);
+				Assert.Equal("Clients", MainForm.ActiveDockContent.TabText);
+				Assert.Same(MainForm.ActiveDockContent, Dock.ActiveDocument);
+				Assert.Null(MainForm.FormReportDesignTools);
+				Report.Close();
+			}
+		}
+
 		private void AddCategory(string sName)
 		{
 			CategorySet Category = new CategorySet(Db.Gv);

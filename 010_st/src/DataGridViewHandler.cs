@@ -232,7 +232,8 @@ namespace st
         private void DrawHierarchyCell(object sender, DataGridViewCellPaintingEventArgs e, string sCollapseExpandRegKey)
         {
             e.Graphics.SetClip(e.CellBounds);
-            e.PaintBackground(e.ClipBounds, true);
+            // The parts PaintBackground(clip, true) names: Mono's leaves the selection background out.
+            e.Paint(e.ClipBounds, DataGridViewPaintParts.Background | DataGridViewPaintParts.Border | DataGridViewPaintParts.SelectionBackground);
 
             e.Graphics.SetClip(e.CellBounds);
 

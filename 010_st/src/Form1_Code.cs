@@ -745,17 +745,20 @@ namespace st
         /// </summary>
         public void CloseReportDesignTools()
         {
-            if(FormReportDesignTools != null)
+            // The field is cleared first: detaching the pane raises the panel's events, which
+            // clear it too or come back here.
+            FormReportDesignTools Tools = FormReportDesignTools;
+            if(Tools != null)
             {
-                if (FormReportDesignTools.DockPanel != null)
+                FormReportDesignTools = null;
+                if (Tools.DockPanel != null)
                 {
                     // The pane is detached from the panel before Close so the close does not run
                     // through the panel's own handling of it.
-                    FormReportDesignTools.DockHandler.DockPanel = null;
-                    FormReportDesignTools.DockHandler.Close();
+                    Tools.DockHandler.DockPanel = null;
+                    Tools.DockHandler.Close();
                 }
-                FormReportDesignTools.Dispose();
-                FormReportDesignTools = null;
+                Tools.Dispose();
             }
         }
 

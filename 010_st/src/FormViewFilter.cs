@@ -730,6 +730,9 @@ namespace st
             ShowWorkingIcon(false);
 
             FilterTreeView.Visible = true;
+            // Mono lays out no hidden control and may keep the size it had then as its anchoring:
+            // the tree takes the form's right and bottom edges (a modal filter's button 60 px above).
+            FilterTreeView.Size = new Size(ClientSize.Width - FilterTreeView.Left, ClientSize.Height - FilterTreeView.Top - (bDisplayAsModal ? 60 : 0));
             // BeginUpdate/EndUpdate suppress repainting while every node is cleared and re-added,
             // so the tree redraws once.
             FilterTreeView.BeginUpdate();

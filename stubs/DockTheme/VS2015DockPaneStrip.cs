@@ -1,9 +1,10 @@
 // Stand-in for the DockPanelSuite VS2015 theme package: the strip of tabs of a dock pane. A plain
 // drawing: one tab a content with its text, the active one highlighted. A click selects a tab (the
 // library's DockPaneStripBase does the selecting from HitTest) and activates its content, the x of a
-// document tab closes it.
+// document tab closes it. A content activated in the pane or a click in it makes it the active pane.
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Reflection;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 
@@ -14,7 +15,7 @@ namespace WeifenLuo.WinFormsUI.ThemeVS2015
 		public DockPaneStripBase CreateDockPaneStrip(DockPane pane) => new VS2015DockPaneStrip(pane);
 	}
 
-	public class VS2015DockPaneStrip : DockPaneStripBase
+	public class VS2015DockPaneStrip : DockPaneStripBase, IMessageFilter
 	{
 		private static readonly Color Back = Color.FromArgb(41, 57, 85);
 		private static readonly Color ActiveBack = Color.FromArgb(255, 242, 157);
@@ -25,6 +26,22 @@ namespace WeifenLuo.WinFormsUI.ThemeVS2015
 		{
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer
 				| ControlStyles.ResizeRedraw, true);
+			Application.AddMessageFilter(this);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			Application.RemoveMessageFilter(this);
+			base.Dispose(disposing);
+		}
+
+		// A mouse button pressed on a control of the pane's contents (its grid) activates the pane.
+		public bool PreFilterMessage(ref Message m)
+		{
+			Control target = m.Msg == 0x201 || m.Msg == 0x204 ? Control.FromChildHandle(m.HWnd) : null;	// WM_LBUTTONDOWN, WM_RBUTTONDOWN
+			if (target != null && target != this && DockPane.Contains(target))
+				ActivatePane();
+			return false;
 		}
 
 		private bool IsDocument => Appearance == DockPane.AppearanceStyle.Document;
@@ -75,16 +92,28 @@ namespace WeifenLuo.WinFormsUI.ThemeVS2015
 			new Rectangle(tab.Right - CloseSize - 4, tab.Y + (tab.Height - CloseSize) / 2, CloseSize, CloseSize);
 
 		// The library's strip shows a clicked tab's content; its pane activates the content on the
-		// click's WM_MOUSEACTIVATE, which Mono does not send, and under Mono the dock panel works out
-		// its active document again only when its layout resumes.
+		// click's WM_MOUSEACTIVATE, which Mono does not send.
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			DockPane.DockPanel.SuspendLayout(true);
 			base.OnMouseDown(e);
 			int index = HitTest(e.Location);
 			if (e.Button == MouseButtons.Left && index >= 0 && !(IsDocument && CloseBox(Tabs[index].Rectangle ?? Rectangle.Empty).Contains(e.Location)))
 				Tabs[index].Content.DockHandler.Activate();
-			DockPane.DockPanel.ResumeLayout(true, true);
+			ActivatePane();
+		}
+
+		// Under Mono the dock panel tracks no focus: its active pane stays null and its active document
+		// pane the first one. This pane, where a content was activated or a click landed, becomes its
+		// active document pane (as the focus hook does under Windows) and it works out its active
+		// document again as its layout resumes.
+		private void ActivatePane()
+		{
+			DockPanel panel = DockPane.DockPanel;
+			object focus = typeof(DockPanel).GetField("m_focusManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+			if (DockPane.DockState == DockState.Document)
+				focus.GetType().GetField("m_activeDocumentPane", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(focus, DockPane);
+			panel.SuspendLayout(true);
+			panel.ResumeLayout(true, true);
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e)
@@ -97,7 +126,7 @@ namespace WeifenLuo.WinFormsUI.ThemeVS2015
 
 		protected override void OnRefreshChanges() { Invalidate(); }
 
-		protected override void EnsureTabVisible(IDockContent content) { Invalidate(); }
+		protected override void EnsureTabVisible(IDockContent content) { Invalidate(); ActivatePane(); }
 
 		protected override int HitTest(Point point)
 		{
