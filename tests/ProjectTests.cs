@@ -142,9 +142,6 @@ namespace Tests
         {
             ProjectTaskSet Design, Build;
             string sProjectId = CreateProject("Dock", out Design, out Build);
-            ProjectSet Project = new BaseDataSet(gv).GetProjectSet(sProjectId, true);
-            Project.SetValue("AutoSchedule", 1L);
-            Project.Update();
             // Build is moved before Design without the link rules running.
             Build.QueryById(Build.GetGUID());
             Build.SetStartDateNoUpdate(new DateTime(2026, 2, 2, 8, 0, 0));

@@ -245,6 +245,21 @@ namespace Tests
             Assert.Contains("Design", sPredecessors);
         }
 
+        // the Gantt header's Auto schedule (the active projects): a successor starting before its predecessor ends is moved after it
+        [Fact]
+        public void AutoScheduleMovesASuccessorAfterItsPredecessor()
+        {
+            string sProject = W.NewProject("Culvert"), sFilter = "{\"Projects\":[\"" + sProject + "\"]}";
+            string sDesign = W.RowId("PROJTASKGRID", sFilter, "Design"), sBuild = W.RowId("PROJTASKGRID", sFilter, "Build");
+            W.SetProperty("PROJTASKGRID", "ProjectTasks", sDesign, "StartDate_Property", "2026-03-02T08:00:00");
+            W.Get("Home/AjaxAddProjectTaskLink?PredecessorSection=true&ProjectTaskId=" + sBuild + "&AddProjectTaskId=" + sDesign);
+            W.SetProperty("PROJTASKGRID", "ProjectTasks", sBuild, "StartDate_Property", "2026-03-02T10:00:00");
+            Func<string, string> Start = sId => W.Get("Home/AjaxGetContentPropertyValue?ContentType=PROJTASKGRID&TableName=ProjectTasks&RecordId=" + sId + "&DbColumn=StartDate_Property");
+            Assert.Contains("\"PropertyValue\":\"03/02/2026 10:00:00\"", Start(sBuild));
+            Assert.Matches("Scheduled ([1-9]\\d*) of \\1 projects", W.Get("Home/AjaxGetAutoScheduleStatus?Restart=true&sAutoScheduleProjectTasksId="));
+            Assert.Contains("\"PropertyValue\":\"03/03/2026 08:00:00\"", Start(sBuild));
+        }
+
         [Fact]
         public void ReportRunListsTheTimeLogged()
         {
@@ -670,6 +685,9 @@ namespace Tests
             string sSettings = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetSettingsJsonString?ContentType=PROJECTSGRID&CurrentSettingsJsonString="
                 + "&SettingsText=Totals%20at%20top&SettingsValue=1&SettingsType=Totals%20at%20top"))["SettingsJsonString"].ToString();
             Assert.Contains("TOTALS_TOP_ROW", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=PROJECTSGRID&FilterJsonString=%7B%7D&SettingsJsonString=" + WebHost.Q(sSettings)));
+            // the Settings panel opened again (ShowViewSettings sends the kept settings) shows the change
+            Assert.Contains("<option value=\"1\"selected>Yes</option>", Regex.Match(W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=VIEWSETTINGS&ContentType=PROJECTSGRID&SelectedDataType=PROJECTSGRID"
+                + "&SelectedTable=SETTINGS&SelectedRecordId=SETTINGS&FilterJsonString=%7B%7D&PropertyValuesJsonString=" + WebHost.Q(sSettings)), "id=\"Totals at topId\".*?</select>", RegexOptions.Singleline).Value);
             Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetBarcodeDefaults?sDefaultUserId=&sDefaultProjectId=&sDefaultTaskId=&sDefaultTaskName=&sDefaultCategoryId="
                 + "&sDefaultText1=Bench%204&sDefaultText2=&sDefaultText3=&sDefaultLocation=&sDefaultDevice="));
             string sDefaults = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=BarcodeDefaults&ContentType=BARCODESCAN&SelectedDataType=BarcodeDefaults&SelectedTable=NOTABLE&SelectedRecordId=SETTINGS&FilterJsonString=%7B%7D");
@@ -757,11 +775,16 @@ namespace Tests
             string[] Image = W.NewReportImage();
             string sUpload = "Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1] + "&DbColumn=Upload";
             byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
-            Assert.Contains("data-datatype=\"rptdata.DisplayObject\"", W.Editor("cysafen.UploadImageProperty", "Upload", "rptdata.DisplayObject", Image[0], Image[1]));
-            Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadImageFile", "empty.png", new byte[0], "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
-            Assert.Contains("\"result\":true", W.PostFile("Home/AjaxUploadImageFile", "logo.png", Png, "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", Image[0], "recordid", Image[1]));
+            // the report's path as the page holds it (URL-encoded in the object's property grid), posted decoded as the editor posts it
+            string sHeld = Regex.Match(W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=rptdata.RptObject&ContentType=REPORTVIEW&SelectedDataType=rptdata.RptObject&SelectedTable="
+                + WebHost.Q(Image[0]) + "&SelectedRecordId=" + Image[1] + "&FilterJsonString=%7B%7D"), "'cysafen.UploadImageProperty', 'Upload', '', 'rptdata.DisplayObject', '([^']+)'").Groups[1].Value;
+            string sEditor = W.Editor("cysafen.UploadImageProperty", "Upload", "rptdata.DisplayObject", sHeld, Image[1]);
+            Assert.Contains("data-datatype=\"rptdata.DisplayObject\"", sEditor);
+            string sPath = WebUtility.UrlDecode(Regex.Match(sEditor, "data-table=\"([^\"]+)\"").Groups[1].Value);
+            Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadImageFile", "empty.png", new byte[0], "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", sPath, "recordid", Image[1]));
+            Assert.Contains("\"result\":true", W.PostFile("Home/AjaxUploadImageFile", "logo.png", Png, "ContentType", "rptdata.DisplayObject", "ValueString", "Upload", "dbtable", sPath, "recordid", Image[1]));
             Assert.Contains("\"PropertyValue\":\"logo.png\"", W.Get(sUpload));
-            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteContentImage?ContentType=rptdata.DisplayObject&ValueString=Upload&DbTable=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1]));
+            Assert.Contains("\"result\":true", W.Get("Home/AjaxDeleteContentImage?ContentType=rptdata.DisplayObject&ValueString=Upload&DbTable=" + WebHost.Q(sPath) + "&RecordId=" + Image[1]));
             Assert.Contains("\"PropertyValue\":\"\"", W.Get(sUpload));
         }
 

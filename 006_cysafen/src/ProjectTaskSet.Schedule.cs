@@ -6,7 +6,7 @@ namespace cysafen
 	public partial class ProjectTaskSet : BaseDataSet
 	{
 		/// <summary>
-		/// Schedules the tasks of every project marked AutoSchedule (the web app's auto-schedule
+		/// Schedules the tasks of every active project (the web app's auto-schedule
 		/// page): each task without predecessors pushes its dates down its chain of successors,
 		/// then the project's critical path is recomputed. Results carries the progress the page
 		/// polls; a cancel request stops between projects.
@@ -20,7 +20,7 @@ namespace cysafen
 			Results.nPercentage = 0;
 
 			ProjectSet Projects = new ProjectSet(GlobalVars);
-			Projects.QueryWhere("AutoSchedule <> 0", "Name");
+			Projects.QueryWhere("Active <> 0", "Name");
 			DataTable ProjectTable = Projects.Tables["Projects"];
 			int nProjects = (ProjectTable == null) ? 0 : ProjectTable.Rows.Count;
 			int nDone = 0;

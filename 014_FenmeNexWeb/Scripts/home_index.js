@@ -41,7 +41,7 @@ function CheckDatabase() {
     }
     function Done() { Status(''); btn.disabled = false; }
     return GetJson('AjaxGetDatabaseConnectionStatus', {}).then(function (r) {
-        if (!r.connectionSuccess) { Status('No database: ' + (r.retryError || '')); return; }
+        if (!r.connectionSuccess || r.error) { Status(r.error || 'No database: ' + (r.retryError || '')); return; }
         return (!(r.new_dbVersion > 0) || r.new_exeVersion > r.new_dbVersion) ? Next(true) : Done();
     }).catch(function (e) { Status('Database check failed: ' + e); });
 }

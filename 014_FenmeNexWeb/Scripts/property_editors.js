@@ -193,11 +193,11 @@ function OnDownloadRecordsetAttachment(DbTable, RecordId, Attachment) {
 function UploadEditorImageFile(inp) {
     var d = inp.closest('.propertyeditor');
     return PostFile('AjaxUploadImageFile', inp.files[0], { ContentType: d.getAttribute('data-datatype'), ValueString: d.getAttribute('data-propertyid'),
-        dbtable: d.getAttribute('data-table'), recordid: d.getAttribute('data-recordid') }).then(EditorDone(inp, 'Uploaded'));
+        dbtable: decodeURIComponent(d.getAttribute('data-table').replace(/\+/g, ' ')), recordid: d.getAttribute('data-recordid') }).then(EditorDone(inp, 'Uploaded'));
 }
 function DeleteEditorImage(b) {
     var d = b.closest('.propertyeditor');
-    return GetJson('AjaxDeleteContentImage', { ContentType: d.getAttribute('data-datatype'), ValueString: d.getAttribute('data-propertyid'), DbTable: d.getAttribute('data-table'),
+    return GetJson('AjaxDeleteContentImage', { ContentType: d.getAttribute('data-datatype'), ValueString: d.getAttribute('data-propertyid'), DbTable: decodeURIComponent(d.getAttribute('data-table').replace(/\+/g, ' ')),
         RecordId: d.getAttribute('data-recordid') }).then(EditorDone(b, 'Deleted'));
 }
 // the images the page uses most, fetched once after login; the grids' tree rows show the collapse/expand images

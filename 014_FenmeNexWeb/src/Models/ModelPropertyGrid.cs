@@ -1259,7 +1259,7 @@ namespace FenmeNex_Web.Models
                 }
 
                 // Build display object properties from json string
-                Options.BuildPropertiesFromJsonString(PropertyValuesJsonString);
+                Options.BuildPropertiesFromJsonString(HttpUtility.UrlDecode(PropertyValuesJsonString));
 
                 // Create new transaction
                 List<ContentPropertyDescriptor> RawProps = Options.GetSettingsPropertyDescriptors();
