@@ -92,6 +92,36 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 3, 2), StartOf(sTaskId).Date);
         }
 
+        // The web page's chat: the project sent, a move asked for, the JSON reply applied.
+        [Fact]
+        public void AWebChatMoveIsAnsweredInItsJsonSchemaAndApplied()
+        {
+            string sProjectId = NewProject(Db.Gv, "Alpha");
+            ProjectTaskSet Design = new ProjectTaskSet(Db.Gv), Build = new ProjectTaskSet(Db.Gv);
+            Design.QueryByName("Design", sProjectId);
+            Design.SetStartDateNoUpdate(new DateTime(2026, 3, 2, 8, 0, 0));
+            Design.SetFinishDateNoUpdate(new DateTime(2026, 3, 2, 17, 0, 0));
+            Design.Update();
+            Build.QueryByName("Build", sProjectId);
+            Build.SetStartDateNoUpdate(new DateTime(2026, 3, 16, 8, 0, 0));
+            Build.SetValue("Resources", "ann");
+            Build.Update();
+            new BaseDataSet(Db.Gv).GetGlobalUserSet(true);   // with ann, so her name goes out as "ann (Human)"
+
+            AiModelSet M = new AiModelSet(Db.Gv);
+            Assert.Equal(1, M.QueryById(SeedModel()));
+            Assert.True(M.TryCreateAiClientAndGetChatClient(), M.GetLastChatError());
+            Assert.NotEqual("", M.TryBeginChatRetired().Result);
+            string sJson = M.BuildJsonFromProjectForAiRetired(new BaseDataSet(Db.Gv).GetProjectSet(sProjectId, true), out string sError);
+            Assert.Contains("Nothing was changed", M.SendChatMessageRetired(sJson + "\r\n\r\nGive me a summary of project.", true).Result);
+            string sReply = M.SendChatMessageRetired("Move the 'Design' task one week later").Result;
+            Assert.True(M.ApplyAiReplyToProject(sReply, true, out _, out sError), sError + sReply);
+            Assert.Equal(new DateTime(2026, 3, 9, 8, 0, 0), StartOf(Design.GetGUID()));
+            Assert.Equal(new DateTime(2026, 3, 9, 17, 0, 0), StartOf(Design.GetGUID(), "FinishDate"));
+            Assert.Equal(new DateTime(2026, 3, 16, 8, 0, 0), StartOf(Build.GetGUID()));
+            Assert.Equal("ann", new BaseDataSet(Db.Gv).GetProjectTaskSet(Build.GetGUID(), true).GetValue("Resources"));
+        }
+
         [Fact]
         public void AnMcpClientWithAKeyListsAndCallsTheTools()
         {
@@ -150,11 +180,11 @@ namespace Tests
             Assert.StartsWith("2026-03-02", P["StartDate"].ToString());
         }
 
-        DateTime StartOf(string sTaskId)
+        DateTime StartOf(string sTaskId, string sColumn = "StartDate")
         {
             ProjectTaskSet T = new ProjectTaskSet(Db.Gv);
             Assert.Equal(1, T.QueryById(sTaskId));
-            return T.GetValueAsDateTime("StartDate");
+            return T.GetValueAsDateTime(sColumn);
         }
     }
 }

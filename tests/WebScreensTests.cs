@@ -659,7 +659,7 @@ namespace Tests
                 Assert.Contains("Llama 3.3", W.Get("Home/AjaxGetPartialViewByContentType?ContentType=AICHAT&ValueString=" + sModel));
                 Assert.Contains("\"success\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "How many projects are there?", "ClearMessagesAndBuildFromStart", "false"));
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
-                Assert.Contains("\"participant\":\"AI\",\"text\":\"You asked:", sMessages);
+                Assert.Contains("\"participant\":\"AI\",\"text\":\"{\\\"ShortSummary\\\":", sMessages);
             }
         }
         // the property grid's client functions (Scripts/property_editors.js): a view setting kept in the page and sent with
@@ -814,7 +814,7 @@ namespace Tests
                 Assert.Contains("\"hasoneselectedrecord\":true", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "", "AiModelSetId", sModel, "AiChatText", "Which tasks does Quay have?", "ClearMessagesAndBuildFromStart", "false"));
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
                 Assert.Contains("\\\"name\\\": \\\"Quay\\\"", sMessages);
-                Assert.Contains("You asked: \\\"Which tasks does Quay have?", sMessages);
+                Assert.Contains("There are 2 tasks in Quay. Nothing was changed.", sMessages);
                 // the projects a query finds
                 string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM Projects WHERE Name = 'Quay'"))["recordids"].ToString();
                 Assert.Equal(sProject, sIds);

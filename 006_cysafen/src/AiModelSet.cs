@@ -2922,8 +2922,8 @@ namespace cysafen
                                 ParseSummary.NewResources.Add(new AiSuggestedResource { Name = sBareName, ResourceType = sParsedType });
                             continue;
                         }
-                        // Known names are kept as the model wrote them, with any type suffix.
-                        known.Add(sEntry);
+                        // Known names are kept without the type suffix, as the user list names them.
+                        known.Add(sBareName);
                     }
                     // An empty array clears the assignment. An array holding only unknown names
                     // leaves the assignment as it was.
@@ -3098,9 +3098,9 @@ namespace cysafen
 
         private static void WriteNullableDateRowRetired(Utf8JsonWriter w, string propertyName, DataRow row, string column)
         {
-            // Dates are written without the time, as yyyy-MM-dd.
+            // Dates are written with the time, as yyyy-MM-ddTHH:mm:ss, so a reply that keeps them keeps the time.
             if (row[column] == DBNull.Value) { w.WriteNull(propertyName); return; }
-            w.WriteString(propertyName, ((DateTime)row[column]).ToString("yyyy-MM-dd"));
+            w.WriteString(propertyName, ((DateTime)row[column]).ToString("s"));
         }
         ////////////////////////////////////////////////////////////////////
         /// UI and properties

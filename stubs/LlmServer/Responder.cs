@@ -4,7 +4,8 @@
 // built from that schema and the words); after tool results it answers in text built from
 // them. A request to move named tasks' dates ("move the 'Design' task one week later") is
 // proposed with propose_changes after the schema. A model name containing "loop" keeps calling
-// tools until told not to.
+// tools until told not to. Asked for a JSON response format (json_schema), it answers JSON of
+// that schema built from the project/task data in the conversation, such a move applied.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -110,6 +111,10 @@ namespace LlmServer
 				if (!bError && Last.Name == "get_schema" && R != null && R["fields"] is JArray && Offered.ContainsKey("query") && !Calls.Any(c => c.Name == "query"))
 					return CallTool("query", BuildQuery((string)R["entity"] ?? (string)Last.Args["entity"], (JArray)R["fields"], sQuestion));
 			}
+			// Asked for a JSON response format, the answer is JSON of the requested shape.
+			string sFormat = (string)Req["response_format"]?["type"];
+			if (sFormat == "json_schema" || sFormat == "json_object")
+				return new Reply { Text = JsonAnswer(Msgs, iUser, sQuestion, Req["response_format"]["json_schema"]?["schema"] as JObject).ToString(Formatting.None) };
 			if (Calls.Count > 0)
 			{
 				Done Last = Calls.LastOrDefault(c => c.Result != null) ?? Calls[Calls.Count - 1];
@@ -137,6 +142,91 @@ namespace LlmServer
 				["scope"] = new JObject { ["filters"] = new JArray(new JObject { ["field"] = "Name", ["op"] = "=", ["value"] = qm.Groups[1].Value }) },
 				["property"] = sProperty, ["mode"] = "adjust", ["value"] = new JObject { ["add_days"] = n }
 			};
+		}
+
+		// The JSON answer: the schema's shape (json_object: the data's own) filled from the last
+		// project/task data in the conversation, the program's or an earlier answer. A request to
+		// move a named task's dates moves them; every other task comes back as it was.
+		static JToken JsonAnswer(JArray Msgs, int iUser, string sQuestion, JObject Schema)
+		{
+			JObject Data = null;
+			for (int i = Msgs.Count - 1; i >= 0 && Data == null; i--)
+			{
+				string s = Text(Msgs[i]["content"]);
+				Data = DataIn(s);
+				// Data sent with the question: the question is the words after it.
+				if (Data != null && i == iUser) sQuestion = s.Substring(s.LastIndexOf('}') + 1).Trim();
+			}
+			JObject Project = Data?["project"] as JObject ?? new JObject { ["tasks"] = Data?["tasks"] ?? new JArray() };
+			List<JObject> Tasks = (Project["tasks"] as JArray ?? new JArray()).OfType<JObject>().ToList();
+			string sName = string.IsNullOrEmpty((string)Project["name"]) ? "the data" : (string)Project["name"], sShort, sDetail;
+			JObject Change = ChangeRequest(sQuestion);
+			if (Data == null)
+			{
+				sShort = "You asked: \"" + Clip(sQuestion, 200) + "\". There is no project or task data in this chat, so nothing was changed.";
+				sDetail = sShort;
+			}
+			else if (Change != null)
+			{
+				string sTask = (string)Change["scope"]["filters"][0]["value"];
+				int nDays = (int)Change["value"]["add_days"];
+				var Moved = Tasks.Where(t => string.Equals((string)t["name"], sTask, StringComparison.OrdinalIgnoreCase)).ToList();
+				var Before = Moved.Select(DatesOf).ToList();
+				foreach (JObject T in Moved)
+					foreach (string sKey in (string)Change["property"] == "FinishDate" ? new[] { "finish_date" } : new[] { "start_date", "finish_date" })
+						T[sKey] = AddDays(T[sKey], nDays);
+				sShort = Moved.Count == 0 ? "There is no task named '" + sTask + "' in " + sName + ", so nothing was changed."
+					: "Moved '" + sTask + "' " + Math.Abs(nDays) + (Math.Abs(nDays) == 1 ? " day " : " days ") + (nDays > 0 ? "later" : "earlier") + " (" + DatesOf(Moved[0]) + ").";
+				int nOther = Tasks.Count - Moved.Count;
+				sDetail = string.Join("\n", Moved.Select((t, n) => (string)t["name"] + ": was " + Before[n] + "; now " + DatesOf(t) + "."))
+					+ (Moved.Count == 0 ? sShort : nOther == 0 ? "" : "\nThe other " + nOther + (nOther == 1 ? " task is" : " tasks are") + " unchanged.");
+			}
+			else
+			{
+				string sFirst = Tasks.Select(t => (string)t["start_date"]).Where(d => d != null).DefaultIfEmpty("").Min();
+				string sLast = Tasks.Select(t => (string)t["finish_date"]).Where(d => d != null).DefaultIfEmpty("").Max();
+				sShort = "There " + (Tasks.Count == 1 ? "is 1 task" : "are " + Tasks.Count + " tasks") + " in " + sName + (sFirst.Length > 0 ? ", " + (sFirst + " to " + sLast).Replace('T', ' ') : "") + ". Nothing was changed.";
+				sDetail = string.Concat(Tasks.Select(t => (string)t["name"] + ": " + DatesOf(t) + ", " + Value(t["duration_hours"]) + " hours\n")) + "No change was asked for, so every task is as it was.";
+			}
+			return Fill(Schema, new JObject { ["ShortSummary"] = sShort, ["DetailedSummary"] = sDetail, ["project"] = Project, ["new_resources"] = new JArray() });
+		}
+
+		// The first JSON object in the text that holds "project" or "tasks", or null.
+		static JObject DataIn(string s)
+		{
+			for (int i = s.IndexOf('{'); i >= 0; i = s.IndexOf('{', i + 1))
+				try
+				{
+					JObject O = JObject.Load(new JsonTextReader(new System.IO.StringReader(s.Substring(i))) { DateParseHandling = DateParseHandling.None });
+					if (O["project"] is JObject || O["tasks"] is JArray) return O;
+				}
+				catch (JsonException) { }
+			return null;
+		}
+
+		static string DatesOf(JObject Task) { return ("start " + Value(Task["start_date"]) + ", finish " + Value(Task["finish_date"])).Replace('T', ' '); }
+
+		static JToken AddDays(JToken Date, int nDays)
+		{
+			string s = Date?.Type == JTokenType.String ? (string)Date : null;
+			if (s == null || !DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d)) return Date;
+			return d.AddDays(nDays).ToString(s.Length > 10 ? "s" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
+		}
+
+		// A value of the schema's shape from v: an object's properties each from v's, an array's
+		// items (a comma list counts as one), a missing value null where allowed, else empty.
+		static JToken Fill(JToken Schema, JToken v)
+		{
+			if (Schema == null) return v ?? JValue.CreateNull();
+			List<string> Types = Schema["type"] is JArray A ? A.Select(t => (string)t).ToList() : new List<string> { (string)Schema["type"] ?? "" };
+			if (Types.Contains("object") && (v is JObject || !Types.Contains("null")))
+				return new JObject((Schema["properties"] as JObject ?? new JObject()).Properties().Select(p => new JProperty(p.Name, Fill(p.Value, (v as JObject)?[p.Name]))));
+			if (Types.Contains("array") && v is JArray L) return new JArray(L.Select(x => Fill(Schema["items"], x)));
+			if (Types.Contains("array") && v?.Type == JTokenType.String)
+				return new JArray(((string)v).Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).Select(x => Fill(Schema["items"], x)));
+			if (v != null && v.Type != JTokenType.Null) return v;
+			if (Types.Contains("null")) return JValue.CreateNull();
+			return Types[0] == "string" ? (JToken)"" : Types[0] == "boolean" ? (JToken)false : Types[0] == "array" ? new JArray() : Types[0] == "number" || Types[0] == "integer" ? (JToken)0 : JValue.CreateNull();
 		}
 
 		public static JObject Usage(string sRequestBody, Reply R)
