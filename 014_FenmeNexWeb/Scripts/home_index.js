@@ -166,13 +166,19 @@ function GridRowSelectionChanged(evt, ui) {
 }
 function GridEditCellEnded(evt, ui) {
     if (!ui.update) return;
-    var span = ui.cellElement.querySelector('[data-dbcolumn]'), grid = ui.owner;
-    GetJson('AjaxSetContentGridValue', {
+    var span = ui.cellElement.querySelector('[data-dbcolumn]'), grid = ui.owner, a = {
         NewValue: ui.value, OldValue: ui.oldValue, ContentType: CurrentContentType,
         TableName: span ? span.getAttribute('data-dbtable') : grid.getAttribute('data-dbtable'),
         DbColumn: span ? span.getAttribute('data-dbcolumn') : ui.columnKey, RecordId: ui.rowID,
-        IgnorePrompts: 'true', FilterJsonString: JSON.stringify(CurrentFilter)
-    }).then(function (r) { Status(r.Success === false || r.success === false ? 'Not saved: ' + (r.ErrMsg || r.message || '') : 'Saved'); });
+        IgnorePrompts: 'false', FilterJsonString: JSON.stringify(CurrentFilter)
+    };
+    return GetJson('AjaxSetContentGridValue', a).then(function Set(r) {
+        // the rules' Prompts asked as st asks them: once each is agreed to, where the rules allow it, the value is set past them
+        var p = r.Prompts ? JSON.parse(r.Prompts) : [];
+        if (p.length && p.every(AskPrompt) && r.ValueChanged) { a.IgnorePrompts = 'true'; return GetJson('AjaxSetContentGridValue', a).then(Set); }
+        Status(r.Success === false || r.success === false ? 'Not saved: ' + (r.ErrMsg || r.message || '') : r.ValueSet ? 'Saved' : 'Not saved');
+        if (!r.ValueSet) return LoadGrid();   // the cell shows what is stored
+    });
 }
 
 // property grid events and editors
@@ -516,7 +522,7 @@ function ShowMenu(e, items, pick) {
 }
 function MenuItems(s) { try { return JSON.parse(s || '[]'); } catch (x) { return []; } }
 
-// a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd (prompts answered yes)
+// a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd once its Prompt is answered
 document.addEventListener('contextmenu', function (e) {
     var tr = e.target.closest ? e.target.closest('#content tr[data-id]') : null; if (!tr) return;
     e.preventDefault();
@@ -528,17 +534,31 @@ document.addEventListener('contextmenu', function (e) {
 document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });
 function RunMenuCmd(cmd, table, id) {
     if (cmd && cmd.CreateNewObjectType) return NewRecordOfType(cmd);   // "New <type>": grid_actions.js
-    if (cmd && cmd.Prompt) { cmd.Prompt.bValueEntered = true; cmd.Prompt.sValue = cmd.Prompt.sValue || cmd.Prompt.sInitialValue || ''; cmd.Prompt.sDoubleVerifyAnswer = 'YES'; }
+    if (cmd && cmd.Prompt && !AskPrompt(cmd.Prompt)) return Promise.resolve();
     return fetch(AppRoot + 'Home/AjaxExecuteMenuCmd', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
         body: JSON.stringify({ JSMenuCmd: cmd, SelectedDbTableCsvIds: table, SelectedDbRecordCsvIds: id }) }).then(function (r) { return r.json(); }).then(function (r) {
         Status(r.success ? (r.message || 'Done') : 'Failed: ' + (r.message || '')); return LoadGrid();
     });
 }
-// the timesheet shown, submitted for approval (its question answered yes)
+// a server Prompt asked as st's Globals.OpenPrompt asks it: a value (typed into sValue), a message, or a question
+// (a double-verified one then asks for its answer typed, as PromptDoubleVerifyDelete); false where it is not agreed to
+function AskPrompt(p) {
+    var q = (p.sTitle ? p.sTitle + '\n\n' : '') + (p.sPrompt || '');
+    if (p.bCollectValue) { var v = prompt(q, p.sValue || ''); if (v === null) return false; p.sValue = v; return p.bValueEntered = true; }
+    if (p.MbButtons === 0 || p.bCancelOperation) { alert(q); return !p.bCancelOperation; }
+    if (!confirm(q)) return false;
+    if (!p.bDoubleVerifyWithAnswer || !p.sDoubleVerifyAnswer) return true;
+    var s = prompt((p.sTitle ? p.sTitle + '\n\n' : '') + 'Enter YES to proceed', '');
+    if (s === p.sDoubleVerifyAnswer) return true;
+    alert(s === null ? 'Operation canceled!' : "Value incorrect\n\n'" + s + "' is not equal to '" + p.sDoubleVerifyAnswer + "'\n\nOperation canceled!");
+    return false;
+}
+// the timesheet shown, submitted for approval once its question is agreed to
 function SubmitTimesheet() {
     var a = { FilterJsonString: JSON.stringify(CurrentFilter), SettingsJsonString: '' };
     return GetJson('AjaxSetupSubmitTimesheet', a).then(function (r) {
         if (!r.success) { Status('Not submitted: ' + (r.message || '')); return; }
+        if (!confirm(r.title + '\n\n' + r.message)) { Status('Not submitted'); return; }
         return GetJson('AjaxFinishSubmitTimesheet', a).then(function (f) { Status(f.message || ''); window.LastSubmit = f.message; });
     });
 }
