@@ -390,6 +390,43 @@ namespace Tests
             Assert.NotNull(W.RowId("CLIENTSGRID", "{}", "Tidewater Mills"));
         }
 
+        [Fact]
+        public void QuickBooksOnlineExpenseExportSendsTheChosenExpensesAndAnInvoiceArrivesWithItsLines()
+        {
+            W.Get("?from=qbo");
+            W.Client.GetStringAsync(Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxConnectToQuickBooksOnline"))["RedirectUrl"].ToString()).Wait();
+            Func<string, string, string[], string> New = (sType, sTable, Props) =>
+            {
+                string sId = W.NewRecord(sType, sTable);
+                for (int i = 0; i + 1 < Props.Length; i += 2) Assert.Contains("\"Success\":true", W.SetProperty(sType, sTable, sId, Props[i], Props[i + 1]));
+                return sId;
+            };
+            string sClient = New("CLIENTSGRID", "Clients", new[] { "Company Name", "Quayside Ltd" });
+            string sAcct = New("EXPENSEGRID", "Accounts", new[] { "Name_Property", "Fuel", "ActType_Property", "2" });
+            string sBank = New("EXPENSEGRID", "Accounts", new[] { "Name_Property", "Current", "ActType_Property", "1" });
+            foreach (string[] E in new[] { new[] { "2025-03-04", "Diesel" }, new[] { "2025-03-20", "Lube oil" } })
+                New("EXPENSEGRID", "Expenses", new[] { "Start_Property", E[0] + " 08:00", "Client_Property", sClient, "Acct_Property", sAcct, "Bank_Property", sBank, "Billable_Property", "1", "Amount_Property", "30", "Notes_Property", E[1] });
+            New("TIMELOGGRID", "Tasks", new[] { "Start_Property", "2025-03-04 10:00", "Stop_Property", "2025-03-04 12:00", "Client_Property", sClient, "Billable_Property", "1", "ClientRate_Property", "50", "Notes_Property", "Mooring check" });
+
+            // the expense export's choices (its property grid's rows): this client, the 4th of March
+            foreach (string[] C in new[] { new[] { "Client_Property", sClient }, new[] { "StartDate_Property", "2025-03-04T00:00" }, new[] { "EndDate_Property", "2025-03-05T00:00" } })
+                W.SetProperty("QBEXPORTEXPENSES", "", "", C[0], C[1]);
+            Assert.Contains("\"iCount\":1,", W.Get("Home/AjaxQueryQbExportRecordCount?ObjectDataType=QBEXPORTEXPENSES&FirstQuery=true"));
+            for (int i = 0; i < 5 && !W.Get("Home/AjaxExportNextQBRecord").Contains("\"bDone\":true"); i++) { }
+            W.Get("Home/AjaxEndQbExportRecords");
+            string sCompany = Path.Combine(W.Temp, "qbo", "1234567890");
+            string sPurchases = File.ReadAllText(Path.Combine(sCompany, "Purchase.json"));
+            Assert.Contains("Diesel", sPurchases);
+            Assert.DoesNotContain("Lube oil", sPurchases);
+
+            // an invoice of that client over the 4th: one invoice with the time log's and the expense's lines
+            string sInvoice = New("INVOICEGRID", "Invoices", new[] { "Client_Property", sClient, "Start_Property", "2025-03-04", "End_Property", "2025-03-04" });
+            Assert.Contains("\"Success\":true", W.Get("Home/AjaxExportInvoiceToQb?InvoiceId=" + sInvoice));
+            var Invoice = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(sCompany, "Invoice.json"))).Single(x => (string)x["CustomerRef"]["name"] == "Quayside Ltd");
+            Assert.Equal(new[] { "Mooring check", "Diesel" }, Invoice["Line"].Select(l => (string)l["Description"]));
+            Assert.Equal(130m, (decimal)Invoice["TotalAmt"]);
+        }
+
         // the grid as the page asks for it after a header action: its columns (LayoutString) and filter
         string Grid(string sContentType, string sLayout, string sFilterJson)
         {

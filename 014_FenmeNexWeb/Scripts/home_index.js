@@ -364,20 +364,23 @@ function AiChatSend(form) {
 }
 
 // QuickBooks Online
-function QbCmd(action) {
-    return GetJson(action, {}).then(function (r) {
+function QbCmd(action, args) {
+    return GetJson(action, args || {}).then(function (r) {
         if (r.RedirectUrl) { location.href = r.RedirectUrl; return; }
         Show('qbstatus', (r.Success ? 'Done' : 'Failed') + (r.Error ? ': ' + r.Error : ''));
     });
 }
-function QbImportCustomers() { return QbLoop('AjaxQueryQbCustomerCount', { ContentType: 'CLIENTSGRID' }, 'AjaxImportNextQBCustomer', 'AjaxEndQbCustomerImport', 'Imported'); }
+// the choices of a run (customer query, time or expense export) in the property panel, kept per data type by the server
+function QbChoices(DataType) { return LoadInto('propertypanel', 'AjaxGetPropertyGridPartialView', { PropertyType: DataType, ContentType: DataType, SelectedDataType: DataType, SelectedTable: 'NOTABLE', SelectedRecordId: '', FilterJsonString: '{}' }); }
+function QbCheckConnection() { return GetJson('AjaxRefreshQuickBooksConnection', {}).then(function (r) { Show('qbconnection', r.Success ? 'Connection ' + (r.bStillValid ? 'still valid' : 'not valid: connect') : 'Connection check failed: ' + r.Error); }); }
+function QbImportCustomers() { return QbLoop('AjaxQueryQbCustomerCount', { ContentType: 'QBCUSTOMERQUERY' }, 'AjaxImportNextQBCustomer', 'AjaxEndQbCustomerImport', 'Imported'); }
 function QbExport(ObjectDataType) { return QbLoop('AjaxQueryQbExportRecordCount', { ObjectDataType: ObjectDataType, FirstQuery: 'true' }, 'AjaxExportNextQBRecord', 'AjaxEndQbExportRecords', 'Exported'); }
 // count, then one record a request until done, then the end step
 function QbLoop(countAction, args, nextAction, endAction, verb) {
     return GetJson(countAction, args).then(function (r) {
         if (!r.Success) { Show('qbstatus', 'Failed: ' + (r.Error || '')); return; }
         var n = 0;
-        function Next() { return GetJson(nextAction, {}).then(function (x) {
+        function Next() { return GetJson(nextAction, args).then(function (x) {
             if (!x.Success) { Show('qbstatus', 'Failed: ' + (x.Error || '')); return; }
             n = Math.min(x.iRecord || n, r.iCount || 0); Show('qbstatus', (x.sStatus || '') + ' ' + n + ' of ' + r.iCount);
             return x.bDone || !r.iCount ? GetJson(endAction, {}).then(function (e) { Show('qbstatus', verb + ' ' + n + ' of ' + r.iCount + (e.Error ? ': ' + e.Error : '')); }) : Next();

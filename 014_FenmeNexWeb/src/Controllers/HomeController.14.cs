@@ -378,7 +378,7 @@ namespace FenmeNex_Web.Controllers
                 return Json(new { Success = false, Error = "AjaxQueryQbCustomerCount: " + ex.Message + "<br>" + ReplaceDirectoriesWithCodebase(ex.StackTrace) }, JsonRequestBehavior.AllowGet);
             }
         }
-        public JsonResult AjaxImportNextQBCustomer()
+        public JsonResult AjaxImportNextQBCustomer(string ContentType)
         {
             try
             {
@@ -393,6 +393,7 @@ namespace FenmeNex_Web.Controllers
                 FenmeNex_Web.Models.ModelQuickBooks Model = new FenmeNex_Web.Models.ModelQuickBooks();
 
                 Model.HomeController = this;
+                Model.PropertyContentType = ContentType;
 
                 bool bSuccess = Model.ImportNextCustomer(out iRecord, out iCount, out bDone, out sStatus, out sError);
 

@@ -6,39 +6,27 @@ using cysafen;
 namespace FenmeNex_Web.Models
 {
     /// <summary>
-    /// Property grid row of a QuickBooks query or export setting: shows sProperty and reads, writes and
+    /// Property grid row of a QuickBooks query or export setting: shows its name and reads, writes and
     /// lists choices through the ModelQuickBooks' GetPropertyObjectValue, SetPropertyObjectValue and
-    /// GetPropertyComboBoxListChoices keyed by sDbColumn (e.g. "Active_Property").
+    /// GetPropertyComboBoxListChoices keyed by sDbColumn (e.g. "Active_Property"); as a content property
+    /// its edits go to the property-set action as sProperty = sDbColumn of the grid's data type.
     /// </summary>
-    public class ModelQuickBooksPropertyDescriptor : PropertyDescriptor
+    public class ModelQuickBooksPropertyDescriptor : ContentPropertyDescriptor
     {
         public ModelQuickBooks QuickBooks;
-        public string sProperty = "";
         public string sDbColumn = "";
 
         public ModelQuickBooksPropertyDescriptor(ModelQuickBooks QuickBooks, string name, string DbColumn, Attribute[] attrs)
-            : base(name, attrs)
+            : base(QuickBooks, name, attrs)
         {
             this.QuickBooks = QuickBooks;
-            this.sProperty = name;
+            this.sProperty = DbColumn;
             this.sDbColumn = DbColumn;
         }
 
         public override Type ComponentType
         {
             get { return this.PropertyType; }
-        }
-
-        public override Type PropertyType
-        {
-            get
-            {
-                var attr = this.Attributes.OfType<ColumnValueTypeAttribute>().FirstOrDefault();
-                if (attr != null) return attr.ValueType;
-                var typeAttr = this.Attributes.OfType<PropertyTypeAttribute>().FirstOrDefault();
-                if (typeAttr != null) return typeAttr.PropertyType;
-                return typeof(string);
-            }
         }
 
         public override bool IsReadOnly
@@ -64,7 +52,7 @@ namespace FenmeNex_Web.Models
             if (QuickBooks != null) QuickBooks.SetPropertyObjectValue(sDbColumn, value);
         }
 
-        public TypeConverter.StandardValuesCollection GetDropdownListChoices(bool bAddAllOption, bool bAddNoneOption)
+        public new TypeConverter.StandardValuesCollection GetDropdownListChoices(bool bAddAllOption, bool bAddNoneOption)
         {
             return QuickBooks == null ? null : QuickBooks.GetPropertyComboBoxListChoices(sDbColumn, bAddAllOption, bAddNoneOption);
         }
