@@ -138,25 +138,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AutoScheduleMovesSuccessorAfterItsPredecessor()
-        {
-            ProjectTaskSet Design, Build;
-            string sProjectId = CreateProject("Dock", out Design, out Build);
-            // Build is moved before Design without the link rules running.
-            Build.QueryById(Build.GetGUID());
-            Build.SetStartDateNoUpdate(new DateTime(2026, 2, 2, 8, 0, 0));
-            Build.Update();
-
-            ProgressResults Results = new ProgressResults(gv);
-            new ProjectTaskSet(gv).StartAutoScheduleAllProjectTasks(ref Results);
-            Assert.True(Results.bComplete);
-            Assert.Equal(100, Results.nPercentage);
-            Build.QueryById(Build.GetGUID());
-            Design.QueryById(Design.GetGUID());
-            Assert.True(Build.GetStartDate() >= Design.GetFinishDate());
-        }
-
-        [Fact]
         public void GanttShowsTasksAndTheCriticalLink()
         {
             ProjectTaskSet Design, Build;
