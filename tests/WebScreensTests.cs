@@ -875,10 +875,10 @@ namespace Tests
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
                 Assert.Contains("\\\"name\\\": \\\"Quay\\\"", sMessages);
                 Assert.Contains("There are 2 tasks in Quay. Nothing was changed.", sMessages);
-                // the projects a query finds
-                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM Projects WHERE Name = 'Quay'"))["recordids"].ToString();
-                Assert.Equal(sProject, sIds);
-                Assert.Contains("Would you like AI to analyze 1 Project?", W.Post("Home/AjaxAiSelectRecordIdsChange", "AiChatSessionId", "", "ContentType", "AICHAT", "SelectedDataType", "cysafen.ProjectSet",
+                // the project tasks a query finds
+                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM ProjectTasks WHERE ProjectId = '" + sProject + "'"))["recordids"].ToString();
+                Assert.Equal(2, sIds.Split(',').Length);
+                Assert.Contains("Would you like AI to analyze 2 Project tasks?", W.Post("Home/AjaxAiSelectRecordIdsChange", "AiChatSessionId", "", "ContentType", "AICHAT", "SelectedDataType", "cysafen.ProjectTaskSet",
                     "RecordIds", sIds, "SelectedAiModelSetId", sModel, "AskFirst", "true"));
                 Assert.Contains("\"success\":true", W.Get("Home/AjaxAiSetChatDisplayType?AiChatSessionId=&AiChatReplyDisplayType=RawText&AiModelSetId=" + sModel));
                 Assert.Contains("Display AI Full Json Response", W.Get("Home/AjaxAiGetChatContextMenu?AiChatSessionId=&AiModelSetId=" + sModel));
