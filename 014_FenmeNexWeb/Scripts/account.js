@@ -187,7 +187,7 @@ function AiChatAsk(action, args) {
         if (!r.success || !r.askfirst) return r;
         if (!confirm(r.asktitle + '\n\n' + r.askmessage.replace(/<[^>]+>/g, ''))) return r;
         args.AskFirst = 'false'; return Post(action, args);
-    }).then(function (r) { Status(r.success ? (r.applyreply || '') : 'AI: ' + r.errormessage); return r; });
+    }).then(function (r) { Status(r.success ? (r.applyreply || r.errormessage || '') : 'AI: ' + r.errormessage); return r; });
 }
 function AiChatAboutSelected(b) {
     var c = AiChatIds(b);
