@@ -119,10 +119,11 @@ function OpenIcon(fn, ct) {
 }
 function LoadPanel(id, action, args) { document.getElementById('filterpanel').innerHTML = ''; document.getElementById('propertypanel').innerHTML = ''; return LoadInto(id, action, args); }
 
-function LoadContent(ContentType) {
-    CurrentContentType = ContentType; CurrentFilter = {}; CurrentSettings = '';
+// a content type, with the filter given (a menu's new window) or none; the filter tree's boxes show the filter
+function LoadContent(ContentType, Filter) {
+    CurrentContentType = ContentType; CurrentFilter = Filter || {}; CurrentSettings = '';
     document.getElementById('propertypanel').innerHTML = '';
-    LoadInto('filterpanel', 'AjaxGetFilterTreePartialView', { ContentType: ContentType });
+    LoadInto('filterpanel', 'AjaxGetFilterTreePartialView', { ContentType: ContentType }).then(CheckFilterBoxes);
     return LoadGrid();
 }
 function LoadGrid() {
@@ -138,7 +139,7 @@ function FilterChanged() {
     });
     LoadGrid();
 }
-function LoadFavorites(ContentType) { LoadInto('favorites', 'AjaxLoadFavoritesTree', { FilterTypeText: ContentType, FilterTypeValue: ContentType }); }
+function LoadFavorites(ContentType) { return LoadInto('favorites', 'AjaxLoadFavoritesTree', { FilterTypeText: ContentType, FilterTypeValue: ContentType }); }
 function ApplyFavorite(a) {
     try { CurrentFilter = JSON.parse(a.getAttribute('data-value')) || {}; } catch (e) { CurrentFilter = {}; }
     LoadGrid();
@@ -525,7 +526,7 @@ function ShowMenu(e, items, pick) {
 }
 function MenuItems(s) { try { return JSON.parse(s || '[]'); } catch (x) { return []; } }
 
-// a grid row's context menu (right click): the record's menu commands, each run by AjaxExecuteMenuCmd once its Prompt is answered
+// a grid row's context menu (right click): the record's menu commands, run in st's order (FormRecordsetDockContent.ProcessMenuCmd)
 document.addEventListener('contextmenu', function (e) {
     var tr = e.target.closest ? e.target.closest('#content tr[data-id]') : null; if (!tr) return;
     e.preventDefault();
@@ -535,8 +536,27 @@ document.addEventListener('contextmenu', function (e) {
     });
 });
 document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });
+// st's Form1 methods a command names (PerformMenuAction), done with what the page has: a Show...() opens its content type
+// (Form1.12.cs's map), a week moves the date filter as the filter tree's week arrows do (FilterWeek: grid_actions.js)
+var MenuActionContent = { ShowApproveTimesheetsGridView: 'APPROVETIMESHEETS', ShowAssemblyLinesGridView: 'ASSYLINEGRID', ShowAttachmentsGridView: 'ATTACHMENTSGRID',
+    ShowBillingRatesGridView: 'BILLINGRATESGRID', ShowCustomColumnsGridView: 'CUSTOMCOLUMNSGRID', ShowEmailAccountsGridView: 'EMAILACCOUNTSGRID', ShowEmailOutboxGridView: 'EMAILOUTBOXGRID',
+    ShowEmailSentGridView: 'EMAILSENTGRID', ShowEmployeeSchedulesGridView: 'EMPLSCHEDULESGRID', ShowExpenseAccountsGridView: 'EXPENSEACCNTGRID', ShowExpenseTemplateGridView: 'EXPENSETEMPLATEGRID',
+    ShowExpenseTripsGridView: 'EXPENSETRIPGRID', ShowExpenseTypesGridView: 'EXPENSETYPEGRID', ShowFileLibrary: 'FILELIBGRID', ShowLockDateRangesGridView: 'LOCKDATERANGESGRID',
+    ShowMilestoneGridView: 'MILESTONEGRID', ShowOvertimeGridView: 'OVERTIMEGRID', ShowPayPeriodsGridView: 'PAYPERIODSGRID', ShowPortfoliosGridView: 'PORTFOLIOGRID',
+    ShowProjectControlGridView: 'PROJECTCONTROLGRID', ShowProjectRevenueChartView: 'PROJECTREVENUECHART', ShowRoleGridView: 'ROLEGRID', ShowRoundingGridView: 'ROUNDINGGRID',
+    ShowScheduledExports: 'SCHEDULEDEXPORTSGRID', ShowScheduledImports: 'SCHEDULEDIMPORTSGRID', ShowScheduledReports: 'SCHEDULEDREPORTSGRID', ShowScheduledScripts: 'SCHEDULEDSCRIPTSGRID',
+    ShowScriptGridView: 'SCRIPTGRID', ShowTimeOffPoliciesGridView: 'TIMEOFFPOLICYGRID', ShowUsersGridView: 'USERSGRID' };
+var MenuActionWeeks = { GoTimesheetPreviousWeek: -1000, GoTimesheetNextWeek: 1000, GoTimesheetThisWeek: 0 };
 function RunMenuCmd(cmd, table, id) {
     if (cmd && cmd.CreateNewObjectType) return NewRecordOfType(cmd);   // "New <type>": grid_actions.js
+    var a = cmd && cmd.PerformMenuAction, w = cmd && cmd.NewWindowInfo, f = {};
+    if (MenuActionContent[a]) return LoadContent(MenuActionContent[a]);
+    if (a in MenuActionWeeks) return FilterWeek(MenuActionWeeks[a]);
+    if (a === 'SubmitTimesheetForApproval') return SubmitTimesheet();
+    if (a === 'OpenProjectsFavoritesDialog') return LoadFavorites('Projects');
+    if (a) return Promise.resolve(Status('"' + cmd.text + '" has no screen on this page (' + a + ')'));
+    // a new window: its content type with its filter (each value as the page's filter keeps it, in a list)
+    if (w) { for (var k in w.DisplayOptionsFilterDictionary) f[k] = [w.DisplayOptionsFilterDictionary[k]]; return LoadContent(w.sContentType, f); }
     if (cmd && cmd.Prompt && !AskPrompt(cmd.Prompt)) return Promise.resolve();
     return fetch(AppRoot + 'Home/AjaxExecuteMenuCmd', { method: 'POST', credentials: 'same-origin', headers: { 'Content-Type': 'application/json' },
         body: JSON.stringify({ JSMenuCmd: cmd, SelectedDbTableCsvIds: table, SelectedDbRecordCsvIds: id }) }).then(function (r) { return r.json(); }).then(function (r) {
