@@ -448,6 +448,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TotalsRowOfAGroupedGridTakesTheHandlersRowHeight()
+		{
+			NewTask("Survey", AddProject("Alpha"));
+			using (FormRecordsetGridView View = OpenGrid(new ProjectTaskSet(Db.Gv), new RecordsetGridDisplayOptions(Db.Gv) { bGroupRecords = true, bTotalsAtBot = true }))
+			{
+				// Mono raises no RowHeightInfoNeeded: the row has the height its larger font is drawn in
+				DataGridViewRow Totals = Grid(View).Rows.Cast<DataGridViewRow>().First(r => ((DataRowView)r.DataBoundItem).Row["GUID"].ToString() == BaseDataSet.ROW_GUID_TOTALS_BOT);
+				int nHeight;
+				Assert.True(View.DataGridViewHandler.GetRowHeight(View.GridDataTable, Totals.Index, out nHeight));	// not the template's
+				Assert.Equal(nHeight, Totals.Height);
+			}
+		}
+
+		[Fact]
 		public void SettingsChangedInAViewAreThereWhenTheViewIsBuiltAgain()
 		{
 			FormRecordsetGridView View = OpenGrid(new ProjectTaskSet(Db.Gv));

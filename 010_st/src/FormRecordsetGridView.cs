@@ -315,6 +315,11 @@ namespace st
                     DataGridViewHandler.HideGroupColumns(this.dgva);
                     DataGridViewHandler.SetGridColumnAttributes(GridDataTable, this.dgva, RecordsetGridDisplayOptions.Columns);
                     DataGridViewHandler.CollapseExpandSummaryRows(GetViewCollapseExpandRegKey());
+                    // Each row takes the handler's height here too: Mono never raises RowHeightInfoNeeded.
+                    for (int i = 0, nRowHeight; i < DataGridView1.Rows.Count; i++)
+                        if (DataGridViewHandler.GetRowHeight(GridDataTable, i, out nRowHeight)) { DataGridView1.Rows[i].Height = nRowHeight; }
+                    // Mono makes the template's cell style to read its height: rows made from it would all share one (and SetRowBkColor's colours).
+                    DataGridView1.RowTemplate.DefaultCellStyle = null;
                    
                     //
                     // Sorting Columns:
