@@ -224,6 +224,17 @@ namespace Tests
             Assert.Contains("A timer is not running", W.Get("Home/AjaxCheckTimerStatusForLoggedInUser"));
         }
 
+        // Scan Barcodes' "Start timer on the selected record": the timer starts now, not at 08:00 of today
+        [Fact]
+        public void TimerStartedOnTheSelectedRecordStartsNow()
+        {
+            string sProject = W.NewProject("Lathe");
+            string sStart = W.Get("Home/AjaxCheckStartTimerForLoggedInUser?ContentType=PROJTASKGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=Projects&SelectedRecordId=" + sProject + "&FilterJsonString=%7B%7D&StopRunningTimer=true");
+            W.Get("Home/AjaxCheckStopTimerForLoggedInUser");
+            DateTime dtStart = DateTime.Parse(((string)Newtonsoft.Json.Linq.JObject.Parse(sStart)["body"]).Split('\n')[1].Trim());
+            Assert.True(Math.Abs((dtStart - DateTime.Now).TotalMinutes) < 3, sStart);
+        }
+
         [Fact]
         public void TimesheetSubmitSendsTheWeekForApproval()
         {

@@ -195,6 +195,11 @@ function AjaxSetContentPropertyValueByElement(el, PropertyName, PropertyId, Cont
     }).then(function (r) {
         Status(r.Success ? 'Saved' : 'Not saved: ' + (r.ErrMsg || ''));
         if (r.Success && CurrentContentType) LoadGrid();   // the grid reads the change back
+        // and the panel showing the record is built again (as a row click builds it): choices that follow the value are current
+        var p = document.querySelector('#propertypanel .propertygrid'), f = document.querySelector('#propertypanel :focus');
+        if (r.Success && p && p.getAttribute('data-table') === TableName && p.getAttribute('data-recordid') === RecordId && CurrentContentType !== 'REPORTVIEW')
+            LoadInto('propertypanel', 'AjaxGetPropertyGridPartialView', { PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTable: TableName,
+                SelectedRecordId: RecordId, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function () { var e = f && f.id && document.getElementById(f.id); if (e) e.focus(); });   // the field gone to keeps the focus
     });
 }
 // a grid cell's check box sets its record's property

@@ -291,7 +291,7 @@ namespace FenmeNex_Web.Controllers
                 if (oDisplayOptions != null)
                     Recordset.CopyValuesFromDisplayOptions(oDisplayOptions);
 
-                DateTime dtDateClicked = Globals.StringToDateTime(DateString);
+                DateTime dtDateClicked = string.IsNullOrEmpty(DateString) ? DateTime.MinValue : Globals.StringToDateTime(DateString);
                 if (dtDateClicked.Year > 1970)
                 {
                     dtDateClicked = new DateTime(dtDateClicked.Year, dtDateClicked.Month, dtDateClicked.Day, 8, 0, 0);
