@@ -584,6 +584,16 @@ namespace Tests
         }
 
         [Fact]
+        public void CalendarDayDoubleClickedMakesTheRecordThereAt8()
+        {
+            // the page's NewRecord with the day as DateString; a time off starts on its BeginDate
+            string sDay = DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd");
+            string sOff = Regex.Match(W.Get("Home/AjaxCreateNewContentRecord?ContentType=TIMEOFFCALENDAR&SelectedDataType=cysafen.BaseDataSet&SelectedTableId=&FilterJsonString=%7B%7D&DateString=" + sDay), "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains(sOff + "\",\"start\":\"" + sDay + "T08:00:00\"",
+                W.Get("Home/AjaxGetPartialViewByContentType?ContentType=TIMEOFFCALENDAR&FilterJsonString=" + WebHost.Q("{\"Date range\":[\"All dates\"]}")));
+        }
+
+        [Fact]
         public void TypedNamePopsUpTheNamesStartingWithIt()
         {
             W.NewProject("Pasture"); W.NewProject("Paddock"); W.NewProject("Meadow");

@@ -1207,6 +1207,11 @@ namespace cysafen
             SetValue("BeginDate", sValue);
         }
 
+        public override void SetStartDateNoUpdate(DateTime Time)
+        {
+            SetBeginDateNoUpdate(Time);
+        }
+
         public override void SetEndDateNoUpdate(DateTime Time)
         {
             if (Time.Year < 1970)
