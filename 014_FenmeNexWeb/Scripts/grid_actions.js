@@ -245,13 +245,23 @@ function FilterBySubitem(a) {
 }
 
 // ---- the calendar: an item dragged to another day moves there (its time of day and length kept); the weeks shown list
-// every day, so a day without items takes a drop too
+// every day, so a day without items takes a drop (and a double-click, a new record) too; the filter's week is shown even
+// without items, and with no items and no week in the filter, this week
 function CalendarDays(days) {
-    var k = Object.keys(days).sort(); if (!k.length) return days;
+    var f = CalendarFilterDays(), k = Object.keys(days).concat(f).sort(), w = f.length ? GanttDate(f[0] + 'T00:00:00').getDay() : 1;   // weeks start on the filter's first day (else Monday)
+    if (!k.length) k = [GanttDateText(new Date()).substr(0, 10)];
     var d = GanttDate(k[0] + 'T00:00:00'), end = GanttDate(k[k.length - 1] + 'T00:00:00');
-    d.setDate(d.getDate() - d.getDay()); end.setDate(end.getDate() + 6 - end.getDay());
+    d.setDate(d.getDate() - (d.getDay() + 7 - w) % 7); end.setDate(end.getDate() + (w + 6 - end.getDay()) % 7);
     for (; d <= end; d.setDate(d.getDate() + 1)) { var s = GanttDateText(d).substr(0, 10); days[s] = days[s] || []; }
     return days;
+}
+// the filter's week as its first and last day (yyyy-mm-dd): the Week arrows' "from ~ to" (to not included), or this, last or
+// next week (from Monday, the default week start); [] for any other date range
+function CalendarFilterDays() {
+    var r = String((CurrentFilter['Date range'] || [])[0] || ''), p = r.split(' ~ '), w = { 'This week': 0, 'Last week': -7, 'Next week': 7 }[r], a = new Date(p[0]), b = new Date(p[1]);
+    if (w !== undefined) { a = new Date(); a.setHours(0, 0, 0, 0); a.setDate(a.getDate() + w - (a.getDay() + 6) % 7); b = new Date(a); b.setDate(b.getDate() + 7); }
+    if (isNaN(a) || isNaN(b)) return [];
+    b.setDate(b.getDate() - 1); return [a, b].map(function (x) { return GanttDateText(x).substr(0, 10); });
 }
 var CalendarDragged = null;
 function CalendarDragStart(e, a) { CalendarDragged = a; e.dataTransfer.setData('text/plain', a.getAttribute('data-id')); }

@@ -239,19 +239,19 @@ function OpenRecord(table, id) {
         SelectedDataType: 'cysafen.BaseDataSet', SelectedTable: table, SelectedRecordId: id, FilterJsonString: JSON.stringify(CurrentFilter) });
 }
 
-// calendar: the events by day
+// calendar: the events by day; a double-click on a day (not on an item) makes a record there at 08:00, as st's calendar does
 function RenderCalendar(el, events) {
     var days = {};
     (events || []).forEach(function (e) { var d = String(e.start || '').substr(0, 10); (days[d] = days[d] || []).push(e); });
     var h = '<table class="calendar"><tr><th>Day</th><th>Items</th></tr>';
     Object.keys(CalendarDays(days)).sort().forEach(function (d) {
-        h += '<tr data-day="' + d + '" ondragover="event.preventDefault()" ondrop="CalendarDrop(event, this)"><td>' + d + '</td><td>' + days[d].map(function (e) {
+        h += '<tr data-day="' + d + '" ondragover="event.preventDefault()" ondrop="CalendarDrop(event, this)" ondblclick="NewRecord(\'\', \'' + d + '\')"><td>' + d + '</td><td>' + days[d].map(function (e) {
             var p = String(e.id || '').split('~');
-            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" data-start="' + e.start + '" data-end="' + e.end + '" draggable="true" ondragstart="CalendarDragStart(event, this)" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;">'
+            return '<a href="#" class="calendaritem" data-table="' + (p[1] || '') + '" data-id="' + (p[2] || '') + '" data-start="' + e.start + '" data-end="' + e.end + '" draggable="true" ondragstart="CalendarDragStart(event, this)" onclick="OpenRecord(this.dataset.table, this.dataset.id); return false;" ondblclick="event.stopPropagation()">'
                 + String(e.title || '').replace(/</g, '&lt;') + ' ' + String(e.start || '').substr(11, 5) + '</a>';
         }).join('<br>') + '</td></tr>';
     });
-    el.innerHTML = h + '</table>' + (Object.keys(days).length ? '' : '<div>No items</div>');
+    el.innerHTML = h + '</table>' + ((events || []).length ? '' : '<div>No items</div>');
 }
 // chart: one bar a label
 function RenderChart(el, chart) {
@@ -500,15 +500,16 @@ function LoadTaskLinkChoices(b, ProjectTaskId) {
     });
 }
 
-// a new record in the grid shown, opened in the property grid; a record that asks for a value first (a licence code) is made with it
-function NewRecord(table) {
-    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: table, FilterJsonString: JSON.stringify(CurrentFilter) };
+// a new record in the grid shown, opened in the property grid; a record that asks for a value first (a licence code) is made with it;
+// a calendar's gives the day clicked (yyyy-mm-dd) as DateString and no table (the server answers with the record's)
+function NewRecord(table, DateString) {
+    var a = { ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet', SelectedTableId: table, FilterJsonString: JSON.stringify(CurrentFilter), DateString: DateString };
     return GetJson('AjaxCreateNewContentRecord', a).then(function (r) {
         if (r.bShowPromptDialogBox && r.sPromptText === 'User Rights') { Status(r.sPromptEditText); return; }
         if (r.bShowPromptDialogBox) { a.PromptValue = prompt(r.sPromptText, r.sPromptEditText); if (a.PromptValue === null) return; return GetJson('AjaxCreateNewContentRecordWithPromptValue', a); }
         return r;
     }).then(function (r) {
-        if (!r) return; if (r.showMessageBox || r.success === false) Status(r.messageText || r.message || r.result);
+        if (!r) return; if (r.showMessageBox || r.success === false) Status(r.messageText || r.message || r.result); table = r.tablename || table;
         if (CurrentContentType === 'LICENSESGRID' && r.showMessageBox && !r.showErrorInMessageBox) return CheckLicenses();   // a licence code was added
         return LoadGrid().then(function () { var m = /"recordid":"([^"]+)"/.exec(JSON.stringify(r)); if (m) { SelectedRecord = { table: table, id: m[1] }; OpenRecord(table, m[1]); return CheckCanSaveRecord(table, m[1]); } });
     });
