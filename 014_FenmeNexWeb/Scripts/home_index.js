@@ -139,10 +139,14 @@ function FilterChanged() {
     });
     LoadGrid();
 }
-function LoadFavorites(ContentType) { return LoadInto('favorites', 'AjaxLoadFavoritesTree', { FilterTypeText: ContentType, FilterTypeValue: ContentType }); }
-function ApplyFavorite(a) {
-    try { CurrentFilter = JSON.parse(a.getAttribute('data-value')) || {}; } catch (e) { CurrentFilter = {}; }
-    LoadGrid();
+// favorites (st's OpenFilterFavoritesDialog): a filter type's records, those in its "Favorites-<type>" filter ticked;
+// Apply filters the view by the ticked ones (none: all)
+function LoadFavorites(FilterType) { return LoadInto('favorites', 'AjaxLoadFavoritesTree', { FilterTypeText: FilterType, FilterTypeValue: FilterType }).then(CheckFilterBoxes); }
+function ApplyFavorite(b) {
+    var d = b.closest('.favoritestree'), k = 'Favorites-' + d.getAttribute('data-favoritetype');
+    CurrentFilter[k] = Array.prototype.map.call(d.querySelectorAll('input.filteritem:checked'), function (c) { return c.value; });
+    if (!CurrentFilter[k].length) delete CurrentFilter[k];
+    return LoadGrid();
 }
 
 // grid events (named by the grid model)
@@ -554,11 +558,24 @@ var MenuActionContent = { ShowApproveTimesheetsGridView: 'APPROVETIMESHEETS', Sh
 var MenuActionWeeks = { GoTimesheetPreviousWeek: -1000, GoTimesheetNextWeek: 1000, GoTimesheetThisWeek: 0 };
 function RunMenuCmd(cmd, table, id) {
     if (cmd && cmd.CreateNewObjectType) return NewRecordOfType(cmd);   // "New <type>": grid_actions.js
-    var a = cmd && cmd.PerformMenuAction, w = cmd && cmd.NewWindowInfo, f = {};
+    var a = cmd && cmd.PerformMenuAction, p = (cmd && cmd.PerformMenuActionParameters) || [], w = cmd && cmd.NewWindowInfo, f = {};
     if (MenuActionContent[a]) return LoadContent(MenuActionContent[a]);
     if (a in MenuActionWeeks) return FilterWeek(MenuActionWeeks[a]);
     if (a === 'SubmitTimesheetForApproval') return SubmitTimesheet();
     if (a === 'OpenProjectsFavoritesDialog') return LoadFavorites('Projects');
+    // a pay period's dates: the Date range filter is its text (OnFilterByDateRange), the tree's boxes showing it
+    if (a === 'OnFilterByDateRange') { CurrentFilter['Date range'] = [p[0] || cmd.text]; CheckFilterBoxes(); return LoadGrid(); }
+    // a record's AI chat: the record selected, then the chat window ("Chat about the selected record" chats on it)
+    if (a === 'OpenAiModelChatFromRecordset') { SelectedRecord = { table: p[1], id: p[2] }; return IfUserHasRight('UR_AI_ACCESS', ShowAiChat); }
+    // a record's property editor (TriggerPropertyGridEditor): the record in the property panel, then the property's editor opened as
+    // its click opens it, or (a text box: the Tasks outline, whose editor in st is the multiline dialog) in the multiline dialog
+    if (a === 'TriggerPropertyGridEditor') { SelectedRecord = { table: p[1], id: p[2] };
+        return LoadInto('propertypanel', 'AjaxGetPropertyGridPartialView', { PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType, SelectedDataType: 'cysafen.BaseDataSet',
+            SelectedTable: p[1], SelectedRecordId: p[2], FilterJsonString: JSON.stringify(CurrentFilter) }).then(function () {
+            var e = document.querySelector('#propertypanel .propertycontainer[data-propertyid="' + p[4] + '"]');
+            return e && e.onclick ? e.click() : OpenRecordsetMultilineModalDialog(p[2], p[1], p[4], p[3]);
+        });
+    }
     if (a) return Promise.resolve(Status('"' + cmd.text + '" has no screen on this page (' + a + ')'));
     // a new window: its content type with its filter (each value as the page's filter keeps it, in a list)
     if (w) { for (var k in w.DisplayOptionsFilterDictionary) f[k] = [w.DisplayOptionsFilterDictionary[k]]; return LoadContent(w.sContentType, f); }
