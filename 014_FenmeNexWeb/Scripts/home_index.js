@@ -446,13 +446,17 @@ function AddTaskLink(ProjectTaskId, AddProjectTaskId) {
 }
 
 // images the server names (data-image) are fetched once each and filled in
-var ImageCache = {};
+var ImageCache = {}, ImageQueue = Promise.resolve();
 function FillImageFromAttributes(img) {
     var name = img.getAttribute('data-image'), px = img.getAttribute('data-image-size') || 16;
     if (!name || img.getAttribute('data-filled')) return;
     img.setAttribute('data-filled', '1');
+    GetImage(name, px).then(function (r) { if (r.success && r.base64dataurl) img.src = r.base64dataurl; });
+}
+// an image's request waits for the one before (each reads the session: a burst at once can lose it under Mono), a failed one does not stop the next
+function GetImage(name, px) {
     var key = name + '@' + px;
-    (ImageCache[key] = ImageCache[key] || GetJson('AjaxGetImageBase64Data', { sImageName: name, nPreferredPixels: px })).then(function (r) { if (r.success && r.base64dataurl) img.src = r.base64dataurl; });
+    return ImageCache[key] = ImageCache[key] || (ImageQueue = ImageQueue.catch(function () {}).then(function () { return GetJson('AjaxGetImageBase64Data', { sImageName: name, nPreferredPixels: px }); }));
 }
 // a grid's tree rows: the rows after this one with a deeper level hide or show
 function OnToggleCollapseExpand(img) {

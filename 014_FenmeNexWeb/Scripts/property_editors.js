@@ -200,12 +200,11 @@ function DeleteEditorImage(b) {
     return GetJson('AjaxDeleteContentImage', { ContentType: d.getAttribute('data-datatype'), ValueString: d.getAttribute('data-propertyid'), DbTable: decodeURIComponent(d.getAttribute('data-table').replace(/\+/g, ' ')),
         RecordId: d.getAttribute('data-recordid') }).then(EditorDone(b, 'Deleted'));
 }
-// the images the page uses most, fetched once after login; the grids' tree rows show the collapse/expand images
+// the images the page uses most, fetched once after login, one request after another (GetImage queues them); the grids' tree rows show the collapse/expand images
 var CollapseExpandImages = null;
 function LoadImageCache() {
-    GetJson('AjaxGetCollapseExpandImages', {}).then(function (r) { if (r.success) CollapseExpandImages = r; });
-    return GetJson('AjaxGetImageCacheList', {}).then(function (r) {
-        (r.imagecache || []).forEach(function (i) { var k = i.ImageName + '@' + i.ImageSize; ImageCache[k] = ImageCache[k] || GetJson('AjaxGetImageBase64Data', { sImageName: i.ImageName, nPreferredPixels: i.ImageSize }); });
+    return GetJson('AjaxGetCollapseExpandImages', {}).then(function (r) { if (r.success) CollapseExpandImages = r; }).catch(function () {}).then(function () { return GetJson('AjaxGetImageCacheList', {}); }).then(function (r) {
+        (r.imagecache || []).forEach(function (i) { GetImage(i.ImageName, i.ImageSize); });
     });
 }
 
