@@ -129,7 +129,7 @@ namespace bcdata
                     if (!String.IsNullOrEmpty(sDbColumn))
                     {
                         TaskSet.SetValue(sDbColumn, sValueK);
-                        TaskSet.AddRequiredScanValue(sDbColumn, sValue);
+                        TaskSet.AddRequiredScanValue(sDbColumn, sValueK);
                     }
                 }
             }
