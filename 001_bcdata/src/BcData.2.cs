@@ -695,9 +695,9 @@ public partial class BcData
 			// All four setters run even for empty parts. The employee goes first so that the later
 			// ones use its id.
 			CheckSetEmployee(sUser, false);
+			CheckSetProject(sProj, false);
 			CheckSetTask(sTask, false);
 			CheckSetCategory(sCat, false);
-			CheckSetProject(sProj, false);
 			if(bCheckStartTimer) 
 				CheckCanStartTimer();
 		}
@@ -906,7 +906,9 @@ public partial class BcData
 		FindAddSubQty(ref sSearch, ref dAdd);
 
 		bool bPromptError = false;
-		FindPromptAddSubQty(ref sSearch, out dAdd, out bPromptError);
+		double dPromptAdd;
+		if (FindPromptAddSubQty(ref sSearch, out dPromptAdd, out bPromptError))
+			dAdd = dPromptAdd;
 		if (bPromptError)
 			return true;
 
