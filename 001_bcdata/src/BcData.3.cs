@@ -231,10 +231,10 @@ namespace bcdata
 
 				if (!bExists)
 				{
-					// This list holds the scanned text, not a GUID. CheckVerifyInventoryBomScans
+					// This list holds the item GUID. CheckVerifyInventoryBomScans
 					// looks each entry up as an inventory id.
-					if (MissingBomInventoryIds.IndexOf(sItem) < 0)
-						MissingBomInventoryIds.Add(sItem);
+					if (MissingBomInventoryIds.IndexOf(sItemGuid) < 0)
+						MissingBomInventoryIds.Add(sItemGuid);
 
 					StatusLabel_Text = sItem + " is missing from Bom: " + invBomName;
 					StatusLabel_ForeColor = Color.Red;
