@@ -239,9 +239,12 @@ namespace bcdata
             UserSet User = new BaseDataSet(GlobalVars).GetUserSet(sUserId, false);
             // The end scan is turned into the matching start scan, for example "ENDTIMER-WO-5"
             // into "ADDTIMER-WO-5", so it equals the UserText3 written when the timer was added.
-            // These replacements are case-sensitive.
-            string sStartText = sText.Replace("ENDTIMER", "ADDTIMER");
-            sStartText = sStartText.Replace("ETIMER", "ATIMER");
+            // The leading keyword is matched ignoring case and keeps lower case when scanned so.
+            string sEndKey = sText.ToUpper().IndexOf("ENDTIMER") == 0 ? "ENDTIMER" : "ETIMER";
+            string sStartKey = sEndKey == "ENDTIMER" ? "ADDTIMER" : "ATIMER";
+            string sScannedKey = sText.Substring(0, sEndKey.Length);
+            if (sScannedKey == sScannedKey.ToLower()) sStartKey = sStartKey.ToLower();
+            string sStartText = sStartKey + sText.Substring(sEndKey.Length);
             TaskSet TimelogSet = new TaskSet(GlobalVars);
             string sSql = "";
 
