@@ -61,12 +61,12 @@ namespace bcdata
 			string sNewRecord = ExpenseSet.CreateRecord();
 			if (sNewRecord != null && sNewRecord.Length > 0)
 			{
-				if (bHasTemplate) ExpenseSet.TemplateToRecord(ExpenseTemplateSet, sProjectId, sUserId, DateTime.Now, dAmount);
+				if (bHasTemplate) ExpenseSet.TemplateToRecord(ExpenseTemplateSet, sPfxProjectId, sUserId, DateTime.Now, dAmount);
 
 				ExpenseSet.SetValue("StartDate", sEndTime);
-				ExpenseSet.SetValue("ProjectUID", sProjectId);
-				ExpenseSet.SetValue("CategoryUID", sCategoryId);
-				ExpenseSet.SetValue("ClientUID", sClientId);
+				ExpenseSet.SetValue("ProjectUID", sPfxProjectId);
+				ExpenseSet.SetValue("CategoryUID", sPfxCategoryId);
+				ExpenseSet.SetValue("ClientUID", sPfxClientId);
 				ExpenseSet.Update();
 				StatusLabel_Text = "New expense from template: " + ExpenseSet.GetValue("Description");
 				StatusLabel_ForeColor = Color.Black;
