@@ -215,12 +215,12 @@ namespace bcdata
                         break;
                   }
                   // Every tagged prompt may set nAction, so the last one that carries an integer
-                  // wins. The (int) unbox throws for short or long values.
+                  // wins. Short and long values are converted to int.
                   if (Prompt.UserObject2 is int ||
                       Prompt.UserObject2 is short ||
                       Prompt.UserObject2 is int ||
                       Prompt.UserObject2 is long)
-                     nAction = (int)Prompt.UserObject2;
+                     nAction = Convert.ToInt32(Prompt.UserObject2);
                   
                   ++nCount;
                }
