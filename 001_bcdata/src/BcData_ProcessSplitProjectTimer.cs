@@ -32,9 +32,13 @@ namespace bcdata
 
           string sUserTimerId = "";
           TaskSet ts = new TaskSet(GlobalVars);
-          // The running timer for the user is loaded into ts. Its result is ignored, so ts may
-          // hold no timer.
+          // The running timer for the user is loaded into ts. If there is none, nothing is added.
           ts.QueryTimingTask(sUserId, ref sUserTimerId);
+          if (!((BaseDataSet)ts).HasRecord())
+          {
+             StatusLabel_Text = "There is no running timer to split.";
+             return;
+          }
          
           ProjectSet Set = new ProjectSet(GlobalVars);
           Set.QueryByNameOrCode(sProjectName);
@@ -113,8 +117,8 @@ namespace bcdata
 				
           // End Timer           
           string sErrorText = "";
-          // Stops every matching running timer for this user and project. sErrorText is never
-          // shown.
+          // Stops every matching running timer for this user and project. sErrorText gets the
+          // stopped timers' list, not an error (a project without a timer returned above).
           taskset.StopAllTimersByValues(sUserId,sProjectId,"",ref sErrorText);
 
           // Must run after the stop so the saved input goes to the finished record.
