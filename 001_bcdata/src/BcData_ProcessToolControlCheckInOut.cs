@@ -76,7 +76,7 @@ namespace bcdata
                       Prompt.UserObject2 is short ||
                       Prompt.UserObject2 is int ||
                       Prompt.UserObject2 is long)
-                     nAction = (int)Prompt.UserObject2;
+                     nAction = Convert.ToInt32(Prompt.UserObject2);
                
                   ++nCount;
                }
