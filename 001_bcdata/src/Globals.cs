@@ -286,9 +286,9 @@ namespace bcdata
 			{
 				RegistryKey HKLM = Registry.CurrentUser;
 				sKeyName = Globals.REG_BASE + sKeyName;
-				RegistryKey RK = HKLM.OpenSubKey(sKeyName);
+				RegistryKey RK = HKLM.OpenSubKey(sKeyName, true);
 				if (RK != null)
-					HKLM.DeleteSubKeyTree(sKeyName);
+					RK.DeleteValue(sValueName.ToUpper(), false);	// written upper-cased by SetRegKey
 				return true;
 			}
 			catch(System.Exception)

@@ -299,11 +299,11 @@ namespace bc
             {
                 RegistryKey rk = Registry.CurrentUser;
                 sKeyName = REG_BASE + sKeyName;
-                RegistryKey rks = rk.OpenSubKey(sKeyName);
-                // Removes the whole key with all its values and subkeys. A missing key still
-                // counts as success.
+                RegistryKey rks = rk.OpenSubKey(sKeyName, true);
+                // Removes the one value, written upper-cased by SetRegKey. A missing key or value
+                // still counts as success.
                 if (rks != null)
-                    rk.DeleteSubKeyTree(sKeyName);
+                    rks.DeleteValue(sValueName.ToUpper(), false);
                 return true;
             }
             catch (Exception e)

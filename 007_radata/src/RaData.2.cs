@@ -631,8 +631,8 @@ namespace radata
             return false;
         }
         /// <summary>
-        /// Removes the whole sub-key and everything under it, not just one value, so sValueName is
-        /// not used. It returns true when the key was already absent.
+        /// Removes the one value sValueName from the sub-key. It returns true when the key or value
+        /// was already absent.
         /// </summary>
         public static bool DeleteRegKey(string sKeyName, string sValueName)
         {
@@ -640,9 +640,9 @@ namespace radata
             {
                 Microsoft.Win32.RegistryKey rkh = Microsoft.Win32.Registry.CurrentUser;
                 sKeyName = REG_BASE + sKeyName;
-                Microsoft.Win32.RegistryKey rk = rkh.OpenSubKey(sKeyName);
+                Microsoft.Win32.RegistryKey rk = rkh.OpenSubKey(sKeyName, true);
                 if (rk != null)
-                    rkh.DeleteSubKeyTree(sKeyName);
+                    rk.DeleteValue(sValueName, false);
                 return true;
             }
             catch (Exception ex)

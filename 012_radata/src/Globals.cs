@@ -231,9 +231,9 @@ namespace radata
                 RegistryKey Base = Registry.CurrentUser;
 
                 sKeyName = REG_BASE + sKeyName;
-                RegistryKey KeyBase = Base.OpenSubKey(sKeyName);
+                RegistryKey KeyBase = Base.OpenSubKey(sKeyName, true);
                 if(KeyBase!=null)
-                    Base.DeleteSubKeyTree(sKeyName);
+                    KeyBase.DeleteValue(sValueName, false);
                 return true;
             }
             catch (Exception ex)

@@ -293,9 +293,9 @@ namespace wipdata
 				RegistryKey RK = Registry.CurrentUser ;
 				sKeyName = REG_BASE + sKeyName ;
 
-				RegistryKey OpenedRK = RK.OpenSubKey (sKeyName) ; 
+				RegistryKey OpenedRK = RK.OpenSubKey (sKeyName, true) ; 
 				if (OpenedRK != null)
-					RK.DeleteSubKeyTree (sKeyName) ;
+					OpenedRK.DeleteValue (sValueName, false) ;
 
 				return true ;
 			}
