@@ -32,8 +32,8 @@ namespace bcdata
 			sValue = value;
 			sValueId = valueid;
 			sDbTable = dbtable;
-			// The tooltip is set from value, not from the tooltip argument.
-			sToolTip = value;
+			// The tooltip is set from the tooltip argument.
+			sToolTip = tooltip;
 
 			ObjectType = objtype;
 			PropertyType = proptype;
