@@ -582,10 +582,12 @@ public class Form1 : Form {
 		// Backdating by half a second gets past the 250 ms typing wait, so each macro item is
 		// taken on this tick.
 		this.LastInput = DateTime.Now.AddSeconds(-.5);
-		// Macro items carry no CR/LF, so auto-accept is forced on. It stays on after the macro
-		// finishes.
+		// Macro items carry no CR/LF, so auto-accept is forced on. The previous setting is put
+		// back once the item has been processed.
+		bool bPrevAutoAcceptInput = this.bAutoAcceptInput;
 		this.bAutoAcceptInput = true;
 		this.ProcessInputText();
+		this.bAutoAcceptInput = bPrevAutoAcceptInput;
 
 		this.nProcessingBarcodeMacroItem++;
 	}
@@ -953,7 +955,7 @@ public class Form1 : Form {
 		this.SinceLastInput = DateTime.Now - LastInput;
 		// Scans already in the box are cleared after nAutoClearSecs of no typing, but only if
 		// something is shown or selected; an idle empty screen is left alone.
-		if (this.SinceLastInput.TotalSeconds > this.nAutoClearSecs) {
+		if (!this.bProcessingScan && this.SinceLastInput.TotalSeconds > this.nAutoClearSecs) {
 			if (sText.Length > 0 || BcData.sUserId.Length > 0 || BcData.sProjectId.Length > 0 || BcData.sTaskId.Length > 0 || BcData.sCategoryId.Length > 0 ) {
 				this.Clear();
 				return;
