@@ -29,6 +29,8 @@ namespace bc
             t.Interval = 100;
             t.Tick += new System.EventHandler(this.InputTimer_Tick);
 			t.Start();
+            this.VisibleChanged += delegate { t.Enabled = this.Visible; };
+            this.Disposed += delegate { t.Dispose(); };
 
 		}
 
