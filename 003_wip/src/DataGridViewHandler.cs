@@ -998,7 +998,7 @@ namespace wip
 			DataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex].ErrorText	= (e.Exception.Message
 																			   + "\r\n\r\nNo changes were made because the entry was invalid. "
 																			   + "\r\n\r\nValue entered: "
-																			   + DataGridView.EditingControl.Text
+																			   + (DataGridView.EditingControl != null ? DataGridView.EditingControl.Text : "")
 																			  );
 			e.Cancel= false;
 		}
