@@ -555,7 +555,11 @@ namespace wip {
 			DashboardTableLayoutPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 			DashboardTableLayoutPanel.RowStyles.Clear();
 			int ii = 0;
+			Control[] OldControls = DashboardTableLayoutPanel.Controls.Cast<Control>().ToArray();
 			DashboardTableLayoutPanel.Controls.Clear();
+			foreach (Control OldControl in OldControls) {
+				OldControl.Dispose();
+			}
 			foreach (DataRow dr in WipData.TableResults.Rows) {
 				TopJobUserControl tju = new TopJobUserControl();
 				tju.Dock = DockStyle.Fill;
@@ -743,6 +747,7 @@ namespace wip {
 		}
 
 		private void FillProjectFilterComboBox() {
+			this.ProjectFilterComboBox.DataSource = null;
 			this.ProjectFilterComboBox.Items.Clear();
 			cysafen.BaseDataSet BaseDataSet = new cysafen.BaseDataSet(Program.GlobalVars);
 			cysafen.ProjectSet ProjectSet = (cysafen.ProjectSet)BaseDataSet.GetGlobalProjectSet(true);
@@ -1720,7 +1725,11 @@ namespace wip {
 					if (bSettingColumnWidths) {
 						return;					// side effect when column widths get restored into the new datatable
 					}
-					this.CopyDataGridViewDisplayColumnsToStColumns();
+					try {
+						this.CopyDataGridViewDisplayColumnsToStColumns();
+					} catch (Exception) {
+						return;
+					}
 					this.SaveColumnsToReg();
 				}
 			}
@@ -1764,6 +1773,7 @@ namespace wip {
 			}
 
 			int nSaveColumnCount = DisplayOptions.Columns.DisplayGridColumns.Count;
+			List<cysafen.GridColumn> SavedColumns = new List<cysafen.GridColumn>(DisplayOptions.Columns.DisplayGridColumns);
 			DisplayOptions.Columns.DisplayGridColumns.Clear();
 
 			for (int ii = 0; ii < DataGridView1.Columns.Count; ii++) {
@@ -1779,6 +1789,8 @@ namespace wip {
 			}
 			int nLoadCount = DisplayOptions.Columns.DisplayGridColumns.Count;
 			if (nSaveColumnCount != nLoadCount) {
+				DisplayOptions.Columns.DisplayGridColumns.Clear();
+				DisplayOptions.Columns.DisplayGridColumns.AddRange(SavedColumns);
 				throw new Exception("Oops, something went wrong in DataGridView1_ColumnDisplayIndexChanged!");
 			}
 		}
