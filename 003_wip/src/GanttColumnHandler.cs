@@ -317,10 +317,9 @@ namespace wip
                 {
                     // Get the ganttcell rectangle for the successor...
                     Rectangle rSuccessorGanttCell;
-                    // When the successor has no visible row, the return value is ignored. The cell
-                    // stays empty and its bar gets size 0 at the left of the column, because a
-                    // zero height leaves the rectangles unchanged.
-                    GetProjectTaskGanttCellBounds(SuccessorProjectTaskSet, out rSuccessorGanttCell);
+                    // When the successor has no visible row, no line is drawn to it.
+                    if (!GetProjectTaskGanttCellBounds(SuccessorProjectTaskSet, out rSuccessorGanttCell) || rSuccessorGanttCell.Height == 0)
+                        continue;
                     // Get the timebar rectangle
                     bool bSummary = SuccessorProjectTaskSet.IsSummary();
                     bool bMilestone = SuccessorProjectTaskSet.IsMilestone();
