@@ -53,7 +53,7 @@ namespace wip
         {
             get
             {
-                return MainPanel;
+                return base.DefaultNewRowValue;
             }
         }
     }
