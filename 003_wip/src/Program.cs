@@ -210,11 +210,9 @@ namespace wip
                 {
                     // Clean up connection string, in case didn't type in properly
                     sArg = sArg.Replace("connectionstring", "");
-                    // Every '-', '/' and ':' is removed, including any inside the value itself.
+                    // Leading '-', '/' and ':' are removed, while any inside the value itself are kept.
                     // For example, "-connectionstring Data Source=x" becomes "Data Source=x".
-                    sArg = sArg.Replace("-", "");
-                    sArg = sArg.Replace("/", "");
-                    sArg = sArg.Replace(":", "");
+                    sArg = sArg.TrimStart('-', '/', ':', ' ');
                     sArg = sArg.Trim();
 
                     // The match is case-sensitive, and an argument that is empty after cleanup is
@@ -284,7 +282,7 @@ namespace wip
             CheckDisplayTroubleshootingMsg("Check prevent multiple instances: This process user: "
                 + sThisProcessUser);
 
-            Process proc_prev = arrProcesses[0];
+            Process proc_prev = null;
 
             // Find previous process that belongs to the same user
             foreach (Process proc in arrProcesses)
