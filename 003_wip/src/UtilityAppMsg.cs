@@ -38,6 +38,19 @@ namespace wip
         // p/invoke
         [DllImport("user32.dll")] public static extern Int32 SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
         [DllImport("user32.dll")] public static extern int PostMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
+        [DllImport("user32.dll")] private static extern IntPtr SendMessageTimeout(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam, uint fuFlags, uint uTimeout, out IntPtr lpdwResult);
+
+        private const uint SMTO_ABORTIFHUNG = 0x0002;
+        private const uint SEND_TIMEOUT_MS = 1000;
+
+        // Returns 0 when the window is hung or does not reply in time.
+        private static int SendWithTimeout(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam)
+        {
+            IntPtr result;
+            if (SendMessageTimeout(hWnd, wMsg, wParam, lParam, SMTO_ABORTIFHUNG, SEND_TIMEOUT_MS, out result) == IntPtr.Zero)
+                return 0;
+            return (int)result.ToInt64();
+        }
 
         public static void Broadcast(int wParamInterestBits, int Msg, IntPtr wParam = new IntPtr(), IntPtr lParam = new IntPtr())
         {
@@ -47,14 +60,14 @@ namespace wip
             // skipped so it never messages itself.
             foreach (Process AppProcess in preProcess.Where(p => (p.MainWindowHandle != IntPtr.Zero) && (p.Id != ThisProcess.Id)))
             {
-                // SendMessage blocks until the target window replies, so a hung window stalls the
-                // broadcast; only windows answering IS_ST_APP_UTILITY_RESULT are treated as
+                // The query waits a bounded time for the target window to reply, so a hung window
+                // is skipped; only windows answering IS_ST_APP_UTILITY_RESULT are treated as
                 // helpers.
-                if (SendMessage(AppProcess.MainWindowHandle, WM_ST_APP_IS_UTILITY, new IntPtr(0), new IntPtr(0)) == IS_ST_APP_UTILITY_RESULT)
+                if (SendWithTimeout(AppProcess.MainWindowHandle, WM_ST_APP_IS_UTILITY, new IntPtr(0), new IntPtr(0)) == IS_ST_APP_UTILITY_RESULT)
                 {
                     // A zero or negative interest mask skips the interest query and posts to every
                     // helper; otherwise the helper must answer YES to the mask in wParam.
-                    if ((wParamInterestBits <= 0) || (IS_ST_APP_RESULT_YES == SendMessage(AppProcess.MainWindowHandle, WM_ST_APP_INTERESTED, new IntPtr(wParamInterestBits), new IntPtr(0))))
+                    if ((wParamInterestBits <= 0) || (IS_ST_APP_RESULT_YES == SendWithTimeout(AppProcess.MainWindowHandle, WM_ST_APP_INTERESTED, new IntPtr(wParamInterestBits), new IntPtr(0))))
                     {
                         // Posted, not sent, so the caller does not wait for the helper to handle
                         // the update; the result of PostMessage is ignored.
