@@ -332,6 +332,9 @@ namespace wip
 
                 // This preps for a drag.
                 DataGridView.DoDragDrop(gsc, DragDropEffects.Move);
+                bDragGanttScale = false;
+                this.DragCell = null;
+                this.iDragCellIdx = -1;
                 return (true);
             }
             return (false);
@@ -637,7 +640,7 @@ namespace wip
             {
                 row = DataGridView.SelectedRows[0];
             }
-            if (row != null)
+            if (row != null && row.DataBoundItem != null)
             {
                 // The row must be bound to a DataRowView whose record column holds a
                 // ProjectTaskSet; otherwise the as cast gives null.
