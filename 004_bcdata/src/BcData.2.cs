@@ -263,7 +263,7 @@ namespace bcdata
 						// The action is taken from the last tagged prompt that carries an integer
 						// in UserObject2; if none does, it stays 1.
 						if(Prompt.UserObject2 is int || Prompt.UserObject2 is short || Prompt.UserObject2 is Int32 || Prompt.UserObject2 is Int64)
-							nAction = (int)Prompt.UserObject2;
+							nAction = Convert.ToInt32(Prompt.UserObject2);
 						nChecked++;
 						}
 					}
@@ -348,7 +348,7 @@ namespace bcdata
 							}
 
 						if(Prompt.UserObject2 is int || Prompt.UserObject2 is short || Prompt.UserObject2 is Int32 || Prompt.UserObject2 is Int64)
-							nAction = (int)Prompt.UserObject2;
+							nAction = Convert.ToInt32(Prompt.UserObject2);
 						nChecked++;
 						}
 					}
@@ -663,9 +663,12 @@ namespace bcdata
 
 			string sErr = "";
 			TaskSet TS = new TaskSet(GlobalVars);
-			// The timer lookup result is ignored, so the split is added to whatever TS holds even
-			// when no timer is running.
-			TS.QueryTimingTask(sUserId, ref sErr);
+			// With no running timer there is nothing to add the split to.
+			if(!TS.QueryTimingTask(sUserId, ref sErr))
+				{
+				StatusLabel_Text = "There is no running timer to split.";
+				return;
+				}
 
 			ProjectSet Project = new ProjectSet(GlobalVars);
 			Project.QueryByNameOrCode(sProjectName);
