@@ -100,12 +100,12 @@ namespace bcdata
             // are still passed to the setters below.
             if (bResult)
             {
-                // Employee is set first and project last, and the timer check runs only after all
-                // four. Any rules inside the setters that depend on this order are unknown here.
+                // Employee is set first and the project before task and category, since setting
+                // the project clears them; the timer check runs only after all four.
                 CheckSetEmployee(sUsernameText, false);
+                CheckSetProject(sProjectText, false);
                 CheckSetTask(sTaskText, false);
                 CheckSetCategory(sCategoryText, false);
-                CheckSetProject(sProjectText, false);
                 if (bCheckStartTimer)
                     CheckCanStartTimer();
             }
@@ -366,9 +366,11 @@ namespace bcdata
 
             // Used "PROMPT-" ${item_name} to modify stock
             bool bPromptError = false;
-            // This call always overwrites the dAdd set by FindAddSubQty. With an ADD-/SUB- prefix
-            // and no PROMPT prefix, dAdd ends up as -1, not the scanned amount.
-            FindPromptAddSubQty(ref sItemName, out dAdd, out bPromptError);
+            // This call replaces the dAdd set by FindAddSubQty only when the PROMPT prefix is
+            // found. With an ADD-/SUB- prefix and no PROMPT prefix, dAdd keeps the scanned amount.
+            double dPromptAdd;
+            if (FindPromptAddSubQty(ref sItemName, out dPromptAdd, out bPromptError))
+                dAdd = dPromptAdd;
             // On a PROMPT lookup error the status message is already set, so the scan is reported
             // as handled.
             if (bPromptError)
