@@ -98,8 +98,12 @@ namespace bcdata
         {
           UserSet utmp = new BaseDataSet(GlobalVars).GetUserSet(sUserId, false);
 
-          string TimerCmd = sText.Replace("ENDTIMER", "ADDTIMER");
-          TimerCmd = TimerCmd.Replace("ETIMER", "ATIMER");
+          // The leading keyword is matched ignoring case and keeps lower case when scanned so.
+          string sEndKey = sText.ToUpper().IndexOf("ENDTIMER") == 0 ? "ENDTIMER" : "ETIMER";
+          string sStartKey = sEndKey == "ENDTIMER" ? "ADDTIMER" : "ATIMER";
+          string sScannedKey = sText.Substring(0, sEndKey.Length);
+          if (sScannedKey == sScannedKey.ToLower()) sStartKey = sStartKey.ToLower();
+          string TimerCmd = sStartKey + sText.Substring(sEndKey.Length);
 
           TaskSet TaskSet = new TaskSet(GlobalVars);
           string sWhereClause = null;
@@ -876,12 +880,12 @@ namespace bcdata
       if ((ret != null) && (ret.Length > 0))
       {
         if (bValid)
-          ExpenseSet.TemplateToRecord(ExpTempSet, this.sProjectId, UserID, DateTime.Now, Amount);
+          ExpenseSet.TemplateToRecord(ExpTempSet, ProjID, UserID, DateTime.Now, Amount);
 
         ExpenseSet.SetValue("StartDate", sCurrentTime);
-        ExpenseSet.SetValue("ProjectUID", sProjectId);
-        ExpenseSet.SetValue("CategoryUID", sCategoryId);
-        ExpenseSet.SetValue("ClientUID", sClientId);
+        ExpenseSet.SetValue("ProjectUID", ProjID);
+        ExpenseSet.SetValue("CategoryUID", CatID);
+        ExpenseSet.SetValue("ClientUID", ClientId);
         ExpenseSet.Update();
 
         this.StatusLabel_Text = "New expense from template: " + ExpenseSet.GetValue("Description");
