@@ -1105,7 +1105,7 @@ namespace bcdata
 					if (!String.IsNullOrEmpty(sDbField))
 					{
 						TaskSet.SetValue(sDbField, sFieldValue);
-                        TaskSet.AddRequiredScanValue(sDbField, sValue);
+                        TaskSet.AddRequiredScanValue(sDbField, sFieldValue);
                     }
 				}
 			}
