@@ -989,9 +989,8 @@ namespace ra
         }
         private void SaveNextUserResourceAllocationResults()
         {
-            // The count is raised inside the worker thread, not here. A new thread can therefore
-            // start before an earlier one has counted itself.
-            if (nSaveResultsThreads > 1)
+            // The count is raised here before the worker starts, so only one save runs at a time.
+            if (nSaveResultsThreads > 0)
                 return;
 
             // Each user is saved in two passes over two ticks: 14 days first, then 60 days for the
@@ -1019,18 +1018,17 @@ namespace ra
 
             try
             {
+                Interlocked.Increment(ref nSaveResultsThreads);
                 Thread thread = new Thread(() => { QueryAndWriteResultsThread(); });
                 thread.Start();
             }
             catch
             {
-                ;
+                Interlocked.Decrement(ref nSaveResultsThreads);
             }
         }
         void QueryAndWriteResultsThread()
         {
-            nSaveResultsThreads++;
-
             try
             {
                 // The saved range starts at today's midnight and runs nLastSavedDays ahead. At 60
@@ -1065,7 +1063,7 @@ namespace ra
                 ;
             }
 
-            nSaveResultsThreads--;
+            Interlocked.Decrement(ref nSaveResultsThreads);
         }
         private string GetSelectedUserId()
         {
@@ -1600,6 +1598,7 @@ namespace ra
                 if (dVersion < 15.02)
                 {
                     MessageBox.Show(String.Format("Database version {0} is required for this action. Please update FenmeNex to the latest version first.\r\n\r\nYour version: {1}", 15.02, dVersion));
+                    SaveDbCheckBox.Checked = false;
                     return;
                 }
 
