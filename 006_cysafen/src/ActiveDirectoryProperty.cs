@@ -236,7 +236,7 @@ namespace cysafen
 
         /// <summary>
         /// Creates a user under the container at ldapPath and returns its GUID. The GUID is empty
-        /// if a DirectoryServicesCOMException is raised before the first commit completes.
+        /// if a DirectoryServicesCOMException is raised at any step.
         /// </summary>
         public string CreateUserAccount(string ldapPath, string userName, string userPassword)
         {
@@ -259,6 +259,7 @@ namespace cysafen
             catch (DirectoryServicesCOMException ex)
             {
                 string s = ex.Message;
+                sGuid = string.Empty;
             }
             return sGuid;
         }
