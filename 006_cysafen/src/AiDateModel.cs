@@ -393,7 +393,7 @@ namespace cysafen
                     dtStartDate = dtEndDate;
                     while (dHours > 0 && dtStartDate.Hour > 8)
                     {
-                        if (dHours > 0 && dHours < 1.0) { dtStartDate = dtEndDate.AddHours(-dHours); dHours = 0; break; }
+                        if (dHours > 0 && dHours < 1.0) { dtStartDate = dtStartDate.AddHours(-dHours); dHours = 0; break; }
                         dtStartDate = dtStartDate.AddHours(-1.0);
                         dHours--;
                         if (dtStartDate.Hour == 13)
@@ -808,12 +808,12 @@ namespace cysafen
                 {
                 DateTime EarliestStart, LatestStart, EarliestFinish, LatestFinish;
                 GetAllSuccessorDates(Predecessor, out EarliestStart, out LatestStart, out EarliestFinish, out LatestFinish);
-                if (EarliestFinish.Year > 1970 || LatestStart.Year > 1970)
+                if (EarliestFinish.Year > 1970 || EarliestStart.Year > 1970)
                 {
                     bool bFinishToFinish = true;
                     DateTime SuccessorDate = EarliestFinish;
                     if (EarliestStart.Year > 1970)
-                        if (EarliestStart < LatestStart || LatestStart.Year < 1970) { SuccessorDate = EarliestStart; bFinishToFinish = false; }
+                        if (EarliestStart < EarliestFinish || EarliestFinish.Year < 1970) { SuccessorDate = EarliestStart; bFinishToFinish = false; }
                     if (UpdatePredecessorFinishDate(Predecessor, SuccessorDate, bFinishToFinish))
                     {
                         Update(Predecessor);
@@ -824,8 +824,8 @@ namespace cysafen
                 {
                     bool bFinishToStart = true;
                     DateTime SuccessorDate = LatestStart;
-                    if (LatestStart.Year > 1970)
-                        if (LatestStart < LatestFinish || LatestFinish.Year < 1970) { SuccessorDate = LatestFinish; bFinishToStart = false; }
+                    if (LatestFinish.Year > 1970)
+                        if (LatestStart < LatestFinish || LatestStart.Year < 1970) { SuccessorDate = LatestFinish; bFinishToStart = false; }
                     if (UpdatePredecessorStartDate(Predecessor, SuccessorDate, bFinishToStart, UpdatedSuccessors))
                     {
                         Update(Predecessor);
