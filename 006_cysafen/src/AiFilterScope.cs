@@ -164,7 +164,7 @@ namespace cysafen
 
         public static Result Translate(GlobalVars gv, string sFilterJsonString)
         {
-            // Walks the saved filter. Each entry is either skipped (empty, "Remove filter", or an
+            // Walks the saved filter. Each entry is either skipped (empty, a Neutral category, or an
             // "All ..." value), translated into a filter with a sentence, or listed in
             // Unsupported.
             Result R = new Result();
@@ -180,7 +180,7 @@ namespace cysafen
                 string sValue = (kv.Value ?? "").Trim();
 
                 if (sCategory.Length == 0 || sValue.Length == 0) continue;
-                if (string.Equals(sCategory, "Remove filter", StringComparison.OrdinalIgnoreCase)) continue;
+                if (Array.Exists(Neutral, n => string.Equals(n, sCategory, StringComparison.OrdinalIgnoreCase))) continue;
                 if (string.Equals(sValue, "All projects", StringComparison.OrdinalIgnoreCase)
                     && string.Equals(sCategory, "Projects", StringComparison.OrdinalIgnoreCase)) continue;
                 if (string.Equals(sCategory, "Users", StringComparison.OrdinalIgnoreCase)
