@@ -2670,7 +2670,7 @@ namespace cysafen
                 int nAddedTasks = Convert.ToInt32(AiToolSet.ExecSql(ctx, "SELECT COUNT(*) FROM ProjectTasks WHERE ProjectID = ?",
                     new List<object> { sNp }).Rows[0][0], CultureInfo.InvariantCulture);
                 int nExpectedAdded = P.CreateUnits.Where(u => string.Equals(u.CreatedProjectId, sNp, StringComparison.OrdinalIgnoreCase))
-                    .Sum(u => u.Tasks.Count + u.MadeTasks);
+                    .Sum(u => u.Container.Length > 0 ? u.MadeTasks : u.Tasks.Count);
                 if (nAddedTasks != nExpectedAdded) Changed.Add("the new project (tasks were added to it)");
                 int nCreatedSubs = P.CreateUnits.Where(u => string.Equals(u.CreatedProjectId, sNp, StringComparison.OrdinalIgnoreCase))
                     .Sum(u => u.MadeSubprojects);
