@@ -573,9 +573,9 @@ namespace cysafen
                 Text += Reverted ? " and " + CreateCount + " created removed"
                                  : " and " + CreateCount + " created";
             }
-            // Records counts every dependent group, including the deleted ones, not only those
-            // moved or detached.
-            int Records = Dependents.Sum(d => d.RowIds.Count);
+            // Records counts only the dependent groups that are moved or detached, not the
+            // deleted ones.
+            int Records = Dependents.Where(d => !d.Delete).Sum(d => d.RowIds.Count);
             if (Records > 0 && !Reverted)
             {
                 // If any group detaches, the wording for all the records switches to the detached
