@@ -146,6 +146,10 @@ namespace cysafen
             for (int i = Messages.Count - 1; i >= 0; i--) {
                 if (Messages[i] is ToolChatMessage) {
                     nProtected = i;
+                    // the same round's other results sit directly before it
+                    while (nProtected > 0 && Messages[nProtected - 1] is ToolChatMessage) {
+                        nProtected--;
+                    }
                     break;
                 }
             }
