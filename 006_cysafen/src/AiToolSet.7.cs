@@ -143,7 +143,9 @@ namespace cysafen
                 // FETCH also needs an ORDER BY, so the key alone is used when order_by is absent.
                 string sPageOrder = sOrder.Length == 0
                     ? " ORDER BY " + sKeyExpr
-                    : sOrder + ", " + sKeyExpr;
+                    : sOrder == " ORDER BY " + sKeyExpr + " ASC" || sOrder == " ORDER BY " + sKeyExpr + " DESC"
+                        ? sOrder
+                        : sOrder + ", " + sKeyExpr;
                 sSql = "SELECT " + string.Join(", ", Fields.Select((f, i) => f.Expression + " AS c" + i))
                     + " FROM " + E.From + " " + sWhere + sPageOrder
                     + " OFFSET " + iOffset + " ROWS FETCH NEXT " + iLimit + " ROWS ONLY";
