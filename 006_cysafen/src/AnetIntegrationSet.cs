@@ -255,7 +255,7 @@ namespace cysafen
                 InvoiceID = invoice.GetGUID(),
                 InvoiceNumber = invoice.GetValue("InvoiceNum"),
                 Description = "Invoice " + invoice.GetValue("InvoiceNum"),
-                Amount = sAmt,
+                Amount = dAmt.ToString(CultureInfo.InvariantCulture),
                 InvoiceDate = sInvoiceDate,
                 DueDate = sDueDate,
                 CustomerEmail = sEmail,
