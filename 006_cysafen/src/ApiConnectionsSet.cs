@@ -391,15 +391,15 @@ namespace cysafen
         private string BuildUrl(string sPath)
         {
             // Builds base + path, plus the query key, and throws before anything is sent. A
-            // missing base or a scheme that is not allowed gives ApplicationException, and a path
+            // missing base gives ApplicationException, and a scheme that is not allowed or a path
             // it will not use gives ApiRequestRefused.
             string sBase = (GetBaseUrl() ?? "").Trim();
             if (sBase.Length == 0) throw new ApplicationException("No base URL is set.");
 
             bool bHttps = sBase.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
             bool bHttp  = sBase.StartsWith("http://",  StringComparison.OrdinalIgnoreCase);
-            if (!bHttps && !bHttp) throw new ApplicationException("The base URL must start with https:// (or http:// when 'Allow plain HTTP' is Yes).");
-            if (bHttp && !GetAllowHttp()) throw new ApplicationException("The base URL is plain http://. Set 'Allow plain HTTP' to Yes to permit it.");
+            if (!bHttps && !bHttp) throw new ApiRequestRefused("The base URL must start with https:// (or http:// when 'Allow plain HTTP' is Yes).");
+            if (bHttp && !GetAllowHttp()) throw new ApiRequestRefused("The base URL is plain http://. Set 'Allow plain HTTP' to Yes to permit it.");
 
             // The path is supplied by scripts and may carry values from inputs or hardware,
             // so it must always stay on the address the connection was set up for. It has
