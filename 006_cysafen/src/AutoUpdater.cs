@@ -140,7 +140,7 @@ namespace cysafen
             if (nCheckUpdates == 2) return new DateTime();
 
             DateTime dt = GetLastCheck();
-            if (dt.Year < 1970) dt = DateTime.Now;
+            if (dt.Year < 1970) return DateTime.Now;
 
             if (nCheckUpdateMonths <= 0) nCheckUpdateMonths = 1;
             dt = dt.AddMonths(nCheckUpdateMonths);
