@@ -96,7 +96,7 @@ namespace cysafen
             if (String.IsNullOrEmpty(sNewName))
                 sNewName = sName + " - copy";
             sNewName = new BarcodeMacroSet(GlobalVars).QueryUniqueName(sNewName);
-            SetValue("Name", sNewName);
+            SetValue("Scan", sNewName);
             Update();
         }
 
@@ -132,7 +132,7 @@ namespace cysafen
             NewTable.Rows[0]["Created"] = sDateTime;
             NewTable.Rows[0]["Modified"] = sDateTime;
 
-            NewRS.SetValue("Name", sNewName);
+            NewRS.SetValue("Scan", sNewName);
 
             NewRS.Update();
 
