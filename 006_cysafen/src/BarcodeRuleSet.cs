@@ -2471,7 +2471,7 @@ namespace cysafen
                     string sValue = objValue as string;
                     if (string.IsNullOrEmpty(sValue))
                     {
-                        sValue = objValue.ToString();
+                        sValue = (objValue == null) ? "" : objValue.ToString();
                     }
                     if (string.IsNullOrEmpty(sValue))
                     {
@@ -3087,7 +3087,7 @@ namespace cysafen
                 ProjectSet = new ProjectSet(GlobalVars).EnsureRecordExistsByName(sScan) as ProjectSet;
                 if (ProjectSet != null)
                 {
-                    string sClientId = TimelogWithDefaults.GetClientId();
+                    string sClientId = (TimelogWithDefaults != null) ? TimelogWithDefaults.GetClientId() : "";
                     if (!string.IsNullOrEmpty(sClientId))
                     {
                         ProjectSet.SetClientIdUpdate(sClientId);
