@@ -30,7 +30,7 @@ namespace cysafen
             if ((SubsystemRows == null) || (SubsystemRows.Length == 0))
                 return;
             string sColor;
-            string sUserGUID = DisplayOptions.GetFilteredUserSet(GlobalVars.UserLogin).GetGUID();
+            string sUserGUID = DisplayOptions.GetFilteredUserId(GlobalVars.UserLogin);
 
             UserSet UserSet = GetGlobalUserSet();
             if (UserSet == null)
@@ -190,7 +190,7 @@ namespace cysafen
                 bHasViewTOAccess = UserSet.HasRight(UserSet.UR_VIEW_TO);
             if (!bHasViewTOAccess)
                 return;
-            string sUserId = UserSet.GetGUID();
+            string sUserId = (UserSet != null) ? UserSet.GetGUID() : GlobalVars.UserLogin.sUserId;
             string sProjectFilter = DisplayOptions.GetFilterValue("Projects");
             if (!string.IsNullOrEmpty(sProjectFilter))
                 return;
