@@ -277,6 +277,8 @@ namespace cysafen
       string sReplace = "Tasks.EndTime IS NULL AND ";
       sReplace += "Tasks.StartTime <= " + sDateTime; 
       sFilterItem = sFilterItem.Replace("Tasks.EndTime IS NULL", sReplace);
+      if (string.IsNullOrEmpty(sFilterItem))
+        return;
       //---
       if (!string.IsNullOrEmpty(sWhere))
         sWhere += " AND\r\n    ";
