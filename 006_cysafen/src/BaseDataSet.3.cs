@@ -549,8 +549,14 @@ namespace cysafen
 			// row of the table is deleted.
 			bDeleting = true;
 			Row.Delete();
-			Update();
-			bDeleting = false;
+			try
+			{
+				Update();
+			}
+			finally
+			{
+				bDeleting = false;
+			}
 
 			// notification hook (see OnRecordSaved)
 			if (OnRecordDeleted != null && !String.IsNullOrEmpty(sDeletedGUID))
@@ -912,9 +918,15 @@ namespace cysafen
 			try
 			{
 				Connection.Open();
-				OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
-				Cmd.ExecuteNonQuery();
-				Connection.Close();
+				try
+				{
+					OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
+					Cmd.ExecuteNonQuery();
+				}
+				finally
+				{
+					if (Connection.State != System.Data.ConnectionState.Closed) Connection.Close();
+				}
  
 				try
 				{
@@ -992,9 +1004,15 @@ namespace cysafen
 				if (GlobalVars.bMsAccess == true)
 				{
 					Connection.Open();
-					OleDbCommand Cmd = new OleDbCommand(sExecuteQuery, Connection);
-					Cmd.ExecuteNonQuery();		// no records only means the table exists
-					Connection.Close();
+					try
+					{
+						OleDbCommand Cmd = new OleDbCommand(sExecuteQuery, Connection);
+						Cmd.ExecuteNonQuery();		// no records only means the table exists
+					}
+					finally
+					{
+						if (Connection.State != System.Data.ConnectionState.Closed) Connection.Close();
+					}
 					Connection.Dispose();
 					GC.Collect();
 					return true;
@@ -1036,9 +1054,15 @@ namespace cysafen
 					string sMsAccess = "SELECT [" + sColumn.Replace("]", "]]") + "] FROM [" + sTable.Replace("]", "]]") + "]";
 
 					Connection.Open();
-					OleDbCommand CmdAccess = new OleDbCommand(sMsAccess, Connection);
-					CmdAccess.ExecuteNonQuery();		// no records only means the column exists
-					Connection.Close();
+					try
+					{
+						OleDbCommand CmdAccess = new OleDbCommand(sMsAccess, Connection);
+						CmdAccess.ExecuteNonQuery();		// no records only means the column exists
+					}
+					finally
+					{
+						if (Connection.State != System.Data.ConnectionState.Closed) Connection.Close();
+					}
 					Connection.Dispose();
 					GC.Collect();
 					return true;
@@ -1093,9 +1117,15 @@ namespace cysafen
 				if (GlobalVars.bMsAccess == true)
 				{
 					Connection.Open();
-					OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
-					Cmd.ExecuteNonQuery();
-					Connection.Close();
+					try
+					{
+						OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
+						Cmd.ExecuteNonQuery();
+					}
+					finally
+					{
+						if (Connection.State != System.Data.ConnectionState.Closed) Connection.Close();
+					}
 					Connection.Dispose();
 					GC.Collect();
 					return true;
@@ -1152,9 +1182,15 @@ namespace cysafen
 				if (GlobalVars.bMsAccess == true)
 				{
 					Connection.Open();
-					OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
-					Cmd.ExecuteNonQuery();
-					Connection.Close();
+					try
+					{
+						OleDbCommand Cmd = new OleDbCommand(sSql, Connection);
+						Cmd.ExecuteNonQuery();
+					}
+					finally
+					{
+						if (Connection.State != System.Data.ConnectionState.Closed) Connection.Close();
+					}
 					Connection.Dispose();
 					GC.Collect();
 					return true;
