@@ -201,7 +201,7 @@ namespace cysafen
             double dChildValue = Globals.StringToDouble(sChildValue);
 
             double dTotalValue = dGroupValue + dChildValue;
-            double dMinValue = Math.Min(dGroupValue, dChildValue);
+            double dMinValue = string.IsNullOrEmpty(sGroupValue) ? dChildValue : Math.Min(dGroupValue, dChildValue);
             double dMaxValue = Math.Max(dGroupValue, dChildValue);
 
             // A default DateTime (year 1) stands for no date. Only years after 1970 count as real
