@@ -187,18 +187,27 @@ namespace cysafen
         }
         /// <summary>
         /// Drops every filter whose value contains "all " anywhere, ignoring case. This is a
-        /// substring test, not a prefix test. Keys are collected first because the dictionary can't
-        /// be changed while it is enumerated.
+        /// substring test, not a prefix test, but "all " ending a longer word does not count. Keys
+        /// are collected first because the dictionary can't be changed while it is enumerated.
         /// </summary>
         public void RemoveFilterItemsByALL()
         {
             List<string> lsRemove = new List<string>();
             foreach(KeyValuePair<string, string> kv  in FilterDictionary)
-                if (kv.Value != null && kv.Value.ToLower().Contains("all "))
+                if (kv.Value != null && ContainsAllWord(kv.Value))
                     lsRemove.Add(kv.Key);
 
             foreach (string sKey in lsRemove)
                 FilterDictionary.Remove(sKey);
+        }
+
+        private static bool ContainsAllWord(string sValue)
+        {
+            string sLower = sValue.ToLower();
+            for (int i = sLower.IndexOf("all "); i >= 0; i = sLower.IndexOf("all ", i + 1))
+                if (i == 0 || !char.IsLetter(sLower[i - 1]))
+                    return true;
+            return false;
         }
 
         /// <summary>
@@ -334,9 +343,9 @@ namespace cysafen
 
 
         /// <summary>
-        /// Shifts the current date filter one week back. Start moves back 7 days and End is set 7
-        /// days after the new Start, so the result always spans one week. For example, a Start on
-        /// the 8th becomes "1st ~ 8th". The dates are written with the current culture's short date
+        /// Shifts the current date filter one week back. Start moves back 7 days and End is set 6
+        /// days after the new Start as the last included day, so the result always spans one week.
+        /// For example, a Start on the 8th becomes "1st ~ 7th". The dates are written with the current culture's short date
         /// format.
         /// </summary>
         public void SetFilterPrevWeek()
@@ -354,7 +363,7 @@ namespace cysafen
                 return;
             }
             start = start.AddDays(-7);
-            end = start.AddDays(7);
+            end = start.AddDays(6);
             string sDates = start.ToShortDateString() + " ~ " + end.ToShortDateString();
             SetFilterValue("Date range", sDates);
         }
@@ -372,7 +381,7 @@ namespace cysafen
                 return;
             }
             start = start.AddDays(7);
-            end = start.AddDays(7);
+            end = start.AddDays(6);
             string sDates = start.ToShortDateString() + " ~ " + end.ToShortDateString();
             SetFilterValue("Date range", sDates);
         }
@@ -399,7 +408,7 @@ namespace cysafen
                 return;
             }
             start = start.AddDays(nWeeks * 7);
-            end = end.AddDays(nWeeks * 7);
+            end = end.AddDays(nWeeks * 7 - 1);
             string sDates = start.ToShortDateString() + " ~ " + end.ToShortDateString();
             SetFilterValue("Date range", sDates);
         }
@@ -740,8 +749,8 @@ namespace cysafen
         #region "Persist Custom Objects as String - for Custom Columns (CustomObject ID is in Tag) and Custom Controls in DetailFieldControl (null properties do not get serialized-deserialized)"
         /// <summary>
         /// Appends [PROPERTY-BEGIN]name[TYPE-BEGIN]type[TYPE-END]xml[PROPERTY-END]. A null value is
-        /// typed as Object. The type name carries no assembly, so Type.GetType on read resolves it
-        /// only from the calling assembly or mscorlib.
+        /// typed as Object. The type name carries no assembly, so on read it is resolved with
+        /// Type.GetType and then, if needed, from the loaded assemblies.
         /// </summary>
         public void AddPropertyToPersistString(ref string sPersist, string sProperty, object value)
         {
@@ -782,7 +791,10 @@ namespace cysafen
                 {
                     nTypeBeginIndex = nTypeBeginIndex + sTypeBeginTag.Length;
                     // Type.GetType returns null for a name it cannot resolve.
-                    objType = System.Type.GetType(sValueInPersist.Substring(nTypeBeginIndex, nTypeEndIndex - nTypeBeginIndex));
+                    string sTypeName = sValueInPersist.Substring(nTypeBeginIndex, nTypeEndIndex - nTypeBeginIndex);
+                    objType = System.Type.GetType(sTypeName);
+                    if (objType == null)
+                        objType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(sTypeName)).FirstOrDefault(t => t != null);
                     sValueInPersist = sValueInPersist.Substring(nTypeEndIndex + sTypeEndTag.Length);
                 }
 

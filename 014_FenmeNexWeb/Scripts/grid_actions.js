@@ -255,13 +255,13 @@ function CalendarDays(days) {
     for (; d <= end; d.setDate(d.getDate() + 1)) { var s = GanttDateText(d).substr(0, 10); days[s] = days[s] || []; }
     return days;
 }
-// the filter's week as its first and last day (yyyy-mm-dd): the Week arrows' "from ~ to" (to not included), or this, last or
+// the filter's week as its first and last day (yyyy-mm-dd): the Week arrows' "from ~ to" (to included), or this, last or
 // next week (from Monday, the default week start); [] for any other date range
 function CalendarFilterDays() {
     var r = String((CurrentFilter['Date range'] || [])[0] || ''), p = r.split(' ~ '), w = { 'This week': 0, 'Last week': -7, 'Next week': 7 }[r], a = new Date(p[0]), b = new Date(p[1]);
-    if (w !== undefined) { a = new Date(); a.setHours(0, 0, 0, 0); a.setDate(a.getDate() + w - (a.getDay() + 6) % 7); b = new Date(a); b.setDate(b.getDate() + 7); }
+    if (w !== undefined) { a = new Date(); a.setHours(0, 0, 0, 0); a.setDate(a.getDate() + w - (a.getDay() + 6) % 7); b = new Date(a); b.setDate(b.getDate() + 6); }
     if (isNaN(a) || isNaN(b)) return [];
-    b.setDate(b.getDate() - 1); return [a, b].map(function (x) { return GanttDateText(x).substr(0, 10); });
+    return [a, b].map(function (x) { return GanttDateText(x).substr(0, 10); });
 }
 var CalendarDragged = null;
 function CalendarDragStart(e, a) { CalendarDragged = a; e.dataTransfer.setData('text/plain', a.getAttribute('data-id')); }
