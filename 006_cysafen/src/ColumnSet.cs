@@ -355,15 +355,16 @@ namespace cysafen
 			// EditColumnRecordset to null first.
 			if(EditColumnRecordset == null)
 			{
-				// Check we have a view type - it must be already set
-				if (nViewType == VIEW_TYPE.NONE)
-					nViewType = GetViewType();
+				// Use the view type of the current row, falling back to the one already set
+				VIEW_TYPE nRowViewType = GetViewType();
+				if ((int)nRowViewType <= (int)VIEW_TYPE.NONE)
+					nRowViewType = nViewType;
 
 				// Good to go if we have one
-				if (nViewType != VIEW_TYPE.NONE)
+				if (nRowViewType != VIEW_TYPE.NONE)
 				{
 					// Get the type of recordset
-					System.Type tRecordset = ViewTypeToRecordsetType(nViewType);
+					System.Type tRecordset = ViewTypeToRecordsetType(nRowViewType);
 
 					// If a recordset found, create one and fill it with blank records
 					if (tRecordset != null)
@@ -524,8 +525,8 @@ namespace cysafen
 
 			// Reset the column recordset
 			EditColumnRecordset = null;
-			// When nViewType is NONE, the rebuild falls back to the ViewType stored in the current
-			// row.
+			// The rebuild uses the ViewType stored in the current row, and nViewType only when the
+			// row has none.
 			GetEditColumnRecordset();
 		}
 
