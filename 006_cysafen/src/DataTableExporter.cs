@@ -101,7 +101,7 @@ namespace cysafen
 			nRowsExported++;
 		    }
 
-		    ExportData = Encoding.ASCII.GetBytes(sHeader);
+		    ExportData = Encoding.UTF8.GetBytes(sHeader);
 		    sExportResults = "Exported " + nRowsExported.ToString() + " rows";
 		    return true;
 		}
@@ -333,7 +333,7 @@ namespace cysafen
 		    sText += "</div>\r\n";
 		    sText += "</center></body></html>";
 
-		    ExportData = Encoding.ASCII.GetBytes(sText);
+		    ExportData = Encoding.UTF8.GetBytes(sText);
 		    sExportResults = "Exported " + nRowsExported.ToString() + " rows";
 
 		    return true;
@@ -451,7 +451,8 @@ namespace cysafen
 			string sTooltipText = GetSparklineTooltipText(DataTable, DataColumn, DataRow);
 			if (sTooltipText != null)
 			{
-				sCellText = WebUtility.HtmlEncode(sTooltipText);
+				sCellText =
+					"<img src=\"" + WebUtility.HtmlEncode(sCellText) + "\" title=\"" + WebUtility.HtmlEncode(sTooltipText) + "\" style=\"display:block; margin:auto;\"  >";
 			}
 			else
 			{
