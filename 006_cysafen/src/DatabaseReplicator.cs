@@ -271,7 +271,7 @@ namespace cysafen {
                 if (!string.IsNullOrEmpty(sqlWhere)) { sqlWhere = " WHERE " + sqlWhere; }
                 OleDbConnection conn = new OleDbConnection(nCurrentDatabase == 1 ? this.Connection1.sSQLConnect : this.Connection2.sSQLConnect);
                 OleDbDataAdapter oAdapter = new OleDbDataAdapter();
-                OleDbCommand oOleSelect = new OleDbCommand("SELECT * FROM " + sCurrentTable + sqlWhere, conn);
+                OleDbCommand oOleSelect = new OleDbCommand("SELECT * FROM [" + sCurrentTable + "]" + sqlWhere, conn);
 
                 oAdapter.SelectCommand = oOleSelect;
                 oAdapter.Fill(this.CurrentDataSet, this.sCurrentTable);
@@ -323,8 +323,8 @@ namespace cysafen {
 
             bool bSecondDatabaseCurrent = nCurrentDatabase == 2;
             bool bLastTableCurrent = nCurrentTable >= (this.ReplicationTables.Count - 1);
-            // With an empty current table Rows.Count - 1 is -1, so this is true at any position.
-            bool bLastRecordCurrent = nCurrentRecord >= (this.CurrentDataTable.Rows.Count - 1);
+            // With an empty current table Rows.Count is 0, so this is true at any position from 0.
+            bool bLastRecordCurrent = nCurrentRecord >= this.CurrentDataTable.Rows.Count;
             return bSecondDatabaseCurrent && bLastTableCurrent && bLastRecordCurrent;
         }
 
@@ -373,7 +373,7 @@ namespace cysafen {
         }
 
         private OleDbCommand CreateUpdateCommand(DataTable CreateFromDataTable, string sTable, string sGuid, OleDbConnection Connection, OleDbDataAdapter DataAdapter) {
-            string sUpdateSQL = "UPDATE " + sTable + " SET ";
+            string sUpdateSQL = "UPDATE [" + sTable + "] SET ";
             string sParams = "";
 
             foreach (DataColumn col in CreateFromDataTable.Columns) {
@@ -424,7 +424,7 @@ namespace cysafen {
         }
 
         private OleDbCommand CreateInsertCommand(System.Data.DataTable CreateFromDataTable, string sTable, OleDbConnection Connection, OleDbDataAdapter DataAdapter) {
-            string sInsertSQL = "INSERT INTO " + sTable + " ";
+            string sInsertSQL = "INSERT INTO [" + sTable + "] ";
             string sCols = "";
             string sParams = "";
 
@@ -487,7 +487,7 @@ namespace cysafen {
                 // database 1 otherwise.
                 OleDbConnection conn = new OleDbConnection(nCurrentDatabase == 1 ? this.Connection2.sSQLConnect : this.Connection1.sSQLConnect);
                 OleDbDataAdapter oAdapter = new OleDbDataAdapter();
-                OleDbCommand oOleSelect = new OleDbCommand("SELECT * FROM " + sCurrentTable + " WHERE GUID = ?", conn);
+                OleDbCommand oOleSelect = new OleDbCommand("SELECT * FROM [" + sCurrentTable + "] WHERE GUID = ?", conn);
                 oOleSelect.Parameters.AddWithValue("GUID", sGuid);
 
                 oAdapter.SelectCommand = oOleSelect;
