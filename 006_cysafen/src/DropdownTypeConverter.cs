@@ -89,8 +89,8 @@ namespace cysafen
                         }
                     }
                 }
-                // When nothing matches, the result is null rather than the typed text.
-                return null;
+                // When nothing matches, the typed text is kept as the result.
+                return value;
             }
             return base.ConvertFrom(context, culture, value);
         }
