@@ -206,7 +206,7 @@ namespace cysafen
                 bool bIsAdmin = Globals.StringToBool(bAdmin);
 
                 // skip workgroups
-                if (bIsWorkgroup)
+                if (bIsWorkgroup && sNextManager.Length == 0)
                     continue;
 
                 // With a manager, the row only triggers a send; the manager replaces the row's
@@ -1198,8 +1198,17 @@ namespace cysafen
                         }
                         else
                         {
+                            bSent = false;
                             sError = EMAIL_NO_ADDR;
                         }
+
+                        string sEmailStatus = sError;
+                        if ((bSent == true) && (string.IsNullOrEmpty(sError)))
+                        {
+                            sEmailStatus = EMAIL_SUCCESS;
+                        }
+
+                        emailStatusSet.SetStatus(sEmailMarkStatusGuid, sToGuid, sFromUserGuid, sNotification, sDescription, sEmailStatus, bSent);
 
                         System.Threading.Thread.Sleep(0);
                     }
@@ -1290,7 +1299,7 @@ namespace cysafen
                         {
                             // find all the tasks starting within the date range
                             ProjectTaskSet projectTaskSet = new ProjectTaskSet(GlobalVars);
-                            List<ProjectTaskSet> projectTaskList = projectTaskSet.QueryByDates("ProjectTasks.StartDate", DateRangeStart, DateRangeEnd);
+                            List<ProjectTaskSet> projectTaskList = GetTasksAssignedToUser(projectTaskSet.QueryByDates("ProjectTasks.StartDate", DateRangeStart, DateRangeEnd), sToUserId);
 
                             // With no tasks in range no email is queued, but the record created
                             // above remains, unsent.
@@ -1393,6 +1402,24 @@ namespace cysafen
         }
 
 
+        // Keeps only the tasks whose actual assigned users include sUserId
+        private List<ProjectTaskSet> GetTasksAssignedToUser(List<ProjectTaskSet> ProjectTaskList, string sUserId)
+        {
+            List<ProjectTaskSet> userTasks = new List<ProjectTaskSet>();
+            if (ProjectTaskList == null)
+                return userTasks;
+
+            foreach (ProjectTaskSet task in ProjectTaskList)
+            {
+                List<string> assignedUsers = new List<string>();
+                task.GetAssignedUsersAsActualUsers(out assignedUsers);
+                if (assignedUsers != null && assignedUsers.Exists(s => string.Compare(s, sUserId, true) == 0))
+                    userTasks.Add(task);
+            }
+
+            return userTasks;
+        }
+
         //---------------------------------------------------------
         // Tasks Due
         //---------------------------------------------------------
@@ -1467,7 +1494,7 @@ namespace cysafen
                         {
                             // find all the tasks due within the date range
                             ProjectTaskSet projectTaskSet = new ProjectTaskSet(GlobalVars);
-                            List<ProjectTaskSet> projectTaskList = projectTaskSet.QueryByDates("ProjectTasks.DueDate", DateRangeStart, DateRangeEnd);
+                            List<ProjectTaskSet> projectTaskList = GetTasksAssignedToUser(projectTaskSet.QueryByDates("ProjectTasks.DueDate", DateRangeStart, DateRangeEnd), sToUserId);
 
                             if (projectTaskList != null && projectTaskList.Count > 0)
                             {
@@ -2660,7 +2687,7 @@ namespace cysafen
                     return;
 
                 // ===> Bail if the user doesn't want to be notified
-                if (false == globalUserSet.HasEmailNotification(sFromUserId, UserSet.UE_REJECT_TIMESHEET, true))
+                if (false == globalUserSet.HasEmailNotification(sToUserId, UserSet.UE_REJECT_TIMESHEET, true))
                     return;
 
                 string sToEmail = toUserSet.GetEmail();
