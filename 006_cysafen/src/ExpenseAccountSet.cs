@@ -287,8 +287,8 @@ namespace cysafen
             return NewSet;
         }
         /// <summary>
-        /// Saves immediately. Name is written with SetValue, so ExtendedName and the child rebuild
-        /// flag are left as they are.
+        /// Saves immediately. Name is written with SetName, so ExtendedName is rebuilt and the
+        /// children are renewed on Update.
         /// </summary>
         public void RenameAndUpdate(string sNewName)
         {
@@ -311,7 +311,7 @@ namespace cysafen
             ExpenseAccountSet NewSet = new ExpenseAccountSet(GlobalVars);
             sNewName = NewSet.QueryUniqueName(sNewName);
 
-            SetValue("Name", sNewName);
+            SetName(sNewName);
             Update();
         }
         /// <summary>
@@ -353,14 +353,15 @@ namespace cysafen
             sNewName = UniqueNameFinder.QueryUniqueName(sNewName, NewGUID, sDbTable);
 
             // Copying ItemArray overwrites every column, including GUID and the timestamps, so
-            // those are reassigned after it. ParentID, ActType and ExtendedName carry over, so the
-            // copy sits beside the source in the tree.
+            // those are reassigned after it. ParentID and ActType carry over, so the copy sits
+            // beside the source in the tree.
             NewDataTable.Rows[0].ItemArray = dt.Rows[0].ItemArray;
             NewDataTable.Rows[0]["GUID"] = NewGUID;
             NewDataTable.Rows[0]["Created"] = sPreciseNow;
             NewDataTable.Rows[0]["Modified"] = sPreciseNow;
             // The name is set after the row copy; setting it earlier would be overwritten.
             NewSet.SetValue("Name", sNewName);
+            NewSet.RebuildExtendedName();
             NewSet.Update();
 
             return NewSet.GetGUID();
@@ -896,6 +897,24 @@ namespace cysafen
                 if (ExpenseAccountSet == null)
                 {
                     return;
+                }
+
+                // an account cannot be placed under one of its own sub-accounts
+                List<string> AncestorIds = new List<string>();
+                string sAncestorId = sParentId;
+                while (!string.IsNullOrEmpty(sAncestorId) && !AncestorIds.Contains(sAncestorId.ToLower()))
+                {
+                    if (string.Compare(sAncestorId, GetGUID(), true) == 0)
+                    {
+                        return;
+                    }
+                    AncestorIds.Add(sAncestorId.ToLower());
+                    ExpenseAccountSet AncestorSet = GetExpenseAccountSet(sAncestorId, true);
+                    if (AncestorSet == null)
+                    {
+                        break;
+                    }
+                    sAncestorId = AncestorSet.GetParentId();
                 }
             }
 
