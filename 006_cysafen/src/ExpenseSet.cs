@@ -1053,7 +1053,7 @@ namespace cysafen
             AddUserWhereClause(DisplayOptions.GetFilterValue("Users"), "Expenses.UserUID", ref sWhere);
             AddProjectWhereClause(DisplayOptions.GetFilterValue("Projects"), "Expenses.ProjectUID", ref sWhere);
             AddSubprojectWhereClause(DisplayOptions.GetFilterValue("Subprojects"), "Expenses.SubsystemID", ref sWhere);
-            AddCategoryWhereClause(DisplayOptions.GetFilterValue("Categories"), "Expenses.CategoryUID", ref sWhere);
+            AddCategoryWhereClause(DisplayOptions.GetFilterValue("Categories"), "Expenses.CategoryID", ref sWhere);
             AddClientWhereClause(DisplayOptions.GetFilterValue("Clients"), "Expenses.ClientUID", ref sWhere);
 
             AddBillingWhereClause(DisplayOptions.GetFilterValue("Billing"), "Expenses.Billable", ref sWhere);
@@ -2323,7 +2323,7 @@ namespace cysafen
                 SetValue("ClientUID", SrcRecordset.GetValue("ClientID"));
                 SetValue("SubsystemID", SrcRecordset.GetValue("SubsystemID"));
                 SetValue("CategoryID", SrcRecordset.GetValue("CategoryID"));
-                SetValue("Billable", Globals.StringToBool(SrcRecordset.GetValue("Billable")) ? "true" : "false");
+                SetValue("Billable", Globals.StringToBool(SrcRecordset.GetValue("Billable")) ? "1" : "0");
 
                 CopyCustomColumnsFromRecordset(SrcRecordset);
                 return;
