@@ -1144,7 +1144,7 @@ namespace cysafen
             // The current Description is passed in as the notes, so the copy keeps the source
             // text.
             string sNewGUID = DuplicateAndUpdate(GetValue("Description"));
-            return GetExpenseSet(sNewGUID, false);
+            return GetExpenseTemplateSet(sNewGUID, false);
         }
 
         /// <summary>
