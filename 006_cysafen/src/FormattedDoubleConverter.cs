@@ -49,9 +49,9 @@ namespace cysafen
             }
             if (value is double || value is decimal || value is float)
             {
-                // A numeric value needs a non-null context at this point.
-                PropertyDescriptor pd = context.PropertyDescriptor;
-                if (pd != null)
+                // The context may be null here, as with the plain ConvertToString overload.
+                PropertyDescriptor pd = context != null ? context.PropertyDescriptor : null;
+                if (pd != null || context == null)
                 {
                     // Get the double value from the input object.
                     double val = 0;
@@ -65,7 +65,7 @@ namespace cysafen
                     }
 
                     // Get our format string form the attribute on the PropertyDescriptor.
-                    var attr = pd.Attributes.OfType<FormattedDoubleFormatString>().FirstOrDefault();
+                    var attr = pd != null ? pd.Attributes.OfType<FormattedDoubleFormatString>().FirstOrDefault() : null;
                     if (attr != null)
                     {
                         // Formatting uses the current culture, so "N2" shows 1234.5 as "1,234.50"
@@ -75,7 +75,7 @@ namespace cysafen
                     return val.ToString();
                 }
             }
-            // With no descriptor, or for a non-numeric value, the object is returned as it is, not
+            // With a context but no descriptor, or for a non-numeric value, the object is returned as it is, not
             // as a string.
             return value;
         }
