@@ -54,9 +54,9 @@ namespace cysafen
             string sSqlQuery,
             string pageTitle = "Gantt Chart")
         {
-            // Every SELECT ... FROM pair is rewritten, including those in subqueries. Each pair
-            // runs up to the nearest following FROM. This ensures all the columns read below
-            // (dates, Successors, baselines) are present.
+            // Only the first SELECT's column list is rewritten, up to the first FROM outside any
+            // parentheses, so subqueries keep their own columns. This ensures all the columns read
+            // below (dates, Successors, baselines) are present.
             sSqlQuery = ReplaceSELECTColumnsWithAsterisk(sSqlQuery);
 
             ProjectTaskSet taskSet = new ProjectTaskSet(GlobalVars);
@@ -100,8 +100,8 @@ namespace cysafen
 
         public static string ReplaceSELECTColumnsWithAsterisk(string sql)
         {
-            string pattern = @"(?i)(SELECT\s+)(.*?)(\s+FROM)";
-            return Regex.Replace(sql, pattern, "$1 * $3", RegexOptions.Singleline);
+            string pattern = @"(?i)(SELECT\s+)((?:[^()]|(?<d>\()|(?<-d>\)))*?(?(d)(?!)))(\s+FROM)";
+            return new Regex(pattern, RegexOptions.Singleline).Replace(sql, "$1 * $3", 1);
         }
 
         // Private
