@@ -23,9 +23,9 @@ namespace cysafen
         {
             if (value is string)
             {
-                // Typed text is hours and is stored as seconds: "1.5" becomes 5400.0. The result
-                // is a double, not an int.
-                return Globals.StringToDouble((string)value) * 60.0 * 60.0;
+                // Typed text is hours and is stored as seconds: "1.5" becomes 5400. The result
+                // is rounded to an int.
+                return (int)Math.Round(Globals.StringToDouble((string)value) * 60.0 * 60.0);
             }
             else
                 return base.ConvertFrom(context, culture, value);
