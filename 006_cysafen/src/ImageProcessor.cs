@@ -92,7 +92,7 @@ namespace cysafen
         /// Each channel is scaled by the matching tint channel as a 0..1 factor. For example,
         /// source 200 with tint 128 gives 256*(200/256)*(128/256) = 100. The largest result is
         /// 255*255/256, about 254, so the byte cast cannot overflow. Only pixels whose alpha is not
-        /// 255 are written; the others keep the fresh bitmap's initial value.
+        /// 0 are written; the others keep the fresh bitmap's initial value.
         /// </summary>
         public static Bitmap TintImage(Image OriginalImage, Color tintColor)
         {
@@ -113,7 +113,7 @@ namespace cysafen
                 for (int y = 0; y < nImageHeight; y++)
                 {
                     Color srcPixel = WorkImage.GetPixel(x, y);
-                    if (srcPixel.A != 255)
+                    if (srcPixel.A != 0)
                     {
                         byte alpha = (byte)(256f * (srcPixel.R / 256f) * (tintColor.R / 256f));
                         byte blue = (byte)(256f * (srcPixel.B / 256f) * (tintColor.B / 256f));
