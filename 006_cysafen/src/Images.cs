@@ -144,7 +144,7 @@ namespace cysafen
 		public static string SUBSCRIPTION = "cysafen.images.enabled.certificate-business-filled@16px.png";
 		public static string CAMERA = "cysafen.images.enabled.camera@16px.png";
 		public static string CHAT = "cysafen.images.enabled.chat@16px.png";
-		public static string SKINS = "tool-painter-brush-filled@16px.png"; 
+		public static string SKINS = "cysafen.images.enabled.tool-painter-brush-filled@16px.png"; 
 		public static string PRINT = "cysafen.images.enabled.printer@16px.png";
 		public static string PRINTSETUP = "cysafen.images.enabled.print-setup@16px.png"; 
 		public static string PRINTPREVIEW = "cysafen.images.enabled.print-preview@16px.png"; 
@@ -519,10 +519,10 @@ namespace cysafen
 		{
 			try
 			{
-				using (var ms = new MemoryStream(BinaryData))
-				{
-					return new Bitmap(ms);
-				}
+				// The stream is left open because GDI+ reads from the source stream for the
+				// Bitmap's whole lifetime.
+				var ms = new MemoryStream(BinaryData);
+				return new Bitmap(ms);
 			}
 			catch (Exception exc)
 			{
@@ -605,10 +605,10 @@ namespace cysafen
 			try
 			{
 				byte[] imageBytes = Convert.FromBase64String(base64String);
-				using (MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length))
-				{
-					return Image.FromStream(ms, true); // The 'true' parameter handles more advanced Image formats like Jpeg
-				}
+				// The stream is left open because GDI+ reads from the source stream for the
+				// image's whole lifetime.
+				MemoryStream ms = new MemoryStream(imageBytes, 0, imageBytes.Length);
+				return Image.FromStream(ms, true); // The 'true' parameter handles more advanced Image formats like Jpeg
 			}
 			catch (Exception exc)
 			{
