@@ -575,6 +575,12 @@ namespace cysafen
                     return false;
                 }
 
+                if (rowFields is null || rowFields.Length == 0)
+                {
+                    strippedLines.Add("");
+                    continue;
+                }
+
                 var kept = new List<string>();
                 for (int i = 0; i < allFieldNames.Length; i++)
                 {
@@ -585,7 +591,7 @@ namespace cysafen
             }
 
             // Import the primary records first.
-            if (!ImportRecords(sRecordsetType, strippedLines, chSep, out nTasksUpdated, out _, out Dictionary<int, string> taskRecordIds, out sError))
+            if (!ImportRecords(sRecordsetType, strippedLines, ',', out nTasksUpdated, out _, out Dictionary<int, string> taskRecordIds, out sError))
                 return false;
 
             // Collect related values per entity-source instance, per FK pkid, per related column:
