@@ -23,7 +23,7 @@ namespace cysafen
             sDbOrderBy = "InventoryLocations.Location";
             sAllItems = "All locations";
 
-            SelectCommand = new OleDbCommand("SELECT * FROM InventoryLocations ORDER BY Name", Connection);
+            SelectCommand = new OleDbCommand("SELECT * FROM InventoryLocations ORDER BY Location", Connection);
             SelectCommand.CommandTimeout = 30;
 
             // Parameters are positional, so the Add order must match the ? order, with GUID last
