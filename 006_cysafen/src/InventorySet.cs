@@ -1821,9 +1821,9 @@ namespace cysafen
             return sBomItemNames;
         }
         /// <summary>
-        /// Depth-first walk over the BOM links below this item. IncludedIds collects every child id
-        /// visited. A child already in it, or a link back to this item itself, is recorded in
-        /// CircularIds.
+        /// Depth-first walk over the BOM links below this item. IncludedIds holds the child ids on
+        /// the current path. A child already in it, or a link back to this item itself, is recorded
+        /// in CircularIds.
         /// </summary>
         public bool QueryHasCircularBomItems(ref List<string> IncludedIds, ref List<string> CircularIds)
         {
@@ -1889,8 +1889,8 @@ namespace cysafen
                         }
                         else
                         {
-                            // Added before recursing, so a revisit stops the descent. This is what
-                            // keeps the recursion finite on looped links.
+                            // Added before recursing, so a revisit along the same path stops the
+                            // descent. This is what keeps the recursion finite on looped links.
                             IncludedIds.Add(sInvItemId);
                             // The result of the recursion is ORed in. One circular branch marks
                             // the whole item circular, while the remaining siblings are still
@@ -1899,6 +1899,7 @@ namespace cysafen
                             {
                                 bHasCircular = true;
                             }
+                            IncludedIds.Remove(sInvItemId);
                         }
                     }
                 }
