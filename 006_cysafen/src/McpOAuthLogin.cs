@@ -153,6 +153,16 @@ namespace cysafen
                         sError = Locked;
                         sLockout = "throttled";
                     }
+                    else
+                    {
+                        // The attempt is counted as a failure here, under the same lock as the
+                        // check, and is taken back only if it succeeds. New user keys are not
+                        // opened when the table is full. The IP key always is, so the IP limit
+                        // keeps counting.
+                        Add(UserFailures, sKey, false);
+                        Add(UserFailures, sAccountKey, false);
+                        Add(IpFailures, sIpKey, true);
+                    }
                 }
                 if (sLockout.Length > 0)
                 {
@@ -189,12 +199,18 @@ namespace cysafen
                         return FailCounted(gv, sKey, sAccountKey, sIpKey, "wrong password", out sError);
                 }
 
-                // Only the user keys are cleared. The IP count stays, so failures from this IP
-                // against other accounts still count.
+                // The user keys are cleared. Only this attempt is taken off the IP count, so
+                // failures from this IP against other accounts still count.
                 lock (Gate)
                 {
                     UserFailures.Remove(sKey);
                     UserFailures.Remove(sAccountKey);
+                    List<DateTime> Lip;
+                    if (IpFailures.TryGetValue(sIpKey, out Lip) && Lip.Count > 0)
+                    {
+                        Lip.RemoveAt(Lip.Count - 1);
+                        if (Lip.Count == 0) IpFailures.Remove(sIpKey);
+                    }
                 }
 
                 // 认证通过了，但仍然不能造出超出该用户所能查询范围的 URL
@@ -229,14 +245,7 @@ namespace cysafen
 
         static bool FailCounted(GlobalVars gv, string sKey, string sAccountKey, string sIpKey, string sWhy, out string sError)
         {
-            lock (Gate)
-            {
-                // New user keys are not opened when the table is full. The IP key always is, so
-                // the IP limit keeps counting.
-                Add(UserFailures, sKey, false);
-                Add(UserFailures, sAccountKey, false);
-                Add(IpFailures, sIpKey, true);
-            }
+            // The failure was already counted when the attempt passed the throttle check.
             McpDebugSet.LogAuthFailure(gv, "OAuth login failed: " + sWhy, sIpKey);
             sError = BadLogin;
             return false;
