@@ -159,6 +159,10 @@ namespace cysafen
                 return;
             }
             UserSet gUsers = GetGlobalUserSet(false);
+            if (gUsers == null)
+            {
+                return;
+            }
             gUsers.GetClanUsers(GroupAndUserIds, UserIds, false, false);
         }
 
