@@ -851,7 +851,10 @@ namespace cysafen
 				else
 				{
 					var TaskSet = new ProjectTaskSet(GlobalVars);
-					if (TaskSet.QueryByName(Item.Name, sProjectId, sParentGuid) == 0)
+					// The parent is searched first, then the whole project, so a task that has
+					// moved is still found.
+					if (TaskSet.QueryByName(Item.Name, sProjectId, sParentGuid) == 0
+						&& TaskSet.QueryByName(Item.Name, sProjectId) == 0)
 					{
 						Item.sChanges = "Create";
 						continue;
