@@ -109,24 +109,23 @@ namespace cysafen
 		{
 			// A new Thread is a foreground thread by default, so a running recalculation keeps the
 			// process alive until it finishes.
-			Thread MyThread = new Thread( new ThreadStart( RunInThreadUpdateTimelogAndTaskCostValues ) );
+			// Get the various criteria for this billing rate before the thread starts
+			string sUserId = GetValue( "UserID" );
+			string sRoleId = GetValue( "RoleID" );
+			string sCategoryId = GetValue( "CategoryID" );
+			string sProjectId = GetValue( "ProjectID" );
+			Thread MyThread = new Thread( new ThreadStart( () => RunInThreadUpdateTimelogAndTaskCostValues( sUserId, sRoleId, sCategoryId, sProjectId ) ) );
 			MyThread.Start();
 		}
 
-		public void RunInThreadUpdateTimelogAndTaskCostValues()
+		public void RunInThreadUpdateTimelogAndTaskCostValues( string sUserId, string sRoleId, string sCategoryId, string sProjectId )
 		{
 			try
 			{
-				// The thread reads the ids from this set's current record at the time it runs, not
-				// at the time Update was called.
+				// The ids come from this set's current record at the time Update was called, not
+				// at the time the thread runs.
 				GetGlobalUserSet( true );
 				GetGlobalProjectSet( true );
-
-				// Get the various criteria for this billing rate
-				string sUserId = GetValue( "UserID" );
-				string sRoleId = GetValue( "RoleID" );
-				string sCategoryId = GetValue( "CategoryID" );
-				string sProjectId = GetValue( "ProjectID" );
 
 				// Update time logs that match these criteria
 				ArrayList TimelogIds = new ArrayList();

@@ -107,15 +107,15 @@ namespace cysafen
 	    {
 		    // Update returns without waiting for this thread. A new Thread is a foreground thread
 		    // by default, so the process stays alive until the recalculation ends.
-		    Thread t = new Thread(RunInThreadUpdateTimelogAndTaskCostValues);
+		    string sCategoryGUID = GetGUID();
+		    Thread t = new Thread(() => RunInThreadUpdateTimelogAndTaskCostValues(sCategoryGUID));
 		    t.Start();
 	    }
 	    //*************************************************************
-	    public void RunInThreadUpdateTimelogAndTaskCostValues()
+	    public void RunInThreadUpdateTimelogAndTaskCostValues(string sCategoryGUID)
 	    {
 		    GetGlobalCategorySet(true);
-		    // The category id is read once, and both cost updates below use that same id.
-		    string sCategoryGUID				= GetGUID();
+		    // The category id is read before the thread starts, and both cost updates below use it.
 		    ArrayList al_ChangedTimelogRowGUIDS	= new ArrayList();
 		    ArrayList al_ChangedTaskRowGUIDS	= new ArrayList();
 

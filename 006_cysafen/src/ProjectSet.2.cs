@@ -84,16 +84,21 @@ namespace cysafen
 		{
 			// A new Thread is a foreground thread by default, so the process waits for the
 			// recalculation to finish before it can exit.
-			Thread t1 = new Thread(new ThreadStart(RunInThreadUpdateTimelogAndTaskCostValues));
+			string sProjectId = GetGUID();
+			Thread t1 = new Thread(new ThreadStart(() => RunInThreadUpdateTimelogAndTaskCostValues(sProjectId)));
 			t1.Start();
 		}
 
 		public void RunInThreadUpdateTimelogAndTaskCostValues()
 		{
+			RunInThreadUpdateTimelogAndTaskCostValues(GetGUID());
+		}
+
+		private void RunInThreadUpdateTimelogAndTaskCostValues(string sProjectId)
+		{
 			GetGlobalProjectSet(true);
-			// The project id is read from this set's current row when the thread runs, not when
-			// Update was called.
-			string sProjectId = GetGUID();
+			// The project id is read from this set's current row when the thread is started, not
+			// when it runs.
 			ArrayList UpdatedTaskIds = new ArrayList();
 			ArrayList UpdatedProjectTaskIds = new ArrayList();
 			TaskSet pTaskSet = new TaskSet(GlobalVars);
