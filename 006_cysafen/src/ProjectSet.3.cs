@@ -194,6 +194,7 @@ namespace cysafen
                 {
                     nProjectsAffected++;
                 }
+                sOutcome = "Moved " + (nProjectTasksMoved - nNumTasksMovedBefore).ToString() + " task(s).";
                 List<string>IgnoreUnavailableDatesById = ProjTasks.GetAllRecordIds();
                 // all tasks scheduled within the next year
                 ProjectTaskSet AllProjTasks = new ProjectTaskSet(GlobalVars);
