@@ -648,7 +648,7 @@ namespace cysafen
             switch (sFilter)
             {
                 case "Uncompleted":
-                    sSql = "Projects.Status <> 'Past Due'";
+                    sSql = "Projects.Status <> 'Completed'";
                     break;
                 case "Completed":
                     sSql = "Projects.Status = 'Completed'";
@@ -656,12 +656,12 @@ namespace cysafen
                 case "Past due":
                     sSql = "Projects.Status = 'Past Due'";
                     break;
+                case "0% complete":
                 case "No actual work":
                     // Projects count as having actual work when at least one time log row in Tasks
                     // points at them.
                     sSql = "(Projects.GUID NOT IN (SELECT DISTINCT Projects.GUID FROM Projects JOIN Tasks ON Projects.GUID = Tasks.ProjectId))";
                     break;
-                case "0% complete":
                 case "Has actual work":
                     sSql = "(Projects.GUID IN (SELECT DISTINCT Projects.GUID FROM Projects JOIN Tasks ON Projects.GUID = Tasks.ProjectId))";
                     break;

@@ -561,14 +561,13 @@ namespace cysafen
 
             switch (sFilter)
             {
+                // "0% complete" is treated the same as "No actual work": users without any task.
+                case "0% complete":
                 case "No actual work":
                     {
                         sTest = "(Users.GUID NOT IN (SELECT DISTINCT Users.GUID FROM Users JOIN Tasks ON Users.GUID = Tasks.UserId))";
                     }
                     break;
-                // "0% complete" is treated the same as "Has actual work": users with at least one
-                // task.
-                case "0% complete":
                 case "Has actual work":
                     {
                         sTest = "(Users.GUID IN (SELECT DISTINCT Users.GUID FROM Users JOIN Tasks ON Users.GUID = Tasks.UserId))";
