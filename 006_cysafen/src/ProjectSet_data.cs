@@ -293,6 +293,8 @@ namespace cysafen
             List<string> extraClauses = new List<string>();
             extraClauses.Add("LEFT OUTER JOIN Clients ON (Projects.ClientID = Clients.GUID)");
             extraClauses.Add("LEFT OUTER JOIN ProjectTypes ON (Projects.ProjectTypeID = ProjectTypes.GUID)");
+            // The assembly line folder filter above reads AssemblyLines.Folder.
+            extraClauses.Add(GetJoinsList().Find(sJoin => sJoin.Contains("JOIN AssemblyLines")));
             string sFrom = base.BuildFromClause("Projects", extraClauses);
 
             string sql2b = "SELECT Projects.GUID, Projects.[Name], Projects.Active, Projects.Color "
