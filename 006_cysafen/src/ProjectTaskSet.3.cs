@@ -227,7 +227,7 @@ namespace cysafen
 				sWhereString += sQueryString;
 			}
 
-			if (bMustNotBeCompleted == false)
+			if (bMustNotBeCompleted)
 			{
 				if (sWhereString != null && sWhereString.Length > 0) sWhereString += " AND ";
 				sWhereString += "Completed = 0";
