@@ -196,7 +196,7 @@ namespace cysafen
                             string sJSON = "";
                             sJSON += "{ ";
                             sJSON += "\"Start\": \"" + tStartDate.ToShortDateString() + "\", ";
-                            sJSON += "\"Name\": \"" + sName + "\", ";
+                            sJSON += "\"Name\": \"" + (sName ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\", ";
                             sJSON += "\"GUID\": \"" + sGUID + "\", ";
                             sJSON += "\"DbTable\": \"ProjectTasks\", ";
                             sJSON += "\"End\": \"\"";
