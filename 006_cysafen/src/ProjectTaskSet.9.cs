@@ -645,8 +645,11 @@ namespace cysafen
 		}
 		public void UpdatePredecessorDates(String sPredecessorId, Boolean bPropagate, ref ArrayList UpdatedSucessors)
 		{
-			List<String> SuccessorIds = new List<String>() { sPredecessorId };
-			new ProjectTaskSet(GlobalVars).UpdateSuccessorDates(SuccessorIds, bPropagate, ref UpdatedSucessors);
+			ProjectTaskSet Predecessor = GetProjectTaskSet(sPredecessorId, true);
+			if (Predecessor != null)
+			{
+				UpdateDatesFromSuccessors(Predecessor, bPropagate, ref UpdatedSucessors);
+			}
 		}
 
 
@@ -680,7 +683,7 @@ namespace cysafen
 			GetAllSuccessorDates(Predecessor, ref EarliestStart, ref LatestStart, ref EarliestFinish, ref LatestFinish, ref LongestLinkLagDays);
 
 			// Update the Predecessor Finish Date if needed
-			if (EarliestFinish.Year > 1970 || LatestStart.Year > 1970)
+			if (EarliestFinish.Year > 1970 || EarliestStart.Year > 1970)
 			{
 				Boolean IsLatest = true;
 				// The finish comes from FS successors. An earlier SS/AL successor start replaces
@@ -688,7 +691,7 @@ namespace cysafen
 				DateTime dtNewFinishDate = EarliestFinish;
 				if (EarliestStart.Year > 1970)
 				{
-					if (EarliestStart < LatestStart || LatestStart.Year < 1970)
+					if (EarliestStart < EarliestFinish || EarliestFinish.Year < 1970)
 					{
 						dtNewFinishDate = EarliestStart;
 						IsLatest = false;
@@ -710,9 +713,9 @@ namespace cysafen
 			{
 				Boolean IsLatest = true;
 				DateTime dtNewStartDate = LatestStart;
-				if (LatestStart.Year > 1970)
+				if (LatestFinish.Year > 1970)
 				{
-					if (LatestStart < LatestFinish || LatestFinish.Year < 1970)
+					if (LatestStart < LatestFinish || LatestStart.Year < 1970)
 					{
 						dtNewStartDate = LatestFinish;
 						IsLatest = false;
