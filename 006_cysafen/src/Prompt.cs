@@ -215,7 +215,7 @@ namespace cysafen
                         break;
 
                     case (int)Globals.RUL_RULE_TYPE.ENDS_WITH:
-                        if (nPos != nEndPos)
+                        if (!sScanLower.EndsWith(sRuleMatch))
                         {
                             sError = "The value must end with '" + sContainsValue + "'";
                             return false;
