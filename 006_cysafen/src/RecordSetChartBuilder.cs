@@ -313,10 +313,10 @@ namespace cysafen
                 if (Globals.IsValidDate(sStartDate))
                 {
                     DateTime StartDate = Globals.StringToDateTime(sStartDate);
-                    // A pre-1970 lowest date is replaced by the next valid date, and any that is
-                    // left at the end falls back to QueryStart, so placeholder dates do not
-                    // stretch the chart backwards.
-                    if (StartDate < LowestStart || LowestStart.Year < 1970)
+                    // Dates up to 1970 are placeholders and are skipped, so they do not stretch
+                    // the chart backwards. A pre-1970 QueryStart is replaced by the next valid
+                    // date.
+                    if (StartDate.Year > 1970 && (StartDate < LowestStart || LowestStart.Year < 1970))
                     {
                         LowestStart = StartDate;
                     }
@@ -516,7 +516,7 @@ namespace cysafen
                 string sName = Row[Globals.StripBrackets(Recordset.sDbNameColumn)].ToString();
                 string sStartDate = Row[Recordset.sDbStartColumn].ToString();
 
-                if (string.IsNullOrEmpty(sStartDate))
+                if (string.IsNullOrEmpty(sStartDate) || (Globals.IsValidDate(sStartDate) && Globals.StringToDateTime(sStartDate).Year <= 1970))
                 {
                     FillTimePeriods(Row);
                 }
