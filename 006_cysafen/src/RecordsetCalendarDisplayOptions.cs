@@ -32,11 +32,13 @@ namespace cysafen
 
         public override void ProcessNewPropertyObjectValue(string property, object value)
         {
-            // Only these two names are handled here.
+            // These two names are handled here; other names go to the base.
             if (property == PROP_SHOWDETAIL)
                 bShowDetail = Globals.StringToBool(value);
             else if (property == PROP_SHOWGROUPS)
                 bShowGroups = Globals.StringToBool(value);
+            else
+                base.ProcessNewPropertyObjectValue(property, value);
         }
 
         /// <summary>
@@ -118,7 +120,7 @@ namespace cysafen
                     List<Object> valueList = dic[key] as List<Object>;
                     string valueString = dic[key] as string;
                     if (valueString != null) value = valueString;
-                    if (valueList != null) value = valueList[0].ToString();
+                    if (valueList != null && valueList.Count > 0) value = valueList[0].ToString();
                     if (value == null) value = "";
                     value = value.Trim(); // Incoming value
                     bool b = Globals.StringToBool(value);
