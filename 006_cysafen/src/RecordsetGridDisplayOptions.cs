@@ -184,8 +184,9 @@ namespace cysafen
                 case PROP_MINIAPAGING:
                     MiniApAgingPosition = Globals.StringToLong(value);
                     break;
-                // Names this class does not list are ignored, and the base is not consulted here.
+                // Names this class does not list are passed to the base.
                 default:
+                    base.ProcessNewPropertyObjectValue(property, value);
                     break;
             }
         }
@@ -323,7 +324,7 @@ namespace cysafen
                     {
                         content = Sresults;
                     }
-                    if (results != null)
+                    if (results != null && results.Count > 0)
                     {
                         content = results[0].ToString();
                     }
