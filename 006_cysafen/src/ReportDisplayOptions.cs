@@ -56,6 +56,8 @@ namespace cysafen
                     filepath = ((FileOpenPathProperty)value).Text;
                 sRptPathname = filepath;
             }
+            else
+                base.ProcessNewPropertyObjectValue(property, value);
         }
 
         public const string PROP_RPTPATHNAMEXML = "Report-path";
@@ -124,7 +126,7 @@ namespace cysafen
                     List<Object> valueList = dic[key] as List<Object>;
                     string valueString = dic[key] as string;
                     if (valueString != null) value = valueString;
-                    if (valueList != null) value = valueList[0].ToString();
+                    if (valueList != null && valueList.Count > 0) value = valueList[0].ToString();
 
                     if (value == null) value = "";
                     // The path is trimmed, so leading and trailing spaces are dropped.
