@@ -34,7 +34,7 @@ namespace cysafen
             InterestedTypes = new List<Type>() { typeof(UserSet) };
 
             // Command used to query the database on Fill(None)
-            SelectCommand = new OleDbCommand("SELECT * FROM Schedules ORDER BY Name", Connection);
+            SelectCommand = new OleDbCommand("SELECT * FROM Schedules ORDER BY Schedules.UserID", Connection);
             // Queries running over 30 seconds fail with a timeout.
             SelectCommand.CommandTimeout = 30;
             DataAdapter.SelectCommand = SelectCommand;
