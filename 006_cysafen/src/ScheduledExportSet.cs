@@ -792,7 +792,17 @@ public class ScheduledExportSet : BaseDataSet
 				string sQuerySql = GetSqlQuerySrc();
 
 				SrcRecordset = new BaseDataSet(GlobalVars).CreateRecordSetFromTable(sTable);
-				string sSrcSqlQuery = "SELECT * FROM " + SrcRecordset.sDbTable + " WHERE " + sSelectWhere;
+				if (SrcRecordset == null)
+				{
+					if (string.IsNullOrEmpty(sQuerySql))
+					{
+						sError = "Cannot create a recordset for: " + sTable;
+						return false;
+					}
+					SrcRecordset = new BaseDataSet(GlobalVars);
+					SrcRecordset.sDbTable = sTable;
+				}
+				string sSrcSqlQuery = "SELECT * FROM " + SrcRecordset.sDbTable + (string.IsNullOrEmpty(sSelectWhere) ? "" : " WHERE " + sSelectWhere);
 				if (!string.IsNullOrEmpty(sQuerySql))
 				{
 					sSrcSqlQuery = sQuerySql;
@@ -991,7 +1001,7 @@ public class ScheduledExportSet : BaseDataSet
 				{
 					sExportPath = sTempDir;
 				}
-				if (Directory.Exists(sExportPath))
+				if (!string.IsNullOrEmpty(sExportPathname) && Directory.Exists(sExportPath))
 				{
 					sExportPathname = Path.Combine(sExportPath, sExportPathname);
 				}
