@@ -1254,6 +1254,8 @@ namespace cysafen
 					sItemValue = "";
 					object oVal = InventoryRow.ItemArray[i];
 					if (oVal != null) sItemValue = oVal.ToString();
+					if (sItemValue.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+						sItemValue = "\"" + sItemValue.Replace("\"", "\"\"") + "\"";
 
 					if (i > 0) sData += ",";
 					sData += sItemValue;
