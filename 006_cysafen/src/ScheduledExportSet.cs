@@ -16,6 +16,10 @@ public class ScheduledExportSet : BaseDataSet
 		public DateTime LastTestDate;
 		public string LastTestResults = "";
 
+		// GUIDs of the sequences now running on this thread.
+		[ThreadStatic]
+		private static List<string> oRunningSequences;
+
         public ScheduledExportSet(GlobalVars gv): base(gv)
         {
             // Dataset info
@@ -656,7 +660,7 @@ public class ScheduledExportSet : BaseDataSet
 			sAdd = Globals.ReplaceInvalidChars(sAdd);
 			fn = fn + sAdd;
 			sValue = Path.Combine(sDir, fn);
-			sValue = Path.ChangeExtension(sValue, sExt);
+			sValue += sExt;
 
 			return sValue;
 		}
@@ -1062,6 +1066,17 @@ public class ScheduledExportSet : BaseDataSet
 				if (bRunNames)
 				{
 					bool bHasIssues = false;
+					string sRunGUID = GetGUID();
+					if (oRunningSequences == null)
+						oRunningSequences = new List<string>();
+					if (oRunningSequences.Contains(sRunGUID))
+					{
+						sError = "The sequence " + GetName() + " is already running and cannot run itself again.";
+						return true;
+					}
+					oRunningSequences.Add(sRunGUID);
+					try
+					{
 					foreach (string sName in Names)
 					{
 						ScheduledExportSet ExportSet = new ScheduledExportSet(GlobalVars);
@@ -1081,6 +1096,11 @@ public class ScheduledExportSet : BaseDataSet
 								sExportStatus = "Export failed: " + sName.Trim();
 							}
 						}
+					}
+					}
+					finally
+					{
+						oRunningSequences.Remove(sRunGUID);
 					}
 					if (!bHasIssues)
 					{

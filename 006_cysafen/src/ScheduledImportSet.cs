@@ -24,6 +24,9 @@ namespace cysafen
 		public enum iImportTypes { ProjectTasks = 1, Projects, TimeLogs, Inventory, Expenses, Users, Clients, MSProjectMPP }
 		public DateTime LastTestDate = new DateTime();
 		public string LastTestResults = "";
+		// GUIDs of the sequences now running on this thread.
+		[ThreadStatic]
+		private static List<string> oRunningSequences;
 		public ScheduledImportSet(GlobalVars gv) : base(gv)
 		{
 	      sDbTable = "ScheduledImports";
@@ -849,6 +852,17 @@ namespace cysafen
 				if (bRunNames)
 				{
 					bool bError = false;
+					string sRunGUID = GetGUID();
+					if (oRunningSequences == null)
+						oRunningSequences = new List<string>();
+					if (oRunningSequences.Contains(sRunGUID))
+					{
+						sError = "The sequence " + GetName() + " is already running and cannot run itself again.";
+						return true;
+					}
+					oRunningSequences.Add(sRunGUID);
+					try
+					{
 					// Every named import runs even after one fails. Each goes through its own
 					// RunImport, including its own sequence check. Only the last failure's message
 					// is kept in sError and sImportStatus.
@@ -868,6 +882,11 @@ namespace cysafen
 								sImportStatus = "Import failed: " + SOtherName.Trim();
 							}
 						}
+					}
+					}
+					finally
+					{
+						oRunningSequences.Remove(sRunGUID);
 					}
 
 					if (bError == false)

@@ -18,6 +18,10 @@ namespace cysafen
         public DateTime LastTestDate;
         public string LastTestResults = "";
 
+        // GUIDs of the sequences now running on this thread.
+        [ThreadStatic]
+        private static List<string> oRunningSequences;
+
         public ScheduledScriptSet(GlobalVars gv) : base(gv)
         {
             sDbTable = "ScheduledScripts";
@@ -687,7 +691,7 @@ namespace cysafen
 
             // Re-create full path with date
             sPath = Path.Combine(sDirectory, sFileNoExt);
-            sPath = Path.ChangeExtension(sPath, sExt);
+            sPath += sExt;
 
             return sPath;
         }
@@ -1022,6 +1026,17 @@ namespace cysafen
 				if (bRunNames)
                 {
                     bool bRunError = false;
+                    string sRunGUID = GetGUID();
+                    if (oRunningSequences == null)
+                        oRunningSequences = new List<string>();
+                    if (oRunningSequences.Contains(sRunGUID))
+                    {
+                        sError = "The sequence " + GetName() + " is already running and cannot run itself again.";
+                        return true;    // EXIT POINT
+                    }
+                    oRunningSequences.Add(sRunGUID);
+                    try
+                    {
                     // Members run in listed order, and a failure does not stop the rest. sError
                     // and sScriptStatus keep only the last failure.
                     foreach (string sName in oNames)
@@ -1042,6 +1057,12 @@ namespace cysafen
                                 sScriptStatus = "Script failed: " + sName.Trim();
                             }
                         }
+                    }
+
+                    }
+                    finally
+                    {
+                        oRunningSequences.Remove(sRunGUID);
                     }
 
                     if (!bRunError)
