@@ -88,9 +88,10 @@ namespace cysafen {
     private static List<string[]> ReadSheet(ZipArchive zip, List<string> sharedStrings, out string sError) {
       sError = "";
 
-      string sContent = ReadZipEntry(zip, "xl/worksheets/sheet1.xml");
+      string sSheetPath = FirstSheetPath(zip);
+      string sContent = ReadZipEntry(zip, sSheetPath);
       if(string.IsNullOrEmpty(sContent)) {
-        sError = "Excel file has no sheet data (xl/worksheets/sheet1.xml not found)";
+        sError = "Excel file has no sheet data (" + sSheetPath + " not found)";
         return null;
       }
 
@@ -244,6 +245,30 @@ namespace cysafen {
 
       col = ColLetterToIndex(colRef);
       row = iRow - 1;
+    }
+
+    // Part path of the first worksheet tab, resolved through the workbook and its relationships.
+    private static string FirstSheetPath(ZipArchive zip) {
+      string sPath = "xl/worksheets/sheet1.xml";
+      string sWorkbook = ReadZipEntry(zip, "xl/workbook.xml");
+      string sRels = ReadZipEntry(zip, "xl/_rels/workbook.xml.rels");
+      if(string.IsNullOrEmpty(sWorkbook) || string.IsNullOrEmpty(sRels)) return sPath;
+
+      XNamespace ns = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+      XNamespace nsR = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+      XNamespace nsPkg = "http://schemas.openxmlformats.org/package/2006/relationships";
+
+      XElement elSheet = XDocument.Parse(sWorkbook).Root?.Element(ns + "sheets")?.Element(ns + "sheet");
+      string sId = (string)elSheet?.Attribute(nsR + "id");
+      if(string.IsNullOrEmpty(sId)) return sPath;
+
+      foreach(XElement rel in XDocument.Parse(sRels).Descendants(nsPkg + "Relationship")) {
+        if((string)rel.Attribute("Id") != sId) continue;
+        string sTarget = (string)rel.Attribute("Target") ?? "";
+        if(sTarget.Length == 0) return sPath;
+        return sTarget.StartsWith("/") ? sTarget.Substring(1) : "xl/" + sTarget;
+      }
+      return sPath;
     }
 
     private static string ReadZipEntry(ZipArchive zip, string entryName) {
