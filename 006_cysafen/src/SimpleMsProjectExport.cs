@@ -166,6 +166,18 @@ namespace cysafen
                 if (t.Uid == taskUid) { workHours = t.DurationHours * units; break; }
             }
 
+            // An existing assignment for the same pair, including one created by AddActualHours,
+            // is updated in place so the pair is written only once.
+            foreach (var a in _assignments)
+            {
+                if (a.TaskUid == taskUid && a.ResourceUid == resourceUid)
+                {
+                    a.Units = units;
+                    a.WorkHours = workHours;
+                    return;
+                }
+            }
+
             _assignments.Add(new AssignmentRecord
             {
                 Uid = _nextAssignmentUid++,
