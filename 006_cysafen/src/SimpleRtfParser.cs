@@ -359,6 +359,21 @@ namespace cysafen
             top.IsFirstTokenInGroup = false;
             continue;
           }
+          if (ctrlChar == '\r' || ctrlChar == '\n')
+          {
+            if (nUnicodeFallbackCharsToSkip > 0)
+            {
+              ConsumeUnicodeFallback(Result, ref nUnicodeFallbackCharsToSkip,
+                ref iPendingUnicodeResultIndex, i - iTokenStart);
+            }
+            else if (!top.Skip)
+            {
+              // backslash before a line break ends the paragraph, like \par
+              Result.Add(new RtfPlainChar { Ch = '\n', RawStart = iTokenStart, RawLen = i - iTokenStart });
+            }
+            top.IsFirstTokenInGroup = false;
+            continue;
+          }
           // Other control symbols, for example "\-", give no token and do not count as a fallback
           // character.
           top.IsFirstTokenInGroup = false;
