@@ -693,7 +693,7 @@ namespace cysafen
             {
                 // Any column whose name contains "duration" is cast to BIGINT before summing, so a
                 // large total of integers does not overflow a 32-bit sum.
-                SelectCommand = new OleDbCommand("SELECT SUM(CAST(" + sDbQueryColumn + " AS BIGINT)) as Total FROM Expenses " + sWhere, Connection);
+                SelectCommand = new OleDbCommand("SELECT " + (GlobalVars.bMsAccess ? "SUM(" + sDbQueryColumn + ")" : "SUM(CAST(" + sDbQueryColumn + " AS BIGINT))") + " as Total FROM Expenses " + sWhere, Connection);
             }
             else
             {

@@ -622,7 +622,10 @@ namespace cysafen
             sWhere1 += "(Tasks.PayType = 2 OR Tasks.PayType = 3 OR Tasks.PayType = 4 OR Tasks.PayType = 5)";
 
             // Convert seconds to hours
-            tasksOT.SelectCommand = new OleDbCommand("SELECT SUM(CAST(Duration AS BIGINT)) as Total FROM Tasks WHERE " + sWhere1, tasksOT.Connection);
+            if ((GlobalVars != null) && GlobalVars.bMsAccess)
+                tasksOT.SelectCommand = new OleDbCommand("SELECT SUM(Duration) as Total FROM Tasks WHERE " + sWhere1, tasksOT.Connection);
+            else
+                tasksOT.SelectCommand = new OleDbCommand("SELECT SUM(CAST(Duration AS BIGINT)) as Total FROM Tasks WHERE " + sWhere1, tasksOT.Connection);
             tasksOT.DataAdapter.SelectCommand = tasksOT.SelectCommand;
             tasksOT.Fill();
             double dTotalOvertimeSeconds = Globals.StringToLong(tasksOT.GetValue("Total"));

@@ -1124,7 +1124,7 @@ namespace cysafen
 			sSql += "ProjectTaskID LIKE '" + EscapeSqlValue(sProjectTaskGuid) + "'";
 
 			SelectCommand = new OleDbCommand(
-				"SELECT SUM(CAST(Duration AS BIGINT)) AS total FROM Tasks WHERE " + sSql, Connection);
+				"SELECT " + (GlobalVars.bMsAccess ? "SUM(Duration)" : "SUM(CAST(Duration AS BIGINT))") + " AS total FROM Tasks WHERE " + sSql, Connection);
 			DataAdapter.SelectCommand = SelectCommand;
 			Fill();
 
@@ -1206,7 +1206,7 @@ namespace cysafen
 			sSql += "StartTime < " + Globals.BuildSQLQueryDateString(GlobalVars, dateEnd, true);
 
 			SelectCommand = new OleDbCommand(
-				"SELECT SUM(CAST(Duration AS BIGINT)) AS TotalAct FROM Tasks WHERE " + sSql, Connection);
+				"SELECT " + (GlobalVars.bMsAccess ? "SUM(Duration)" : "SUM(CAST(Duration AS BIGINT))") + " AS TotalAct FROM Tasks WHERE " + sSql, Connection);
 			DataAdapter.SelectCommand = SelectCommand;
 			Fill();
 
