@@ -117,6 +117,8 @@ namespace cysafen
 			TaskSet newTaskSet = new TaskSet(GlobalVars);
 
 			TaskSet CopyRecord = newTaskSet.CopyRecord(TaskSetSrc);
+			if (CopyRecord == null)
+				return false;
 
 			// Set Start to today
 			CopyRecord.SetValue("StartTime", CopyRecord.ConvertDateWithUserTimeZone(System.DateTime.Now, false).ToString());
