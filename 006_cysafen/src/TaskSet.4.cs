@@ -67,11 +67,10 @@ namespace cysafen
         public void GetActualWorkAsHoursMinutesSeconds(out int nHours, out int nMinutes, out int nSeconds)
         {
             double dHours = GetActualWork();
-            // These are TimeSpan components, so whole days are not included in nHours. For
-            // example, 25.5 hours gives 1, 30, 0.
+            // Whole days are counted into nHours. For example, 25.5 hours gives 25, 30, 0.
             TimeSpan s = TimeSpan.FromHours(dHours);
 
-            nHours = s.Hours;
+            nHours = (int)s.TotalHours;
             nMinutes = s.Minutes;
             nSeconds = s.Seconds;
         }
@@ -1376,7 +1375,7 @@ namespace cysafen
         {
             sUpdatedRecordId = "";
 
-            if (NewValue == null || OldValue == null)
+            if (NewValue == null)
                 return;
 
             // Time-off rows are handled by their own recordset.

@@ -509,8 +509,8 @@ namespace cysafen
             out string sUpdatedRecordId)
         {
             sUpdatedRecordId = "";
-            // Both values are required; a null on either side does nothing.
-            if (NewValue == null || OldValue == null)
+            // A null new value does nothing.
+            if (NewValue == null)
             {
                 return;
             }
