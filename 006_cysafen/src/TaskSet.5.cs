@@ -1318,8 +1318,8 @@ namespace cysafen
             Notes.Add(sNote);
 
             ProjectIds = Globals.StringToList(sSplitProjectIDs, ',');
-            // Every project gets an equal share, the original one included. A 6 hour timelog split
-            // across two extra ids gives 6 / (2 + 1) = 2 hours each.
+            // Every project gets an equal share, the original one included. This first share counts
+            // every listed id, and is worked out again below from the projects actually assigned.
             double dOriginalHoursPerProject = dHours / (ProjectIds.Count + 1);
 
             Hours.Add(dOriginalHoursPerProject);
@@ -1385,6 +1385,12 @@ namespace cysafen
                 ProjectTaskIds.Add(sProjectTaskId);
                 Notes.Add(sProjectName);
                 Hours.Add(dOriginalHoursPerProject);
+            }
+
+            double dAssignedHoursPerProject = dHours / ProjectIdsAssigned.Count;
+            for (int x = 0; x < Hours.Count; x++)
+            {
+                Hours[x] = dAssignedHoursPerProject;
             }
 
             // The first entry is the original project, subproject, task and note. The entries
