@@ -258,7 +258,7 @@ namespace cysafen
                                 double dDuration = oTimelog.GetDuration();
                                 // Two fixed decimals; 1.5 hours is written as "1.50".
                                 string sDurationText = dDuration.ToString("F2");
-                                string sNotes = oTimelog.GetDescription().Trim();
+                                string sNotes = oTimelog.GetDescription().Trim().Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ').Replace('\t', ' ');
                                 bool bIsBillableItem = oTimelog.IsBillable();
                                 string sIsBillableItem = (bIsBillableItem && true) ? "1" : "0";
                                 string sReferenceNumber = oTimelog.GetValue("UserText3");
