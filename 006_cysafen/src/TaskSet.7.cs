@@ -626,7 +626,7 @@ namespace cysafen
             {
                 // The label defaults to the login username and switches to the filtered user's
                 // name when the display options select a user.
-                string sCurrentUser = GlobalVars.UserLogin.sUsername;
+                string sCurrentUser = GlobalVars.UserLogin != null ? GlobalVars.UserLogin.sUsername : "";
                 UserSet UserSet = DisplayOptions.GetFilteredUserSet(GlobalVars.UserLogin);
                 if (UserSet != null)
                 {
