@@ -921,7 +921,7 @@ namespace cysafen
             // this year.
             if (dtDateOfHire.Year < 1970)
                 dtDateOfHire = new DateTime(dtToday.Year, 1, 1, Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
-            dtDateOfHire = new DateTime(dtToday.Year, dtDateOfHire.Month, dtDateOfHire.Day, Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
+            dtDateOfHire = new DateTime(dtToday.Year, dtDateOfHire.Month, Math.Min(dtDateOfHire.Day, DateTime.DaysInMonth(dtToday.Year, dtDateOfHire.Month)), Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
 
             // Reset counter
             DateTime dtYearlyReset;
@@ -937,7 +937,7 @@ namespace cysafen
                     dtYearlyReset = new DateTime();
                     break;
                 case 2: // monthly
-                    dtYearlyReset = new DateTime(dtToday.Year, dtToday.Month, nAccrueDay, Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
+                    dtYearlyReset = new DateTime(dtToday.Year, dtToday.Month, Math.Min(nAccrueDay, DateTime.DaysInMonth(dtToday.Year, dtToday.Month)), Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
                     break;
                 case 3: // yearly
                     dtYearlyReset = dtDateOfHire;
@@ -948,14 +948,14 @@ namespace cysafen
             double dCarryOver = GetCarryOverHours();
             double dEarnHours = GetEarnHours();
 
-            // A reset applies when this month's or year's reset date is on or after the last
-            // update. It caps the balance at the carry-over rather than zeroing it, and never
+            // A reset applies when this month's or year's reset date falls after the last update
+            // and no later than today. It caps the balance at the carry-over rather than zeroing it, and never
             // raises it. Example: 50 available with 40 carry-over → 40; 30 available stays 30. It
             // runs before this run's accrual is added, so hours earned in the same run survive the
             // reset.
             if (dtYearlyReset.Year > 1970)
             {
-                if (dtYearlyReset >= dtLastUpdate)
+                if (dtYearlyReset > dtLastUpdate && dtYearlyReset <= dtToday)
                 {
                     dAvailable = Math.Min(dAvailable, dCarryOver);
                 }
@@ -977,8 +977,8 @@ namespace cysafen
             {
                 // -Compensatory days earned (daily excess or weekly excess)
                 sUpdatePeriod = dtLastUpdate.ToShortDateString() + " - " + dtToday.ToShortDateString();
-                // GetCompTime steps forward a day before measuring, so this window can begin at
-                // the last update itself without measuring that day again.
+                // GetCompTime measures only periods that have ended, so this window can begin at
+                // the last update itself without measuring any day twice.
                 double dComp = GetCompTime(sUserId, dtLastUpdate, dtToday, nWeekStart);
                 dAvailable += dComp;
             }
@@ -1057,7 +1057,7 @@ namespace cysafen
             DateTime dtDateOfHire = GetDateOfHire();
             if (dtDateOfHire.Year < 1970)
                 dtDateOfHire = new DateTime(dtToday.Year, 1, 1, Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
-            dtDateOfHire = new DateTime(dtToday.Year, dtDateOfHire.Month, dtDateOfHire.Day, Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
+            dtDateOfHire = new DateTime(dtToday.Year, dtDateOfHire.Month, Math.Min(dtDateOfHire.Day, DateTime.DaysInMonth(dtToday.Year, dtDateOfHire.Month)), Constants.TIME_RUN_8AM_NOW_HOUR, 0, 0);
 
             int nNumPeriods = 0;
             bool bSeenOne = false;
@@ -1112,7 +1112,7 @@ namespace cysafen
                         break;
                     
                     // Matches the hire anniversary by month and day. A 29 February hire date
-                    // matches only in leap years.
+                    // matches 28 February when the current year is not a leap year.
                     case 4: // each year
                         if (dt.Month == dtDateOfHire.Month && dt.Day == dtDateOfHire.Day)
                         {
@@ -1138,8 +1138,8 @@ namespace cysafen
         }
 
         /// <summary>
-        /// Sums compensatory time from the day after Start through End's date. An unknown or
-        /// inactive employee earns none.
+        /// Sums compensatory time for the periods ending from the day after Start through End's
+        /// date. An unknown or inactive employee earns none.
         /// </summary>
         private double GetCompTime(string sUserId, DateTime Start, DateTime End, DayOfWeek WeekStart)
         {
@@ -1189,7 +1189,7 @@ namespace cysafen
 
             while (dt < dtEnd)
             {
-                // Steps first, then truncates to midnight, so Start's own day is never measured.
+                // Steps first, then truncates to midnight, so each measured period ends at that midnight.
                 dt = dt.AddDays(1);
                 dt = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0);
 
@@ -1212,11 +1212,11 @@ namespace cysafen
                         nSeenCount++;
                     }
                 }
-                // Daily modes measure every day, from its midnight to the next.
+                // Daily modes measure the day that ends at this midnight, from its midnight to this one.
                 if (nEarnPeriod == 9 || nEarnPeriod == 10 || nEarnPeriod == 11)
                 {
-                    DateTime dtDynStart = dt;
-                    DateTime dtDayNext = dtDynStart.AddDays(1);
+                    DateTime dtDynStart = dt.AddDays(-1);
+                    DateTime dtDayNext = dt;
 
                     dSeconds += GetPeriodCompTime(sUserId, dtDynStart, dtDayNext, dMultiply);
 
