@@ -124,7 +124,7 @@ namespace cysafen
 			sUserIdWhereClause += "(Locked = 1)";
 			if (!String.IsNullOrEmpty(sFilterUserId))
 			{
-				AddUserWhereClause(sFilterUserId, "Timesheets.LockUserID", ref sUserIdWhereClause);
+				AddUserWhereClause(sFilterUserId, "Timesheets.OwnerID", ref sUserIdWhereClause);
 			}
 			string sWhereClause = sUserIdWhereClause;
 			// A year of 1970 or earlier counts as no date given, which covers an unset DateTime.
@@ -189,8 +189,8 @@ namespace cysafen
 			{
 				return false;
 			}
-			// Rows arrive newest start first. The loop stops at the first lock whose exclusive end
-			// falls before the check start.
+			// Rows arrive newest start first. Locks whose exclusive end falls before the check
+			// start are skipped.
 			foreach (DataRow TimesheetLockDateRow in TimesheetLockDatesSet.Tables[TimesheetLockDatesSet.sDbTable].Rows)
 			{
 				DateTime LockStartDate = Globals.StringToDateTime(TimesheetLockDateRow["SheetDate"]);
@@ -209,8 +209,8 @@ namespace cysafen
 				DateTime LockEndDate = LockStartDate.AddDays(iLockDays); /* Note: lock end day is not counted in the lock. */
 				if (LockEndDate < CheckStartDate)
 				{
-					// This lock period ended before the start date, so we are done:
-					break;
+					// This lock period ended before the start date, so skip it:
+					continue;
 				}
 
 				// Only the two end points of the checked range are tested against the lock window,
@@ -230,7 +230,7 @@ namespace cysafen
 					else
 					{
 						Prompt = Prompt.SimpleCancelMessage("Locked Date Range", sMsg);
-						bCanSetValueAfterPrompt = true;
+						bCanSetValueAfterPrompt = false;
 					}
 
 					// Range falls within the lock, so we cannot allow the record to be added/changed:
