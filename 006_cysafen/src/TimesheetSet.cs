@@ -507,8 +507,8 @@ namespace cysafen
 			if (OldEndDate.Year > 1970)
 			{
 				where += " AND ";
-				where += "(Timesheets.EndDate = " + sOldEndDate + ")";
-				where += " OR (Timesheets.EndDate IS NULL)";
+				where += "((Timesheets.EndDate = " + sOldEndDate + ")";
+				where += " OR (Timesheets.EndDate IS NULL))";
 			}
 			string sql = "UPDATE Timesheets SET SheetDate = " + sNewStartDate + ", EndDate = " + sNewEndDate + " WHERE " + where;
 
