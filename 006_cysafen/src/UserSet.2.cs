@@ -96,18 +96,18 @@ namespace cysafen
 		/// </summary>
 		public void UpdateTimelogAndTaskCostValuesInNewThread()
 		{
-			Thread thread = new Thread(RunInThreadUpdateTimelogAndTaskCostValues);
+			string sGuid = GetGUID();
+			Thread thread = new Thread(() => RunInThreadUpdateTimelogAndTaskCostValues(sGuid));
 			thread.Start();
 		}
 
-		public void RunInThreadUpdateTimelogAndTaskCostValues()
+		public void RunInThreadUpdateTimelogAndTaskCostValues(string sGuid)
 		{
 			try
 			{
 				GetGlobalUserSet(true);
 				TaskSet ts = new TaskSet(GlobalVars);
 				ProjectTaskSet pts = new ProjectTaskSet(GlobalVars);
-				string sGuid = GetGUID();
 				ArrayList aiTaskIds;
 				ArrayList aiProjTaskIds;
 				ts.UpdateCostValuesForUsers(sGuid, out aiTaskIds);
@@ -269,9 +269,7 @@ namespace cysafen
 			bool bInternalAuth = nAuthType == (int)AuthType.AUTH_INTERNAL_ACCOUNT;
 			bool bActiveDirAuth = nAuthType == (int)AuthType.AUTH_LDAP_ACCOUNT;
 			bool bUserExistsInDatabase = !String.IsNullOrEmpty(sUserId);
-			bool bPasswordCorrect = (sPassword == UserLogin.sPassword)
-			                        || (UserLogin.sPassword == SUPPORT_LOGIN_PWD)
-			                        || (UserLogin.sPassword == CUSTOMER_LOGIN_PWD);
+			bool bPasswordCorrect = (sPassword == UserLogin.sPassword);
 			if (bInternalAuth && (!bUserExistsInDatabase || !bPasswordCorrect))
 			{
 				sError = "Username or password is incorrect";
@@ -312,7 +310,7 @@ namespace cysafen
 					return false;
 				}
 
-				if (!Globals.AuthenticateActiveDirectory(sLdap, sUsername, sPassword, out sError))
+				if (!Globals.AuthenticateActiveDirectory(sLdap, sUsername, UserLogin.sPassword, out sError))
 				{
 					// Maybe the internal authentication was malfunctioning, so let it work
 					// when they enter a password that the LDAP will accept
@@ -331,6 +329,7 @@ namespace cysafen
 						}
 
 						// the user logs in this time with the right password
+						FillUserLoginFromUserSet(UserSet, ref UserLogin);
 						return true;
 					}
 
@@ -458,7 +457,7 @@ namespace cysafen
         {
 			UserSet UserSet = null;
 			string sUserId = GetGUID();
-			string sParentId = GetParentId();
+			string sParentId = GetValue("ParentUID");
 			if (string.IsNullOrEmpty(sParentId))
 				return false;
 
