@@ -436,7 +436,7 @@ namespace cysafen
             if (nEffectiveRight == cysafen.UserSet.UR_USR_ASSIGN && IsGroupStatic(sUserId))
             {
                 //Groups always may assign users
-                return true;
+                return !bIsSuperRight;
             }
 
             if (IsRightRestrictedByProjectManagementOnly(nEffectiveRight) && HasFeature(Globals.UF_PMO, true))
