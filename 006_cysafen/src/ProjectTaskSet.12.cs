@@ -355,7 +355,7 @@ namespace cysafen
                     break;
 
                 case "Rename":
-                    sName = GetName() + " - Copy";
+                    sName = GetName();
                     if (MenuCmdItem != null && MenuCmdItem.Prompt != null
                     && MenuCmdItem.Prompt.bValueEntered && !string.IsNullOrEmpty(MenuCmdItem.Prompt.sValue))
                         sName = MenuCmdItem.Prompt.sValue;

@@ -72,7 +72,7 @@ namespace cysafen
 					sNewRecordId = DuplicateAndUpdate(sRecordId, sNewName);
 					return;
 				case "Rename":
-					sNewName = GetName() + " - Copy";
+					sNewName = GetName();
 					if (MenuCmdItem != null && MenuCmdItem.Prompt != null && MenuCmdItem.Prompt.bValueEntered && !string.IsNullOrEmpty(MenuCmdItem.Prompt.sValue))
 					{
 						sNewName = MenuCmdItem.Prompt.sValue;
