@@ -355,6 +355,7 @@ namespace cysafen{
 		private void BuildWhereString(){
             if (Owner == null) return;
 			string sWhere="";
+			m_sWhere="";
             // The owner supplies the condition without the WHERE keyword. An empty string adds no
             // clause.
             Owner.BuildWhereString(ref sWhere);
@@ -543,7 +544,7 @@ namespace cysafen{
             for (int i = 0; i < dt.Rows.Count; i++){
                 DataRow CurRow = dt.Rows[i];
 
-                string sCheck = (string)CurRow[m_idxHierarchyCol];
+                string sCheck = CurRow[m_idxHierarchyCol].ToString();
 
                 int iCurLevel = -1;
                 string sPrevLevel = "----";
@@ -850,9 +851,11 @@ namespace cysafen{
                     double dGroup=Globals.StringToDouble(sGroup);
                     double dValue=Globals.StringToDouble(sValue);
                     dGroup+=dValue;
-                    // The sum is rewritten with two decimals in the current culture each time, so
-                    // 12.5 plus 3 gives "15.50" and whole numbers become "15.00".
-                    sGroup=dGroup.ToString("F2");
+                    // For non-integer columns the sum is rewritten with two decimals in the current
+                    // culture each time, so 12.5 plus 3 gives "15.50" and whole numbers become
+                    // "15.00". Integer columns are written without decimals.
+                    bool bInteger=DataType==typeof(int) || DataType==typeof(long) || DataType==typeof(short) || DataType==typeof(byte);
+                    sGroup=bInteger ? dGroup.ToString("F0") : dGroup.ToString("F2");
                     return sGroup;
                 }
             case ViewGridColumn.GRID_TOTAL.GT_MIN:
