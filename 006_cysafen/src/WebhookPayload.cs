@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace cysafen
 {
@@ -63,15 +64,15 @@ namespace cysafen
         private static string FmtDec(string sValue)
         {
             decimal dValue;
-            // The invariant culture with NumberStyles.Any is tried first, so "1,234.50" reads as
-            // 1234.50 whatever the host culture is. The current-culture parse below is only
+            // The current culture's default number style is tried first, since stored amounts
+            // arrive as text in the host's number format. The invariant parse below is only
             // reached when that attempt fails.
-            if (string.IsNullOrEmpty(sValue) || !decimal.TryParse(sValue, NumberStyles.Any, CultureInfo.InvariantCulture, out dValue))
+            if (string.IsNullOrEmpty(sValue) || !decimal.TryParse(sValue, NumberStyles.Number, CultureInfo.CurrentCulture, out dValue))
             {
-                // This second attempt uses the current culture's default number style. If both
+                // This second attempt uses the invariant culture with NumberStyles.Any. If both
                 // attempts fail, or the input is null or empty, the field becomes 0, never null. A
                 // receiver therefore cannot tell a missing amount from a zero one.
-                if (string.IsNullOrEmpty(sValue) || !decimal.TryParse(sValue, out dValue))
+                if (string.IsNullOrEmpty(sValue) || !decimal.TryParse(sValue, NumberStyles.Any, CultureInfo.InvariantCulture, out dValue))
                     dValue = 0m;
             }
             // The invariant culture guarantees a '.' decimal point, which JSON needs. Output
@@ -124,7 +125,9 @@ namespace cysafen
             // Backslashes must be doubled first. If this came after the other replacements, the
             // backslashes they add would be doubled too, so a\"b would come out as a\\\"b.
             // Example: the text a"b<newline>c becomes "a\"b\nc" with the quotes included.
-            return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t") + "\"";
+            string sEsc = s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
+            sEsc = Regex.Replace(sEsc, "[\\x00-\\x1f]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
+            return "\"" + sEsc + "\"";
         }
 
         /// <summary>
