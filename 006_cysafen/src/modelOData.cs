@@ -264,11 +264,15 @@ namespace cysafen
                     @"\d{4}-\d{2}-\d{2}T[\d:.]+(?:Z|[+-]\d{2}:\d{2})?",
                     m =>
                     {
-                        // A full timestamp keeps only its first ten characters, so the time and
-                        // offset are dropped: 2024-01-15T08:30:00+02:00 becomes #2024-01-15#, and
-                        // a comparison with it is a comparison with that date. This pass must run
+                        // A full timestamp is converted to server local time, the same reading the
+                        // serializer gives stored values, and written as #MM/dd/yyyy HH:mm:ss#, so
+                        // its time and offset take part in the comparison. A value that cannot be
+                        // parsed keeps only its first ten characters. This pass must run
                         // before the date-only pass. Otherwise the date part would be wrapped on
                         // its own and "T08:30:00+02:00" would be left behind.
+                        DateTimeOffset dto;
+                        if (DateTimeOffset.TryParse(m.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out dto))
+                            return "#" + dto.LocalDateTime.ToString("MM/dd/yyyy HH:mm:ss.fffffff", System.Globalization.CultureInfo.InvariantCulture) + "#";
                         string sDate = m.Value.Substring(0, 10);
                         return "#" + sDate + "#";
                     });
