@@ -209,6 +209,7 @@ namespace radata
 		{
 			ProjectTaskSet = new ProjectTaskSet (GlobalVars);
 			TimeOffTasks = new List<ProjectTaskSet> ();
+			WhatIfTasks = new List<ProjectTaskSet> ();
 		}
 
 		/// <summary>
@@ -668,11 +669,9 @@ namespace radata
 			}
 
 			// Pass 2: tasks the what-if assigns to the selected users (the user may not own them)
-			Func<RaTaskDates, bool> CoversSelectedUser = D2 => {
-				if (D2.NewAssigneeIds == null)
-					return false;
+			Func<IEnumerable, bool> CoversSelectedIds = Ids => {
 				UserSet GlobalUsers = (new BaseDataSet (GlobalVars)).GetGlobalUserSet (false);
-				foreach (string sAssigneeId in D2.NewAssigneeIds) {
+				foreach (string sAssigneeId in Ids) {
 					if (GlobalUsers.IsGroup (sAssigneeId)) {
 						List<string> Members = new List<string> ();
 						GlobalUsers.GetClanUsers (sAssigneeId, Members, false, false);
@@ -683,6 +682,7 @@ namespace radata
 				}
 				return false;
 			};
+			Func<RaTaskDates, bool> CoversSelectedUser = D2 => D2.NewAssigneeIds != null && CoversSelectedIds (D2.NewAssigneeIds);
 			foreach (string sDestProjectId in TaskDateOverride.Where (kv => !kv.Value.IsNew
 				&& kv.Value.ProjectId.Length > 0 && !Have.Contains (kv.Key) && InWindow (kv.Value.Start)
 				&& CoversSelectedUser (kv.Value)).Select (kv => kv.Value.ProjectId).Distinct (StringComparer.OrdinalIgnoreCase).ToList ()) {
@@ -755,7 +755,8 @@ namespace radata
 
 			// Pass 4: tasks added by the what-if
 			foreach (KeyValuePair<string, RaTaskDates> Pair in TaskDateOverride.Where (kv => kv.Value.IsNew
-				&& kv.Value.Hours > 0 && kv.Value.AssigneeIds.Count > 0 && InWindow (kv.Value.Start))) {
+				&& kv.Value.Hours > 0 && kv.Value.AssigneeIds.Count > 0 && InWindow (kv.Value.Start)
+				&& CoversSelectedIds (kv.Value.AssigneeIds))) {
 				// Hours are stored as whole seconds: 2.5 hours becomes "9000".
 				string DurationSeconds = Math.Round (Pair.Value.Hours * 3600).ToString (CultureInfo.InvariantCulture);
 				ProjectTaskSet NewTask = new ProjectTaskSet (GlobalVars);
@@ -2021,7 +2022,7 @@ namespace radata
 			}
 
 			// remove all other "before" time periods since we have just one to deal with
-			for (;;) {
+			while (TimePeriods.Count > 0) {
 				TimePeriod TestPeriod = (TimePeriod)TimePeriods [0];
 				if (TestPeriod.bVisible == false)
 					TimePeriods.RemoveAt (0);
@@ -2036,16 +2037,21 @@ namespace radata
 			}
 		}
 
-		// Drops the first and last periods and turns the rest into free hours per period
+		// Drops the "Before" and "After" periods and turns the rest into free hours per period
 		private void ConvertToAvailability ()
 		{
 			ArrayList newTimePeriods = new ArrayList();
-			if (TimePeriods.Count >= 2)
+			if (TimePeriods.Count > 0 && ((TimePeriod)TimePeriods[TimePeriods.Count - 1]).bAfter)
 			{
 				TimePeriods.RemoveAt(TimePeriods.Count - 1);
+				// One bar fewer for the period removed.
+				iBars--;
+			}
+			if (TimePeriods.Count > 0 && ((TimePeriod)TimePeriods[0]).bBefore)
+			{
 				TimePeriods.RemoveAt(0);
-				// Two bars fewer, one for each period removed.
-				iBars -= 2;
+				// One bar fewer for the period removed.
+				iBars--;
 			}
 
 			int nPeriods = TimePeriods.Count;

@@ -1412,9 +1412,8 @@ string sData = "Start,End,Hours,Nominal,NominalPerUser\r\n";
                 }
             }
 
-            // Removes the leading hidden periods; it relies on at least one visible period (After,
-            // or a period after QueryStart), or index 0 would fail.
-            while (true)
+            // Removes the leading hidden periods, up to the first visible one if there is one.
+            while (this.TimePeriods.Count > 0)
             {
                 TimePeriod tp2 = (TimePeriod)this.TimePeriods[0];
                 if (!tp2.bVisible)
