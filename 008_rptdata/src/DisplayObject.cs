@@ -921,6 +921,7 @@ namespace rptdata
                 DataRow Row = DataTable.Rows[r];
 
                 sText += "\r\n";
+                bool bFirstCol = true;
 
                 foreach (DataColumn Col in DataTable.Columns)
                 {
@@ -937,15 +938,16 @@ namespace rptdata
                     // A DBNull value in a double column would not cast to double. Only non-null
                     // doubles reach the cast without error.
                     string sValue = Row[Col].ToString();
-                    if(bIsDouble)
+                    if(bIsDouble && !Row.IsNull(Col))
                     {
                         sValue = ((double)Row[Col]).ToString("F2");
                     }
 
-                    if (!string.IsNullOrEmpty(sText))
+                    if (!bFirstCol)
                     {
                         sText += "\t";
                     }
+                    bFirstCol = false;
                     sText += sValue;
                 }
             }
