@@ -653,6 +653,10 @@ namespace rptdata
             // markup is rebuilt.
             Chart chart = BuildChart(out sHtml, out sJsEvents, out sError);
 
+            // The second out value of BuildChart carries the query error text.
+            if (String.IsNullOrEmpty(sError) == true)
+                sError = sJsEvents;
+
             if(chart != null)
             { 
                 

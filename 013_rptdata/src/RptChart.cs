@@ -649,6 +649,7 @@ namespace rptdata
             // When the build fails, chart is null and the image below is emitted with an empty
             // source.
             Chart chart = BuildChart(out sResultsSql, out sChartBuildError, out sError);
+            if (string.IsNullOrEmpty(sError)) sError = sChartBuildError;
             if (chart != null)
             {
                 using (MemoryStream ms = new MemoryStream())
