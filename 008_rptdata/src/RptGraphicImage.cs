@@ -202,6 +202,8 @@ namespace rptdata
                sBase64Url = Images.GetBase64UrlString(image);
             }
 
+            image.Dispose();
+
             if (!string.IsNullOrEmpty(sBase64Url))
             {
                // TAG-* placeholders are left for later substitution with the object's position,

@@ -145,6 +145,7 @@ namespace rptdata
                 // decodes it by content.
                 if (!string.IsNullOrEmpty(sBase64Data)) sImage = "data:image/png;base64," + sBase64Data;
                 if (string.IsNullOrEmpty(sImage)) sImage = Cysafen.Images.GetBase64UrlString(Image);
+                Image.Dispose();
                 if (!string.IsNullOrEmpty(sImage))
                     {
                     // The TAG- tokens are placeholders filled in later with the display position
