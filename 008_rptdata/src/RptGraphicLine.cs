@@ -23,11 +23,12 @@ namespace rptdata
       }
 
       /// <summary>
-      /// The rect argument is ignored; bRect stays false until SetType or Load changes it.
+      /// The rect argument sets bRect; SetType or Load can change it later.
       /// </summary>
       public RptGraphicLine(GlobalVars gv, bool rect)
          : base(gv)
       {
+         this.bRect = rect;
       }
 
       public override string GetDesignText()

@@ -27,10 +27,11 @@ namespace rptdata
 
             }
         /// <summary>
-        /// The rect argument is ignored, so this builds a line just like the other constructor.
+        /// The rect argument sets bRect, so true builds a rectangle.
         /// </summary>
         public RptGraphicLine(GlobalVars gv, bool rect) : base(gv)
             {
+            bRect = rect;
             }
         public override string GetDesignText()
             {
