@@ -611,6 +611,7 @@ namespace rptdata
                         Section = this.Section,                        
                         sGuid = System.Guid.NewGuid().ToString(),
                         Font = this.Font,
+                        Style = this.Style,
                         sText = "This is a single line of text",
                         dXPosInches = this.dXPosInches,
                         dYPosInches = this.dYPosInches,
