@@ -96,7 +96,7 @@ namespace rptdata
             sJson += "\"LineWeightInches\": \"" + dLineWeightInches.ToString() + "\", ";
             sJson += "\"DrawLine\": \"" + bDrawLine.ToString() + "\", ";
             sJson += "\"FillBack\": \"" + bFillBack.ToString() + "\", ";
-            sJson += "\"FillStyle\": \"" + nFillStyle.ToString() + "\", ";
+            sJson += "\"FillStyle\": \"" + nFillStyle.ToString() + "\"";
 
             sJson += " }";
             return sJson;

@@ -116,7 +116,7 @@ namespace rptdata
             sJsonString += "\"LineWeightInches\": \"" + dLineWeightInches + "\", ";
             sJsonString += "\"DrawLine\": \"" + bDrawLine + "\", ";
             sJsonString += "\"FillBack\": \"" + bFillBack + "\", ";
-            sJsonString += "\"FillStyle\": \"" + nFillStyle + "\", ";
+            sJsonString += "\"FillStyle\": \"" + nFillStyle + "\"";
 
             sJsonString += " }";
             return sJsonString;
