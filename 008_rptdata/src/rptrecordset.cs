@@ -345,7 +345,7 @@ namespace rptdata
                     BaseDataSet.SplitTableAndColumn(sSelectColumn, ref sTable, ref sColumn);
                     BaseDataSet.StripParentheses(ref sTable);
                     BaseDataSet.StripParentheses(ref sColumn);
-                    string sOrderByColumnKey = sTable + "." + sColumn;
+                    string sOrderByColumnKey = "[" + sTable + "].[" + sColumn + "]";
 
                     if (SelectClauseColumns.IndexOf(sOrderByColumnKey) < 0)
                     {

@@ -335,7 +335,7 @@ namespace rptdata
                 BaseDataSet.StripParentheses(ref sTableOnly);
                 BaseDataSet.StripParentheses(ref sColumnOnly);
 
-                string sColumnOnly2 = sTableOnly + "." + sColumnOnly;
+                string sColumnOnly2 = "[" + sTableOnly + "].[" + sColumnOnly + "]";
 
                 // ok, if our sort column isn't part of the select statement, add it
                 if (SelectClauseColumns.IndexOf(sColumnOnly2) < 0)
