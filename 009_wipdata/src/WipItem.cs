@@ -482,6 +482,14 @@ namespace wipdata
 			else
 			{
 				//sum project timelogs
+				if (WipData.nJobField == WipData.WIP_PROJ_FIELD.WIP_PROJ_FIELD_TASK && !string.IsNullOrEmpty(sProjectTaskId))
+				{
+					// In task mode the cost covers only this project task, as the hours do.
+					long lActualWork = 0, lYtdActual = 0;
+					double dCostSalary = 0;
+					new TaskSet(WipData.GlobalVars).QueryProjectTaskTime(sProjectTaskId, ref lActualWork, ref lYtdActual, ref _dTotalCost, ref dCostSalary);
+					return;
+				}
 				strVal = new BaseDataSet(WipData.GlobalVars)
 					{
 						sDbTable = "Tasks"
@@ -1141,6 +1149,9 @@ namespace wipdata
 					break;
 				case "Last activity":
 					s = NewestTimeLog != null ? NewestTimeLog.GetValue("Modified") : "";
+					break;
+				case "Level":
+					s = nLevel.ToString();
 					break;
 				case "Location":
 					s = GetLocation();

@@ -322,6 +322,12 @@ namespace wipdata
 					this.dTotalCost = this.NewestTimeLog.GetCostClient();
 				}
 			}
+			else if (this.WipData.nJobField == WipData.WIP_PROJ_FIELD.WIP_PROJ_FIELD_TASK && !String.IsNullOrEmpty(this.sProjectTaskId))
+			{
+				long lActualWork = 0, lYtdActual = 0;
+				double dCostSalary = 0;
+				new TaskSet(this.WipData.GlobalVars).QueryProjectTaskTime(this.sProjectTaskId, ref lActualWork, ref lYtdActual, ref this.dTotalCost, ref dCostSalary);
+			}
 			else
 			{
 				BaseDataSet ds = new BaseDataSet(this.WipData.GlobalVars);
@@ -940,6 +946,9 @@ namespace wipdata
 					break;
 				case "Last activity":
 					sName = (this.NewestTimeLog != null) ? this.NewestTimeLog.GetValue("Modified") : "";
+					break;
+				case "Level":
+					sName = this.nLevel.ToString();
 					break;
 				case "Due":
 					sName = this.GetDueDate();
