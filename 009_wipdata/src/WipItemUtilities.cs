@@ -235,9 +235,9 @@ namespace wipdata
 				if (PropertyTypeAttr != null)
 				{
 					// An unset value is replaced by a default instance of the declared type so
-					// editors get a typed value; this needs a public parameterless constructor,
-					// and string has none, so a string PropertyTypeAttribute makes this throw.
-					value = System.Activator.CreateInstance(PropertyTypeAttr.PropertyType);
+					// editors get a typed value; string, which has no parameterless constructor,
+					// becomes an empty string.
+					value = PropertyTypeAttr.PropertyType == typeof(string) ? "" : System.Activator.CreateInstance(PropertyTypeAttr.PropertyType);
 				}
 			}
 

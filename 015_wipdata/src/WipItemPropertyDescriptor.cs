@@ -117,7 +117,7 @@ namespace wipdata
 				//try to get the type from the attribute
 				var typeAccessor = this.Attributes.OfType<PropertyTypeAttribute>().FirstOrDefault();
 				if (typeAccessor != null)
-					value = Activator.CreateInstance(typeAccessor.PropertyType);
+					value = typeAccessor.PropertyType == typeof(string) ? "" : Activator.CreateInstance(typeAccessor.PropertyType);
 			}
 			return value; 
 		}
