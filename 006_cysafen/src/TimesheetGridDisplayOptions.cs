@@ -199,7 +199,7 @@ namespace cysafen
                     List<Object> valueList = dic[key] as List<Object>;
                     string valueString = dic[key] as string;
                     if (valueString != null) value = valueString;
-                    if (valueList != null) value = valueList[0].ToString();
+                    if (valueList != null && valueList.Count > 0) value = valueList[0].ToString();
 
                     if (value == null) value = "";
                     value = value.Trim(); // Incoming value

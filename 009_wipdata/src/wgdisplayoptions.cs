@@ -236,14 +236,14 @@ namespace wipdata
                 string v = "";
                 // The parsed value may be a string or a list; for a list only the first element is
                 // used, so a multi-valued JSON entry keeps just its first item and an empty list
-                // would throw here.
+                // gives an empty value.
                 List<Object> lv = jj[js] as List<object>;
 
                 // see if this is a list - always return the first item if so
                 string sv = jj[js] as string;
                 if (sv != null)
                     v = sv;
-                if (lv != null)
+                if (lv != null && lv.Count > 0)
                     v = lv[0].ToString();
 
                 if (v == null)

@@ -157,9 +157,9 @@ namespace radata
                 List<object>     lstVal  = dicJSON[sName] as List<object>;
                 string           strVal = dicJSON[sName] as string;
                 if (strVal  != null) sValue = strVal;
-                // Only the first element of a JSON array is used; an empty array would make this
-                // index throw, so a list value must hold at least one item.
-                if (lstVal  != null) sValue = lstVal[0].ToString();
+                // Only the first element of a JSON array is used; an empty array gives an empty
+                // value.
+                if (lstVal  != null && lstVal.Count > 0) sValue = lstVal[0].ToString();
                 if (sValue  == null) sValue = "";
                 sValue = sValue.Trim();
 

@@ -357,9 +357,9 @@ namespace wipdata
 
 				// Convert as needed (off the top)
 				if (oVal != null) sVal = oVal;
-				// A JSON array contributes only its first element; an empty array would make
-				// lVal[0] throw here.
-				if (lVal != null) sVal = lVal[0].ToString();
+				// A JSON array contributes only its first element; an empty array gives an empty
+				// value.
+				if (lVal != null && lVal.Count > 0) sVal = lVal[0].ToString();
 
 				// Avoid errors
 				if (sVal == null) sVal = "";
