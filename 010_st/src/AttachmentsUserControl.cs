@@ -61,18 +61,19 @@ namespace st
             {
                 return;
             }
-            if (sAttachments.IndexOf("," + sAttachment) >= 0)
+            List<string> list = new List<string>();
+            bool bRemoved = false;
+            foreach (string s in sAttachments.Split(new char[] { ',' }))
             {
-                sAttachments = sAttachments.Replace("," + sAttachment, "");
+                if (String.IsNullOrEmpty(s)) continue;
+                if (!bRemoved && String.Compare(sAttachment, s, true) == 0)
+                {
+                    bRemoved = true;
+                    continue;
+                }
+                list.Add(s);
             }
-            else if (sAttachments.IndexOf(sAttachment + ",") >= 0)
-            {
-                sAttachments = sAttachments.Replace(sAttachment + ",", "");
-            }
-            else if (sAttachments.IndexOf(sAttachment) >= 0)
-            {
-                sAttachments = sAttachments.Replace(sAttachment, "");
-            }
+            sAttachments = String.Join(",", list.ToArray());
         }
 
         /// <summary>
@@ -254,7 +255,7 @@ namespace st
                     }
                     if (System.Windows.Forms.MessageBox.Show("Are you sure you wish to remove the attachment?" + "\r\n" + "\r\n" + s, "Remove Attachment", System.Windows.Forms.MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        RemoveAttachment(s);
+                        RemoveAttachment(e.Item.Tag as string ?? s);
                         Rebuild();
                     }
                     break;
