@@ -634,9 +634,8 @@ namespace st
 					{
 						if(DataGridView.Columns[ColIndex].Visible == true)
 						{
-							// Value.ToString() throws on a null cell. The catch below then ends
-							// the whole export, and Word is not quit.
-							string cellval = DataGridView.Rows[rowIndex].Cells[ColIndex].Value.ToString();
+							// A null cell is written as an empty string.
+							string cellval = Convert.ToString(DataGridView.Rows[rowIndex].Cells[ColIndex].Value);
 							int level = 0;
                             // The level is read only when both the level and name cells hold
                             // values. Indexing Cells by a missing column name still throws.
@@ -787,9 +786,8 @@ namespace st
 	                      {
 	                          if(DataGridView.Columns[j].Visible)
 	                          {
-	                              // A null cell value throws here and the rest of the file is not
-	                              // written. The using block still closes the writer.
-	                              String strValue = DataGridView.Rows[i].Cells[j].Value.ToString();
+	                              // A null cell value is written as an empty string.
+	                              String strValue = Convert.ToString(DataGridView.Rows[i].Cells[j].Value);
 	                              if (strValue.IndexOf(sSep) >= 0) {
 	                                  strValue = '"' + strValue + '"'; 
 	                              }
