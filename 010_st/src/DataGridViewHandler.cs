@@ -1648,7 +1648,7 @@ namespace st
             bRefreshGrid = false;
 
             // Row indexes are limited here, but the column index is not.
-            if (e.RowIndex < 0 || e.RowIndex > DataGridView.Rows.Count || e.RowIndex > GridDataTable.Rows.Count)
+            if (e.RowIndex < 0 || e.RowIndex >= DataGridView.Rows.Count || e.RowIndex >= GridDataTable.Rows.Count)
             {
                 return;
             }
@@ -1696,7 +1696,7 @@ namespace st
             // message goes on the cell and quotes the text being edited.
             DataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex].ErrorText = e.Exception.Message + "\r\n\r\n"
                 + "No changes were made because the entry was invalid. \r\n\r\n"
-                + "Value entered: " + DataGridView.EditingControl.Text;
+                + "Value entered: " + DataGridView.EditingControl?.Text;
             e.Cancel = false;
         }
 
