@@ -46,6 +46,10 @@ namespace st
             {
                 FilterDetailLabel.Visible = false;
             }
+            else
+            {
+                FilterDetailLabel.Visible = true;
+            }
 
             // This must run before GetFilterCloseButton, which places the close button just right
             // of the rightmost detail control.
