@@ -39,9 +39,9 @@ namespace st
             ListingsControl.Height = 400;
             ListingsControl.BorderStyle = BorderStyle.None;
             ListingsControl.FolderProperty = folder;
-            // value must not be null. The control starts from value's text even when value is not
+            // A null value starts the control from an empty folder. The control starts from value's text even when value is not
             // a FolderProperty, in which case FolderProperty is null.
-            ListingsControl.sFolder = value.ToString();
+            ListingsControl.sFolder = value?.ToString() ?? string.Empty;
             ListingsControl.Rebuild();
          
             _editorService.DropDownControl(ListingsControl);
