@@ -38,7 +38,7 @@ namespace st
             }
 
             // Highlight matching folder name if found; otherwise, do nothing
-            TreeNode[] nodes = treeView1.Nodes.Find(sFolder, true);
+            TreeNode[] nodes = string.IsNullOrEmpty(sFolder) ? null : treeView1.Nodes.Find(sFolder, true);
             if (nodes != null && nodes.Length > 0)
                 treeView1.SelectedNode = nodes[0];
 
