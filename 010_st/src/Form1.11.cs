@@ -375,18 +375,18 @@ namespace st
                 return;
 
             ShowProperties();
-            FormViewProperties.DisplayProperties(Recordset);
+            FormViewProperties?.DisplayProperties(Recordset);
             // This short blocking pause gives the properties pane time to show before its state is
             // checked.
             Thread.Sleep(250);
 
-            // FormViewProperties is dereferenced above before this null check. Each retry re-shows
+            // FormViewProperties is only used above if it is set. Each retry re-shows
             // the pane and re-displays the record before testing again.
             if (FormViewProperties == null)
             {
 
                 ShowProperties();
-                FormViewProperties.DisplayProperties(Recordset);
+                FormViewProperties?.DisplayProperties(Recordset);
 
                 if (FormViewProperties == null)
                 {
@@ -1015,8 +1015,8 @@ namespace st
             string sSubPath = "FenmeNex\\Columns\\" + sContentDescription + "\\" + sAppInstance;
             string[] cols = sColumnLayoutString.Split(',');
             // Empty names are skipped but still use up their slot number. A skipped slot leaves a
-            // gap, and the reader stops at that gap. Stale COL_ keys beyond the new list are not
-            // removed either.
+            // gap, and the reader stops at that gap. The slot after the new list is cleared, so
+            // stale COL_ keys beyond it are not read back.
             for (int i = 0; i < cols.Length; i++)
             {
                 string h = cols[i];
@@ -1028,6 +1028,7 @@ namespace st
                 if (ColumnWidths != null && ColumnWidths.TryGetValue(h, out w) && !string.IsNullOrEmpty(w))
                     Globals.SetRegKey(sSubPath, "WID_" + (i + 1).ToString("D3"), w);
             }
+            Globals.SetRegKey(sSubPath, "COL_" + (cols.Length + 1).ToString("D3"), "");
         }
 
         /// <summary>
