@@ -646,6 +646,11 @@ namespace st
                         // weekday, clamped to the month's length: a target day of 31 in a 30-day
                         // month becomes the 30th.
                         RunNext = new DateTime(RunNext.Year, RunNext.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(RunNext.Year, RunNext.Month)), RunExactlyAt.Hour, 0, 0);
+                        if(RunNext <= LastRun)
+                        {
+                            DateTime NextMonth = RunNext.AddMonths(1);
+                            RunNext = new DateTime(NextMonth.Year, NextMonth.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(NextMonth.Year, NextMonth.Month)), RunExactlyAt.Hour, 0, 0);
+                        }
                     }
                     break;
                 case Form1.SCHEDULE_PERIOD.MONTH:
