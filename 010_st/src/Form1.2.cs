@@ -188,11 +188,17 @@ namespace st
                     //3 Load Dock content from the TempDock.xml file
                     Program.CheckDisplayTroubleshootingMsg("Load DockLayout");
                     // Drawing is suspended while the dock layout is rebuilt so panes don't repaint
-                    // one by one. Resume must always pair with Suspend. An exception thrown by
-                    // LoadDockContentFromFile skips the resume and leaves drawing suspended.
+                    // one by one. Resume must always pair with Suspend, even when
+                    // LoadDockContentFromFile throws.
                     DrawingControl.SuspendDrawing(this, false);
-                    LoadDockContentFromFile();
-                    DrawingControl.ResumeDrawing(this, false);
+                    try
+                    {
+                        LoadDockContentFromFile();
+                    }
+                    finally
+                    {
+                        DrawingControl.ResumeDrawing(this, false);
+                    }
                 }
 
                 //4 Apply the form's current skin to the main ribbon
@@ -486,6 +492,8 @@ namespace st
 
                 foreach (DataRow Row in ExportTable.Rows)
                 {
+                    try
+                    {
                     string sGuid = Row["GUID"].ToString();
                     cysafen.ScheduledExportSet Export = new cysafen.BaseDataSet(Program.GlobalVars).GetScheduledExportSet(sGuid, true);
                     // Reloading each export by GUID gives the latest state, so HasRunExport guards
@@ -508,6 +516,12 @@ namespace st
                         // thread, so the loop still blocks the UI until every due export finishes.
                         System.Threading.Thread.Sleep(0);
                     }
+                    }
+                    catch (Exception Excep)
+                    {
+                        //One failed export doesn't stop the rest
+                        Debug.WriteLine(Excep.Message);
+                    }
                 }
             }
             catch (Exception)
@@ -528,6 +542,8 @@ namespace st
 
                 foreach (DataRow Row in ImportTable.Rows)
                 {
+                    try
+                    {
                     string sGuid = Row["GUID"].ToString();
                     cysafen.ScheduledImportSet Import = new cysafen.BaseDataSet(Program.GlobalVars).GetScheduledImportSet(sGuid, true);
                     // Reloading each import by GUID gives the latest state, so HasRunImport guards
@@ -547,6 +563,12 @@ namespace st
                             Import.RunImport(out sResult, out sPathname, out sError);
                         }
                         System.Threading.Thread.Sleep(0);
+                    }
+                    }
+                    catch (Exception Excep)
+                    {
+                        //One failed import doesn't stop the rest
+                        Debug.WriteLine(Excep.Message);
                     }
                 }
             }

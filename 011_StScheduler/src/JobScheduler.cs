@@ -270,6 +270,8 @@ namespace StScheduler
 
 				foreach (DataRow dr in dataTable.Rows)
 				{
+					try
+					{
 					string sGuid = dr["GUID"].ToString();
 					// Each row is reloaded by its GUID on its own, so the loop works on a full
 					// export object rather than on the summary row.
@@ -309,6 +311,12 @@ namespace StScheduler
 
 						Thread.Sleep(0);
 					}	// End of the scheduled export exists
+					}
+					catch (Exception ex)
+					{
+						// One failed export does not stop the rest
+						WriteLogFileLine("RunTaskScheduledExports: " + ex.Message + " " + ex.StackTrace);
+					}
 
 				}	// End of scheduled export loop
 			}
@@ -334,6 +342,8 @@ namespace StScheduler
 
 				foreach (DataRow dr in dataTable.Rows)
 				{
+					try
+					{
 					string sGuid = dr["GUID"].ToString();
 					// Each row is reloaded by its GUID on its own, in the same way as the export
 					// loop.
@@ -372,6 +382,12 @@ namespace StScheduler
 
 						Thread.Sleep(0);
 					}	// End of the scheduled import exists
+					}
+					catch (Exception ex)
+					{
+						// One failed import does not stop the rest
+						WriteLogFileLine("RunTaskScheduledImports: " + ex.Message + " " + ex.StackTrace);
+					}
 
 				}	// End of scheduled import loop
 			}
