@@ -640,8 +640,9 @@ namespace st
 
         private void ShowPrintOnTimer()
         {
-            // A new timer is made on every click, each handling one deferred action that it stops
-            // on its first tick.
+            // A new timer is made on every click, replacing any pending one; it handles one
+            // deferred action and stops on its first tick.
+            OpenPrintDialogTimer?.Stop();
             OpenPrintDialogTimer = new Timer();
             OpenPrintDialogTimer.Interval = 250;// 250 millisec to semi-close Orb menu before showing dialog
             OpenPrintDialogTimer.Tick += new EventHandler(OpenPrintDialogTimer_Tick);
@@ -649,6 +650,7 @@ namespace st
         }
         private void ShowPrintPreviewOnTimer()
         {
+            OpenPrintPreviewDialogTimer?.Stop();
             OpenPrintPreviewDialogTimer = new Timer();
             OpenPrintPreviewDialogTimer.Interval = 250;// 250 millisec to semi-close Orb menu before showing dialog
             OpenPrintPreviewDialogTimer.Tick += new EventHandler(OpenPrintPreviewDialogTimer_Tick);
@@ -656,6 +658,7 @@ namespace st
         }
         private void ShowPageSetupOnTimer()
         {
+            OpenPageSetupDialogTimer?.Stop();
             OpenPageSetupDialogTimer = new Timer();
             OpenPageSetupDialogTimer.Interval = 250;// 250 millisec to semi-close Orb menu before showing dialog
             OpenPageSetupDialogTimer.Tick += new EventHandler(OpenPageSetupDialogTimer_Tick);
@@ -663,6 +666,7 @@ namespace st
         }
         private void ShowQuickPrintOnTimer()
         {
+            OpenQuickPrintTimer?.Stop();
             OpenQuickPrintTimer = new Timer();
             OpenQuickPrintTimer.Interval = 250;// 250 millisec to semi-close Orb menu before showing dialog
             OpenQuickPrintTimer.Tick += new EventHandler(OpenQuickPrintTimer_Tick);
