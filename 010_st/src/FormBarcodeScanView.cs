@@ -167,7 +167,7 @@ namespace st
             // employee, job, task or category is cleared. That reset only happens when something
             // is actually there to clear.
             SinceLastInput = DateTime.Now - LastInput;
-            if (SinceLastInput.TotalSeconds > nAutoClearSecs)
+            if (SinceLastInput.TotalSeconds > nAutoClearSecs && bProcessingScan == false)
             {
                 if (strInputText.Length > 0 ||
                     BcData.sUserId.Length > 0 ||
@@ -575,11 +575,13 @@ namespace st
             // half a second afterwards so the 250 ms wait in ProcessInputText is already over. The
             // order matters: backdating before the assignment would be overwritten.
             LastInput = DateTime.Now.AddSeconds(-.5F);
-            // Macro items carry no line end, so auto-accept is forced on to get them processed. It
-            // stays on after the macro ends, even if the registry turned it off.
+            // Macro items carry no line end, so auto-accept is forced on to get them processed. The
+            // previous setting is put back once the item has been processed.
+            bool bPrevAutoAcceptInput = bAutoAcceptInput;
             bAutoAcceptInput = true;
 
             ProcessInputText();
+            bAutoAcceptInput = bPrevAutoAcceptInput;
 
             nProcessingBarcodeMacroItem++;
         }
@@ -894,7 +896,14 @@ namespace st
             TapToStartItemsTableLayoutPanel.ColumnCount = 0;
             TapToStartItemsTableLayoutPanel.RowCount = 0;
             TapToStartItemsTableLayoutPanel.ColumnStyles.Clear();
+            var oldTapToStartControls = TapToStartItemsTableLayoutPanel.Controls.Cast<Control>().ToList();
             TapToStartItemsTableLayoutPanel.Controls.Clear();
+            foreach (var ctrlOld in oldTapToStartControls)
+            {
+                Font fntOld = ctrlOld is ImageButton ? ctrlOld.Font : null;
+                ctrlOld.Dispose();
+                if (fntOld != null) fntOld.Dispose();
+            }
 
             var tapToStartItems = BcData.BuildPrimaryTapToStartItems();
             TapToStartItemsTableLayoutPanel.ColumnCount = tapToStartItems.Count;
