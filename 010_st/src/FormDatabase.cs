@@ -338,8 +338,7 @@ namespace st
             // The connection is tested again on save, and settings reach the registry only when
             // that test succeeds. Otherwise the dialog stays open.
             Cursor.Current = Cursors.WaitCursor;
-            CheckDatabaseConnection();
-            if (!DatabaseConnection.bConnectionSuccess)
+            if (!CheckDatabaseConnection())
             {
                 MessageBox.Show("Database connection failed:\r\n\r\n" + ConnectionTextBox.Text);
                 return;
