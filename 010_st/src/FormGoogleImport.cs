@@ -79,7 +79,7 @@ namespace st
                 // This runs LoadButton_Click, which checks the saved text again, writes it back to
                 // the registry and starts the worker. The tabs then arrive later through
                 // Worker_RunWorkerCompleted.
-                LoadButton.PerformClick();
+                LoadButton_Click(LoadButton, EventArgs.Empty);
             }
 
             RecordTypeComboBox.Items.Add(
@@ -224,6 +224,13 @@ namespace st
             // The dialog may be closed before the background call returns. Touching its controls
             // after disposal would throw.
             if (IsDisposed) return;
+
+            if (e.Error != null)
+            {
+                SetLoadingState(false);
+                ShowStatus("Error: " + e.Error.Message);
+                return;
+            }
 
             object[] aResult  = (object[])e.Result;
             var lstTabs       = (System.Collections.Generic.List<string>)aResult[0];
