@@ -17,6 +17,7 @@ namespace st
 	public partial class FormRecordsetChartView : FormRecordsetDockContent
 	{
 		private bool bRebuildWaitCursor = false;
+		private bool bRebuildPending = false;
 		RecordSetChartBuilder RecordSetChartBuilder = new RecordSetChartBuilder(Program.GlobalVars);
 		DataTable ChartDataTable = new DataTable();
 		TimePeriod SelectedTimePeriod = null;
@@ -180,10 +181,13 @@ namespace st
 			base.Rebuild(bWaitCursor);
 
 			// Only one build may be in flight. RunWorkerAsync throws if the worker is already
-			// busy, so a second call made during a build is dropped. base.Rebuild and the stored
-			// cursor flag still run first.
+			// busy, so a second call made during a build is queued to run once the build ends.
+			// base.Rebuild and the stored cursor flag still run first.
 			if (bRebuilding)
+			{
+				bRebuildPending = true;
 				return;
+			}
 
 			// Must be done before BackgroundWorker
 			bRebuilding = true;
@@ -217,6 +221,12 @@ namespace st
 				return;
 
 			RebuildChartView();
+
+			if (bRebuildPending && !bRebuilding)
+			{
+				bRebuildPending = false;
+				Rebuild(bRebuildWaitCursor);
+			}
 		}
 
 		//------------------------------------------------------------------------
