@@ -487,10 +487,12 @@ namespace st
                     return;
                 }
 
-                // A build error stops here, before RebuildDataGridView. Drawing stays suspended
-                // and bRebuilding stays set for this attempt.
+                // A build error stops here, before RebuildDataGridView. Drawing is resumed and
+                // bRebuilding cleared so later rebuilds can run.
                 if (!string.IsNullOrEmpty(sBuildError))
                 {
+                    DrawingControl.ResumeDrawing(this, false);
+                    this.bRebuilding = false;
                     System.Windows.Forms.MessageBox.Show("Recordset build error:\r\n\r\n" + sBuildError);
                     return;
                 }
@@ -1054,6 +1056,7 @@ namespace st
             }
 
             int nOld = RecordsetGridDisplayOptions.Columns.DisplayGridColumns.Count;
+            List<GridColumn> OldDisplayGridColumns = new List<GridColumn>(RecordsetGridDisplayOptions.Columns.DisplayGridColumns);
             RecordsetGridDisplayOptions.Columns.DisplayGridColumns.Clear();
 
             for (int nColumnIdx = 0; nColumnIdx < DataGridView1.Columns.Count; nColumnIdx++)
@@ -1073,10 +1076,11 @@ namespace st
 
             int nNew = RecordsetGridDisplayOptions.Columns.DisplayGridColumns.Count;
             // The rebuilt list must keep its previous length when it had one. A different count
-            // throws. An empty previous list is accepted as is.
+            // restores the previous list. An empty previous list is accepted as is.
             if (nOld > 0 && nOld != nNew)
             {
-                throw new Exception("Oops, something went wrong in DataGridView1_ColumnDisplayIndexChanged!");
+                RecordsetGridDisplayOptions.Columns.DisplayGridColumns = OldDisplayGridColumns;
+                return;
             }
         }
         /// <summary>
