@@ -34,6 +34,7 @@ namespace st
             var InputTimer = new System.Windows.Forms.Timer() { Interval = 100 };
             InputTimer.Tick += new EventHandler(InputTimer_Tick);
             InputTimer.Start();
+            this.FormClosed += (s, args) => { InputTimer.Stop(); InputTimer.Dispose(); };
         }
 
         private void FormRequiredScan_Load(object sender, EventArgs e)
