@@ -19,6 +19,7 @@ namespace st
         public radata.RaData RaData;
         private DataGridView.HitTestInfo LastClickHti;
         private bool bRebuildWaitCursor = false;
+        private bool bRebuildPending = false;
         private TimePeriod SelectedTimePeriod = null;
         private DataTable ChartDataTable = new DataTable();
         BackgroundWorker RebuildBackgroundWorker = new BackgroundWorker();
@@ -131,10 +132,9 @@ namespace st
 
         private void RebuildView()
         {
-            // Chooses chart or grid from the stored view type. The same test runs in the worker's
-            // DoWork, so the table that was filled there and the control that is built here always
-            // match.
-            if (radata.RaData.IsChart((radata.RaData.VIEWTYPE)((radata.ResourceAllocationDisplayOptions)this.DisplayOptions).nViewType))
+            // Chooses chart or grid from the view type that the worker's DoWork used, so the table
+            // that was filled there and the control that is built here always match.
+            if (radata.RaData.IsChart(this.RaData.nViewType))
             {
                 RebuildChart();
             }
@@ -155,6 +155,12 @@ namespace st
             // Rebuild from starting a second query. It also keeps DataGridView1_SelectionChanged
             // from firing record events while the grid is being rebound.
             bRebuilding = false;
+
+            if (bRebuildPending)
+            {
+                bRebuildPending = false;
+                Rebuild(true);
+            }
         }
 
         private void RebuildChart()
@@ -215,7 +221,7 @@ namespace st
         {
             SetupRaData();
 
-            if (radata.RaData.IsChart((radata.RaData.VIEWTYPE)((radata.ResourceAllocationDisplayOptions)this.DisplayOptions).nViewType))
+            if (radata.RaData.IsChart(this.RaData.nViewType))
             {
                 RebuildChartDataTable();
             }
@@ -490,11 +496,12 @@ namespace st
             // only this view's.
             radata.RaData.sSQLConnect = Program.GlobalVars.sSQLConnect;
 
-            // A rebuild already in progress makes this call return without queuing another one.
-            // Calling RunWorkerAsync while the worker is still busy would throw. base.Rebuild and
-            // the connection string above still run every time.
+            // A rebuild already in progress makes this call queue one more rebuild, which starts
+            // once the current view is built. Calling RunWorkerAsync while the worker is still
+            // busy would throw. base.Rebuild and the connection string above still run every time.
             if (this.bRebuilding)
             {
+                bRebuildPending = true;
                 return;
             }
 
