@@ -368,6 +368,8 @@ namespace st
                         || (!string.IsNullOrEmpty(TreeListItem.ValueKey))))
                     {
                         BaseDataSet Recordset = TreeListItem.NativeObject as BaseDataSet;
+                        if (Recordset != null)
+                            return Recordset;
                         if (Recordset == null)
                         {
                             Recordset = new BaseDataSet(Program.GlobalVars).GetRecordSet(TreeListItem.NativeId, TreeListItem.NativeType, false);
