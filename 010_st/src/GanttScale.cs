@@ -266,6 +266,9 @@ namespace st
 				DragCell = ((GanttScaleCell)GanttScaleCells[iDragCellIdx]);
 				DataGridView.Cursor = Cursors.SizeWE;
 				DataGridView.DoDragDrop(FindCell, DragDropEffects.Move);
+				bDragGanttScale = false;
+				DragCell = null;
+				iDragCellIdx = -1;
 				return true;
 			}
 
@@ -634,9 +637,9 @@ namespace st
 				row = DataGridView.SelectedRows[0];
 			}
 
-			if (row != null)
+			if (row != null && row.DataBoundItem != null)
 			{
-				// Assumes every row is bound to a DataRowView with a COL_RECORDSET column.
+				// Assumes a bound row is bound to a DataRowView with a COL_RECORDSET column.
 				return ((DataRowView)row.DataBoundItem).Row[cysafen.BaseDataSet.COL_RECORDSET] as cysafen.ProjectTaskSet;
 			}
 
@@ -653,7 +656,7 @@ namespace st
 
 			foreach (System.Windows.Forms.DataGridViewRow row in DataGridView.Rows)
 			{
-				cysafen.ProjectTaskSet TestProjectTask = ((DataRowView)row.DataBoundItem).Row[cysafen.BaseDataSet.COL_RECORDSET] as cysafen.ProjectTaskSet;
+				cysafen.ProjectTaskSet TestProjectTask = row.DataBoundItem == null ? null : ((DataRowView)row.DataBoundItem).Row[cysafen.BaseDataSet.COL_RECORDSET] as cysafen.ProjectTaskSet;
 				if (TestProjectTask != null)
 				{
 					DateTime dtTestLoadStartDate = TestProjectTask.GetStartDate();
