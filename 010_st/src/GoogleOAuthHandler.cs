@@ -316,7 +316,7 @@ namespace st {
             for (nPort = nStartPort; nPort < nStartPort + 10; nPort++) {
                 try {
                     HttpListener test;
-                    test = new HttpListener { Prefixes = { "http://localhost:" + nPort.ToString() + "/" } };
+                    test = new HttpListener { Prefixes = { "http://127.0.0.1:" + nPort.ToString() + "/" } };
                     test.Start();
                     test.Stop();
                     return nPort;
