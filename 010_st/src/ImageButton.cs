@@ -50,6 +50,22 @@ namespace st
         protected override void Dispose(bool disposing)
         {
             bIsDisposed = true;
+            if (disposing)
+            {
+                AnimateTimer.Dispose();
+                CheckAnimateTimer.Dispose();
+                ContinuousGlowTimer.Dispose();
+                DisposeAnimateImages();
+                if (ContinuousGlowAnimateImages != null)
+                {
+                    DisposeContinuousGlowAnimateImages();
+                }
+                if (LastDrawnImage != null)
+                {
+                    LastDrawnImage.Dispose();
+                    LastDrawnImage = null;
+                }
+            }
             ContinuousGlowAnimateImages = null;
             base.Dispose(disposing);
         }
@@ -439,21 +455,21 @@ namespace st
             SizeF sz = e.Graphics.MeasureString(Text, Font);
             // Reserves twice the measured line height for text at the bottom. When the font is
             // scaled down, the reserve becomes one line.
-            int nTextTop = e.ClipRectangle.Bottom - (int)(sz.Height * 2);
+            int nTextTop = ClientRectangle.Bottom - (int)(sz.Height * 2);
             Font fnt = Font;
             if (bAllowTextScaling)
             {
-                if (sz.Width > e.ClipRectangle.Width && sz.Width >= 0)
+                if (sz.Width > ClientRectangle.Width && sz.Width >= 0)
                 {
                     // Shrinks the font in proportion to the overflow. For example, text 200 px
-                    // wide in a 100 px clip halves the point size. The 0.1 pt floor keeps the Font
+                    // wide in a 100 px button halves the point size. The 0.1 pt floor keeps the Font
                     // constructor from getting zero.
-                    double dRatio = (double)e.ClipRectangle.Width / sz.Width;
+                    double dRatio = (double)ClientRectangle.Width / sz.Width;
                     double dSize = Font.SizeInPoints * dRatio;
                     dSize = Math.Max(dSize, .1);
                     fnt = new Font(Font.FontFamily, (float)(dSize));
                     sz = e.Graphics.MeasureString(Text, fnt);
-                    nTextTop = e.ClipRectangle.Bottom - (int)(sz.Height);
+                    nTextTop = ClientRectangle.Bottom - (int)(sz.Height);
                 }
             }
 
@@ -465,19 +481,24 @@ namespace st
             bool bDrawImage = true;
 
             // Calc image size based on passed bounds
-            double dImageScale = (double)Math.Min(e.ClipRectangle.Width, e.ClipRectangle.Height - (int)(sz.Height * 2)) / Image.Height;
+            double dImageScale = (double)Math.Min(ClientRectangle.Width, ClientRectangle.Height - (int)(sz.Height * 2)) / Image.Height;
+            if (dImageScale <= 0)
+            {
+                base.OnPaint(e);
+                return;
+            }
             Bitmap resizedImage = (Bitmap)ImageProcessor.ResizeImageByPercent(Image, dImageScale);
 
 
             // Calc image draw area in client
-            int nTextBottom = nTextTop - e.ClipRectangle.Top;
-            // Centres the image vertically in the space above the text, but never above the clip
+            int nTextBottom = nTextTop - ClientRectangle.Top;
+            // Centres the image vertically in the space above the text, but never above the client
             // top.
-            int ImageTop = e.ClipRectangle.Top + ((nTextBottom - resizedImage.Height) / 2);
-            ImageTop = Math.Max(ImageTop, e.ClipRectangle.Top);
-            int ImageLeft = e.ClipRectangle.Left + ((e.ClipRectangle.Width - resizedImage.Width) / 2);
+            int ImageTop = ClientRectangle.Top + ((nTextBottom - resizedImage.Height) / 2);
+            ImageTop = Math.Max(ImageTop, ClientRectangle.Top);
+            int ImageLeft = ClientRectangle.Left + ((ClientRectangle.Width - resizedImage.Width) / 2);
             Rectangle rcImage = new Rectangle(ImageLeft, ImageTop, resizedImage.Width, resizedImage.Height);
-            Rectangle rcText = new Rectangle(e.ClipRectangle.Left, rcImage.Bottom, e.ClipRectangle.Width, e.ClipRectangle.Bottom - rcImage.Bottom);
+            Rectangle rcText = new Rectangle(ClientRectangle.Left, rcImage.Bottom, ClientRectangle.Width, ClientRectangle.Bottom - rcImage.Bottom);
             // Images narrower than 10 px after scaling are not drawn. The text is still drawn.
             if (resizedImage.Width < 10)
             {
@@ -486,7 +507,7 @@ namespace st
             base.OnPaintBackground(e);
             if (bDrawBackgroundOnPaint & bIsInClipRegion)
             {
-                ButtonRenderer.DrawButton(e.Graphics, e.ClipRectangle, System.Windows.Forms.VisualStyles.PushButtonState.Normal);
+                ButtonRenderer.DrawButton(e.Graphics, ClientRectangle, System.Windows.Forms.VisualStyles.PushButtonState.Normal);
             }
             if (bDrawImage)
             {
@@ -517,11 +538,12 @@ namespace st
                 Point ptClient = PointToClient(Cursor.Position);
                 bool bIsInClipRegion = ClientRectangle.Contains(ptClient);
                 Rectangle rFull = new Rectangle(0, 0, rLastDrawnImage.Width, rLastDrawnImage.Height);
-                Bitmap bmpAni = new Bitmap((int)rFull.Width, (int)rFull.Height);
-                Graphics gfxAni = Graphics.FromImage(bmpAni);
+                using (Bitmap bmpAni = new Bitmap((int)rFull.Width, (int)rFull.Height))
+                using (Graphics gfxAni = Graphics.FromImage(bmpAni))
+                using (SolidBrush sb = new SolidBrush(SystemColors.Control))
+                {
                 gfxAni.SmoothingMode = SmoothingMode.AntiAlias;
                 gfxAni.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                SolidBrush sb = new SolidBrush(SystemColors.Control);
                 gfxAni.FillRectangle((Brush)sb, rFull);
                 // Without a continuous glow, the button face is always drawn behind the frame.
                 // During a glow it is drawn only while the pointer is inside, as in OnPaint.
@@ -531,7 +553,11 @@ namespace st
                 }
                 Rectangle rImg = new Rectangle(rFull.Left + (rFull.Width - Image.Width) / 2, rFull.Top + (rFull.Height - Image.Height) / 2, Image.Width, Image.Height);
                 gfxAni.DrawImage(Image, rImg);
-                CreateGraphics().DrawImage(bmpAni, rLastDrawnImage);
+                using (Graphics gfxWnd = CreateGraphics())
+                {
+                    gfxWnd.DrawImage(bmpAni, rLastDrawnImage);
+                }
+                }
             }
             catch (Exception ex)
             {
