@@ -66,12 +66,14 @@ namespace st
 
         private void treeView1_AfterCheck(object sender, TreeViewEventArgs e)
         {
+            if (e.Action != TreeViewAction.Unknown) { CollectCheckedUsernames(); }
         }
 
         private void treeView1_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             if (e == null || e.Node == null || e.Node.Name == null) { return; }
             if (e.Node.TreeView.HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus) { return; }
+            if (e.Node.TreeView.HitTest(e.Location).Location == TreeViewHitTestLocations.StateImage) { return; }
 
             switch (e.Button)
             {

@@ -96,15 +96,17 @@ namespace st
 
         private void treeView1_AfterCheck(object sender, TreeViewEventArgs e)
         {
+			if (e.Action != TreeViewAction.Unknown) CollectCheckedUsernames();
         }
 
         private void treeView1_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
 			if (e == null || e.Node == null || e.Node.Name == null) return;
 
-			// A click on the expand glyph only expands or collapses the node; it doesn't commit a
-			// selection.
-			if (e.Node.TreeView.HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus)
+			// A click on the expand glyph only expands or collapses the node, and one on the check
+			// box only checks it; neither commits a selection.
+			if (e.Node.TreeView.HitTest(e.Location).Location == TreeViewHitTestLocations.PlusMinus
+				|| e.Node.TreeView.HitTest(e.Location).Location == TreeViewHitTestLocations.StateImage)
 			{
 				return;
 			}
