@@ -118,6 +118,7 @@ namespace st
             dQbFcVersion = 0.0;
 
             bool bSessionBegun = false;
+            bool bConnectionOpen = false;
             QBSessionManager SessionManager = null;
 
 
@@ -143,6 +144,7 @@ namespace st
                 // ctLocalQBDLaunchUI lets QuickBooks start with its UI if it is not already
                 // running, so the check does not fail just because the program is closed.
                 SessionManager.OpenConnection2("", "FenmeNex", ENConnectionType.ctLocalQBDLaunchUI);
+                bConnectionOpen = true;
                 // omDontCare accepts whatever file mode the company file is already open in,
                 // rather than demanding single- or multi-user mode.
                 SessionManager.BeginSession("", ENOpenMode.omDontCare);
@@ -174,6 +176,7 @@ namespace st
                 // EndSession.
                 SessionManager.EndSession();
                 bSessionBegun = false;
+                bConnectionOpen = false;
                 SessionManager.CloseConnection();
             }
             catch (Exception e)
@@ -182,6 +185,9 @@ namespace st
                 if(bSessionBegun == true)
                 {
                     SessionManager.EndSession();
+                }
+                if(bConnectionOpen == true)
+                {
                     SessionManager.CloseConnection();
                 }
 
@@ -814,8 +820,7 @@ namespace st
             try
             {
                 ICustomerQuery CustomerQuery = MsgSetRequest.AppendCustomerQueryRq();
-                CustomerQuery.ORCustomerListQuery.CustomerListFilter.ORNameFilter.NameFilter.MatchCriterion.SetValue(ENMatchCriterion.mcContains);
-                CustomerQuery.ORCustomerListQuery.CustomerListFilter.ORNameFilter.NameFilter.Name.SetValue(sCustomer);
+                CustomerQuery.ORCustomerListQuery.FullNameList.Add(sCustomer);
 
                 IMsgSetResponse MsgSetResponse = SessionManager.DoRequests(MsgSetRequest);
                 // An error from the query is overwritten below when a match is found or an add is
@@ -908,6 +913,7 @@ namespace st
                 if (!bHasServiceItem)
                 {
                     sError = "";
+                    MsgSetRequest.ClearRequests();
                     string sAccount = "Service Income";
                     // The income account must exist before the item can reference it. If the
                     // account step fails, the item add is skipped, but bHasQbError keeps the

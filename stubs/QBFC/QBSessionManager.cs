@@ -79,6 +79,9 @@ namespace Interop.QBFC16
 			IListFilter f = rq.Filter;
 			var found = company.Root.Elements(rq.List).Where(e =>
 			{
+				// a FullNameList query asks for these names exactly, and no filter applies
+				if (rq.FullNameList != null && rq.FullNameList.Count > 0)
+					return rq.FullNameList.Items.Any(n => string.Equals(FullName(e), n, StringComparison.OrdinalIgnoreCase));
 				bool active = Attr(e, "IsActive") != "false";
 				if (f.ActiveStatus.GetValue() == ENActiveStatus.asActiveOnly && !active) return false;
 				if (f.ActiveStatus.GetValue() == ENActiveStatus.asInactiveOnly && active) return false;

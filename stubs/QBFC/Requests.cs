@@ -10,6 +10,7 @@ namespace Interop.QBFC16
 		internal bool IsAdd;
 		internal ENResponseType ResponseType;
 		internal virtual IListFilter Filter { get { return null; } }
+		internal virtual IBSTRList FullNameList { get { return null; } }
 	}
 
 	public class IHostQuery : IQBRequest { }
@@ -18,6 +19,7 @@ namespace Interop.QBFC16
 	{
 		public IORCustomerListQuery ORCustomerListQuery = new IORCustomerListQuery();
 		internal override IListFilter Filter { get { return ORCustomerListQuery.CustomerListFilter; } }
+		internal override IBSTRList FullNameList { get { return ORCustomerListQuery.FullNameList; } }
 	}
 	public class IItemServiceQuery : IQBRequest
 	{

@@ -56,7 +56,7 @@ namespace Interop.QBFC16
 		public IQBDateTimeType FromModifiedDate = new IQBDateTimeType();
 	}
 	public class IORListQuery { public IListFilter ListFilter = new IListFilter(); }
-	public class IORCustomerListQuery { public IListFilter CustomerListFilter = new IListFilter(); }
+	public class IORCustomerListQuery { public IBSTRList FullNameList = new IBSTRList(); public IListFilter CustomerListFilter = new IListFilter(); }
 	public class IORAccountListQuery { public IListFilter AccountListFilter = new IListFilter(); }
 	public class IORListQueryWithOwnerIDAndClass { public IListFilter ListWithClassFilter = new IListFilter(); }
 
@@ -71,7 +71,7 @@ namespace Interop.QBFC16
 
 	internal interface IQBItems { void Add(object item); }
 
-	public class IBSTRList : QBList<string> { }
+	public class IBSTRList : QBList<string> { public void Add(string value) { Items.Add(value); } }
 
 	/// <summary>A list entry read back from the company file.</summary>
 	public class IQBListRet
