@@ -20,12 +20,12 @@ namespace st
             SizeF textSize = e.Graphics.MeasureString(Text, Font);
             Font autofitFont = Font;
 
-            if (textSize.Width > e.ClipRectangle.Height && textSize.Width >= 0)
+            if (textSize.Width > ClientRectangle.Height && textSize.Width >= 0)
             {
-                // Example: text 200px long in a 100px-high clip gives a scale of 0.5, so a 10pt
+                // Example: text 200px long in a 100px-high control gives a scale of 0.5, so a 10pt
                 // font becomes 5pt. The 0.1pt floor keeps the Font constructor from getting a size
                 // of zero.
-                var scaleF = (double)e.ClipRectangle.Height / (double)textSize.Width;
+                var scaleF = (double)ClientRectangle.Height / (double)textSize.Width;
                 var newSize = Font.SizeInPoints * scaleF;
                 newSize = Math.Max(newSize, 0.1);
                 autofitFont = new Font(Font.FontFamily, (float)newSize);
