@@ -27,6 +27,11 @@ namespace st
                 int nweightRect     // width of rounded corner ellipse
              );
 
+        // DLL function to release a native GDI object such as a region handle.
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         // SendMessage function for setting the Edit Control messages
         [DllImport("User32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Auto)]
         private static extern int SendMessageRefRect(IntPtr hWnd, uint msg, int wParam, ref RECT rect);
@@ -81,7 +86,14 @@ namespace st
                 this.Region = new Region(Globals.RoundedRect(new Rectangle(0, 0, Width, Height), (Height - 2) / 2));
                 return;
             }
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, Width, Height, Height - 2, Height - 2));
+            IntPtr hRgn = CreateRoundRectRgn(0, 0, Width, Height, Height - 2, Height - 2);
+            Region oldRegion = this.Region;
+            this.Region = Region.FromHrgn(hRgn);
+            DeleteObject(hRgn);
+            if (oldRegion != null)
+            {
+                oldRegion.Dispose();
+            }
             SetPadding(this, new Padding(6, 0, 6, 0));
         }
 
