@@ -34,7 +34,7 @@ namespace st
 		public static Skin CurrentSkin { get; private set; }
 		public static Color? RibbonAccentBorderColor { get; private set; }
 
-		// For each themed control, what BackColor + ForeColor were
+		// For each themed control, what BackColor, ForeColor + Font were
 		// before the skin got here - written once per control, read
 		// every time we apply, so a skin that leaves a colour unset
 		// puts the original back. ConditionalWeakTable keeps the
@@ -44,6 +44,7 @@ namespace st
 		{
 			public Color BackColor;
 			public Color ForeColor;
+			public Font Font;
 		}
 		private static readonly ConditionalWeakTable<Control, ControlOriginalColors> ControlOriginalColorsTable = new ConditionalWeakTable<Control, ControlOriginalColors>();
 
@@ -310,7 +311,8 @@ namespace st
 			ControlOriginalColors oOriginal = ControlOriginalColorsTable.GetValue(ctl, c => new ControlOriginalColors
 			{
 				BackColor = c.BackColor,
-				ForeColor = c.ForeColor
+				ForeColor = c.ForeColor,
+				Font = c.Font
 			});
 
 			ctl.BackColor = BackColor ?? oOriginal.BackColor;
@@ -320,7 +322,7 @@ namespace st
 			// make them rescale their own layout.
 			bool bUsesOwnFontScaling = ctl is ContainerControl && ((ContainerControl)ctl).AutoScaleMode == AutoScaleMode.Font;
 			if (BaseFont != null && !bUsesOwnFontScaling)
-				ctl.Font = BaseFont;
+				ctl.Font = ReferenceEquals(BaseFont, OriginalBaseFont) ? oOriginal.Font : BaseFont;
 		}
 
 		private static void ApplyToGrid(DataGridView Grid, Skin skin)
