@@ -178,9 +178,13 @@ namespace StScheduler
 		// with formatRequests.
 		public void WriteDataTableToSheet(SheetsService Service, string sSpreadsheetId, string sSheetName, DataTable DataTable, bool bClearFirst, int nSheetId = 0)
 		{
+			// sheet/tab names with spaces or punctuation must be quoted in the range
+			string sRange = Regex.IsMatch(sSheetName, @"[^A-Za-z0-9_]")
+				? "'" + sSheetName.Replace("'", "''") + "'"
+				: sSheetName;
 			if (bClearFirst)
 			{
-				Service.Spreadsheets.Values.Clear(new ClearValuesRequest(), sSpreadsheetId, sSheetName).Execute();
+				Service.Spreadsheets.Values.Clear(new ClearValuesRequest(), sSpreadsheetId, sRange).Execute();
 			}
 
 			// pick visible columns in source order
@@ -236,7 +240,7 @@ namespace StScheduler
 			ValueRange vr = new ValueRange { Values = values };
 			// Writing starts at A1 of the named tab, so the header lands in row 0 and data row i
 			// lands in grid row i + 1, which is the offset ApplyRowFormatting relies on.
-			var updateReq = Service.Spreadsheets.Values.Update(vr, sSpreadsheetId, sSheetName + "!A1");
+			var updateReq = Service.Spreadsheets.Values.Update(vr, sSpreadsheetId, sRange + "!A1");
 			updateReq.ValueInputOption = SpreadsheetsResource.ValuesResource.UpdateRequest.ValueInputOptionEnum.USERENTERED;
 			updateReq.Execute();
 
