@@ -47,6 +47,20 @@ namespace st
         public static extern int SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
         [DllImport("User32.dll")]    //window messages
         public static extern int PostMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
+        [DllImport("User32.dll")]    //window messages
+        private static extern IntPtr SendMessageTimeout(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam, uint fuFlags, uint uTimeout, out IntPtr lpdwResult);
+
+		private const uint SMTO_ABORTIFHUNG = 0x0002;
+		private const uint SEND_TIMEOUT_MS = 1000;
+
+		// sends a message but gives up if the target does not answer in time (returns 0 then)
+		private static int SendMessageTimed(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam)
+		{
+			IntPtr result;
+			if (SendMessageTimeout(hWnd, wMsg, wParam, lParam, SMTO_ABORTIFHUNG, SEND_TIMEOUT_MS, out result) == IntPtr.Zero)
+				return 0;
+			return unchecked((int)result.ToInt64());
+		}
 
 		// callers passing plain numbers as wParam and lParam (FormLinkConflict, GanttColumnHandler)
 		public static void Broadcast(int wParamInterestBits, int Msg, int wParam, int lParam)
@@ -67,10 +81,10 @@ namespace st
 			foreach (Process p in ApplicationProcesses)
 			{
 				// is it a utility process (i.e. cares about being informed of messages)
-				if (SendMessage(p.MainWindowHandle, WM_ST_APP_IS_UTILITY, new IntPtr(0), new IntPtr(0)) == IS_ST_APP_UTILITY_RESULT)
+				if (SendMessageTimed(p.MainWindowHandle, WM_ST_APP_IS_UTILITY, new IntPtr(0), new IntPtr(0)) == IS_ST_APP_UTILITY_RESULT)
 				{
 					// if user interests overlap 
-					if (wParamInterestBits <= 0 || SendMessage(p.MainWindowHandle, WM_ST_APP_INTERESTED, new IntPtr(wParamInterestBits), new IntPtr(0)) == IS_ST_APP_RESULT_YES)
+					if (wParamInterestBits <= 0 || SendMessageTimed(p.MainWindowHandle, WM_ST_APP_INTERESTED, new IntPtr(wParamInterestBits), new IntPtr(0)) == IS_ST_APP_RESULT_YES)
 					{
 						// PostMessage returns without waiting for the target to handle the
 						// message.
