@@ -126,23 +126,28 @@ namespace StScheduler
 					RunNext = LastRun.AddDays(7);
 					if (RunExactlyAt.Year > 1970)
 					{
-						// The day of the month comes from RunExactlyAt, not from a weekday. A day
-						// that does not exist in that month makes the DateTime constructor throw.
-						RunNext = new DateTime(RunNext.Year, RunNext.Month, RunExactlyAt.Day, RunExactlyAt.Hour, 0, 0);
+						// The day of the month comes from RunExactlyAt, not from a weekday, clamped to
+						// the month's length.
+						RunNext = new DateTime(RunNext.Year, RunNext.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(RunNext.Year, RunNext.Month)), RunExactlyAt.Hour, 0, 0);
+						if (RunNext <= LastRun)
+						{
+							DateTime NextMonth = RunNext.AddMonths(1);
+							RunNext = new DateTime(NextMonth.Year, NextMonth.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(NextMonth.Year, NextMonth.Month)), RunExactlyAt.Hour, 0, 0);
+						}
 					}
 					break;
 				case JobScheduler.SCHEDULE_PERIOD.MONTH:
 					RunNext = LastRun.AddMonths(1);
 					if (RunExactlyAt.Year > 1970)
 					{
-						RunNext = new DateTime(RunNext.Year, RunNext.Month, RunExactlyAt.Day, RunExactlyAt.Hour, 0, 0);
+						RunNext = new DateTime(RunNext.Year, RunNext.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(RunNext.Year, RunNext.Month)), RunExactlyAt.Hour, 0, 0);
 					}
 					break;
 				case JobScheduler.SCHEDULE_PERIOD.YEAR:
 					RunNext = LastRun.AddYears(1);
 					if (RunExactlyAt.Year > 1970)
 					{
-						RunNext = new DateTime(RunNext.Year, RunExactlyAt.Month, RunExactlyAt.Day, RunExactlyAt.Hour, 0, 0);
+						RunNext = new DateTime(RunNext.Year, RunExactlyAt.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(RunNext.Year, RunExactlyAt.Month)), RunExactlyAt.Hour, 0, 0);
 					}
 					break;
 			}
