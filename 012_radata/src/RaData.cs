@@ -1436,13 +1436,16 @@ string sData = "Start,End,Hours,Nominal,NominalPerUser\r\n";
         {
             ArrayList TimePeriodsAvail = new ArrayList();
 
-            // Assumes Before is first and After is last; with bIncludeBeforeValue or
-            // bIncludeAfterValue off this removes real periods.
-            if (this.TimePeriods.Count >= 2)
+            // Removes the Before bucket (first) and the After bucket (last) when they are present.
+            if (this.TimePeriods.Count > 0 && ((TimePeriod)this.TimePeriods[this.TimePeriods.Count - 1]).bAfter)
             {
                 this.TimePeriods.RemoveAt(this.TimePeriods.Count - 1);  //TimePeriods.Count-1 = "After"
+                this.iBars--;
+            }
+            if (this.TimePeriods.Count > 0 && ((TimePeriod)this.TimePeriods[0]).bBefore)
+            {
                 this.TimePeriods.RemoveAt(0);                           //0 = "Before"
-                this.iBars -= 2;
+                this.iBars--;
             }
 
             int iCnt = this.TimePeriods.Count;
