@@ -92,6 +92,23 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 3, 2), StartOf(sTaskId).Date);
         }
 
+        [Fact]
+        public void TasksMadeInANewProjectAndSubprojectAreUndone()
+        {
+            AiToolContext Ctx = new AiToolContext(Db.Gv);
+            Ctx.NoteChangeRequest("Create a Garden project with a Beds subproject and a Dig task");
+            string sResult = AiToolSet.Run("propose_changes", "{\"operations\":[{\"op\":\"create\",\"args\":{\"new_project_name\":\"Garden\","
+                + "\"new_subproject_name\":\"Beds\",\"tasks\":[{\"name\":\"Dig\",\"hours\":4}]}}]}", Ctx);
+            Assert.True(Ctx.PendingProposalLogs.Count > 0, sResult);
+            AiProposal P = Ctx.PendingProposalLogs[Ctx.PendingProposalLogs.Count - 1];
+
+            string sError;
+            Assert.True(AiProposalApply.Apply(Ctx, P, "ann", out sError), sError);
+            Assert.NotEqual("", new ProjectSet(Db.Gv).QueryByNameOrCode("Garden"));
+            Assert.True(AiProposalApply.Undo(Ctx, P, "ann", out sError), sError);
+            Assert.Equal("", new ProjectSet(Db.Gv).QueryByNameOrCode("Garden") ?? "");
+        }
+
         // The web page's chat: the project sent, a move asked for, the JSON reply applied.
         [Fact]
         public void AWebChatMoveIsAnsweredInItsJsonSchemaAndApplied()

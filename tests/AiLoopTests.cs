@@ -79,6 +79,20 @@ public class AiLoopTests : IClassFixture<AiLoopTests.Server>
 	}
 
 	[Fact]
+	public void TrimmingKeepsEveryResultOfTheLastRound()
+	{
+		string sLong = new string('x', 4000);
+		var Msgs = Question("How many projects are there?");
+		Msgs.Add(new AssistantChatMessage(new[] {
+			ChatToolCall.CreateFunctionToolCall("a", "query", BinaryData.FromString("{}")),
+			ChatToolCall.CreateFunctionToolCall("b", "query", BinaryData.FromString("{}")) }));
+		Msgs.Add(new ToolChatMessage("a", sLong));
+		Msgs.Add(new ToolChatMessage("b", sLong));
+		Assert.Equal(0, AiToolLoop.TrimToBudget(Msgs, 100));
+		Assert.Equal(sLong, ((ToolChatMessage)Msgs[3]).Content[0].Text);
+	}
+
+	[Fact]
 	public async Task ASecondSchemaRejectionEndsTheTurnWithTheFixedText()
 	{
 		ChatClient C = Client("fail-schema");

@@ -94,6 +94,22 @@ namespace Tests
         }
 
         [Fact]
+        public void CompositeScanStartsTheTimerOnItsTask()
+        {
+            string sProjectId = CreateProject();
+            ProjectTaskSet Build = new ProjectTaskSet(gv);
+            Assert.Equal(1, Build.QueryByNameOrId("Build", sProjectId, ""));
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "USERNAME:ann PROJECT:Shed TASK:Build");
+            Assert.True(Bc.bTimerStarted, Bc.StatusLabel_Text);
+
+            TaskSet Running = new TaskSet(gv);
+            Assert.Equal(1, Running.QueryById(Bc.sTimelogId));
+            Assert.Equal(sProjectId, Running.GetValue("ProjectID"), ignoreCase: true);
+            Assert.Equal(Build.GetValue("GUID"), Running.GetValue("ProjectTaskID"), ignoreCase: true);
+        }
+
+        [Fact]
         public void TaskChooserListsTheScannedProjectsTasksAsAClickableTree()
         {
             CreateProject();
@@ -130,6 +146,25 @@ namespace Tests
         }
 
         [Fact]
+        public void InventoryScanWithAddPrefixPutsItsAmountIntoStock()
+        {
+            InventorySet Item = new InventorySet(gv);
+            Item.CreateRecord();
+            Item.SetValue("Name", "Widget");
+            Item.SetValue("QtyInStock", "10");
+            Item.Update();
+            string sItemId = Item.GetGUID();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "ADD-3-Widget");
+
+            InventorySet Read = new InventorySet(gv);
+            Read.QueryById(sItemId);
+            Assert.Equal(13, cysafen.Globals.StringToDouble(Read.GetValue("QtyInStock")));
+        }
+
+        [Fact]
         public void ToolScanChecksOutThenChecksIn()
         {
             ToolControlSet Tool = new ToolControlSet(gv);
@@ -156,6 +191,36 @@ namespace Tests
         }
 
         [Fact]
+        public void InventorySubtractPromptsTakeTheQuantityOutWhenTheKindComesBackAsLong()
+        {
+            InventorySet Item = new InventorySet(gv);
+            Item.CreateRecord();
+            Item.SetValue("Name", "Widget");
+            Item.SetValue("QtyInStock", "10");
+            Item.Update();
+            string sItemId = Item.GetGUID();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Bc.ProcessScanBegin("INV-SUB");
+            Assert.Equal(2, Bc.Prompts.Count);
+            string[] Answers = { "Widget", "3" };
+            for (int i = 0; i < 2; i++)
+            {
+                Prompt Answer = (Prompt)Bc.Prompts[i];
+                // the web app's barcode page hands the prompts back through JSON, where the kind is a long
+                Answer.UserObject2 = Convert.ToInt64(Answer.UserObject2);
+                Answer.sValue = Answers[i];
+                Answer.bValueEntered = true;
+            }
+            Bc.ProcessScanEnd("INV-SUB");
+
+            InventorySet Read = new InventorySet(gv);
+            Read.QueryById(sItemId);
+            Assert.Equal(7, cysafen.Globals.StringToDouble(Read.GetValue("QtyInStock")));
+        }
+
+        [Fact]
         public void UnknownCodeIsReportedAsUnrecognized()
         {
             BcData Bc = new BcData(gv);
@@ -164,6 +229,20 @@ namespace Tests
             Assert.True(Bc.bUnrecognizedScan);
             Assert.Equal("XQ-4711", Bc.sUnrecognizedScan);
             Assert.False(Bc.bTimerStarted);
+        }
+
+        [Fact]
+        public void RenamedMacroKeepsItsNewName()
+        {
+            BarcodeMacroSet Macro = new BarcodeMacroSet(gv);
+            string sMacroId = Macro.CreateRecord();
+            Macro.SetValue("Scan", "Start day");
+            Macro.SetValue("Macro", "ann\r\nShed");
+            Macro.Update();
+            Macro.RenameAndUpdate("Morning");
+            BarcodeMacroSet Read = new BarcodeMacroSet(gv);
+            Assert.Equal(1, Read.QueryById(sMacroId));
+            Assert.Equal("Morning", Read.GetName());
         }
 
         [Fact]
@@ -195,6 +274,36 @@ namespace Tests
             TaskSet Timelog = new TaskSet(gv);
             Timelog.QueryById(Bc.sTimelogId);
             Assert.Equal("SN-42", Timelog.GetValue("UserText1"));
+        }
+
+        [Fact]
+        public void RequiredScanOfTwoFieldsRecordsEachFieldsOwnValue()
+        {
+            string sProjectId = CreateProject();
+            BarcodeReqSet Req = new BarcodeReqSet(gv);
+            Req.CreateRecord();
+            Req.SetValue("Name", "Serial and lot");
+            Req.SetValue("Prompt", "Scan the serial and lot");
+            Req.SetValue("FieldName", "Text 1~Text 2");
+            Req.SetValue("ProjectID", sProjectId);
+            Req.SetValue("ScanWhen", ((int)BarcodeReqScanWhenType.Before).ToString());
+            Req.Update();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "Shed");
+            Bc.ProcessScanBegin("Design");
+            Prompt Serial = (Prompt)Assert.Single(Bc.Prompts);
+            Serial.sValue = "SN-42~LOT-7";
+            Serial.bValueEntered = true;
+            Bc.ProcessScanEnd("Design");
+
+            TaskSet Timelog = new TaskSet(gv);
+            Timelog.QueryById(Bc.sTimelogId);
+            Assert.Equal("SN-42", Timelog.GetValue("UserText1"));
+            Assert.Equal("LOT-7", Timelog.GetValue("UserText2"));
+            Assert.Equal("UserText1,UserText2", Timelog.GetValue("RequiredScanFields"));
+            Assert.Equal("SN-42,LOT-7", Timelog.GetValue("RequiredScanValues"));
         }
     }
 }

@@ -117,6 +117,35 @@ namespace Tests
         }
 
         [Fact]
+        public void NextWeekArrowFiltersTheSevenDaysThatFollow()
+        {
+            var Options = new RecordsetGridDisplayOptions(Gv);
+            Options.bGroupRecords = false;
+            TaskSet Logs = new TaskSet(Gv);
+            Options.Columns = Logs.InitializeGridColumns(Options);
+            Options.BuildDisplayColumnsFromLayoutString("Tasks.[Desc]", Logs);
+            Func<List<string>> Names = () => Logs.BuildGridDataTable(Options, out string sSql).Rows.Cast<DataRow>()
+                .Select(r => r[BaseDataSet.COL_NAME].ToString()).ToList();
+            Func<int, string> Day = n => Week1.Date.AddDays(n).ToShortDateString();
+            Options.SetFilterValue("Date range", Day(0) + " ~ " + Day(6));
+            Options.SetFilterNextWeek();
+            Assert.Equal(Day(7) + " ~ " + Day(13), Options.GetFilterValue("Date range"));
+            // charlie's log is on day 14, the first day of the week after
+            Assert.DoesNotContain("charlie", Names());
+            Options.SetFilterNextWeek();
+            Assert.Contains("charlie", Names());
+        }
+
+        [Fact]
+        public void GridSettingsWithAnEmptyListStillLoadTheOthers()
+        {
+            var Options = new RecordsetGridDisplayOptions(Gv);
+            Options.bFitCols100Perc = false;
+            Options.BuildPropertiesFromJsonString("{\"Group-records\": [], \"Fit-columns-100\": \"1\"}");
+            Assert.True(Options.bFitCols100Perc);
+        }
+
+        [Fact]
         public void ChartSeriesSumsTimeLogsByWeek()
         {
             var ChartOptions = new RecordsetChartDisplayOptions(Gv);
@@ -155,6 +184,20 @@ namespace Tests
             DataTable Clients = Query("SELECT [Company name], Description FROM Clients ORDER BY [Company name]");
             Assert.Equal(new[] { "Acme", "Beta", "Gamma" }, Clients.Rows.Cast<DataRow>().Select(r => r[0].ToString()));
             Assert.Equal("from a workbook", Clients.Rows[2][1].ToString());
+        }
+
+        [Fact]
+        public void ImportsProjectsFromTsvWithARelatedColumn()
+        {
+            var Importer = new ImportRecordset(Gv);
+            int nUpdated, nRelated;
+            string sError;
+            // Clients.Description goes to the project's client; the others are the project's own.
+            byte[] Tsv = Encoding.UTF8.GetBytes("Name\tDescription\tClients.Description\r\nKiln\tfire bricks\tbrick maker\r\n");
+            Assert.True(Importer.ImportWithRelated(typeof(ProjectSet).ToString(), "projects.tsv", Tsv, out nUpdated, out nRelated, out sError), sError);
+
+            DataTable Projects = Query("SELECT Description FROM Projects WHERE Name = 'Kiln'");
+            Assert.Equal("fire bricks", Projects.Rows.Cast<DataRow>().Single()[0].ToString());
         }
 
         [Fact]
@@ -203,6 +246,20 @@ namespace Tests
             byte[] PdfBytes = File.ReadAllBytes(Path.Combine(Dir, "grid.pdf"));
             Assert.True(SimplePdfParser.LooksLikePdf(PdfBytes));
             Assert.NotNull(SimplePdfParser.GetPreviewImage(PdfBytes, 200, 200, out sError));
+        }
+
+        [Fact]
+        public void CsvExportKeepsTextBeyondAscii()
+        {
+            string sDesc = "Zo\u00EB's caf\u00E9 in \u0141\u00F3d\u017A";
+            AddTimeLog("T4", sDesc, Week1.AddDays(1), 1800);
+            var Options = new RecordsetGridDisplayOptions(Gv);
+            Options.bGroupRecords = false;
+            DataTable Grid = BuildGrid(Options);
+            byte[] Data;
+            string sResults, sError;
+            Assert.True(new DataTableExporter(Gv).ExportToValueSeparatedText(Grid, ",", out Data, out sResults, out sError), sError);
+            Assert.Contains(sDesc, Encoding.UTF8.GetString(Data));
         }
 
         private string AddScheduledExport(string sGuid, DateTime ExportTime, string sPath)

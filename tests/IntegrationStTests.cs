@@ -94,6 +94,19 @@ namespace Tests
         }
 
         [Fact]
+        public void QuickBooksCustomerIsAddedWhenAnotherNameOnlyContainsIt()
+        {
+            var QB = new QuickBooksFC();
+            Assert.True(QB.TryStartSession());
+            string sError;
+            int HResult;
+            Assert.True(QB.CheckAddQuickBooksCustomer("Gamma Ray", out sError, out HResult), sError);
+            Assert.True(QB.CheckAddQuickBooksCustomer("Gamma", out sError, out HResult), sError);
+            QB.TryEndQbSession();
+            Assert.Single(XDocument.Load(Path.Combine(Db.Dir, "company.xml")).Root.Elements("Customer").Where(e => (string)e.Attribute("Name") == "Gamma"));
+        }
+
+        [Fact]
         public void QuickBooksWithoutACompanyFileIsReportedUnavailable()
         {
             File.Delete(Path.Combine(Db.Dir, "company.xml"));

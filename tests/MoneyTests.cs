@@ -69,6 +69,25 @@ namespace Tests
         }
 
         [Fact]
+        public void APartUsedTwiceInOneBillOfMaterialsIsNoLoop()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                string sBike = AddItem(Gv, "Bike", 0, 0);
+                string sWheel = AddItem(Gv, "Wheel", 0, 0);
+                string sBolt = AddItem(Gv, "Bolt", 0, 0);
+                AddBomLine(Gv, sBike, sWheel, 2, 1);
+                AddBomLine(Gv, sWheel, sBolt, 4, 1);
+
+                // The bike also takes bolts of its own: Bike -> Bolt beside Bike -> Wheel -> Bolt.
+                string sError;
+                Assert.True(new InventorySet(Gv).AddInventoryItemToBom("Bolt", sBolt, sBike, out sError), sError);
+                Assert.Equal(1, new InventoryBomItemSet(Gv).QueryByInventoryItemId(sBike, sBolt));
+            }
+        }
+
+        [Fact]
         public void LowStockListsActiveItemsAtOrBelowTheirReorderLevelMostStarvedFirst()
         {
             using (TestDatabase Db = new TestDatabase())
@@ -187,6 +206,59 @@ namespace Tests
                 Invoice.SetEndDateUpdate(Day.AddDays(1));
                 Assert.Equal(192.5, Invoice.GetSubtotal(), 2);
                 Assert.Equal(3, Invoice.QueryTotalInvoiceHours(), 3);
+            }
+        }
+
+        [Fact]
+        public void ExpenseGridFiltersByCategory()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                CategorySet Category = new CategorySet(Gv);
+                string sCategoryId = Category.CreateRecord();
+                Category.SetName("Travel");
+                Category.Update();
+                foreach (string sDesc in new[] { "Flight", "Lunch" })
+                {
+                    ExpenseSet Expense = new ExpenseSet(Gv);
+                    Expense.CreateRecord();
+                    Expense.SetValue("UserUID", Gv.UserLogin.sUserId);
+                    Expense.SetValue("Description", sDesc);
+                    Expense.SetValue("StartDate", DateTime.Today.ToShortDateString());
+                    if (sDesc == "Flight")
+                        Expense.SetValue("CategoryID", sCategoryId);
+                    Expense.Update();
+                }
+
+                var Options = new RecordsetGridDisplayOptions(Gv);
+                Options.bGroupRecords = false;
+                Options.SetFilterValue("Categories", sCategoryId);
+                ExpenseSet Expenses = new ExpenseSet(Gv);
+                Options.Columns = Expenses.InitializeGridColumns(Options);
+                var Names = new List<string>();
+                foreach (System.Data.DataRow Row in Expenses.BuildGridDataTable(Options, out string sSql).Rows)
+                    Names.Add(Row[BaseDataSet.COL_NAME].ToString());
+                Assert.Equal(new[] { "Flight" }, Names);
+            }
+        }
+
+        [Fact]
+        public void DuplicatedTemplateIsTheCopy()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                GlobalVars Gv = LoggedIn(Db);
+                ExpenseTemplateSet Template = new ExpenseTemplateSet(Gv);
+                string sTemplateId = Template.CreateRecord();
+                Template.SetName("Parking");
+                Template.SetValue("Payee", "City garage");
+                Template.Update();
+
+                BaseDataSet Copy = Template.Duplicate();
+                Assert.IsType<ExpenseTemplateSet>(Copy);
+                Assert.NotEqual(sTemplateId, Copy.GetGUID());
+                Assert.Equal("City garage", Copy.GetValue("Payee"));
             }
         }
 

@@ -126,6 +126,43 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TimeLogUnderAnOlderLongerLockIsRefusedToAUserWithoutAdminRights()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                // ann, made an ordinary user, logs in again
+                UserSet Ann = new UserSet(Db.Gv);
+                Ann.QueryById(sUserId);
+                Ann.SetValue("Admin", "0");
+                Ann.Update();
+                FirstLogin(Db);
+                TaskSet Timelog = new TaskSet(Db.Gv);
+                string sTimelogId = Timelog.CreateRecord();
+                Timelog.SetValue("UserID", sUserId);
+                Timelog.SetValue("StartTime", DateTime.Today.AddDays(-20).AddHours(8).ToString());
+                Timelog.SetValue("EndTime", DateTime.Today.AddDays(-20).AddHours(10).ToString());
+                Timelog.SetValue("Duration", "7200");
+                Timelog.Update();
+
+                // a four-week lock from 30 days back covers the day; a later two-day lock ended before it
+                foreach (int nStart in new[] { -30, -24 })
+                {
+                    TimesheetLockDatesSet Lock = new TimesheetLockDatesSet(Db.Gv);
+                    Lock.CreateRecord();
+                    Lock.SetLockStartDate(DateTime.Today.AddDays(nStart));
+                    Lock.SetLockEndDate(DateTime.Today.AddDays(nStart == -30 ? -2 : -22));
+                    Lock.Update();
+                }
+
+                TaskSet Edit = new TaskSet(Db.Gv);
+                Edit.QueryById(sTimelogId);
+                Assert.False(Edit.CanSaveRecord(null, out string sError));
+                Assert.Contains("The date range is locked", sError);
+            }
+        }
+
         // A finished time log of the user: nHours from 8:00 on the day.
         private static void AddTimelog(TestDatabase Db, string sUserId, DateTime Day, double dHours)
         {
@@ -210,6 +247,47 @@ namespace Tests
                 Policy = new TimeOffPolicySet(Db.Gv);
                 Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
                 Assert.Equal(6, Policy.GetAvailableHours(), 3);
+            }
+        }
+
+        [Fact]
+        public void MonthlyResetOnThe31stLeavesTheBalanceBeforeItsDayInAThirtyDayMonth()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
+                string sReasonId = Reason.CreateRecord();
+                Reason.SetValue("Name", "Vacation");
+                Reason.Update();
+
+                // 2 hours each week, reset monthly on the 31st to 4 carried over; last accrued on
+                // 27 March 2025 with 10 hours available, run as of 10 April 2025
+                TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.CreateRecord();
+                Policy.SetValue("UserID", sUserId);
+                Policy.SetValue("ReasonID", sReasonId);
+                Policy.SetEarnPeriod("2");
+                Policy.SetEarnHours(2);
+                Policy.SetResetAt("2");
+                Policy.SetValue("AccrueDay", "31");
+                Policy.SetCarryOverHours(4);
+                Policy.SetAvailableHoursNoUpdate(10);
+                Policy.SetLastUpdate(new DateTime(2025, 3, 27, 8, 0, 0));
+                Policy.Update();
+
+                Policy = new TimeOffPolicySet(Db.Gv);
+                Policy.QueryEmployeeReasonPolicy(sUserId, sReasonId);
+                TimeOffPolicySet.DeferTimeOffEndDate = new DateTime(2025, 4, 10, 8, 0, 0);
+                try
+                {
+                    Assert.True(Policy.AccrueHours());
+                }
+                finally
+                {
+                    TimeOffPolicySet.DeferTimeOffEndDate = new DateTime();
+                }
+                Assert.Equal(14, Policy.GetAvailableHours(), 3);
             }
         }
 

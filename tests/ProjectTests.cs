@@ -155,6 +155,57 @@ namespace Tests
         }
 
         [Fact]
+        public void GanttPrintsFromAQueryWithASubquery()
+        {
+            ProjectTaskSet Design, Build;
+            CreateProject("Barn", out Design, out Build);
+
+            // Only the outer column list becomes *; the subquery keeps its one column.
+            string sHtml = GanttHtmlBuilder.BuildProjectTaskGanttHtml(gv,
+                "SELECT Name FROM ProjectTasks WHERE ProjectID IN (SELECT GUID FROM Projects WHERE Name = 'Barn')", "Barn");
+            Assert.Contains("Design", sHtml);
+            Assert.Contains("Test", sHtml);
+        }
+
+        [Fact]
+        public void UncompletedTasksQueryLeavesOutACompletedTask()
+        {
+            ProjectTaskSet Design, Build;
+            string sProjectId = CreateProject("Porch", out Design, out Build);
+            Design.QueryById(Design.GetGUID());
+            Design.SetValue("Completed", "1");
+            Design.Update();
+
+            Assert.Equal(2, new ProjectTaskSet(gv).QueryByValues("", sProjectId, "", new DateTime(), new DateTime(), true, false));
+            Assert.Equal(3, new ProjectTaskSet(gv).QueryByValues("", sProjectId, "", new DateTime(), new DateTime(), false, false));
+        }
+
+        [Fact]
+        public void TimesheetProjectsFilterByAnAssemblyLineFolder()
+        {
+            AssemblyLineSet Line = new AssemblyLineSet(gv);
+            Line.CreateRecord();
+            Line.SetValue("Name", "Line A");
+            Line.SetValue("Folder", "Plant");
+            Line.Update();
+            ProjectSet Project = new ProjectSet(gv);
+            Project.CreateRecord();
+            Project.SetValue("Name", "Frames");
+            Project.SetValue("AssemblyLineIDs", Line.GetGUID());
+            Project.Update();
+            ProjectSet Other = new ProjectSet(gv);
+            Other.CreateRecord();
+            Other.SetValue("Name", "Doors");
+            Other.Update();
+
+            TimesheetGridDisplayOptions Options = new TimesheetGridDisplayOptions(gv);
+            Options.SetFilterValue("Assembly lines", BaseDataSet.FOLDERLISTPREFIX + "Plant");
+            ProjectSet Found = new ProjectSet(gv);
+            Assert.Equal(1, Found.QueryTimesheetProjects(Options, null));
+            Assert.Equal("Frames", Found.GetName());
+        }
+
+        [Fact]
         public void ProjectExportsToMsProjectXmlAndImportsBack()
         {
             ProjectTaskSet Design, Build;

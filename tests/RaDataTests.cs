@@ -106,6 +106,20 @@ namespace Tests
             Assert.Equal(new[] { "cy" }, T.Rows.Cast<DataRow>().Select(r => r["UserName"].ToString()));
         }
 
+        // A what-if that adds a 16 h task for ann (the AI's schedule check) leaves bob's week as it is.
+        [Fact]
+        public void WhatIfNewTaskCountsOnlyForItsAssignee()
+        {
+            RaOptions WhatIf = new RaOptions { TaskDates = new Dictionary<string, RaTaskDates>
+            {
+                { Guid.NewGuid().ToString(), new RaTaskDates { IsNew = true, Name = "Paint", Hours = 16, AssigneeIds = new List<string> { UserIds["ann"] }, Start = Monday.AddHours(8), Finish = Monday.AddDays(4).AddHours(17) } }
+            } };
+            Func<string, double> Week1 = sName => new RaData(Db.Gv).GetUserPeriods(UserIds[sName], Monday, Monday.AddDays(7), RaData.TIMEPERIOD.WEEK, false, null, WhatIf).Rows
+                .Single(r => r.UserId == UserIds[sName]).AllocatedHours;
+            Assert.Equal(24.0, Week1("bob"), 2);
+            Assert.Equal(36.0, Week1("ann"), 2);
+        }
+
         // ra's save pass (QueryAndWriteResultsThread): bob's days of week 1 are stored, and a second
         // pass finds each day's row (ResAllocationSet.QueryByValues) and updates it.
         [Fact]

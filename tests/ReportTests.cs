@@ -156,6 +156,17 @@ namespace Tests
             Assert.Equal(0.10, Added.dYPosInches, 6);
         }
 
+        // A variable holding a table is exported as text: each row under its header, an empty value as an empty cell.
+        [Fact]
+        public void TableValueExportsAsTextUnderItsHeader()
+        {
+            DataTable Table = TimeLogs();
+            Table.Rows.Add("Cy", DBNull.Value);
+            DisplayObject Value = new DisplayObject { DrawObject = Table };
+
+            Assert.Equal("Name\tHours\r\nAlice\t2.00\r\nAlice\t3.00\r\nBob\t4.00\r\nCy\t\r\n", Value.GetDrawObjectAsText());
+        }
+
         [Fact]
         public void MissingReportFileFailsWithMessage()
         {

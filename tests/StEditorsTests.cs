@@ -446,6 +446,37 @@ namespace Tests
         }
 
         [Fact]
+        public void AttachmentsEditorRemovesAStoredAttachmentFromItsRow()
+        {
+            ProjectSet Project = new ProjectSet(Db.Gv);
+            Project.QueryById(NewTask("Paint").GetValue("ProjectID"));
+            string sStored = new AttachmentSet(Db.Gv).CreateNewAttachmentRecord("notes.txt", new byte[] { 1, 2 }, "Projects", Project.GetGUID());
+            string sFile = Path.Combine(Db.Dir, "plan.txt");
+            File.WriteAllText(sFile, "plan");
+            Edit(Project, "Attachments_Property", c =>
+            {
+                AttachmentsUserControl Attachments = (AttachmentsUserControl)c;
+                Attachments.AddAttachment(sStored);
+                Attachments.AddAttachment(sFile);
+                Attachments.Rebuild();
+                // the row shows the stored file's name; Remove... asks, and is answered Yes
+                using (Timer Yes = new Timer { Interval = 50 })
+                {
+                    Yes.Tick += (s, e) =>
+                    {
+                        Form Box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+                        if (Box != null) Box.DialogResult = DialogResult.Yes;
+                    };
+                    Yes.Start();
+                    ClickCell(c, "OnButtonActionClick", 0, "ACTION");
+                }
+            });
+            ProjectSet Saved = new ProjectSet(Db.Gv);
+            Saved.QueryById(Project.GetGUID());
+            Assert.Equal(sFile, Saved.GetValue("Attachments"));
+        }
+
+        [Fact]
         public void PromptForValueEditorSendsTheTestEmailToTheAddressEntered()
         {
             using (LocalMailServer Server = LocalMail.Start())
