@@ -65,6 +65,26 @@ namespace Tests
             return sProjectId;
         }
 
+        // A required scan on "Shed" asked before the timer starts, into the given field(s); ann
+        // then scans Shed and begins the scan of task Design, which asks the one prompt.
+        private BcData BeginScanWithRequiredScan(string sName, string sPrompt, string sFieldName)
+        {
+            BarcodeReqSet Req = new BarcodeReqSet(gv);
+            Req.CreateRecord();
+            Req.SetValue("Name", sName);
+            Req.SetValue("Prompt", sPrompt);
+            Req.SetValue("FieldName", sFieldName);
+            Req.SetValue("ProjectID", CreateProject());
+            Req.SetValue("ScanWhen", ((int)BarcodeReqScanWhenType.Before).ToString());
+            Req.Update();
+
+            BcData Bc = new BcData(gv);
+            Scan(Bc, "ann");
+            Scan(Bc, "Shed");
+            Bc.ProcessScanBegin("Design");
+            return Bc;
+        }
+
         [Fact]
         public void BadgeProjectTaskStartsATimerAndStopEndsItsTimeLog()
         {
@@ -248,20 +268,7 @@ namespace Tests
         [Fact]
         public void RequiredScanIsPromptedBeforeTheTimerStartsAndLandsInTheTimeLog()
         {
-            string sProjectId = CreateProject();
-            BarcodeReqSet Req = new BarcodeReqSet(gv);
-            Req.CreateRecord();
-            Req.SetValue("Name", "Serial number");
-            Req.SetValue("Prompt", "Scan the serial number");
-            Req.SetValue("FieldName", "Text 1");
-            Req.SetValue("ProjectID", sProjectId);
-            Req.SetValue("ScanWhen", ((int)BarcodeReqScanWhenType.Before).ToString());
-            Req.Update();
-
-            BcData Bc = new BcData(gv);
-            Scan(Bc, "ann");
-            Scan(Bc, "Shed");
-            Bc.ProcessScanBegin("Design");
+            BcData Bc = BeginScanWithRequiredScan("Serial number", "Scan the serial number", "Text 1");
             Assert.Single(Bc.Prompts);
             Prompt Serial = (Prompt)Bc.Prompts[0];
             Assert.Equal("Serial number", Serial.sTitle);
@@ -279,20 +286,7 @@ namespace Tests
         [Fact]
         public void RequiredScanOfTwoFieldsRecordsEachFieldsOwnValue()
         {
-            string sProjectId = CreateProject();
-            BarcodeReqSet Req = new BarcodeReqSet(gv);
-            Req.CreateRecord();
-            Req.SetValue("Name", "Serial and lot");
-            Req.SetValue("Prompt", "Scan the serial and lot");
-            Req.SetValue("FieldName", "Text 1~Text 2");
-            Req.SetValue("ProjectID", sProjectId);
-            Req.SetValue("ScanWhen", ((int)BarcodeReqScanWhenType.Before).ToString());
-            Req.Update();
-
-            BcData Bc = new BcData(gv);
-            Scan(Bc, "ann");
-            Scan(Bc, "Shed");
-            Bc.ProcessScanBegin("Design");
+            BcData Bc = BeginScanWithRequiredScan("Serial and lot", "Scan the serial and lot", "Text 1~Text 2");
             Prompt Serial = (Prompt)Assert.Single(Bc.Prompts);
             Serial.sValue = "SN-42~LOT-7";
             Serial.bValueEntered = true;

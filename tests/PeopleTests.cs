@@ -175,6 +175,23 @@ namespace Tests
             Timelog.Update();
         }
 
+        // A "Vacation" reason and, not yet saved, the user's policy for it that earns 2 hours each week.
+        private static TimeOffPolicySet NewVacationPolicyOf2HoursAWeek(TestDatabase Db, string sUserId, out string sReasonId)
+        {
+            TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
+            sReasonId = Reason.CreateRecord();
+            Reason.SetValue("Name", "Vacation");
+            Reason.Update();
+
+            TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
+            Policy.CreateRecord();
+            Policy.SetValue("UserID", sUserId);
+            Policy.SetValue("ReasonID", sReasonId);
+            Policy.SetEarnPeriod("2");
+            Policy.SetEarnHours(2);
+            return Policy;
+        }
+
         [Fact]
         public void OvertimeIsComputedForAWeekOverTheLimit()
         {
@@ -210,18 +227,9 @@ namespace Tests
             using (TestDatabase Db = new TestDatabase())
             {
                 string sUserId = FirstLogin(Db);
-                TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
-                string sReasonId = Reason.CreateRecord();
-                Reason.SetValue("Name", "Vacation");
-                Reason.Update();
 
                 // 2 hours each week, last accrued two weeks ago with 10 hours available
-                TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
-                Policy.CreateRecord();
-                Policy.SetValue("UserID", sUserId);
-                Policy.SetValue("ReasonID", sReasonId);
-                Policy.SetEarnPeriod("2");
-                Policy.SetEarnHours(2);
+                TimeOffPolicySet Policy = NewVacationPolicyOf2HoursAWeek(Db, sUserId, out string sReasonId);
                 Policy.SetAvailableHoursNoUpdate(10);
                 Policy.SetLastUpdate(DateTime.Today.AddDays(-14).AddHours(8));
                 Policy.Update();
@@ -256,19 +264,10 @@ namespace Tests
             using (TestDatabase Db = new TestDatabase())
             {
                 string sUserId = FirstLogin(Db);
-                TimeOffReasonSet Reason = new TimeOffReasonSet(Db.Gv);
-                string sReasonId = Reason.CreateRecord();
-                Reason.SetValue("Name", "Vacation");
-                Reason.Update();
 
                 // 2 hours each week, reset monthly on the 31st to 4 carried over; last accrued on
                 // 27 March 2025 with 10 hours available, run as of 10 April 2025
-                TimeOffPolicySet Policy = new TimeOffPolicySet(Db.Gv);
-                Policy.CreateRecord();
-                Policy.SetValue("UserID", sUserId);
-                Policy.SetValue("ReasonID", sReasonId);
-                Policy.SetEarnPeriod("2");
-                Policy.SetEarnHours(2);
+                TimeOffPolicySet Policy = NewVacationPolicyOf2HoursAWeek(Db, sUserId, out string sReasonId);
                 Policy.SetResetAt("2");
                 Policy.SetValue("AccrueDay", "31");
                 Policy.SetCarryOverHours(4);
