@@ -68,14 +68,14 @@ namespace radata
                 case PROP_TIMEPERIOD:
                     nTimePeriod = nIntValue; return;
             }
-            // Unknown property names are ignored here and, unlike the getter, are not passed to
-            // the base class.
+            // Unknown property names are passed to the base class, as in the getter.
+            base.ProcessNewPropertyObjectValue(property, value);
             return;
         }
 
         public override XElement PropertiesToXmlElement()
         {
-            XElement xertl = new XElement("Properties");
+            XElement xertl = base.PropertiesToXmlElement() ?? new XElement("Properties");
             if (xertl == null) return null;
 
             xertl.Add(
