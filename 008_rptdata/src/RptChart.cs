@@ -867,6 +867,8 @@ namespace rptdata
                 {
                     foreach (Object o in distinctSeries)
                     {
+                        if (o is DBNull && distinctSeries.Contains(""))
+                            continue; // the empty value's series below takes the NULL rows too
                         string sThisVal = o.ToString();
 
                         // Single quotes are doubled for DataTable.Select. An empty value also

@@ -189,10 +189,11 @@ namespace rptdata
                     s = NONE;
 
                 s = cysafen.Globals.DateTimeToStringWithout12AM(s);
-                GridDataTable.Columns.Add(s);
+                if (!GridDataTable.Columns.Contains(s))
+                    GridDataTable.Columns.Add(s);
             }
 
-            if (bColTotals)//append colunm names
+            if (bColTotals && !GridDataTable.Columns.Contains(TOTALS))//append colunm names
                 GridDataTable.Columns.Add(TOTALS);
 
             //now build the left most column of list

@@ -762,6 +762,7 @@ namespace rptdata
                     // If we got some data back we can loop through it now and create a series for each distinct value in the SeriesColumn
                     foreach (object val in DistinctValueList)
                     {
+                        if (val is DBNull && DistinctValueList.Contains("")) continue; // the empty value's series takes the NULL rows too
                         // Build filter
                         string sValue = val.ToString();
                         // Single quotes are doubled for DataTable.Select, so O'Brien becomes

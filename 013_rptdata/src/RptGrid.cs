@@ -180,9 +180,10 @@ public class RptGrid : RptObject
         sSeries = NONE;
       sSeries = cysafen.Globals.DateTimeToStringWithout12AM(sSeries);
       
-      GridDataTable.Columns.Add(sSeries);
+      if (!GridDataTable.Columns.Contains(sSeries))
+        GridDataTable.Columns.Add(sSeries);
     } // end foreach
-    if (bColTotals)
+    if (bColTotals && !GridDataTable.Columns.Contains(TOTALS))
       GridDataTable.Columns.Add(TOTALS);
 
     DataTable GroupTable = RecordsetDataView.ToTable(true, new string[] { sGroupColumn });
