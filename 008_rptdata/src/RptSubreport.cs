@@ -208,7 +208,9 @@ namespace rptdata
             string sFindError;
             // FindSubreport may replace sPathname with the resolved location, so a saved report
             // stores where the file was actually found.
-            sPathname = FindSubreport( out sFindError );
+            string sFound = FindSubreport( out sFindError );
+            if ( !string.IsNullOrEmpty( sFound ) )
+                sPathname = sFound;
 
             bFileExists = File.Exists(sPathname);
 
@@ -224,15 +226,15 @@ namespace rptdata
                 if ( !SubReport.LoadFromFileOrRecord( sPathname, ref sError2 ) )
                 {
                     sError += "Subreport load: " + sError2;
+                    SubReport = null;
                     return false;
                 }
 
                 return true;
             }
 
-            // Also reached when FindSubreport returned an empty string, so the message then ends
-            // with no path.
             sError = "File does not exist: " + sPathname;
+            SubReport = null;
             return false;
         }
 
@@ -341,8 +343,11 @@ namespace rptdata
 
             // go up a level and check path where main report is in subdir subreports
             sParentDir = Path.GetDirectoryName( Report.sPathname );
-            // If the report's folder has no parent, GetParent returns null and this line throws.
-            sParentDir = Directory.GetParent( sParentDir ).FullName;
+            // GetParent returns null at a drive root, where there is no level up to search.
+            DirectoryInfo parentDir = Directory.GetParent( sParentDir );
+            if ( parentDir == null )
+                return sPathname;
+            sParentDir = parentDir.FullName;
             sParentDir = Path.Combine( sParentDir, @"subreports" );
             sPathname = Path.Combine( sParentDir, sFileName );
             if ( File.Exists( sPathname ) )

@@ -180,7 +180,9 @@ namespace rptdata
 			sError = "";
 
 			string sEr;
-			sPathname = FindSubreport(out sEr);
+			string sFound = FindSubreport(out sEr);
+			if (!string.IsNullOrEmpty(sFound))
+				sPathname = sFound;
 			bFileExists = System.IO.File.Exists(sPathname);
 
 			if (bFileExists)
@@ -195,6 +197,7 @@ namespace rptdata
 				if (!bOK)
 				{
 					sError += "Subreport load: " + sMsg;
+					SubReport = null;
 					return false;
 				}
 				return true;
@@ -202,6 +205,7 @@ namespace rptdata
 			else
 			{
 				sError = "File does not exist: " + sPathname;
+				SubReport = null;
 				return false;
 			}
 		}
@@ -303,8 +307,11 @@ namespace rptdata
 
 			// Check a subfolder named "subreports" one level up
 			sRptFolder = Path.GetDirectoryName(Report.sPathname);
-			// GetParent returns null at a drive root, and FullName would then throw.
-			sRptFolder = Directory.GetParent(sRptFolder).FullName;
+			// GetParent returns null at a drive root, where there is no level up to search.
+			DirectoryInfo parentDir = Directory.GetParent(sRptFolder);
+			if (parentDir == null)
+				return sPathname;
+			sRptFolder = parentDir.FullName;
 			sRptFolder = Path.Combine(sRptFolder, "subreports");
 
 			sPathname = Path.Combine(sRptFolder, sFilename);
