@@ -280,7 +280,10 @@ namespace FenmeNex_Web.Controllers
                 string sReason = "";
                 bool bCanAccess = new BaseDataSet(oGlobalVars).UIActionAccessToRecordsetProperties(Recordset, out sReason);
                 if (!bCanAccess)
+                {
+                    Recordset = null;
                     return Json(new { success = true, displaymessage = true, icon = "User Rights", body = sReason, content = "" }, JsonRequestBehavior.AllowGet);
+                }
 
                 if (ContentType == BaseDataSet.CONTENTTYPE.LOCKDATERANGESGRID.ToString())
                     Recordset = new TimesheetLockDatesSet(oGlobalVars);
