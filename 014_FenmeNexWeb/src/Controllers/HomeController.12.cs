@@ -186,7 +186,7 @@ namespace FenmeNex_Web.Controllers
         {
             cysafen.GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
             if (!string.IsNullOrEmpty(error))
-                return Content("Google sign-in was cancelled or denied: " + error);
+                return Content("Google sign-in was cancelled or denied: " + HttpUtility.HtmlEncode(error));
             // validate CSRF state
             string sExpectedState = Session["GoogleOAuthState"] as string;
             if (state != sExpectedState)
@@ -306,6 +306,9 @@ namespace FenmeNex_Web.Controllers
                     // we'll use a GUID
                     CustomerId = Guid.NewGuid().ToString().ToUpper();
                 }
+
+                if (CustomerId.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || CustomerId.Contains("\\") || CustomerId.Trim('.', ' ').Length == 0)
+                    return Json(new { success = false, CustomerId = CustomerId, message = "Invalid customer id" }, JsonRequestBehavior.AllowGet);
 
                 string sCodebaseFolder = AppDomain.CurrentDomain.BaseDirectory;
                 string sCustomerFolder = GetCustomerFolderFromId(CustomerId);
