@@ -749,6 +749,7 @@ namespace FenmeNex_Web.Controllers
 							RowStyle = new GridRowStyle();
 						}
 
+						RowStyle.RecordId = RecordId;
 						RowStyle.sColmBkClrs = ColmsBkColorsStr;
 					}
 				}
