@@ -77,10 +77,10 @@ namespace FenmeNex_Web.Controllers
             Prompt.sRecordsetId = sRecordsetId;
             Prompt.sRuleScriptId = sRuleScriptId;
             // .Value is read from the token itself, so a missing UserObject1, UserObject2 or
-            // UserObject3 key throws a runtime binder error instead of returning false.
-            Prompt.UserObject1 = UserObject1.Value;
-            Prompt.UserObject2 = UserObject2.Value;
-            Prompt.UserObject3 = UserObject3.Value;
+            // UserObject3 key leaves that field null.
+            Prompt.UserObject1 = UserObject1 == null ? null : UserObject1.Value;
+            Prompt.UserObject2 = UserObject2 == null ? null : UserObject2.Value;
+            Prompt.UserObject3 = UserObject3 == null ? null : UserObject3.Value;
 
             Prompt.sTimelogId = sTimelogId;
             Prompt.sUserId = sUserId;
