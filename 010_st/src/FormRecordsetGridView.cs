@@ -1424,9 +1424,10 @@ namespace st
                             MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
                             BaseDataSet temp = new BaseDataSet(Program.GlobalVars);
-                            // The rename applies to the whole table, using the old and new names
-                            // from the edit.
-                            temp.QueryUpdateFolder(Recordset.sDbTable, sOldName, sNewName);
+                            // The rename applies to the whole table: the row's folder path, its
+                            // last name replaced by the new name from the edit.
+                            string sOldFolder = sID.Substring(BaseDataSet.FOLDERLISTPREFIX.Length);
+                            temp.QueryUpdateFolder(Recordset.sDbTable, sOldFolder, sOldFolder.Substring(0, sOldFolder.LastIndexOf(':') + 1) + sNewName);
                         }
                     }
 

@@ -268,7 +268,9 @@ namespace FenmeNex_Web.Controllers
                 if (IgnorePrompts)
                 {
                     sOldFolderName = RecordId.Replace("FOLD:", "");
-                    sNewFolderName = sOldFolderName.Replace(OldValue, NewValue);
+                    string sOldValue = OldValue ?? "";
+                    int nPos = sOldFolderName.EndsWith(sOldValue, StringComparison.Ordinal) ? sOldFolderName.Length - sOldValue.Length : sOldFolderName.LastIndexOf(sOldValue, StringComparison.Ordinal);
+                    sNewFolderName = nPos < 0 ? sOldFolderName : sOldFolderName.Substring(0, nPos) + NewValue + sOldFolderName.Substring(nPos + sOldValue.Length);
                     new BaseDataSet(GlblVars).QueryUpdateFolder(Recordset.sDbTable, sOldFolderName, sNewFolderName);
                     bValueSet = true;
                 }
