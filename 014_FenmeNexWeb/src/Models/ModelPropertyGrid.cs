@@ -885,7 +885,7 @@ namespace FenmeNex_Web.Models
             // Main section
             sTemplate += "<div id='" + sInitiatorId + "' class=\"d-flex align-items-center container propertycontainer\" " + sPropertyDataAttributesString + 
                 " style =\"white-space: nowrap; font-size: calc(7pt + 0.25vw);\"" + sOnClickEvent + " >\r\n";
-            sTemplate += "  <div style=\"width: 95%; margin-right:4px; overflow: hidden;\">" + sTextToDisplay + "</div>\r\n";
+            sTemplate += "  <div style=\"width: 95%; margin-right:4px; overflow: hidden;\">" + HttpUtility.HtmlEncode(sTextToDisplay) + "</div>\r\n";
             sTemplate += "  " + sImageTemplate + "\r\n";
             sTemplate += sValueLoaderImgHtml;
             sTemplate += "</div>\r\n";
@@ -899,8 +899,8 @@ namespace FenmeNex_Web.Models
                 // Calling methods is what executes code such as what we need to generate html snippets and link them.
                 "<img id=\"CreateCustomPanelImg-" + Guid.NewGuid().ToString() + "\" src=\"" + sBlankImgUrl + "\" onload=\"" +
                 "CreatePropertyEditorPanel($('#" + sInnerPanelId + "'), '" + Property.PropertyType.ToString() + "', '" + 
-                  sProp + "', '" + sPropValue + "', '" + sObjectType + "', '" + sPathTablename + "', '" + SelectedRecordId + "', '" +
-                  sTextToDisplay +
+                  sProp + "', '" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(sPropValue)) + "', '" + sObjectType + "', '" + sPathTablename + "', '" + SelectedRecordId + "', '" +
+                  HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(sTextToDisplay)) +
                 "'); " + 
                 // targetObject, proptype, propId, propval, objtype, path, sRecordId, texttoshow
                 "\" style=\"visibility:hidden;\" />\r\n";
@@ -955,7 +955,7 @@ namespace FenmeNex_Web.Models
             // Main section
             sTemplate += "<div id='' class=\"d-flex align-items-center container propertycontainer\" " + sPropertyDataAttributesString + 
                 " style =\"white-space: nowrap; font-size: calc(7pt + 0.25vw);\"" + sOnClickEvent + " >\r\n";
-            sTemplate += "  <div style=\"width: 95%; margin-right:4px; overflow: hidden;\">" + sPropValue + "</div>\r\n";
+            sTemplate += "  <div style=\"width: 95%; margin-right:4px; overflow: hidden;\">" + HttpUtility.HtmlEncode(sPropValue) + "</div>\r\n";
             sTemplate += "  " + sImageTemplate + "\r\n";
             sTemplate += sValueLoaderImgHtml;
             sTemplate += "</div>\r\n";
