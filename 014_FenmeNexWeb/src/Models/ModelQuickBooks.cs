@@ -247,6 +247,11 @@ namespace FenmeNex_Web.Models
 
                     await this.GetAuthTokensAsync(sCode, sRealmId);
 
+                    if (string.IsNullOrEmpty(this.AccessToken) == true || string.IsNullOrEmpty(this.RefreshToken) == true)
+                    {
+                        return false;
+                    }
+
                     GlobalVars Globals = SessionData.GetStGlobalVarsFromSession();
 
                     QuickBooksSet.SaveOAuthCredentials(Globals, this.RealmId, this.AccessToken, this.RefreshToken);
@@ -1241,6 +1246,7 @@ namespace FenmeNex_Web.Models
             catch (Exception ex)
             {
                 sError = ex.Message + System.Environment.NewLine + ex.StackTrace;
+                return false;
             }
             return true;
         }
@@ -1559,9 +1565,7 @@ namespace FenmeNex_Web.Models
 
 
             string sCustomerFullName = TaskSet.GetQbCustomerJobName();
-            // Single quotes are escaped before the name goes into a query. The called method
-            // escapes again, so a name that contains a quote arrives escaped twice.
-            sCustomerFullName = sCustomerFullName.Replace("'", "\\'");
+            // Single quotes are escaped by the called method before the name goes into a query.
 
             Intuit.Ipp.Data.Customer Customer = CheckAddCustomerToQuickBooks(TaskSet, sCustomerFullName, serviceContext);
             if(Customer == null)
@@ -1570,7 +1574,6 @@ namespace FenmeNex_Web.Models
             }
 
             string sEmployeeName = TaskSet.GetQbEmployeeName();
-            sEmployeeName = sEmployeeName.Replace("'", "\\'");
 
             Intuit.Ipp.Data.Employee Employee = null;
             Intuit.Ipp.Data.Vendor Vendor = null;
@@ -1667,10 +1670,10 @@ namespace FenmeNex_Web.Models
             if (string.IsNullOrEmpty(sEmployeeName) == true)
                 return null;
 
-            sEmployeeName = sEmployeeName.Replace("'", "\\'");
+            string sEmployeeQueryName = sEmployeeName.Replace("'", "\\'");
 
             QueryService<Intuit.Ipp.Data.Employee> empQueryService = new QueryService<Intuit.Ipp.Data.Employee>(ServiceContext);
-            Intuit.Ipp.Data.Employee Employee = (from m in empQueryService where m.DisplayName == sEmployeeName select m).FirstOrDefault();
+            Intuit.Ipp.Data.Employee Employee = (from m in empQueryService where m.DisplayName == sEmployeeQueryName select m).FirstOrDefault();
             if (Employee == null)
             { //Add Employee
                 
@@ -1699,7 +1702,7 @@ namespace FenmeNex_Web.Models
                 // The employee is read back by display name after Add, so the caller gets the
                 // stored record with its Id; if it cannot be read yet, null is returned and the
                 // time entry is skipped.
-                Employee = (from m in empQueryService where m.DisplayName == sEmployeeName select m).FirstOrDefault();
+                Employee = (from m in empQueryService where m.DisplayName == sEmployeeQueryName select m).FirstOrDefault();
             }
             return Employee;
         }
@@ -1711,7 +1714,7 @@ namespace FenmeNex_Web.Models
                 if (string.IsNullOrEmpty(sVendorName) == true)
                     return null;
 
-                sVendorName = sVendorName.Replace("'", "\\'");
+                string sVendorQueryName = sVendorName.Replace("'", "\\'");
 
                 string sFirstName = sVendorName;
                 string sLastName = sVendorName;
@@ -1727,13 +1730,13 @@ namespace FenmeNex_Web.Models
                 }
 
                 QueryService<Intuit.Ipp.Data.Vendor> VendorQueryService = new QueryService<Intuit.Ipp.Data.Vendor>(ServiceContext);
-                Intuit.Ipp.Data.Vendor Vendor = (from m in VendorQueryService where m.DisplayName == sVendorName select m).FirstOrDefault();
+                Intuit.Ipp.Data.Vendor Vendor = (from m in VendorQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
                 if (Vendor == null)
                 {//Add Vendor
                     QueryService<Intuit.Ipp.Data.Employee> EmployeeQueryService = new QueryService<Intuit.Ipp.Data.Employee>(ServiceContext);
                     // A contractor whose name already belongs to an employee gets null back with
                     // ExistingEmployee set, and the time entry is then booked under that employee.
-                    ExistingEmployee = (from m in EmployeeQueryService where m.DisplayName == sVendorName select m).FirstOrDefault();
+                    ExistingEmployee = (from m in EmployeeQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
                     if (ExistingEmployee != null)
                     {
                         //They want to bill as a contractor but they are an employee, we have to bill as an employee
@@ -1747,15 +1750,16 @@ namespace FenmeNex_Web.Models
 
                     DataService dataService = new DataService(ServiceContext);
                     Intuit.Ipp.Data.Vendor Added = dataService.Add<Intuit.Ipp.Data.Vendor>(Vendor);       //Eventually it gets "created" and then good to go
-                    Vendor = (from m in VendorQueryService where m.DisplayName == sVendorName select m).FirstOrDefault();
+                    Vendor = (from m in VendorQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
                 }
                 return Vendor;
             }
             catch(Exception ex)
             {
                 string sEx = ex.Message;
+                string sVendorQueryName = sVendorName.Replace("'", "\\'");
                 QueryService<Intuit.Ipp.Data.Vendor> VendorQueryService = new QueryService<Intuit.Ipp.Data.Vendor>(ServiceContext);
-                Intuit.Ipp.Data.Vendor Vendor = (from m in VendorQueryService where m.DisplayName == sVendorName select m).FirstOrDefault();
+                Intuit.Ipp.Data.Vendor Vendor = (from m in VendorQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
                 return Vendor;
             }
         }
@@ -1763,8 +1767,6 @@ namespace FenmeNex_Web.Models
         {
             if (string.IsNullOrEmpty(sFullyQualifiedCustomerName) == true)
                 return null;
-
-            sFullyQualifiedCustomerName = sFullyQualifiedCustomerName.Replace("'", "\\'");
 
             string[] nameParts = sFullyQualifiedCustomerName.Split(':');
             if(nameParts == null || nameParts.Length == 0)
@@ -1799,8 +1801,11 @@ namespace FenmeNex_Web.Models
                     sThisLevelFullyQualifiedCustomerName = sFullyQualifiedParentCustomerName + ":" + sNR;
                 }
 
+                string sThisLevelQueryName = sThisLevelFullyQualifiedCustomerName.Replace("'", "\\'");
+                string sParentQueryName = sFullyQualifiedParentCustomerName.Replace("'", "\\'");
+
                 QueryService<Intuit.Ipp.Data.Customer> service = new QueryService<Intuit.Ipp.Data.Customer>(ServiceContext);
-                Customer = (from m in service where m.FullyQualifiedName == sThisLevelFullyQualifiedCustomerName select m).FirstOrDefault();
+                Customer = (from m in service where m.FullyQualifiedName == sThisLevelQueryName select m).FirstOrDefault();
                 if (Customer == null)
                 {
                     Customer = new Intuit.Ipp.Data.Customer();
@@ -1843,7 +1848,7 @@ namespace FenmeNex_Web.Models
 
                     if (string.IsNullOrEmpty(sParentPart) == false)
                     {
-                        Intuit.Ipp.Data.Customer Parent = (from m in service where m.FullyQualifiedName == sFullyQualifiedParentCustomerName select m).FirstOrDefault();
+                        Intuit.Ipp.Data.Customer Parent = (from m in service where m.FullyQualifiedName == sParentQueryName select m).FirstOrDefault();
                         if (Parent != null)
                         {
                             Customer.ParentRef = new Intuit.Ipp.Data.ReferenceType { name = Parent.DisplayName, Value = Parent.Id };
@@ -1859,7 +1864,7 @@ namespace FenmeNex_Web.Models
                     dataService.Add<Intuit.Ipp.Data.Customer>(Customer);
                     // After Add the customer is read back by its full name; if it still can't be
                     // found, an exception stops the export of this record.
-                    Customer = (from m in service where m.FullyQualifiedName == sThisLevelFullyQualifiedCustomerName select m).FirstOrDefault();
+                    Customer = (from m in service where m.FullyQualifiedName == sThisLevelQueryName select m).FirstOrDefault();
                     if (Customer == null)
                     {
                         throw new Exception("CheckAddCustomerToQuickBooks could not add customer: " + sThisLevelFullyQualifiedCustomerName);
@@ -2079,7 +2084,6 @@ namespace FenmeNex_Web.Models
                 sCustomerFullName = ExpenseSet.GetQbCustomerJobName();
             }
 
-            sCustomerFullName = sCustomerFullName.Replace("'", "\\'");
             Intuit.Ipp.Data.Customer Customer = CheckAddCustomerToQuickBooks(ExpenseSet, sCustomerFullName, serviceContext);
 
             string sAccountName = ExpenseSet.GetAccountName();
@@ -2232,7 +2236,6 @@ namespace FenmeNex_Web.Models
 
 
             string sCustomerFullName = InvoiceSet.GetClientName();
-            sCustomerFullName = sCustomerFullName.Replace("'", "\\'");
             Intuit.Ipp.Data.Customer Customer = CheckAddCustomerToQuickBooks(InvoiceSet, sCustomerFullName, serviceContext);
             if (Customer == null)
             {
