@@ -347,7 +347,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 
@@ -432,7 +432,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 
@@ -1181,7 +1181,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 
@@ -1205,7 +1205,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 
@@ -1232,7 +1232,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 
@@ -1276,7 +1276,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
         // ---------------------------------------------
@@ -1299,7 +1299,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
         // ---------------------------------------------
@@ -1320,7 +1320,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
         // ---------------------------------------------
@@ -1341,7 +1341,7 @@ namespace FenmeNex_Web.Models
             catch (Exception error)
             {
                 TreeGridModel = new TreeGridModel();
-                TreeGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                TreeGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
 

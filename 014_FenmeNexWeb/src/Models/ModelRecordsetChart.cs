@@ -58,7 +58,7 @@ namespace FenmeNex_Web.Models
             catch (Exception e)
             {
                 ChartDataJsonString = "{}";
-                sError = e.Message + "<br><br>" + e.StackTrace;
+                sError = HttpUtility.HtmlEncode(e.Message);
             }
         }
         public virtual void BuildChartModel()
@@ -129,7 +129,7 @@ namespace FenmeNex_Web.Models
             catch (Exception e)
             {
                 ChartDataJsonString = "{}";
-                sError = e.Message + "<br><br>" + e.StackTrace;
+                sError = HttpUtility.HtmlEncode(e.Message);
             }
         }
         public virtual void BuildDisplayOptions()

@@ -256,11 +256,10 @@ namespace FenmeNex_Web.Models
             }
             catch (Exception ex)
             {
-                // On failure the half-built model is discarded; the message and stack trace are
-                // shown as HTML caption text with line breaks converted.
+                // On failure the half-built model is discarded; the message is shown as the
+                // caption text.
                 GridModel = new GridModel();
-                GridModel.Caption = ex.Message + "<br><br>" + ex.StackTrace;
-                GridModel.Caption = GridModel.Caption.Replace("\r\n", "</br>");
+                GridModel.Caption = HttpUtility.HtmlEncode(ex.Message);
             }
         }//public void BuildGridModelFromRecordset()
 
@@ -807,7 +806,7 @@ namespace FenmeNex_Web.Models
                     string GanttScaleJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(GanttScale);
 
                     object ExtendedPropertyValue = BaseDataSet.GetDataColumnExtendedProperty(Gantt, "GanttScaleJsonString");
-                    if (ExtendedPropertyValue != null)
+                    if (ExtendedPropertyValue == null)
                     {
                         Gantt.ExtendedProperties.Add("GanttScaleJsonString", GanttScaleJsonString);
                     }

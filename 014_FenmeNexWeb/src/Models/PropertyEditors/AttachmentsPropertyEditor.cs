@@ -72,9 +72,9 @@ namespace FenmeNex_Web.Models.PropertyEditors
             catch (Exception error)
             {
                 // On any failure a new, unbound grid replaces the partial one, and the error
-                // message and stack trace are shown as its caption.
+                // message is shown as its caption.
                 AttachmentsGridModel = new GridModel(); // recordset which will be bound to view grid
-                AttachmentsGridModel.Caption = error.Message + "<br><br>" + error.StackTrace;
+                AttachmentsGridModel.Caption = HttpUtility.HtmlEncode(error.Message);
             }
         }
         //

@@ -79,9 +79,8 @@ namespace FenmeNex_Web.Models.PropertyEditors
             }
             catch (Exception error)
             {
-                // Any exception replaces the grid with a caption holding the message and stack
-                // trace.
-                DateRangesGridModel = new GridModel { Caption = error.Message + "<br><br>" + error.StackTrace };
+                // Any exception replaces the grid with a caption holding the message.
+                DateRangesGridModel = new GridModel { Caption = HttpUtility.HtmlEncode(error.Message) };
             }
         }
 

@@ -80,7 +80,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             catch (Exception dbex)
             {
                 InventoryItemsGridModel = new Infragistics.Web.Mvc.GridModel();
-                InventoryItemsGridModel.Caption = dbex.Message + "<br><br>" + dbex.StackTrace;
+                InventoryItemsGridModel.Caption = HttpUtility.HtmlEncode(dbex.Message);
             }
 
         }

@@ -79,8 +79,8 @@ namespace FenmeNex_Web.Models.PropertyEditors
             catch (Exception error)
             {
                 // Any exception replaces the grid with an unbound one whose caption shows the
-                // message and stack trace.
-                LocationsGridModel = new GridModel { Caption = error.Message + "<br><br>" + error.StackTrace };
+                // message.
+                LocationsGridModel = new GridModel { Caption = HttpUtility.HtmlEncode(error.Message) };
             }
         }
 

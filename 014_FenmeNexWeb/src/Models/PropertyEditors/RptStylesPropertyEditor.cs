@@ -94,7 +94,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
             catch (Exception dbex)
             {
                 RptStylesGridModel = new Infragistics.Web.Mvc.GridModel();
-                RptStylesGridModel.Caption = dbex.Message + "<br><br>" + dbex.StackTrace;
+                RptStylesGridModel.Caption = HttpUtility.HtmlEncode(dbex.Message);
             }
         }
 
