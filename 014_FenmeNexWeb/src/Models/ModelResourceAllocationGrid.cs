@@ -135,7 +135,7 @@ namespace FenmeNex_Web.Models
             catch (Exception ex)
             {
                 GridModel = new GridModel();
-                GridModel.Caption = ex.Message + "<br><br>" + ex.StackTrace;
+                GridModel.Caption = HttpUtility.HtmlEncode(ex.Message);
             }
         }
 
