@@ -206,7 +206,7 @@ namespace FenmeNex_Web.Models
             catch (Exception dbex)
             {
                 GridModel = new Infragistics.Web.Mvc.GridModel();
-                GridModel.Caption = dbex.Message + "<br><br>" + dbex.StackTrace;
+                GridModel.Caption = HttpUtility.HtmlEncode(dbex.Message);
             }
         }
 
