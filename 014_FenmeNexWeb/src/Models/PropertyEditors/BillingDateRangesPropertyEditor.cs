@@ -40,7 +40,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
                 // has no columns or data.
                 if (billingRateSet == null)
                 {
-                    DateRangesGridModel.Caption = "Billing date range cannot be loaded: " + SelectedRecordId;
+                    DateRangesGridModel.Caption = "Billing date range cannot be loaded: " + HttpUtility.HtmlEncode(SelectedRecordId);
                     return;
                 }
                 DataTable DateRangesDataTable = billingRateSet.BuildDateRangesEditorDataTable();

@@ -39,7 +39,7 @@ namespace FenmeNex_Web.Models.PropertyEditors
                 // has no columns or rows.
                 if (inventorySet == null)
                 {
-                    LocationsGridModel.Caption = "Inventory item cannot be loaded: " + SelectedRecordId;
+                    LocationsGridModel.Caption = "Inventory item cannot be loaded: " + HttpUtility.HtmlEncode(SelectedRecordId);
                     return;
                 }
                 DataTable LocationsDataTable = inventorySet.BuildLocationsEditorDataTable();
