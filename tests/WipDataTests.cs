@@ -82,7 +82,7 @@ namespace Tests
             Assert.Equal("2.00", Hours(Projects, "Barn", WipData.COLM_HOURS));
             // employees: every user under the company group, with today's hours
             DataTable Employees = Grid(Db.Gv, WipData.WIP_GROUP.WIP_GROUP_EMPL);
-            Assert.Equal("1.50", Hours(Employees, "ann", WipData.COLM_TODY));
+            Assert.Equal(Math.Min(1.5, (DateTime.Now - DateTime.Today).TotalHours).ToString("F2"), Hours(Employees, "ann", WipData.COLM_TODY));
             Assert.Equal("2.00", Hours(Employees, "bob", WipData.COLM_TODY));
             // top jobs: most hours first
             DataTable Top = Grid(Db.Gv, WipData.WIP_GROUP.WIP_GROUP_TOPJ);

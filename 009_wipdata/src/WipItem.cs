@@ -381,7 +381,11 @@ namespace wipdata
 					{
 						//timer is running
 						DateTime dtStart = Globals.StringToDateTime(sStartTime);
-						TimeSpan tsCompare = tl.ConvertDateWithUserTimeZone(DateTime.Now, false) - dtStart;
+						DateTime dtEnd = tl.ConvertDateWithUserTimeZone(DateTime.Now, false);
+						// Count only the part of the running time that falls inside the requested range
+						if (dtStart < Start) dtStart = Start;
+						if (dtEnd > End) dtEnd = End;
+						TimeSpan tsCompare = dtEnd - dtStart;
 						double dHrsToAdd = Math.Max(0, (int) tsCompare.TotalSeconds)/(60.0*60);
 						dHrs += dHrsToAdd;
 					}
@@ -413,7 +417,11 @@ namespace wipdata
 					{
 						//timer is running
 						DateTime dtStart = Globals.StringToDateTime(sStartTime);
-						TimeSpan tsCompare = tl.ConvertDateWithUserTimeZone(DateTime.Now, false) - dtStart;
+						DateTime dtEnd = tl.ConvertDateWithUserTimeZone(DateTime.Now, false);
+						// Count only the part of the running time that falls inside the requested range
+						if (dtStart < Start) dtStart = Start;
+						if (dtEnd > End) dtEnd = End;
+						TimeSpan tsCompare = dtEnd - dtStart;
 						double dHrsToAdd = Math.Max(0, (int) tsCompare.TotalSeconds)/(60.0*60);
 						dHrs += dHrsToAdd;
 					}

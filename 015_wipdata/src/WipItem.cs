@@ -236,6 +236,9 @@ namespace wipdata
 					DateTime dtStart = Globals.StringToDateTime(sStartTime);
 					// When doing dateime diffs, we want to use the time they are seeing, which is the user's local time
 					DateTime dtEnd = TimeLog.ConvertDateWithUserTimeZone(DateTime.Now, false);
+					// Count only the part of the running time that falls inside the requested range
+					if (dtStart < Start) dtStart = Start;
+					if (dtEnd > End) dtEnd = End;
 					TimeSpan ts = dtEnd - dtStart;
 					int nSeconds = Math.Max(0, (int)ts.TotalSeconds);
 					double dHours = (double)nSeconds / 3600.0;
@@ -278,6 +281,9 @@ namespace wipdata
 					DateTime dtStart = Globals.StringToDateTime(sStartTime);
 					// When doing dateime diffs, we want to use the time they are seeing, which is the user's local time
 					DateTime dtEnd = TimeLog.ConvertDateWithUserTimeZone(DateTime.Now, false);
+					// Count only the part of the running time that falls inside the requested range
+					if (dtStart < Start) dtStart = Start;
+					if (dtEnd > End) dtEnd = End;
 					TimeSpan ts = dtEnd - dtStart;
 					int nSeconds = Math.Max(0, (int)ts.TotalSeconds);
 					double dHours = (double)nSeconds / 3600.0;
