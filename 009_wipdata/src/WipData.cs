@@ -270,7 +270,7 @@ namespace wipdata
 
             // Where clause for the query.
             string sWhere = BuildWhereClause();
-            sSqlResults = sSqlResults.Replace("WHERE_CLAUSE", "\r\nWHERE\r\n    " + sWhere);
+            sSqlResults = sSqlResults.Replace("WHERE_CLAUSE", string.IsNullOrEmpty(sWhere) ? "" : "\r\nWHERE\r\n    " + sWhere);
             TaskSet = new TaskSet(GlobalVars);
 
             ((BaseDataSet)this.TaskSet).QuerySql(sSqlResults);

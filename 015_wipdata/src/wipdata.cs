@@ -139,9 +139,9 @@ namespace wipdata
 
             string sWhere = BuildWhereClause();
 
-            // The WHERE keyword is always written. If every filter is empty and no default dates
-            // apply, sWhere is empty and the query ends in a bare WHERE.
-            sSqlResults = sSqlResults.Replace("WHERE_CLAUSE", "\r\nWHERE\r\n    " + sWhere);
+            // The WHERE keyword is only written when there is at least one condition. If every
+            // filter is empty and no default dates apply, the query has no WHERE at all.
+            sSqlResults = sSqlResults.Replace("WHERE_CLAUSE", string.IsNullOrEmpty(sWhere) ? "" : "\r\nWHERE\r\n    " + sWhere);
 
             //Execute the query based on that criteria. Leave the query set available incase we need a lookup
             TaskSet = new TaskSet(GlobalVars);
