@@ -583,6 +583,7 @@ namespace rptdata
                 else
                 {
                     // fake table.column: allow user-controlled sorts by odd things like "1 Desc"
+                    if (iItemIndex > 0) sOrderBy += ",";
                     sOrderBy += "\r\n    " + sKey;
                     OrderByClauseColumns.Add(sKey);
                     if (!string.IsNullOrEmpty(sOrder)) sOrderBy += " " + sOrder;
@@ -595,7 +596,7 @@ namespace rptdata
 
             if (GroupByColumns.Count > 0 || SumColumns.Count > 0)
             {
-                bool bCommaNeeded = false;
+                bool bCommaNeeded = ItemCount > 0;
 
                 foreach (string sColumn in SelectClauseColumns)
                 {
