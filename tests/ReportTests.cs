@@ -234,6 +234,45 @@ namespace Tests
             }
         }
 
+        // Time logs described "Design" and "Totals": the series value "Totals" meets the totals column's name.
+        [Fact]
+        public void GridSeriesValueNamedTotalsBuildsTheGrid()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                foreach (string sDesc in new[] { "Design", "Totals" })
+                {
+                    TaskSet Timelog = new TaskSet(Db.Gv);
+                    Timelog.CreateRecord();
+                    Timelog.SetValue("UserID", "U1");
+                    Timelog.SetValue("Duration", "3600");
+                    Timelog.SetValue("Desc", sDesc);
+                    Timelog.Update();
+                }
+                RptGrid Grid = new RptGrid(Db.Gv) { Report = new RptReport(Db.Gv), sSeriesColumn = "Tasks.Desc", sGroupColumn = "Tasks.UserID", sValueColumn = "Tasks.Duration" };
+
+                Assert.True(Grid.Query(new ReportDisplayOptions(Db.Gv), out DataTable Table, out string sSql, out string sError), sError);
+                Assert.Equal(new[] { " ", "Design", "Totals" }, Table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            }
+        }
+
+        // A subreport path typed into a new, unsaved report stays; a path then changed to a missing file drops the loaded subreport.
+        [Fact]
+        public void SubreportPathInANewReportStaysAndAMissingFileDropsTheOldSubreport()
+        {
+            RptReport Report = new RptReport(null);
+            RptSection Detail = AddSection(Report, RptSection.RPT_SECTION_TYPE.SCT_DETAIL, "Detail", null);
+            RptSubreport Subreport = new RptSubreport(null);
+            Report.AddNewObject(Subreport, Detail, 0.0, 0.0);
+
+            Subreport.SetPropertyObjectValue("Path", StockReport);
+            Assert.Equal(StockReport, Subreport.sPathname);
+            Assert.NotNull(Subreport.SubReport);
+
+            Subreport.SetPropertyObjectValue("Path", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "no-such-report.rpx"));
+            Assert.Null(Subreport.SubReport);
+        }
+
         private static object Call(object Target, string sMethod, params object[] Args)
         {
             return Target.GetType().GetMethod(sMethod, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Target, Args);

@@ -536,6 +536,17 @@ namespace Tests
         }
 
         [Fact]
+        public void FolderRenamedInTheGridKeepsItsParentsName()
+        {
+            string sId = W.NewRecord("PROJECTSGRID", "Projects");
+            W.SetProperty("PROJECTSGRID", "Projects", sId, "Folder_Property", "Barn:Barn");
+            // the subfolder row's Name cell edited from Barn to Loft, its prompt agreed to
+            Assert.Contains("\"ValueSet\":true", W.Get("Home/AjaxSetContentGridValue?NewValue=Loft&OldValue=Barn&ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Name&RecordId="
+                + WebHost.Q("FOLD:Barn:Barn") + "&IgnorePrompts=true&FilterJsonString=%7B%7D"));
+            Assert.Contains("\"PropertyValue\":\"Barn:Loft\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Folder&RecordId=" + sId));
+        }
+
+        [Fact]
         public void NewThenDeleteRemovesTheSelectedRows()
         {
             var Ids = new List<string>();

@@ -96,5 +96,19 @@ namespace Tests
                 try { Directory.Delete(sTemp, true); } catch (IOException) { }
             }
         }
+
+        [Fact]
+        public void FolderNameWithAnApostropheReachesItsEditorPanelWhole()
+        {
+            using (WebHost W = new WebHost())
+            {
+                string sId = W.NewProject("Quay");
+                Assert.Contains("\"Success\":true", W.SetProperty("PROJECTSGRID", "Projects", sId, "Folder_Property", "Smith's jobs"));
+                string sGrid = W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet&ContentType=PROJECTSGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Projects&SelectedRecordId=" + sId + "&FilterJsonString=%7B%7D");
+                // the script arguments the folder panel's onload hands to CreatePropertyEditorPanel, read as the page reads them
+                string sArgs = WebUtility.HtmlDecode(Regex.Match(sGrid, "CreatePropertyEditorPanel\\(\\$\\('#[^']*'\\), ('cysafen.FolderProperty'[^\"]*)\\); \"").Groups[1].Value);
+                Assert.Equal("Smith's jobs", (string)Newtonsoft.Json.Linq.JArray.Parse("[" + sArgs + "]")[2]);
+            }
+        }
     }
 }

@@ -90,5 +90,26 @@ namespace Tests
             DataTable Shed = Grid(Db.Gv, WipData.WIP_GROUP.WIP_GROUP_PROJ, ShedId);
             Assert.Equal("Shed", Assert.Single(Shed.Rows.Cast<DataRow>())["Name"]);
         }
+
+        [Fact]
+        public void ATimerRunningSinceYesterdayCountsTodayFromMidnight()
+        {
+            TaskSet Timer = new TaskSet(Db.Gv);
+            Assert.Equal(1, Timer.QueryAllRunningTimers());   // ann's on Shed, moved to 30 hours ago
+            Timer.SetValue("StartTime", DateTime.Now.AddHours(-30).ToString());
+            Timer.Update();
+            double dToday = double.Parse(Hours(Grid(Db.Gv, WipData.WIP_GROUP.WIP_GROUP_EMPL), "ann", WipData.COLM_TODY));
+            Assert.InRange(dToday, (DateTime.Now - DateTime.Today).TotalHours - 0.02, (DateTime.Now - DateTime.Today).TotalHours + 0.01);
+        }
+
+        [Fact]
+        public void WithoutFiltersOrDefaultDatesEveryJobIsListed()
+        {
+            // ann sees every user, so no condition at all is left for the query
+            WipGridDisplayOptions Options = new WipGridDisplayOptions(Db.Gv) { nWipGroup = (int)WipData.WIP_GROUP.WIP_GROUP_PROJ, bSupplyDefaultDatesWhenNone = false };
+            WipData Wip = new WipData(Db.Gv);
+            Wip.PrepDatabase();
+            Assert.Equal(2, Wip.BuildGridDataTable(Options, out string sSql).Rows.Count);
+        }
     }
 }
