@@ -14,7 +14,7 @@ namespace cysafen
  public static partial class AiToolSet
  {
   // ====================================================================
-  // 1.12 Execution
+  // Execution
   // ====================================================================
 
   // Single point of query execution for every tool: builds the connection from
@@ -184,7 +184,7 @@ namespace cysafen
   }
 
   // ====================================================================
-  // 1.4 Schema (GL-10)
+  // Schema
   // ====================================================================
   private static object GetSchema(AiToolContext ctx,string sEntity,string sSearch,string sValuesOf)
   {
@@ -276,7 +276,7 @@ namespace cysafen
   }
 
   // ====================================================================
-  // 1.7 get_schema supporting logic
+  // get_schema supporting logic
   // ====================================================================
 
   // The distinct values a field actually holds, most common first.

@@ -10,7 +10,7 @@ namespace cysafen
   public static partial class AiToolSet
   {
     //==============================================================================================================
-    //  Slice 2: the writing tools
+    //  The writing tools
     //==============================================================================================================
 
     /// <summary>Expand a request's scope into its task rows. Exactly one of project_id, subproject_id, ids,
