@@ -331,7 +331,7 @@ namespace cysafen
                 case "QuotedDuration_Property":
                     // QuotedDuration is stored in seconds and shown in hours, for example 5400
                     // becomes 1.5.
-                    return GetValueAsDouble("QuotedDuration") / (double)(3600);
+                    return GetValueAsDouble("QuotedDuration") / 3600;
                 case "Percent_Property":
                     return GetPercentCompleteAsString();
                 case "PercentComplete_Property":
