@@ -1,7 +1,7 @@
 namespace cysafen
 {
 	// Names of the computed timelog (TaskSet) grid properties; each equals the DbColumn its
-	// RecordsetPropertyDescriptor registers in TaskSet.9.cs.
+	// RecordsetPropertyDescriptor registers in TaskSet.PropertyDescriptors.cs.
 	public static class STPropertyID
 	{
 		public const string User_Property = "User_Property";
