@@ -585,7 +585,7 @@ namespace cysafen
 
                     // StartTimersByRestartTime looks for this value. SetStopUpdate then recomputes
                     // the duration from start to the kill time.
-                    ts.SetValue("StopType", (long)4); // 4='K' = killed stop type
+                    ts.SetValue("StopType", (long)STOP_TYPES.Killed); // 4='K' = killed stop type
                     ts.SetStopUpdate(tKill);
                     ts.sHistoryHint = "KL " + tKill.ToString("HH:mm"); // kill timer at
                     ts.Update();
@@ -681,7 +681,7 @@ namespace cysafen
                     // that method writes StopType 4. Timers the user stopped normally are left
                     // alone.
                     long nStopType = Globals.StringToLong(tsLast.GetValue("StopType"));
-                    const long STOPTYPE_KILLED = 4;
+                    const long STOPTYPE_KILLED = (long)STOP_TYPES.Killed;
                     if (nStopType != STOPTYPE_KILLED)
                     {
                         continue;
