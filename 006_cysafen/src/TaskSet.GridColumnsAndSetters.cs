@@ -571,31 +571,31 @@ namespace cysafen
         {
             if (obj == null)
                 return;
-            string sNewldValue = GetValue("ProjectId");
+            string sNewIdValue = GetValue("ProjectId");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
             ProjectSet oProjects = new ProjectSet(GlobalVars);
-            if (string.IsNullOrEmpty(sNewldValue) || (sNewldValue == oProjects.sAllItems) || (sNewldValue == oProjects.sNoItems) || (sNewldValue.ToLower() == "none"))
+            if (string.IsNullOrEmpty(sNewIdValue) || (sNewIdValue == oProjects.sAllItems) || (sNewIdValue == oProjects.sNoItems) || (sNewIdValue.ToLower() == "none"))
             {
                 SetValue("ProjectId", "");
             }
             else
             {
                 ProjectSet oProjectSet = new ProjectSet(GlobalVars);
-                if (!oProjectSet.VerifyProjectId(sNewldValue))
+                if (!oProjectSet.VerifyProjectId(sNewIdValue))
                 {
                     ProjectSet oProjectNameSet = new ProjectSet(GlobalVars);
-                    sNewldValue = oProjectNameSet.QueryByNameOrId(sNewldValue);
-                    if (!oProjectNameSet.VerifyProjectId(sNewldValue))
+                    sNewIdValue = oProjectNameSet.QueryByNameOrId(sNewIdValue);
+                    if (!oProjectNameSet.VerifyProjectId(sNewIdValue))
                         return;
                 }
-                SetValue("ProjectId", sNewldValue);
+                SetValue("ProjectId", sNewIdValue);
             }
         }
 
@@ -638,33 +638,33 @@ namespace cysafen
             if (obj == null)
                 return;
 
-            string sNewldValue = GetValue("ClientId");
+            string sNewIdValue = GetValue("ClientId");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
             // The no-items marker used here is this set's own, and it clears the client.
-            if (sNewldValue == sNoItems)
-                sNewldValue = "";
-            if (String.IsNullOrEmpty(sNewldValue))
+            if (sNewIdValue == sNoItems)
+                sNewIdValue = "";
+            if (String.IsNullOrEmpty(sNewIdValue))
             {
-                SetValue("ClientId", sNewldValue);
+                SetValue("ClientId", sNewIdValue);
             }
             else
             {
                 ClientSet oClientSet = new ClientSet(GlobalVars);
-                if (!oClientSet.VerifyClientId(sNewldValue))
+                if (!oClientSet.VerifyClientId(sNewIdValue))
                 {
                     ClientSet oClientNameSet = new ClientSet(GlobalVars);
-                    sNewldValue = oClientNameSet.QueryByNameOrId(sNewldValue);
-                    if (!oClientNameSet.VerifyClientId(sNewldValue))
+                    sNewIdValue = oClientNameSet.QueryByNameOrId(sNewIdValue);
+                    if (!oClientNameSet.VerifyClientId(sNewIdValue))
                         return;
                 }
-                SetValue("ClientId", sNewldValue);
+                SetValue("ClientId", sNewIdValue);
             }
         }
 
@@ -691,36 +691,36 @@ namespace cysafen
         {
             if (obj == null)
                 return;
-            string sNewldValue = GetValue("SubsystemID");
+            string sNewIdValue = GetValue("SubsystemID");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
-            if (sNewldValue == sNoItems)
-                sNewldValue = "";
-            if (String.IsNullOrEmpty(sNewldValue))
+            if (sNewIdValue == sNoItems)
+                sNewIdValue = "";
+            if (String.IsNullOrEmpty(sNewIdValue))
             {
-                SetValue("SubsystemID", sNewldValue);
+                SetValue("SubsystemID", sNewIdValue);
             }
             else
             {
                 SubprojectSet oSubprojectSet = new SubprojectSet(GlobalVars);
-                if (!oSubprojectSet.VerifySubprojectId(sNewldValue))
+                if (!oSubprojectSet.VerifySubprojectId(sNewIdValue))
                 {
                     SubprojectSet oSubprojectNameSet = new SubprojectSet(GlobalVars);
-                    string sTestId = oSubprojectNameSet.QueryByName(sNewldValue, GetProjectId(), "");
+                    string sTestId = oSubprojectNameSet.QueryByName(sNewIdValue, GetProjectId(), "");
                     if (string.IsNullOrEmpty(sTestId))
-                        sTestId = oSubprojectNameSet.QueryByExtendedName(sNewldValue, GetProjectId());
+                        sTestId = oSubprojectNameSet.QueryByExtendedName(sNewIdValue, GetProjectId());
                     if (!string.IsNullOrEmpty(sTestId))
-                        sNewldValue = sTestId;
-                    if (!oSubprojectNameSet.VerifySubprojectId(sNewldValue))
+                        sNewIdValue = sTestId;
+                    if (!oSubprojectNameSet.VerifySubprojectId(sNewIdValue))
                         return;
                 }
-                SetValue("SubsystemID", sNewldValue);
+                SetValue("SubsystemID", sNewIdValue);
             }
         }
 
@@ -771,43 +771,43 @@ namespace cysafen
                 return;
             }
 
-            string sNewldValue = GetValue("ProjectTaskId");
+            string sNewIdValue = GetValue("ProjectTaskId");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
 
-            ProjectTaskSet oProjectTasks = GetProjectTaskSet(sNewldValue, false);
-            if (string.IsNullOrEmpty(sNewldValue) || (oProjectTasks != null))
+            ProjectTaskSet oProjectTasks = GetProjectTaskSet(sNewIdValue, false);
+            if (string.IsNullOrEmpty(sNewIdValue) || (oProjectTasks != null))
             {
-                SetValue("ProjectTaskId", sNewldValue);
+                SetValue("ProjectTaskId", sNewIdValue);
             }
             else
             {
                 ProjectTaskSet oProjectTaskNameSet = new ProjectTaskSet(GlobalVars);
-                int iGuids = oProjectTaskNameSet.QueryByName(sNewldValue, GetProjectId(), GetSubprojectId());
+                int iGuids = oProjectTaskNameSet.QueryByName(sNewIdValue, GetProjectId(), GetSubprojectId());
                 if (iGuids != 0)
                 {
-                    sNewldValue = oProjectTaskNameSet.GetGUID();
-                    if (!string.IsNullOrEmpty(sNewldValue))
-                        SetValue("ProjectTaskId", sNewldValue);
+                    sNewIdValue = oProjectTaskNameSet.GetGUID();
+                    if (!string.IsNullOrEmpty(sNewIdValue))
+                        SetValue("ProjectTaskId", sNewIdValue);
                 }
             }
         }
         public void SetProjectTaskIdUpdate(object obj)
         {
-            string sOldldTaskId = GetValue("ProjectTaskId");
+            string sOldTaskId = GetValue("ProjectTaskId");
             SetProjectTaskId(obj);
-            string sNewldTaskId = GetValue("ProjectTaskId");
+            string sNewTaskId = GetValue("ProjectTaskId");
             // A new task overrides the entry's client, project, subproject and category with the
             // task's own values. The old task's actual work is then refreshed.
-            if (String.Compare(sOldldTaskId, sNewldTaskId, true) != 0)
+            if (String.Compare(sOldTaskId, sNewTaskId, true) != 0)
             {
-                ProjectTaskSet oProjectTaskSet = GetProjectTaskSet(sNewldTaskId, false);
+                ProjectTaskSet oProjectTaskSet = GetProjectTaskSet(sNewTaskId, false);
                 if (oProjectTaskSet != null)
                 {
                     string sClientId = oProjectTaskSet.GetValue("ClientID");
@@ -819,8 +819,8 @@ namespace cysafen
                     SetValue("SubsystemId", sSubProjectId);
                     SetValue("CategoryId", sCategoryId);
                 }
-				if (GetProjectTaskSet(sOldldTaskId, false) != null)
-						UpdateProjectTaskActualWorkInThreadById(sOldldTaskId, 1000);
+				if (GetProjectTaskSet(sOldTaskId, false) != null)
+						UpdateProjectTaskActualWorkInThreadById(sOldTaskId, 1000);
 
                 UpdateCostValues();
             }
@@ -831,32 +831,32 @@ namespace cysafen
             if (obj == null)
                 return;
 
-            string sNewldValue = GetValue("CategoryId");
+            string sNewIdValue = GetValue("CategoryId");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
             // The no-items marker, in any letter case, clears the category to null. Any other text
             // must resolve as an id or a name, or the field is left unchanged.
-            if (string.Compare(sNewldValue, sNoItems, true) == 0)
+            if (string.Compare(sNewIdValue, sNoItems, true) == 0)
             {
                 SetValue("CategoryId", null);
                 return;
             }
 
             CategorySet oCategorySet = new CategorySet(GlobalVars);
-            if (!oCategorySet.VerifyCategoryId(sNewldValue))
+            if (!oCategorySet.VerifyCategoryId(sNewIdValue))
             {
                 CategorySet oCategoryNameSet = new CategorySet(GlobalVars);
-                sNewldValue = oCategoryNameSet.QueryByNameOrId(sNewldValue);
-                if (!oCategoryNameSet.VerifyCategoryId(sNewldValue))
+                sNewIdValue = oCategoryNameSet.QueryByNameOrId(sNewIdValue);
+                if (!oCategoryNameSet.VerifyCategoryId(sNewIdValue))
                     return;
             }
-            SetValue("CategoryId", sNewldValue);
+            SetValue("CategoryId", sNewIdValue);
         }
 
         public void SetCategoryIdUpdate(object obj)
@@ -880,25 +880,25 @@ namespace cysafen
             if (obj == null)
                 return;
 
-            string sNewldValue = GetValue("UserId");
+            string sNewIdValue = GetValue("UserId");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
             UserSet oUserSet = new UserSet(GlobalVars);
-            if (!oUserSet.VerifyUserId(sNewldValue))
+            if (!oUserSet.VerifyUserId(sNewIdValue))
             {
                 UserSet oUserNameSet = new UserSet(GlobalVars);
-                sNewldValue = oUserNameSet.QueryByNameOrId(sNewldValue);
-                if (!oUserNameSet.VerifyUserId(sNewldValue))
+                sNewIdValue = oUserNameSet.QueryByNameOrId(sNewIdValue);
+                if (!oUserNameSet.VerifyUserId(sNewIdValue))
                     return;
             }
-            string sUserName = GetUserSet(sNewldValue, false).GetValue("User");
-            SetValue("UserId", sNewldValue);
+            string sUserName = GetUserSet(sNewIdValue, false).GetValue("User");
+            SetValue("UserId", sNewIdValue);
             SetValue("Username", sUserName);
         }
         /// <summary>
@@ -911,10 +911,10 @@ namespace cysafen
             if (sName != null)
             {
                 UserSet oUserNameSet = new UserSet(GlobalVars);
-                string sNewldValue = oUserNameSet.QueryByName(sName);
-                if (!String.IsNullOrEmpty(sNewldValue))
+                string sNewIdValue = oUserNameSet.QueryByName(sName);
+                if (!String.IsNullOrEmpty(sNewIdValue))
                 {
-                    SetUserIdUpdate(sNewldValue);
+                    SetUserIdUpdate(sNewIdValue);
                 }
             }
         }
@@ -936,16 +936,16 @@ namespace cysafen
             if (obj == null)
                 return;
 
-            string sNewldValue = GetValue("PayType");
+            string sNewIdValue = GetValue("PayType");
             if (obj is TreeListItem)
             {
-                sNewldValue = ((TreeListItem)obj).Value.ToString();
+                sNewIdValue = ((TreeListItem)obj).Value.ToString();
             }
             else if (obj is string)
             {
-                sNewldValue = (string)obj;
+                sNewIdValue = (string)obj;
             }
-            SetValue("PayType", sNewldValue);
+            SetValue("PayType", sNewIdValue);
         }
         /// <summary>
         /// Costs are recalculated only when the numeric pay type actually changes.
