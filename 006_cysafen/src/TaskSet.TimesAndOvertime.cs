@@ -845,10 +845,10 @@ namespace cysafen
                 return false;
 
             // This returns false when the user record or the global user set can't be loaded.
-            UserSet gvars = GetGlobalUserSet(false);
-            if (gvars == null)
+            UserSet GlobalUserSet = GetGlobalUserSet(false);
+            if (GlobalUserSet == null)
                 return false;
-            return gvars.HasFeature(sGUID, sFeature, true);
+            return GlobalUserSet.HasFeature(sGUID, sFeature, true);
         }
 
         public DateTime GetStartTime()
