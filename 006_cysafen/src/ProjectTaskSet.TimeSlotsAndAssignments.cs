@@ -656,7 +656,7 @@ public partial class ProjectTaskSet : BaseDataSet
                 string sUserId = sAssign.Substring(0, pos);
                 string sPerc = sAssign.Substring(pos + 1, sAssign.Length - pos - 1);
                 string sUserName = UserSet.FindUserNameByGuid(sUserId);
-                if (sUserName != null && sUserName.Length > 0) // issue 1987
+                if (sUserName != null && sUserName.Length > 0)
                 {
                     double dPerc = Globals.StringToDouble(sPerc);
 
@@ -721,7 +721,7 @@ public partial class ProjectTaskSet : BaseDataSet
             if (dataType2 != null)
             {
                 String v = ((TaskUserAssignProperty) obj).GetValue();
-                if (v != null) // issue 1987
+                if (v != null)
                     v = v.Trim();
                 SetAssignmentByUsernames(v);
                 Update();
@@ -786,7 +786,7 @@ public partial class ProjectTaskSet : BaseDataSet
                 // Note the names: AssignedUserList collects group ids and AssignedGroupList
                 // collects plain user ids. Below they are written to GroupIDs and UserIDs
                 // respectively, and the first plain user id becomes OwnerID.
-                if (Globals.StringInArray(AssignedUserList, name) < 0) // critical!!!! do a list replace instead, issue 828
+                if (Globals.StringInArray(AssignedUserList, name) < 0) // critical!!!! do a list replace instead
                     AssignedUserList.Add(name);
             }
             else
@@ -931,7 +931,7 @@ public partial class ProjectTaskSet : BaseDataSet
         }
         // Size is the remaining count when something was removed, otherwise the original count.
         // Either way, zero clears AssignPerc.
-        if (Size == 0) // issue 2008: If it's still 0 due, now, for example, to removing the last assigned user - let's not leave it in that state we may incorrectly treat it as assigned manually.
+        if (Size == 0) // If it's still 0 due, now, for example, to removing the last assigned user - let's not leave it in that state we may incorrectly treat it as assigned manually.
         {
             SetValue("AssignPerc", "");
         }
@@ -997,7 +997,7 @@ public partial class ProjectTaskSet : BaseDataSet
         GetBillingRates(TaskRow, ref dClientRate, ref dSalaryRate, ref sCurrencyId, ref sCurrencyCode, ref sCurrencySym);
 
         // The client cost is kept at zero when the task is not billable, so that non-billable tasks do not show a client cost.
-        if (TaskRow["Billable"].ToString() == "0") // sometimes there are tasks whose members are all non-billable by design and sometimes there are tasks for which members are non-billable, in error. Essentially this handles the filtering of the team list in the second case. Alternative is just to remove the client rate. Issue 2028.
+        if (TaskRow["Billable"].ToString() == "0") // sometimes there are tasks whose members are all non-billable by design and sometimes there are tasks for which members are non-billable, in error. Essentially this handles the filtering of the team list in the second case. Alternative is just to remove the client rate.
             dClientRate = 0;
 
         // bugfix, should be the same as the modern PayType selector
@@ -1014,7 +1014,7 @@ public partial class ProjectTaskSet : BaseDataSet
         // Duration is stored in seconds, and negatives count as zero. Example: 27000 s is 7.5 h,
         // so at salary rate 40 with PayType 2, CostSalary = 7.5 × 40 × 1.5 = 450.
         double dDurationInHours = Math.Max((long) Globals.StringToLong(TaskRow["Duration"]), 0) / (60.0 * 60.0); // avoid 0 hours rows, possible due to rounding
-         /* Fix for issue 1739: 
+         /*
           * use Duration instead of ActualNonMaterialWork and RemainNonMaterialWork.
           * the latter were always set to 0, so would force the cost to 0. */
         GetActualWork();
@@ -1023,9 +1023,9 @@ public partial class ProjectTaskSet : BaseDataSet
         double dMaterialCost = GetValueAsDouble("MaterialCost");
         // This holds the ActualMaterialCost column. MaterialCost minus it gives the remaining
         // material cost.
-        double dRemainMaterialCost = GetValueAsDouble("ActualMaterialCost"); // Get History of the task, for adding up as appropriate. Issue 1958.
+        double dRemainMaterialCost = GetValueAsDouble("ActualMaterialCost"); // Get History of the task, for adding up as appropriate.
 
-        double dRemainMaterialCost2 = dMaterialCost - dRemainMaterialCost; // issue 1750
+        double dRemainMaterialCost2 = dMaterialCost - dRemainMaterialCost;
 
         // Actual costs are the totals logged against this project task.
         double dCostSalaryActual = QueryTotalCostSalary();
@@ -1044,8 +1044,8 @@ public partial class ProjectTaskSet : BaseDataSet
         dCostClientRemain = Math.Max(dCostClientRemain, 0);
 
         dCostClient += dMaterialCost;
-        dCostClientActual += dRemainMaterialCost; // Get History of the task, for adding up as appropriate // issue 1750 (not 1751)
-        dCostClientRemain += dRemainMaterialCost2; // issue 1750 (not 1751)
+        dCostClientActual += dRemainMaterialCost; // Get History of the task, for adding up as appropriate
+        dCostClientRemain += dRemainMaterialCost2;
 
         // The "n" format stores text with group separators and two decimals in the current
         // culture, e.g. 1234.5 becomes "1,234.50" under en-US.

@@ -1336,7 +1336,7 @@ namespace FenmeNex_Web.Models
 
             // When the end date comes before the start date, the range becomes the whole start
             // day: a start of the 5th gives an end of midnight on the 6th.
-            if (dtEnd < dtStart)        //Bug 1021 "same day" figures out as the reverse of this and was returning no records, it needs to include the rest of the day
+            if (dtEnd < dtStart)        //"same day" figures out as the reverse of this and was returning no records, it needs to include the rest of the day
             {
                 DateTime dt = dtStart.Date;
                 dtEnd = dt.AddDays(1);
