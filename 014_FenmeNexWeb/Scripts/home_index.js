@@ -551,7 +551,7 @@ document.addEventListener('contextmenu', function (e) {
 });
 document.addEventListener('click', function (e) { var m = document.getElementById('contextmenu'); if (m && !m.contains(e.target)) m.remove(); });
 // st's Form1 methods a command names (PerformMenuAction), done with what the page has: a Show...() opens its content type
-// (Form1.12.cs's map), a week moves the date filter as the filter tree's week arrows do (FilterWeek: grid_actions.js)
+// (Form1.DockLayoutSnapshotsAndScheduledJob.cs's map), a week moves the date filter as the filter tree's week arrows do (FilterWeek: grid_actions.js)
 var MenuActionContent = { ShowApproveTimesheetsGridView: 'APPROVETIMESHEETS', ShowAssemblyLinesGridView: 'ASSYLINEGRID', ShowAttachmentsGridView: 'ATTACHMENTSGRID',
     ShowBillingRatesGridView: 'BILLINGRATESGRID', ShowCustomColumnsGridView: 'CUSTOMCOLUMNSGRID', ShowEmailAccountsGridView: 'EMAILACCOUNTSGRID', ShowEmailOutboxGridView: 'EMAILOUTBOXGRID',
     ShowEmailSentGridView: 'EMAILSENTGRID', ShowEmployeeSchedulesGridView: 'EMPLSCHEDULESGRID', ShowExpenseAccountsGridView: 'EXPENSEACCNTGRID', ShowExpenseTemplateGridView: 'EXPENSETEMPLATEGRID',
