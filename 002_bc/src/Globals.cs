@@ -940,7 +940,7 @@ namespace bc
             // Each nesting level shifts the item 20 pixels, so level 2 starts 40 pixels in. In the
             // edit box (ComboBoxEdit) the indent is dropped so the selected item is drawn flush
             // left.
-            int indent = (int)item.Indent * 20;
+            int indent = item.Indent * 20;
             if (item.Image != null)
             {
                 int left = e.Bounds.Left + indent;

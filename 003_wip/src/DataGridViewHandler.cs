@@ -358,7 +358,7 @@ namespace wip
 				{
 					Row.Height						= (int) (nNormalRowHeight * dHeightMult);
 					double dFontSizePoints			= dNormalFontSizePoints * dHeightMult;
-					Row.DefaultCellStyle.Font		= new Font(Control.DefaultFont.FontFamily, (float) (int)dFontSizePoints, FontStyle.Bold);
+					Row.DefaultCellStyle.Font		= new Font(Control.DefaultFont.FontFamily, (int)dFontSizePoints, FontStyle.Bold);
 				}
 				else
 				{
@@ -410,7 +410,7 @@ namespace wip
 			if(dHeightMult > 1)
 			{
 				double dFontSizePoints			= DataGridView.DefaultCellStyle.Font.SizeInPoints;
-				return(new Font(DataGridView.DefaultCellStyle.Font.FontFamily, (float) (int)dFontSizePoints));
+				return(new Font(DataGridView.DefaultCellStyle.Font.FontFamily, (int)dFontSizePoints));
 			}
 			
 			return(DataGridView.DefaultCellStyle.Font);
@@ -958,10 +958,10 @@ namespace wip
 			if(e.RowIndex < 0 || e.RowIndex >= DataGridView.Rows.Count || e.RowIndex >= GridDataTable.Rows.Count) {return;}
 			if(DataGridView.Rows[e.RowIndex] == null) {return;}
 
-			DataColumn Column					= GridDataTable.Columns[e.ColumnIndex] as DataColumn;
-			DataRow Row							= GridDataTable.Rows[e.RowIndex] as DataRow;
+			DataColumn Column					= GridDataTable.Columns[e.ColumnIndex];
+			DataRow Row							= GridDataTable.Rows[e.RowIndex];
 			object	Value						= Row[e.ColumnIndex];
-			DataGridViewCell Cell				= DataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex] as DataGridViewCell;
+			DataGridViewCell Cell				= DataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
 			
 			if(Row == null || Column == null || Cell == null) {return;}
 			Cell.ErrorText		= "";

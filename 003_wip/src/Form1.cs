@@ -750,7 +750,7 @@ namespace wip {
 			this.ProjectFilterComboBox.DataSource = null;
 			this.ProjectFilterComboBox.Items.Clear();
 			cysafen.BaseDataSet BaseDataSet = new cysafen.BaseDataSet(Program.GlobalVars);
-			cysafen.ProjectSet ProjectSet = (cysafen.ProjectSet)BaseDataSet.GetGlobalProjectSet(true);
+			cysafen.ProjectSet ProjectSet = BaseDataSet.GetGlobalProjectSet(true);
 			System.ComponentModel.TypeConverter.StandardValuesCollection sList = ProjectSet.GetPropertyComboBoxListChoices("", true, false);
 			this.ProjectFilterComboBox.DataSource = new System.Collections.ArrayList(sList);
 			string sProjectId = Globals.GetRegKey("FenmeNex\\WIP-Standalone\\" + sAppInstance, "ProjectId");
@@ -1501,7 +1501,7 @@ namespace wip {
 				if (dtType != null) {
 					// The helper column is appended at the end, so its index is Columns.Count - 1
 					// both when it is filled and when it is removed after sorting.
-					dtTemp = new DataColumn("SORTCOLUMN", (Type)dtType);
+					dtTemp = new DataColumn("SORTCOLUMN", dtType);
 					GridDataTable.Columns.Add(dtTemp);
 					dtColumn = dtTemp;
 					CopyRowValues(idxColumn, GridDataTable.Columns.Count - 1, dtType);

@@ -573,11 +573,11 @@ namespace ra
         {
             for (int nRow = 0; nRow < DataGridView1.Rows.Count; nRow++)
             {
-                if (RaData.RowHierarchy.ContainsKey((long)nRow))
+                if (RaData.RowHierarchy.ContainsKey(nRow))
                 {
                     // Each level adds four spaces in the hierarchy column; a level of 2 gives
                     // eight leading spaces.
-                    int nIndents = (int)RaData.RowHierarchy[(long)nRow];
+                    int nIndents = (int)RaData.RowHierarchy[nRow];
 
                     string sTask = DataGridView1.Rows[nRow].Cells[RaData.sHierarchyColumn].Value.ToString();
                     for(int nIndent = 0; nIndent < nIndents; nIndent++)
@@ -750,7 +750,7 @@ namespace ra
             int nCountLimit = 0;
 
             UserSet Set = new BaseDataSet(Program.GlobalVars).GetGlobalUserSet(false);
-            foreach (TreeListItem Node in ((BaseDataSet)Set).BuildArrayListByFolder
+            foreach (TreeListItem Node in Set.BuildArrayListByFolder
                 (null, nCountLimit, false, false))
             {
                 UserComboBox.Items.Add(Node);

@@ -120,7 +120,7 @@ namespace st
             DockPane Pane = this.DockHandler.Pane;
             if (Pane != null && Pane.TabStripControl != null)
             {
-                Point LocalPoint = ((Control)Pane.TabStripControl).PointToClient(Cursor.Position);
+                Point LocalPoint = Pane.TabStripControl.PointToClient(Cursor.Position);
                 Int32 nHitTabIndex;
                 // A right-click on empty strip space, past the last tab, cancels this tab's menu
                 // and shows the main form's empty-strip menu instead. Without this, the menu for
@@ -287,7 +287,7 @@ namespace st
             this.TabText = sNewTabName;
             // The strip is repainted so the new tab text appears at once.
             if (this.Pane != null && this.Pane.TabStripControl != null)
-                ((Control)this.Pane.TabStripControl).Invalidate();
+                this.Pane.TabStripControl.Invalidate();
         }
 
         private void BaseDockContent_Load(object sender, EventArgs e)
@@ -472,7 +472,7 @@ namespace st
         public void CheckAddInsertColumnScripts(ToolStripMenuItem InsertItem, ToolStripItemClickedEventHandler ClickHandler)
         {
             BaseDataSet GlobalDataSet = new BaseDataSet(Program.GlobalVars);
-            BaseDataSet ScriptSet = (BaseDataSet)GlobalDataSet.GetGlobalScriptSet(false);
+            BaseDataSet ScriptSet = GlobalDataSet.GetGlobalScriptSet(false);
             if(ScriptSet == null || ScriptSet.GetNumRecords() == 0)
                 return;
 
@@ -496,7 +496,7 @@ namespace st
 
                 // ScriptSet is reused here for each individual script. Entries whose script cannot
                 // be loaded are left out of the menu.
-                ScriptSet = (BaseDataSet)GlobalDataSet.GetScriptSet(Item.Value.ToString(), false);
+                ScriptSet = GlobalDataSet.GetScriptSet(Item.Value.ToString(), false);
                 if (ScriptSet == null)
                     continue;
 

@@ -424,7 +424,7 @@ namespace st
             {
                 return;
             }
-            ((BaseDisplayOptions)opts).SetPropertyObjectValue("Mini clocked-in/out", 0);
+            opts.SetPropertyObjectValue("Mini clocked-in/out", 0);
         }
     }
 }

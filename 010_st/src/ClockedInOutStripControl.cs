@@ -237,7 +237,7 @@ namespace st
 			toggle.Label       = ModeLabel(_mode);
 			toggle.AccentColor = _mode == ClockedInOutMode.Out  ? MODE_OUT_ACCENT
 							   : _mode == ClockedInOutMode.Both ? MODE_BOTH_ACCENT
-							   : (Color?)null;
+							   : null;
 		}
 
 		private static string ModeLabel(ClockedInOutMode mode)
@@ -706,7 +706,7 @@ namespace st
 			// tooltip applies at a time.
 			UserView      newHovered            = bGripHovered ? null : HitTestUser(e.Location);
 			var     chipHover                   = (bGripHovered || newHovered != null) ? null : _buttons.HitTest(e.Location);
-			bool bBtnBarRepaint                 = _buttons.HandleMouseMove(bGripHovered || newHovered != null ? null : (Point?)e.Location);
+			bool bBtnBarRepaint                 = _buttons.HandleMouseMove(bGripHovered || newHovered != null ? null : e.Location);
 			if (!Equals(newHovered, _hoveredView) || bGripHovered != _gripWasHovered || bBtnBarRepaint)
 			{
 				_hoveredView                    = newHovered;

@@ -794,7 +794,7 @@ namespace st
                     // The point size is truncated to whole points. For example, 8.25 pt times 1.5
                     // gives 12.375, which becomes 12 pt bold. Only multipliers above 1 change the
                     // font.
-                    DefFont = new Font(DefFont.FontFamily, (float)(int)dSize, FontStyle.Bold);
+                    DefFont = new Font(DefFont.FontFamily, (int)dSize, FontStyle.Bold);
                 }
             }
             if (DataGridView.Columns[BaseDataSet.COL_ROWFONTSTYLE] != null)

@@ -307,10 +307,10 @@ namespace st
         // Layout (type 0) variant of the row menu builder
         private List<ToolStripItem> BuildRestoreDockLayoutMenuItems()
         {
-            return BuildSavedDockLayoutRowMenuItems(0, (Action<string,string>)((string sGuid, string sName) =>
+            return BuildSavedDockLayoutRowMenuItems(0, (string sGuid, string sName) =>
             {
                 RestoreDockLayoutByGuid(sGuid, sName);
-            }));
+            });
         }
 
         // Saved Tab (type 1) variant - same picker shape as the layout one, but DockLayoutsSet
@@ -318,10 +318,10 @@ namespace st
         // rather than through ApplyDockLayoutSnapshotJson (which closes every tab first)
         private List<ToolStripItem> BuildRestoreSavedTabMenuItems()
         {
-            return BuildSavedDockLayoutRowMenuItems(1, (Action<string,string>)((string sGuid, string sName) =>
+            return BuildSavedDockLayoutRowMenuItems(1, (string sGuid, string sName) =>
             {
                 RestoreSavedTabByGuid(sGuid);
-            }));
+            });
         }
 
         // Tab (type 1) variants of the two save actions - snapshot is built just from the

@@ -476,7 +476,7 @@ namespace st
         //-----------------------------------------------------------------------------------
         private void SearchRibbonButton_Click(object sender, EventArgs e)
         {
-            BaseDockContent ActiveGridView = GetActiveDockContent() as BaseDockContent;
+            BaseDockContent ActiveGridView = GetActiveDockContent();
             if (ActiveGridView != null)
             {
                 ActiveGridView.OpenSearchControl();
@@ -556,7 +556,7 @@ namespace st
         {
             try
             { 
-                BaseDockContent ActiveGridView = GetActiveDockContent() as BaseDockContent;
+                BaseDockContent ActiveGridView = GetActiveDockContent();
                 if ( ActiveGridView == null)
                 {
                     StToaster.ShowInfo("", "Select a grid view to export.", -1);
@@ -681,7 +681,7 @@ namespace st
             // Stopping first makes the tick fire once; the active view is looked up again at tick
             // time, so it may differ from the one at the click.
             OpenQuickPrintTimer.Stop();
-            BaseDockContent ActiveGridView = GetActiveDockContent() as BaseDockContent;
+            BaseDockContent ActiveGridView = GetActiveDockContent();
             if (ActiveGridView != null)
             {
                 ActiveGridView.QuickPrint();
@@ -691,7 +691,7 @@ namespace st
         private void OpenPrintPreviewDialogTimer_Tick(object sender, EventArgs e)
         {
             OpenPrintPreviewDialogTimer.Stop();
-            BaseDockContent ActiveGridView = GetActiveDockContent() as BaseDockContent;
+            BaseDockContent ActiveGridView = GetActiveDockContent();
             if (ActiveGridView != null)
             {
                 ActiveGridView.PrintPreview();
@@ -700,7 +700,7 @@ namespace st
         private void OpenPrintDialogTimer_Tick(object sender, EventArgs e)
         {
             OpenPrintDialogTimer.Stop();
-            BaseDockContent ActiveGridView = GetActiveDockContent() as BaseDockContent;
+            BaseDockContent ActiveGridView = GetActiveDockContent();
             if (ActiveGridView != null)
             {
                 ActiveGridView.Print();

@@ -400,8 +400,8 @@ namespace st
             {
                 // Load the UserSet of the logged-in user
                 cysafen.UserSet oUserSet = new cysafen.UserSet(Program.GlobalVars);
-                ((cysafen.BaseDataSet)oUserSet).QueryById(sUserId);
-                if (((cysafen.BaseDataSet)oUserSet).HasOneRecord())
+                oUserSet.QueryById(sUserId);
+                if (oUserSet.HasOneRecord())
                 {
                     string sAccessToken, sRefreshToken;
                     DateTime dtExpiry;

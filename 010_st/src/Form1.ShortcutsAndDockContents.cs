@@ -612,7 +612,7 @@ namespace st
             // The description comes from the content type name. FindDockContentByDescription
             // matches on this string, so renaming an enum member changes which saved views are
             // found.
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJTASKGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.PROJTASKGRID.ToString();
             FormRecordsetGridView.Text = "Project Tasks";
             FormRecordsetGridView.TabText = "Project Tasks";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -625,7 +625,7 @@ namespace st
             FormRecordsetGridView.DisplayOptions = new TimesheetGridDisplayOptions(Program.GlobalVars);
             // The timesheet and time log views share the TaskSet recordset type. Only the display
             // options tell them apart, and FindTimesheetView relies on that difference.
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMESHEET).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMESHEET.ToString();
             FormRecordsetGridView.Text = "Timesheet";
             FormRecordsetGridView.TabText = "Timesheet";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -636,7 +636,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMELOGGRID.ToString();
             FormRecordsetGridView.Text = "Time Logs";
             FormRecordsetGridView.TabText = "Time Logs";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -647,7 +647,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new ProjectTaskSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJTASKCALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = BaseDataSet.CONTENTTYPE.PROJTASKCALENDAR.ToString();
             FormRecordsetCalendarView.Text = "Project Task Calendar";
             FormRecordsetCalendarView.TabText = "Project Task Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -658,7 +658,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGCALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMELOGCALENDAR.ToString();
             FormRecordsetCalendarView.Text = "Time Log Calendar";
             FormRecordsetCalendarView.TabText = "Time Log Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -669,7 +669,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new TaskSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMELOGCHART).ToString();
+            FormRecordsetChartView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMELOGCHART.ToString();
             FormRecordsetChartView.Text = "Time Log Chart";
             FormRecordsetChartView.TabText = "Time Log Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -680,7 +680,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSEGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSEGRID.ToString();
             FormRecordsetGridView.Text = "Expenses";
             FormRecordsetGridView.TabText = "Expenses";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -691,7 +691,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSECALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSECALENDAR.ToString();
             FormRecordsetCalendarView.Text = "Expenses Calendar";
             FormRecordsetCalendarView.TabText = "Expenses Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -702,7 +702,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new ExpenseSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSECHART).ToString();
+            FormRecordsetChartView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSECHART.ToString();
             FormRecordsetChartView.Text = "Expense Chart";
             FormRecordsetChartView.TabText = "Expense Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -713,7 +713,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTemplateSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETEMPLATEGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSETEMPLATEGRID.ToString();
             FormRecordsetGridView.Text = "Expense Templates";
             FormRecordsetGridView.TabText = "Expense Templates";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -724,7 +724,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseAccountSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSEACCNTGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSEACCNTGRID.ToString();
             FormRecordsetGridView.Text = "Expense Accounts";
             FormRecordsetGridView.TabText = "Expense Accounts";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -735,7 +735,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTypeSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETYPEGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSETYPEGRID.ToString();
             FormRecordsetGridView.Text = "Expense Types";
             FormRecordsetGridView.TabText = "Expense Types";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -746,7 +746,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ExpenseTripSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.EXPENSETRIPGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.EXPENSETRIPGRID.ToString();
             FormRecordsetGridView.Text = "Expense Trips";
             FormRecordsetGridView.TabText = "Expense Trips";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -757,7 +757,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new UserSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.USERSGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.USERSGRID.ToString();
             FormRecordsetGridView.Text = "Users";
             FormRecordsetGridView.TabText = "Users";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -768,7 +768,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ProjectSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTSGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.PROJECTSGRID.ToString();
             FormRecordsetGridView.Text = "Projects";
             FormRecordsetGridView.TabText = "Projects";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -779,7 +779,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new ProjectSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.PROJECTREVENUECHART).ToString();
+            FormRecordsetChartView.sContentDescription = BaseDataSet.CONTENTTYPE.PROJECTREVENUECHART.ToString();
             FormRecordsetChartView.Text = "Project Revenue";
             FormRecordsetChartView.TabText = "Project Revenue";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -790,7 +790,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new SubprojectSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.SUBPROJECTSGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.SUBPROJECTSGRID.ToString();
             FormRecordsetGridView.Text = "Subprojects";
             FormRecordsetGridView.TabText = "Subprojects";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -801,7 +801,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new ClientSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CLIENTSGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.CLIENTSGRID.ToString();
             FormRecordsetGridView.Text = "Clients";
             FormRecordsetGridView.TabText = "Clients";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -812,7 +812,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new CategorySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.CATEGORIESGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.CATEGORIESGRID.ToString();
             FormRecordsetGridView.Text = "Categories";
             FormRecordsetGridView.TabText = "Categories";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -823,7 +823,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new DockLayoutsSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.DOCKLAYOUTSGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.DOCKLAYOUTSGRID.ToString();
             FormRecordsetGridView.Text = "Layouts";
             FormRecordsetGridView.TabText = "Layouts";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -834,7 +834,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new FileLibrarySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.FILELIBGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.FILELIBGRID.ToString();
             FormRecordsetGridView.Text = "File Library";
             FormRecordsetGridView.TabText = "File Library";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -845,7 +845,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new InventorySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.INVENTORYGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.INVENTORYGRID.ToString();
             FormRecordsetGridView.Text = "Inventory";
             FormRecordsetGridView.TabText = "Inventory";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -856,7 +856,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMEOFFGRID.ToString();
             FormRecordsetGridView.Text = "Time Off";
             FormRecordsetGridView.TabText = "Time Off";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -867,7 +867,7 @@ namespace st
             FormRecordsetCalendarView FormRecordsetCalendarView = new FormRecordsetCalendarView(this);
             FormRecordsetCalendarView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetCalendarView.DisplayOptions = new RecordsetCalendarDisplayOptions(Program.GlobalVars);
-            FormRecordsetCalendarView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFCALENDAR).ToString();
+            FormRecordsetCalendarView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMEOFFCALENDAR.ToString();
             FormRecordsetCalendarView.Text = "Time Off Calendar";
             FormRecordsetCalendarView.TabText = "Time Off Calendar";
             FormRecordsetCalendarView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -878,7 +878,7 @@ namespace st
             FormRecordsetChartView FormRecordsetChartView = new FormRecordsetChartView(this);
             FormRecordsetChartView.Recordset = new TimeOffSet(Program.GlobalVars);
             FormRecordsetChartView.DisplayOptions = new RecordsetChartDisplayOptions(Program.GlobalVars);
-            FormRecordsetChartView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFCHART).ToString();
+            FormRecordsetChartView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMEOFFCHART.ToString();
             FormRecordsetChartView.Text = "Time Off Chart";
             FormRecordsetChartView.TabText = "Time Off Chart";
             FormRecordsetChartView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -889,7 +889,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffReasonSet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFREASONGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMEOFFREASONGRID.ToString();
             FormRecordsetGridView.Text = "Time Off Reasons";
             FormRecordsetGridView.TabText = "Time Off Reasons";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;
@@ -900,7 +900,7 @@ namespace st
             FormRecordsetGridView FormRecordsetGridView = new FormRecordsetGridView(this);
             FormRecordsetGridView.Recordset = new TimeOffPolicySet(Program.GlobalVars);
             FormRecordsetGridView.DisplayOptions = new RecordsetGridDisplayOptions(Program.GlobalVars);
-            FormRecordsetGridView.sContentDescription = ((BaseDataSet.CONTENTTYPE)BaseDataSet.CONTENTTYPE.TIMEOFFPOLICYGRID).ToString();
+            FormRecordsetGridView.sContentDescription = BaseDataSet.CONTENTTYPE.TIMEOFFPOLICYGRID.ToString();
             FormRecordsetGridView.Text = "Time Off Policies";
             FormRecordsetGridView.TabText = "Time Off Policies";
             FormRecordsetGridView.DockAreas = DockAreas.Document | DockAreas.Float;

@@ -421,7 +421,7 @@ namespace st
             {
                 // Minutes are shown to one decimal, so an odd interval such as 95 secs shows as
                 // "1.6 mins" and comes back as 96 secs once re-parsed.
-                sRefresh = ((double)nAutoRefreshSecs / 60.0).ToString("F1") + " mins";
+                sRefresh = (nAutoRefreshSecs / 60.0).ToString("F1") + " mins";
             }
             RefreshRibbonCheckBox.Checked = bAutoRefresh;
             RefreshRibbonUpDown.TextBoxText = sRefresh;            

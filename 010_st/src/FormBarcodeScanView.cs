@@ -236,13 +236,13 @@ namespace st
             // Focus is set again after the current message has been handled. An immediate Focus
             // can be lost when a dialog or toast takes focus as it closes. The control may have
             // been disposed by the time the queued call runs.
-            BeginInvoke((Action)(() =>
+            BeginInvoke(() =>
             {
                 if (!IsDisposed && !InputTextBox.IsDisposed)
                 {
                     InputTextBox.Focus();
                 }
-            }));
+            });
 
         }
 

@@ -205,7 +205,7 @@ namespace st
 					string sMeetingsSql = "";
 					// Meetings are queried here on the UI thread with the same display options,
 					// unlike records, which are loaded by the background worker.
-					System.Data.DataTable MeetingsDataTable = ((BaseDataSet)new MeetingSet(Program.GlobalVars)).BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, out sMeetingsSql);
+					System.Data.DataTable MeetingsDataTable = new MeetingSet(Program.GlobalVars).BuildCalendarDataTable(DisplayOptions as RecordsetDisplayOptions, out sMeetingsSql);
 					if (MeetingsDataTable != null)
 					{
 						foreach (System.Data.DataRow Row in MeetingsDataTable.Rows)
@@ -401,7 +401,7 @@ namespace st
 
 			// Duration is held in seconds and shown in hours with two decimals. For example, 5400
 			// becomes "1.50".
-			double dHours = ((double)Globals.StringToLong(sDuration)) / 3600.0;
+			double dHours = Globals.StringToLong(sDuration) / 3600.0;
 
 			if (string.IsNullOrEmpty(sStartTime))
 				sStartTime = "No start date";
@@ -425,7 +425,7 @@ namespace st
 
 			string sDuration = Row["Duration"].ToString();
 
-			return ((double)Globals.StringToLong(sDuration) / 3600.0).ToString("F2");
+			return (Globals.StringToLong(sDuration) / 3600.0).ToString("F2");
 		}
 
 		#endregion
@@ -669,7 +669,7 @@ namespace st
 			// dependents from storage.
 			if (MessageBox.Show("Are you sure you wish to delete the item?", "Delete Item", MessageBoxButtons.YesNo) != DialogResult.Yes)
 			{
-				((System.ComponentModel.CancelEventArgs)e).Cancel = true;
+				e.Cancel = true;
 			}
 
 		}

@@ -1341,7 +1341,7 @@ namespace st
             List<Prompt> Prompts = null;
             // The returned value overrides the out value. Each prompt can then still cancel the
             // save.
-            bOktoSave = GridRecordset.UIActionCanSetPropertyValue((BaseDisplayOptions)RecordsetGridDisplayOptions, 
+            bOktoSave = GridRecordset.UIActionCanSetPropertyValue(RecordsetGridDisplayOptions, 
                 RecordSet, GridColumn.sDbColumn, OldEditValue, NewEditValue, out bOktoSave, out Prompts);
             if (Prompts != null)
             {

@@ -637,7 +637,7 @@ namespace st
                 int iNum = Globals.StringToLong(Table.Rows[i][sBarColorColm].ToString());
                 if (iNum != 0)
                 {
-                    Color c = Color.FromArgb((int)iNum);
+                    Color c = Color.FromArgb(iNum);
                     // The table may have more rows than the chart has points, so the index is
                     // checked before it is used.
                     if (i < Chart1.Series[0].Points.Count)

@@ -455,7 +455,7 @@ namespace st
             bool bIsNamesColumn =
                 e.ColumnIndex == nameColIndex;
             bool bIsPlaceholderRow = e.RowIndex == PredecessorGrid.RowCount - 1;
-            DataGridViewRow row = (DataGridViewRow)dgv.Rows[e.RowIndex];
+            DataGridViewRow row = dgv.Rows[e.RowIndex];
 
             if (bIsPlaceholderRow && bIsNamesColumn)
             {

@@ -375,7 +375,7 @@ namespace st
                             Recordset = new BaseDataSet(Program.GlobalVars).GetRecordSet(TreeListItem.NativeId, TreeListItem.NativeType, false);
                             if (Recordset != null)
                             {
-                                TreeListItem.NativeObject = (object)Recordset;
+                                TreeListItem.NativeObject = Recordset;
                                 return Recordset;
                             }
                         }
@@ -388,7 +388,7 @@ namespace st
                             Recordset = new BaseDataSet(Program.GlobalVars).GetRecordSet(ItemValue, ItemType, false);
                             if (Recordset != null)
                             {
-                                TreeListItem.NativeObject = (object)Recordset;
+                                TreeListItem.NativeObject = Recordset;
                                 return Recordset;
                             }
                         }
@@ -399,7 +399,7 @@ namespace st
                             Recordset = new BaseDataSet(Program.GlobalVars).GetRecordSetFromIdOnly(TreeListItem.NativeId, true);
                             if (Recordset != null)
                             {
-                                TreeListItem.NativeObject = (object)Recordset;
+                                TreeListItem.NativeObject = Recordset;
                                 return Recordset;
                             }
                         }
@@ -593,7 +593,7 @@ namespace st
                 // Each menu item keeps its MenuCmdItem in Tag so the shared click handler can tell
                 // which command was chosen.
                 ToolStripItem TSI = ContextMenuStrip.Items.Add(Item.Text, Item.Image, ContextMenuEventHandler);
-                TSI.Tag = (object)Item;
+                TSI.Tag = Item;
 
                 if(Item.Items != null && Item.Items.Count > 0)
                 {
@@ -616,7 +616,7 @@ namespace st
                 return;
 
             ToolStripItem TSI = ContextMenuStrip.Items.Add(Item.Text, Item.Image, ContextMenuEventHandler);
-            TSI.Tag = (object)Item;
+            TSI.Tag = Item;
 
             if (Item.Items != null && Item.Items.Count > 0)
             {
@@ -637,7 +637,7 @@ namespace st
             foreach (MenuCmdItem Item in Items)
             {
                 ToolStripItem TSI = AddToToolStripItem.DropDownItems.Add(Item.Text, Item.Image, ContextMenuEventHandler);
-                TSI.Tag = (object)Item;
+                TSI.Tag = Item;
 
                 if (Item.Items != null && Item.Items.Count > 0)
                 {

@@ -87,7 +87,7 @@ namespace st
             {
                 regions.Add(Tuple.Create(
                     new Rectangle(nRight - BTN_SIZE, nTop, BTN_SIZE, BTN_SIZE),
-                    "Restore", (Action)(() => RestoreClicked?.Invoke(this, EventArgs.Empty))));
+                    "Restore", () => RestoreClicked?.Invoke(this, EventArgs.Empty)));
             }
             else
             {
@@ -97,14 +97,14 @@ namespace st
                 {
                     regions.Add(Tuple.Create(
                         new Rectangle(nRight - BTN_SIZE, nTop, BTN_SIZE, BTN_SIZE),
-                        "Remove row", (Action)(() => CloseClicked?.Invoke(this, EventArgs.Empty))));
+                        "Remove row", () => CloseClicked?.Invoke(this, EventArgs.Empty)));
                 }
                 // With Close present Minimize spans from nRight - 34 to nRight - 18, matching the
                 // width computed in Bounds.
                 int nMinLeft = CloseEnabled ? (nRight - BTN_SIZE - BTN_GAP) : nRight;
                 regions.Add(Tuple.Create(
                     new Rectangle(nMinLeft - BTN_SIZE, nTop, BTN_SIZE, BTN_SIZE),
-                    "Minimize", (Action)(() => MinimizeClicked?.Invoke(this, EventArgs.Empty))));
+                    "Minimize", () => MinimizeClicked?.Invoke(this, EventArgs.Empty)));
             }
 
             return regions;

@@ -38,11 +38,11 @@ namespace st
                 {
                     try
                     {
-                        hostControl.BeginInvoke((Action)(() =>
+                        hostControl.BeginInvoke(() =>
                         {
                             _inFlight = false;
                             if (bOk) applyOnUiThread(result);
-                        }));
+                        });
                     }
                     catch { _inFlight = false; }
                 }

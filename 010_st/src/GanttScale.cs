@@ -302,7 +302,7 @@ namespace st
 				{
 					// The new rate is spread over the cell's day count. For example, a 5-day cell
 					// dragged to 80 px gives 16 px/day.
-					double dNewPixelsPerDay = (nNewWidth / (double)DragCell.dDays);
+					double dNewPixelsPerDay = (nNewWidth / DragCell.dDays);
 					if (dNewPixelsPerDay != dGanttScalePixelsPerDay)
 					{
 						dGanttScalePixelsPerDay = dNewPixelsPerDay;
@@ -482,7 +482,7 @@ namespace st
 			{
 				if (task.GetStartDate().Year > 2000)
 				{
-					GanttStartDate = ((DateTime)task.GetStartDate()).AddDays(-2);
+					GanttStartDate = task.GetStartDate().AddDays(-2);
 				}
 			}
 		}

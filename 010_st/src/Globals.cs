@@ -1153,7 +1153,7 @@ namespace st
 		public static void HighlightNodes(TreeView TreeView, TreeNode[] HighlightedNodes)
 		 {
 			// first clear all the highlights
-			TreeNode [] AllNodes = (TreeNode [])FlattenTree(TreeView).Cast<TreeNode>().ToArray();
+			TreeNode [] AllNodes = FlattenTree(TreeView).Cast<TreeNode>().ToArray();
 			if(AllNodes != null)
 			 {
 				foreach(TreeNode Node in AllNodes)
@@ -1226,7 +1226,7 @@ namespace st
 		public static TreeNode FindTreeNodeByBkColor(TreeView TreeView, System.Drawing.Color BkColor, out int idx)
 		 {
 			idx = -1;
-			TreeNode[] AllNodes = (TreeNode[])FlattenTree(TreeView).Cast<TreeNode>().ToArray();
+			TreeNode[] AllNodes = FlattenTree(TreeView).Cast<TreeNode>().ToArray();
 			if (AllNodes != null)
 			 {
 				for (int i = 0; i < AllNodes.Length; i++)

@@ -235,16 +235,16 @@ namespace st
         }
         private void CreateZoomInOutAnimationImages()
         {
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .95));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .9));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .8));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .75));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .7));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .5));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .6));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .75));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .8));
-            AnimateImages.Add((Image)ImageProcessor.ResizeImageByPercent(LastDrawnImage, .95));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .95));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .9));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .8));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .75));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .7));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .5));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .6));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .75));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .8));
+            AnimateImages.Add(ImageProcessor.ResizeImageByPercent(LastDrawnImage, .95));
         }
         private void CreateVertScrolledAnimationImages()
         {
@@ -254,7 +254,7 @@ namespace st
             double dDivisor = (double)LastDrawnImage.Height / nSteps;
             for (int i = 0; i < nSteps; i++)
             {
-                AnimateImages.Add((Image)ImageProcessor.ScrollImage(LastDrawnImage, (int)(dDivisor * (i + 1)), 0));
+                AnimateImages.Add(ImageProcessor.ScrollImage(LastDrawnImage, (int)(dDivisor * (i + 1)), 0));
             }
         }
         private void CreateHorzScrolledAnimationImages()
@@ -263,7 +263,7 @@ namespace st
             double dDivisor = (double)LastDrawnImage.Height / nSteps;
             for (int i = 0; i < nSteps; i++)
             {
-                AnimateImages.Add((Image)ImageProcessor.ScrollImage(LastDrawnImage, 0, (int)(dDivisor * (i + 1))));
+                AnimateImages.Add(ImageProcessor.ScrollImage(LastDrawnImage, 0, (int)(dDivisor * (i + 1))));
             }
         }
         private void CreateRotatingAnimationImages()
@@ -274,22 +274,22 @@ namespace st
             double dDivisor = 360 / nSteps;
             for (int i = 0; i < nSteps; i++)
             {
-                AnimateImages.Add((Image)ImageProcessor.RotateImage(LastDrawnImage, (float)(dDivisor * (i + 1))));
+                AnimateImages.Add(ImageProcessor.RotateImage(LastDrawnImage, (float)(dDivisor * (i + 1))));
             }
         }
         private void CreateFlipHorzAnimationImages()
         {
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, 0, -2));
-            AnimateImages.Add((Image)ImageProcessor.FlipImage(LastDrawnImage, true));
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, 0, 2));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, 0, -2));
+            AnimateImages.Add(ImageProcessor.FlipImage(LastDrawnImage, true));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, 0, 2));
         }
         private void CreateJiggleAnimationImages()
         {
             // Shifts right 5, back, left 5, back, so the sequence ends at the original position.
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, 5, 0));
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, 0, 0));
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, -5, 0));
-            AnimateImages.Add((Image)ImageProcessor.Shiftmage(LastDrawnImage, 0, 0));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, 5, 0));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, 0, 0));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, -5, 0));
+            AnimateImages.Add(ImageProcessor.Shiftmage(LastDrawnImage, 0, 0));
         }
         /// <summary>
         /// Glow width rises to 40 and falls back to 2, so the last frame is close to the plain
@@ -297,18 +297,18 @@ namespace st
         /// </summary>
         private void CreateGlowingAnimationImages()
         {
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 16));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 20));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 30));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 40));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 20));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 16));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 12));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
-            AnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 16));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 20));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 30));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 40));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 20));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 16));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 12));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
+            AnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
         }
         private void CreateTintAminationImages()
         {
@@ -316,15 +316,15 @@ namespace st
             // The upper bound of Next is exclusive, so each channel is 0 to 254. The darken
             // factors then run up and back down symmetrically.
             Color TintColor = Color.FromArgb(R.Next(0, 255), R.Next(0, 255), R.Next(0, 255));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 2f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
-            AnimateImages.Add((Image)ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 2f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, 1.5f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .8f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .5f)));
+            AnimateImages.Add(ImageProcessor.TintImage(LastDrawnImage, cysafen.Globals.Darken(TintColor, .2f)));
         }
         /// <summary>
         /// Only records the request and repaints. The glow timer is started from OnPaint, once a
@@ -408,15 +408,15 @@ namespace st
                 return;
             }
             // Width goes 0 to 8 and back. The nine-frame count sets the timer interval.
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 0));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 6));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
-            ContinuousGlowAnimateImages.Add((Image)ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 0));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 0));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 6));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 8));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 4));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 2));
+            ContinuousGlowAnimateImages.Add(ImageProcessor.CreateImageWithGlow(LastDrawnImage, Color.Yellow, 0));
         }
         /// <summary>
         /// Also resets the frame index so a restarted glow begins at the first frame.
@@ -487,7 +487,7 @@ namespace st
                 base.OnPaint(e);
                 return;
             }
-            Bitmap resizedImage = (Bitmap)ImageProcessor.ResizeImageByPercent(Image, dImageScale);
+            Bitmap resizedImage = ImageProcessor.ResizeImageByPercent(Image, dImageScale);
 
 
             // Calc image draw area in client
@@ -538,13 +538,13 @@ namespace st
                 Point ptClient = PointToClient(Cursor.Position);
                 bool bIsInClipRegion = ClientRectangle.Contains(ptClient);
                 Rectangle rFull = new Rectangle(0, 0, rLastDrawnImage.Width, rLastDrawnImage.Height);
-                using (Bitmap bmpAni = new Bitmap((int)rFull.Width, (int)rFull.Height))
+                using (Bitmap bmpAni = new Bitmap(rFull.Width, rFull.Height))
                 using (Graphics gfxAni = Graphics.FromImage(bmpAni))
                 using (SolidBrush sb = new SolidBrush(SystemColors.Control))
                 {
                 gfxAni.SmoothingMode = SmoothingMode.AntiAlias;
                 gfxAni.InterpolationMode = InterpolationMode.HighQualityBicubic;
-                gfxAni.FillRectangle((Brush)sb, rFull);
+                gfxAni.FillRectangle(sb, rFull);
                 // Without a continuous glow, the button face is always drawn behind the frame.
                 // During a glow it is drawn only while the pointer is inside, as in OnPaint.
                 if (bDrawBackgroundOnPaint & (bContinuousGlow == false | bIsInClipRegion))

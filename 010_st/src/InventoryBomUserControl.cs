@@ -513,7 +513,7 @@ namespace st
                     if (val > 0)
                     {
                         cysafen.InventoryBomItemSet BomItemSet = new cysafen.InventoryBomItemSet(Program.GlobalVars);
-                        BomItemSet.UpdateQtyInventoryItem(sInventoryId, sEditItemId, (double)val);
+                        BomItemSet.UpdateQtyInventoryItem(sInventoryId, sEditItemId, val);
                         sSelectGuidAfterRebuild = sEditItemId;
                         Rebuild();
                     }

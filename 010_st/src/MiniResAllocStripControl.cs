@@ -155,7 +155,7 @@ namespace st
             // This relies on the toggle being the first button added in the constructor.
             FrozenRowButtonBar.Button toggle = _buttons.Buttons[0];
             toggle.Label = _mode == ResAllocMode.Hours ? "Hours" : "% Allocated";
-            toggle.AccentColor = _mode == ResAllocMode.Hours ? ACCENT : (Color?)null;
+            toggle.AccentColor = _mode == ResAllocMode.Hours ? ACCENT : null;
         }
 
         private void OnToggleClicked()
@@ -516,7 +516,7 @@ namespace st
             FrozenRowButtonBar.Button hoveredButton = bGripHoveredNow || hoveredBar != null ? null : _buttons.HitTest(e.Location);
             // Passing null clears any button hover while the grip or a bar has the pointer. The
             // return value says whether a repaint is needed.
-            bool bButtonChanged = _buttons.HandleMouseMove(bGripHoveredNow || hoveredBar != null ? (Point?)null : e.Location);
+            bool bButtonChanged = _buttons.HandleMouseMove(bGripHoveredNow || hoveredBar != null ? null : e.Location);
             if ((_gripWasHovered != bGripHoveredNow) || bButtonChanged) Invalidate();
             _gripWasHovered = bGripHoveredNow;
 

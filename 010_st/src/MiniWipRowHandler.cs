@@ -343,7 +343,7 @@ namespace st
         private void Control_CloseClicked(object sender, EventArgs e)
         {
             if (!(_owner.DisplayOptions is RecordsetGridDisplayOptions options)) return;
-            ((BaseDisplayOptions)options).SetPropertyObjectValue("Mini WIP", 0);
+            options.SetPropertyObjectValue("Mini WIP", 0);
         }
     }
 }

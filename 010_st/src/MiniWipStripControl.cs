@@ -162,7 +162,7 @@ namespace st
         {
             FrozenRowButtonBar.Button toggle = _buttons.Buttons[0];
             toggle.Label = _mode == WipMode.Running ? "Running" : "All Jobs";
-            toggle.AccentColor = _mode == WipMode.Running ? ACCENT : (Color?)null;
+            toggle.AccentColor = _mode == WipMode.Running ? ACCENT : null;
         }
 
         private void OnToggleClicked()
@@ -321,7 +321,7 @@ namespace st
 
             MiniWipJob hoveredJob = bGripHoveredNow ? null : HitTestJob(e.Location);
             FrozenRowButtonBar.Button hoveredButton = bGripHoveredNow || hoveredJob != null ? null : _buttons.HitTest(e.Location);
-            bool bButtonChanged = _buttons.HandleMouseMove(bGripHoveredNow || hoveredJob != null ? (Point?)null : e.Location);
+            bool bButtonChanged = _buttons.HandleMouseMove(bGripHoveredNow || hoveredJob != null ? null : e.Location);
             if ((_gripWasHovered != bGripHoveredNow) || bButtonChanged) Invalidate();
             _gripWasHovered = bGripHoveredNow;
 

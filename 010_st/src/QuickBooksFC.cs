@@ -2035,7 +2035,7 @@ namespace st
 
         private double QBFCLatestVersion(QBSessionManager SessionManager)
         {
-            IMsgSetRequest MsgSetRequest = SessionManager.CreateMsgSetRequest("US", (short)1, (short)0);
+            IMsgSetRequest MsgSetRequest = SessionManager.CreateMsgSetRequest("US", 1, 0);
             MsgSetRequest.AppendHostQueryRq();
             IMsgSetResponse MsgSetResponse = SessionManager.DoRequests(MsgSetRequest);
             IBSTRList BSTRList = (MsgSetResponse.ResponseList.GetAt(0).Detail as IHostRet).SupportedQBXMLVersionList;

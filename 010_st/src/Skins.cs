@@ -650,7 +650,7 @@ namespace st
 		{
 			string sVal = skin.StyleSheet.GetCustomProperty(sVarName);
 			if (sVal == null) return null;
-			return CssValueParser.TryParseColor(sVal, out Color c) ? (Color?)c : null;
+			return CssValueParser.TryParseColor(sVal, out Color c) ? c : null;
 		}
 
 		private static double RelativeLuminance(Color c)

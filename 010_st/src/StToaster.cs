@@ -52,7 +52,7 @@ namespace st
                 // Invoke blocks until the lambda has run, so marshaled holds the real id on
                 // return. The recursive call re-checks RequiresInvoke and runs inline on the host
                 // thread.
-                host.Invoke((Action)(() => { marshaled = Show(title, message, priority, timeoutMs, dedupe); }));
+                host.Invoke(() => { marshaled = Show(title, message, priority, timeoutMs, dedupe); });
                 return marshaled;
             }
 
@@ -167,7 +167,7 @@ namespace st
             Form host;
             if (RequiresInvoke(out host))
             {
-                host.Invoke((Action)(() => Dismiss(id)));
+                host.Invoke(() => Dismiss(id));
                 return;
             }
 
@@ -187,7 +187,7 @@ namespace st
             Form host;
             if (RequiresInvoke(out host))
             {
-                host.Invoke((Action)(Clear));
+                host.Invoke(Clear);
                 return;
             }
 

@@ -121,7 +121,7 @@ namespace st
             listView1.Columns.Add("USER", "User", (int)(Width * 0.54));
             // The GUID column has zero width so it stays hidden, yet its text at SubItems[1] is
             // the id every handler reads, so it must stay second.
-            listView1.Columns.Add("GUID", "GUID", (int)(Width * 0));
+            listView1.Columns.Add("GUID", "GUID", Width * 0);
             listView1.Columns.Add("PERC", "Percent", (int)(Width * 0.2));
             listView1.Columns.Add("HOUR", "Hours", (int)(Width * 0.2));
             listView1.Columns.Add("ACTION", "", (int)(Width * 0.05));

@@ -285,7 +285,7 @@ namespace System.Windows.Forms
 		{
 			ContextMenuStrip menu = new ContextMenuStrip { BackColor = Colors.OrbDropDownBack, ForeColor = Colors.ButtonText };
 			AddMenuItems(menu, menu.Items, items);
-			menu.Closed += (s, e) => BeginInvoke((Action)menu.Dispose);
+			menu.Closed += (s, e) => BeginInvoke(menu.Dispose);
 			menu.Show(this, pt);
 		}
 

@@ -168,7 +168,7 @@ namespace StScheduler
 
 			// The new spreadsheet has exactly one tab, created above, so Sheets[0] is the tab that
 			// was just named; a missing SheetId falls back to 0.
-			int nSheetId = (int)(spreadsheet.Sheets[0].Properties.SheetId ?? 0);
+			int nSheetId = spreadsheet.Sheets[0].Properties.SheetId ?? 0;
 			WriteDataTableToSheet(Service, spreadsheet.SpreadsheetId, sTabName, DataTable, false, nSheetId);
 			return "https://docs.google.com/spreadsheets/d/" + spreadsheet.SpreadsheetId;
 		}
@@ -259,7 +259,7 @@ namespace StScheduler
 			{
 				if (sh.Properties.Title == sSheetName)
 				{
-					return (int)(sh.Properties.SheetId ?? 0);
+					return sh.Properties.SheetId ?? 0;
 				}
 			}
 			return 0;

@@ -102,7 +102,7 @@ namespace FenmeNex_Web.Controllers
                 {
                     return Json( new { result = false, message = "The key value for the uploaded file was missing" }, JsonRequestBehavior.AllowGet );
                 }
-                HttpPostedFileBase oFile = (HttpPostedFileBase)Request.Files[ 0 ];
+                HttpPostedFileBase oFile = Request.Files[ 0 ];
                 String sKeyFile = Request.Files.Keys[ 0 ];
                 if( oFile == null || oFile.ContentLength == 0 )
                 {

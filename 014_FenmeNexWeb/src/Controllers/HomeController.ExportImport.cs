@@ -235,7 +235,7 @@ namespace FenmeNex_Web.Controllers
                     if ((ProjectSelected == null) && (Record != null))
                     {
                         string sProjectIdBase = Record.GetProjectIdBase();
-                        ProjectSelected = (Record as BaseDataSet).GetProjectSet(sProjectIdBase, true); ;
+                        ProjectSelected = Record.GetProjectSet(sProjectIdBase, true); ;
                     }
 
                     if ((Record == null) || (ProjectSelected == null))

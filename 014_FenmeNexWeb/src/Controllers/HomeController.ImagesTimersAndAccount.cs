@@ -65,13 +65,13 @@ namespace FenmeNex_Web.Controllers
                 if (string.IsNullOrEmpty(sImageName))
                     return Json(new { success = false, result = "GetImageBase64Data: Image name not supplied" }, JsonRequestBehavior.AllowGet);
 
-                string sImageDataText = cysafen.Images.GetBase64UrlString(cysafen.Images.GetImageByPreferredSizeStatic(sImageName, (int)nPreferredPixels));
+                string sImageDataText = cysafen.Images.GetBase64UrlString(cysafen.Images.GetImageByPreferredSizeStatic(sImageName, nPreferredPixels));
                 if (!string.IsNullOrEmpty(sImageDataText))
                     return Json(new { success = true, base64dataurl = sImageDataText, result = "" }, JsonRequestBehavior.AllowGet);
 
                 if (!sImageName.StartsWith("cysafen.images.enabled."))
                     sImageName = "cysafen.images.enabled." + sImageName;
-                sImageDataText = cysafen.Images.GetBase64UrlString(cysafen.Images.GetImageByPreferredSizeStatic(sImageName, (int)nPreferredPixels));
+                sImageDataText = cysafen.Images.GetBase64UrlString(cysafen.Images.GetImageByPreferredSizeStatic(sImageName, nPreferredPixels));
                 if (!string.IsNullOrEmpty(sImageDataText))
                     return Json(new { success = true, base64dataurl = sImageDataText, result = "" }, JsonRequestBehavior.AllowGet);
 

@@ -201,7 +201,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (RecordsetType == null)
                     return GetUnavailablePartialView("Unknown");
-                object oObject = (object)Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
+                object oObject = Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
                 BaseDataSet oBaseDataSet = oObject as BaseDataSet;
                 if (oBaseDataSet == null)
                     return GetUnavailablePartialView(RecordsetType.ToString());
@@ -234,7 +234,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (RecordsetType == null)
                     return GetUnavailablePartialView("Unknown");
-                object oObject = (object)Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
+                object oObject = Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
                 BaseDataSet oBaseDataSet = oObject as BaseDataSet;
                 if (oBaseDataSet == null)
                     return GetUnavailablePartialView(RecordsetType.ToString());
@@ -269,7 +269,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (RecordsetType == null)
                     return GetUnavailablePartialView("Unknown");
-                object oObject = (object)Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
+                object oObject = Activator.CreateInstance(RecordsetType, new object[] { oGlobalVars });
                 BaseDataSet oBaseDataSet = oObject as BaseDataSet;
                 if (oBaseDataSet == null)
                     return GetUnavailablePartialView(RecordsetType.ToString());
@@ -433,7 +433,7 @@ namespace FenmeNex_Web.Controllers
                 if (oBaseDataSet != null)
                 {
                     // Get the sub-items
-                    List<TreeListItem> oTreeListItems = oBaseDataSet.BuildTreeListSubitems(true, false, (int)Globals.StringToLong(SessionData.GetStringValueFromSession("FilterTreeShowActive")));
+                    List<TreeListItem> oTreeListItems = oBaseDataSet.BuildTreeListSubitems(true, false, Globals.StringToLong(SessionData.GetStringValueFromSession("FilterTreeShowActive")));
                     if (oTreeListItems != null && oTreeListItems.Count > 0)
                     {
                         // Convert to a JSON structure for display in tree control
@@ -681,7 +681,7 @@ namespace FenmeNex_Web.Controllers
 
                 if (oModelAiChat.AiModelSet != null)
                 {
-                    List<MenuCmdItem> oMenuItems = oModelAiChat.AiModelSet.GetAiChatMenuCmdItems(oModelAiChat.AiModelSet, (cysafen.AppContext)null);
+                    List<MenuCmdItem> oMenuItems = oModelAiChat.AiModelSet.GetAiChatMenuCmdItems(oModelAiChat.AiModelSet, null);
 
                     // Convert to Json string to display
                     string sMenuItemsJson = BuildJsonStringFromMenuItems(oMenuItems);
@@ -749,7 +749,7 @@ namespace FenmeNex_Web.Controllers
                 GlobalVars oGlobalVars = SessionData.GetStGlobalVarsFromSession();
 
                 // Check user rights to use the AI Features
-                UserSet oCurrentLoggedInUserSet = ((BaseDataSet)new UserSet(oGlobalVars)).GetUserSet(oGlobalVars.UserLogin.sUserId, false);
+                UserSet oCurrentLoggedInUserSet = new UserSet(oGlobalVars).GetUserSet(oGlobalVars.UserLogin.sUserId, false);
                 if (oCurrentLoggedInUserSet == null || !oCurrentLoggedInUserSet.HasRight(UserSet.UR_AI_ACCESS))
                 {
                     return Json(new { success = false, Caption = "Access To AI", Msg = "Your User Rights do not allow access to AI. Check with your administrator." }, JsonRequestBehavior.AllowGet);
@@ -770,10 +770,10 @@ namespace FenmeNex_Web.Controllers
                 }
 
                 // ...get the id
-                string sId = ((BaseDataSet)oSelectedModelSet).GetGUID();
+                string sId = oSelectedModelSet.GetGUID();
 
                 // ...and the name
-                string sName = ((BaseDataSet)oSelectedModelSet).GetName();
+                string sName = oSelectedModelSet.GetName();
                 return Json(new { success = true, Id = sId, Name = sName, Msg = "" }, JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)

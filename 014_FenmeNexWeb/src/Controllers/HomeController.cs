@@ -387,7 +387,7 @@ namespace FenmeNex_Web.Controllers
                 return;
             }
 
-            string strID = ((BaseDataSet)new UserSet(GlobalVars)).QueryByName(sUserId);
+            string strID = new UserSet(GlobalVars).QueryByName(sUserId);
             if (string.IsNullOrEmpty(strID))
             {
                 return;

@@ -84,7 +84,7 @@ namespace FenmeNex_Web.Controllers
                     // regular record
                     if (Recordset != null)
                     {
-                        Recordset.SetPropertyObjectValue(PropertyId, (object)NewValue);
+                        Recordset.SetPropertyObjectValue(PropertyId, NewValue);
                         Recordset.sHistoryHint = "PR";
                         Recordset.Update();
 
@@ -599,7 +599,7 @@ namespace FenmeNex_Web.Controllers
                     else if (TableName != null && TableName.ToUpper()=="TIMESHEET")
                     {
                         ProjectTaskSet TempRecordset = new ProjectTaskSet(GlblVars);
-                        Items = ((BaseDataSet)TempRecordset).GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset, null);
+                        Items = TempRecordset.GetColumnHeaderMenuCmdItems(null, DbColumn, ColumnIndex, RowSelectedRecordset, null);
                     }
                     else
                     {

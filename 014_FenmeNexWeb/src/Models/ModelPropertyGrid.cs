@@ -983,14 +983,14 @@ namespace FenmeNex_Web.Models
             string sOnChangeBase;
             if (FilteredBkdDlftsPropAttribute != null) // setting values of the singleton object
             {
-                sOnChangeBase = " FUNCTIONNAME=\"SetCookiePropertyValue(this, '" + Property.Name + "', 'ST-BarcodeDefaults-" + ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).sDbColumn + 
-                        "', '" + SelectedDataType + "', '" + ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).GetRecordsetTableName() + "', '" + 
-                        ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).GetRecordsetGuid() + "')\"";
+                sOnChangeBase = " FUNCTIONNAME=\"SetCookiePropertyValue(this, '" + Property.Name + "', 'ST-BarcodeDefaults-" + FilteredBkdDlftsPropAttribute.sDbColumn + 
+                        "', '" + SelectedDataType + "', '" + FilteredBkdDlftsPropAttribute.GetRecordsetTableName() + "', '" + 
+                        FilteredBkdDlftsPropAttribute.GetRecordsetGuid() + "')\"";
                 sOnFocusIn = "onfocus=\"this.oldvalue = this.value;\"";
                 sOnFocusOut = sOnChangeBase.Replace("FUNCTIONNAME", "onfocusout");
-                sOnEnterEvent = " onkeydown=\"SetCookiePropertyValueOnEnterKey(this, '" + Property.Name + "', 'ST-BarcodeDefaults-" + ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).sDbColumn + 
-                    "', '" + SelectedDataType + "', '" + ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).GetRecordsetTableName() + "', '" + 
-                    ((RecordsetPropertyDescriptor)FilteredBkdDlftsPropAttribute).GetRecordsetGuid() + "')\"";
+                sOnEnterEvent = " onkeydown=\"SetCookiePropertyValueOnEnterKey(this, '" + Property.Name + "', 'ST-BarcodeDefaults-" + FilteredBkdDlftsPropAttribute.sDbColumn + 
+                    "', '" + SelectedDataType + "', '" + FilteredBkdDlftsPropAttribute.GetRecordsetTableName() + "', '" + 
+                    FilteredBkdDlftsPropAttribute.GetRecordsetGuid() + "')\"";
                 sOnChange = sOnChangeBase.Replace("FUNCTIONNAME", "onchange");
             }
             // Ajax content setting standard type/table property
@@ -998,14 +998,14 @@ namespace FenmeNex_Web.Models
             {
                 // Apparently the best way to 'form' the 'onblur'-esque trigger across textboxes, selects, etc. is to 'get' the event via blur
                 // but set separate element triggers for this complicated fallback Change event
-                string sOnChangeBase2 = " FUNCTIONNAME=\"AjaxSetContentPropertyValueByElement(this, '" + Property.Name + "', '" + ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).sDbColumn +
-                    "', '" + ContentType + "', '" + ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).GetRecordsetTableName() + "', '" +
-                    ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).GetRecordsetGuid() + "')\"";
+                string sOnChangeBase2 = " FUNCTIONNAME=\"AjaxSetContentPropertyValueByElement(this, '" + Property.Name + "', '" + FilteredRecordsetPropAttribute.sDbColumn +
+                    "', '" + ContentType + "', '" + FilteredRecordsetPropAttribute.GetRecordsetTableName() + "', '" +
+                    FilteredRecordsetPropAttribute.GetRecordsetGuid() + "')\"";
                 sOnFocusIn = "onfocus=\"this.oldvalue = this.value;\"";
                 sOnFocusOut = sOnChangeBase2.Replace("FUNCTIONNAME", "onfocusout");
-                sOnEnterEvent = " onkeydown=\"SetContentPropertyValueOnEnterKey(this, '" + Property.Name + "', '" + ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).sDbColumn +
-                    "', '" + SelectedDataType + "', '" + ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).GetRecordsetTableName() + "', '" +
-                    ((RecordsetPropertyDescriptor)FilteredRecordsetPropAttribute).GetRecordsetGuid() + "')\"";
+                sOnEnterEvent = " onkeydown=\"SetContentPropertyValueOnEnterKey(this, '" + Property.Name + "', '" + FilteredRecordsetPropAttribute.sDbColumn +
+                    "', '" + SelectedDataType + "', '" + FilteredRecordsetPropAttribute.GetRecordsetTableName() + "', '" +
+                    FilteredRecordsetPropAttribute.GetRecordsetGuid() + "')\"";
                 sOnChange = sOnChangeBase2.Replace("FUNCTIONNAME", "onchange");
             }
             else if (SelectedTable == "SETTINGS")
@@ -1135,7 +1135,7 @@ namespace FenmeNex_Web.Models
             // Cookies
             if (TestFilteredBarcodeDefaultsPropAttribute != null)
             {
-                string sCookieName = "ST-BarcodeDefaults-" + ((RecordsetPropertyDescriptor)TestFilteredBarcodeDefaultsPropAttribute).sDbColumn; // The defaults object is a singleton
+                string sCookieName = "ST-BarcodeDefaults-" + TestFilteredBarcodeDefaultsPropAttribute.sDbColumn; // The defaults object is a singleton
                 string sStEmptyAjaxLoaderGifUrl = VirtualPathUtility.ToAbsolute("~/Content/images/one-pixel-invisible.png");
 
                 string sRetHtml = "";

@@ -788,27 +788,27 @@ namespace FenmeNex_Web.Models
 
             //Query for
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Active", "Active_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15))
+                    new CategorySorterAttribute ( "Query for", 1, 15)
                     ,new DescriptionAttribute("Is the customer active")
                     ,new BrowsableAttribute(true)
-                    ,new PropertyOrderAttribute((ushort)1)
+                    ,new PropertyOrderAttribute(1)
                     ,new ColumnValueTypeAttribute(typeof(Boolean))
                     ,new TypeConverterAttribute(typeof(YesNoConverter))
                 }));
             
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Created after", "CreatedAfter_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15))
+                    new CategorySorterAttribute ( "Query for", 1, 15)
                     ,new DescriptionAttribute("When the customer was entered")
-                    ,new PropertyOrderAttribute((ushort)2)
+                    ,new PropertyOrderAttribute(2)
                     ,new PropertyTypeAttribute (typeof(DateTime))
                     ,new ColumnValueTypeAttribute (typeof(DateTime))
                     ,new BrowsableAttribute(true)
                 }));
              
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Updated after", "UpdatedAfter_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15))
+                    new CategorySorterAttribute ( "Query for", 1, 15)
                     ,new DescriptionAttribute("When the customer was entered")
-                    ,new PropertyOrderAttribute((ushort)2)
+                    ,new PropertyOrderAttribute(2)
                     ,new PropertyTypeAttribute (typeof(DateTime))
                     ,new ColumnValueTypeAttribute (typeof(DateTime))
                     ,new BrowsableAttribute(true)
@@ -821,43 +821,43 @@ namespace FenmeNex_Web.Models
 
             //Query for
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Employee", "User_Property", new Attribute[] { 
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("The person that created this entry"),
-                    new PropertyOrderAttribute((ushort)1),
+                    new PropertyOrderAttribute(1),
                     new TypeConverterAttribute(typeof(DropdownTypeConverter)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Client", "Client_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("The client this entry was logged for"),
-                    new PropertyOrderAttribute((ushort)2),
+                    new PropertyOrderAttribute(2),
                     new TypeConverterAttribute(typeof(DropdownTypeConverter)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Start date", "StartDate_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("When the record was created"),
-                    new PropertyOrderAttribute((ushort)3),
+                    new PropertyOrderAttribute(3),
                     new PropertyTypeAttribute (typeof(DateTime)),
                     new ColumnValueTypeAttribute (typeof(DateTime)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "End date", "EndDate_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("When the record was created"),
-                    new PropertyOrderAttribute((ushort)4),
+                    new PropertyOrderAttribute(4),
                     new PropertyTypeAttribute (typeof(DateTime)),
                     new ColumnValueTypeAttribute (typeof(DateTime)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Billed", "Billed_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15))
+                    new CategorySorterAttribute ( "Query for", 1, 15)
                     ,new DescriptionAttribute("Has this record been billed")
-                    ,new PropertyOrderAttribute((ushort)5)
+                    ,new PropertyOrderAttribute(5)
                     ,new ColumnValueTypeAttribute(typeof(Boolean))
                     ,new TypeConverterAttribute(typeof(YesNoConverter))
                     ,new BrowsableAttribute(true)
@@ -873,43 +873,43 @@ namespace FenmeNex_Web.Models
 
             //Query for
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Employee", "User_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("The person that created this entry"),
-                    new PropertyOrderAttribute((ushort)1),
+                    new PropertyOrderAttribute(1),
                     new TypeConverterAttribute(typeof(DropdownTypeConverter)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Client", "Client_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("The client this entry was logged for"),
-                    new PropertyOrderAttribute((ushort)2),
+                    new PropertyOrderAttribute(2),
                     new TypeConverterAttribute(typeof(DropdownTypeConverter)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Start date", "StartDate_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("When the record was created"),
-                    new PropertyOrderAttribute((ushort)3),
+                    new PropertyOrderAttribute(3),
                     new PropertyTypeAttribute (typeof(DateTime)),
                     new ColumnValueTypeAttribute (typeof(DateTime)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "End date", "EndDate_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15)),
+                    new CategorySorterAttribute ( "Query for", 1, 15),
                     new DescriptionAttribute("When the record was created"),
-                    new PropertyOrderAttribute((ushort)4),
+                    new PropertyOrderAttribute(4),
                     new PropertyTypeAttribute (typeof(DateTime)),
                     new ColumnValueTypeAttribute (typeof(DateTime)),
                     new BrowsableAttribute (true)
                 }));
 
             list.Add(new ModelQuickBooksPropertyDescriptor(this, "Billed", "Billed_Property", new Attribute[] {
-                    new CategorySorterAttribute ( "Query for", ((ushort)1), ((ushort)15))
+                    new CategorySorterAttribute ( "Query for", 1, 15)
                     ,new DescriptionAttribute("Has this record been billed")
-                    ,new PropertyOrderAttribute((ushort)5)
+                    ,new PropertyOrderAttribute(5)
                     ,new ColumnValueTypeAttribute(typeof(Boolean))
                     ,new TypeConverterAttribute(typeof(YesNoConverter))
                     ,new BrowsableAttribute(true)

@@ -130,11 +130,11 @@ namespace FenmeNex_Web.Models
                 DateTime daEnd = DateTime.Now.Date + new TimeSpan(0, 17, 0, 0);   // default end time 17:00:00
                 if (Globals.IsValidDate(sItemStart))
                 {
-                    daStart = (DateTime)Globals.StringToDateTime(sItemStart);
+                    daStart = Globals.StringToDateTime(sItemStart);
                 }
                 if (Globals.IsValidDate(sItemEnd))
                 {
-                    daEnd = (DateTime)Globals.StringToDateTime(sItemEnd);
+                    daEnd = Globals.StringToDateTime(sItemEnd);
                 }
                 if (daStart < daMinDate || daMinDate.Year < 1970)
                 {
@@ -220,11 +220,11 @@ namespace FenmeNex_Web.Models
                 DateTime daEnd = DateTime.Now.Date + new TimeSpan(0, 17, 0, 0);   // default end time 17:00:00
                 if (Globals.IsValidDate(sItemStart))
                 {
-                    daStart = (DateTime)Globals.StringToDateTime(sItemStart);
+                    daStart = Globals.StringToDateTime(sItemStart);
                 }
                 if (Globals.IsValidDate(sItemEnd))
                 {
-                    daEnd = (DateTime)Globals.StringToDateTime(sItemEnd);
+                    daEnd = Globals.StringToDateTime(sItemEnd);
                 }
 
                 // add background event
