@@ -701,8 +701,7 @@ namespace st
             String sViewName = this.Text;
             // The key depends on the window text, so renaming the view's Text moves its
             // collapse/expand state to a different registry key.
-            String sRegKey = "FenmeNex\\View\\" + Form1.sAppInstance + "\\" + sViewName + "\\Collapsed\\";
-            return sRegKey;
+            return "FenmeNex\\View\\" + Form1.sAppInstance + "\\" + sViewName + "\\Collapsed\\";
         }
         public virtual object GetSelectedObject()
         {

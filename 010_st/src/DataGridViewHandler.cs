@@ -837,8 +837,7 @@ namespace st
                 Row.Cells[BaseDataSet.COL_ROWTEXTCOLOR] != null &&
                 Row.Cells[BaseDataSet.COL_ROWTEXTCOLOR].Value is Color)
             {
-                Color color = (Color)Row.Cells[BaseDataSet.COL_ROWTEXTCOLOR].Value;
-                return color;
+                return (Color)Row.Cells[BaseDataSet.COL_ROWTEXTCOLOR].Value;
             }
             if (DataGridView.Columns[BaseDataSet.COL_ROWTEXTCOLOR] != null &&
                 Row.Cells[BaseDataSet.COL_ROWTEXTCOLOR] != null &&

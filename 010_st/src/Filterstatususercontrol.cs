@@ -306,8 +306,7 @@ namespace st
         //s GetFilterChoicesByKey
         public List<TreeListItem> GetFilterChoicesByKey(string sKey, int nShowActive)
         {
-            List<TreeListItem> lito = DockContent.GetFilterChoices(sKey, nShowActive);
-            return lito;
+            return DockContent.GetFilterChoices(sKey, nShowActive);
         }
 
         //s FilterLabel_Click

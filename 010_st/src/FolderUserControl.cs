@@ -80,8 +80,7 @@ namespace st
         {
             if (FolderProperty != null && FolderProperty.Recordset != null)
             {
-                string sTable = FolderProperty.Recordset.sDbTable;
-                return sTable;
+                return FolderProperty.Recordset.sDbTable;
             }
             return null;
         }

@@ -592,8 +592,7 @@ namespace st
 			if (nBar >= ChartDataTable.Rows.Count)
 				return "";
 
-			string sTip = ChartDataTable.Rows[nBar][RecordSetChartBuilder.RecordSetChartResults.ToolTipColm].ToString();
-			return sTip;
+			return ChartDataTable.Rows[nBar][RecordSetChartBuilder.RecordSetChartResults.ToolTipColm].ToString();
 		}
 
 		//------------------------------------------------------------------------

@@ -778,17 +778,13 @@ namespace st
 
             if (SelectableDataSet != null)
             {
-                List<MenuCmdItem> Items = SelectableDataSet.GetSingleRecordMenuCmdItems(SelectableDataSet, AppContext);
-
-                return Items;
+                return SelectableDataSet.GetSingleRecordMenuCmdItems(SelectableDataSet, AppContext);
             }
             else
             {
                 if (this.Recordset != null)
                 {
-                    List<MenuCmdItem> Items = this.Recordset.GetNonRecordMenuCmdItems(AppContext);
-
-                    return Items;
+                    return this.Recordset.GetNonRecordMenuCmdItems(AppContext);
                 }
             }
 
@@ -1252,8 +1248,7 @@ namespace st
                 return null;
             }
 
-            var FoundMenu = this.FindMenuCmdItem(Items, sFindName);
-            return FoundMenu;
+            return this.FindMenuCmdItem(Items, sFindName);
         }
 
         /// <summary>

@@ -324,8 +324,7 @@ namespace st
             }
 
             BaseDataSet bds = new BaseDataSet(Program.GlobalVars);
-            ProjectTaskSet ProjectTaskSetSelection = bds.GetProjectTaskSet(selguid, true);
-            return ProjectTaskSetSelection;
+            return bds.GetProjectTaskSet(selguid, true);
         }
         private void ClickAddPredecessorContextMenuItem(object sender, EventArgs e)
         {

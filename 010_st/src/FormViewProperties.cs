@@ -373,8 +373,7 @@ namespace st
         // Loads previous state
         public string LoadCollapsedGroupNamesFromReg()
         {
-            string sValue = Globals.GetRegKey(GetSelectedItemCollapseExpandRegKeyName(), "CollapsedGroups");
-            return sValue;
+            return Globals.GetRegKey(GetSelectedItemCollapseExpandRegKeyName(), "CollapsedGroups");
         }
 
 

@@ -398,8 +398,7 @@ namespace st
 			int blue = (v >> 0) & 0xff;
 			int green = (v >> 8) & 0xff;
 			int red = (v >> 16) & 0xff;
-			System.Drawing.Color clrValue = System.Drawing.Color.FromArgb(0xff, blue, green, red);
-			return clrValue;
+			return System.Drawing.Color.FromArgb(0xff, blue, green, red);
 		 }
 		 public static System.Drawing.Color FromHex(string hex)
 			 {
@@ -425,8 +424,7 @@ namespace st
 				return null;
 			try
 			 {
-				String ValueString = (String)Key.GetValue(sValueName.ToUpper());
-				return ValueString;
+				return (String)Key.GetValue(sValueName.ToUpper());
 			 }
 			catch(Exception e)
 			 {
@@ -609,8 +607,7 @@ namespace st
 				return null;
 			try
 			{
-				String ValueString = (String)Key.GetValue(sValueName.ToUpper());
-				return ValueString;
+				return (String)Key.GetValue(sValueName.ToUpper());
 			}
 			catch (Exception e)
 			{
@@ -1020,8 +1017,7 @@ namespace st
 		 {
 			string sName = sFormText + "-Visible";
 			string sValue = GetRegKey(RK_DIALOGS + "\\"+sAppInstance, sName);
-			bool bValue = Globals.StringToBool(sValue);
-			return bValue;
+			return Globals.StringToBool(sValue);
 		 }
 		public static void SaveTreeCollapseExpandToReg(TreeView Tree, 
 													   string sAppInstance,
@@ -1701,8 +1697,7 @@ namespace st
 			MethodInfo mi = GetMethod(objectToCheck, methodName);
 			if(mi == null)
 				throw new Exception("Method does not exist: " + methodName);
-			var ret = mi.Invoke(objectToCheck, parameters);
-			return ret;
+			return mi.Invoke(objectToCheck, parameters);
 		}
 		
 		public static System.Drawing.Image SetImageOpacity(System.Drawing.Image image, float opacity)

@@ -353,8 +353,7 @@ namespace st
             if (string.IsNullOrEmpty(sId))
                 return null;
 
-            cysafen.InventorySet InvSet = InventoryBomItemSet.GetInventorySet(sId, true);
-            return InvSet;
+            return InventoryBomItemSet.GetInventorySet(sId, true);
         }
 
         /// <summary>

@@ -230,8 +230,7 @@ namespace st
             {
                 return "";
             }
-            string sGuid = SelectedItem.SubItems[1].Text;
-            return sGuid;
+            return SelectedItem.SubItems[1].Text;
         }
 
 
@@ -304,8 +303,7 @@ namespace st
             {
                 return null;
             }
-            InventorySet InventorySet = InventoryLocationSet.GetInventorySet(sGuid, true);
-            return InventorySet;
+            return InventoryLocationSet.GetInventorySet(sGuid, true);
         }
 
         #endregion

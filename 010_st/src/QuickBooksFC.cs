@@ -1460,8 +1460,7 @@ namespace st
         public BaseDataSet CreateRecordsetForExport()
         {
             if (ExportType == null) return null;
-            BaseDataSet BaseDataSet = cysafen.Globals.CreateObjectFromTypeWithGlobalVars(ExportType.ToString(), Program.GlobalVars) as BaseDataSet;
-            return BaseDataSet;
+            return cysafen.Globals.CreateObjectFromTypeWithGlobalVars(ExportType.ToString(), Program.GlobalVars) as BaseDataSet;
         }
 
         /// <summary>
@@ -1756,8 +1755,7 @@ namespace st
             {
                 return GetCustomerQueryPropertyDescriptors();
             }
-            List<QuickBooksFCPropertyDescriptor> props = new List<QuickBooksFCPropertyDescriptor>();
-            return props;
+            return new List<QuickBooksFCPropertyDescriptor>();
         }
 
         public List<QuickBooksFCPropertyDescriptor> GetCustomerQueryPropertyDescriptors()

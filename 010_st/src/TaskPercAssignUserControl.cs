@@ -464,8 +464,7 @@ namespace st
             // Entries without an id, such as the two headings, add nothing.
             if (string.IsNullOrEmpty(sContextMenuValue)) { return null; }
 
-            UserSet UserSet = ProjectTaskSet.GetUserSet(sContextMenuValue, true);
-            return UserSet;
+            return ProjectTaskSet.GetUserSet(sContextMenuValue, true);
         }
         private void ClickAddUserContextMenuItem(object sender, EventArgs e)
         {

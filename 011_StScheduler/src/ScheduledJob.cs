@@ -195,8 +195,7 @@ namespace StScheduler
 			if (type == null) return null;
 			// Finds public instance methods only, matched by exact name. An overloaded name makes
 			// this call throw an ambiguity exception.
-			MethodInfo mi = type.GetMethod(methodName);
-			return mi;
+			return type.GetMethod(methodName);
 		}
 
 		//-----------------------------------------------------------------------

@@ -514,8 +514,7 @@ namespace FenmeNex_Web.Controllers
                     oList = BaseDataSet.BuildHierarchyFromFlatList( oList );
                     BaseDataSet.CreateBase64ImageUrls( oList );
 
-                    String sHtmlString = BaseDataSet.BuildMiniHtmlTreeView( oList, OnClickFunction, OnDragStartFunction );
-                    return sHtmlString;
+                    return BaseDataSet.BuildMiniHtmlTreeView( oList, OnClickFunction, OnDragStartFunction );
                 }
             }
             return "";

@@ -357,8 +357,7 @@ namespace FenmeNex_Web.Controllers
             string sCodebaseFolder = AppDomain.CurrentDomain.BaseDirectory;
             string sUpOneFolder = Path.GetFullPath(Path.Combine(sCodebaseFolder, "..\\"));
             string sCustomersRootFolder = Path.Combine(sUpOneFolder, "Customers");
-            string sFullpath = Path.Combine(sCustomersRootFolder, sCustomerId);
-            return sFullpath;
+            return Path.Combine(sCustomersRootFolder, sCustomerId);
         }
 
         public string FindCustomerFileDsnPathname(string sCustomerId)

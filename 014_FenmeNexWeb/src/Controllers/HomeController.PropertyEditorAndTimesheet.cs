@@ -797,8 +797,7 @@ namespace FenmeNex_Web.Controllers
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;
-				JsonResult JsonResult = Model.SetupSubmitTimesheet();
-				return JsonResult;
+				return Model.SetupSubmitTimesheet();
 			}
 			catch (Exception ex)
 			{
@@ -835,8 +834,7 @@ namespace FenmeNex_Web.Controllers
 				Model.Recordset = CandidateBaseDataSet;
 				Model.FilterJsonString = FilterJsonString;
 				Model.SettingsJsonString = SettingsJsonString;
-				JsonResult JsonResult = Model.FinishSubmitTimesheet();
-				return JsonResult;
+				return Model.FinishSubmitTimesheet();
 			}
 			catch (Exception ex)
 			{

@@ -121,8 +121,7 @@ namespace FenmeNex_Web.Controllers
         {
             var request = Request;
 
-            var sUrlPath = request.Url.GetLeftPart(UriPartial.Authority) + VirtualPathUtility.ToAbsolute("~/");
-            return sUrlPath;
+            return request.Url.GetLeftPart(UriPartial.Authority) + VirtualPathUtility.ToAbsolute("~/");
         }
 
         public ActionResult About()
@@ -509,8 +508,7 @@ namespace FenmeNex_Web.Controllers
             bool bRestoringSession = SessionData.IsRestoringSession();
             if (bRestoringSession)
             {
-                string sCookieValue = GetQueryStringCustomerIdFromCookie();
-                return sCookieValue;
+                return GetQueryStringCustomerIdFromCookie();
             }
 
             return null;
@@ -519,8 +517,7 @@ namespace FenmeNex_Web.Controllers
 
         public string GetCustomerIdFromEmbeddedQueryString()
         {
-            string sCustomerId = GetValueFromEmbeddedQueryString("cid");
-            return sCustomerId;
+            return GetValueFromEmbeddedQueryString("cid");
         }
 
 
@@ -539,8 +536,7 @@ namespace FenmeNex_Web.Controllers
                 return "";
             }
 
-            string sValue = nvc[sKey];
-            return sValue;
+            return nvc[sKey];
         }
 
         public bool GetQbSandboxModeFromQueryString()

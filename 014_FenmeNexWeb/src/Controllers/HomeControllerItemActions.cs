@@ -686,8 +686,7 @@ namespace FenmeNex_Web.Controllers
         public string BuildJsonStringFromMenuItems(List<MenuCmdItem> MenuItems)
         {
             List<JSContextMenuItem> JSMenuItems = BuildJSContextMenuItemListFromMenuItems(MenuItems);
-            string sJsonContextMenu = Newtonsoft.Json.JsonConvert.SerializeObject(JSMenuItems);
-            return sJsonContextMenu;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(JSMenuItems);
         }
 
     }

@@ -446,8 +446,7 @@ namespace FenmeNex_Web.Models
       }
 
       // Try cast to ProjectSet.
-      ProjectSet? projectSet = set as ProjectSet;
-      return projectSet;
+      return set as ProjectSet;
     }
 
     /// <summary>

@@ -125,9 +125,7 @@ namespace FenmeNex_Web.Models
 
             // Uses the BcData field, not the session copy used for the buttons, so the caller must
             // set BcData first; errors come back through sError.
-            string sHtmlItemContent = BcData.GetTapToStartItemsAsMiniHtmlTreeView(sItemObjectType, sItemPropertyType, sItemDbTable, sItemText, sItemValue, sItemValueId, OnClickFunction, "", out sError);
-
-            return sHtmlItemContent;
+            return BcData.GetTapToStartItemsAsMiniHtmlTreeView(sItemObjectType, sItemPropertyType, sItemDbTable, sItemText, sItemValue, sItemValueId, OnClickFunction, "", out sError);
         }
     }
 }

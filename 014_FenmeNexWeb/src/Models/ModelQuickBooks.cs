@@ -740,8 +740,7 @@ namespace FenmeNex_Web.Models
                             return cysafen.Globals.StringToDateTime(sValue);
                         }
 
-                        DateTime dt = new DateTime();
-                        return dt;
+                        return new DateTime();
                     }
 
                 case "UpdatedAfter_Property":
@@ -751,8 +750,7 @@ namespace FenmeNex_Web.Models
                             return cysafen.Globals.StringToDateTime(sValue);
                         }
 
-                        DateTime dt = new DateTime();
-                        return dt;
+                        return new DateTime();
                     }
             }
 
@@ -1759,8 +1757,7 @@ namespace FenmeNex_Web.Models
                 string sEx = ex.Message;
                 string sVendorQueryName = sVendorName.Replace("'", "\\'");
                 QueryService<Intuit.Ipp.Data.Vendor> VendorQueryService = new QueryService<Intuit.Ipp.Data.Vendor>(ServiceContext);
-                Intuit.Ipp.Data.Vendor Vendor = (from m in VendorQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
-                return Vendor;
+                return (from m in VendorQueryService where m.DisplayName == sVendorQueryName select m).FirstOrDefault();
             }
         }
         public Intuit.Ipp.Data.Customer CheckAddCustomerToQuickBooks(BaseDataSet Recordset, string sFullyQualifiedCustomerName, ServiceContext ServiceContext)
@@ -2188,9 +2185,7 @@ namespace FenmeNex_Web.Models
                 // builders below read QueryRecordsTaskSet and QueryRecordsExpenseSet.
                 InvoiceSet.QueryInvoiceDocumentRecords();
 
-                bool bOkay = CreateQbInvoiceFromInvoiceSet(InvoiceSet, out sResults);
-
-                return bOkay;
+                return CreateQbInvoiceFromInvoiceSet(InvoiceSet, out sResults);
             }
             catch (Exception ex)
             {

@@ -241,8 +241,7 @@ namespace FenmeNex_Web.Models
             bool bRet = this.LoadReport(sPathname, out sError);
             if (bRet == false) { return null; }
 
-            rpt.RptStyle ReportRptStyle = this.RptReport.GetStyleById(sGuid);
-            return ReportRptStyle;
+            return this.RptReport.GetStyleById(sGuid);
         }
         public bool GetContentPropertyValue(string ContentType, string PropertyName, string PropertyId, string sPathname, string RecordId,
                                             out string sValue)
@@ -302,8 +301,7 @@ namespace FenmeNex_Web.Models
                     return false; 
                 }
 
-                bool bRet = ReportDisplayObject.UploadImage(FileContents, sFilename, out sError);
-                return bRet;
+                return ReportDisplayObject.UploadImage(FileContents, sFilename, out sError);
             }
             catch (Exception ex)
             {
@@ -325,8 +323,7 @@ namespace FenmeNex_Web.Models
                     return false;
                 }
 
-                bool bRet = ReportDisplayObject.DeleteImage(out sError);
-                return bRet;
+                return ReportDisplayObject.DeleteImage(out sError);
             }
             catch (Exception ex)
             {
@@ -986,8 +983,7 @@ namespace FenmeNex_Web.Models
                 if (bRet == false) { return false; }
                 if (this.RptReport == null) { return false; }
 
-                bool bAdded = this.RptReport.AddNewReportObject(PropertyId, Value, RecordId, ObjectType, ref sNewObjectId, ref sError);
-                return bAdded;
+                return this.RptReport.AddNewReportObject(PropertyId, Value, RecordId, ObjectType, ref sNewObjectId, ref sError);
             }
             catch (Exception ex)
             {
@@ -1009,8 +1005,7 @@ namespace FenmeNex_Web.Models
                 if (bRet == false) { return false; }
                 if (this.RptReport == null) { return false; }
 
-                bool bDeleted = this.RptReport.DeleteReportObject(PropertyId, Value, RecordId, DeleteItemId, ObjectType, ref sNewObjectId, ref sError);
-                return bDeleted;
+                return this.RptReport.DeleteReportObject(PropertyId, Value, RecordId, DeleteItemId, ObjectType, ref sNewObjectId, ref sError);
             }
             catch (Exception ex)
             {
