@@ -790,7 +790,7 @@ namespace ra
             ArrayList itemlist = new ArrayList();
             // -1 is accepted as a flat list alongside BY_FLAT_LIST. A value that matches no branch
             // leaves the combo empty.
-            if ((int)nShowProjs == -1 || nShowProjs == radata.RaData.SHOWPROJECTS.PROJLIST)
+            if (nShowProjs == radata.RaData.SHOWPROJECTS.NONE || nShowProjs == radata.RaData.SHOWPROJECTS.PROJLIST)
             {
                 ProjSet.FillDropDownArrayList(ref itemlist, true);
             }

@@ -592,7 +592,7 @@ namespace st
             this.RaData.nViewType = (radata.RaData.VIEWTYPE)((radata.ResourceAllocationDisplayOptions)this.DisplayOptions).nViewType;
             this.RaData.nTimePeriod = (radata.RaData.TIMEPERIOD)((radata.ResourceAllocationDisplayOptions)this.DisplayOptions).nTimePeriod;
             // TIMEPERIOD_AUTO is -1 in order to not overlap the VIEWTYPE enums
-            if ((int)RaData.nTimePeriod == -1)
+            if (RaData.nTimePeriod == radata.RaData.TIMEPERIOD.NONE)
             {
                 RaData.nTimePeriod = radata.RaData.TIMEPERIOD.MONTH;
                 TimeSpan ts = RaData.QueryEnd - RaData.QueryStart;
