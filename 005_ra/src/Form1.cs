@@ -114,13 +114,13 @@ namespace ra
                     }
                 case 34168:
                     {
-                        int lParam = m.WParam.ToInt32();
+                        int nTriggers = m.WParam.ToInt32();
                         // If any of bits 2, 4, 8 or 16 is set in WParam, the reply is 112.
                         // Otherwise m.Result is left unchanged.
-                        if ((lParam & 2) == 2 ||
-                            (lParam & 4) == 4 ||
-                            (lParam & 8) == 8 ||
-                            (lParam & 16) == 16)
+                        if ((nTriggers & 2) == 2 ||
+                            (nTriggers & 4) == 4 ||
+                            (nTriggers & 8) == 8 ||
+                            (nTriggers & 16) == 16)
                         {
                             m.Result = new IntPtr(112);
                         }

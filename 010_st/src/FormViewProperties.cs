@@ -138,14 +138,14 @@ namespace st
             if (DisplayObject is cysafen.BaseDataSet)
             {
                 cysafen.BaseDataSet dataset = (DisplayObject as cysafen.BaseDataSet);
-                cysafen.BaseDisplayOptions dapperOptions = new cysafen.BaseDisplayOptions(Program.GlobalVars);
+                cysafen.BaseDisplayOptions ActiveDisplayOptions = new cysafen.BaseDisplayOptions(Program.GlobalVars);
                 if(Form1.GetActiveDockContent() != null)
-                    dapperOptions = Form1.GetActiveDockContent().DisplayOptions;
+                    ActiveDisplayOptions = Form1.GetActiveDockContent().DisplayOptions;
                 // The record is reloaded before the edit is prepared, so the grid shows data read
                 // after the timer delay rather than the cached copy.
                 dataset.GetGUID();
                 dataset.Reload();
-                dataset.UIActionPrepareForEdit(dapperOptions, false, out sHelpPrompt);
+                dataset.UIActionPrepareForEdit(ActiveDisplayOptions, false, out sHelpPrompt);
                 string sErrors = "";
                 // When access is refused, the header still shows the item's icon and name, but the
                 // grid is hidden and the error text takes its place.
