@@ -103,7 +103,7 @@ namespace cysafen
 
                 // Duplicates are dropped case-insensitively before the cap of 10 is applied.
                 // Twelve entries with two repeats therefore pass.
-                List<string> ProjAss = ((IEnumerable<object>)List(A2, "project_assignee_ids")).Select(x => Convert.ToString(x).Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                List<string> ProjAss = List(A2, "project_assignee_ids").Select(x => Convert.ToString(x).Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 if (ProjAss.Count > 10)
                     throw new AiToolError(sAt + "project_assignee_ids takes at most 10 ids.");
                 if (ProjAss.Any(s => !GuidSet.IsGuid(s)))
@@ -130,7 +130,7 @@ namespace cysafen
             {
                 Dictionary<string, object> dT0 = oT as Dictionary<string, object>;
                 if (dT0 != null && IsMeaningful(dT0, "assignee_ids"))
-                    arrRawAll.AddRange(((IEnumerable<object>)List(dT0, "assignee_ids")).Select(x => Convert.ToString(x).Trim()));
+                    arrRawAll.AddRange(List(dT0, "assignee_ids").Select(x => Convert.ToString(x).Trim()));
             }
             Dictionary<string, string> AssigneeNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             bool bResourcesOff = AiModelSet.HasExclusionFlag(ctx.ExclusionFlags, AiModelSet.EF_RESOURCES);
@@ -177,7 +177,7 @@ namespace cysafen
                 if (IsMeaningful(dT, "hours"))
                 {
                     // A value that is no number becomes -1, so it fails the range check.
-                    double h = ((double?)Number(dT["hours"]) ?? -1);
+                    double h = (Number(dT["hours"]) ?? -1);
                     if (h <= 0 || h > 100000)
                         throw new AiToolError(sTaskAt + "hours must be a number above 0 and at most 100000.");
                     NT.Hours = h;
@@ -194,7 +194,7 @@ namespace cysafen
                 }
                 if (IsMeaningful(dT, "assignee_ids"))
                 {
-                    NT.AssigneeIds = ((IEnumerable<object>)List(dT, "assignee_ids")).Select(x => Convert.ToString(x).Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+                    NT.AssigneeIds = List(dT, "assignee_ids").Select(x => Convert.ToString(x).Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                     if (NT.AssigneeIds.Count > 10)
                         throw new AiToolError(sTaskAt + "at most 10 assignees.");
                 }

@@ -815,96 +815,96 @@ namespace cysafen
             switch (sDbTable)
             {
                 case "projects":
-                    return (BaseDataSet)GetGlobalProjectSet(bForceReload);
+                    return GetGlobalProjectSet(bForceReload);
 
                 case "subsystems":
                     // The table name "subsystems" selects the subproject set.
-                    return (BaseDataSet)GetGlobalSubprojectSet(bForceReload);
+                    return GetGlobalSubprojectSet(bForceReload);
 
                 case "clients":
-                    return (BaseDataSet)GetGlobalClientSet(bForceReload);
+                    return GetGlobalClientSet(bForceReload);
 
                 // Note that unit sets are not supported because of alterable criteria
 
                 case "categories":
-                    return (BaseDataSet)GetGlobalCategorySet(bForceReload);
+                    return GetGlobalCategorySet(bForceReload);
 
                 case "inventory":
-                    return (BaseDataSet)GetGlobalInventorySet(bForceReload);
+                    return GetGlobalInventorySet(bForceReload);
 
                 case "users":
-                    return (BaseDataSet)GetGlobalUserSet(bForceReload);
+                    return GetGlobalUserSet(bForceReload);
 
                 case "vehicles":
-                    return (BaseDataSet)GetGlobalVehicleSet(bForceReload);
+                    return GetGlobalVehicleSet(bForceReload);
 
                 // "banks" and "accounts" both return the one cached expense-account set, so a
                 // forced reload through either name replaces it for both.
                 case "banks":
-                    return (BaseDataSet)GetGlobalExpenseAccountSet(bForceReload);
+                    return GetGlobalExpenseAccountSet(bForceReload);
 
                 case "accounts":
-                    return (BaseDataSet)GetGlobalExpenseAccountSet(bForceReload);
+                    return GetGlobalExpenseAccountSet(bForceReload);
 
                 case "timeoffreasons":
-                    return (BaseDataSet)GetGlobalTimeOffReasonSet(bForceReload);
+                    return GetGlobalTimeOffReasonSet(bForceReload);
 
                 case "timeoffpolicies":
-                    return (BaseDataSet)GetGlobalTimeOffPolicySet(bForceReload);
+                    return GetGlobalTimeOffPolicySet(bForceReload);
 
                 case "expensetypes":
-                    return (BaseDataSet)GetGlobalExpenseTypeSet(bForceReload);
+                    return GetGlobalExpenseTypeSet(bForceReload);
 
                 case "expensetrips":
-                    return (BaseDataSet)GetGlobalExpenseTripSet(bForceReload);
+                    return GetGlobalExpenseTripSet(bForceReload);
 
                 case "roles":
-                    return (BaseDataSet)GetGlobalRoleSet(bForceReload);
+                    return GetGlobalRoleSet(bForceReload);
 
                 case "licenses":
                     return (BaseDataSet)GetGlobalLicenseSet(bForceReload);
 
                 case "emailaccounts":
-                    return (BaseDataSet)GetGlobalEmailAccountsSet(bForceReload);
+                    return GetGlobalEmailAccountsSet(bForceReload);
 
                 case "scripts":
-                    return (BaseDataSet)GetGlobalScriptSet(bForceReload);
+                    return GetGlobalScriptSet(bForceReload);
 
                 case "reports":
-                    return (BaseDataSet)GetGlobalReportSet(bForceReload);
+                    return GetGlobalReportSet(bForceReload);
 
                 case "barcodereq":
-                    return (BaseDataSet)GetGlobalBarcodeReqSet(bForceReload);
+                    return GetGlobalBarcodeReqSet(bForceReload);
 
                 case "barcoderules":
-                    return (BaseDataSet)GetGlobalBarcodeRuleSet(bForceReload);
+                    return GetGlobalBarcodeRuleSet(bForceReload);
 
                 case "tools":
-                    return (BaseDataSet)GetGlobalToolControlSet(bForceReload);
+                    return GetGlobalToolControlSet(bForceReload);
 
                 case "overtime":
-                    return (BaseDataSet)GetGlobalOvertimeSet(bForceReload);
+                    return GetGlobalOvertimeSet(bForceReload);
 
                 case "payperiods":
-                    return (BaseDataSet)GetGlobalPayPeriodSet(bForceReload);
+                    return GetGlobalPayPeriodSet(bForceReload);
 
                 case "rounding":
-                    return (BaseDataSet)GetGlobalRoundingSet(bForceReload);
+                    return GetGlobalRoundingSet(bForceReload);
 
                 case "meetings":
-                    return (BaseDataSet)GetGlobalMeetingSet(bForceReload);
+                    return GetGlobalMeetingSet(bForceReload);
 
                 case "reportschedules":
-                    return (BaseDataSet)GetGlobalReportScheduleSet(bForceReload);
+                    return GetGlobalReportScheduleSet(bForceReload);
 
                 case "milestones":
-                    return (BaseDataSet)GetGlobalMilestoneSet(bForceReload);
+                    return GetGlobalMilestoneSet(bForceReload);
 
                 case "assemblylines":
-                    return (BaseDataSet)GetGlobalAssemblyLineSet(bForceReload);
+                    return GetGlobalAssemblyLineSet(bForceReload);
 
                 case "aiproviders":
-                    return (BaseDataSet)GetGlobalAiProviderSet(bForceReload);
+                    return GetGlobalAiProviderSet(bForceReload);
 
                 // Any name not listed returns null, so callers must handle a null result. The
                 // portfolio and column sets are reachable only through their own getters.

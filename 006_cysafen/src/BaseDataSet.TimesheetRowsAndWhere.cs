@@ -43,7 +43,7 @@ namespace cysafen
                 
                 sColor = "";
            
-                SubprojectSet SubsystemSet = (SubprojectSet)GetSubprojectSet(sSubsystemId);
+                SubprojectSet SubsystemSet = GetSubprojectSet(sSubsystemId);
                 if ((string.Compare(SubsystemRow["ParentUID"].ToString(), sParentId) == 0) &&
                     (UserSet.IsObjectAvailableToUser(sSubsystemId, sUserGUID)))
                 {
@@ -88,7 +88,7 @@ namespace cysafen
                 string sProjectTaskId = PjtRow["GUID"].ToString();
                 string sProjectTaskName = PjtRow["Name"].ToString();
                 string sColor = PjtRow["Color"].ToString();
-                ProjectTaskSet ProjectTaskSet = (ProjectTaskSet)GetProjectTaskSet(sProjectTaskId);
+                ProjectTaskSet ProjectTaskSet = GetProjectTaskSet(sProjectTaskId);
                 DataRow TskRow = TimesheetDataTable.NewRow();
                 TskRow["GUID"] = sProjectTaskId;
                 TskRow["Name"] = sProjectTaskName;
@@ -223,7 +223,7 @@ namespace cysafen
             foreach (DataRow sample_itr in TimeOffReasonDataTable.Rows)
             {
                 string sTimeOffReasonId = sample_itr["GUID"].ToString();
-                TimeOffReasonSet TimeOffReasonRecordset = (TimeOffReasonSet)GetTimeOffReasonSet(sTimeOffReasonId);
+                TimeOffReasonSet TimeOffReasonRecordset = GetTimeOffReasonSet(sTimeOffReasonId);
                 if (TimeOffReasonRecordset == null)
                     continue;
                 if (!GlobalUserSet.IsObjectAvailableToUser(sTimeOffReasonId, sUserId))
@@ -324,9 +324,9 @@ namespace cysafen
             if (DataTable == null)
                 return null;
             if (DataTable.ExtendedProperties == null || DataTable.ExtendedProperties.Count == 0)
-                return (BaseDataSet)null;
+                return null;
             if (DataTable.ExtendedProperties["Recordset"] == null)
-                return (BaseDataSet)null;
+                return null;
             return (BaseDataSet)DataTable.ExtendedProperties["Recordset"];
         }
         public static GridColumn GetDataTableGridColumn(DataTable GridDataTable, int idx)

@@ -877,7 +877,7 @@ namespace cysafen
                 return false;
             }
 
-            UserSet oUserSet = (UserSet)GetUserSet(sUserId, false);
+            UserSet oUserSet = GetUserSet(sUserId, false);
             if (oUserSet == null)
             {
                 return false;
@@ -900,7 +900,7 @@ namespace cysafen
                 return false;
             }
 
-            UserSet oUserSet = (UserSet)GetUserSet(sUserId, false);
+            UserSet oUserSet = GetUserSet(sUserId, false);
             if (oUserSet == null)
             {
                 return false;

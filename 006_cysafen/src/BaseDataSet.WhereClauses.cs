@@ -327,7 +327,7 @@ namespace cysafen
           int nOverPos = sFilter.LastIndexOf(' ', nPercentPos);
           if (nPercentPos >= 0 && nOverPos >= 0 && nOverPos < nPercentPos)
           {
-            int nPercent = (int)Globals.StringToLong(sFilter.Substring(nOverPos + 1, nPercentPos - nOverPos - 1));
+            int nPercent = Globals.StringToLong(sFilter.Substring(nOverPos + 1, nPercentPos - nOverPos - 1));
             sFilterItem = "ProjectTasks.Completed = 0 AND ProjectTasks.PercentComplete > " + nPercent.ToString();
           }
         }

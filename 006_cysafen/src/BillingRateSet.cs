@@ -181,8 +181,8 @@ namespace cysafen
 			sSalaryRate = dSalaryRate.ToString( "c" );
 
 			// Get the project and user sets, we will need these to get the currency symbol
-			ProjectSet oProjectSet = (ProjectSet)GetGlobalProjectSet( true );
-			UserSet oUserSet = (UserSet)GetGlobalUserSet( true );
+			ProjectSet oProjectSet = GetGlobalProjectSet( true );
+			UserSet oUserSet = GetGlobalUserSet( true );
 
 			long lBillingType = Globals.StringToLong( oProjectSet.GetValue( sProjectID, "BillingType" ) );
 			
@@ -1726,19 +1726,19 @@ namespace cysafen
 			case "Project_Property":
 				// The global set is refreshed first. The choices include a none entry but no all
 				// entry.
-				GlobalVars.GlobalProjectSet = (ProjectSet) GetGlobalProjectSet( /*bExistingOnly*/true );
+				GlobalVars.GlobalProjectSet = GetGlobalProjectSet( /*bExistingOnly*/true );
 				return GlobalVars.GlobalProjectSet.GetPropertyComboBoxListChoices( "", /*bAddAllOption*/false, /*bAddNoneOption*/true );
 
 			case "User_Property":
-				GlobalVars.GlobalUserSet = (UserSet) GetGlobalUserSet( /*bExistingOnly*/true );
+				GlobalVars.GlobalUserSet = GetGlobalUserSet( /*bExistingOnly*/true );
 				return GlobalVars.GlobalUserSet.GetPropertyComboBoxListChoices( "", /*bAddAllOption*/false, /*bAddNoneOption*/true );
 
 			case "Category_Property":
-				GlobalVars.GlobalCategorySet = (CategorySet) GetGlobalCategorySet( /*bExistingOnly*/true );
+				GlobalVars.GlobalCategorySet = GetGlobalCategorySet( /*bExistingOnly*/true );
 				return GlobalVars.GlobalCategorySet.GetPropertyComboBoxListChoices( "", /*bAddAllOption*/false, /*bAddNoneOption*/true );
 
 			case "Role_Property":
-				GlobalVars.GlobalRoleSet = (RoleSet) GetGlobalRoleSet( /*bExistingOnly*/true );
+				GlobalVars.GlobalRoleSet = GetGlobalRoleSet( /*bExistingOnly*/true );
 				return GlobalVars.GlobalRoleSet.GetPropertyComboBoxListChoices( "", /*bAddAllOption*/false, /*bAddNoneOption*/true );
 			}
 

@@ -1142,7 +1142,7 @@ namespace cysafen
 			    if (DataRow == null) { continue; }
 
 			    BaseDataSet bs = new BaseDataSet(gv);
-			    BaseDataSet RecordSet = (BaseDataSet)(bs.GetRecordSetFromDataRow(DataRow));
+			    BaseDataSet RecordSet = bs.GetRecordSetFromDataRow(DataRow);
 			    if (RecordSet == null) { continue; }
 
 			    string sTaskGuid = RecordSet.GetGUID();

@@ -484,7 +484,7 @@ namespace cysafen
             ArrayList Choices = new ArrayList();
             foreach ( string key in ItemTranslation.Keys )
             {
-                string sDbValue = (string)ItemTranslation[key];
+                string sDbValue = ItemTranslation[key];
                 Choices.Add( new TreeListItem( key, sDbValue ) );
             }
 

@@ -544,7 +544,7 @@ namespace cysafen
 
             // ItemArray overwrites every column, including GUID, Created, Modified, Name and
             // CreatedByUserID, so those must be set after this line, never before.
-            dtNew.Rows[0].ItemArray = (Object[])dtCurrent.Rows[0].ItemArray; // copy everything from the original
+            dtNew.Rows[0].ItemArray = dtCurrent.Rows[0].ItemArray; // copy everything from the original
             dtNew.Rows[0]["GUID"] = sNewGuid;
             // Created and Modified are written as text in the current culture's short-date and
             // long-time form, so they must convert back through the column's date type.

@@ -247,7 +247,7 @@ namespace cysafen
             GanttScaleCells = new List<GanttScaleCell>();
 
             DateTime StartDateTime = Start;
-            double X = (double)rCellBounds.Left;
+            double X = rCellBounds.Left;
             for (int i = 0; i < 1000; i++)
             {
                 GanttScaleCell Cell = new GanttScaleCell();

@@ -157,7 +157,7 @@ namespace cysafen
 
                     // n + 1 is the 1-based row in the file with the header as row 1, so n = 1
                     // reports "Row 2".
-                    sError = "Row " + ((int)(n + 1)).ToString() + " cannot be imported.\r\n\r\n" +
+                    sError = "Row " + (n + 1).ToString() + " cannot be imported.\r\n\r\n" +
                         "Check these values:\r\n" +
                          sData + "\r\n\r\n" +
                          sError;
@@ -342,7 +342,7 @@ namespace cysafen
                 // names, 4 values pass and 6 values fail.
                 if (ImportData.Length > ImportFieldNames.Length)
                 {
-                    sError = "Row " + ((int)(h + 1)).ToString() + " contains too many values\r\n\r\n";
+                    sError = "Row " + (h + 1).ToString() + " contains too many values\r\n\r\n";
                     sError += "    " + ImportData.Length.ToString() + " data values\r\n";
                     sError += "    " + ImportFieldNames.Length.ToString() + " field names\r\n\r\n";
                     sError += "Each data row must contain the same number of items as field names";
@@ -353,7 +353,7 @@ namespace cysafen
 
                 if (!dataSetToImportTo.CanImportDataRow(ImportFieldNames, ImportData, out sError))
                 {
-                    sError = "Row " + ((int)(h + 1)).ToString() + " cannot be imported.\r\n\r\n" + sError;
+                    sError = "Row " + (h + 1).ToString() + " cannot be imported.\r\n\r\n" + sError;
                     return false;
                 }
             }

@@ -142,10 +142,10 @@ namespace cysafen
             string sDate = DateTime.Now.ToString();
             NewRow["TestOrder"] = "1";
             NewRow["Method"] = (int)OvertimeMethod.WeeklyHoursExceedSpecifiedLimit;
-            NewRow["DailyHrs"] = (int)8;
-            NewRow["DailyGtHrs"] = (int)0;
-            NewRow["DailyLtEqHrs"] = (int)8;
-            NewRow["WeeklyHrs"] = (int)40;
+            NewRow["DailyHrs"] = 8;
+            NewRow["DailyGtHrs"] = 0;
+            NewRow["DailyLtEqHrs"] = 8;
+            NewRow["WeeklyHrs"] = 40;
             NewRow["DaysMap"] = "0";
             NewRow["RemSalaryMult"] = 1.5;
             NewRow["RemClientMult"] = 1.75;
@@ -1388,7 +1388,7 @@ namespace cysafen
                 string[] ids = ((string)obj).Split(',');
                 foreach (string id in ids)
                 {
-                    TreeListItem item = TreeListItem.FindItemByValue(list, (string)id);
+                    TreeListItem item = TreeListItem.FindItemByValue(list, id);
                     if (item != null)
                     {
                         item.Checked = true;

@@ -266,7 +266,7 @@ namespace cysafen
 			ArrayList items = new ArrayList();
 			foreach (string key in list.Keys)
 			{
-				string value = (string) list[key];
+				string value = list[key];
 
 				// Each item pairs a label with its stored value, so the combobox shows the label
 				// and SetAction receives the value.

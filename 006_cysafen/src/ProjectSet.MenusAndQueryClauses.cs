@@ -24,7 +24,7 @@ namespace cysafen
             {
                 ProjectTaskSet taskSet = new ProjectTaskSet(GlobalVars);
                 taskSet.QuerySql("SELECT * FROM ProjectTasks WHERE ProjectID = '" + sSafeProjectId + "' AND (SubsystemID IS NULL OR SubsystemID = '') ORDER BY [Order], [Name]");
-                DataTable taskTable = (DataTable)taskSet.Tables["ProjectTasks"];
+                DataTable taskTable = taskSet.Tables["ProjectTasks"];
                 if (taskTable != null)
                 {
                     foreach (DataRow row in taskTable.Rows)
@@ -51,7 +51,7 @@ namespace cysafen
                     sText += (sSpaces + row["Name"].ToString() + "\r\n");
                     ProjectTaskSet taskSet = new ProjectTaskSet(GlobalVars);
                     taskSet.QuerySql("SELECT * FROM ProjectTasks WHERE ProjectID = '" + sSafeProjectId + "' AND SubsystemID = '" + sSubprojId.Replace("'", "''") + "' ORDER BY [Order], [Name]");
-                    DataTable taskTable = (DataTable)taskSet.Tables["ProjectTasks"];
+                    DataTable taskTable = taskSet.Tables["ProjectTasks"];
                     if (taskTable != null)
                     {
                         foreach (DataRow row2 in taskTable.Rows)

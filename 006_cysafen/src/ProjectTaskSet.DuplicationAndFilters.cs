@@ -116,7 +116,7 @@ namespace cysafen
 			}
 
 			// So now to update the original task ids with their new counterparts.
-			for (int i = 0; i < (int)NewTaskIds.Count; i++)
+			for (int i = 0; i < NewTaskIds.Count; i++)
 			{
 				string sNewProjectTaskId = (string)NewTaskIds[i];
 				ProjectTaskSet NewProjectTaskSet = new ProjectTaskSet(GlobalVars);
@@ -130,7 +130,7 @@ namespace cysafen
 						string sOrigPredecessors = sPredecessors;
 						// Go through each Task Id replacement and update the successor and predecessors 
 						// string first
-						for (int j = 0; j < (int)NewTaskIds.Count; j++)
+						for (int j = 0; j < NewTaskIds.Count; j++)
 						{
 							string sNewTaskId = (string)NewTaskIds[j];
 							string sOriginalTaskId = (string)OriginalTaskIds[j];

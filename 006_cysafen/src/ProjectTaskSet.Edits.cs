@@ -495,7 +495,7 @@ namespace cysafen
             // The critical path is invalidated only after the save so it is rebuilt from stored
             // dates.
             GlobalVars.InvalidateCriticalPath(GetValue("ProjectID"));
-            ProjectTaskSet TaskProjectSet = (ProjectTaskSet)GetProjectTaskSet(GetGUID(), true);
+            ProjectTaskSet TaskProjectSet = GetProjectTaskSet(GetGUID(), true);
             // Same direction rule as the move actions: forward from a manual start, backward when
             // the start is derived.
             if (GetCalcStartDate() == 0)

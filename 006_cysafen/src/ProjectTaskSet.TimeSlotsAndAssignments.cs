@@ -243,7 +243,7 @@ public partial class ProjectTaskSet : BaseDataSet
         NewStartDate = AvailableTimes[0].StartDate;
         // The chosen date is saved before the comparison below, so the false returns that follow
         // have already written the task.
-        NewStartDate = (DateTime) GetLatestPredecessorStartDate(NewStartDate); // move to existing predecessor date to cover complex conditions
+        NewStartDate = GetLatestPredecessorStartDate(NewStartDate); // move to existing predecessor date to cover complex conditions
         SetStartDateUpdate(NewStartDate);
         Update();
 
@@ -702,7 +702,7 @@ public partial class ProjectTaskSet : BaseDataSet
         var dataTypev = obj as String;
         if (dataTypev != null)
         {
-            String vv = (string)dataTypev;
+            String vv = dataTypev;
             vv = vv.Trim();
 
             // The new assignment is saved first. Dates and costs are then recalculated and saved,

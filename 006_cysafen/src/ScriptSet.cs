@@ -842,7 +842,7 @@ namespace cysafen
             Alert.MbIcon = StMessageBoxIcon.Exclamation;
             Alert.MbButtons = StMessageBoxButtons.OK;
 
-            MessageBoxAlerts.Add((object)Alert);
+            MessageBoxAlerts.Add(Alert);
         }
 
         public string ExecuteSQL(string sSql, string sSqlConnect)

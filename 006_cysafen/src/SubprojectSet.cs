@@ -1703,8 +1703,8 @@ namespace cysafen
                             string sTestSubsystemId = TestProjectTaskSet.GetSubprojectId();
                             if (IdList.IndexOf(sTestSubsystemId) >= 0)
                             {
-                                if (ProjectTaskSets.IndexOf(TestProjectTaskSet as ProjectTaskSet) < 0)
-                                    ProjectTaskSets.Add(TestProjectTaskSet as ProjectTaskSet);
+                                if (ProjectTaskSets.IndexOf(TestProjectTaskSet) < 0)
+                                    ProjectTaskSets.Add(TestProjectTaskSet);
                             }
                         }
                     }
@@ -2278,7 +2278,7 @@ namespace cysafen
                             SummaryRow[BaseDataSet.COL_SUMMARY] = true;
                             SummaryRow[BaseDataSet.COL_GROUP] = true;
                             SummaryRow[BaseDataSet.COL_ROWHEIGHTMULT] = BaseDataSet.ROWHEIGHTMULT;
-                            SummaryRow[BaseDataSet.COL_LEVEL] = (int)0;
+                            SummaryRow[BaseDataSet.COL_LEVEL] = 0;
                             SummaryRow[BaseDataSet.COL_DBTABLE] = ProjectSet.sDbTable;
                             SummaryRow[BaseDataSet.COL_RECORDSET] = ProjectSet;
                             MergeTable.Rows.Add(SummaryRow);
@@ -2319,7 +2319,7 @@ namespace cysafen
                     // Query if folder has any children
                     SubprojectSet ChildSubprojectSet = new SubprojectSet(this.GlobalVars);
                     ChildSubprojectSet.QueryHasChildren(sGuid);
-                    Row[BaseDataSet.COL_LEVEL] = (int)iLevel;
+                    Row[BaseDataSet.COL_LEVEL] = iLevel;
                     Row[BaseDataSet.COL_DBTABLE] = sDbTable;
                     Row[BaseDataSet.COL_RECORDSET] = SubprojectSet;
                     Row[BaseDataSet.COL_SUMMARY] = true;

@@ -39,9 +39,9 @@ namespace cysafen
 					if ( Recordset is ProjectTaskSet )
 					{
 						if ( sDbColumn == "AssignPercent_Property" )
-							((ProjectTaskSet)Recordset).SetAssignedUserPercent((string)value, "", -1);
+							((ProjectTaskSet)Recordset).SetAssignedUserPercent(value, "", -1);
 						else if ( sDbColumn == "AssignHours_Property" )
-							((ProjectTaskSet)Recordset).SetAssignedUserHours((string)value, "", -1);
+							((ProjectTaskSet)Recordset).SetAssignedUserHours(value, "", -1);
 					}
 				}
 			}

@@ -829,7 +829,7 @@ namespace cysafen
 				return false;
 
 			int DbStart = Globals.StringToLong(GetValue(sUserId, "WeekStart"));
-			switch((int)DbStart)
+			switch(DbStart)
 			{
 				// Stored values are DayOfWeek plus one (1 = Sunday … 7 = Saturday), which keeps 0
 				// free for the group default. Example: stored 3 gives Tuesday, whose DayOfWeek

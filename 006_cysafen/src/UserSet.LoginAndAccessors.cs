@@ -979,7 +979,7 @@ namespace cysafen
 
 		public int GetResourceType()
         {
-			return (Int32)Globals.StringToLong(GetValue("ResourceType"));
+			return Globals.StringToLong(GetValue("ResourceType"));
         }
 
 		/// <summary>
