@@ -474,7 +474,7 @@ namespace bcdata
                 prompt1.sTitle = bIsScrap ? "Scrap Inventory" : "Inventory";
                 prompt1.sPrompt = "Please scan inventory name or SKU";
                 prompt1.UserObject1 = TAG_INV_ADD_SUB_BUILD;
-                prompt1.UserObject2 = (object)iQtyKind;
+                prompt1.UserObject2 = iQtyKind;
                 prompt1.sValue = "";
                 prompt1.sField = "";
                 prompt1.bScanValue = true;
@@ -484,7 +484,7 @@ namespace bcdata
                 prompt1.sTitle = "Quantity";
                 prompt1.sPrompt = "Please scan or enter quantity";
                 prompt1.UserObject1 = TAG_INV_ADD_SUB_BUILD;
-                prompt1.UserObject2 = (object)iQtyKind;
+                prompt1.UserObject2 = iQtyKind;
                 prompt1.sValue = "";
                 prompt1.sField = "";
                 prompt1.bScanValue = false;

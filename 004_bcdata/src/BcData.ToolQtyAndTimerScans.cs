@@ -147,7 +147,7 @@ namespace bcdata
             prompt.sTitle = "Tool Control";
             prompt.sPrompt = "Please scan tool name, code or SKU";
             prompt.UserObject1 = TAG_TOOL_CHECKINOUT;
-            prompt.UserObject2 = (object)iSave;
+            prompt.UserObject2 = iSave;
             prompt.sValue = "";
             prompt.sField = "";
             prompt.bScanValue = true;

@@ -866,7 +866,7 @@ namespace radata
 
 			// loop through the selected users
 			for (int i = 0; i < SelectedUserIds.Count; i++) {
-				string sSelectedUserId = (string)SelectedUserIds [i];
+				string sSelectedUserId = SelectedUserIds [i];
 
 				// get users time off
 				TimeOffSet UserTimeOffSet = new TimeOffSet (GlobalVars);
@@ -1157,7 +1157,7 @@ namespace radata
 		/// </summary>
 		private DateTime GetPeriodEndingDate (DateTime StartDate, ref string sLabel)
 		{
-			DateTime WorkingDate = (DateTime)StartDate;
+			DateTime WorkingDate = StartDate;
 
 			// get the end date based on the time order
 			switch (nTimePeriod) {
@@ -1534,7 +1534,7 @@ namespace radata
 					UserSet GlobalUserSet = (new BaseDataSet (GlobalVars)).GetGlobalUserSet (false);
 					if (GlobalUserSet.IsGroup (sUserGuid)) {
 						for (int iIndex = 0; iIndex < SelectedUserIds.Count; iIndex++) {
-							string sSelId = (string)SelectedUserIds [iIndex];
+							string sSelId = SelectedUserIds [iIndex];
 							if (GlobalUserSet.IsAncestorOfUser (sSelId, sUserGuid)) {
 								bAllSelectedUsersInGroup = true;
 								break;
@@ -1744,7 +1744,7 @@ namespace radata
 				if (iStartHour < 8)
 					iStartHour = 8;
 				if (iStartHour <= 12)
-					dInitHoursBeforeStart = (double)(iStartHour - 8);
+					dInitHoursBeforeStart = iStartHour - 8;
 				else
 					dInitHoursBeforeStart = (double)Math.Max (iStartHour - 13, 0) + 4;
 
@@ -2778,7 +2778,7 @@ namespace radata
 			int nFind = SubprojectSet.QueryById(sSubprojectId);
 			if (nFind == 0)
 				return null;
-			string sSubprojectName = (string)SubprojectSet.GetValue(COLM_NAME);
+			string sSubprojectName = SubprojectSet.GetValue(COLM_NAME);
 			System.Drawing.Color SubprojDynLightBlue = Color.FromArgb (240, 240, 255);
 			// The shade is keyed by the row index the new row is about to take.
 			ShadedRows.Add (TableResults.Rows.Count.ToString(), (long) SubprojDynLightBlue.ToArgb ());	// project light blue
@@ -2981,7 +2981,7 @@ namespace radata
 				// create a list of parents of all the skilled users
 				for (int i = 0; i < SelectedUserIds.Count; i++)
 				{
-					string sSelectedUserId = (string)SelectedUserIds[i];
+					string sSelectedUserId = SelectedUserIds[i];
 					GlobalUserSet.GetAllParents(sSelectedUserId, Parents);
 				}
 				Clan.AddRange(SelectedUserIds);
@@ -3352,7 +3352,7 @@ namespace radata
 					DateTime To = Change.To.Date.AddDays (1) < Periods [nWeek] [1] ? Change.To.Date.AddDays (1) : Periods [nWeek] [1];
 					if (To <= From)
 						continue;
-					double dHours = (double)GetHoursInPeriod (From, To);
+					double dHours = GetHoursInPeriod (From, To);
 					double dGuard = Math.Max (0, Math.Min (3.0, Change.Factor));
 					dFactor *= 1 + (dGuard - 1) * (dHours / nRangeHours);
 				}

@@ -1023,7 +1023,7 @@ namespace rptdata
                 case "Chart type":
                     {
                         var sTemp = GetChartTypeAsString();
-                        int nTemp = (int)GetChartTypeAsInt();
+                        int nTemp = GetChartTypeAsInt();
 
                         // The TreeListItem pairs the display text with the stored integer, and
                         // SetChartType reads the integer back from it.
@@ -1055,7 +1055,7 @@ namespace rptdata
                 case "Series each":
                     {
                         var sTemp = GetSeriesEachAsString();
-                        int nTemp = (int)GetSeriesEachAsInt();
+                        int nTemp = GetSeriesEachAsInt();
 
                         return new TreeListItem(sTemp, nTemp.ToString());
                     };
@@ -1063,7 +1063,7 @@ namespace rptdata
                 case "Group each":
                     {
                         var sTemp = GetGroupEachAsString();
-                        int nTemp = (int)GetGroupEachAsInt();
+                        int nTemp = GetGroupEachAsInt();
 
                         return new TreeListItem(sTemp, nTemp.ToString());
                     };
@@ -1074,7 +1074,7 @@ namespace rptdata
                 case "Stacked":
                     {
                         var sTemp = GetStackedAsString();
-                        int nTemp = (int)GetStackedAsInt();
+                        int nTemp = GetStackedAsInt();
 
                         return new TreeListItem(sTemp, nTemp.ToString());
                     };

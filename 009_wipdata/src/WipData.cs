@@ -262,7 +262,7 @@ namespace wipdata
                 return;
             }
 
-            List<string> Joins = ((BaseDataSet)new TaskSet(GlobalVars)).GetJoinsList();
+            List<string> Joins = new TaskSet(GlobalVars).GetJoinsList();
             string sFrom = new BaseDataSet(GlobalVars).BuildFromClause("Tasks", Joins);
             // WHERE_CLAUSE is a placeholder that is swapped for the built filter after the FROM
             // clause and joins are known.
@@ -273,7 +273,7 @@ namespace wipdata
             sSqlResults = sSqlResults.Replace("WHERE_CLAUSE", string.IsNullOrEmpty(sWhere) ? "" : "\r\nWHERE\r\n    " + sWhere);
             TaskSet = new TaskSet(GlobalVars);
 
-            ((BaseDataSet)this.TaskSet).QuerySql(sSqlResults);
+            this.TaskSet.QuerySql(sSqlResults);
 
             this.WipItems.Clear();
 
@@ -914,7 +914,7 @@ namespace wipdata
         private void CreateWipItemsByGrouping()
         {
             // Timelog table.
-            DataTable dtTasksToPopulate = ((DataSet)TaskSet).Tables["Tasks"];
+            DataTable dtTasksToPopulate = TaskSet.Tables["Tasks"];
             if (dtTasksToPopulate == null)
             {
                 return;
@@ -1303,7 +1303,7 @@ namespace wipdata
                                      " FROM Tasks" +
                                      " WHERE Tasks.ProjectID IN (" + ProjectInList(Chunk) + ") GROUP BY Tasks.ProjectID");
 
-                        DataTable t = ((DataSet)set).Tables["Tasks"];
+                        DataTable t = set.Tables["Tasks"];
 
                         if (t == null)
                         {
@@ -1372,7 +1372,7 @@ namespace wipdata
                                      " FROM ProjectTasks" +
                                      " WHERE ProjectID IN (" + ProjectInList(Chunk) + ") GROUP BY ProjectID");
 
-                        DataTable t = ((DataSet)set).Tables["ProjectTasks"];
+                        DataTable t = set.Tables["ProjectTasks"];
 
                         if (t == null)
                         {
@@ -1672,7 +1672,7 @@ namespace wipdata
                         set.QuerySql(sql);
 
                         Sums = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                        DataTable t = ((DataSet)set).Tables["Tasks"];
+                        DataTable t = set.Tables["Tasks"];
                         if (t != null)
                         {
                             foreach (DataRow r in t.Rows)
@@ -1746,7 +1746,7 @@ namespace wipdata
             // User columns.
             for (int i = 0; i < colsLen; i++)
             {
-                GridColumn Column = (GridColumn)DisplayOptions.Columns.DisplayGridColumns[i];
+                GridColumn Column = DisplayOptions.Columns.DisplayGridColumns[i];
 
                 string sHead = Column.sHeader;
 
@@ -1778,7 +1778,7 @@ namespace wipdata
 
                 for (int colidx = 0; colidx < colsLen; colidx++)
                 {
-                    GridColumn Column = (GridColumn)DisplayOptions.Columns.DisplayGridColumns[colidx];
+                    GridColumn Column = DisplayOptions.Columns.DisplayGridColumns[colidx];
 
                     string sHead = Column.sHeader;
                     string sDbColumn = BaseDataSet.ConvertDbColumnToTaggedText(Column.sDbColumn);
@@ -2319,7 +2319,7 @@ namespace wipdata
 
             for (int i = 0, iLen = DisplayOptions.Columns.DisplayGridColumns.Count; i < iLen; i++)
             {
-                GridColumn Column = (GridColumn)DisplayOptions.Columns.DisplayGridColumns[i];
+                GridColumn Column = DisplayOptions.Columns.DisplayGridColumns[i];
                 string sHeader = Column.sHeader;
 
                 // "Right" alignment
@@ -2785,7 +2785,7 @@ namespace wipdata
 
             for (int i = 0, iLen = DisplayOptions.Columns.AllGridColumns.Count; i < iLen; i++)
             {
-                GridColumn Column = (GridColumn)DisplayOptions.Columns.AllGridColumns[i];
+                GridColumn Column = DisplayOptions.Columns.AllGridColumns[i];
 
                 // Every column is offered, including ones already shown.
                 MenuCmdItem item = new MenuCmdItem(Column.sHeader, Images.GRID, (object)Column.sDbColumn, "InsertGridColumn", (cysafen.AppContext)null);
@@ -2969,7 +2969,7 @@ namespace wipdata
                 return;
             }
 
-            DataTable table = ((BaseDataSet)set).Tables[((BaseDataSet)set).sDbTable];
+            DataTable table = set.Tables[set.sDbTable];
             if (table == null || table.Rows == null)
             {
                 BuildTableFromWipItems();
