@@ -85,8 +85,7 @@ namespace cysafen
 
         public override string ToString()
             {
-            string s = "Test results: " + sTestResults;
-            return s;
+            return "Test results: " + sTestResults;
             }
 
         /// <summary>

@@ -1399,8 +1399,7 @@ namespace cysafen
             // DeploymentName, when set, is the id sent to the provider in place of ModelName.
             string sModelName = !string.IsNullOrEmpty(sDeployment) ? sDeployment : sModel;
 
-            ChatClient chatClient = Client.GetChatClient(sModelName);
-            return chatClient;
+            return Client.GetChatClient(sModelName);
         }
         public AiProviderSet GetAiProviderSet()
         {
@@ -2210,8 +2209,7 @@ namespace cysafen
                     {
                         // ChatClient and ChatOptions are read again on every try, so once
                         // TryFailover has switched them the retry goes to the failover.
-                        OpenAI.Chat.ChatCompletion c = (await ChatClient.CompleteChatAsync(Messages, ChatOptions, Token)).Value;
-                        return c;
+                        return (await ChatClient.CompleteChatAsync(Messages, ChatOptions, Token)).Value;
                     }
                     catch (Exception e)
                     {

@@ -648,8 +648,7 @@ namespace cysafen
 
         public override bool IsActive()
         {
-            bool bActive = GetValueAsBool("Active");
-            return bActive;
+            return GetValueAsBool("Active");
         }
 
         /// <summary>
@@ -1247,32 +1246,27 @@ namespace cysafen
         {
             // The Allow* methods go through the string form from GetRule*Bit, which is already
             // inverted: true means the class may be scanned.
-            bool bResult = Globals.StringToBool(GetRuleAlphaBit());
-            return bResult;
+            return Globals.StringToBool(GetRuleAlphaBit());
         }
 
         private bool AllowNumericChars()
         {
-            bool bResult = Globals.StringToBool(GetRuleNumericBit());
-            return bResult;
+            return Globals.StringToBool(GetRuleNumericBit());
         }
 
         private bool AllowSpecialChars()
         {
-            bool bResult = Globals.StringToBool(GetRuleSpecialBit());
-            return bResult;
+            return Globals.StringToBool(GetRuleSpecialBit());
         }
 
         private bool AllowSpacesChars()
         {
-            bool bResult = Globals.StringToBool(GetRuleSpacesBit());
-            return bResult;
+            return Globals.StringToBool(GetRuleSpacesBit());
         }
 
         private bool AllowGtZero()
         {
-            bool bResult = Globals.StringToBool(GetRuleGtZeroBit());
-            return bResult;
+            return Globals.StringToBool(GetRuleGtZeroBit());
         }
 
         /// <summary>

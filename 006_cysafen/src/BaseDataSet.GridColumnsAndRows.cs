@@ -290,8 +290,7 @@ namespace cysafen
         public virtual List<String> GetJoinsList()
         {
             // The base class has no joins, so BuildFromClause emits a plain FROM of the table.
-            List<string> sJoins = new List<string>();
-            return sJoins;
+            return new List<string>();
         }
 
         /// <summary>
@@ -385,8 +384,7 @@ namespace cysafen
         // on display options
         public virtual List<GridColumn> GetDefaultGridColumns(BaseDisplayOptions DisplayOptions, List<GridColumn> AllGridColumns)
         {
-            List<GridColumn> DefaultGridColumns = new List<GridColumn>();
-            return DefaultGridColumns;
+            return new List<GridColumn>();
         }
 
         public virtual GridColumn AddGridColumn(ref List<GridColumn> GridColumns, string sDbColumn, string sHeader, string sDbSql = "", GridColumn.GRID_TOTAL TotalType = GridColumn.GRID_TOTAL.GT_NONE, int HAlign = 0)
@@ -993,8 +991,7 @@ namespace cysafen
                 }
 
                 // Convert to JSON
-                string json = Globals.ToJson(Jobs);
-                return json;
+                return Globals.ToJson(Jobs);
             }
             catch (Exception)
             {

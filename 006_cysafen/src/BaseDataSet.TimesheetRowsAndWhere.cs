@@ -416,8 +416,7 @@ namespace cysafen
         {
             if (DisplayOptions == null)
                 return "";
-            string sCustomWhere = DisplayOptions.GetFilterValue("Custom where");
-            return sCustomWhere;
+            return DisplayOptions.GetFilterValue("Custom where");
         }
 
         public virtual string BuildRecordGUIDsWhereClause(RecordsetDisplayOptions DisplayOptions)

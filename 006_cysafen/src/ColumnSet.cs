@@ -544,8 +544,7 @@ namespace cysafen
 		// Service section
 		public string GetSectionName()
 		{
-			string sSection = GetValue("Section");
-			return sSection;
+			return GetValue("Section");
 		}
 		public void SetSection(object obj)
 		{
@@ -770,15 +769,13 @@ namespace cysafen
 		}
 		public string GetDropdownChoices()
 		{
-			string sChoices = GetValue("Choices");
-			return sChoices;
+			return GetValue("Choices");
 		}
 
 		// Get the database column name
 		public string GetDatabaseColumnName()
 		{
-			string sDbCol = GetValue("FieldName");
-			return sDbCol;
+			return GetValue("FieldName");
 		}
 		public void SetDatabaseColumnName(object obj)
 		{

@@ -20,8 +20,7 @@ namespace cysafen
 			get
 			{
 				// Shows only the count, e.g. "Date ranges: 2".
-				string s = "Date ranges: " + DateRanges.Count;
-				return s;
+				return "Date ranges: " + DateRanges.Count;
 			}
 		}
 		public override string ToString()

@@ -809,8 +809,7 @@ namespace cysafen
                 return "";
             }
             
-            string sParentId = GetValue(sUserId, "ParentID");
-            return sParentId;
+            return GetValue(sUserId, "ParentID");
         }
         public string GetExtendedName()
         {
@@ -822,8 +821,7 @@ namespace cysafen
             ExpenseAccountSet ExpenseAccountSet = GetExpenseAccountSet(sParentId, false);
             if (ExpenseAccountSet != null)
             {
-                string sName = ExpenseAccountSet.GetName();
-                return sName;
+                return ExpenseAccountSet.GetName();
             }
             return "";
         }
@@ -836,15 +834,13 @@ namespace cysafen
             ExpenseAccountSet ExpenseAccountSet = GetExpenseAccountSet(sParentId, true);
             if (ExpenseAccountSet != null)
             {
-                string sName = ExpenseAccountSet.GetExtendedName();
-                return sName;
+                return ExpenseAccountSet.GetExtendedName();
             }
             return "";
         }
         public string GetParentId()
         {
-            string sParentId = GetValue("ParentID");
-            return sParentId;
+            return GetValue("ParentID");
         }
         /// <summary>
         /// Accepts a TreeListItem, using its Value, or a string; any other type keeps the current
@@ -924,8 +920,7 @@ namespace cysafen
         }
         public int GetActType()
         {
-            int nActType = GetValueAsInt("ActType");
-            return nActType;
+            return GetValueAsInt("ActType");
         }
         // The stored ActType values (see GetActTypeDbValueTranslation).
         public enum ACCOUNT_TYPE
@@ -959,8 +954,7 @@ namespace cysafen
         public string GetActTypeAsString()
         {
             // "Account" is the text shown when the stored value matches no choice.
-            string sText = GetItemChoiceAsText(GetActTypeChoices(), "ActType", "Account");
-            return sText;
+            return GetItemChoiceAsText(GetActTypeChoices(), "ActType", "Account");
         }
         public void SetActType(object obj)
         {

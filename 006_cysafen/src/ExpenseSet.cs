@@ -334,8 +334,7 @@ namespace cysafen
         /// </summary>
         protected override BaseDataSet CreateInstance()
         {
-            ExpenseSet Ent = new ExpenseSet(GlobalVars);
-            return Ent;
+            return new ExpenseSet(GlobalVars);
         }
 
         // This happens after a new blank row is inited

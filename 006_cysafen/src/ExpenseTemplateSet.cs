@@ -344,8 +344,7 @@ namespace cysafen
             {
                 return new DateTime();
             }
-            DateTime dtValue = Globals.StringToDateTime(sDateValue);
-            return dtValue;
+            return Globals.StringToDateTime(sDateValue);
         }
 
         public string GetBankName()
@@ -1012,8 +1011,7 @@ namespace cysafen
 
         public double GetAmount()
         {
-            double dValue = GetValueAsDouble("Amount");
-            return dValue;
+            return GetValueAsDouble("Amount");
         }
 
         // =========================================================================================
@@ -1047,8 +1045,7 @@ namespace cysafen
 
         public static string BuildTimesheetOrderByClause(TimesheetGridDisplayOptions Options)
         {
-            string sOrderBy = "";
-            return sOrderBy;
+            return "";
         }
 
         public override GridColumns InitializeGridColumns(RecordsetGridDisplayOptions Options)

@@ -47,8 +47,7 @@ namespace cysafen
 
             try
             {
-                var sValue = RecordSet.GetValue(sDbColumn);
-                return sValue;
+                return RecordSet.GetValue(sDbColumn);
             }
             catch (Exception exc)
             {

@@ -345,16 +345,14 @@ namespace cysafen
             // A separate set is used because QueryNotVisibleToUser replaces SelectCommand and the
             // filled table.
             OrgObjectSet gSet = new OrgObjectSet(GlobalVars);
-            List<string> ProjectIDs = gSet.QueryNotVisibleToUser("Projects", sUserId);
-            return ProjectIDs;
+            return gSet.QueryNotVisibleToUser("Projects", sUserId);
         }
 
         // Same as QueryProjectsNotVisibleToUser but for the NAME pulldown
         public List<string> QueryUsersNotVisibleToUser(string sUserId)
         {
             OrgObjectSet gSet = new OrgObjectSet(GlobalVars);
-            List<string> UserIDs = gSet.QueryNotVisibleToUser("Users", sUserId);
-            return UserIDs;
+            return gSet.QueryNotVisibleToUser("Users", sUserId);
         }
 
         /// <summary>

@@ -521,8 +521,7 @@ namespace cysafen
 		/// </summary>
 		public override List<GridColumn> GetAllGridColumns(BaseDisplayOptions DisplayOptions)
 		{
-			List<GridColumn> AllGridColumns = CreateGridColumnsFromPropertyDescriptors();
-			return AllGridColumns;
+			return CreateGridColumnsFromPropertyDescriptors();
 		}
 
 		/// <summary>

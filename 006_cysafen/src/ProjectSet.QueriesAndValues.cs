@@ -1086,8 +1086,7 @@ namespace cysafen
 		//Get the projectset Description text value
 		public override string GetNotes()
 		{
-			string sNotes = GetValue("Description");
-			return sNotes;
+			return GetValue("Description");
 		}
 
 		//update the projectset StartDate value
@@ -1203,14 +1202,12 @@ namespace cysafen
 		//return the projectset billing cost
 		public double GetQuotedCost()
 		{
-			double dCost = GetValueAsDouble("QuotedCost");
-			return dCost;
+			return GetValueAsDouble("QuotedCost");
 		}
 
 		public double GetEstExpenses()
 		{
-			double dCost = GetValueAsDouble("EstExpenses");
-			return dCost;
+			return GetValueAsDouble("EstExpenses");
 		}
 
 		//see base class
@@ -1304,8 +1301,7 @@ namespace cysafen
 
 		public string GetAllowAiUpdatesAsString()
 		{
-			string sPrettyVersion = GetItemChoiceAsText(GetAllowAiUpdatesChoices(), "AllowAiUpdates", "Always ask");
-			return sPrettyVersion;
+			return GetItemChoiceAsText(GetAllowAiUpdatesChoices(), "AllowAiUpdates", "Always ask");
 		}
 
 		public bool GetAlwaysAllowAiUpdates()

@@ -366,8 +366,7 @@ namespace cysafen
         public string BuildGanttValuesJsonString(bool bAddSummaryInfo = true)
         {
             GanttObject Gantt = GetGanttObject();
-            string sJson = Globals.ToJson(Gantt);
-            return sJson;
+            return Globals.ToJson(Gantt);
         }
         public GanttObject GetGanttObject(Color BarColor = new Color())
         {
@@ -1137,8 +1136,7 @@ namespace cysafen
         public override BaseDataSet Duplicate()
         {
             string sNewRecordID = Duplicate(GetValue("GUID"), GetName() + " - copy");
-            ProjectSet RetSet = GetProjectSet(sNewRecordID, false);
-            return RetSet;
+            return GetProjectSet(sNewRecordID, false);
         }
         public string Duplicate(string sRecordId, string sNewName)
         {

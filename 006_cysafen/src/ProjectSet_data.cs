@@ -1063,8 +1063,7 @@ namespace cysafen
 
             DataTable dt = sSet.Tables["Subsystems"];
             // Builds from the top level: empty parent id, depth 0.
-            string sText = BuildSubprojectLevelAsString(dt, ProjectId, "", 0);
-            return sText;
+            return BuildSubprojectLevelAsString(dt, ProjectId, "", 0);
         }
 
     } // public class ProjectSet : BaseDataSet

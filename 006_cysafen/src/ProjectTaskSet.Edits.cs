@@ -966,18 +966,15 @@ namespace cysafen
 
         public string GetCalcStartDateAsText()
         {
-            string sText = GetItemChoiceAsText(GetCalcStartDateChoices(), "CalcStartDate", "Unknown");
-            return sText;
+            return GetItemChoiceAsText(GetCalcStartDateChoices(), "CalcStartDate", "Unknown");
         }
         public string GetCalcFinishDateAsText()
         {
-            string sText = GetItemChoiceAsText(GetCalcFinishDateChoices(), "CalcFinishDate", "Unknown");
-            return sText;
+            return GetItemChoiceAsText(GetCalcFinishDateChoices(), "CalcFinishDate", "Unknown");
         }
         public string GetCalcDueDateDisplayText()
         {
-            string sText = GetItemChoiceAsText(GetCalcDueDateChoices(), "CalcDueDate", "Unknown");
-            return sText;
+            return GetItemChoiceAsText(GetCalcDueDateChoices(), "CalcDueDate", "Unknown");
         }
         public void SetCalcDueDateUpdate(object obj)
         {
@@ -1249,8 +1246,7 @@ namespace cysafen
             {
                 return new DateTime();
             }
-            DateTime StartDate = Globals.StringToDateTime(sDateTime);
-            return StartDate;
+            return Globals.StringToDateTime(sDateTime);
         }
         public override DateTime GetFinishDate()
         {
@@ -1261,8 +1257,7 @@ namespace cysafen
                 // back only when no times could be built.
                 return FinishDateFromStartAndDuration();
             }
-            DateTime FinishDate = Globals.StringToDateTime(sDateTime);
-            return FinishDate;
+            return Globals.StringToDateTime(sDateTime);
         }
 
         public override void SetEndDateNoUpdate(DateTime NewEnd)

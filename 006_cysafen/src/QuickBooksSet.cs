@@ -269,19 +269,16 @@ namespace cysafen
 		}
 		public override List<GridColumn> GetAllGridColumns(BaseDisplayOptions DisplayOptions)
 		{
-			List<GridColumn> rc = CreateGridColumnsFromPropertyDescriptors();
-			return rc;
+			return CreateGridColumnsFromPropertyDescriptors();
 		}
 
 		public override List<GridColumn> GetDefaultGridColumns(BaseDisplayOptions DisplayOptions, List<GridColumn> AllGridColumns)
 		{
-			List<GridColumn> rc = base.GetDefaultGridColumns(DisplayOptions, AllGridColumns);
-			return rc;
+			return base.GetDefaultGridColumns(DisplayOptions, AllGridColumns);
 		}
 		public override string GetDbColumnFromProperty(string sProperty)
 		{
-			string sDbColumn = base.GetDbColumnFromProperty(sProperty);
-			return sDbColumn;
+			return base.GetDbColumnFromProperty(sProperty);
 		}
 	}
 }

@@ -153,8 +153,7 @@ namespace cysafen
 
 		public RoundingVars GetRoundingVars()
 		{
-			RoundingVars RoundingVars	= new RoundingVars();
-			return RoundingVars;
+			return new RoundingVars();
 		}
 
 		public Dictionary<String, String> GetMethodDbValueTranslation()

@@ -1067,8 +1067,7 @@ namespace cysafen
 
         public string NewGuid()
         {
-            string strGUID = Guid.NewGuid().ToString().ToUpper();
-            return strGUID;
+            return Guid.NewGuid().ToString().ToUpper();
         }
 
         public int GetScriptType()
@@ -1120,8 +1119,7 @@ namespace cysafen
         public string GetScriptTypeAsText()
         {
             System.ComponentModel.TypeConverter.StandardValuesCollection ScriptTypeChoices = GetScriptTypeChoices();
-            string sResult = GetItemChoiceAsText(ScriptTypeChoices, "ScriptType", "SQL");
-            return sResult;
+            return GetItemChoiceAsText(ScriptTypeChoices, "ScriptType", "SQL");
         }
 
         public void RenameAndUpdate(string sNewName)

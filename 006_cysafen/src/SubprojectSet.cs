@@ -795,8 +795,7 @@ namespace cysafen
         public ProjectSet GetProjectSet()
         {
             string sProjectId = GetValue("ProjectUID");
-            ProjectSet ProjectSet = GetProjectSet(sProjectId, false);
-            return ProjectSet;
+            return GetProjectSet(sProjectId, false);
 
         }
         public DateTime GetProjectStartDate()

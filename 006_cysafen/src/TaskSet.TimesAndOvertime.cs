@@ -751,8 +751,7 @@ namespace cysafen
         public ClientSet GetClientSet()
         {
             string sGUID = GetValue("ClientID");
-            ClientSet set = GetClientSet(sGUID, false);
-            return set;
+            return GetClientSet(sGUID, false);
         }
         public string GetProjectId()
         {
@@ -762,8 +761,7 @@ namespace cysafen
         public ProjectSet GetProjectSet()
         {
             string sGUID = GetValue("ProjectID");
-            ProjectSet set = GetProjectSet(sGUID, false);
-            return set;
+            return GetProjectSet(sGUID, false);
         }
         public string GetProjectName()
         {
@@ -782,8 +780,7 @@ namespace cysafen
         public SubprojectSet GetSubprojectSet()
         {
             string sGUID = GetValue("SubsystemID");
-            SubprojectSet set = GetSubprojectSet(sGUID, false);
-            return set;
+            return GetSubprojectSet(sGUID, false);
         }
 
         public string GetProjectTaskId()
@@ -795,8 +792,7 @@ namespace cysafen
         public ProjectTaskSet GetProjectTaskSet()
         {
             string sGUID = GetValue("ProjectTaskID");
-            ProjectTaskSet set = GetProjectTaskSet(sGUID, false);
-            return set;
+            return GetProjectTaskSet(sGUID, false);
         }
 
         public string GetProjectTaskName()
@@ -810,8 +806,7 @@ namespace cysafen
         public UserSet GetUserSet()
         {
             string sGUID = GetValue("UserID");
-            UserSet set = GetUserSet(sGUID, false);
-            return set;
+            return GetUserSet(sGUID, false);
         }
 
 

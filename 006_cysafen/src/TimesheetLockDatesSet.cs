@@ -335,8 +335,7 @@ namespace cysafen
 		/// </summary>
 		public string GetOwnerId()
 		{
-			string sUserId = GetValue("OwnerID");
-			return sUserId;
+			return GetValue("OwnerID");
 		}
 		public override DateTime GetStartDate()
 		{

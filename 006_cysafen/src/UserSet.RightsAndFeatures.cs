@@ -217,8 +217,7 @@ namespace cysafen
         public double QueryTotalHours(DateTime StartTime, DateTime EndTime)
         {
             TaskSet TS = new TaskSet(this.GlobalVars);
-            double dResult = TS.QueryTotalByDbColumn("Tasks.Duration", StartTime, EndTime, GetGUID(), "", "", "", "", "", "");
-            return dResult;
+            return TS.QueryTotalByDbColumn("Tasks.Duration", StartTime, EndTime, GetGUID(), "", "", "", "", "", "");
         }
         
         public double QueryHoursToday()

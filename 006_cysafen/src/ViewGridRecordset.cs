@@ -173,8 +173,7 @@ namespace cysafen{
         }
         //--------------------------
         public DataTable GetDataTable(){
-            DataTable dt=Tables["ViewGridRecordset"];
-            return dt;
+            return Tables["ViewGridRecordset"];
         }
         //--------------------------
         public void BuildSQL(){
@@ -1180,8 +1179,7 @@ namespace cysafen{
         public ViewGridColumn GetColumn(int idx){
             // idx is 1-based, as in VG_COLUMNn. 0 or more than Columns.Count throws.
             idx--;
-            ViewGridColumn C=(ViewGridColumn)Columns[idx];
-            return C;
+            return (ViewGridColumn)Columns[idx];
         }
         //-----------------------
         public ViewGridColumn FindColumn(string sDbColumn){
@@ -1208,8 +1206,7 @@ namespace cysafen{
             if(iColNo<0 || iColNo>=Columns.Count){
                 return null;
             }
-            ViewGridColumn G=(ViewGridColumn)Columns[iColNo];
-            return G;
+            return (ViewGridColumn)Columns[iColNo];
         }
         //-----------------------
         public string GetValue(string sDbColumn){
@@ -1222,8 +1219,7 @@ namespace cysafen{
             }
             // Reads only row 0. With bTotalsAtTop that is the totals row. sDbColumn is the
             // DataTable column name, which is the header once columns are renamed.
-            string sValue=dt.Rows[0][sDbColumn].ToString();
-            return sValue;
+            return dt.Rows[0][sDbColumn].ToString();
         }
         //-----------------------
         public System.Type GetColumnType(string sDbColumn){
@@ -1235,8 +1231,7 @@ namespace cysafen{
                 return typeof(string);
             }
             // Returns the type of row 0's value, which is DBNull when that cell is empty.
-            System.Type DataType = dt.Rows[0][sDbColumn].GetType();
-            return DataType;
+            return dt.Rows[0][sDbColumn].GetType();
         }
 		//-----------------------
 		public string GetDbColumn(int idxColumn){
