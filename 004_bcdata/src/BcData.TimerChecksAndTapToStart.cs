@@ -392,8 +392,7 @@ namespace bcdata
             // F2 always shows two decimals, so 7.5 becomes "7.50".
             string sHours = dHours.ToString("F2");
 
-            string sMsg = String.Format("Shift total: {0} hours",sHours);
-            return sMsg;
+            return String.Format("Shift total: {0} hours",sHours);
         }
         #endregion
         #region Get Resource stream
@@ -738,8 +737,7 @@ namespace bcdata
                 {
                     // Only active records that are marked as scannable are listed.
                     BaseDataSet.QueryActiveAndCanScanBarcode();
-                    string sHtml = BaseDataSet.GetComboBoxListChoicesAsMiniHtmlTreeView(OnClickFunction, OnDragStartFunction, out sError);
-                    return sHtml;
+                    return BaseDataSet.GetComboBoxListChoicesAsMiniHtmlTreeView(OnClickFunction, OnDragStartFunction, out sError);
                 }
             }
             return "";

@@ -138,8 +138,7 @@ namespace rptdata
             {
                BaseDataSet dsImage = new BaseDataSet(this.Report.GlobalVars);
                // The second argument to GetAttachmentsImage is passed as 1000.
-               Image image = dsImage.GetAttachmentsImage(sImageFilenames, 1000);
-               return image;
+               return dsImage.GetAttachmentsImage(sImageFilenames, 1000);
             }
 
             return null;

@@ -64,8 +64,7 @@ namespace rptdata
                 // The name is turned into a type code first, and the text is looked up by that
                 // code.
                 int iType = Report.GetSpecialFieldType(sName);
-                string sValue = Report.GetSpecialFieldText(iType);
-                return sValue;
+                return Report.GetSpecialFieldText(iType);
             }
             set
             {

@@ -202,8 +202,7 @@ namespace rptdata
                 case PROP_STYLE_LSTL:
                     // The grid gets both the display text and the numeric id so SetLineStyle can
                     // read the id back from Value.
-                    TreeListItem item = new TreeListItem(GetLineStyleAsText(), iLineStyle.ToString());
-                    return item;
+                    return new TreeListItem(GetLineStyleAsText(), iLineStyle.ToString());
                 default:
                     // Names not handled by the style fall through to the report.
                     return Report.GetPropertyObjectValue(sProperty);

@@ -1302,8 +1302,7 @@ namespace wipdata
 		public static List<MenuCmdItem> GetNonRecordMenuCmdItems(cysafen.AppContext AppContext)
 		{
 			//NOTE: Development: Right now there are no right click menu options programmed for this record
-			List<MenuCmdItem> cmditems = new List<MenuCmdItem>();
-			return cmditems;
+			return new List<MenuCmdItem>();
 		}
 
 		public void PerformMenuItem(string sMenuText, MenuCmdItem MenuCmdItem, out string sNewRecordId)
