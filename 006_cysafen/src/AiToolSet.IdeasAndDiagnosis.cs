@@ -16,7 +16,7 @@ namespace cysafen
             GetEntity(ctx, "ProjectTasks");
             List<string> lProjectIds = new List<string>();
             // How many ProjectId filters the user gave, whatever operator they used.
-            int iProjectDepartures = 0;
+            int iProjectFilters = 0;
             Dictionary<string, object> goal = new Dictionary<string, object>();
             foreach (object oFilter in List(A, "filters"))
             {
@@ -31,11 +31,11 @@ namespace cysafen
                 bool bProjectOp = f != null && Convert.ToString(f.ContainsKey("op") ? f["op"] : "") == "=";
                 if (f != null && string.Equals(sField, "ProjectId", StringComparison.OrdinalIgnoreCase))
                 {
-                    iProjectDepartures += 1;
+                    iProjectFilters += 1;
                     if (bProjectOp)
                         lProjectIds.Add(Str(f, "value").Trim());
                     else
-                        iProjectDepartures = 99; // any non = project filter: the ids cannot be trusted whole
+                        iProjectFilters = 99; // any non = project filter: the ids cannot be trusted whole
                     continue;
                 }
                 if (f != null && (string.Equals(sField, "GoalHours", StringComparison.OrdinalIgnoreCase)
@@ -83,7 +83,7 @@ namespace cysafen
             // call whatever follows. For example "= a", "!= b", "= c" leave the counter at 100
             // with two ids collected. Without the sentinel the counter always equals the number of
             // ids.
-            if (iProjectDepartures >= 99 || lProjectIds.Count == 0 || lProjectIds.Count != iProjectDepartures)
+            if (iProjectFilters >= 99 || lProjectIds.Count == 0 || lProjectIds.Count != iProjectFilters)
                 throw new AiToolError("The ideas view needs one to " + 5
                     + " filters ProjectId = <the project's id> (ids from get_schema's selected record or find_entities).");
             if (lProjectIds.Count > 5)

@@ -324,7 +324,7 @@ namespace cysafen
             string sProjectTask = DisplayOptions.GetFilterValue("Project tasks");
             string sCategory = DisplayOptions.GetFilterValue("Categories");
             string sClient = DisplayOptions.GetFilterValue("Clients");
-            const string sDiscount = "";
+            const string sFolder = "";
             if (this is UserSet)
             {
                 sUser = GetGUID();
@@ -356,7 +356,7 @@ namespace cysafen
             }
 
             var TR = new cysafen.TaskSet(GlobalVars);
-            return TR.QueryTotalByDbColumn("Tasks.Duration", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sDiscount);
+            return TR.QueryTotalByDbColumn("Tasks.Duration", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sFolder);
         }
 
         public string QueryTotalHoursAsText(BaseDisplayOptions DisplayOptions)
@@ -380,7 +380,7 @@ namespace cysafen
             string sCategory = DisplayOptions.GetFilterValue("Categories");
             string sClient = DisplayOptions.GetFilterValue("Clients");
             string sInventory = DisplayOptions.GetFilterValue("Inventory");
-            const string sDiscount = "";
+            const string sFolder = "";
             if (this is UserSet)
             {
                 sUser = GetGUID();
@@ -417,7 +417,7 @@ namespace cysafen
             }
 
             var ER = new cysafen.ExpenseSet(GlobalVars);
-            return ER.QueryTotalByDbColumn("Expenses.Amount", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sDiscount, sInventory);
+            return ER.QueryTotalByDbColumn("Expenses.Amount", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sFolder, sInventory);
         }
 
         public string QueryTotalExpensesAsText(BaseDisplayOptions DisplayOptions)
@@ -440,7 +440,7 @@ namespace cysafen
             string sProjectTask = DisplayOptions.GetFilterValue("Project tasks");
             string sCategory = DisplayOptions.GetFilterValue("Categories");
             string sClient = DisplayOptions.GetFilterValue("Clients");
-            const string sDiscount = "";
+            const string sFolder = "";
             if (this is UserSet)
             {
                 sUser = GetGUID();
@@ -472,7 +472,7 @@ namespace cysafen
             }
 
             var TR = new cysafen.TaskSet(GlobalVars);
-            return TR.QueryTotalByDbColumn("Tasks.CostClient", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sDiscount);
+            return TR.QueryTotalByDbColumn("Tasks.CostClient", StartDateOfInterest, EndDateOfInterest, sUser, sProject, sSubproject, sProjectTask, sCategory, sClient, sFolder);
         }
 
         public string QueryTotalCostAsText(BaseDisplayOptions DisplayOptions)

@@ -642,8 +642,8 @@ namespace cysafen
         public override void InsertSummaryRows(RecordsetGridDisplayOptions Options)
         {
             // get the entire account list - this is the parent list for grouping
-            ExpenseAccountSet StocksAcSet = GetGlobalExpenseAccountSet(true);
-            RebuildRecordHierarchyByParent(StocksAcSet, "ParentID");
+            ExpenseAccountSet GlobalAccountSet = GetGlobalExpenseAccountSet(true);
+            RebuildRecordHierarchyByParent(GlobalAccountSet, "ParentID");
         }
         /// <summary>
         /// Only Tables[0] is rebuilt and kept. The new table starts with a synthetic "NO_ACCOUNT"

@@ -362,11 +362,11 @@ namespace cysafen
 		    // invoice gets 1000.
 		    int         CurrentInvoiceNum = 999;
 		    // Get the largest value in this set and add one
-		    DataTable   LaptopsTable = Tables["Invoices"];
-		    if ( LaptopsTable == null )
+		    DataTable   InvoicesTable = Tables["Invoices"];
+		    if ( InvoicesTable == null )
 			    return CurrentInvoiceNum;
 
-		    foreach ( DataRow Row in LaptopsTable.Rows )
+		    foreach ( DataRow Row in InvoicesTable.Rows )
 		    {
                 int nInvoiceNum = Globals.StringToLong( Row[ "InvoiceNum" ].ToString() );
                 if ( nInvoiceNum > CurrentInvoiceNum )
@@ -3241,11 +3241,11 @@ namespace cysafen
 
 			// We need the client name
 			string			sClientName = Set.GetClientName();
-			string			sSpending = Set.GetAmountAsString();
+			string			sAmount = Set.GetAmountAsString();
 			if ( string.IsNullOrEmpty( sClientName ) )
                     sClientName = "No client";
 
-			sName += ", " + sClientName + ", " + sSpending;
+			sName += ", " + sClientName + ", " + sAmount;
 
 			return sName;
 		}

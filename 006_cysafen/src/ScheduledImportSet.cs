@@ -1695,11 +1695,11 @@ namespace cysafen
 			List<RecordsetPropertyDescriptor> Descriptors = base.GetPropertyDescriptors();
 
 			// Important to set these before we set the Descriptors list
-			int nRaceType = GetRecurrence();
+			int nRecurrenceType = GetRecurrence();
 
-			bool bFrequencyWeekly = (nRaceType == (int)iRecurrenceTypes.Weekly);
-			bool bFrequencyMonthly = (nRaceType == (int)iRecurrenceTypes.Monthly);
-			bool bFrequencyYearly = (nRaceType == (int)iRecurrenceTypes.Yearly);
+			bool bFrequencyWeekly = (nRecurrenceType == (int)iRecurrenceTypes.Weekly);
+			bool bFrequencyMonthly = (nRecurrenceType == (int)iRecurrenceTypes.Monthly);
+			bool bFrequencyYearly = (nRecurrenceType == (int)iRecurrenceTypes.Yearly);
 
 
 			Descriptors.Add(new RecordsetPropertyDescriptor(this, "Name", "Name",

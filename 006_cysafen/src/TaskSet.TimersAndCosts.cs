@@ -721,8 +721,8 @@ namespace cysafen
 					// pull cost from employee regardless of project values
 					if (sBillingType == "8")
 					{
-						double dSageBillingRate = 0.0;
-						GlobalVars.GlobalUserSet.GetBillingRates(sUserID, ref dSageBillingRate, ref dSalaryRate);
+						double dBillingRateNotUsed = 0.0;
+						GlobalVars.GlobalUserSet.GetBillingRates(sUserID, ref dBillingRateNotUsed, ref dSalaryRate);
 					}
 				}
 

@@ -536,10 +536,10 @@ namespace cysafen
             }
 
             RecordSetListValue NewValues     = NewValue as RecordSetListValue;
-            RecordSetListValue CooperatingValues = OldValue as RecordSetListValue;
+            RecordSetListValue OldValues = OldValue as RecordSetListValue;
 
             // Equal totals leave nothing to write.
-            if (NewValues.DoubleValue == CooperatingValues.DoubleValue)
+            if (NewValues.DoubleValue == OldValues.DoubleValue)
             {
                 // no change
                 return;
@@ -552,26 +552,26 @@ namespace cysafen
             }
 
             // our old values should be valid
-            if (CooperatingValues.Recordsets.Count == 0)
+            if (OldValues.Recordsets.Count == 0)
             {
                 // The old cell held only text, so the requests behind it are queried again for
                 // this row and period.
-                CooperatingValues = new TimeOffSet(GlobalVars).QueryRecordSetListValue(
+                OldValues = new TimeOffSet(GlobalVars).QueryRecordSetListValue(
                     DisplayOptions, RowRecordset, StartDate, EndDate, OldValue);
             }
-            if (CooperatingValues.Recordsets.Count == 0)
+            if (OldValues.Recordsets.Count == 0)
             {
                 // this cannot be done as we have no old recordset!
                 return;
             }
-            if (!(CooperatingValues.Recordsets[0] is TimeOffSet))
+            if (!(OldValues.Recordsets[0] is TimeOffSet))
             {
                 return;
             }
 
             // The whole new total goes to the first request, whatever the others hold, and is
             // saved at once.
-            TimeOffSet TimeOff = CooperatingValues.Recordsets[0] as TimeOffSet;
+            TimeOffSet TimeOff = OldValues.Recordsets[0] as TimeOffSet;
             if (TimeOff == null)
             {
                 return;
