@@ -83,8 +83,8 @@ namespace radata
 			bool bTopmost = DisplayOptions.MiniResAllocPosition == 1; // Top
 			// Only the row at the configured edge is checked, so a repeat call on the same table
 			// sees its own earlier row there and adds nothing.
-			DataRow adoringRow = GridDataTable.Rows[bTopmost ? 0 : GridDataTable.Rows.Count - 1];
-			if (adoringRow["GUID"].ToString() == BaseDataSet.ROW_GUID_MINIRESALLOC)
+			DataRow EdgeRow = GridDataTable.Rows[bTopmost ? 0 : GridDataTable.Rows.Count - 1];
+			if (EdgeRow["GUID"].ToString() == BaseDataSet.ROW_GUID_MINIRESALLOC)
 				return;
 			if (GridDataTable.Columns[BaseDataSet.COL_RESALLOC] == null)
 				GridDataTable.Columns.Add(BaseDataSet.COL_RESALLOC);

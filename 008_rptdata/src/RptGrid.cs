@@ -159,9 +159,9 @@ namespace rptdata
                 }
                 return true;
             }
-            catch (Exception maine)
+            catch (Exception ex)
             {
-                sError = maine.Message + "\r\n\r\n" + maine.StackTrace;
+                sError = ex.Message + "\r\n\r\n" + ex.StackTrace;
             }
             return false;
         }
