@@ -386,7 +386,7 @@ namespace cysafen
 
             string sImageName = Images.RECORD_ACCOUNT_ENABLED;
             // Type 1 accounts show the bank image.
-            if (nActType == 1)
+            if (nActType == (int)ACCOUNT_TYPE.EXPENSE_BANK)
             {
                 sImageName = Images.RECORD_BANK_ENABLED;
             }
@@ -445,7 +445,7 @@ namespace cysafen
                     if (string.Compare(sParentId, sFindParentId, true) == 0)
                     {
                         string sActiveImageName = Images.RECORD_ACCOUNT_ENABLED;
-                        if (nActType == 1)
+                        if (nActType == (int)ACCOUNT_TYPE.EXPENSE_BANK)
                         {
                             sActiveImageName = Images.RECORD_BANK_ENABLED;
                         }
@@ -981,9 +981,9 @@ namespace cysafen
             // 0 and 2 both show the account image. Unlisted values fall back to the class image.
             switch (nActType)
             {
-                case 1: return Images.RECORD_BANK_ENABLED;
+                case (int)ACCOUNT_TYPE.EXPENSE_BANK: return Images.RECORD_BANK_ENABLED;
                 case 0:
-                case 2: return Images.RECORD_ACCOUNT_ENABLED;
+                case (int)ACCOUNT_TYPE.EXPENSE_ACCOUNT: return Images.RECORD_ACCOUNT_ENABLED;
                 default: return sImageName;
             }
         }
