@@ -123,9 +123,9 @@ namespace bcdata
 				}
 
 			StatusLabel_Text = sStatus;
-			// sss starts as the inventory status and is passed by ref, so CheckAddExpense can
+			// sStatusLabel starts as the inventory status and is passed by ref, so CheckAddExpense can
 			// change the message shown on the next line.
-			string sss = sStatus;
+			string sStatusLabel = sStatus;
 
 
 			if(bCreateNewExpense == true)
@@ -145,9 +145,9 @@ namespace bcdata
 				ETSet.Fill();
 				// The expense type is looked up by the name "Scrap" or "Inventory".
 				string sExpenseTypeId = ETSet.GetExpenseTypeIdByName(bScrap ? "Scrap" : "Inventory", true);
-				(new InventorySet(GlobalVars)).CheckAddExpense(sToolControlId, dAdd, sUserId, sProjectId, sSubprojectId, sClientId, sWorkOrderId, sCategoryId, sExpenseTypeId, bScrap ? "Expense added (scrap)" : "Expense added", ref sss, bScrap);
+				(new InventorySet(GlobalVars)).CheckAddExpense(sToolControlId, dAdd, sUserId, sProjectId, sSubprojectId, sClientId, sWorkOrderId, sCategoryId, sExpenseTypeId, bScrap ? "Expense added (scrap)" : "Expense added", ref sStatusLabel, bScrap);
 				}
-			StatusLabel_Text = sss;
+			StatusLabel_Text = sStatusLabel;
 			}
 
 		private double FindInventoryQtyPromptValue(string sFindInventoryId)
