@@ -16,7 +16,7 @@ namespace Tests
 {
     // The main program's exports and its QuickBooks Desktop link (st.exe): these need st.exe built,
     // so this file stays in the tests' "not yet built" list, and Tests.csproj gets a reference to
-    // 010_st/st.csproj, once st compiles. The QuickBooks company is the QBFC stand-in's company file
+    // st/st.csproj, once st compiles. The QuickBooks company is the QBFC stand-in's company file
     // in a temporary folder. The jobs run from their buttons (Form1's handlers, or behind the
     // licence gate the code the button leads to) with their dialogs answered as a user would.
     public class IntegrationStTests : IDisposable

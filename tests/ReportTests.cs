@@ -176,7 +176,7 @@ namespace Tests
             Assert.False(string.IsNullOrEmpty(sError));
         }
 
-        // The stock report beside the test assembly (the build copies 008_rptdata/Reports there).
+        // The stock report beside the test assembly (the build copies rptdata/Reports there).
         private static readonly string StockReport = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Time logs", "List, by employee.rpx");
 
         // Users "Ann Lee" (2 h and 3 h) and "Bob Ray" (4 h), each time log in Tasks.

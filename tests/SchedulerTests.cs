@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The scheduler service (011_StScheduler) on small databases of the OleDb stand-in, kept in a
+    // The scheduler service (StScheduler) on small databases of the OleDb stand-in, kept in a
     // server folder of their own that is removed afterwards.
     public class SchedulerTests : IDisposable
     {

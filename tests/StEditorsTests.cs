@@ -18,7 +18,7 @@ namespace Tests
 {
     // st.exe's Scan Barcodes view (FormBarcodeScanView): scans typed into its input box, handled as
     // its 100 ms input timer hands them on (ProcessInputText), on a temp SQLite database.
-    // Needs st.exe, so it is built once st compiles (and tests reference 010_st/st.csproj).
+    // Needs st.exe, so it is built once st compiles (and tests reference st/st.csproj).
     public class StEditorsTests : IDisposable
     {
         private readonly TestDatabase Db = new TestDatabase();

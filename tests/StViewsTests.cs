@@ -17,7 +17,7 @@ namespace Tests
 {
 	// st.exe's record views opened on a temp SQLite database. The main window is not built: the
 	// views get a Form1 instance without its constructor, as they only subscribe its handlers.
-	// Needs st.exe, so it is built once st compiles (and tests reference 010_st/st.csproj).
+	// Needs st.exe, so it is built once st compiles (and tests reference st/st.csproj).
 	public class StViewsTests : IDisposable
 	{
 		private readonly TestDatabase Db = new TestDatabase();
@@ -778,7 +778,7 @@ namespace Tests
 			return Task;
 		}
 	}
-	// The stock skins that SkinNames lists ship in the Skins folder beside st.exe (010_st/Skins, copied
+	// The stock skins that SkinNames lists ship in the Skins folder beside st.exe (st/Skins, copied
 	// by st.csproj), and Skins loads each with its colours, as the VIEW tab's Skins picker does.
 	public class StSkinsTests
 	{

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    // One web host (014_FenmeNexWeb/host/start.sh over a new database, as WebTests) for the screens' tests, logged in as
+    // One web host (FenmeNex_Web/host/start.sh over a new database, as WebTests) for the screens' tests, logged in as
     // the first user; each test makes its own records through the page's actions.
     public sealed class WebHost : IDisposable
     {
@@ -26,8 +26,8 @@ namespace Tests
 
         public WebHost()
         {
-            string sSite = Path.Combine(WebTests.RepoRoot(), "014_FenmeNexWeb");
-            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build 014_FenmeNexWeb/FenmeNex_Web.csproj first");
+            string sSite = Path.Combine(WebTests.RepoRoot(), "FenmeNex_Web");
+            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build FenmeNex_Web/FenmeNex_Web.csproj first");
             Directory.CreateDirectory(Temp);
             File.WriteAllText(Path.Combine(Temp, "FenmeNex SQL.dsn"), "[ODBC]\nDRIVER=SQL Server\nSERVER=localhost\nDATABASE=WebScreens\nTrusted_Connection=Yes\n");
             // the site through a link in Temp: a new customer's folder goes beside the site (Temp/Customers), not into the repo
@@ -825,7 +825,7 @@ namespace Tests
         public void FileIsAttachedShownThenDeleted()
         {
             string sItem = W.NewRecord("INVENTORYGRID", "Inventory");
-            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
+            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "cysafen", "images", "blank.png"));
             Assert.Contains("The uploaded file was zero-length", W.PostFile("Home/AjaxUploadAttachmentFile", "empty.png", new byte[0], "dbtable", "Inventory", "recordid", sItem));
             Assert.Contains("\"Success\":true", W.PostFile("Home/AjaxUploadAttachmentFile", "label.png", Png, "dbtable", "Inventory", "recordid", sItem));
             Func<string> Editor = () => W.Editor("cysafen.AttachmentsProperty", "Attachments_Property", "cysafen.InventorySet", "Inventory", sItem);
@@ -843,7 +843,7 @@ namespace Tests
         {
             string[] Image = W.NewReportImage();
             string sUpload = "Home/AjaxGetContentPropertyValue?ContentType=REPORTVIEW&TableName=" + WebHost.Q(Image[0]) + "&RecordId=" + Image[1] + "&DbColumn=Upload";
-            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "006_cysafen", "images", "blank.png"));
+            byte[] Png = File.ReadAllBytes(Path.Combine(WebTests.RepoRoot(), "cysafen", "images", "blank.png"));
             // the report's path as the page holds it (URL-encoded in the object's property grid), posted decoded as the editor posts it
             string sHeld = Regex.Match(W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=rptdata.RptObject&ContentType=REPORTVIEW&SelectedDataType=rptdata.RptObject&SelectedTable="
                 + WebHost.Q(Image[0]) + "&SelectedRecordId=" + Image[1] + "&FilterJsonString=%7B%7D"), "'cysafen.UploadImageProperty', 'Upload', '', 'rptdata.DisplayObject', '([^']+)'").Groups[1].Value;

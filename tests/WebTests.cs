@@ -10,9 +10,9 @@ using Xunit;
 
 namespace Tests
 {
-    // The web app as a browser uses it: the host script (014_FenmeNexWeb/host/start.sh: fastcgi-mono-server4
+    // The web app as a browser uses it: the host script (FenmeNex_Web/host/start.sh: fastcgi-mono-server4
     // behind nginx) on free ports over a new database, then the page's requests. Needs the site built
-    // (dotnet build 014_FenmeNexWeb/FenmeNex_Web.csproj) and mono-fastcgi-server4 and nginx installed.
+    // (dotnet build FenmeNex_Web/FenmeNex_Web.csproj) and mono-fastcgi-server4 and nginx installed.
     public class WebTests
     {
         internal static int FreePort()
@@ -35,8 +35,8 @@ namespace Tests
         [Fact]
         public void LoginHomeIconsProjectsGridAndPropertyGridEdit()
         {
-            string sSite = Path.Combine(RepoRoot(), "014_FenmeNexWeb");
-            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build 014_FenmeNexWeb/FenmeNex_Web.csproj first");
+            string sSite = Path.Combine(RepoRoot(), "FenmeNex_Web");
+            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build FenmeNex_Web/FenmeNex_Web.csproj first");
             string sTemp = Path.Combine(Path.GetTempPath(), "fenmenex-web-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(sTemp);
             File.WriteAllText(Path.Combine(sTemp, "FenmeNex SQL.dsn"), "[ODBC]\nDRIVER=SQL Server\nSERVER=localhost\nDATABASE=WebTest\nTrusted_Connection=Yes\n");

@@ -17,8 +17,8 @@ namespace Tests
         [Fact]
         public void ApiKeyCreatesProjectAndTimeEntryWrongOrRevokedKeyRefused()
         {
-            string sSite = Path.Combine(WebTests.RepoRoot(), "014_FenmeNexWeb");
-            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build 014_FenmeNexWeb/FenmeNex_Web.csproj first");
+            string sSite = Path.Combine(WebTests.RepoRoot(), "FenmeNex_Web");
+            Assert.True(File.Exists(Path.Combine(sSite, "bin", "FenmeNex_Web.dll")), "build FenmeNex_Web/FenmeNex_Web.csproj first");
             string sTemp = Path.Combine(Path.GetTempPath(), "fenmenex-zapier-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(sTemp);
             File.WriteAllText(Path.Combine(sTemp, "FenmeNex SQL.dsn"), "[ODBC]\nDRIVER=SQL Server\nSERVER=localhost\nDATABASE=ZapierTest\nTrusted_Connection=Yes\n");

@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts FenmeNex_Web on http://127.0.0.1:${PORT:-8080}/ : Mono's fastcgi-mono-server4 runs the ASP.NET site
 # (this folder's parent: Global.asax, Web.config, Views, bin/) and nginx passes requests to it.
-# Needs: apt-get install -y mono-fastcgi-server4 nginx ; dotnet build 014_FenmeNexWeb/FenmeNex_Web.csproj
+# Needs: apt-get install -y mono-fastcgi-server4 nginx ; dotnet build FenmeNex_Web/FenmeNex_Web.csproj
 # Optional: PORT (8080), FCGI_PORT (9000), SITE (the site folder), RUN (state folder, /tmp/fenmenex-web).
 set -e
 here=$(cd "$(dirname "$0")" && pwd)

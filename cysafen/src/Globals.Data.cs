@@ -35,7 +35,7 @@ namespace cysafen
 			return new TypeConverter.StandardValuesCollection(Items);
 		 }
 
-		// from 010_st CreateObjectFromType, handing the GlobalVars to a constructor that takes them.
+		// from st CreateObjectFromType, handing the GlobalVars to a constructor that takes them.
 		public static object CreateObjectFromTypeWithGlobalVars(string sType, GlobalVars GlobalVars)
 		 {
 			if(string.IsNullOrEmpty(sType))
@@ -65,7 +65,7 @@ namespace cysafen
 			return Activator.CreateInstance(type);
 		 }
 
-		// from 010_st
+		// from st
 		public static int FindAndSelectByValue(ComboBox ComboBox, string sValue)
 		 {
 			if (string.IsNullOrEmpty(sValue))
@@ -101,7 +101,7 @@ namespace cysafen
 
 			return -1;
 		}
-		// Active users, each under its parent, indented by level (the traversal of 002_bc's
+		// Active users, each under its parent, indented by level (the traversal of bc's
 		// FillUserDropDown); the items are TreeListItems so FindAndSelectByValue finds them.
 		public static void FillUserDropDown(UserSet UserSet, System.Windows.Forms.ComboBox DropDown)
 		 {

@@ -20,7 +20,7 @@ using Microsoft.Win32;
 
 namespace cysafen
 	{
-	// The core library's shared helpers. Bodies marked "from 010_st" (or another part) are taken
+	// The core library's shared helpers. Bodies marked "from st" (or another part) are taken
 	// from that part's own Globals class; the rest are written from their callers.
 	public static partial class Globals
 		{
@@ -35,7 +35,7 @@ namespace cysafen
 		public const int YEAR19700101 = 1970;
 
 		// User features (UserSet.HasFeature codes)
-		public static string UF_SUBMIT_LOCK = "SLK";			// from 010_st
+		public static string UF_SUBMIT_LOCK = "SLK";			// from st
 		public static string UF_PMO = "PMO";					// resource (PMO) mode
 		public static string UF_APM = "APM";					// AI project manager
 		public static string UF_DIA = "DIA";					// diagnostics
@@ -66,7 +66,7 @@ namespace cysafen
 			SCAN2 = 0x8000 + 2006,
 			}
 
-		#region Conversions (from 010_st)
+		#region Conversions (from st)
 		public static bool IsValidDate(string sDate)
 		 {
 			if(sDate == null || sDate.Length == 0)
@@ -335,7 +335,7 @@ namespace cysafen
 		 }
 		#endregion
 
-		#region Registry (from 010_st)
+		#region Registry (from st)
 		// Callers give a key below REG_BASE, or the full path that starts with it.
 		static string RegKeyPath(string sKeyName) { return sKeyName.StartsWith(REG_BASE, StringComparison.OrdinalIgnoreCase) ? sKeyName : REG_BASE + sKeyName; }
 		public static string GetRegKey(string sKeyName, string sValueName)
@@ -395,8 +395,8 @@ namespace cysafen
 		#endregion
 
 		#region Passwords and stored secrets
-		// Stored passwords: the same reversible scheme as 010_st's DecryptText (the last
-		// character names the key). DecryptText is from 010_st; EncryptText is its inverse.
+		// Stored passwords: the same reversible scheme as st's DecryptText (the last
+		// character names the key). DecryptText is from st; EncryptText is its inverse.
 		public static int DecryptText(ref string sText, 
 									  ref string sDecrypt)
 		 {
@@ -899,7 +899,7 @@ namespace cysafen
 		#endregion
 
 
-		#region Windows and processes (from 010_st, for 003_wip and 005_ra)
+		#region Windows and processes (from st, for wip and ra)
 		const int SW_RESTORE = 9;
 		[System.Runtime.InteropServices.DllImport("User32.dll")] static extern bool SetForegroundWindow(IntPtr handle);
 		[System.Runtime.InteropServices.DllImport("User32.dll")] static extern bool ShowWindow(IntPtr handle, int nCmdShow);
@@ -1040,7 +1040,7 @@ namespace cysafen
 		 }
 		public static string ColorToStringAllowResultZero(Color c) { return ((c.B << 16) | (c.G << 8) | c.R).ToString(); }
 
-		// from 010_st
+		// from st
 		public static GraphicsPath RoundedRect(RectangleF bounds, float radius)
 			 {
 				float diameter = radius * 2;

@@ -1,7 +1,7 @@
 // Stand-in for the MS Project object model that cysafen's MsProject.cs drives through COM
 // (Microsoft.Office.Interop.MSProject: Application, Project, Tasks, Task, TimeScaleValues,
 // TimeScaleValue; the enums, Assignment(s), Resource(s) and Projects are in
-// 006_cysafen/src/Microsoft/Office/Interop/MSProject/MSProjectOM.cs). MS Project is a Windows host
+// cysafen/src/Microsoft/Office/Interop/MSProject/MSProjectOM.cs). MS Project is a Windows host
 // program that is not installed here: creating the Application fails as COM does when the class
 // is not registered, so MsProject.TryLaunchProject reports the error and the import/export of
 // .mpp files stops there. The MS Project XML import/export (SimpleMsProjectExport/Import) does

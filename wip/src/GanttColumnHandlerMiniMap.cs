@@ -12,7 +12,7 @@ namespace wip
     /// The Gantt mini-map ("Overview") row of st's grid views: the whole span of the grid's tasks
     /// drawn small, with the part the Gantt column shows framed. Clicking it, or the arrow keys,
     /// move the Gantt column there; its corner button minimises it and its lower edge resizes it.
-    /// Built into st.exe only; the rest of GanttColumnHandler is 003_wip/src/GanttColumnHandler.cs.
+    /// Built into st.exe only; the rest of GanttColumnHandler is wip/src/GanttColumnHandler.cs.
     /// </summary>
     public partial class GanttColumnHandler
     {
