@@ -372,7 +372,7 @@ namespace cysafen
             // Add percentage complete items using helper method
             AddPercentCompleteFilterItem(oTreeListItems, oRootItem, 75, Images.TIMER_RUNNING_ENABLED);
             AddPercentCompleteFilterItem(oTreeListItems, oRootItem, 80, Images.TIMER_RUNNING_ENABLED);
-            AddPercentCompleteFilterItem(oTreeListItems, oRootItem, MILESTONERUNWAY_HORIZON_DAYS, Images.TIMER_RUNNING_ENABLED);
+            AddPercentCompleteFilterItem(oTreeListItems, oRootItem, 90, Images.TIMER_RUNNING_ENABLED);
             AddPercentCompleteFilterItem(oTreeListItems, oRootItem, 100, Images.TIMER_RUNNING_ENABLED);
 
             return oTreeListItems;
