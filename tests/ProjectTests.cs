@@ -138,6 +138,29 @@ namespace Tests
         }
 
         [Fact]
+        public void MoveBySkillAssignsTheUserWithTheTasksSkill()
+        {
+            ProjectTaskSet Design, Build;
+            CreateProject("Barn", out Design, out Build);
+            UserSet Bob = new UserSet(gv);
+            Bob.CreateRecord();
+            Bob.SetValue("User", "bob");
+            Bob.SetValue("Skills", "Welding");
+            Bob.Update();
+            Build.QueryById(Build.GetGUID());
+            Build.SetValue("Skills", "Welding");
+            Build.Update();
+
+            string sNewId;
+            MenuCmdItem Post;
+            Build.PerformMenuItem("Move to next time slot by skill assignment", new MenuCmdItem("Move"), null, out sNewId, out Post);
+
+            ProjectTaskSet Read = new ProjectTaskSet(gv);
+            Read.QueryById(Build.GetGUID());
+            Assert.Equal(Bob.GetGUID(), Read.GetValue("UserIDs"));
+        }
+
+        [Fact]
         public void GanttShowsTasksAndTheCriticalLink()
         {
             ProjectTaskSet Design, Build;

@@ -400,7 +400,7 @@ namespace cysafen
 
                 case "Move to next time slot by skill assignment":
 
-                    string sMoveResultsSkills = MoveToNextAvailableUserTimeSlot(false, "");
+                    string sMoveResultsSkills = MoveToNextAvailableUserTimeSlot(true, "");
                     MenuCmdItem.Prompt = Prompt.SimpleOKConfirmation("Move Project Task: " + GetName(), sMoveResultsSkills);
 
                     break;
