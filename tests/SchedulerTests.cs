@@ -283,6 +283,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ScheduledReportWithOnlyAnEmailAddressIsMailed()
+        {
+            GlobalVars gv = NewDatabaseWithAnn(out string sUserId);
+            string sBeside = Path.Combine(Globals.AssemblyDirectory(), "rptdata.dll");
+            if (!File.Exists(sBeside))
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rptdata.dll"), sBeside);
+            string sReport = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Time logs", "List, by employee.rpx");
+            Exec(gv.sSQLConnect, "INSERT INTO ReportSchedules (GUID, Created, Modified, [Name], ReportPath, Email, ReportTime, " + Due(7),
+                "R1", DateTime.Now, DateTime.Now, "Weekly logs", sReport, "bob@example.com", DateTime.Now);
+
+            using (MailServer.LocalMailServer Server = LocalMail.Start())
+            {
+                LocalMail.PointAccountAt(gv, "localhost", Server);
+                string sStatus, sError;
+                ScheduledReportSet Schedule = new ScheduledReportSet(gv);
+                Schedule.QueryById("R1");
+                Assert.True(Schedule.RunReport(out sStatus, out sError), sError);
+                Assert.Equal(new[] { "bob@example.com" }, Assert.Single(Server.Mailbox).To);
+            }
+        }
+
+        [Fact]
         public void ScheduledScriptsJobRunsTheDueScriptAndSavesItsRun()
         {
             GlobalVars gv = NewDatabaseWithAnn(out string sUserId);

@@ -576,9 +576,16 @@ namespace cysafen
 			return GetValue("ReportPath");
 		}
 
+		/// <summary>
+		/// A schedule with only an email address exports to a file named after the schedule, which
+		/// CheckFixExportPathnameWithDownloadsFolder places in the downloads temp exports folder.
+		/// </summary>
 		public string GetExportPathname()
 		{
-			return GetValue("ExportPath");
+			string sExportPath = GetValue("ExportPath");
+			if (string.IsNullOrEmpty(sExportPath) && !string.IsNullOrEmpty(GetValue("Email")))
+				sExportPath = Globals.ReplaceInvalidChars(GetReportName()) + ".pdf";
+			return sExportPath;
 		}
 
 		/// <summary>
