@@ -163,6 +163,33 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void TimeLogPastedOntoAnotherIsResetAndTheOtherKeepsItsDescription()
+        {
+            using (TestDatabase Db = new TestDatabase())
+            {
+                string sUserId = FirstLogin(Db);
+                TaskSet Target = new TaskSet(Db.Gv);
+                Target.CreateRecord();
+                Target.SetValue("UserID", sUserId);
+                Target.SetValue("Desc", "site visit");
+                Target.Update();
+                TaskSet Pasted = new TaskSet(Db.Gv);
+                string sPastedId = Pasted.CreateRecord();
+                Pasted.SetValue("UserID", sUserId);
+                Pasted.SetValue("Desc", "invoiced work");
+                Pasted.Update();
+
+                var PastedIds = new System.Collections.Generic.List<string>();
+                Target.Paste(Pasted, ref PastedIds);
+
+                Assert.Equal("site visit", Target.GetValue("Desc"));
+                TaskSet Read = new TaskSet(Db.Gv);
+                Read.QueryById(sPastedId);
+                Assert.Equal("", Read.GetValue("Desc"));
+            }
+        }
+
         // A finished time log of the user: nHours from 8:00 on the day.
         private static void AddTimelog(TestDatabase Db, string sUserId, DateTime Day, double dHours)
         {

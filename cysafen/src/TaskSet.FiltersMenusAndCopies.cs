@@ -862,7 +862,7 @@ namespace cysafen
                 // A pasted time log takes this log's project and subproject before it is saved.
                 TaskSet.SetProjectId(GetProjectId());
                 TaskSet.SetSubprojectId(GetSubprojectId());
-                ResetNewRecordValues();
+                TaskSet.ResetNewRecordValues();
                 TaskSet.Update();
 
                 // Pasted ID's are processed by the caller
