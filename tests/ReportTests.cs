@@ -167,6 +167,15 @@ namespace Tests
             Assert.Equal("Name\tHours\r\nAlice\t2.00\r\nAlice\t3.00\r\nBob\t4.00\r\nCy\t\r\n", Value.GetDrawObjectAsText());
         }
 
+        // In design mode a table variable shows its name, escaped like any other text.
+        [Fact]
+        public void TableValueDesignNameIsEscapedInHtml()
+        {
+            DisplayObject Value = new DisplayObject { DrawObject = TimeLogs(), bDesignMode = true, Object = new RptVariable(null) { sVariable = "Hours < 8 & done" } };
+
+            Assert.Contains(">Hours &lt; 8 &amp; done</span>", Value.DrawObjectToHtml());
+        }
+
         [Fact]
         public void MissingReportFileFailsWithMessage()
         {

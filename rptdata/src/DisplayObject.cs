@@ -850,7 +850,7 @@ namespace rptdata
             // When in design mode, reports render contents differently becasue the objects inside report objects can't be clicked on. 
             if (bDesignMode && Object != null)
             {
-                return "<span style =\"display:inline-block; vertical-align: TAG-VERTICAL-ALIGN; line-height: TAG-LINE-HEIGHT;\">" + Object.GetDesignText() + "</span>";
+                return "<span style =\"display:inline-block; vertical-align: TAG-VERTICAL-ALIGN; line-height: TAG-LINE-HEIGHT;\">" + System.Security.SecurityElement.Escape(Object.GetDesignText()) + "</span>";
             }
 
             DataTable dt = this.DrawObject as DataTable;
