@@ -41,6 +41,18 @@ public class GlobalsTests
 		Assert.Equal(new List<string> { "a b", "c" }, Globals.StringToList("a b;c", ';'));
 		Assert.Empty(Globals.StringToList(null));
 		}
+
+	[Fact]
+	public void AmountAfterPoundEntityParsesInEachGlobalsCopy()
+		{
+		foreach (System.Type T in new[] { typeof(Globals), typeof(radata.RaData).Assembly.GetType("radata.Globals"), typeof(wipdata.WipData).Assembly.GetType("wipdata.Globals"),
+			typeof(bcdata.BcData).Assembly.GetType("bcdata.Globals"), typeof(st.Form1).Assembly.GetType("st.Globals") })
+			{
+			object[] Args = { "&#163;12.50", 0.0, ".", "," };
+			Assert.True((bool)T.GetMethod("StringToDouble", new[] { typeof(string), typeof(double).MakeByRefType(), typeof(string), typeof(string) }).Invoke(null, Args), T.FullName);
+			Assert.Equal(12.5, Args[1]);
+			}
+		}
 	[Fact]
 	public void StoredSecretsDecryptToWhatWasEncrypted()
 		{

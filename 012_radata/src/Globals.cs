@@ -33,10 +33,9 @@ namespace radata
         {
             try
             {
+                sValue = sValue.Replace("&#163;", "");
                 sValue = sValue.Trim(TRIMCHARS.ToCharArray());
                 sValue = sValue.TrimEnd(TRIMCHARS.ToCharArray());
-
-                sValue = sValue.Replace("&#163;", "");
 
                 if (sValue.Length > 0 )
                 {

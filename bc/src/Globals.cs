@@ -115,12 +115,12 @@ namespace bc
         {
             try
             {
+                sValue = sValue.Replace("&#163;", "");
                 // Strips letters, currency signs and punctuation from both ends, but not '.', ',',
                 // '-' or digits. For example "£12.50" becomes "12.50". Characters inside the
                 // number are left in place, so the conversion fails and returns false.
                 sValue = sValue.Trim(TRIMCHARS.ToCharArray());
                 sValue = sValue.TrimEnd(TRIMCHARS.ToCharArray());
-                sValue = sValue.Replace("&#163;", "");
                 if (sValue.Length > 0)
                 {
                     NumberFormatInfo ni = new NumberFormatInfo();

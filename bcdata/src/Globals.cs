@@ -68,10 +68,10 @@ namespace bcdata
 		{
 		   try
 		   {
+		      // Removes an HTML-encoded pound sign first, as trimming would leave its digits.
+		      sValue = sValue.Replace  ("&#163;","");
 		      sValue = sValue.Trim (TRIMCHARS.ToCharArray() );
 			  sValue = sValue.TrimEnd (TRIMCHARS.ToCharArray() );
-			  // Removes an HTML-encoded pound sign that can stay in the middle after trimming.
-			  sValue = sValue.Replace  ("&#163;","");
 			  if (sValue.Length > 0)
 			  {
 				System.Globalization.NumberFormatInfo numberFormatInfo =

@@ -101,10 +101,10 @@ namespace cysafen
 		{
 			try
 			{
+				sValue = sValue.Replace("&#163;", "");
 				// trim any check marks
 				sValue = sValue.Trim(TRIMCHARS.ToCharArray());
 				sValue = sValue.TrimEnd(TRIMCHARS.ToCharArray());
-				sValue = sValue.Replace("&#163;", "");
 				if (sValue.Length > 0)
 				{
 					System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();

@@ -438,11 +438,11 @@ namespace radata
         {
             try
             {
+                sValue = sValue.Replace("&#163;", "");
                 // Letters, currency and most symbols are stripped from both ends. Digits, '.', ','
                 // and '-' are not in TRIMCHARS, so "$1,234.50" becomes "1,234.50".
                 sValue = sValue.Trim(TRIMCHARS.ToCharArray());
                 sValue = sValue.TrimEnd(TRIMCHARS.ToCharArray());
-                sValue = sValue.Replace("&#163;", "");
                 if (sValue.Length > 0)
                 {
                     // A fresh NumberFormatInfo defaults to '.' for decimals and ',' for groups.

@@ -221,10 +221,10 @@ namespace st
 		{
 			try
 			{
+				sValue = sValue.Replace("&#163;", "");
 				// trim any check marks
 				sValue = sValue.Trim(TRIMCHARS.ToCharArray());
 				sValue = sValue.TrimEnd(TRIMCHARS.ToCharArray());
-				sValue = sValue.Replace("&#163;", "");
 				if (sValue.Length > 0)
 				{
 					System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();

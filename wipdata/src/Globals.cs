@@ -44,10 +44,10 @@ namespace wipdata
 		{
 			try
 			{
+				sValue = sValue.Replace ("&#163;","") ;
 				// Trim anly leading spaces or ones that trail a value
 				sValue = sValue.Trim (TRIMCHARS.ToCharArray()) ;
 				sValue = sValue.TrimEnd (TRIMCHARS.ToCharArray()) ;
-				sValue = sValue.Replace ("&#163;","") ;
 
 				if (sValue.Length > 0)
 				{
