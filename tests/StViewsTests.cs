@@ -205,6 +205,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HolidaySelectedInTheTaskCalendarIsItsMeetingRecord()
+		{
+			MeetingSet Holiday = new MeetingSet(Db.Gv);
+			Holiday.CreateRecord();
+			Holiday.SetValue("Name", "Founders day");
+			Holiday.SetValue("OnDay", DateTime.Today.Day.ToString());
+			Holiday.SetValue("OnMonth", DateTime.Today.Month.ToString());
+			Holiday.Update();
+			using (FormRecordsetCalendarView View = new FormRecordsetCalendarView(MainForm))
+			{
+				View.Recordset = new ProjectTaskSet(Db.Gv);
+				View.DisplayOptions = new RecordsetCalendarDisplayOptions(Db.Gv);
+				Call(View, "RebuildCalendarDataTable");
+				Call(View, "RebuildCalendarView");
+				View.UnselectAllButItemId(Holiday.GetGUID());	// the holiday clicked
+				Assert.Equal(Holiday.GetGUID(), View.GetSelectedRecord()?.GetGUID());
+			}
+		}
+
+		[Fact]
 		public void TaskLinkTypeDialogStoresTypeAndLag()
 		{
 			string sProjectId = AddProject("Gamma");

@@ -241,10 +241,9 @@ namespace st
 							if (RectangleImg == null)
 								RectangleImg = Img;
 
-							// Meeting items carry sItemsDb, the same table name as record items.
-							// Selection, delete and drag look records up by sGuid together with
-							// this table name.
-							string sMeetingsDb = sItemsDb;
+							// Meeting items carry the meetings table name. Selection, delete and
+							// drag look records up by sGuid together with this table name.
+							string sMeetingsDb = "Meetings";
 
 							BaseDataSet RowRecordset = DummyRecordset.GetRecordSetFromDataRow(Row);
 
