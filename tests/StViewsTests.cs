@@ -255,6 +255,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GoogleIntegrationShowsAndSavesTheWebClientApartFromTheDesktopClient()
+		{
+			GoogleIntegrationSet Stored = GoogleIntegrationSet.GetOrCreate(Db.Gv);
+			Stored.SetValue("AuthType", "2");
+			Stored.SaveWebOAuthApp("web-client", "web-secret", "http://localhost/GoogleOAuth");
+			Stored.SaveDesktopOAuthApp("desktop-client", "desktop-secret");
+			using (FormGoogleIntegration Form = new FormGoogleIntegration())
+			{
+				Form.Show();
+				TextBox WebClientId = (TextBox)Form.Controls.Find("OAuthClientIdTextBox", true)[0];
+				Assert.Equal("web-client", WebClientId.Text);
+				WebClientId.Text = "web-client-2";
+				Click(Form, "Save");
+			}
+			Stored = GoogleIntegrationSet.GetOrCreate(Db.Gv);
+			Stored.LoadWebOAuthApp(out string sWebId, out string sWebSecret, out string sRedirectUri);
+			Stored.LoadDesktopOAuthApp(out string sDesktopId, out string sDesktopSecret);
+			Assert.Equal(new[] { "web-client-2", "web-secret", "http://localhost/GoogleOAuth", "desktop-client", "desktop-secret" },
+				new[] { sWebId, sWebSecret, sRedirectUri, sDesktopId, sDesktopSecret });
+		}
+
+		[Fact]
 		public void InventoryEditInThePropertyGridIsSaved()
 		{
 			InventorySet Item = new InventorySet(Db.Gv);

@@ -77,7 +77,7 @@ namespace st
 			SaProjectIdTextBox.Text = sSaProjectId;
 			SetSecretHint(SaPrivateKeyTextBox, !string.IsNullOrEmpty(sSaKey));
 
-			gi.LoadDesktopOAuthApp(out string sOAuthId, out string sOAuthSecret);
+			gi.LoadWebOAuthApp(out string sOAuthId, out string sOAuthSecret, out _);
 			OAuthClientIdTextBox.Text = sOAuthId;
 			OAuthClientSecretTextBox.Text = "";
 			SetSecretHint(OAuthClientSecretTextBox, !string.IsNullOrEmpty(sOAuthSecret));
@@ -231,10 +231,10 @@ namespace st
 					if (!string.IsNullOrEmpty(OAuthClientIdTextBox.Text.Trim()))
 					{
 						string sSecret = OAuthClientSecretTextBox.Text.Trim();
-						gi.LoadDesktopOAuthApp(out _, out string sExistingOAuth);
+						gi.LoadWebOAuthApp(out _, out string sExistingOAuth, out string sRedirectUri);
 						if (string.IsNullOrEmpty(sSecret)) sSecret = sExistingOAuth;
 
-						gi.SaveDesktopOAuthApp(OAuthClientIdTextBox.Text.Trim(), sSecret);
+						gi.SaveWebOAuthApp(OAuthClientIdTextBox.Text.Trim(), sSecret, sRedirectUri);
 						bSaved = true;
 					}
 				}
