@@ -178,6 +178,22 @@ namespace Tests
         }
 
         [Fact]
+        public void GanttBarTakesItsTasksColour()
+        {
+            ProjectTaskSet Design, Build;
+            string sProjectId = CreateProject("Shed", out Design, out Build);
+            ProjectTaskSet Test = new ProjectTaskSet(gv);
+            Test.QueryByName("Test", sProjectId);
+            Test.SetObjectColor("#568ABE");
+            Test.Update();
+
+            // Test is off the critical path, so its bar keeps its own colour.
+            string sHtml = GanttHtmlBuilder.BuildProjectTaskGanttHtml(gv,
+                "SELECT * FROM ProjectTasks WHERE ProjectID = '" + sProjectId + "'", "Shed");
+            Assert.Contains("background-color:#568ABE", sHtml);
+        }
+
+        [Fact]
         public void GanttPrintsFromAQueryWithASubquery()
         {
             ProjectTaskSet Design, Build;

@@ -191,6 +191,9 @@ namespace cysafen
                     // stay summaries.
                     row.IsSummary = GetBoolCol(dr, "Summary");
                     row.Successors = GetStringCol(dr, "Successors");
+                    // The colour column holds the stored colour number; "" or "0" is no colour.
+                    string sColor = GetStringCol(dr, BaseDataSet.COL_ROWBKCOLOR);
+                    row.HtmlColor = sColor == "" || sColor == "0" ? "" : Globals.ColorToHexString(Globals.StringToColor(sColor, System.Drawing.Color.Empty));
                     // Baselines are read only for tasks. Group rows never show one.
                     row.BaselineStart = GetNullableDateCol(dr, "BaselineStart");
                     row.BaselineFinish = GetNullableDateCol(dr, "BaselineFinish");
