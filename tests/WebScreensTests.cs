@@ -496,6 +496,18 @@ namespace Tests
             Assert.Contains("\"dPixelsPerDay\":60.0,\"CellScale\":0", Grid("PROJTASKGRID", sLayout, sFilter));
         }
 
+        // the printable Gantt of the tasks the project tasks grid shows with its filter
+        [Fact]
+        public void PrintableGanttHasTheTasksOfTheGridsFilter()
+        {
+            string sProject = W.NewProject("Trestle");
+            W.NewProject("Jetty");
+            string sHtml = Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxGetPrintableProjectTaskGanttFromSql?ContentType=PROJTASKGRID&FilterJsonString="
+                + WebHost.Q("{\"Projects\":[\"" + sProject + "\"]}")))["sPrintableReport"].ToString();
+            Assert.Contains("Trestle", sHtml);
+            Assert.DoesNotContain("Jetty", sHtml);
+        }
+
         [Fact]
         public void TaskLinkTypeIsSetThenUnlinked()
         {
@@ -907,8 +919,8 @@ namespace Tests
                 string sMessages = W.Get("Home/AjaxAiGetChatMessageList?AiChatSessionId=&AiModelSetId=" + sModel);
                 Assert.Contains("\\\"name\\\": \\\"Quay\\\"", sMessages);
                 Assert.Contains("There are 2 tasks in Quay. Nothing was changed.", sMessages);
-                // the project tasks a query finds
-                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "SqlScript", "SELECT * FROM ProjectTasks WHERE ProjectId = '" + sProject + "'"))["recordids"].ToString();
+                // the project tasks of the filter
+                string sIds = Newtonsoft.Json.Linq.JObject.Parse(W.Post("Home/AjaxAiQueryForRecordIds", "AiChatSessionId", "", "FilterJsonString", "{\"Projects\":[\"" + sProject + "\"]}"))["recordids"].ToString();
                 Assert.Equal(2, sIds.Split(',').Length);
                 Assert.Contains("Would you like AI to analyze 2 Project tasks?", W.Post("Home/AjaxAiSelectRecordIdsChange", "AiChatSessionId", "", "ContentType", "AICHAT", "SelectedDataType", "cysafen.ProjectTaskSet",
                     "RecordIds", sIds, "SelectedAiModelSetId", sModel, "AskFirst", "true"));

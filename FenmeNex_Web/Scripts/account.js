@@ -177,7 +177,7 @@ function SaveBarcodeDefaults() {
     return GetJson('AjaxSetBarcodeDefaults', a).then(function (r) { Show('barcodestatus', r.Success ? 'Defaults saved. ' + (r.BcDataJsonString.StatusLabel_Text || '') : r.Error); });
 }
 
-// AI chat (Views/Shared/AiChatWindowPartialView.cshtml): the chat on the selected record or on the project tasks a query finds,
+// AI chat (Views/Shared/AiChatWindowPartialView.cshtml): the chat on the selected record or on the project tasks of the filter,
 // the AI's changes applied once the user agrees, the reply's display type (right click), the full-page window
 function AiChatIds(el) { var d = el.closest('.aichat'); return { sid: d.getAttribute('data-sessionid'), mid: d.getAttribute('data-modelsetid') }; }
 // an action that first asks (askfirst: its question answered in a confirm box), then runs with AskFirst false
@@ -197,7 +197,7 @@ function AiChatAboutSelected(b) {
 }
 function AiChatAboutRecords(b) {
     var c = AiChatIds(b);
-    return Post('AjaxAiQueryForRecordIds', { AiChatSessionId: c.sid, SqlScript: document.getElementById('aichatsql').value }).then(function (r) {
+    return Post('AjaxAiQueryForRecordIds', { AiChatSessionId: c.sid, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (r) {
         if (!r.success) { Status('AI: ' + r.errormessage); return; }
         return AiChatAsk('AjaxAiSelectRecordIdsChange', { AiChatSessionId: c.sid, PropertyType: 'cysafen.BaseDataSet', ContentType: CurrentContentType, SelectedDataType: 'cysafen.ProjectTaskSet',
             RecordIds: r.recordids, SelectedAiModelSetId: c.mid });

@@ -386,8 +386,8 @@ namespace FenmeNex_Web.Controllers
             }
         }
 
-        // Helper method to query for all record IDs from SQL script  
-        public JsonResult AjaxAiQueryForRecordIds(string AiChatSessionId, string SqlScript)
+        // Helper method to query for all record IDs of the project tasks grid with this filter (its SQL built here)
+        public JsonResult AjaxAiQueryForRecordIds(string AiChatSessionId, string FilterJsonString)
         {
             try
             {
@@ -397,7 +397,7 @@ namespace FenmeNex_Web.Controllers
 
                 //load and set data
                 ProjectSet stProject = new ProjectSet(stGlobalVars);
-                stProject.QuerySql(SqlScript);
+                stProject.QuerySql(BuildProjectTaskGridSql(stGlobalVars, BaseDataSet.CONTENTTYPE.PROJTASKGRID.ToString(), FilterJsonString, ""));
 
                 //get all record ids
                 string sRecordIds = stProject.GetAllRecordIdsAsString();

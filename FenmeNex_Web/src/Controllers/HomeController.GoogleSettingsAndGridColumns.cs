@@ -255,12 +255,14 @@ namespace FenmeNex_Web.Controllers
             catch (System.Exception ex) { return Json(new { success = false, message = "AjaxClearGoogleTokens: " + ex.Message }, JsonRequestBehavior.AllowGet); }
         }
 
-        public JsonResult AjaxGetPrintableProjectTaskGanttFromSql(string ContentType, string sSqlScript)
+        // The project tasks a grid of ContentType shows with this filter and settings, its SQL built here as the grid builds it
+        public JsonResult AjaxGetPrintableProjectTaskGanttFromSql(string ContentType, string FilterJsonString, string SettingsJsonString)
         {
             try
             {
                 CheckReestablishDatabaseConnectionAndSession();
                 GlobalVars GlobalVars = SessionData.GetStGlobalVarsFromSession();
+                string sSqlScript = BuildProjectTaskGridSql(GlobalVars, ContentType, FilterJsonString, SettingsJsonString);
                 if (string.IsNullOrEmpty(sSqlScript))
                     return Json(new { success = false, message = "SQL query was not supplied" }, JsonRequestBehavior.AllowGet);
                 string sPrintableReport = GanttHtmlBuilder.BuildProjectTaskGanttHtml(GlobalVars, sSqlScript, "Gantt Chart");
@@ -270,6 +272,14 @@ namespace FenmeNex_Web.Controllers
             {
                 return Json(new { success = false, message = "AjaxGetPrintableProjectTaskGanttFromSql: " + ex.Message + "<br>" + ReplaceDirectoriesWithCodebase(ex.StackTrace) }, JsonRequestBehavior.AllowGet);
             }
+        }
+
+        private static string BuildProjectTaskGridSql(GlobalVars GlobalVars, string ContentType, string FilterJsonString, string SettingsJsonString)
+        {
+            RecordsetGridDisplayOptions DisplayOptions = (RecordsetGridDisplayOptions)CreateDisplayOptionsFromContentType(ContentType, FilterJsonString, SettingsJsonString);
+            ProjectTaskSet Tasks = new ProjectTaskSet(GlobalVars);
+            DisplayOptions.Columns = Tasks.InitializeGridColumns(DisplayOptions);
+            return Tasks.BuildGridSql(DisplayOptions);
         }
 
         public JsonResult AjaxGetPrintableProjectTaskGanttFromSelectedRecord(string ContentType, string SelectedRecordId, string SelectedTableId, string SelectedDataType)
