@@ -102,7 +102,7 @@ namespace Tests
 
         public string SetProperty(string sContentType, string sTable, string sRecordId, string sPropertyId, string sValue)
         {
-            return Get("Home/AjaxSetContentPropertyValue?NewValue=" + Q(sValue) + "&PropertyName=&PropertyId=" + Q(sPropertyId) + "&ContentType=" + sContentType
+            return Post("Home/AjaxSetContentPropertyValue?NewValue=" + Q(sValue) + "&PropertyName=&PropertyId=" + Q(sPropertyId) + "&ContentType=" + sContentType
                 + "&TableName=" + sTable + "&RecordId=" + sRecordId + "&FilterJsonString=%7B%7D");
         }
 
@@ -312,6 +312,7 @@ namespace Tests
             using (var D = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) })
             {
                 Func<HttpClient, string, string> Get = (C, s) => C.GetStringAsync(W.Base + "Home/" + s).Result;
+                Func<HttpClient, string, string> Post = (C, s) => C.PostAsync(W.Base + "Home/" + s, new StringContent("")).Result.Content.ReadAsStringAsync().Result;
                 Func<HttpClient, string, string, string> Grid = (C, sReport, sId) => Get(C, "AjaxGetPropertyGridPartialView?PropertyType=rptdata.RptObject&ContentType=REPORTVIEW"
                     + "&SelectedDataType=rptdata.RptObject&SelectedTable=" + WebHost.Q(sReport) + "&SelectedRecordId=" + sId + "&FilterJsonString=%7B%7D");
                 Func<string, string, string> Prop = (sGrid, sName) => Regex.Match(sGrid, "id=\"" + sName + "Id\" type =\"text\" value=\"([^\"]*)\"").Groups[1].Value;
@@ -325,7 +326,7 @@ namespace Tests
                 Assert.Equal("Date", Prop(sGrid, "Text"));
                 string sTable = Regex.Match(sGrid, "AjaxSetContentPropertyValueByElement\\(this, 'Text', 'Text', 'rptdata.RptObject', '([^']+)'").Groups[1].Value;
                 foreach (var Edit in new[] { new[] { "Text", "When" }, new[] { "Width", "1.6" } })
-                    Assert.Contains("\"Success\":true", Get(D, "AjaxSetContentPropertyValue?NewValue=" + Edit[1] + "&PropertyName=" + Edit[0] + "&PropertyId=" + Edit[0]
+                    Assert.Contains("\"Success\":true", Post(D, "AjaxSetContentPropertyValue?NewValue=" + Edit[1] + "&PropertyName=" + Edit[0] + "&PropertyId=" + Edit[0]
                         + "&ContentType=rptdata.RptObject&TableName=" + WebHost.Q(sTable) + "&RecordId=" + sDate + "&FilterJsonString=%7B%7D"));
                 Assert.Contains(">When</span>", Get(D, "AjaxGetPartialViewByContentType?ContentType=REPORTVIEW&FilterJsonString=%7B%7D&ValueString=" + P));
                 // its Style editor lists the report's styles (it gets the grid's escaped pathname too)
@@ -553,7 +554,7 @@ namespace Tests
             string sId = W.NewRecord("PROJECTSGRID", "Projects");
             W.SetProperty("PROJECTSGRID", "Projects", sId, "Folder_Property", "Barn:Barn");
             // the subfolder row's Name cell edited from Barn to Loft, its prompt agreed to
-            Assert.Contains("\"ValueSet\":true", W.Get("Home/AjaxSetContentGridValue?NewValue=Loft&OldValue=Barn&ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Name&RecordId="
+            Assert.Contains("\"ValueSet\":true", W.Post("Home/AjaxSetContentGridValue?NewValue=Loft&OldValue=Barn&ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Name&RecordId="
                 + WebHost.Q("FOLD:Barn:Barn") + "&IgnorePrompts=true&FilterJsonString=%7B%7D"));
             Assert.Contains("\"PropertyValue\":\"Barn:Loft\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=PROJECTSGRID&TableName=Projects&DbColumn=Projects.Folder&RecordId=" + sId));
         }
@@ -781,7 +782,7 @@ namespace Tests
             string sScript = W.NewRecord("SCRIPTGRID", "Scripts");
             Assert.Contains("OpenRecordsetMultilineModalDialog('" + sScript + "', 'Scripts', 'Script_Property', 'Script')", W.Get("Home/AjaxGetPropertyGridPartialView?PropertyType=cysafen.BaseDataSet"
                 + "&ContentType=SCRIPTGRID&SelectedDataType=cysafen.BaseDataSet&SelectedTable=Scripts&SelectedRecordId=" + sScript + "&FilterJsonString=%7B%7D"));
-            Assert.Contains("\"Success\":true", W.Get("Home/AjaxSetContentPropertyValue?NewValue=" + WebHost.Q("line one\nline two") + "&PropertyName=Script&PropertyId=Script_Property"
+            Assert.Contains("\"Success\":true", W.Post("Home/AjaxSetContentPropertyValue?NewValue=" + WebHost.Q("line one\nline two") + "&PropertyName=Script&PropertyId=Script_Property"
                 + "&ContentType=SCRIPTGRID&TableName=Scripts&RecordId=" + sScript + "&FilterJsonString=%7B%7D"));
             Assert.Contains("\"PropertyValue\":\"line one\\nline two\"", W.Get("Home/AjaxGetContentPropertyValue?ContentType=SCRIPTGRID&TableName=Scripts&RecordId=" + sScript + "&DbColumn=Script_Property"));
         }

@@ -57,6 +57,7 @@ namespace Tests
                 HttpClient Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(120) };
                 string sBase = "http://127.0.0.1:" + nPort + "/";
                 Func<string, string> Get = sPath => Client.GetStringAsync(sBase + sPath).Result;
+                Func<string, string> Post = sPath => Client.PostAsync(sBase + sPath, new StringContent("")).Result.Content.ReadAsStringAsync().Result;
 
                 // the start page, once the site answers (bounded)
                 string sPage = null;
@@ -83,7 +84,9 @@ namespace Tests
                 string sNew = Get("Home/AjaxCreateNewDatabaseRecord?ContentType=PROJECTSGRID&ObjectTable=Projects&FilterJsonString=%7B%7D");
                 string sId = Regex.Match(sNew, "\"recordid\":\"([^\"]+)\"").Groups[1].Value;
                 Assert.NotEqual("", sId);
-                Assert.Contains("\"Success\":true", Get("Home/AjaxSetContentPropertyValue?NewValue=Bridge%20renovation&PropertyName=Name&PropertyId=Projects.Name&ContentType=PROJECTSGRID&TableName=Projects&RecordId=" + sId + "&FilterJsonString=%7B%7D"));
+                Assert.Contains("\"Success\":true", Post("Home/AjaxSetContentPropertyValue?NewValue=Bridge%20renovation&PropertyName=Name&PropertyId=Projects.Name&ContentType=PROJECTSGRID&TableName=Projects&RecordId=" + sId + "&FilterJsonString=%7B%7D"));
+                // a link (a GET) sets nothing
+                Assert.Throws<AggregateException>(() => Get("Home/AjaxSetContentPropertyValue?NewValue=Old%20bridge&PropertyName=Name&PropertyId=Projects.Name&ContentType=PROJECTSGRID&TableName=Projects&RecordId=" + sId + "&FilterJsonString=%7B%7D"));
                 string sGrid = Get("Home/AjaxGetPartialViewByContentType?ContentType=PROJECTSGRID&FilterJsonString=%7B%7D");
                 Assert.Contains("data-id=\"" + sId + "\"", sGrid);
                 Assert.Contains("Bridge renovation", sGrid);

@@ -177,10 +177,10 @@ function GridEditCellEnded(evt, ui) {
         DbColumn: span ? span.getAttribute('data-dbcolumn') : ui.columnKey, RecordId: ui.rowID,
         IgnorePrompts: 'false', FilterJsonString: JSON.stringify(CurrentFilter)
     };
-    return GetJson('AjaxSetContentGridValue', a).then(function Set(r) {
+    return Post('AjaxSetContentGridValue', a).then(function Set(r) {
         // the rules' Prompts asked as st asks them: once each is agreed to, where the rules allow it, the value is set past them
         var p = r.Prompts ? JSON.parse(r.Prompts) : [];
-        if (p.length && p.every(AskPrompt) && r.ValueChanged) { a.IgnorePrompts = 'true'; return GetJson('AjaxSetContentGridValue', a).then(Set); }
+        if (p.length && p.every(AskPrompt) && r.ValueChanged) { a.IgnorePrompts = 'true'; return Post('AjaxSetContentGridValue', a).then(Set); }
         Status(r.Success === false || r.success === false ? 'Not saved: ' + (r.ErrMsg || r.message || '') : r.ValueSet ? 'Saved' : 'Not saved');
         if (!r.ValueSet) return LoadGrid();   // the cell shows what is stored
     });
@@ -194,7 +194,7 @@ function AjaxSetContentPropertyValueByElement(el, PropertyName, PropertyId, Cont
     var v = el.type === 'checkbox' ? (el.checked ? 'true' : 'false') : el.value;
     if (el.oldvalue !== undefined && el.oldvalue === v && el.type !== 'checkbox') return;
     el.oldvalue = v;
-    return GetJson('AjaxSetContentPropertyValue', {
+    return Post('AjaxSetContentPropertyValue', {
         NewValue: v, PropertyName: PropertyName, PropertyId: PropertyId, ContentType: ContentType,
         TableName: TableName, RecordId: RecordId, FilterJsonString: JSON.stringify(CurrentFilter)
     }).then(function (r) {

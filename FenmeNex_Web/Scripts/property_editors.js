@@ -67,7 +67,7 @@ function OpenRecordsetMultilineModalDialog(RecordId, TableName, PropertyId, Prop
         d.querySelector('b').textContent = PropertyName;
         document.getElementById('multilinetext').value = r.PropertyValue || '';
         document.getElementById('multilinesave').onclick = function () {
-            GetJson('AjaxSetContentPropertyValue', { NewValue: document.getElementById('multilinetext').value, PropertyName: PropertyName, PropertyId: PropertyId, ContentType: CurrentContentType,
+            Post('AjaxSetContentPropertyValue', { NewValue: document.getElementById('multilinetext').value, PropertyName: PropertyName, PropertyId: PropertyId, ContentType: CurrentContentType,
                 TableName: TableName, RecordId: RecordId, FilterJsonString: JSON.stringify(CurrentFilter) }).then(function (s) {
                 Status(s.Success ? 'Saved' : 'Not saved: ' + (s.ErrMsg || ''));
                 if (s.Success) { d.remove(); OpenRecord(TableName, RecordId); }

@@ -64,7 +64,7 @@ namespace FenmeNex_Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
         public JsonResult AjaxSetContentPropertyValue(string NewValue, string PropertyName, string PropertyId, string ContentType, string TableName, string RecordId, string FilterJsonString)
         {
             try
@@ -137,7 +137,7 @@ namespace FenmeNex_Web.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpPost]
         public JsonResult AjaxSetContentGridValue(string NewValue, string OldValue, string ContentType,
             string TableName, string DbColumn, string RecordId, bool IgnorePrompts, string FilterJsonString)
         {
