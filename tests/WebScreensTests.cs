@@ -646,6 +646,11 @@ namespace Tests
             Assert.Contains("\"success\":false", Login(""));
             Assert.Contains("\"success\":true", Login("N3w!pass99"));
             Assert.Contains("Version: ", Get("Home/AjaxGetFenmeNexAboutMessage"));
+            Assert.Contains("\"ctokenPassword\":\"\"", Login("N3w!pass99"));   // the auto-login tokens carry no password
+            // without the auto-login right the next session takes the login by frameURL
+            W.SetProperty("USERSGRID", "Users", sUser, "Rights_Property", "CSV_VALUE:11");
+            string sFrameUrl = Newtonsoft.Json.Linq.JObject.Parse(Login("N3w!pass99"))["frameURL"].ToString();
+            Assert.Contains("\"Username\":\"rowan\"", Get("Home/AjaxRestoreSessionLogin?ctoken=" + WebHost.Q(sFrameUrl)));
         }
 
         [Fact]

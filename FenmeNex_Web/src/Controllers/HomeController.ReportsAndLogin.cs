@@ -420,10 +420,10 @@ namespace FenmeNex_Web.Controllers
 
 						QueryVarInfoAndSetAppName(GlobalVars);
 
-						// Cookie login info
+						// Cookie login info (the password is not handed back)
 						string ctokenUserid = Globals.Encrypt(GlobalVars.UserLogin.sUserId);
 						string ctokenUsername = Globals.Encrypt(GlobalVars.UserLogin.sUsername);
-						string ctokenPassword = Globals.Encrypt(GlobalVars.UserLogin.sPassword);
+						string ctokenPassword = "";
 						string frameURL = "";
 
 						Session["ST-LoginUsername"] = GlobalVars.UserLogin.sUsername;
@@ -444,8 +444,9 @@ namespace FenmeNex_Web.Controllers
 							Response.Cookies.Add(cookie1);
 
 							SessionData.SaveStGlobalVarsToSession(GlobalVars); // This will save the Login info (user/passw) to Session
-							frameURL = Globals.Encrypt(GlobalVars.UserLogin.sUsername + "|~~~~~|" + GlobalVars.UserLogin.sPassword);
-							// Stuff the username and password into the URL as an encrypted string
+							frameURL = Guid.NewGuid().ToString("N");
+							RestoreSessionLogins[frameURL] = new string[] { GlobalVars.UserLogin.sUsername, GlobalVars.UserLogin.sPassword };
+							// The URL carries a random one-time key; the username and password stay here for AjaxRestoreSessionLogin
 						}
 
 						return Json(new { 
@@ -497,14 +498,16 @@ namespace FenmeNex_Web.Controllers
 			}
 		}
 
+		// The logins that AjaxValidateUser hands on to the next session, by the frameURL key
+		private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string[]> RestoreSessionLogins = new System.Collections.Concurrent.ConcurrentDictionary<string, string[]>();
+
 		public JsonResult AjaxRestoreSessionLogin(string ctoken, string sUsername, string sPassword)
 		{
 			try
 			{
-				if (Globals.IsEncrypted(ctoken, "ENCRYPTION_KEY_PLACEHOLDER"))
+				string[] usernamePassword;
+				if (ctoken != null && RestoreSessionLogins.TryRemove(ctoken, out usernamePassword))
 				{
-					string decUsernamePassword = Globals.Decrypt(ctoken);
-					string[] usernamePassword = decUsernamePassword.Split(new string[] { "|~~~~~|" }, StringSplitOptions.None);
 					if (usernamePassword != null && usernamePassword.Length == 2)
 					{
 						sUsername = usernamePassword[0];
