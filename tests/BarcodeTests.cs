@@ -299,5 +299,18 @@ namespace Tests
             Assert.Equal("UserText1,UserText2", Timelog.GetValue("RequiredScanFields"));
             Assert.Equal("SN-42,LOT-7", Timelog.GetValue("RequiredScanValues"));
         }
+
+        [Fact]
+        public void ScannableTaskListHasTheOpenTasksNotTheCompletedOnes()
+        {
+            string sProjectId = CreateProject();
+            ProjectTaskSet Build = new ProjectTaskSet(gv);
+            Build.QueryByNameOrId("Build", sProjectId, "");
+            Build.SetValue("Completed", "1");
+            Build.Update();
+            string sHtml = new BcData(gv).GetRecordItemsAsMiniHtmlTreeView(typeof(ProjectTaskSet).ToString(), "ProjectTasks", "OnPick", "", out string sError);
+            Assert.Contains(">Design</span>", sHtml);
+            Assert.DoesNotContain(">Build</span>", sHtml);
+        }
     }
 }

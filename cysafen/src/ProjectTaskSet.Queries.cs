@@ -1025,13 +1025,13 @@ namespace cysafen
 		}
 
 		/// <summary>
-		/// Queries all tasks that are marked completed.
+		/// Queries all tasks that are not marked completed.
 		/// </summary>
 		/// <returns></returns>
 		public override int QueryActiveAndCanScanBarcode()
 		{
 			var sWhereClause = "";
-			sWhereClause += "Completed <> 0";
+			sWhereClause += "Completed = 0";
 			var sOrderBy = "";
 			if (!string.IsNullOrEmpty(sDbOrderBy))
 				sOrderBy = " ORDER BY " + sDbOrderBy;
