@@ -196,6 +196,32 @@ namespace Tests
             }
         }
 
+        // The folder list button lists the projects under their folders; a folder picked there selects its projects.
+        [Fact]
+        public void FolderListButtonListsTheProjectsByFolder()
+        {
+            RaDataTests.Seed(Db.Gv, RaDataTests.Monday);
+            ProjectSet Shed = new ProjectSet(Db.Gv);
+            string sShedId = Shed.QueryByNameOrCode("Shed");
+            Shed.SetValue("Folder", "Garden");
+            Shed.Update();
+            Type Program = typeof(ra.Form1).Assembly.GetType("ra.Program");
+            Program.GetField("GlobalVars").SetValue(null, Db.Gv);
+            using (ra.Form1 Ra = new ra.Form1())
+            {
+                typeof(ra.Form1).GetMethod("FolderListButton_Click", Flags).Invoke(Ra, new object[] { null, EventArgs.Empty });
+                ComboBox Projects = (ComboBox)typeof(ra.Form1).GetField("ProjectComboBox", Flags).GetValue(Ra);
+                string[] Values = Projects.Items.Cast<TreeListItem>().Select(i => (string)i.Value).ToArray();
+                typeof(ra.Form1).GetMethod("ProjectListButton_Click", Flags).Invoke(Ra, new object[] { null, EventArgs.Empty });
+                Assert.Equal(new[] { "All projects", "FOLD:Garden", sShedId }, Values);
+
+                typeof(ra.Form1).GetField("bSettingControls", Flags).SetValue(Ra, true);
+                Projects.Items.Add(new TreeListItem("Garden", "FOLD:Garden", null));
+                Projects.SelectedIndex = Projects.Items.Count - 1;
+                Assert.Equal(new object[] { sShedId }, ((System.Collections.ArrayList)typeof(ra.Form1).GetMethod("GetSelectedProjects", Flags).Invoke(Ra, null)).ToArray());
+            }
+        }
+
         const BindingFlags Flags = BindingFlags.NonPublic | BindingFlags.Instance;
     }
 }

@@ -794,6 +794,10 @@ namespace ra
             {
                 ProjSet.FillDropDownArrayList(ref itemlist, true);
             }
+            if (nShowProjs == radata.RaData.SHOWPROJECTS.FOLDIST)
+            {
+                itemlist.AddRange(ProjSet.BuildArrayListByFolder(null, 0, true, false));
+            }
             if (nShowProjs == radata.RaData.SHOWPROJECTS.PORTLIST)
             {
                 ProjSet.FillDropDownArrayListByPortfolio(ref itemlist, true);
@@ -1116,7 +1120,7 @@ namespace ra
             if (sProjId.IndexOf("FOLD:") == 0)
             {
                 string sFolderId = sProjId.Replace("FOLD:", "");
-                SelectedProjects.Add(sFolderId);
+                SelectedProjects = new ProjectSet(Program.GlobalVars).QueryByFolder(sFolderId, true);
             }
 
             // portfolio of stuff
