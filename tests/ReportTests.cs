@@ -282,6 +282,21 @@ namespace Tests
             Assert.Null(Subreport.SubReport);
         }
 
+        // A subreport path found in none of the searched folders of a saved report is kept as typed.
+        [Fact]
+        public void SubreportPathNotFoundInASavedReportIsKeptAsTyped()
+        {
+            RptReport Report = new RptReport(null);
+            Report.sPathname = StockReport;
+            RptSection Detail = AddSection(Report, RptSection.RPT_SECTION_TYPE.SCT_DETAIL, "Detail", null);
+            RptSubreport Subreport = new RptSubreport(null);
+            Report.AddNewObject(Subreport, Detail, 0.0, 0.0);
+
+            string sMissing = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "no-such-report.rpx");
+            Subreport.SetPropertyObjectValue("Path", sMissing);
+            Assert.Equal(sMissing, Subreport.sPathname);
+        }
+
         private static object Call(object Target, string sMethod, params object[] Args)
         {
             return Target.GetType().GetMethod(sMethod, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Target, Args);

@@ -172,8 +172,8 @@ namespace rptdata
 
 		#region Load/save functions
 		/// <summary>
-		/// FindSubreport may overwrite sPathname with the path it resolved, so a saved report
-		/// stores the resolved location rather than the typed one.
+		/// The path FindSubreport resolved replaces sPathname, so a saved report stores the
+		/// resolved location rather than the typed one.
 		/// </summary>
 		public bool LoadSubreport(out string sError)
 		{
@@ -257,8 +257,8 @@ namespace rptdata
 
 		/// <summary>
 		/// Search order: the path as given, then the report's own folder, then a "subreports"
-		/// folder beside it, then a "subreports" folder one level up. On a miss it returns the last
-		/// candidate, not "", so callers must check File.Exists themselves.
+		/// folder beside it, then a "subreports" folder one level up. On a miss it returns the path
+		/// as given, not "", so callers must check File.Exists themselves.
 		/// </summary>
 		public string FindSubreport(out string sError)
 		{
@@ -295,15 +295,15 @@ namespace rptdata
 			// Find in same folder, or in a subfolder of the current folder called "subreports"
 
 			string sRptFolder = Path.GetDirectoryName(Report.sPathname);
-			sPathname = Path.Combine(sRptFolder, sFilename);
-			if (System.IO.File.Exists(sPathname))
-				return sPathname;
+			string sFound = Path.Combine(sRptFolder, sFilename);
+			if (System.IO.File.Exists(sFound))
+				return sFound;
 
 			sRptFolder = Path.GetDirectoryName(Report.sPathname);
 			sRptFolder = Path.Combine(sRptFolder, "subreports");
-			sPathname = Path.Combine(sRptFolder, sFilename);
-			if (System.IO.File.Exists(sPathname))
-				return sPathname;
+			sFound = Path.Combine(sRptFolder, sFilename);
+			if (System.IO.File.Exists(sFound))
+				return sFound;
 
 			// Check a subfolder named "subreports" one level up
 			sRptFolder = Path.GetDirectoryName(Report.sPathname);
@@ -314,9 +314,9 @@ namespace rptdata
 			sRptFolder = parentDir.FullName;
 			sRptFolder = Path.Combine(sRptFolder, "subreports");
 
-			sPathname = Path.Combine(sRptFolder, sFilename);
-			if (System.IO.File.Exists(sPathname))
-				return sPathname;
+			sFound = Path.Combine(sRptFolder, sFilename);
+			if (System.IO.File.Exists(sFound))
+				return sFound;
 			return sPathname;
 
 		}

@@ -206,8 +206,8 @@ namespace rptdata
             sError = "";
 
             string sFindError;
-            // FindSubreport may replace sPathname with the resolved location, so a saved report
-            // stores where the file was actually found.
+            // The location FindSubreport resolves replaces sPathname, so a saved report stores
+            // where the file was actually found.
             string sFound = FindSubreport( out sFindError );
             if ( !string.IsNullOrEmpty( sFound ) )
                 sPathname = sFound;
@@ -327,19 +327,20 @@ namespace rptdata
                 return sPathname;
 
             string sParentDir;
+            string sFound;
 
             // check path where main report is
             sParentDir = Path.GetDirectoryName( Report.sPathname );
-            sPathname = Path.Combine( sParentDir, sFileName );
-            if ( File.Exists( sPathname ) )
-                return sPathname;
+            sFound = Path.Combine( sParentDir, sFileName );
+            if ( File.Exists( sFound ) )
+                return sFound;
 
             // check path where main report is in subdir subreports
             sParentDir = Path.GetDirectoryName( Report.sPathname );
             sParentDir = Path.Combine( sParentDir, @"subreports" );
-            sPathname = Path.Combine( sParentDir, sFileName );
-            if ( File.Exists( sPathname ) )
-                return sPathname;
+            sFound = Path.Combine( sParentDir, sFileName );
+            if ( File.Exists( sFound ) )
+                return sFound;
 
             // go up a level and check path where main report is in subdir subreports
             sParentDir = Path.GetDirectoryName( Report.sPathname );
@@ -349,12 +350,11 @@ namespace rptdata
                 return sPathname;
             sParentDir = parentDir.FullName;
             sParentDir = Path.Combine( sParentDir, @"subreports" );
-            sPathname = Path.Combine( sParentDir, sFileName );
-            if ( File.Exists( sPathname ) )
-                return sPathname;
+            sFound = Path.Combine( sParentDir, sFileName );
+            if ( File.Exists( sFound ) )
+                return sFound;
 
-            // Not found anywhere: the last candidate under the parent's subreports folder is
-            // returned, and sPathname is left set to it.
+            // Not found anywhere: the stored path is returned unchanged.
             return sPathname;
         }
     }
