@@ -220,6 +220,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TaskChoicesForAUserLeaveOutCompletedAndOthersTasks()
+        {
+            ProjectTaskSet Design, Build;
+            string sProjectId = CreateProject("Deck", out Design, out Build);
+            foreach (ProjectTaskSet Task in new[] { Design, Build })
+            {
+                Task.QueryById(Task.GetGUID());
+                Task.SetValue("OwnerID", "USER-BOB");
+                Task.SetValue("Completed", Task == Design ? "1" : "0");
+                Task.Update();
+            }
+
+            var Choices = new ProjectTaskSet(gv).GetTaskListChoicesAsTreeListItems(sProjectId, "", "USER-BOB", false, false);
+            Assert.Equal(new[] { "Build" }, Choices.ConvertAll(c => c.Text));
+        }
+
+        [Fact]
         public void TimesheetProjectsFilterByAnAssemblyLineFolder()
         {
             AssemblyLineSet Line = new AssemblyLineSet(gv);

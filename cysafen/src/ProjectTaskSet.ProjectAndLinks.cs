@@ -339,13 +339,14 @@ namespace cysafen
             }
             int nDisplayLevel = 0;
             ArrayList AddedSubprojectIds = new ArrayList();
-            AddTreeListItemsBySubproject(sProjectId, sSubprojectId, ref nDisplayLevel, ref Items, ref AddedSubprojectIds);
+            AddTreeListItemsBySubproject(sProjectId, sSubprojectId, ref nDisplayLevel, ref Items, ref AddedSubprojectIds,
+                sAssignedToUser, bShowCompletedTasks);
 
             return Items;
         }
 
         public void AddTreeListItemsBySubproject(string sProjectId, string sSubprojectId, ref int nDisplayLevel, 
-            ref List<TreeListItem> Items, ref ArrayList AddedSubprojectIds)
+            ref List<TreeListItem> Items, ref ArrayList AddedSubprojectIds, string sAssignedToUser = "", bool bShowCompletedTasks = true)
         {
             ProjectTaskSet TaskSet = new ProjectTaskSet(GlobalVars);
             int nNumRows = 0;
@@ -400,7 +401,13 @@ namespace cysafen
                 string sSubsystemID = Row["SubsystemID"].ToString();
                 // Only tasks whose SubsystemID matches this subproject, ignoring case, are added.
                 // With an empty subproject id this picks the tasks that have no subproject.
-                if (string.Compare(sSubprojectId, sSubsystemID, true) == 0)
+                // A user given keeps the tasks that user owns or is assigned to, and completed
+                // tasks are left out unless they are to be shown.
+                if (string.Compare(sSubprojectId, sSubsystemID, true) == 0
+                    && (string.IsNullOrEmpty(sAssignedToUser)
+                        || string.Compare(Row["OwnerID"].ToString(), sAssignedToUser, true) == 0
+                        || Row["UserIDs"].ToString().IndexOf(sAssignedToUser, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (bShowCompletedTasks || !Globals.StringToBool(Row["Completed"])))
                 {
                     TreeListItem item = new TreeListItem(sName, sGUID, TaskSet.GetImage(""), nDisplayLevel + 1);
                     Items.Add(item);
@@ -436,7 +443,8 @@ namespace cysafen
 
             foreach (string sId in SubItemIds)
             {
-                AddTreeListItemsBySubproject(sProjectId, sId, ref nLevel, ref Items, ref AddedSubprojectIds);
+                AddTreeListItemsBySubproject(sProjectId, sId, ref nLevel, ref Items, ref AddedSubprojectIds,
+                    sAssignedToUser, bShowCompletedTasks);
             }
         }
 
