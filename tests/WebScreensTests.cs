@@ -679,6 +679,22 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomerDatabaseThatCannotBeOpenedIsTriedAgainOnTheNextLoad()
+        {
+            string sId = (string)Newtonsoft.Json.Linq.JObject.Parse(W.Get("Home/AjaxProvisionNewCustomer?CustomerId="))["CustomerId"];
+            string sDb = Path.Combine(W.Temp, "db", "localhost", sId + ".sqlite");
+            File.Move(sDb, sDb + ".away");
+            Directory.CreateDirectory(sDb);   // the customer's database cannot be opened
+            var Customer = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+            Customer.GetStringAsync(W.Base + "?cid=" + sId).Wait();
+            Assert.Contains("\"status\":false", Customer.GetStringAsync(W.Base + "Home/AjaxGetDatabaseConnectionStatus").Result);
+            Directory.Delete(sDb);
+            File.Move(sDb + ".away", sDb);
+            Customer.GetStringAsync(W.Base + "?cid=" + sId).Wait();
+            Assert.Contains("\"connectionSuccess\":true,\"status\":true", Customer.GetStringAsync(W.Base + "Home/AjaxGetDatabaseConnectionStatus").Result);
+        }
+
+        [Fact]
         public void SaveOfTheContentShownSaysWhereItIsSaved()
         {
             // the page's Ctrl+S (st's Save of the active content): a grid's records are saved from the properties panel, a report from its menu

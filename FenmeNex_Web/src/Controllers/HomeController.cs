@@ -193,10 +193,8 @@ namespace FenmeNex_Web.Controllers
 
                         string sConnectionError = "";
                         bSuccess = StCustomersDatabase.CheckCustomerDatabaseFromServerDatabase(sCustomerId, out DatabaseConnection, out sConnectionError);
-                        if (bSuccess)
+                        if (bSuccess && DatabaseConnection.CheckConnection(out sConnectionError))
                         {
-                            DatabaseConnection.CheckConnection(out sConnectionError);
-
                             DatabaseConnection.CheckMustUpdateDatabaseVersion();
                             DatabaseConnection.GlobalVars = stGlobalVars;
                             DatabaseConnection.UserLogin = stGlobalVars.UserLogin;
