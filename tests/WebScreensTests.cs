@@ -780,6 +780,14 @@ namespace Tests
                 Assert.Contains("\"participant\":\"AI\",\"text\":\"{\\\"ShortSummary\\\":", sMessages);
             }
         }
+
+        [Fact]
+        public void AiChatSendWithoutALoadedModelAnswersTheSendsOwnError()
+        {
+            // a chat never opened: its model cannot be loaded, and the send reports that failure itself
+            Assert.Contains("\"success\":false,\"errormessage\":\"Object reference", W.Post("Home/AjaxAiProcessChatSend", "AiChatSessionId", "never-opened",
+                "AiModelSetId", Guid.NewGuid().ToString(), "AiChatText", "Hello", "ClearMessagesAndBuildFromStart", "false"));
+        }
         // the property grid's client functions (Scripts/property_editors.js): a view setting kept in the page and sent with
         // the content; the barcode defaults from their cookies, sent to the session
         [Fact]

@@ -307,7 +307,7 @@ namespace FenmeNex_Web.Models
       }
       catch (Exception ex)
       {
-        AiModelSet.AddToChatLog("ProcessAiChatSendAsync Exception: " + ex.Message, "App");
+        AiModelSet?.AddToChatLog("ProcessAiChatSendAsync Exception: " + ex.Message, "App");
         return (false, ex.Message);
       }
     }
