@@ -360,10 +360,10 @@ namespace FenmeNex_Web.Models
         AiChatReplyDisplayType eType = AiModelSet.AiChatLog?.AiChatReplyDisplayType ?? AiChatReplyDisplayType.ShortSummary;
         foreach (var reply in AiModelSet.AiChatLog.AiChatReplies)
         {
-          // 1. Try RawText first if available
-          string textToShow = reply.GetTextByDisplayType(AiChatReplyDisplayType.RawText).Trim();
+          // 1. Try the chosen display type first, then RawText
+          string textToShow = reply.GetTextByDisplayType(eType).Trim();
           if (string.IsNullOrEmpty(textToShow))
-            textToShow = reply.GetTextByDisplayType(eType).Trim();
+            textToShow = reply.GetTextByDisplayType(AiChatReplyDisplayType.RawText).Trim();
 
           messages.Add(new { participant = reply.Participant, text = textToShow });
         }
