@@ -141,6 +141,16 @@ namespace Tests
         }
 
         [Fact]
+        public void WeeklyJobAtAnExactTimeIsDueAWeekAfterItsRun()
+        {
+            ScheduledJob Job = new ScheduledJob(new JobScheduler(), "Delete Old Logs", "RunTaskDeleteOldLogs", JobScheduler.SCHEDULE_PERIOD.WEEK);
+            Job.RunExactlyAt = DateTime.Today.AddDays(-1).AddHours(8);   // yesterday's weekday at 08:00
+            Job.LastRun = Job.RunExactlyAt.AddSeconds(30);
+            Job.SetupRunNext();
+            Assert.Equal(DateTime.Today.AddDays(6).AddHours(8), Job.RunNext);
+        }
+
+        [Fact]
         public void CustomerCatalogueListsActiveCustomersAndRefusesUnverifiedLicence()
         {
             GlobalVars gv = new GlobalVars();

@@ -126,13 +126,11 @@ namespace StScheduler
 					RunNext = LastRun.AddDays(7);
 					if (RunExactlyAt.Year > 1970)
 					{
-						// The day of the month comes from RunExactlyAt, not from a weekday, clamped to
-						// the month's length.
-						RunNext = new DateTime(RunNext.Year, RunNext.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(RunNext.Year, RunNext.Month)), RunExactlyAt.Hour, 0, 0);
+						// The weekday and hour come from RunExactlyAt: their next time after LastRun.
+						RunNext = LastRun.Date.AddDays(((int)RunExactlyAt.DayOfWeek - (int)LastRun.DayOfWeek + 7) % 7).AddHours(RunExactlyAt.Hour);
 						if (RunNext <= LastRun)
 						{
-							DateTime NextMonth = RunNext.AddMonths(1);
-							RunNext = new DateTime(NextMonth.Year, NextMonth.Month, Math.Min(RunExactlyAt.Day, DateTime.DaysInMonth(NextMonth.Year, NextMonth.Month)), RunExactlyAt.Hour, 0, 0);
+							RunNext = RunNext.AddDays(7);
 						}
 					}
 					break;
