@@ -300,5 +300,20 @@ namespace Tests
             DataTable Logs = Query("SELECT GUID, [Desc] FROM Tasks ORDER BY GUID");
             Assert.Equal(new[] { "alpha", "bravo (reviewed)", "charlie" }, Logs.Rows.Cast<DataRow>().Select(r => r[1].ToString()));
         }
+
+        // The "Run script" menu runs on the record being edited: an edited C# script runs its new text.
+        [Fact]
+        public void EditedScriptRunsItsNewText()
+        {
+            Exec("INSERT INTO Scripts (GUID, Created, Modified, [Name], Active, ScriptType, Script) VALUES (?, ?, ?, ?, ?, ?, ?)",
+                "S2", DateTime.Now, DateTime.Now, "Answer", 1, (int)Globals.EScriptType.ScriptCSharp,
+                "ScriptSet1.sScriptTempResultData = \"one\";");
+            ScriptSet Script = new ScriptSet(Gv);
+            Assert.Equal(1, Script.QueryById("S2"));
+            Assert.Equal("one", Script.Run());
+
+            Script.SetValue("Script", "ScriptSet1.sScriptTempResultData = \"two\";");
+            Assert.Equal("two", Script.Run());
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace cysafen
     {
         public string m_sScript = "";
         public CompilerResults m_CompilerResults;
+        private string m_sCompiledSource = "";
         public ArrayList Errors = new ArrayList();
         public ArrayList MessageBoxAlerts = new ArrayList();
         public ArrayList ShellExecutePaths = new ArrayList();
@@ -306,10 +307,9 @@ namespace cysafen
             object ScriptObject = null;
 
 
-            // Compilation happens only while m_CompilerResults is null, so each ScriptSet instance
-            // compiles once and every later call reuses that first assembly, even if m_sScript has
-            // changed since.
-            if (m_CompilerResults == null)
+            // The source is compiled again only when it differs from the last one compiled, so
+            // repeated runs of the same text reuse that assembly (or its errors).
+            if (m_CompilerResults == null || m_sCompiledSource != ScriptHeader)
             {
                 CSharpCodeProvider codeProvider = new CSharpCodeProvider();
 
@@ -331,6 +331,7 @@ namespace cysafen
                 CompilerOptions.ReferencedAssemblies.Add("System.Xml.Linq.dll");
 
                 m_CompilerResults = codeProvider.CompileAssemblyFromSource(CompilerOptions, ScriptHeader);
+                m_sCompiledSource = ScriptHeader;
             }
 
             if (m_CompilerResults == null)
