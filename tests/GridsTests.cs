@@ -315,5 +315,23 @@ namespace Tests
             Script.SetValue("Script", "ScriptSet1.sScriptTempResultData = \"two\";");
             Assert.Equal("two", Script.Run());
         }
+
+        // A scheduled script's run (RunWithValues) hands back its own SQL error, and none once mended.
+        [Fact]
+        public void ScriptRunWithValuesHandsBackItsError()
+        {
+            Exec("INSERT INTO Scripts (GUID, Created, Modified, [Name], Active, ScriptType, Script) VALUES (?, ?, ?, ?, ?, ?, ?)",
+                "S3", DateTime.Now, DateTime.Now, "Count", 1, (int)Globals.EScriptType.ScriptSQL,
+                "SELECT COUNT(*) AS RETURN_VALUE FROM NoSuchTable");
+            ScriptSet Script = new ScriptSet(Gv);
+            Assert.Equal(1, Script.QueryById("S3"));
+            Script.RunWithValues("", "", "", out string sResults, out string sError);
+            Assert.Contains("NoSuchTable", sError);
+
+            Script.SetValue("Script", "SELECT COUNT(*) AS RETURN_VALUE FROM Tasks");
+            Script.RunWithValues("", "", "", out sResults, out sError);
+            Assert.Equal("", sError);
+            Assert.Equal("3", sResults);
+        }
     }
 }

@@ -411,9 +411,13 @@ namespace cysafen
             sScriptTempUserData3 = sValue3;
             sScriptTempResultData = "";
             sScriptTempResultData2 = "";
+            // Errors build up across runs on the same instance, so an earlier run's errors are
+            // cleared first and only this run's are handed back.
+            Errors.Clear();
             Run(RecordSet);
 
             sResults = sScriptTempResultData;
+            sError = string.Join("\r\n\r\n", Errors.ToArray());
         }
 
         private void ConvertJavaScriptToCSharp()
