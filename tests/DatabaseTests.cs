@@ -226,6 +226,31 @@ namespace Tests
             Assert.False(Conn.bConnectionSuccess);
         }
 
+        // The start's registry lookup (LoadSettingsFromReg) keeps a stored File DSN that exists
+        // when no DSN named after the stored data source is found; the registry is put back after.
+        [Fact]
+        public void StoredFileDsnStaysWhenNoneIsNamedAfterTheDataSource()
+        {
+            const string sKey = @"SOFTWARE\Renvotix\FenmeNex\Database";
+            string[] Names = { "File DSN Credentials", "File DSN Path", "DataSource" };
+            string[] Saved = Array.ConvertAll(Names, n => Globals.GetRegKey(sKey, n) ?? "");
+            string sDsn = Path.Combine(Dir, "FenmeNex SQL.dsn");
+            File.WriteAllText(sDsn, "[ODBC]\r\nDRIVER=SQL Server\r\nSERVER=localhost\r\nDATABASE=FenmeNex\r\n");
+            try
+            {
+                Globals.SetRegKey(sKey, "File DSN Credentials", "1");
+                Globals.SetRegKey(sKey, "File DSN Path", sDsn);
+                Globals.SetRegKey(sKey, "DataSource", "Branch Office");
+                DatabaseConnection Conn = new DatabaseConnection { GlobalVars = new GlobalVars() };
+                Conn.LoadSettingsFromReg();
+                Assert.Equal(sDsn, Conn.sFileDsnPathname);
+            }
+            finally
+            {
+                for (int i = 0; i < Names.Length; i++) Globals.SetRegKey(sKey, Names[i], Saved[i]);
+            }
+        }
+
         [Fact]
         public void SampleDataInstallsExpiresAfterThirtyDaysAndIsWiped()
         {

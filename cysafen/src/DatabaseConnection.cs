@@ -916,11 +916,12 @@ namespace cysafen
                 {
                     if (bHaveFileDsnPathname == false || bFileDsnMatchesDataSource == false)
                     {
-                        // sFileDsnPathname is itself the out argument, so a failed named search
-                        // overwrites the stored path with the last path tried, the AppData one.
-                        // bFileDsnPathnameExists keeps its earlier value.
-                        if (SearchForFileDsn(sExpectedFileDsn, out sFileDsnPathname) == true)
+                        // The named search fills a local, so a failed search leaves the stored
+                        // path (and bFileDsnPathnameExists) as they were.
+                        string sFoundFileDsn;
+                        if (SearchForFileDsn(sExpectedFileDsn, out sFoundFileDsn) == true)
                         {
+                            sFileDsnPathname = sFoundFileDsn;
                             SaveSettingsToReg();
                             bNeedToFindFileDsn = false;
                             bFileDsnPathnameExists = true;
