@@ -332,6 +332,22 @@ namespace Tests
             Assert.Contains("Scheduled scripts: Script: Close clients", sLog);
         }
 
+        // "Run script now" and the sequences take RunScript's result: a script that fails is a failed run.
+        [Fact]
+        public void ScheduledScriptThatFailsIsAFailedRunWithItsError()
+        {
+            GlobalVars gv = NewDatabaseWithAnn(out string sUserId);
+            Exec(gv.sSQLConnect, "INSERT INTO Scripts (GUID, Created, Modified, [Name], Active, ScriptType, Script) VALUES (?, ?, ?, ?, ?, ?, ?)",
+                "S1", DateTime.Now, DateTime.Now, "Count", 1, (int)Globals.EScriptType.ScriptSQL, "SELECT COUNT(*) AS RETURN_VALUE FROM NoSuchTable");
+            Exec(gv.sSQLConnect, "INSERT INTO ScheduledScripts (GUID, Created, Modified, [Name], ScriptID, SavePath, RunTime, " + Due(7),
+                "SS1", DateTime.Now, DateTime.Now, "Nightly count", "S1", Path.Combine(OleDbConnection.GetServerFolder(sServer), "count.txt"), DateTime.Now);
+            ScheduledScriptSet Schedule = new ScheduledScriptSet(gv);
+            Assert.Equal(1, Schedule.QueryById("SS1"));
+
+            Assert.False(Schedule.RunScript(out string sStatus, out string sError));
+            Assert.Contains("NoSuchTable", sError);
+        }
+
         [Fact]
         public void TimeOffAccrualsJobAddsTheDueHoursUnderTheSchedulersAdminLogin()
         {

@@ -794,6 +794,9 @@ namespace cysafen
             string sValue3 = GetValue("Value3");
 
             oScript.RunWithValues(sValue1, sValue2, sValue3, out sResults, out sError);
+            // A script that fails to compile or run hands back its error, and the run stops there.
+            if (!String.IsNullOrEmpty(sError))
+                return false;   // EXIT POINT
 
             // Did the script get any results?
             bool bGotScriptResults = !String.IsNullOrEmpty(sResults);
