@@ -795,6 +795,20 @@ namespace Tests
 			}
 		}
 
+		// A report view opened as Form1's AddReportViewToDock opens one (after the licence gate).
+		private FormReportView OpenReport(string sRptPathname)
+		{
+			return Open(new FormReportView(MainForm) { DisplayOptions = new ReportDisplayOptions(Db.Gv) { sRptPathname = sRptPathname } });
+		}
+
+		[Fact]
+		public void ReportWhoseFirstBuildFailsShowsItsTabs()
+		{
+			using (Timer Answerer = AnswerDialogs(Dialog => Click(Dialog, "OK")))	// the load and build errors
+			using (FormReportView Report = OpenReport("/nonexistent/x.rpx"))
+				Assert.True(AllControls(Report).OfType<TabControl>().First().Visible);
+		}
+
 		private void AddCategory(string sName)
 		{
 			CategorySet Category = new CategorySet(Db.Gv);

@@ -2373,6 +2373,7 @@ namespace st
 				if(!string.IsNullOrEmpty(sBuildError))
 				{
 					MessageBox.Show("Report display build:\r\n\r\n" + sBuildError);
+					tabControl1.Visible = true;
 					return;
 				}
 
