@@ -809,6 +809,34 @@ namespace Tests
 				Assert.True(AllControls(Report).OfType<TabControl>().First().Visible);
 		}
 
+		[Fact]
+		public void MissingDefaultReportIsAskedForOnTheViewsThread()
+		{
+			string sDefault = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports", "Time logs", "List, by employee.rpx");
+			System.IO.File.Move(sDefault, sDefault + ".away");
+			string sAskedOn = "";
+			try
+			{
+				// the file dialog is cancelled, then the load and build errors are answered
+				using (Timer Answerer = AnswerDialogs(Dialog =>
+				{
+					if (Dialog.Text != "Open")
+						Click(Dialog, "OK");
+					else if (sAskedOn == "")
+					{
+						sAskedOn = Dialog.InvokeRequired ? "the rebuild worker" : "the view's thread";
+						Dialog.Close();
+					}
+				}))
+				using (FormReportView Report = OpenReport(""))
+					Assert.Equal("the view's thread", sAskedOn);
+			}
+			finally
+			{
+				System.IO.File.Move(sDefault + ".away", sDefault);
+			}
+		}
+
 		private void AddCategory(string sName)
 		{
 			CategorySet Category = new CategorySet(Db.Gv);

@@ -1272,7 +1272,8 @@ namespace st
 			{
 				RelationshipDisplayOptions.sRptPathname = "";
 				OpenFileDialog OpenFileDialog1 = new OpenFileDialog();
-				if(OpenFileDialog1.ShowDialog() != DialogResult.OK)
+				// This runs on the rebuild worker, so the dialog is shown on the form's own thread.
+				if((DialogResult)Invoke(new Func<DialogResult>(() => OpenFileDialog1.ShowDialog())) != DialogResult.OK)
 				{
 					return;
 				}
