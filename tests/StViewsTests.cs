@@ -837,6 +837,19 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void GridDrawnOnAReportPageLeavesNoHiddenFormBehind()
+		{
+			using (FormReportView Report = new FormReportView(MainForm))
+			using (Bitmap Page = new Bitmap(850, 1100))
+			using (Graphics Canvas = Graphics.FromImage(Page))
+			{
+				DataGridView Grid = new DataGridView { Size = new Size(300, 200), DataSource = new[] { new { Name = "Ann" } } };
+				Report.DrawDataGridView(Grid, new rptdata.DisplayObject(), Canvas, new RectangleF(1, 1, 3, 2), out Size Drawn, Pens.Black, Brushes.Black, Brushes.White, Brushes.Orange);
+				Assert.True(Grid.IsDisposed);	// with the form made to host it
+			}
+		}
+
 		private void AddCategory(string sName)
 		{
 			CategorySet Category = new CategorySet(Db.Gv);

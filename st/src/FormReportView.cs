@@ -919,6 +919,10 @@ namespace st
 			DataGridView1.DrawToBitmap(DataGridBitmapResize, new Rectangle(0, 0, nTotalWidth, nTotalHeight));
 			g.DrawImage(DataGridBitmapResize, rGridInches.X, rGridInches.Y);
 			ResultingSize = new Size(nTotalWidth, nTotalHeight);
+			// The hidden form disposes the grid with it.
+			DataGridBitmap.Dispose();
+			DataGridBitmapResize.Dispose();
+			DataGridFooler.Dispose();
 		}
 
 		private void DrawRptImage(Graphics g, DisplayObject DisplayObject, RectangleF rObjectInches,
@@ -1150,6 +1154,8 @@ namespace st
 
 						// 1i. Paint the bitmap onto the display bits.
 						e.Graphics.DrawImage(img, PageRectangle);
+						g2.Dispose();
+						img.Dispose();
 						e.Graphics.DrawRectangle(Pens.Black, DrawPageRect);
 						// The list is indexed by page number. It is padded with empty rectangles,
 						// which never contain a point, so that pages scrolled out of view keep
