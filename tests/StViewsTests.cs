@@ -850,6 +850,25 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void ImageSizeOnAReportPageIsTheSameWhereverThePageLies()
+		{
+			// the first page's size and place, as the Design tab's paint leaves them, and the
+			// inches DrawRptImage draws a 100 x 50 pixel image at
+			using (FormReportView Report = new FormReportView(MainForm))
+			{
+				typeof(FormReportView).GetField("PrinterPageSize", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Report, new Size(850, 1100));
+				Func<Rectangle, string> Inches = rPage =>
+				{
+					typeof(FormReportView).GetField("PreviewPageRectangles", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Report, new System.Collections.Generic.List<Rectangle> { rPage });
+					object[] Args = { new PrintPreviewControl(), new Point(100, 50), 0d, 0d };
+					typeof(FormReportView).GetMethod("SizeToInchesOnFirstPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Report, Args);
+					return Args[2] + " x " + Args[3];
+				};
+				Assert.Equal(Inches(new Rectangle(0, 0, 816, 1056)), Inches(new Rectangle(9, 9, 816, 1056)));
+			}
+		}
+
 		private void AddCategory(string sName)
 		{
 			CategorySet Category = new CategorySet(Db.Gv);

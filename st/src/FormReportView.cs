@@ -2146,8 +2146,8 @@ namespace st
 		}
 
 		/// <summary>
-		/// Like PointToInchesOnFirstPage, but without the margin shift, because the input is a size
-		/// and not a position. Without any rendered page the zoom stays 1.
+		/// Like PointToInchesOnFirstPage, but without the page origin and margin shift, because the
+		/// input is a size and not a position. Without any rendered page the zoom stays 1.
 		/// </summary>
 		private void SizeToInchesOnFirstPage(PrintPreviewControl PrintPreviewControl, Point ptClient, out double dXInches, out double dYInches)
 		{
@@ -2160,9 +2160,8 @@ namespace st
 			{
 				dZoom = (double)rPageOne.Width / PrinterPageSize.Width;
 			}
-			Point ptPageOneClient = new Point(ptClient.X - rPageOne.Left, ptClient.Y - rPageOne.Top);
-			dXInches = (double)ptPageOneClient.X / dDpiX / dZoom;
-			dYInches = (double)ptPageOneClient.Y / dDpiY / dZoom;
+			dXInches = (double)ptClient.X / dDpiX / dZoom;
+			dYInches = (double)ptClient.Y / dDpiY / dZoom;
 		}
 
 		public override void SelectRecordById(string sGuid)
